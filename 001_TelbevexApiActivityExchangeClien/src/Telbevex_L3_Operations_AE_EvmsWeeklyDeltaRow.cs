@@ -1,0 +1,18 @@
+namespace Telbevex.Api.ActivityExchange.Client.Generated
+{
+    using System = global::System;
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "14.7.1.0 (NJsonSchema v11.6.1.0 (Newtonsoft.Json v13.0.0.0))")]
+    public partial class Telbevex_L3_Operations_AE_EvmsWeeklyDeltaRow 
+    {
+        [Newtonsoft.Json.JsonProperty("weekStart", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public System.DateTimeOffset WeekStart { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("hoursDelta", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public double HoursDelta { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("dollarsDelta", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public double DollarsDelta { get; set; }
+
+    }
+
+}

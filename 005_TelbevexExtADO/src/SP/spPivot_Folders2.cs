@@ -1,0 +1,33 @@
+using Telbevex.Base.DataResults;
+using Telbevex.Ext.ADO.Connectivity;
+using System.Collections.Generic;
+using System.Data;
+
+namespace Telbevex.Ext.ADO.SP
+{
+    public static class spPivot_Folders2
+    {
+        public static List<spPivot_Folders2_Row> Go(DbConn dbAE,
+                                                    string tempTable,
+                                                    int level,
+                                                    int isFinalLevel,
+                                                    int sortOnPivotTree)
+        {
+            string spCall = $"exec spPivot_Folders2 '##{tempTable}', {level}, {isFinalLevel}, {sortOnPivotTree}";
+
+            List<spPivot_Folders2_Row> ret_A = new List<spPivot_Folders2_Row>();
+
+            DataTable dt = dbAE.ExDt(spCall);
+
+            if (dt != null)
+            {
+                foreach (DataRow r in dt.Rows)
+                {
+                    ret_A.Add(new spPivot_Folders2_Row(r));
+                }
+            }
+
+            return ret_A;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+using Telbevex.Base.AttributeMatching;
+
+namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
+{
+    /// <summary>
+    /// View model for the general pivot info panel; it holds no state yet.
+    /// </summary>
+    internal class GeneralPivotInfo_VM
+    {
+        public GeneralPivotInfo_VM() { }
+
+    }
+
+}

@@ -1,0 +1,15 @@
+namespace Telbevex.Desktop.Styles;
+
+/// <summary>
+/// Returns the same template for every item, whatever the item is.
+/// </summary>
+public class ListViewTemplateSelector : DataTemplateSelector
+{
+    public DataTemplate? ValidTemplate { get; set; }
+
+    public override DataTemplate? SelectTemplate(object item, DependencyObject container)
+    {
+        return ValidTemplate;
+    }
+
+}

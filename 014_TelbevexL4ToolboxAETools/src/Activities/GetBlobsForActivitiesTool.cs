@@ -1,0 +1,66 @@
+using Telbevex.Api.ActivityExchange.Client.Generated;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.Base;
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.Core;
+using Telbevex.L4.Toolbox.Shims;
+
+namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
+
+public sealed record GetBlobsForActivitiesInput(List<int> ActivityIds);
+
+/// <summary>
+/// GET blobs for a set of activity instances via
+/// <c>Activity_Blobs_POSTAsync</c>. Returns the typed blob list (empty when no
+/// blobs are linked).
+///
+/// <para>Pure READ. Idempotent.</para>
+/// </summary>
+public sealed class GetBlobsForActivitiesTool : IAETool<GetBlobsForActivitiesInput, List<BlobFile>>
+{
+    public string ToolId => "ae.activities.get-blobs-for-activities";
+    public ToolKind Kind => ToolKind.DataRead;
+    public bool IsIdempotent => true;
+    public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
+    public string BusyLabel(GetBlobsForActivitiesInput _) => "Loading activity blobs...";
+
+    public async Task<AEToolResult<List<BlobFile>?>> ExecuteAsync(
+        GetBlobsForActivitiesInput input,
+        ToolContext ctx,
+        CancellationToken ct)
+    {
+        var result = new List<BlobFile>();
+        // Null or empty id lists return an empty list without touching the pipeline or the
+        // service, so no request is sent with an empty body.
+        if (input.ActivityIds is null || input.ActivityIds.Count == 0)
+        {
+            return AEToolResult<List<BlobFile>?>.Ok(result, new TrafficRouterCallInfo(ToolId));
+        }
+
+        var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
+        var gen = await (await pipe.ApiAsync()).Activity_Blobs_POSTAsync(
+            currentUserTelbevexId: pipe.currentUser.id,
+            projectId: pipe.proj_id,
+            teamTelbevexId: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary,
+            requestBody: input.ActivityIds);
+
+        // Throws on a faulted response before any rows are converted.
+        ApiShim.ThrowIfFaulted(gen?.Item1, "AE/Activity/Blobs");
+
+        // A missing Blobs collection yields an empty list, not null, matching the early return
+        // above.
+        if (gen?.Item2?.Blobs is not null)
+        {
+            foreach (var row in gen.Item2.Blobs)
+            {
+                var legacy = ApiShim.ToLegacyObjFromSimple(row);
+                // Rows whose converted object is not a BlobFile are silently dropped, so the
+                // result may hold fewer entries than the service sent.
+                if (legacy is BlobFile bf) result.Add(bf);
+            }
+        }
+
+        return AEToolResult<List<BlobFile>?>.Ok(result, new TrafficRouterCallInfo(ToolId));
+    }
+}

@@ -1,0 +1,101 @@
+using Telbevex.Api.ActivityExchange.Client.Generated;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.L4.Toolbox.Core;
+using Telbevex.L4.Toolbox.Shims;
+
+namespace Telbevex.L4.Toolbox.AE.Tools.Wbs;
+
+/// <summary>
+/// Creates a WBS folder under a parent (project or another folder).
+/// The folder record is created, its 'c' field is set to the requested level, and it is
+/// then linked under the parent.
+/// </summary>
+public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
+{
+  /// <summary>
+  /// ToolId is the name this tool is known by elsewhere, so renaming it changes what the returned
+  /// call info carries.
+  /// </summary>
+  public string     ToolId           => "ae.wbs.create-folder";
+  public ToolKind   Kind             => ToolKind.Mutation;
+  /// <summary>
+  /// Not idempotent: every run creates a new folder record and a new link, so retrying after a
+  /// partial failure leaves duplicates.
+  /// </summary>
+  public bool       IsIdempotent     => false;
+  public Type[]     RequiresPipelines => [typeof(AeApiPipeline)];
+  public bool       InvalidatesPivotTable => true;
+  public string[]   Tags             => ["composite", "create+link"];
+
+  public string BusyLabel(CreateWbsFolderInput input) => $"Creating folder '{input.Name}'...";
+
+  public async Task<AEToolResult<int>> ExecuteAsync(
+      CreateWbsFolderInput input, ToolContext ctx, CancellationToken ct)
+  {
+    var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
+    var api  = await pipe.ApiAsync();
+
+    // Object type 606 = WBS folder.
+    const int wbsFolderType = 606;
+    // The folder is created with level 0 in C, and step 2 then writes input.Level into 'c'.
+    int folderKind = 15;
+
+    // Step 1 — create the folder record.
+    var created = await api.Obj_CreateWithAtts_POSTAsync(
+        pipe.currentUser.id,
+        pipe.proj_id,
+        pipe.teamTelbevex_id,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        new Telbevex_L3_Operations_ObjCreateWithAttsInput
+        {
+          UserTelbevexId = pipe.currentUser.id,
+          ObjTypeId = wbsFolderType,
+          B = folderKind,
+          C = 0,
+          D = input.Name ?? "Unnamed Folder",
+          E = 0,
+          Atts = [],
+        });
+    // Only the create call is checked, so if it faults nothing is linked. Steps 2 and 3 are not
+    // checked, and a failure there still returns the new id.
+    ApiShim.ThrowIfFaulted(created?.Item1, "Primitives/Obj/CreateWithAtts (Folder)");
+    // If the reply has no record, createdId falls back to 0, and steps 2 and 3 would then target
+    // id 0.
+    var createdId = created?.Item2?.Id ?? 0;
+
+    // Step 2 — set 'c' so the level persists.
+    await api.PrimitivesObj_UpdateField_POSTAsync(
+        pipe.currentUser.id,
+        pipe.proj_id,
+        pipe.teamTelbevex_id,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        new Telbevex_L3_Operations_ObjUpdateFieldInput
+        {
+          Id = createdId,
+          Updates =
+          [
+            new Telbevex_L0_Storage_MSSQL_Model_ColumnUpdate { Column = "c", Value = input.Level },
+          ],
+        });
+
+    // Step 3 - link folder under parent.
+    await api.PrimitivesRel_Create_POSTAsync(
+        pipe.currentUser.id,
+        pipe.proj_id,
+        pipe.teamTelbevex_id,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        new Telbevex_L3_Operations_RelCreateInput
+        {
+          UserTelbevexId = pipe.currentUser.id,
+          ParentId  = input.ParentId,
+          ChildId   = createdId,
+          RelTypeId = 97,
+          RelTypeB  = 0,
+          RelTypeC  = 0,
+          Seq       = 0,
+        });
+    // The new folder's id is returned even though the level update and link results were never
+    // inspected.
+    return AEToolResult<int>.Ok(createdId, new Telbevex.Base.TrafficRouterCallInfo(ToolId));
+  }
+}

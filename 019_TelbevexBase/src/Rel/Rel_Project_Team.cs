@@ -1,0 +1,18 @@
+using Telbevex.Base.Objects;
+using TelbevexConstants;
+
+namespace Telbevex.Base.Rel
+{
+    /// <summary>
+    /// Plain project-to-team link with no dialect data in rtB or rtC.
+    /// </summary>
+    public class Rel_Project_Team : Rel
+    {
+        public override RelTypes rtA { get { return RelTypes.Project_Team; } }
+
+        public Rel_Project_Team() : base()
+        {
+        }
+    }
+
+}
