@@ -209,7 +209,7 @@ namespace Telbevex.Base
         public static List<ActivityStateForAppScope> GetStates_TL_AE(Team teamAE, Project projTelbevex, bool includeFutureSignoffByDefault)
         {
             // Ops and maintenance projects hide the Accepted bucket by default.
-            Project.SpecialProjectFlags flags = (Project.SpecialProjectFlags)projTelbevex.SpecialFlags;
+            Project.SpecialProjectFlags flags = (Project.SpecialProjectFlags)projTelbevex.C;
             bool IsOpsAndMaintenanceProject = flags.HasFlag(Project.SpecialProjectFlags.IsOpsAndMaintenanceProject);
 
             List<ActivityStateForAppScope> results = new List<ActivityStateForAppScope>();

@@ -66,8 +66,8 @@ namespace Telbevex.Base
             int teamAEID = 0;
             if (teamAE_id_maybe != null) teamAEID = (int)teamAE_id_maybe;
 
-            // PE/PA/DBA cannot take any bulk actions.
-            if (CurrentRole == TelbevexConstants.TelbevexRoles.PE || CurrentRole == TelbevexConstants.TelbevexRoles.PA || CurrentRole == TelbevexConstants.TelbevexRoles.DBA) return false;
+            // PE cannot take any bulk actions.
+            if (CurrentRole == TelbevexConstants.TelbevexRoles.PE) return false;
 
             // Common rules for TL
             if (CurrentRole == TelbevexConstants.TelbevexRoles.TL || CurrentRole == TelbevexConstants.TelbevexRoles.TLA)
@@ -77,7 +77,7 @@ namespace Telbevex.Base
                 {
                     // This check runs before any context rule, so ToBeDeleted items block every TL
                     // and TLA action, including Add Info.
-                    if (ai.Item1.state == ActivityInstance.State.ToBeDeleted) return false;
+                    if (ai.Item1.C == ActivityInstance.State.ToBeDeleted) return false;
                 }
             }
 
@@ -86,7 +86,7 @@ namespace Telbevex.Base
             {
                 foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                 {
-                    if (ai.Item1.state == ActivityInstance.State.PC_Accepted) return false;
+                    if (ai.Item1.C == ActivityInstance.State.PC_Accepted) return false;
                 }
                 return true;
             }
@@ -107,7 +107,7 @@ namespace Telbevex.Base
                     case enContext.PCReject:
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             // Reject is only allowed while the activity waits for PC final
                             // approval or for the checking teams.
                             if (state != State.PC_NeedsFinalApproval && state != State.TL_ExecutionTeamApprovedNeedsCheckingTeams) return false;
@@ -118,7 +118,7 @@ namespace Telbevex.Base
                         // Escalated or accepted activities cannot be flagged.
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             if (state == State.TL_EscalatedTo_PC || state == State.PC_Accepted) return false;
                         }
                         return true; 
@@ -142,7 +142,7 @@ namespace Telbevex.Base
                     case enContext.TLAddAdditionalInfo:
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             switch (state)
                             {
                                 case State.TL_AssignedTo_TM:
@@ -161,11 +161,11 @@ namespace Telbevex.Base
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
                             // A TL can only delete AdHoc requests.
-                            if (ai.Item1.category != ActivityRuleset.Category.AdHoc) return false;
+                            if (ai.Item1.B != ActivityRuleset.Category.AdHoc) return false;
                             // Deletion also requires the team id to equal this fixed value; when
                             // no team id is passed it is 0, so deletion is refused.
                             if (9999999 != teamAEID) return false;
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             switch (state)
                             {
                                 case State.TL_AssignedTo_TM:
@@ -184,7 +184,7 @@ namespace Telbevex.Base
                     case enContext.TLUndoFlagged:
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            if (ai.Item1.state != State.TL_EscalatedTo_PC) return false;
+                            if (ai.Item1.C != State.TL_EscalatedTo_PC) return false;
                         }
                         return true;
 
@@ -192,7 +192,7 @@ namespace Telbevex.Base
                         // TL needs to reject from signoff to execution.
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            if (ai.Item1.state == State.SIGNOFF_ThisTeamNeedsToSignOff)
+                            if (ai.Item1.C == State.SIGNOFF_ThisTeamNeedsToSignOff)
                             {
                                 // Signoff items count only while this team's own link still needs
                                 // action; any other state falls to the return false below.
@@ -210,7 +210,7 @@ namespace Telbevex.Base
                             // only happens when teamsMayPullBackApproved is true.
                             if (!Is_pull_back_by_execution_team(ai, teamAEID, teamsMayPullBackApproved))
                             {
-                                State state = ai.Item1.state;
+                                State state = ai.Item1.C;
                                 switch (state)
                                 {
                                     case State.PC_NeedsFinalApproval:
@@ -235,7 +235,7 @@ namespace Telbevex.Base
                     case enContext.TLApprove:
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             switch (state)
                             {
                                 case State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
@@ -259,7 +259,7 @@ namespace Telbevex.Base
                         // TL can do anything except assign for RFI, RFC, or RFE.
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             switch (state)
                             {
                                 case State.TM_DoneAndAwaitingCheckBy_TL:
@@ -277,7 +277,7 @@ namespace Telbevex.Base
 
                     case enContext.TLFlagToPC:
                         // Only accepted activities block flagging to PC; no team check is made.
-                        foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds) if (ai.Item1.state == State.PC_Accepted) return false;
+                        foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds) if (ai.Item1.C == State.PC_Accepted) return false;
                         return true;
 
                     case enContext.TMComplete:
@@ -286,7 +286,7 @@ namespace Telbevex.Base
                         List<State> ststates = new List<State>() { State.TM_DoneAndAwaitingCheckBy_TL, State.TM_FlaggedFor_TL, State.TL_AssignedTo_TM, State.TL_FailedAndReturnedTo_TM, State.TL_EscalatedTo_PC, State.FailedAndFlagged_TL, State.PC_AllocatedTo_TL };
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            if (!ststates.Contains(ai.Item1.state)) return false;
+                            if (!ststates.Contains(ai.Item1.C)) return false;
                             if (!Is_activity_waiting_for_action_from_this_team(ai, teamAEID, true)) return false;
                         }
                         return true;
@@ -297,7 +297,7 @@ namespace Telbevex.Base
                         {
                             if (!Is_pull_back_by_execution_team(ai, teamAEID, teamsMayPullBackApproved))
                             {
-                                if (!s2states.Contains(ai.Item1.state)) return false;
+                                if (!s2states.Contains(ai.Item1.C)) return false;
                                 if (!Is_activity_waiting_for_action_from_this_team(ai, teamAEID, true)) return false;
                             }
                         }
@@ -315,7 +315,7 @@ namespace Telbevex.Base
                         // States that TM can Complete/Flag from
                         foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                         {
-                            State state = ai.Item1.state;
+                            State state = ai.Item1.C;
                             switch (state)
                             {
                                 // Work already marked done may still be flagged but not completed
@@ -343,7 +343,7 @@ namespace Telbevex.Base
                             if (teamAE_id_maybe == null) return false;
                             foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                             {
-                                if (!Business.AssignToMeRules.StateAllows(ai.Item1.state)) return false;
+                                if (!Business.AssignToMeRules.StateAllows(ai.Item1.C)) return false;
                                 if (!Is_activity_waiting_for_action_from_this_team(ai, (int)teamAE_id_maybe, true)) return false;
                             }
                         }
@@ -351,7 +351,7 @@ namespace Telbevex.Base
                         {
                             foreach (Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai in Selecteds)
                             {
-                                State state = ai.Item1.state;
+                                State state = ai.Item1.C;
                                 switch (state)
                                 {
                                     case State.TL_AssignedTo_TM:
@@ -380,7 +380,7 @@ namespace Telbevex.Base
         public static bool Is_pull_back_by_execution_team(Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>> ai_teams, int team_id, bool teamsMayPullBackApproved)
         {
             if (!teamsMayPullBackApproved) return false;
-            ActivityInstance.State state = ai_teams.Item1.state;
+            ActivityInstance.State state = ai_teams.Item1.C;
             switch (state)
             {
                 case State.PC_NeedsFinalApproval:
@@ -388,9 +388,9 @@ namespace Telbevex.Base
                     // Only links for this team whose action is for completion count.
                     foreach (Rel_Team_ActivityInstance rel in ai_teams.Item2)
                     {
-                        if (rel.idP == team_id && rel.required_action == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion)
+                        if (rel.idP == team_id && rel.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion)
                         {
-                            if (rel.status == Rel_Team_ActivityInstance.enStatus.Done_awaiting_TL_check || rel.status == Rel_Team_ActivityInstance.enStatus.Completed)
+                            if (rel.rtC == Rel_Team_ActivityInstance.enStatus.Inactive_already_passed_by_this_team)
                                 return true;
                         }
                     }
@@ -409,11 +409,11 @@ namespace Telbevex.Base
         {
             foreach (Rel_Team_ActivityInstance rel in ai_teams.Item2)
             {
-                if (rel.idP == team_id && rel.status == Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team)
+                if (rel.idP == team_id && rel.rtC == Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team)
                 {
                     if (onlyExecution)
                     {
-                        return rel.required_action == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion;
+                        return rel.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion;
                     }
                     else
                     {

@@ -8,12 +8,12 @@ namespace Telbevex.Base
     {
         /// <summary>
         /// Returns the first scope whose state list holds the state, so scope order decides
-        /// overlaps; null for a null list or Unknown state.
+        /// overlaps; null for a null list or None state.
         /// </summary>
         public static ActivityStateForAppScope GetScopeForState(this List<ActivityStateForAppScope> scopes, ActivityInstance.State state)
         {
             if (scopes == null) return null;
-            if (state == ActivityInstance.State.Unknown) return null;
+            if (state == ActivityInstance.State.None) return null;
             foreach (ActivityStateForAppScope scope in scopes)
             {
                 if (scope.included_states.Contains((int)state)) return scope;

@@ -107,15 +107,14 @@ public static class ActivityTeamWriteRules
         return false;
     }
 
-    /// <summary>Active, Completed, Failed, or bypassed by the PC — the statuses a team is still acting through.</summary>
+    /// <summary>Active, passed, or bypassed by the PC — the statuses a team is still acting through.</summary>
     public static bool IsLive(int status)
     {
         // The int is cast without range checking; a value outside the enum simply matches none of
         // the live statuses.
         var s = (Rel_Team_ActivityInstance.enStatus)status;
-        return s is Rel_Team_ActivityInstance.enStatus.Active
-                 or Rel_Team_ActivityInstance.enStatus.Completed_success
-                 or Rel_Team_ActivityInstance.enStatus.Completed_failure
+        return s is Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team
+                 or Rel_Team_ActivityInstance.enStatus.Inactive_already_passed_by_this_team
                  or Rel_Team_ActivityInstance.enStatus.Inactive_bypassed_by_PC;
     }
 }

@@ -161,7 +161,7 @@ public class AppScopeCore
         bool projectScopeFallbackForNoAccess = false)
     {
         if (HasProjectAccess(role))
-            return ActivityStateForAppScope.GetStates_PC_AE(projAE, isPCA: role == TelbevexRoles.PCA);
+            return ActivityStateForAppScope.GetStates_PC_AE(projAE, includeDeletedByDefault: role == TelbevexRoles.PCA);
 
         if (HasTeamAccess(role))
         {
@@ -177,7 +177,7 @@ public class AppScopeCore
         // Null is a real result: a role with no access gets no states unless the caller asks for
         // the project fallback.
         return projectScopeFallbackForNoAccess
-            ? ActivityStateForAppScope.GetStates_PC_AE(projAE)
+            ? ActivityStateForAppScope.GetStates_PC_AE(projAE, false)
             : null;
     }
 

@@ -3,20 +3,6 @@ using System.Collections.Generic;
 namespace Telbevex.Base.Business;
 
 /// <summary>
-/// Which feed a request is for.
-///
-///   Models  — the list of retained models.
-///   Overlay — one model's element list and the activity state that lights them up.
-///   Blob    — the model file bytes themselves, for the viewer to load.
-/// </summary>
-public enum ModelFeedRouteKind
-{
-    Models,
-    Overlay,
-    Blob
-}
-
-/// <summary>
 /// What a request decoded to.
 ///
 /// <c>Error</c> carries a reason rather than throwing, so the reason can end up

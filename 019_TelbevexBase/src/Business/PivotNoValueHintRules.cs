@@ -23,7 +23,7 @@ public static class PivotNoValueHintRules
         "which may place some of these.";
 
     public static bool IsExternalLevel(PivotTreeLevel.Category category) =>
-        category == PivotTreeLevel.Category.Group || category == PivotTreeLevel.Category.ActivityAttribute;
+        category == PivotTreeLevel.Category.World_ViewHierarchy || category == PivotTreeLevel.Category.World_AttributeValue;
 
     /// <summary>
     /// The note to show with a (no value) folder, or <c>null</c> when none is right.
@@ -32,7 +32,7 @@ public static class PivotNoValueHintRules
     {
         // Trimmed and matched without regard to case, so " (No Value) " also gets a hint.
         if (!string.Equals(folderLabel?.Trim(), NoValueLabel, StringComparison.OrdinalIgnoreCase)) return null;
-        // The hint appears only for Group and ActivityAttribute levels.
+        // The hint appears only for world hierarchy and world attribute levels.
         if (!IsExternalLevel(levelCategory)) return null;
 
         // Every other role gets no hint at all.

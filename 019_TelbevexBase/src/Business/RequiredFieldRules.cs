@@ -27,12 +27,12 @@ public static class RequiredFieldRules
         _ => false
     };
 
-    /// <summary>Read the T_Required system datum. A definition with no such rule is not required.</summary>
+    /// <summary>Read the Required system datum. A definition with no such rule is not required.</summary>
     public static bool IsRequired(DataAtt da)
     {
         // A type that cannot be required is never required, whatever its stored flag says.
         if (da == null || !CanBeRequired(da.C)) return false;
-        return da.GetSystemDataRec(AttSystemRec.Def.T_Required)?.vBoolean() ?? false;
+        return da.GetSystemDataRec((int)DataAtt.SysAttIdx.Required)?.vBoolean() ?? false;
     }
 
     /// <summary>
@@ -41,8 +41,7 @@ public static class RequiredFieldRules
     /// </summary>
     public static bool IsDone(ActivityInstance.State s) =>
         s == ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL
-            || s == ActivityInstance.State.TL_DoneAndAwaitingCheckBy_PC
-            || s == ActivityInstance.State.TL_DoneAndAwaitingCheckBy_PE
+            || s == ActivityInstance.State.PC_NeedsFinalApproval
             || s == ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams;
 
     /// <summary>
@@ -51,13 +50,13 @@ public static class RequiredFieldRules
     /// is what is being written.
     ///
     /// A stated destination decides on its own when it is a done state. Anything else decides
-    /// on the state the activity is in: a Save leaves newState at Unassigned, and it is checked
+    /// on the state the activity is in: a Save leaves newState at None, and it is checked
     /// only when the activity is already done and something is being written.
     /// </summary>
     public static bool NeedsCheck(ActivityInstance.State current, ActivityInstance.State newState,
         IEnumerable<Tuple<int, string>> changes)
     {
-        if (newState != ActivityInstance.State.Unassigned) return IsDone(newState);
+        if (newState != ActivityInstance.State.None) return IsDone(newState);
         // A Save with no changes, or with a null list, is never checked, even on a done activity.
         return IsDone(current) && changes != null && changes.Any();
     }
@@ -168,9 +167,9 @@ public static class RequiredFieldRules
         }
         if (refused == 0) return null;
 
-        // Unassigned means a Save, so the wording follows the request rather than each activity's
+        // None means a Save, so the wording follows the request rather than each activity's
         // state.
-        var verb = newState == ActivityInstance.State.Unassigned ? "be saved" : "be completed";
+        var verb = newState == ActivityInstance.State.None ? "be saved" : "be completed";
         return $"{refused} of {items.Count} activities cannot {verb}. Required attributes are empty: {NameList(labels)}";
     }
 

@@ -25,8 +25,8 @@ public sealed class ChangeSetJobInfo
     public DateTime?                   StartedUtc           { get; set; }
     public DateTime?                   FinishedUtc          { get; set; }
     /// <summary>
-    /// Any status at or after Finished counts as done. A new terminal status must be ordered after
-    /// Finished in the enum.
+    /// Any status at or after Done counts as done. A new terminal status must be ordered after
+    /// Done in the enum.
     /// </summary>
-    public bool                        IsFinished           => Status >= ChangeSetJobStatus.Finished;
+    public bool                        IsFinished           => Status >= ChangeSetJobStatus.Done;
 }

@@ -107,13 +107,13 @@ public class ClientAssetProjectTeamUser:Tier5
             "\r\n" + "o5.id [o5id], o5.a [o5a], o5.b [o5b], o5.c [o5c], o5.d [o5d], o5.e [o5e]" +
             "\r\n" + "from " +
             "\r\n" + "tblObj o1" +
-            "\r\n" + "inner join tblRel r1 on o1.id = r1.idP and r1.rtA = " + (int) Rel.enRelType.Client_Asset_Assignment + " " +
+            "\r\n" + "inner join tblRel r1 on o1.id = r1.idP and r1.rtA = " + (int) RelTypes.Client_Asset + " " +
             "\r\n" + "inner join tblObj o2 on o2.id = r1.idC  " +
-            "\r\n" + "inner join tblRel r2 on o2.id = r2.idP and r2.rtA = " + (int) Rel.enRelType.Asset_Project_Assignment + "   " +
+            "\r\n" + "inner join tblRel r2 on o2.id = r2.idP and r2.rtA = " + (int) RelTypes.Asset_Project + "   " +
             "\r\n" + "inner join tblObj o3 on o3.id = r2.idC  " +
-            "\r\n" + "inner join tblRel r3 on o1.id = r3.idP and r3.rtA = " + (int) Rel.enRelType.Project_Team_Assignment + "   " +
+            "\r\n" + "inner join tblRel r3 on o1.id = r3.idP and r3.rtA = " + (int) RelTypes.Project_Team + "   " +
             "\r\n" + "inner join tblObj o4 on o4.id = r3.idC " +
-            "\r\n" + "inner join tblRel r4 on o4.id = r4.idP and r4.rtA = " + (int) Rel.enRelType.Team_User_Assignment + "   " +
+            "\r\n" + "inner join tblRel r4 on o4.id = r4.idP and r4.rtA = " + (int) RelTypes.Team_User + "   " +
             "\r\n" + "inner join tblObj o5 on o5.id = r4.idC  " +
             "\r\n";
     }
@@ -136,14 +136,14 @@ public class ClientAssetProjectTeamUser:Tier5
 
 
         //define chain search criteria
-        sql = sql + " where  o1.a = " + (int) Objects.Client.Category.Industrial_Plant + " and o2.a = " + (int) Objects.Asset.Category.Plant + " and o3.a = " + (int) Objects.Project.Category.Live + " and o4.a = " + (int) Objects.Team.Category.Telbevex_AIM + " and o5.a = " + (int) Objects.User.Category.telbevex_Employee + " and r4.idC = " + user_id.ToString();
+        sql = sql + " where  o1.a = " + (int) ObjTypes.Client + " and o2.a = " + (int) ObjTypes.Asset + " and o3.a = " + (int) ObjTypes.Project + " and o4.a = " + (int) ObjTypes.Team + " and o5.a = " + (int) ObjTypes.User + " and r4.idC = " + user_id.ToString();
 
         // Approved rows need a non-negative rtC and the approved state in rtB on the team–user
         // link.
         if (onlyApproved)
         {
             sql = sql + " and r4.rtC >= 0";
-            sql = sql + " and r4.rtB = " + ((int) Objects.Rel.enSubscriberIn.State_Of_Row_Approved) + "";
+            sql = sql + " and r4.rtB = " + ((int) Rel_Parent_User.enStatus.Approved) + "";
         }
 
         return sql;

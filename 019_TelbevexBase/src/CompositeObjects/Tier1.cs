@@ -16,7 +16,7 @@ namespace Telbevex.Base.CompositeObjects
         /// <summary>
         /// indicates the rel between the top level item and the parent art
         /// </summary>
-        public Rel rel0 { get; set; }
+        public Rel.Rel rel0 { get; set; }
 
         /// <summary>
         /// the parent art or gen

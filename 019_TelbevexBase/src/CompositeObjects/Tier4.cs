@@ -8,7 +8,7 @@ namespace Telbevex.Base.CompositeObjects
         /// <summary>
         /// indicates the rel between the top level item and the parent art
         /// </summary>
-        public Rel rel3 { get; set; }
+        public Rel.Rel rel3 { get; set; }
 
         /// <summary>
         /// the child art

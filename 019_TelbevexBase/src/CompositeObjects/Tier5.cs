@@ -9,7 +9,7 @@ namespace Telbevex.Base.CompositeObjects
         /// <summary>
         /// indicates the rel between the top level item and the parent art
         /// </summary>
-        public Rel rel4 { get; set; }
+        public Rel.Rel rel4 { get; set; }
 
         /// <summary>
         /// the child art

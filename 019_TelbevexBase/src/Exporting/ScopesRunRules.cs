@@ -38,7 +38,7 @@ public static class ScopesRunRules
 
         if (input.Pick == ScopesPick.Folder)
             return Off(FolderIsNotAScope);
-        if (input.Pick == ScopesPick.None || s == 0)
+        if (input.Pick == ScopesPick.Nothing || s == 0)
             return Off(PickAScope);
         if (input.Format == ScopesFormatKind.None || f == 0)
             return Off(PickAFormat);
@@ -73,8 +73,8 @@ public static class ScopesRunRules
                         var isExcel = input.Make == ScopesMake.Excel;
                         var oneFile = s > 1 && input.Files == ScopesFiles.OneFile;
                         var post = isExcel
-                            ? (oneFile ? ScopesPostProcess.OneFile : ScopesPostProcess.EachScope)
-                            : (oneFile ? ScopesPostProcess.OnePdf : ScopesPostProcess.EachActivity);
+                            ? (oneFile ? ScopesPostProcess.ExcelCombined : ScopesPostProcess.ExcelIndividual)
+                            : (oneFile ? ScopesPostProcess.PdfCombined : ScopesPostProcess.PdfPerScope);
                         var outFiles = oneFile ? f : n;
 
                         return new ScopesRunPlan(true, FilesLine(isExcel ? "Excel" : "PDF", outFiles, s, f, oneFile),

@@ -92,8 +92,8 @@ public static class KedgeProjection
                 shown.Add(new KedgeAttDisplay(
                     Label: HumanizeAttId(att.AttId),
                     Value: FormatValue(r.Value, att.DataType.ToString()),
-                    KindName: att.DataType.ToString(),
-                    IsFile: att.IsFilePath,
+                    Type: att.DataType.ToString(),
+                    IsFilePath: att.IsFilePath,
                     IsSummary: att.IsSummary,
                     Group: att.Group,
                     Order: att.Order,
@@ -107,8 +107,8 @@ public static class KedgeProjection
                 shown.Add(new KedgeAttDisplay(
                     Label: $"att {r.AttId}",
                     Value: FormatValue(r.Value, DataKindName(r.DataType)),
-                    KindName: DataKindName(r.DataType),
-                    IsFile: false,
+                    Type: DataKindName(r.DataType),
+                    IsFilePath: false,
                     IsSummary: false,
                     Group: null,
                     Order: int.MaxValue - 1000 + r.AttId,

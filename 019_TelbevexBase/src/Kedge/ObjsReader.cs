@@ -10,4 +10,4 @@ namespace Telbevex.Base.Kedge;
 public delegate Task<IReadOnlyList<KedgeObjRef>> ObjsReader(IReadOnlyList<int> ids, CancellationToken ct);
 
 /// <summary>Reads the parent edges of the given child ids.</summary>
-public delegate Task<IReadOnlyList<System.ValueTuple<int, int>>> ParentEdgesReader(IReadOnlyList<int> childIds, CancellationToken ct);
+public delegate Task<IReadOnlyList<(int ChildId, int ParentId)>> ParentEdgesReader(IReadOnlyList<int> childIds, CancellationToken ct);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telbevex.Base.Queries;
-using Utility.Core;
 
 namespace Telbevex.Base.Objects
 {

@@ -1,6 +1,3 @@
-using Telbevex.Base.Core;
-using Telbevex.Base.CompositeObjects.Lists;
-using Telbevex.Base.Export;
 using Newtonsoft.Json;
 
 namespace Telbevex.Base.Objects

@@ -19,6 +19,7 @@ namespace Telbevex.Base.Objects
         {
             get; set;
         } // specialized types will always have a root as the base class, their Type will be of a specialized value
+        public virtual ObjTypes ObjType => A;
         public virtual int B { get; set; }
         public virtual int C { get; set; }
         public string D { get; set; }

@@ -4,6 +4,8 @@ namespace Telbevex.Base.Objects;
 /// Every object type in the system, by its stored numeric value.
 /// </summary>
 public enum ObjTypes {
+   /// <summary>No type: the default value, which ObjFromType answers with null.</summary>
+   Unknown = 0,
    /// <summary>
    /// Stored numeric values listed out of order. Each must stay unique and unchanged.
    /// </summary>

@@ -290,7 +290,7 @@ namespace Telbevex.Base.Objects {
         public bool IsDadEnabled()
         {
             if (dbInfoWorld == null) return false;
-            return dbInfoWorld.databaseCategory is DbConnInfo.Category.DAD_v13 or DbConnInfo.Category.DAD_v14;
+            return dbInfoWorld.B is DbConnInfo.Category.DAD_v13 or DbConnInfo.Category.DAD_v14;
         }
 
         public override ObjTypes ObjType {
@@ -560,38 +560,38 @@ namespace Telbevex.Base.Objects {
             get {
                 if (_SystemAtts == null) {
                     _SystemAtts = new List<DataAtt>();
-                    _SystemAtts.Add(new DataAtt { id = 1201, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Activation Code", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1202, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "ExpiryDateTicks", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1203, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "ApiAddressMobile", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1204, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "ApiAddressDesktopAE", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1205, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "ApiAddressDesktopEX", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1206, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "DataSourceUrlPrefix", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1207, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.Numeric, title = "LastSynchedWithSIMWhenLastModified", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1208, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.Boolean, title = "Reserved (was IsSystemMaintenanceEnabled)", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1209, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Email Footer (AE)", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1201, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Activation Code", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1202, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "ExpiryDateTicks", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1203, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "ApiAddressMobile", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1204, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "ApiAddressDesktopAE", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1205, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "ApiAddressDesktopEX", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1206, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "DataSourceUrlPrefix", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1207, B = (int)ObjType, C = DataAtt.DataTypes.Numeric, D = "LastSynchedWithSIMWhenLastModified", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1208, B = (int)ObjType, C = DataAtt.DataTypes.Boolean, D = "Reserved (was IsSystemMaintenanceEnabled)", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1209, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Email Footer (AE)", E = DataAtt.Category.System });
 
-                    _SystemAtts.Add(new DataAtt { id = 1301, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 0a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1302, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 0b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1303, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 1a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1304, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 1b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1305, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 2a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1306, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 2b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1307, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 3a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1308, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 3b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1309, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 4a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1310, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 4b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1311, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 5a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1312, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 5b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1313, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 6a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1314, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 6b", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1315, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 7a", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1316, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Custom Activity Status 7b", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1301, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 0a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1302, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 0b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1303, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 1a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1304, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 1b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1305, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 2a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1306, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 2b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1307, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 3a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1308, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 3b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1309, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 4a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1310, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 4b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1311, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 5a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1312, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 5b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1313, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 6a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1314, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 6b", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1315, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 7a", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1316, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Custom Activity Status 7b", E = DataAtt.Category.System });
 
                     // 1210 - Planning source. 0 = AeNative (default), 1 = P6Planned.
-                    _SystemAtts.Add(new DataAtt { id = PlanSourceAttId, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.Numeric, title = "Plan Source", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = PlanSourceAttId, B = (int)ObjType, C = DataAtt.DataTypes.Numeric, D = "Plan Source", E = DataAtt.Category.System });
 
                     // 1218 - P6 progress-weight snapshot (JSON). Empty / missing attribute = no project preference set.
-                    _SystemAtts.Add(new DataAtt { id = P6ProgressWeightsAttId, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "P6 Progress Weights", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = P6ProgressWeightsAttId, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "P6 Progress Weights", E = DataAtt.Category.System });
                 }
                 return _SystemAtts;
             }

@@ -128,14 +128,14 @@ namespace Telbevex.Base.Objects
                 if (_SystemAtts == null)
                 {
                     _SystemAtts = new List<DataAtt>();
-                    _SystemAtts.Add(new DataAtt { id = 1141, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "RootVersion", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1142, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "MinDesktopVersion (Prod)", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1143, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "MinMobileVersion", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1141, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "RootVersion", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1142, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "MinDesktopVersion (Prod)", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1143, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "MinMobileVersion", E = DataAtt.Category.System });
 
-                    _SystemAtts.Add(new DataAtt { id = 1144, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Not used", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1145, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Not used", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1146, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "Not used", category = DataAtt.Category.System });
-                    _SystemAtts.Add(new DataAtt { id = 1147, objTypeId = (int)ObjType, dataType = DataAtt.DataTypes.String, title = "MinDesktopVersion (Beta)", category = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1144, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Not used", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1145, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Not used", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1146, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "Not used", E = DataAtt.Category.System });
+                    _SystemAtts.Add(new DataAtt { id = 1147, B = (int)ObjType, C = DataAtt.DataTypes.String, D = "MinDesktopVersion (Beta)", E = DataAtt.Category.System });
                 }
                 return _SystemAtts;
             }

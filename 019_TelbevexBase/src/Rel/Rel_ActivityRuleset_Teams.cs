@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using Telbevex.Base.Objects;
-using TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 
 namespace Telbevex.Base.Rel
 {

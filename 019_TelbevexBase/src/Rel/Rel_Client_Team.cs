@@ -1,5 +1,5 @@
 using Telbevex.Base.Objects;
-using TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 
 namespace Telbevex.Base.Rel
 {

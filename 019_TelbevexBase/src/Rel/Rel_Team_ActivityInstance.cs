@@ -1,6 +1,6 @@
 using System;
 using Telbevex.Base.Objects;
-using TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 
 namespace Telbevex.Base.Rel
 {

@@ -28,7 +28,6 @@ public static class AdhocCustomDescriptionRules
     /// The roles that are asked which team applies before typing a custom title.
     /// </summary>
     public static bool NeedsExecutionTeam(TelbevexConstants.TelbevexRoles role) =>
-        role == TelbevexConstants.TelbevexRoles.TLD ||
         role == TelbevexConstants.TelbevexRoles.TL  ||
         role == TelbevexConstants.TelbevexRoles.TLA;
 

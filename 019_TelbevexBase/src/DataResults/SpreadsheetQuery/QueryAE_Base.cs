@@ -383,9 +383,9 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
                     if (q is QueryAttributeDataAtt appliesCheck && !appliesCheck.AppliesTo(row.rs_id))
                         r = new DataRec { dt = appliesCheck.da.C };
 
-                    // A missing value becomes an empty record of the attribute's type, or Text
+                    // A missing value becomes an empty record of the attribute's type, or String
                     // when it has none, so each row has exactly one rec per attribute.
-                    recs.Add(r ?? new DataRec { dt = q is QueryAttributeDataAtt a ? a.da.C : DataAtt.DataTypes.Text });
+                    recs.Add(r ?? new DataRec { dt = q is QueryAttributeDataAtt a ? a.da.C : DataAtt.DataTypes.String });
                 }
                 row.UseDataRecs(recs);
             }

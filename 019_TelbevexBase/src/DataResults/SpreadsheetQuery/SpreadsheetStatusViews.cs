@@ -8,7 +8,7 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
     ///
     /// The general data report builds two group views up front:
     ///
-    /// - <see cref="Current"/> — <c>GetGroupedStatesForRole(role, AE, TL, Telbevex, isSignoff=true)</c>,
+    /// - <see cref="Current"/> — <c>GetGroupedStatesForRole(role, AE, TL, Telbevex, projectScopeFallbackForNoAccess=true)</c>,
     ///   the status list as THIS user configured it ("as configured"). Backs the Activity
     ///   Status column.
     /// - <see cref="ExecutionTeam"/> — the Execution Team scope
@@ -66,7 +66,7 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
             return new SpreadsheetStatusViews
             {
                 Current = AppScopeCore.GetGroupedStatesForRole(
-                    role, projAE, teamAE, projTelbevexSafe, isSignoff: true),
+                    role, projAE, teamAE, projTelbevexSafe, projectScopeFallbackForNoAccess: true),
                 ExecutionTeam = ActivityStateForAppScope.GetStates_TL_AE(
                     executionTeamAE ?? (TelbevexConstants.HasTeamAccess(role) ? teamAE : null),
                     projTelbevexSafe,

@@ -94,30 +94,30 @@ public static class HistoryIcons
 
         // Only these two categories show states; every other category goes to slot 3 whatever the
         // states hold.
-        if (category is UserDrivenEvent.Category.Nothing or UserDrivenEvent.Category.UserChangingState)
+        if (category is UserDrivenEvent.Category.None or UserDrivenEvent.Category.UserChangingState)
         {
             // The raw ints are cast without a range check, so a value with no named state still
             // reaches bucketFor.
             var before = (ActivityInstance.State)stateBefore;
             var after = (ActivityInstance.State)stateAfter;
 
-            // NotWorkedOn on both sides means nothing changed worth showing, so the row stays
+            // None on both sides means nothing changed worth showing, so the row stays
             // blank.
-            if (before == ActivityInstance.State.NotWorkedOn
-                && after == ActivityInstance.State.NotWorkedOn)
+            if (before == ActivityInstance.State.None
+                && after == ActivityInstance.State.None)
                 return HistoryIconSlots.None;
 
             // Only one state is worth showing.
-            if (before == ActivityInstance.State.NotWorkedOn ||
+            if (before == ActivityInstance.State.None ||
                 stateBefore == stateAfter)
             {
-                // Covers a first move out of NotWorkedOn and a row whose state did not change;
+                // Covers a first move out of None and a row whose state did not change;
                 // either way only the after state shows, in slot 3.
                 return State(bucketFor(after));
             }
 
-            // A move back to NotWorkedOn shows the state it left rather than the empty one.
-            if (after == ActivityInstance.State.NotWorkedOn)
+            // A move back to None shows the state it left rather than the empty one.
+            if (after == ActivityInstance.State.None)
                 return State(bucketFor(before));
 
             // A side whose bucket is null leaves its slot empty, which also hides the arrow; e.g.

@@ -257,3 +257,9 @@ public static class ChangeLogSentence
             m => $"set the execution team to '{m.Groups["t"].Value}'"),
     };
 }
+
+/// <summary>
+/// One change-log line in two parts: the verb phrase after the user's name ("changed the status")
+/// and the detail shown under it. Either may be empty.
+/// </summary>
+public sealed record ChangeLogWording(string Action, string Detail);

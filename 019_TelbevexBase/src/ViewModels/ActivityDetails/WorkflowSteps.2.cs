@@ -83,11 +83,11 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
         private static WorkflowStepRow DescribeProject(CompositeObjects.ActivityAssignmentAndPlan aap,
             ActivityInstance ai, DateTime today)
         {
-            // Passed only on acceptance; PC_Completed makes the row active but leaves it Pending.
+            // Passed only on acceptance; PC_NeedsFinalApproval makes the row active but leaves it Pending.
             bool complete = ai.C == ActivityInstance.State.PC_Accepted;
 
             // The Project Control's step is the current one once the project is completed or accepted.
-            bool activeState = ai.C == ActivityInstance.State.PC_Completed
+            bool activeState = ai.C == ActivityInstance.State.PC_NeedsFinalApproval
                                || ai.C == ActivityInstance.State.PC_Accepted;
 
             WorkflowDueDate? dueDate = null;
@@ -153,9 +153,8 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
                 }
 
             // Once the project is past the teams' steps, no team's step is active.
-            bool complete = ai.C is ActivityInstance.State.PC_Completed
-                                 or ActivityInstance.State.PC_Accepted
-                                 or ActivityInstance.State.Closed;
+            bool complete = ai.C is ActivityInstance.State.PC_NeedsFinalApproval
+                                 or ActivityInstance.State.PC_Accepted;
             // Applied after the switch so it overrides Active_needs_action_from_this_team.
             if (complete) isActive = false;
 

@@ -1,7 +1,6 @@
-using Base;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects.Dad;
-using TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

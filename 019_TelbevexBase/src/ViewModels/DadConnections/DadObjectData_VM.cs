@@ -1,7 +1,6 @@
-using Base;
 using Telbevex.Base.External;
 using Telbevex.Base.ViewModels.Data;
-using TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using System.Collections.Generic;
 using System.Text.Json;
 using Telbevex.Base.CompositeObjects;

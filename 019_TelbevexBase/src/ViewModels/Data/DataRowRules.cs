@@ -54,10 +54,10 @@ public static class DataRowRules
     /// block rather than a value in the right column.
     /// </summary>
     public static bool IsFullWidthBlock(Objects.DataAtt.DataTypes t) =>
-        t is Objects.DataAtt.DataTypes.Blob
-          or Objects.DataAtt.DataTypes.BlobFile
-          or Objects.DataAtt.DataTypes.ImageFile
-          or Objects.DataAtt.DataTypes.FileProperties;
+        t is Objects.DataAtt.DataTypes.TextBlock
+          or Objects.DataAtt.DataTypes.ImageBlock
+          or Objects.DataAtt.DataTypes.AttachmentBlock
+          or Objects.DataAtt.DataTypes.HyperlinkBlock;
 
     /// <summary>
     /// True when the data tab has no rows to build — every section's attribute list is missing or
@@ -97,12 +97,12 @@ public static class DataRowRules
         var name = (da.D ?? string.Empty).Trim();
         var longDesc = LongDescription(da)?.Trim();
         // With no long description the header is the name alone, even when that name is empty.
-        if (string.IsNullOrEmpty(longDesc)) return new DataRowHeader(name);
-        if (name.Length == 0) return new DataRowHeader(longDesc);
+        if (string.IsNullOrEmpty(longDesc)) return new DataRowHeader(name, null);
+        if (name.Length == 0) return new DataRowHeader(longDesc, null);
         // A case-insensitive match means the description only repeats the name, so no second line
         // is shown.
         return string.Equals(name, longDesc, StringComparison.OrdinalIgnoreCase)
-            ? new DataRowHeader(name)
+            ? new DataRowHeader(name, null)
             : new DataRowHeader(name, longDesc);          // primary + verbose detail
     }
 
@@ -185,7 +185,7 @@ public static class DataRowRules
                 // Contains is an ordinal, case-sensitive match, so "pass" is appended beside an
                 // existing "Pass".
                 if (!items.Contains(seed)) items.Add(seed);
-                return new PicklistSeeding(seed, IsSeed: true, items);
+                return new PicklistSeeding(seed, Seeded: true, items);
             }
         }
         else if (!items.Contains(currentValue))
@@ -194,7 +194,7 @@ public static class DataRowRules
         }
         // With no saved value and no default, the empty or null current value is returned
         // unchanged and is not marked as a seed.
-        return new PicklistSeeding(currentValue, IsSeed: false, items);
+        return new PicklistSeeding(currentValue, Seeded: false, items);
     }
 
     /// <summary>

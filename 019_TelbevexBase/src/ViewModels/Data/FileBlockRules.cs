@@ -32,7 +32,7 @@ public static class FileBlockRules
     /// The two file blocks — BLOB FILE and IMAGE FILE.
     /// </summary>
     public static bool IsFileBlock(Objects.DataAtt.DataTypes t) =>
-        t is Objects.DataAtt.DataTypes.BlobFile or Objects.DataAtt.DataTypes.ImageFile;
+        t is Objects.DataAtt.DataTypes.AttachmentBlock or Objects.DataAtt.DataTypes.ImageBlock;
 
     /// <summary>
     /// The file blocks among an instance's attribute list, in template order; null entries are

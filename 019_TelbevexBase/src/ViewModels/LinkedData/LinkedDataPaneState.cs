@@ -43,7 +43,7 @@ namespace Telbevex.Base.ViewModels.LinkedData
         public static bool OffersChildren(Base.CompositeObjects.DadObjectWrapper? sw)
             {
             var o = sw?.Obj;
-            return o != null && o.cls == 14 && o.sub == 1819;
+            return o != null && o.B == 14 && o.C == 1819;
             }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Telbevex.Base.ViewModels.LinkedData
 
             var obj = sw.Obj;
             string id = obj.id.ToString();
-            string name = obj.Description ?? string.Empty;
+            string name = obj.D ?? string.Empty;
             string location = obj.LocationString ?? string.Empty;
             string type = obj.TypeString ?? string.Empty;
             string geo = sw.GeoCoords ?? string.Empty;
@@ -61,7 +61,7 @@ namespace Telbevex.Base.ViewModels.LinkedData
             string component1Name = string.Empty;
             string component2Name = string.Empty;
 
-            if (obj.cls == 10)
+            if (obj.B == 10)
                 {
                 typeDescription = "Connector Details";
                 typeVisible = true;
@@ -75,13 +75,13 @@ namespace Telbevex.Base.ViewModels.LinkedData
                     component2Name = blocks[1].Component_Description ?? string.Empty;
                     }
                 }
-            else if (obj.cls == 9)
+            else if (obj.B == 9)
                 {
                 locationVisible = true;
                 typeDescription = "Equipment Details";
                 typeVisible = true;
                 }
-            else if (obj.cls == 38)
+            else if (obj.B == 38)
                 {
                 locationVisible = true;
                 typeDescription = "Document Details";

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telbevex.Base.Core;
 using Telbevex.Base.Rel;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;

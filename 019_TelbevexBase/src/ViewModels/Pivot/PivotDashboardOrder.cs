@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telbevex.Base.Core;
 using Telbevex.Base.Objects.PivotTree;
 
 namespace Telbevex.Base.ViewModels.Pivot

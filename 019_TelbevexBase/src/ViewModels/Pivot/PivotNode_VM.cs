@@ -1,6 +1,4 @@
-using FlatTreeControl;
 using Newtonsoft.Json;
-using SharedLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -175,7 +173,7 @@ namespace Telbevex.Base.ViewModels.Pivot
             var child_rows = await FetchChildrenAsync((PivotCore_VM)core);
             // Existing children, including the expansion placeholder, are cleared before the
             // fetched rows are added.
-            await this.ResetChildren(core, dispatcher, retain_existing: false);
+            await this.ResetChildren(core, dispatcher, addLoadingNodeIfItHadChildren: false);
             if (child_rows != null)
             {
                 foreach (var child_row in child_rows)
@@ -277,14 +275,14 @@ namespace Telbevex.Base.ViewModels.Pivot
             PivotTreeLevel ptLevel = core.pt.Levels[this.Level];
             if (ptLevel != null && ptLevel.HierarchyDepths != null)
             {
-                if (ptLevel.Type == PivotTreeLevel.Category.AE_Ruleset && ptLevel.HierarchyDepths == "-3")
+                if (ptLevel.B == PivotTreeLevel.Category.AE_Ruleset && ptLevel.HierarchyDepths == "-3")
                 {
                     isSpecialRulesetFilter = 1;
                     sortOnPivotTree = 1;
                 }
-                else if (ptLevel.Type == PivotTreeLevel.Category.AE_Ruleset)  //sort them by Pivot Tree Hierarchy
+                else if (ptLevel.B == PivotTreeLevel.Category.AE_Ruleset)  //sort them by Pivot Tree Hierarchy
                     sortOnPivotTree = 1;
-                else if (ptLevel.Type == PivotTreeLevel.Category.AE_Date)
+                else if (ptLevel.B == PivotTreeLevel.Category.AE_Date)
                     sortOnPivotTree = 1;
             }
             core.Filter.parentWhere = parentWhere;

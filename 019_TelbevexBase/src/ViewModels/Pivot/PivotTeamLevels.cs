@@ -23,8 +23,8 @@ namespace Telbevex.Base.ViewModels.Pivot
             var levels = core.pt.Levels;
             if (levels.Count > atDepth)
                 levels.RemoveRange(atDepth, levels.Count - atDepth);
-            levels.Add(new PivotTreeLevel { Type = PivotTreeLevel.Category.AE_AssignedTeam });
-            levels.Add(new PivotTreeLevel { Type = PivotTreeLevel.Category.AE_CurrentlySittingWith });
+            levels.Add(new PivotTreeLevel { B = PivotTreeLevel.Category.AE_AssignedTeam });
+            levels.Add(new PivotTreeLevel { B = PivotTreeLevel.Category.AE_CurrentlySittingWith });
             foreach (var n in scopedNodes)
             {
                 // Scoped nodes that were final must now expect team children, or LoadChildren

@@ -1,6 +1,5 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.Base.Security;
 
 namespace Telbevex.Base.ViewModels.Pivot
     {
@@ -26,7 +25,7 @@ namespace Telbevex.Base.ViewModels.Pivot
             // one is set; single quotes are doubled before embedding.
             if (!ptl.HasScopes())
                 {
-                t_Attrib_id = $" Attrib_a = {(int)ptl.AttributeCategory}";
+                t_Attrib_id = $" Attrib_a = {(int)ptl.B}";
                 if (ptl.HasHierarchyDepths())
                     if (!string.IsNullOrEmpty(ptl.HierarchyDepths))
                         t_Attrib_id += " and Attrib_id2 = '" + ptl.HierarchyDepths.Replace("'", "''") + "'";
@@ -38,7 +37,7 @@ namespace Telbevex.Base.ViewModels.Pivot
                 var scopes = new List<string>();
                 foreach (var psc in ptl.Scopes)
                     {
-                    string this_scope = $" Attrib_a = {(int)ptl.AttributeCategory} ";
+                    string this_scope = $" Attrib_a = {(int)ptl.B} ";
 
                     // One param gives an equality test and several give an IN list; a null or
                     // empty list adds no Attrib_id test at all, so that scope spans the whole
@@ -73,12 +72,12 @@ namespace Telbevex.Base.ViewModels.Pivot
 
             foreach (PivotNode_VM? pn in parent_nodes)
                 {
-                switch (ptl.AttributeCategory)
+                switch (ptl.B)
                     {
                     case PivotTreeLevel.Category.AE_Ruleset:
                         // A ruleset parent narrows by its id on the joined e1 row; any other
                         // parent falls back to matching its raw value.
-                        if (pn.Obj?.Type == ObjTypes.ActivityRuleset)
+                        if (pn.Obj?.A == ObjTypes.ActivityRuleset)
                             t_Attrib_id += $" and e1.Ruleset_id = {pn.Obj.id}";
                         else
                             what_to_cat.Add("'" + Helpers.ReturnSQLString(pn.RawAttribValue, true) + "'");
@@ -151,7 +150,7 @@ namespace Telbevex.Base.ViewModels.Pivot
 
             //if we have a grandparent nodes, recurse backwards!
             if (parent.ParentNode != null && parent.Level > 1)
-                this_level_sql = PivotTreeHelpers.GetWhereFromLevelsOfParents_ForActivities(core, parent.ParentNode) + " |l| " + this_level_sql; //operator is *custom* - it's an "and"
+                this_level_sql = PivotTreeHelpers.GetWhereFromLevelsOfParents_ForActivities(core, (PivotNode_VM)parent.ParentNode) + " |l| " + this_level_sql; //operator is *custom* - it's an "and"
 
             return this_level_sql;
             }
@@ -163,7 +162,7 @@ namespace Telbevex.Base.ViewModels.Pivot
 
             //if we have a grandparent nodes, recurse backwards!
             if (parent.ParentNode != null && parent.Level > 1)
-                this_level_sql = PivotTreeHelpers.GetWhereFromLevelsOfParents_ForFolders(core, parent.ParentNode) + " |l| " + this_level_sql; //operator is *custom* - it's an "and"
+                this_level_sql = PivotTreeHelpers.GetWhereFromLevelsOfParents_ForFolders(core, (PivotNode_VM)parent.ParentNode) + " |l| " + this_level_sql; //operator is *custom* - it's an "and"
 
             return this_level_sql;
             }
@@ -185,7 +184,7 @@ namespace Telbevex.Base.ViewModels.Pivot
 
                 else
                     {
-                    var gps = new List<PivotNode_VM>() { nodes[0].ParentNode };
+                    var gps = new List<PivotNode_VM>() { (PivotNode_VM)nodes[0].ParentNode };
                     this_level_sql = PivotTreeHelpers.GetWhereFromLevelsOfParents_ForPivotStateCounts(core, gps, recurseUpParents) + " |l| " + this_level_sql; //operator is *custom* - it's an "and"
                     }
                 }
@@ -204,7 +203,7 @@ namespace Telbevex.Base.ViewModels.Pivot
                 return new List<PivotNode_VM>() { pn };
             else
                 {
-                var p = await GetParentHierarchy(pn.ParentNode);
+                var p = await GetParentHierarchy((PivotNode_VM)pn.ParentNode);
                 p.Add(pn);
                 return p;
                 }

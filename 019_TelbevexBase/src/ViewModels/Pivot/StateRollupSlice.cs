@@ -1,4 +1,3 @@
-using Telbevex.Base.Core;
 using Telbevex.Base.Objects.PivotTree;
 
 namespace Telbevex.Base.ViewModels.Pivot

@@ -14,7 +14,7 @@ namespace Telbevex.Base.ViewModels.ProjectSelection
     {
         public int TeamId { get; init; }
         public string Name { get; init; } = "";   // "Project Control" when TeamId == 0
-        public Base.Core.TelbevexConstants.TelbevexRoles Role { get; init; }
+        public Base.TelbevexConstants.TelbevexRoles Role { get; init; }
         public string RoleChip { get; init; } = "";        // mint: P / C / E / V / S
         public string RoleDescription { get; init; } = ""; // warm: the sentence
         public int PendingAccessRequests { get; init; }    // requests this team can act on
@@ -194,15 +194,15 @@ namespace Telbevex.Base.ViewModels.ProjectSelection
         /// A team's role: the Project Control entry and any other team each
         /// resolve the membership role against their own child type.
         /// </summary>
-        public static Base.Core.TelbevexConstants.TelbevexRoles RoleOf(int teamRole, int teamId) =>
+        public static Base.TelbevexConstants.TelbevexRoles RoleOf(int teamRole, int teamId) =>
             Base.Rel.Rel_Parent_User.GetRole(
                 (Base.Rel.Rel_Parent_User.enRole)teamRole,
                 teamId > 0
-                    ? Base.Objects.ObjTypes.ROLE_CHILD_Team
-                    : Base.Objects.ObjTypes.ROLE_CHILD_ProjectControl);
+                    ? Base.Objects.ObjTypes.Team
+                    : Base.Objects.ObjTypes.Project);
 
         /// <summary>The mint chip: P / C / E / V / S (GetRole stamps a 0 on the owner).</summary>
-        public static string RoleChip(Base.Core.TelbevexConstants.TelbevexRoles role) =>
+        public static string RoleChip(Base.TelbevexConstants.TelbevexRoles role) =>
             role.ToString().Replace("0", "");
 
         /// <summary>"1 project" / "n projects".</summary>
