@@ -13,7 +13,9 @@ namespace Telbevex.Base.ViewModels
         /// </summary>
         public bool RefreshChildrenOnEveryExpandNode { get; set; } = true;
 
-        public GenericNode_VM TreeRoot_DataNode { get; set; }
+        private GenericNode_VM _TreeRoot_DataNode;
+        // Raised so a tree bound to the root's children shows a root that is set after binding.
+        public GenericNode_VM TreeRoot_DataNode { get => _TreeRoot_DataNode; set { _TreeRoot_DataNode = value; RaisePropertyChanged(nameof(TreeRoot_DataNode)); } }
 
         /// <summary>
         /// Default cap on nodes, which subclasses can use.
