@@ -14,7 +14,7 @@ namespace Telbevex.Ext.ADO
         /// Returns false for DBNull, null, unparseable strings and non-positive ints; strings "1"
         /// and "0" are checked before bool.TryParse.
         /// </summary>
-        public static bool GetBoolFromDataRow(DataRow dr, string colName)
+        public static bool GetBoolFromDataRow(this DataRow dr, string colName)
         {
             if (dr[colName] == System.DBNull.Value)
                 return false;
@@ -43,7 +43,7 @@ namespace Telbevex.Ext.ADO
             return false;
         }
 
-        public static int GetIntFromDataRow(DataRow dr, string colName)
+        public static int GetIntFromDataRow(this DataRow dr, string colName)
         {
             return GetIntFromDataRowObject(dr[colName]);
         }
@@ -88,7 +88,7 @@ namespace Telbevex.Ext.ADO
         /// <summary>
         /// Values that are neither DBNull, int nor string make the cast throw.
         /// </summary>
-        public static string GetStringFromDataRow(DataRow dr, int index)
+        public static string GetStringFromDataRow(this DataRow dr, int index)
         {
             if (dr[index] == System.DBNull.Value)
                 return "";
@@ -98,7 +98,7 @@ namespace Telbevex.Ext.ADO
         }
 
 
-        public static string GetStringFromDataRow(DataRow dr, string colName)
+        public static string GetStringFromDataRow(this DataRow dr, string colName)
         {
             if (dr[colName] == System.DBNull.Value)
                 return "";
@@ -107,7 +107,7 @@ namespace Telbevex.Ext.ADO
             return (string)dr[colName];
         }
 
-        public static DateTime? GetDateFromDataRow(DataRow dr, string colName)
+        public static DateTime? GetDateFromDataRow(this DataRow dr, string colName)
         {
             if (dr[colName] == System.DBNull.Value)
                 return null;
@@ -159,7 +159,7 @@ namespace Telbevex.Ext.ADO
         /// is rebuilt at run time by closing the literal, appending Replicate('-',2) and reopening
         /// it; otherwise every "--" is removed.
         /// </summary>
-        public static string ReturnSQLString(string str, bool migrateDoubleDash = true)
+        public static string ReturnSQLString(this string str, bool migrateDoubleDash = true)
         {
             if (str == null || str.Length == 0)
                 return "";

@@ -24,7 +24,7 @@ namespace Telbevex.Ext.ADO.AECalls
         {
             try
             {
-                var txt = $@"select count(*) from tblObj where a = {(int)ObjTypeMarker.attMarker_objs_project}";
+                var txt = $@"select count(*) from tblObj where a = {(int)ObjTypes.Project}";
 
                 // The cast assumes count(*) returns an int, which it does in SQL Server.
                 var count = (int)dbAE.ExSc(txt);
@@ -77,7 +77,7 @@ namespace Telbevex.Ext.ADO.AECalls
 o1.id [o1id], o1.a [o1a], o1.b [o1b], o1.c [o1c], o1.d [o1d], o1.e [o1e] 
 from tblObj o1 
 inner join tblRel r0 on o1.id = r0.idP and r0.rtA = 71 
-where o1.a = {(int)ObjType.attMarker_LDD} and o1.c = 7 ";
+where o1.a = {(int)ObjTypes.DataAtt} and o1.c = 7 ";
 
             var dt = dbAE.ExDt(sql);
             List<Tier1> T1s = new List<Tier1>();

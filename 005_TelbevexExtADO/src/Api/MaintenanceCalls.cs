@@ -5,7 +5,9 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
+using Telbevex.Base.Rel;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Connectivity;
@@ -28,6 +30,18 @@ namespace Telbevex.Ext.ADO.Api
     /// A failure here must never fail the surrounding call (run-ruleset etc.), so Populate
     /// swallows any exception and just logs it.
     /// </summary>
+    /// <summary>
+    /// The negative rtB values of a rel-62 link, naming which property of the linked dad object fills the
+    /// attribute (the values that the populator's comments give).
+    /// </summary>
+    public enum SingleCoreTerminalProperty
+    {
+        ObjectId = -1,
+        Description = -2,
+        ConnectorComponentHead = -7,
+        ConnectorComponentTail = -8,
+    }
+
     public static class ExternalSpecialAttributePopulator
     {
         /// <summary>
@@ -48,7 +62,7 @@ namespace Telbevex.Ext.ADO.Api
             // tblRel with rtA = attMarker_rel_template links the ruleset (idP) to its template
             // activity (idC). "top 1" picks one row if several exist, and ReadInt turns no row
             // into 0.
-            int template_id = ReadInt(dbAE, $@"select top 1 idC from tblRel where idP = {ruleset_id} and rtA = {(int)RulesetAttribute.attMarker_rel_template}");
+            int template_id = ReadInt(dbAE, $@"select top 1 idC from tblRel where idP = {ruleset_id} and rtA = {(int)RelTypes.ActivityRuleset_ActivityTemplate}");
             if (template_id <= 0) return;
 
             await PopulateForTemplate(dbAE, dbDAD, proj_id, user_id, template_id, log);
@@ -76,8 +90,8 @@ namespace Telbevex.Ext.ADO.Api
             var activityIds = ReadIntList(dbAE, $@"
                 select distinct ai.id
                 from tblRel ar_at
-                inner join tblRel ar_ai on ar_at.idP = ar_ai.idP and ar_at.rtA = {(int)RulesetAttribute.attMarker_rel_template} and ar_ai.rtA = {(int)RulesetAttribute.attMarker_rel_ruleset} and ar_at.idC = {template_id}
-                inner join tblObj ai on ai.id = ar_ai.idC and ai.a = {(int)ObjTypeMarker.attMarker_objs_activity_instance}");
+                inner join tblRel ar_ai on ar_at.idP = ar_ai.idP and ar_at.rtA = {(int)RelTypes.ActivityRuleset_ActivityTemplate} and ar_ai.rtA = {(int)RelTypes.ActivityRuleset_ActivityInstance} and ar_at.idC = {template_id}
+                inner join tblObj ai on ai.id = ar_ai.idC and ai.a = {(int)ObjTypes.ActivityInstance}");
 
             // An empty activity list is passed through, and Populate returns on it before any
             // query.
@@ -101,8 +115,8 @@ namespace Telbevex.Ext.ADO.Api
                 foreach (System.Data.DataRow row in dbAE.ExDt($@"
                 select r62.idP as DataAtt_id, r62.rtB as SpecialId
                 from tblRel r62
-                inner join tblRel tat on tat.rtA = {(int)RelType.Rel_ActTemplate_TemplateAttribute} and tat.idP = {template_id} and tat.idC = r62.idP
-                where r62.rtA = {(int)RulesetAttribute.attMarker_rel_special_dad_attribute} and r62.rtB < 0", 30).Rows)
+                inner join tblRel tat on tat.rtA = {(int)RelTypes.ActivityTemplate_Attribute} and tat.idP = {template_id} and tat.idC = r62.idP
+                where r62.rtA = {(int)RelTypes.Attribute_WorldAttribute} and r62.rtB < 0", 30).Rows)
                 {
                     // The casts assume idP and rtB are int columns. Any other type throws, and the
                     // catch below logs it.
@@ -118,7 +132,7 @@ namespace Telbevex.Ext.ADO.Api
                 string activityIdList = string.Join(",", activityIds);
                 foreach (System.Data.DataRow row in dbAE.ExDt($@"
                 select idP, rtB from tblRel
-                where rtA = {(int)RulesetAttribute.attMarker_rel_dad_object} and rtB > 0 and idP in ({activityIdList})", 30).Rows)
+                where rtA = {(int)RelTypes.ActivityInstance_WorldObj} and rtB > 0 and idP in ({activityIdList})", 30).Rows)
                 {
                     // If an activity has several dad-object rows, the last row read wins.
                     objByActivity[(int)row["idP"]] = (int)row["rtB"];
@@ -159,7 +173,7 @@ namespace Telbevex.Ext.ADO.Api
                 {
                     // Only objects whose B is Connector get head and tail lookups. A non-connector
                     // object yields null for those attributes, so nothing is written.
-                    var connectorObjIds = distinctObjectIds.Where(id => objById.TryGetValue(id, out var o) && o.B == (int)DADObjType.Connector).ToList();
+                    var connectorObjIds = distinctObjectIds.Where(id => objById.TryGetValue(id, out var o) && o.B == (int)DADInterop.DadIds.ObjectTypes.Connector).ToList();
                     if (connectorObjIds.Count > 0)
                     {
                         var blocks = Telbevex.Ext.ADO.DADInterop.Connections.GetBlock_Connectors(connectorObjIds, dbDAD, proj_id);
@@ -269,7 +283,7 @@ namespace Telbevex.Ext.ADO.Api
                 update d set d.v = t.val
                 from tblDat d
                 inner join (values {values}) t(idO, idA, val) on d.idO = t.idO and d.idA = t.idA
-                inner join tblObj a on a.id = d.idO and a.a = {(int)ObjTypeMarker.attMarker_objs_activity_instance} and a.c in (1,2,10)
+                inner join tblObj a on a.id = d.idO and a.a = {(int)ObjTypes.ActivityInstance} and a.c in (1,2,10)
                 where (d.v is null or d.v = '')
                   and not exists (select 1 from tblChanges ch where ch.SourceId = d.idD and ch.SourceTable = 1 and ch.UserId > 0)";
 
@@ -318,9 +332,9 @@ namespace Telbevex.Ext.ADO.Api
                 // afterwards.
                 switch (ruleset.B)
                 {
-                    case ActivityRuleset.Category.Normal:
-                    case ActivityRuleset.Category.NormalPlus:
-                    case ActivityRuleset.Category.successorPlus:
+                    case ActivityRuleset.Category.Planned:
+                    case ActivityRuleset.Category.Recurring:
+                    case ActivityRuleset.Category.DesignReview:
 
                         SP.spRunRuleset.Go(dbAE,
                                             ruleset.id,
@@ -328,7 +342,7 @@ namespace Telbevex.Ext.ADO.Api
                                            );
                         break;
 
-                    case ActivityRuleset.Category.adhocProvider:
+                    case ActivityRuleset.Category.AdHoc:
                         SP.spRunRulesetForAdhoc.Go(dbAE,
                                                     ruleset.id,
                                                     dadParams

@@ -4,7 +4,7 @@ using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Extensions;
 using Telbevex.Ext.ADO;
-using Telbevex.Base.Objects.Sim;
+using Telbevex.Base.Objects.Dad;
 using Newtonsoft.Json.Linq;
 using Telbevex.Base.CompositeObjects.Tuples;
 using System.Net.Http;
@@ -39,7 +39,7 @@ namespace Telbevex.Ext.ADO.CompositeCalls
                 callInfo.msgs.Add($"Loading Template.SystemAtts for template {ruleset.Template.id}");
                 EObj.LoadAndPopulateSystemDataRecs_backendOnly(ruleset.Template, dbAE);
                 callInfo.msgs.Add($"Loading Template.TemplateAtts for template {ruleset.Template.id}");
-                ruleset.Template.TemplateAtts = EObj.GetDataAtts(dbAE, ruleset.Template.id, (int)LinkService.objTypes.EO_DataRec, (int)LinkService.AttTypes.Template);
+                ruleset.Template.TemplateAtts = EObj.GetDataAtts(dbAE, ruleset.Template.id, (int)Telbevex.Base.Rel.RelTypes.ActivityTemplate_Attribute, (int)DataAtt.Category.ActivityTemplate);
             }
 
             return ruleset;

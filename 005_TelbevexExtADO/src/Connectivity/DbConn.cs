@@ -1,4 +1,4 @@
-using Telbevex.Base.DataAccess;
+using Telbevex.Base;
 using Telbevex.Base.Objects;
 using System;
 using System.Collections.Generic;
@@ -289,6 +289,23 @@ namespace Telbevex.Ext.ADO.Connectivity
             }
 
             return ds.Tables[0];
+        }
+
+        /// <summary>
+        /// ExDt with the values passed as SQL parameters. Null when there is no connection string.
+        /// </summary>
+        public DataTable ExDt(string sql, SqlParameter[] parameters, int timeout = TIMEOUT_Normal)
+        {
+            if (ConnectionString == null)
+            {
+                return null;
+            }
+
+            using var cmd = new SqlCommand(sql, Connection) { CommandTimeout = timeout };
+            cmd.Parameters.AddRange(parameters);
+            var dt = new DataTable();
+            new SqlDataAdapter(cmd).Fill(dt);
+            return dt;
         }
 
         /// <summary>

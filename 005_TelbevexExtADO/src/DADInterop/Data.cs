@@ -37,10 +37,10 @@ namespace Telbevex.Ext.ADO.DADInterop
                 dA = new DataAtt()
                 {
                     id = (int)r["idAttribute"],
-                    B = (int)ObjTypes.Datadef,
+                    B = (int)ObjTypes.DADXObj,
                     C = (DataAtt.DataTypes)r["Attribute_DataType"],
                     D = (string)r["Attribute_Description"],
-                    E = DataAtt.Category.ClassDefined
+                    E = DataAtt.Category.ExternalSummary
                 };
                 dR = new DataRec()
                 {
@@ -66,7 +66,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                     case 1843:
                     case 1844:
                     case 1848:
-                        dA.C = DataAtt.DataTypes.TextAreaForInputID;
+                        dA.C = DataAtt.DataTypes.TextBlock;
                         // For example, label "Inputs" and description "Pin" give "Inputs - Pin".
                         dA.D = label + " - " + dA.D;
                         break;

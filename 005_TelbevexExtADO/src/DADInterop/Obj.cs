@@ -5,9 +5,7 @@ using Telbevex.Base.External;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.DataResults.DAD;
-using Telbevex.Base.DataResults.TreeSearch;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
-using Telbevex.Base.TelbevexHelpers;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Ext.ADO.Connectivity;
 
@@ -15,10 +13,10 @@ namespace Telbevex.Ext.ADO.DADInterop
 {
     public class Obj 
     {
-        public static SimObjectWrapper PopulateSimObjectWrapper(DbConn dbDAD, int sim_object, int project_id, 
+        public static DadObjectWrapper PopulateSimObjectWrapper(DbConn dbDAD, int sim_object, int project_id, 
                     TrafficRouterCallInfo? callinfo = null)
         {
-            SimObjectWrapper retVal = new SimObjectWrapper();
+            DadObjectWrapper retVal = new DadObjectWrapper();
 
             retVal.Obj = GetNewObj(dbDAD, sim_object, project_id);
             
@@ -36,10 +34,10 @@ namespace Telbevex.Ext.ADO.DADInterop
 
 
             if (
-                      retVal.Obj.B == (int)XObj.Types.EQUIPMENT_OBJECT
-                    || retVal.Obj.B == (int)XObj.Types.VEHICLE
-                    || (retVal.Obj.B == (int)XObj.Types.EQUIPMENT_PROPERTY && retVal.Obj.C == (int)XObj.SubTypes.EpropReq_NamePlates)
-                    || (retVal.Obj.B == (int)XObj.Types.SYSTEM && retVal.Obj.C == (int)XObj.SubTypes.SYS_SystemComponent)
+                      retVal.Obj.B == (int)DadIds.ObjectTypes.Component
+                    || retVal.Obj.B == (int)DadIds.ObjectTypes.Connector
+                    || (retVal.Obj.B == (int)DadIds.ObjectTypes.EquipmentProperty && retVal.Obj.C == (int)DadIds.Subtypes.EpropReq_NamePlates)
+                    || (retVal.Obj.B == (int)DadIds.ObjectTypes.System && retVal.Obj.C == (int)DadIds.Subtypes.SystemComponent)
                 )
             {
                 retVal.Relationships  = DADInterop.Relations.GetRelationships(dbDAD, retVal.Obj);
@@ -60,12 +58,12 @@ namespace Telbevex.Ext.ADO.DADInterop
             }
 
 
-            if (retVal.Obj.B == (int)XObj.Types.VEHICLE
-                || retVal.Obj.B == (int)XObj.Types.EQUIPMENT_OBJECT)
+            if (retVal.Obj.B == (int)DadIds.ObjectTypes.Connector
+                || retVal.Obj.B == (int)DadIds.ObjectTypes.Component)
             {
                 try
                 {
-                    retVal.ConnPnts = DADInterop.Relations.GetRelatedObjs(retVal.Obj.id, dbDAD, (int)XObj.SubTypes.CONNECTION_POINT, project_id);
+                    retVal.ConnPnts = DADInterop.Relations.GetRelatedObjs(retVal.Obj.id, dbDAD, (int)DadIds.Subtypes.ConnectionPoint, project_id);
                     callinfo?.AddTimestamp("ConnPnts loaded.");
 
                 }
@@ -74,7 +72,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                     callinfo?.AddTimestamp("ConnPnts exception: " + e.Message + ".");
                 }
 
-                if (retVal.Obj.B == (int)XObj.Types.EQUIPMENT_OBJECT)
+                if (retVal.Obj.B == (int)DadIds.ObjectTypes.Component)
                 {
                     try
                     {
@@ -92,7 +90,7 @@ namespace Telbevex.Ext.ADO.DADInterop
 
                     foreach (DataAtt da in retVal.Obj.SystemAtts)
                     {
-                        if (da.id == (int)XObj.Attribs.SYS_GeoLocationCoords)
+                        if (da.id == (int)Telbevex.Base.DADids.Att_ids.MapCoords_Coordinates)
                         {
                             DataRec? attVal = da.DataRec;
                             if (attVal != null)
@@ -102,7 +100,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                         }
                     }
                 }
-                else if (retVal.Obj.B == (int)XObj.Types.VEHICLE)
+                else if (retVal.Obj.B == (int)DadIds.ObjectTypes.Connector)
                 {
                     try
                     {
@@ -329,7 +327,7 @@ namespace Telbevex.Ext.ADO.DADInterop
         {
             List<string> retVal = new List<string>();
 
-            string sql = "exec spSelfSourceLookup " + ((int)XObj.LookupTypes.ObjectId).ToString()
+            string sql = "exec spSelfSourceLookup " + ((int)DadIds.LookupTypes.ObjectId).ToString()
                 + ", " + id;
             DataTable dt = conn.ExDt(sql, 30);
 

@@ -1,19 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telbevex.Base.Objects.Sim;
+using Telbevex.Base.Objects.Dad;
 using System.Data;
 using Telbevex.Base;
 using Telbevex.Base.External;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Geometry;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using static Telbevex.Base.Objects.Sim.Relationships;
-using static Telbevex.Ext.ADO.DADInterop.Module1;
+using static Telbevex.Base.Objects.Dad.Relationships;
+using static Telbevex.Ext.ADO.DADInterop.DadIds;
+using static Telbevex.Ext.ADO.Module1;
 using Telbevex.Ext.ADO.Connectivity;
-using Telbevex.Base.Tags;
 using static Telbevex.Base.External.XObj;
 
 namespace Telbevex.Ext.ADO.DADInterop
@@ -51,12 +50,12 @@ namespace Telbevex.Ext.ADO.DADInterop
             string sql = "";
             switch (dadConn.DataSourceCategory)
             {
-                case Base.Objects.DbConnInfo.Category.ServerDAD_v14:
+                case Base.Objects.DbConnInfo.Category.DAD_v14:
                     // The v14 procedure takes one parameter fewer than v13; the empty string sits
                     // second in v13 and fourth in v14.
                     sql = "exec spObjectBaseManagement '" + parent_id.ToString() + "', 20, " + RelSubType.ToString() + ", '', 1";
                     break;
-                case Base.Objects.DbConnInfo.Category.ServerDAD_v13:
+                case Base.Objects.DbConnInfo.Category.DAD_v13:
                     sql = "exec spObjectBaseManagement '" + parent_id.ToString() + "', '', 20, " + RelSubType.ToString() + ", '', 1";
                     break;
                 default:
@@ -88,7 +87,7 @@ namespace Telbevex.Ext.ADO.DADInterop
 
             switch (dbDAD.DataSourceCategory)
             {
-                case Base.Objects.DbConnInfo.Category.ServerDAD_v13:
+                case Base.Objects.DbConnInfo.Category.DAD_v13:
                     if (xo.C == (int)objectSubTypes_Portal.ProcessPlant)
                     {
                         GetRelationships_ForSavedLayout(dbDAD, xo, model);
@@ -100,7 +99,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                     GetRelationships_Tree_v13(dbDAD, xo.id, model);
                     break;
 
-                case Base.Objects.DbConnInfo.Category.ServerDAD_v14:
+                case Base.Objects.DbConnInfo.Category.DAD_v14:
                     GetRelationships_Tree_v14(dbDAD, xo.id, model);
                     break;
             }

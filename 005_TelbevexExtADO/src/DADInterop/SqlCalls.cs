@@ -1,10 +1,7 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Geometry;
-using Telbevex.Base.Objects.Sim;
-using Telbevex.Base.Tags;
-using Telbevex.Base.Wpf;
+using Telbevex.Base.Objects.Dad;
 using System;
 using System.Collections.Generic;
 using System.Data;

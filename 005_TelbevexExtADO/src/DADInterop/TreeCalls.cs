@@ -5,6 +5,7 @@ using Telbevex.Base;
 using Telbevex.Base.DataResults.DAD;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Connectivity;
+using static Telbevex.Ext.ADO.DADInterop.DadIds;
 
 namespace Telbevex.Ext.ADO.DADInterop
 {
@@ -20,22 +21,22 @@ namespace Telbevex.Ext.ADO.DADInterop
             string sql;
             switch (context)
             {
-                case Contexts.Attributes_For_Parent:
+                case Contexts.Attributes:
                     //if you're asking for attributes of a component
                     sql = GetAttributesSql(parent_view_or_Folder_id);
                     break;
 
-                case Contexts.Groups_Root:
+                case Contexts.Groups:
                     //if you're asking for the groups
                     sql = GetGroupsRootSql(layer_id);
                     break;
 
-                case Contexts.Folders_For_Diagram:
+                case Contexts.FoldersAndComponentsForView:
                     //if you're asking for This folder... show all the components too
                     sql = GetFoldersForViewSql(layer_id, parent_view_or_Folder_id, true);
                     break;
 
-                case Contexts.Folders_For_Folder:
+                case Contexts.FoldersOnlyForView:
                     //if you're asking for This folder... show only the sub folders
                     sql = GetFoldersForViewSql(layer_id, parent_view_or_Folder_id, false);
                     break;
@@ -65,8 +66,8 @@ namespace Telbevex.Ext.ADO.DADInterop
 
             DADTree_Row row = new DADTree_Row();
             row.id = (int)dr[prefix + "id"];
-            // Every row is tagged as process plant, whatever its source.
-            row.A = ObjTypes.ProcessPlant;
+            // Every row is tagged as a DAD object, whatever its source.
+            row.A = ObjTypes.DADXObj;
             row.B = (int)dr[prefix + "idType"];
             row.C = (int)dr[prefix + "idSubType"];
             row.D = (string)dr[prefix + "Description"];

@@ -1,12 +1,10 @@
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.External;
-using Telbevex.Base.Grids;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Settings;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
-using Telbevex.Ext.ADO.Helpers;
+using static Telbevex.Ext.ADO.Helpers;
 using Telbevex.Ext.ADO.Pivot;
 using Telbevex.Ext.ADO.SP;
 using System.Data;
@@ -67,7 +65,7 @@ namespace Telbevex.Ext.ADO.DataInterfaces
                     dbAE.ExNq(q);
                     break;
 
-                case GeneralDataAttributes.ActivityRuleset:
+                case GeneralDataAttributes.ActivityType:
                     q = $"alter table ##{tempTableRef} add gen_ActivityType varchar(512);";
                     dbAE.ExNq(q);
                     q = $"update ai set gen_ActivityType = (select D from tblObj rs where rs.id = ai.Ruleset_id) from ##{tempTableRef} ai";
@@ -83,7 +81,7 @@ namespace Telbevex.Ext.ADO.DataInterfaces
                     dbAE.ExNq(q);
                     break;
 
-                case GeneralDataAttributes.LastModifiedDate:
+                case GeneralDataAttributes.DateModified:
                     q = $"alter table ##{tempTableRef} add gen_LastModifiedDate bigint;";
                     dbAE.ExNq(q);
                     q = $"update ai set gen_LastModifiedDate = (select max(ude.ChangeTicks) from tblRel ai_ude inner join vwUserDrivenEvents ude on ude.id = ai_ude.idC where ai_ude.idP = ai.id) from ##{tempTableRef} ai";
@@ -121,7 +119,7 @@ namespace Telbevex.Ext.ADO.DataInterfaces
                     dbAE.ExNq(q);
                     break;
 
-                case GeneralDataAttributes.AssignTeamMembers:
+                case GeneralDataAttributes.AssignedTeamMembers:
                     q = $"exec spQueryAddAssignTeamMembersColumn '##{tempTableRef}'";
                     dbAE.ExNq(q);
                     break;
@@ -131,7 +129,7 @@ namespace Telbevex.Ext.ADO.DataInterfaces
                     dbAE.ExNq(q);
                     break;
 
-                case GeneralDataAttributes.RecurringFrequency:
+                case GeneralDataAttributes.ActivityRecurringFrequency:
                     q = $"exec spQueryAddActivityRecurringFrequencyColumn '##{tempTableRef}'";
                     dbAE.ExNq(q);
                     break;
@@ -178,7 +176,7 @@ namespace Telbevex.Ext.ADO.DataInterfaces
                     dbAE.ExNq(q);
                     break;
 
-                case GeneralDataAttributes.PivotDescription:
+                case GeneralDataAttributes.AdhocCustomDescription:
                     q = $"alter table ##{tempTableRef} add gen_AdhocCustomDescription varchar(MAX);";
                     dbAE.ExNq(q);
                     q = @$"update ai set gen_AdhocCustomDescription = dat.v 
@@ -263,6 +261,26 @@ inner join tblObj ms on ms.id = ms_xo.idP";
             return qr;
         }
 
+        /// <summary>
+        /// parent_id is an int, so interpolating it cannot break the SQL.
+        /// </summary>
+        protected string GetDueDateSQLString(int parent_id)
+        {
+            return $@"
+update ai set gen_DateDue = att_1441_v 
+from ##{tempTableRef} ai 
+inner join tblRel team_ai on team_ai.idC = ai.id
+inner join tblRelToObj r2o on r2o.Rel_id = team_ai.id
+inner join vwProjectPlans pp on pp.id = r2o.Obj_id
+where 
+team_ai.idC = ai.id
+and team_ai.rtA = 34
+and team_ai.idP = {parent_id}
+and pp.att_1441_v is not null
+and pp.att_1441_v <> ''
+";
+        }
+
         public override async Task<List<DataAtt>> GetSystemDataRecs(Obj o)
         {
             o.LoadAndPopulateSystemDataRecs_backendOnly(this.dbAE);
@@ -278,26 +296,26 @@ inner join tblObj ms on ms.id = ms_xo.idP";
             string q;
             switch ((QueryColumn.ColTypes)colType)
             {
-                case ColTypes.ActivityTemplateMetadata:
-                case ColTypes.ActivityInstanceMetadata: break;
-                case ColTypes.TemplateAttribute:
+                case ColTypes.Icon:
+                case ColTypes.Description: break;
+                case ColTypes.TemplateAttributeData:
                     q = $"alter table ##{tempTableRef} drop column data_tag_{param1}, data_val_{param1};";
                     dbAE.ExNq(q, 30, true);
                     break;
 
-                case ColTypes.PlannableActivity:
+                case ColTypes.PlannedRuleset:
                     q = $"alter table ##{tempTableRef} drop column planned_ai_{param1}, planned_status_{param1};";
                     dbAE.ExNq(q, 30, true);
                     break;
 
-                case ColTypes.ArbitraryGeneralAtt:
+                case ColTypes.GeneralData:
                     switch ((QueryColumn.GeneralDataAttributes)param1)
                     {
                         case QueryColumn.GeneralDataAttributes.ActivityId:
                             q = $"alter table ##{tempTableRef} drop column gen_ActivityId;";
                             dbAE.ExNq(q, 30, true);
                             break;
-                        case QueryColumn.GeneralDataAttributes.ActivityRuleset:
+                        case QueryColumn.GeneralDataAttributes.ActivityType:
                             q = $"alter table ##{tempTableRef} drop column gen_ActivityType;";
                             dbAE.ExNq(q, 30, true);
                             break;
@@ -305,7 +323,7 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                             q = $"alter table ##{tempTableRef} drop column gen_DateCreated;";
                             dbAE.ExNq(q, 30, true);
                             break;
-                        case QueryColumn.GeneralDataAttributes.LastModifiedDate:
+                        case QueryColumn.GeneralDataAttributes.DateModified:
                             q = $"alter table ##{tempTableRef} drop column gen_LastModifiedDate;";
                             dbAE.ExNq(q, 30, true);
                             break;
@@ -337,7 +355,7 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                             q = $"alter table ##{tempTableRef} drop column gen_DaysUntilDue;";
                             dbAE.ExNq(q, 30, true);
                             break;
-                        case QueryColumn.GeneralDataAttributes.AssignTeamMembers:
+                        case QueryColumn.GeneralDataAttributes.AssignedTeamMembers:
                             q = $"alter table ##{tempTableRef} drop column gen_AssignTeamMembers;";
                             dbAE.ExNq(q, 30, true);
                             break;
@@ -345,7 +363,7 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                             q = $"alter table ##{tempTableRef} drop column gen_DateLastActivityPDFUploaded;";
                             dbAE.ExNq(q, 30, true);
                             break;
-                        case QueryColumn.GeneralDataAttributes.RecurringFrequency:
+                        case QueryColumn.GeneralDataAttributes.ActivityRecurringFrequency:
                             q = $"alter table ##{tempTableRef} drop column gen_ActivityRecurringFrequency;";
                             dbAE.ExNq(q, 30, true);
                             break;
@@ -361,7 +379,7 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                             q = $"alter table ##{tempTableRef} drop column gen_PivotTag1;";
                             dbAE.ExNq(q, 30, true);
                             break;
-                        case QueryColumn.GeneralDataAttributes.PivotDescription:
+                        case QueryColumn.GeneralDataAttributes.AdhocCustomDescription:
                             q = $"alter table ##{tempTableRef} drop column gen_AdhocCustomDescription;";
                             dbAE.ExNq(q, 30, true);
                             break;
@@ -406,18 +424,18 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                     QueryColumn qc = new(qab);
                     switch (qc.colType)
                     {
-                        case ColTypes.ArbitraryGeneralAtt:
+                        case ColTypes.GeneralData:
                             QueryAttributeGeneral qab_gd = (QueryAttributeGeneral)qc.qab;
-                            // PivotDataAttributeCount has no table column, so idx must not move
+                            // Client-side general data has no table column, so idx must not move
                             // for it.
-                            if (qab_gd.gd != GeneralDataAttributes.PivotDataAttributeCount)
+                            if (!QueryColumn.IsClientSide(qab_gd.gd))
                             {
                                 DataRec d = new(0, (int)qab_gd.gd, ai.id, qab_gd.dt, dr[idx]);
                                 drs.Add(d);
                                 idx += qc.dataCols;
                             }
                             break;
-                        case ColTypes.TemplateAttribute:
+                        case ColTypes.TemplateAttributeData:
                             QueryAttributeDataAtt qab_da = (QueryAttributeDataAtt)qc.qab;
                             if (dr[idx] != DBNull.Value)
                             {
@@ -432,7 +450,7 @@ inner join tblObj ms on ms.id = ms_xo.idP";
                             }
                             idx += qc.dataCols;
                             break;
-                        case ColTypes.PlannableActivity:
+                        case ColTypes.PlannedRuleset:
                             QueryAttributePlannedRuleset qab_pl = (QueryAttributePlannedRuleset)qc.qab;
                             if (dr[idx] != DBNull.Value)
                             {

@@ -41,7 +41,7 @@ namespace Telbevex.Ext.ADO.Extensions
             ActivityFullyLoaded afl = new ActivityFullyLoaded();
 
             // Prepare all the external values we will need to load this activity with all its gumbo
-            Rel_ActivityInstance_ExternalObj relSearch = new Rel_ActivityInstance_ExternalObj() { idP = ai_id };
+            Rel_ActivityInstance_WorldObj relSearch = new Rel_ActivityInstance_WorldObj() { idP = ai_id };
 
             // T I M E :  First, grab the primary activity itself.    Hard grab from DB.   We need this data
             //            early because we need to know if the activity is hooked to a project or not.
@@ -80,7 +80,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 // Assemble the loaded pieces into the result.
                 afl.Activity = ai;
                 // With several external matches, only the first in returned order is used.
-                afl.ExternalMatch = ExternalRel?.Count > 0 ? ExternalRel[0] : null;
+                afl.WorldMatch = ExternalRel?.Count > 0 ? ExternalRel[0] : null;
 
                 afl.Activity.Assignments = Assignments;
                 afl.Activity.UserDrivenEvents = Events;
@@ -154,7 +154,7 @@ namespace Telbevex.Ext.ADO.Extensions
                                           {
                                               IdD = r.IdD,
                                               LastModified_Date = r.LastModified,
-                                              LastModified_UserId = r.UserId,
+                                              LastModified_UserId = r.UserTelbevexId,
                                               LastModified_User = r.UserName
                                           }).ToList();
                     callinfo?.AddTimestamp("Data rec history");
@@ -164,16 +164,16 @@ namespace Telbevex.Ext.ADO.Extensions
                 // of multi-role/multi-team/user)
                 switch (role)
                 {
-                    case TelbevexConstants.TelbevexRoles.Editing:
-                    case TelbevexConstants.TelbevexRoles.EditingAndUpdatingTeams:
-                    case TelbevexConstants.TelbevexRoles.PostedEditingAndUpdatingTeams:
+                    case TelbevexConstants.TelbevexRoles.TM:
+                    case TelbevexConstants.TelbevexRoles.TL:
+                    case TelbevexConstants.TelbevexRoles.TLA:
                         // Regardless of checking status, post to other teams and any other situation, this user
                         // is posted to activity and can edit/add/remove data.
                         afl.isActivityDataEntryEnabled = true;
                         break;
-                    case TelbevexConstants.TelbevexRoles.Reviewing:
-                    case TelbevexConstants.TelbevexRoles.ReviewingAndUpdateingProjects:
-                    case TelbevexConstants.TelbevexRoles.ReviewingProjectUpdateTeams:
+                    case TelbevexConstants.TelbevexRoles.PE:
+                    case TelbevexConstants.TelbevexRoles.PC:
+                    case TelbevexConstants.TelbevexRoles.PCA:
                         // in Review, we have to determine if the current user's team is actively assigned
                         // to the activity.   If it is, then they can edit, but not approve data.  If it
                         // is not, then they are viewing only.
@@ -189,17 +189,17 @@ namespace Telbevex.Ext.ADO.Extensions
             // components, that call is made here and the object wrapper is returned inside
             // the activity paging structure.    This is only needed to render the interface, or
             // for the caller to do analytical manipulation on the simulation.
-            if (includeSimWrapperAlso && afl.ExternalMatch != null)
+            if (includeSimWrapperAlso && afl.WorldMatch != null)
             {
-                afl.SimWrapper = DADInterop.Obj.PopulateSimObjectWrapper(dbDAD, 
-                    afl.ExternalMatch.rtB,
+                afl.DadWrapper = DADInterop.Obj.PopulateSimObjectWrapper(dbDAD, 
+                    afl.WorldMatch.rtB,
                     proj_id,
                     null);
                 callinfo?.AddTimestamp("SimWrapper");
                 // An empty wrapper is turned into null, so callers need to check only SimWrapper
                 // and not its Obj.
-                if (afl.SimWrapper.Obj == null)
-                    afl.SimWrapper = null;
+                if (afl.DadWrapper.Obj == null)
+                    afl.DadWrapper = null;
             }
 
             return afl;  // Return this big chunk back to the caller.
@@ -213,7 +213,7 @@ namespace Telbevex.Ext.ADO.Extensions
             List<int> dataAttIdsToQueryFilestorage = new List<int>();
             foreach (DataAtt att in atts)
             {
-                if (att.C == DataAtt.DataTypes.dtObject_1_to_1 || att.C == DataAtt.DataTypes.dtImage)
+                if (att.C == DataAtt.DataTypes.AttachmentBlock || att.C == DataAtt.DataTypes.ImageBlock)
                 {
                     // Repeated attribute ids are queried once, keeping the id list free of
                     // duplicates.
@@ -223,7 +223,7 @@ namespace Telbevex.Ext.ADO.Extensions
             }
             if (dataAttIdsToQueryFilestorage.Count > 0)
             {
-                List<Rel> sideLoadedFileRels = ERel.GetChildMatches(dbAE, RelTypes.FileStorage,
+                List<Rel> sideLoadedFileRels = ERel.GetChildMatches(dbAE, RelTypes.Attribute_BlobFile,
                     dataAttIdsToQueryFilestorage);
                 foreach (Rel rel in sideLoadedFileRels)
                 {
@@ -235,7 +235,7 @@ namespace Telbevex.Ext.ADO.Extensions
                         {
                             // The file id is stored as an Integer value; the attribute's own type
                             // C stays as it was.
-                            att.DataRec = new DataRec() { dt = DataAtt.DataTypes.Integer, v = rel.idC };
+                            att.DataRec = new DataRec() { dt = DataAtt.DataTypes.Numeric, v = rel.idC };
                         }
                     }
                 }

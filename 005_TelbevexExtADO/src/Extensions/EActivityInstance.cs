@@ -1,5 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.Cache;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.DataResults;
 using Telbevex.Base.External;
@@ -179,7 +178,7 @@ namespace Telbevex.Ext.ADO.Extensions
         {
             // idC = 0 with only idP set matches any external-object link of this activity in
             // DeleteMatches.
-            Rel_ActivityInstance_ExternalObj rel = new Rel_ActivityInstance_ExternalObj()
+            Rel_ActivityInstance_WorldObj rel = new Rel_ActivityInstance_WorldObj()
             {
                 idP = ai_id,
                 idC = 0
@@ -205,7 +204,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 {
                     // A rename event is recorded only for existing activities; new activities get
                     // none.
-                    UserDrivenEvent ude = EUserDrivenEvent.CreateUserDrivenEventInstance(dbAE, user_id, UserDrivenEvent.Category.RenameActivity, teamAE_id, ai_C, ai_C, $"Activity linked to SIM object and renamed to '{new_ai_d}'.", "");
+                    UserDrivenEvent ude = EUserDrivenEvent.CreateUserDrivenEventInstance(dbAE, user_id, UserDrivenEvent.Category.UserRenamed, teamAE_id, ai_C, ai_C, $"Activity linked to SIM object and renamed to '{new_ai_d}'.", "");
 
                     Rel_ActivityInstance_UserDrivenEvent rel_ude = new Rel_ActivityInstance_UserDrivenEvent()
                     {
@@ -239,7 +238,7 @@ namespace Telbevex.Ext.ADO.Extensions
             int teamAE_id = rel_team_ai.idP;
             // Completed doubles as the "removed" marker for team links, so queries for active
             // teams have to skip Completed rows.
-            rel_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Completed;    // Completed status used to mark Teams as removed
+            rel_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_no_longer_assigned_to_this_team;    // Completed status used to mark Teams as removed
             ERel.UpdateRel_BCSeq_backendOnly(rel_team_ai, dbAE);
 
             // Note, we're not storing Teams in the rel_user_ai table (unlike the way we store WorkPackages)
@@ -285,8 +284,8 @@ namespace Telbevex.Ext.ADO.Extensions
                     // it had been marked removed before.
                     if (teamAE_id > 0 && rel1.idP == teamAE_id)
                     {
-                        rel1.rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ExecTeam;
-                        rel1.rtC = Rel_Team_ActivityInstance.enStatus.Current; // status is a universal marker: it should mark rows with some status other than Deleted
+                        rel1.rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion;
+                        rel1.rtC = Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team; // status is a universal marker: it should mark rows with some status other than Deleted
                         ERel.UpdateRel_BCSeq_backendOnly(rel1, dbAE);
                         match_found = true;
                     }
@@ -294,7 +293,7 @@ namespace Telbevex.Ext.ADO.Extensions
                     {
                         // Only other ExecTeam links are removed; sign-off and other role links to
                         // the activity are left as they are.
-                        if (rel1.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ExecTeam)
+                        if (rel1.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion)
                         {
                             UpdateParentAssignments_RemoveActivityFromTeam(dbAE, ai_id, rel1);
                         }
@@ -306,8 +305,8 @@ namespace Telbevex.Ext.ADO.Extensions
             if (!match_found && teamAE_id > 0)
             {
                 rel_team_ai.idP = teamAE_id;
-                rel_team_ai.rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ExecTeam;
-                rel_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Current; // status is a universal marker: it should mark rows with some status other than Deleted
+                rel_team_ai.rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion;
+                rel_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team; // status is a universal marker: it should mark rows with some status other than Deleted
                 ERel.Add_backendOnly(rel_team_ai, dbAE, dbAE.User.id);
             }
         }
@@ -319,13 +318,13 @@ namespace Telbevex.Ext.ADO.Extensions
 			// Joins on o1.c rather than o1.id, so idP stores the user's Telbevex id; 503 and e = 0
 			// narrow the rows to active user objects.
 			string sql = $@"select o1.* from tblRel user_ai
-inner join tblObj o1 on user_ai.idP = o1.c and o1.a = 503 and o1.e = 0 and user_ai.rtA = {(int)enMapType.Telbevex_ID} and user_ai.rtB = {team_id}
+inner join tblObj o1 on user_ai.idP = o1.c and o1.a = 503 and o1.e = 0 and user_ai.rtA = {(int)RelTypes.User_ActivityInstance} and user_ai.rtB = {team_id}
 where user_ai.idC = {ai_id}";
 
 			DataTable dt = dbAE.ExDt(sql);
             foreach (DataRow dr in dt.Rows)
             {
-                User u = (User)EObj.GetNewObjFromDataRow(dr);
+                User u = (User)EObj.GetNewObjFromDataRow(null, dr);
                 ret.Add(u);
             }
 
@@ -364,7 +363,7 @@ where user_ai.idC = {ai_id}";
             List<DataRec> das = new List<DataRec>();
             // Restricts to data rows whose attribute object is in the DataAtt group, which
             // excludes system attributes.
-            string sql = $@"select * from tblDat inner join tblObj Atts on Atts.id = idA where tblDat.idO = {ai_id} and Atts.e = {(int)enGroup.DataAtt}";
+            string sql = $@"select * from tblDat inner join tblObj Atts on Atts.id = idA where tblDat.idO = {ai_id} and Atts.e = {(int)DataAtt.Category.ActivityTemplate}";
             DataTable dt = dbAE.ExDt(sql);
 
             foreach (DataRow dr in dt.Rows)
@@ -480,7 +479,7 @@ where user_ai.idC = {ai_id}";
 
 				// Only children that really are UserQualificationType are added;
 				// QualificationRequirements is left unchanged when there are none.
-				List<Tier1> t1s = ERel.GetChildMatches(dbAE, ret.id, new List<int> { 79 });   // 79 represents Rel_ActivityRuleset_UserQual types
+				List<Tier1> t1s = ERel.GetChildMatches(dbAE, ret.id, new List<int> { 79 }, null, null);   // 79 represents Rel_ActivityRuleset_UserQual types
                 if (t1s != null && t1s.Count > 0)
                 {
                     ret.QualificationRequirements = new List<UserQualificationType>();
@@ -502,7 +501,7 @@ where user_ai.idC = {ai_id}";
         {
             try
             {
-                Rel_ActivityInstance_ExternalObj rel = new Rel_ActivityInstance_ExternalObj() { idP = ai_id };
+                Rel_ActivityInstance_WorldObj rel = new Rel_ActivityInstance_WorldObj() { idP = ai_id };
                 List<Rel> rels = ERel.GetMatches_backendOnly(rel, dbAE);
                 // Zero links and more than one link both return 0, so 0 means "no single linked
                 // object".
@@ -531,7 +530,7 @@ where user_ai.idC = {ai_id}";
                 ActivityRuleset ruleset = (ActivityRuleset)t1.o1;
                 // 29 is passed as the child rel type; the template is returned only when exactly
                 // one such child exists.
-                List<Tier1> t1s = ERel.GetChildMatches(dbAE, ruleset.id, new List<int> { 29 });
+                List<Tier1> t1s = ERel.GetChildMatches(dbAE, ruleset.id, new List<int> { 29 }, null, null);
                 if (t1s != null && t1s.Count == 1)
                 {
                     ActivityTemplate o = (ActivityTemplate)t1s[0].o1;
@@ -579,7 +578,7 @@ where user_ai.idC = {ai_id}";
                 return null;
 
             // Cast Enums, because MSSQL doesn't support byte
-            int T_Att_id =  (int)CONSTANTS.Off.Att.AssignedUserCategory_A;
+            int T_Att_id =  (int)RelActivityInstanceUserCategoryExtended.SysAttId.CategoryTag;
             // 631 restricts the lookup to the object type that holds the category tag.
             int T_CategoryObjType = 631;
 
@@ -647,7 +646,7 @@ where user_ai.idC = {ai_id}";
                     // Writes the tag row directly when the add did not create a data record for
                     // it.
                     string sqlTag = $@"INSERT INTO tblDat (idO, idA, v, idU) 
-                                   VALUES ({rel_custom.id}, {(int)CONSTANTS.Off.Att.AssignedUserCategory_A}, '{Module1.ReturnSQLString(categoryTag)}', {user_id})";
+                                   VALUES ({rel_custom.id}, {(int)RelActivityInstanceUserCategoryExtended.SysAttId.CategoryTag}, '{Module1.ReturnSQLString(categoryTag)}', {user_id})";
                     dbAE.ExNq(sqlTag);
                 }
 

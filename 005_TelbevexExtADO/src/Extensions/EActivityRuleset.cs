@@ -26,7 +26,7 @@ namespace Telbevex.Ext.ADO.Extensions
 		/// <returns></returns>
 		public static Team GetExecutionTeam(DbConn dbAE, int ruleset_id)
         {
-            Rel_ActivityRuleset_Teams rel_teams = new Rel_ActivityRuleset_Teams() { idP = ruleset_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ExecTeam};
+            Rel_ActivityRuleset_Teams rel_teams = new Rel_ActivityRuleset_Teams() { idP = ruleset_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion};
             List<Rel> rels = ERel.GetMatches_backendOnly(rel_teams, dbAE);
             // Zero or several execution-team links both return null.
             if (rels.Count == 1)
@@ -45,7 +45,7 @@ namespace Telbevex.Ext.ADO.Extensions
 		/// <returns></returns>
 		public static List<Team> GetSignoffTeams(DbConn dbAE, int ruleset_id)
         {
-            Rel_ActivityRuleset_Teams rel_teams = new Rel_ActivityRuleset_Teams() { idP = ruleset_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.SignOff };
+            Rel_ActivityRuleset_Teams rel_teams = new Rel_ActivityRuleset_Teams() { idP = ruleset_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking };
             List<Rel> rels = ERel.GetMatches_backendOnly(rel_teams, dbAE);
             List<Team> ret = new List<Team>();
 
@@ -93,14 +93,14 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <returns>A list of external objects that apply to this ruleset.</returns>
         public static async Task<List<XObj>> GetAppliesTo(DbConn dbAE, DbConn dbDAD, ActivityRuleset rs, Project proj)
         {
-            Rel_ActivityRuleset_AppliesToExternalObj rel = new Rel_ActivityRuleset_AppliesToExternalObj() { idP = rs.id };
+            Rel_ActivityRuleset_AppliesToWorldObj rel = new Rel_ActivityRuleset_AppliesToWorldObj() { idP = rs.id };
             List<Rel> rels = ERel.GetMatches_backendOnly(rel, dbAE);
 
             List<XObj> ret = new List<XObj>();
 
             // The cast in foreach assumes every match is this rel type; external objects that
             // cannot be loaded for the project are skipped.
-            foreach (Rel_ActivityRuleset_AppliesToExternalObj r in rels)
+            foreach (Rel_ActivityRuleset_AppliesToWorldObj r in rels)
             {
                 XObj xo = DADInterop.Obj.GetNewObj(dbDAD, r.idE, proj.id);
                 if (xo != null)

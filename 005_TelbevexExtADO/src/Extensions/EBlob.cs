@@ -120,7 +120,7 @@ where ai_ude.rtA = 39  and ai_ude.idP in ({string.Join(",", ids)})  ";
             blob.SystemAtts = IdAndSystemData.Item2;
 
             blob.Contents = file.BinaryData;
-            int dbBlobID = await dbAE.InsertBlob(blob.Contents);
+            int dbBlobID = await dbAE.InsertBlob(blob.Contents, 0);
 
             // Slot 1 stores the size passed in, which may differ from the length of BinaryData.
             EDat.Update_backendOnly(blob.SystemAtts[1].DataRec, dbAE, actualFileSize.ToString(),user_id);

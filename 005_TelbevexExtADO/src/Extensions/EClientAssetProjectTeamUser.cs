@@ -14,7 +14,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// </summary>
         public static void AppendAlternateAPIDetails(DbConn dbTelbevex, Telbevex.Base.Objects.Project proj)
         {
-            if (proj != null && proj.C == (int)Telbevex.Base.Objects.Project.Cat.Empty)
+            if (proj != null && proj.C == (int)Telbevex.Base.Objects.Project.SpecialProjectFlags.None)
             {
                 if (proj.SystemAtts[2].DataRec == null)
                     EObj.LoadAndPopulateSystemDataRecs_backendOnly(proj, dbTelbevex);
@@ -117,11 +117,11 @@ namespace Telbevex.Ext.ADO.Extensions
                     {
                         proj.dbInfoActivityExchange = newConn;
                     }
-                    else if(newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.DAD||
-                        newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.Teamcreate_DLMs||
-                        newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.Teamcreate_IMD)
+                    else if(newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.DAD_v13||
+                        newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.DAD_v14||
+                        newConn.B == Telbevex.Base.Objects.DbConnInfo.Category.Kedge)
                     {
-                        proj.dbInfoDAD = newConn;
+                        proj.dbInfoWorld = newConn;
                     }
                 }
             }

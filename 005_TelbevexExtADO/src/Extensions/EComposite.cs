@@ -103,9 +103,9 @@ namespace Telbevex.Ext.ADO.Extensions
         /// </summary>
         public static void LoadExternalWrapper(this Telbevex.Base.CompositeObjects.ActivityFullyLoaded afl, DbConn dbDAD,int proj_id)
         {
-            if (afl.ExternalMatch == null) return;
-            afl.SimWrapper = 
-                Telbevex.Ext.ADO.DADInterop.Obj.PopulateSimObjectWrapper(dbDAD, afl.ExternalMatch.rtB,proj_id,null);
+            if (afl.WorldMatch == null) return;
+            afl.DadWrapper = 
+                Telbevex.Ext.ADO.DADInterop.Obj.PopulateSimObjectWrapper(dbDAD, afl.WorldMatch.rtB,proj_id,null);
         }
     }
 }

@@ -135,7 +135,7 @@ public static class EDat
 
         foreach (DataAtt att in atts)
         {
-            if (att.C == DataAtt.DataTypes.imageblob || att.C == DataAtt.DataTypes.fileblob)
+            if (att.C == DataAtt.DataTypes.ImageBlock || att.C == DataAtt.DataTypes.AttachmentBlock)
             {
                 if (!att_ids.Contains(att.id))
                     att_ids.Add(att.id);
@@ -150,7 +150,7 @@ public static class EDat
                 foreach (DataAtt att in atts)
                 {
                     if (att.id == rel.idP)
-                        att.DataRec = new DataRec { dt = DataAtt.DataTypes.relationid, v = rel.idC };
+                        att.DataRec = new DataRec { dt = DataAtt.DataTypes.Numeric, v = rel.idC };
                 }
             }
         }

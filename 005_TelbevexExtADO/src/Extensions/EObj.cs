@@ -186,7 +186,7 @@ public static class EObj
         return list;
     }
 
-    public static Obj GetNewObj(DbConn conn, int id)
+    public static Obj GetNewObj(this DbConn conn, int id)
     {
         string sql = "select * from tblObj where id=" + id.ToString();
         DataTable dt = conn.ExDt(sql);
@@ -229,7 +229,7 @@ public static class EObj
         return list;
     }
 
-    public static Obj GetNewObjFromDataRow(DataRow dr, string prefix)
+    public static Obj GetNewObjFromDataRow(this DataRow dr, string prefix)
     {
         return GetNewObjFromDataRow(null, dr, prefix);
     }
@@ -386,7 +386,7 @@ public static class EObj
         return result;
     }
 
-    public static void UpdateD(DbConn conn, int obj_id, string oldValue, string newValue)
+    public static void UpdateD(this DbConn conn, int obj_id, string oldValue, string newValue)
     {
         if (Module1.ReturnSQLString(newValue) == Module1.ReturnSQLString(oldValue)) return;
         if (obj_id <= 0) return;

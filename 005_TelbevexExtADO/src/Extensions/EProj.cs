@@ -40,7 +40,7 @@ namespace Telbevex.Ext.ADO.Extensions
 
             // The AE connection is always created, so callers can rely on proj.dbAE being
             // non-null.
-            Connectivity.DbConn dbAE = new Connectivity.DbConn(DbConnInfo.Category.ActivityExchangeDb);
+            Connectivity.DbConn dbAE = new Connectivity.DbConn(DbConnInfo.Category.ActivityExchange);
 
             dbAE.User = user;
             if (proj.dbInfoActivityExchange != null)
@@ -78,21 +78,21 @@ namespace Telbevex.Ext.ADO.Extensions
             Connectivity.DbConn dbDAD = new Connectivity.DbConn(DbConnInfo.Category.Unknown);
 
             dbDAD.User = user;
-            if (proj.dbInfoDAD != null)
+            if (proj.dbInfoWorld != null)
             {
                 // The DAD category comes from the stored info, not from the constructor's Unknown.
-                // It can be any of the four analytics categories.
-                dbDAD.DataSourceCategory = proj.dbInfoDAD.B;
+                // It can be any of the world categories.
+                dbDAD.DataSourceCategory = proj.dbInfoWorld.B;
 
                 dbDAD.Params = new Connectivity.DbConnParams()
                 {
                     ApplicationName = "ActivityExchange (DAD)",
-                    DatabaseName = proj.dbInfoDAD.Database.vString(),
-                    UserName = proj.dbInfoDAD.User.vString(),
-                    Password = proj.dbInfoDAD.Pass.vString(),
+                    DatabaseName = proj.dbInfoWorld.Database.vString(),
+                    UserName = proj.dbInfoWorld.User.vString(),
+                    Password = proj.dbInfoWorld.Pass.vString(),
                 };
 
-                string s = proj.dbInfoDAD.ServerInternet.vString();
+                string s = proj.dbInfoWorld.ServerInternet.vString();
                 // The server name is rewritten the same way as AE, so both connections resolve
                 // hosts alike.
                 s = Regex.Replace(s, Module1.AE_Server_001_d, Module1.AE_Server_001_v, RegexOptions.IgnoreCase);
@@ -107,7 +107,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 dbDAD.TempDirectory = Module1.MyDocumentsRoot() + @"\Temp";
             }
 
-            proj.dbDAD = dbDAD;
+            proj.dbWorld = dbDAD;
 
             /**** end DAD              ***/
             /**************************/
@@ -139,17 +139,16 @@ namespace Telbevex.Ext.ADO.Extensions
 
                     switch (dbConnInfo.B)
                     {
-                        case DbConnInfo.Category.ActivityExchangeDb:
+                        case DbConnInfo.Category.ActivityExchange:
 
                             adb.dbInfoActivityExchange = dbConnInfo;
 
                             break;
 
-                        case DbConnInfo.Category.CloudMirror:
-                        case DbConnInfo.Category.TimeSeriesInsights:
-                        case DbConnInfo.Category.TelbevexData_Analytics:
-                        case DbConnInfo.Category.TailSpin:
-                            adb.dbInfoDAD = dbConnInfo;
+                        case DbConnInfo.Category.DAD_v13:
+                        case DbConnInfo.Category.DAD_v14:
+                        case DbConnInfo.Category.Kedge:
+                            adb.dbInfoWorld = dbConnInfo;
                             break;
 
 
@@ -165,7 +164,7 @@ namespace Telbevex.Ext.ADO.Extensions
         {
             List<ActivityRuleset> ret = new List<ActivityRuleset>();
             // A raw SQL query built from an enum value, so no user text reaches it.
-            string sql = "select * from tblObj where a = " + (int)Obj.Attribute.ActivityRuleset;
+            string sql = "select * from tblObj where a = " + (int)ObjTypes.ActivityRuleset;
             DataTable dt = dbAE.ExDt(sql);
 
             foreach(DataRow dr in dt.Rows)
@@ -180,7 +179,7 @@ namespace Telbevex.Ext.ADO.Extensions
 
         public static Project GetProjAE(DbConn dbAE)
         {
-            string sql = $"select id from tblObj where a = {(int)Obj.Attribute.project_ae}" ;
+            string sql = $"select id from tblObj where a = {(int)ObjTypes.Project}" ;
 
             // Only the first row's id is used if several match. No row gives null, and casting
             // that to int throws rather than returning null.
@@ -193,7 +192,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return null;
         }
 
-        public static Project GetProjectByActivationCode(DbConn conn, string activationCode)
+        public static Project GetProjectByActivationCode(this DbConn conn, string activationCode)
         {
             // Activation codes must be exactly 10 characters. Null or any other length throws
             // before the database is touched.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Config;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Base.CompositeObjects;
@@ -23,7 +22,7 @@ namespace Telbevex.Ext.ADO.Extensions
             rel.id = (int)conn.ExSc(sql, 30, true);
             return rel.id;
         }
-        public static int Add(DbConn conn, int user_id, int idP, int idC, int rtA, int rtB, int rtC, int Seq)
+        public static int Add(this DbConn conn, int user_id, int idP, int idC, int rtA, int rtB, int rtC, int Seq)
         {
             var sql = "exec spCreateRel " + user_id.ToString() + ", " + idP.ToString() +
             ", " + idC.ToString() + ", " + rtA.ToString() + ", " + rtB.ToString() + ", " + rtC.ToString() + ", " + Seq.ToString();
@@ -144,7 +143,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return list;
         }
         // Get all child rels from an supplied list of ptimary keys using cosntraints
-        public static List<Rel> GetChildMatches(DbConn conn, RelTypes rtA, List<int> idPs)
+        public static List<Rel> GetChildMatches(this DbConn conn, RelTypes rtA, List<int> idPs)
         {
             // Here an empty or null id list returns null, while GetChildRels and the Tier1
             // GetChildMatches throw for the same input.
@@ -213,7 +212,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return list;
         }
         // Get all children rels with object data from an supplied list of ptimary keys using cosntraints
-        public static List<Tier1> GetChildMatches(DbConn conn, int idP, List<int> rtA, 
+        public static List<Tier1> GetChildMatches(this DbConn conn, int idP, List<int> rtA, 
             List<int> childA, List<int> childB)
         {
             // Wraps the single parent id in a list and applies no rtB or rtC filter.
@@ -221,7 +220,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return GetChildMatches(conn, idPs, rtA, null, null, childA, childB);
         }
         // Get all children rels with object data from an supplied list of ptimary keys using distinct constraints
-        public static List<Tier1> GetChildMatches(DbConn conn, List<int> idPs, List<int> rtA, List<int> rtB, 
+        public static List<Tier1> GetChildMatches(this DbConn conn, List<int> idPs, List<int> rtA, List<int> rtB, 
             List<int> rtC, List<int> childA, List<int> childB)
         {
             if (idPs == null || idPs.Count == 0)
@@ -289,7 +288,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <summary>
         /// Get parent rels
         /// </summary>
-        public static List<Tier1> GetParentMatches(DbConn conn, int idC, List<int> rtA, List<int> rtB, List<int> rtC, 
+        public static List<Tier1> GetParentMatches(this DbConn conn, int idC, List<int> rtA, List<int> rtB, List<int> rtC, 
             List<int> parentA, List<int> parentB)
         {
             // idC 0 is rejected, but negative values go on to the query.
@@ -316,7 +315,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <summary>
         /// Same as the overload above without the rtC filter.
         /// </summary>
-        public static List<Tier1> GetParentMatches(DbConn conn, int idC, List<int> rtA, List<int> rtB, List<int> parentA,  List<int> parentB)
+        public static List<Tier1> GetParentMatches(this DbConn conn, int idC, List<int> rtA, List<int> rtB, List<int> parentA,  List<int> parentB)
         {
             if (idC == 0) { throw new ArgumentOutOfRangeException(); }
             List<Tier1> list = new List<Tier1>();
@@ -340,7 +339,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// Finds the parents of several children that share one relation type. Distinct drops
         /// repeated rows.
         /// </summary>
-        public static List<Tier1> GetParentMatches(DbConn conn, List<int> idCs, int rtA)
+        public static List<Tier1> GetParentMatches(this DbConn conn, List<int> idCs, int rtA)
         {
             if (idCs == null || idCs.Count == 0) { throw new ArgumentOutOfRangeException(); }
             List<Tier1> list = new List<Tier1>();
@@ -358,7 +357,7 @@ namespace Telbevex.Ext.ADO.Extensions
         }
 
 
-        public static Rel GetNewRel(DbConn conn, int id)
+        public static Rel GetNewRel(this DbConn conn, int id)
         {
             string sql = "select * from tblRel where id=" + id.ToString();
             DataTable rels = conn.ExDt(sql, 30);
@@ -373,7 +372,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// </summary>
         /// <exception cref="ArgumentException"></exception>
         /// <exception cref="Exception"></exception>
-        public static Rel GetNewRel(DbConn conn, int idP, int idC, int rtA, int rtB = 0, int rtC = 0)
+        public static Rel GetNewRel(this DbConn conn, int idP, int idC, int rtA, int rtB = 0, int rtC = 0)
         {
             // rtB and rtC at zero or below are not filtered, so a link with any B or C value
             // matches, and two such rows make this throw as a duplicate.
@@ -570,7 +569,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// prefix picks the column alias set: "" for select * queries and "r0" for the aliased
         /// joins. When rtA is missing or below 1, the result is null rather than a Rel.
         /// </summary>
-        public static Rel GetNewRelFromDataRow(DataRow dr, string prefix)
+        public static Rel GetNewRelFromDataRow(this DataRow dr, string prefix)
         {
             int rtA = Helpers.GetIntFromDataRow(dr, prefix + "rtA"); if (rtA < 1) { return null; }
             Rel rel = Rel.RelFromType((RelTypes)rtA);

@@ -3,11 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Telbevex.Base.Log;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Dat;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Ext.TelbevexIT2026ADO;
 using Telbevex.Ext.ADO.Connectivity;
 
 namespace Telbevex.Ext.ADO.Extensions

@@ -45,13 +45,13 @@ namespace Telbevex.Ext.ADO.Extensions
             relUGU.AddUserAccessEvent(dbTelbevex, user.id, shortMessage);
             // if this is a team user rel, we need to set the status to pending for our use
             /// in the team only
-            if (relUGU.rtA == RelTypes.rtTeam_User && parent is Team thisTeam)
+            if (relUGU.rtA == RelTypes.Team_User && parent is Team thisTeam)
             {
                 // we need to set the status to pending, if this is a team user rel
-                relUGU.rtB = Rel_Parent_User.enStatus.rtPending;
+                relUGU.rtB = Rel_Parent_User.enStatus.RequestPending;
                 // For team relations a first request always starts as pending with the subscriber
                 // role, whatever was set before.
-                relUGU.rtC = Rel_Parent_User.enRole.rtSubscriber;
+                relUGU.rtC = Rel_Parent_User.enRole.ViewOnly;
                 // update the rel in the database
                 ERel.UpdateRel_BCSeq_backendOnly(relUGU, dbTelbevex);
             }
@@ -76,17 +76,17 @@ namespace Telbevex.Ext.ADO.Extensions
             // not listed falls through unchanged but still logs an event and notifies.
             switch (relUGU.rtB)
             {
-                case Rel_Parent_User.enStatus.rtRemoved:
-                case Rel_Parent_User.enStatus.rtRejected:
-                case Rel_Parent_User.enStatus.rtCanceled:
+                case Rel_Parent_User.enStatus.NoStatus:
+                case Rel_Parent_User.enStatus.Denied:
+                case Rel_Parent_User.enStatus.New:
                     // set the status back to pending
-                    relUGU.rtB = Rel_Parent_User.enStatus.rtPending;
-                    relUGU.rtC = Rel_Parent_User.enRole.rtSubscriber;
+                    relUGU.rtB = Rel_Parent_User.enStatus.RequestPending;
+                    relUGU.rtC = Rel_Parent_User.enRole.ViewOnly;
                     // update the rel in the database
                     ERel.UpdateRel_BCSeq_backendOnly(relUGU, dbTelbevex);
                     break;
-                case Rel_Parent_User.enStatus.rtApproved:
-                case Rel_Parent_User.enStatus.rtBlocked:
+                case Rel_Parent_User.enStatus.Approved:
+                case Rel_Parent_User.enStatus.DeniedAndBlocked:
                     // Approved or blocked members get no event and no notification, so repeated
                     // requests from them are silent.
                     return;
@@ -174,14 +174,14 @@ namespace Telbevex.Ext.ADO.Extensions
                     var w = new Rel_Team_User
                     {
                         idP = parent.id,
-                        rtB = Rel_Parent_User.enStatus.rtApproved,
+                        rtB = Rel_Parent_User.enStatus.Approved,
                     };
 
                     foreach (var rel in ERel.GetMatches_backendOnly(w, dbTelbevex))
                     {
                         var role = (Rel_Parent_User.enRole)rel.rtC;
 
-                        if (role == Rel_Parent_User.enRole.rtDirector || role == Rel_Parent_User.enRole.rtCustodianAdmin)
+                        if (role == Rel_Parent_User.enRole.EditAndApprove || role == Rel_Parent_User.enRole.EditAndApproveAndConfigure)
                             targetUserIds.Add(rel.idC);
                     }
                 }
@@ -190,14 +190,14 @@ namespace Telbevex.Ext.ADO.Extensions
                     var w = new Rel_Project_User
                     {
                         idP = parent.id,
-                        rtB = Rel_Parent_User.enStatus.rtApproved,
+                        rtB = Rel_Parent_User.enStatus.Approved,
                     };
 
                     foreach (var rel in ERel.GetMatches_backendOnly(w, dbTelbevex))
                     {
                         var role = (Rel_Parent_User.enRole)rel.rtC;
 
-                        if (role == Rel_Parent_User.enRole.rtDirector || role == Rel_Parent_User.enRole.rtCustodianAdmin)
+                        if (role == Rel_Parent_User.enRole.EditAndApprove || role == Rel_Parent_User.enRole.EditAndApproveAndConfigure)
                             targetUserIds.Add(rel.idC);
                     }
                 }
@@ -213,15 +213,14 @@ namespace Telbevex.Ext.ADO.Extensions
                 var pushService = new PushNotificationService(
                     NotificationHubConfig.ConnectionString,
                     NotificationHubConfig.HubName,
-                    dbTelbevex,
-                    logSendAttempts: false);
+                    dbTelbevex);
 
                 var requestingUserName = user.D ?? "A user";
                 var parentName = parent.D ?? parentTypeName;
 
                 var notification = new PushNotificationPayload
                 {
-                    NotificationType = NotificationType.AccessRequest,
+                    NotificationType = NotificationType.AccessRequestReceived,
                     Title = "New Access Request",
                     Body = $"{requestingUserName} has requested access to {parentTypeName.ToLower()} \"{parentName}\"",
                     RelId = relUGU.id,
@@ -249,20 +248,20 @@ namespace Telbevex.Ext.ADO.Extensions
             {
                 var rt = new Rel_Team_User();
                 rt.idC = authd_user_id;
-                rt.rtB = Rel_Parent_User.enStatus.rtApproved;
+                rt.rtB = Rel_Parent_User.enStatus.Approved;
                 // Starts from every approved team membership of the caller and keeps only those
                 // where the caller is Director or CustodianAdmin.
                 foreach (var rel in ERel.GetMatches_backendOnly(rt, dbTelbevex))
                 {
                     var role = (Rel_Parent_User.enRole)rel.rtC;
 
-                    if (role != Rel_Parent_User.enRole.rtDirector && role != Rel_Parent_User.enRole.rtCustodianAdmin)
+                    if (role != Rel_Parent_User.enRole.EditAndApprove && role != Rel_Parent_User.enRole.EditAndApproveAndConfigure)
                         continue; // skip if user is not a director or custodian admin for the team
 
                     /// At this point, the rel is a directorship or custodian admin for the team.
                     var trel = new Rel_Team_User();
                     trel.idP = rel.idP;
-                    trel.rtB = Rel_Parent_User.enStatus.rtPending;
+                    trel.rtB = Rel_Parent_User.enStatus.RequestPending;
                     var trels = ERel.GetMatches_backendOnly(trel, dbTelbevex);
                     if (trels.Count != 0)
                     {
@@ -307,18 +306,18 @@ namespace Telbevex.Ext.ADO.Extensions
             {
                 var rp = new Rel_Project_User();
                 rp.idC = authd_user_id;
-                rp.rtB = Rel_Parent_User.enStatus.rtApproved;
+                rp.rtB = Rel_Parent_User.enStatus.Approved;
 
                 // Same steps as the team block, but the client and asset come from the project
                 // itself and TeamName stays empty.
                 foreach (var rel in ERel.GetMatches_backendOnly(rp, dbTelbevex))
                 {
                     var role = (Rel_Parent_User.enRole)rel.rtC;
-                    if (role == Rel_Parent_User.enRole.rtDirector || role == Rel_Parent_User.enRole.rtCustodianAdmin)
+                    if (role == Rel_Parent_User.enRole.EditAndApprove || role == Rel_Parent_User.enRole.EditAndApproveAndConfigure)
                     {
                         var prp = new Rel_Project_User();
                         prp.idP = rel.idP;
-                        prp.rtB = Rel_Parent_User.enStatus.rtPending;
+                        prp.rtB = Rel_Parent_User.enStatus.RequestPending;
                         var parels = ERel.GetMatches_backendOnly(prp, dbTelbevex);
                         if (parels.Count != 0)
                         {
@@ -379,10 +378,10 @@ namespace Telbevex.Ext.ADO.Extensions
             // 3. Check if authenticated user has review rights (CustodianAdmin or Director)
             var userRel = (Rel_Parent_User)ERel.GetNewRel(dbTelbevex, rel.idP, authd_user_id, (int)rel.rtA, 0, 0); //  serching using rtA because we need to find the rel between auth user and Parent
             // The caller must be an approved member; a pending or blocked admin cannot respond.
-            if (userRel == null || userRel.rtB != Rel_Parent_User.enStatus.rtApproved)
+            if (userRel == null || userRel.rtB != Rel_Parent_User.enStatus.Approved)
                 throw new UnauthorizedAccessException("You do not have access to respond to this request.");
 
-            if (userRel.rtC == Rel_Parent_User.enRole.rtDirector || userRel.rtC == Rel_Parent_User.enRole.rtCustodianAdmin)
+            if (userRel.rtC == Rel_Parent_User.enRole.EditAndApprove || userRel.rtC == Rel_Parent_User.enRole.EditAndApproveAndConfigure)
             {
                 /// Auth user has the required role to respond to access requests.
                 rel.rtB = newStatus;

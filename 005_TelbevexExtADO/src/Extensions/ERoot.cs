@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Telbevex.Base.Log;
 using Telbevex.Base.Objects;
-using Telbevex.Ext.TelbevexIT2026ADO;
 using Telbevex.Ext.ADO.Connectivity;
 
 namespace Telbevex.Ext.ADO.Extensions

@@ -100,7 +100,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <returns></returns>
         /// <exception cref="ArgumentException"></exception>
         /// <exception cref="Exception"></exception>
-        public static Team? GetTeamByActivationCode(DbConn conn, string activationCode)
+        public static Team? GetTeamByActivationCode(this DbConn conn, string activationCode)
         {
             // Activation codes must be exactly 8 characters; anything else throws before any query
             // runs.
@@ -133,8 +133,8 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <returns></returns>
         public static List<ClientAssetProject>? GetClientAssetProjectsForTeam(this Team thisTeam, DbConn dbTelbevex)
         {
-            string thisSql = ClientAssetProject.SQL_ForTeam(thisTeam.id);
-            DataTable dt = dbTelbevex.ExDt(thisSql);
+            string thisSql = ClientAssetProject.SQL_ForTeam;
+            DataTable dt = dbTelbevex.ExDt(thisSql, new[] { new System.Data.SqlClient.SqlParameter("@team_id", thisTeam.id) });
             // An empty result returns null instead of an empty list, so callers must check for
             // null.
             if (dt.Rows.Count == 0)

@@ -23,7 +23,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 return new List<int>();
 
             // Query tblRel for relations between users and teams
-            string q = $"\r\n                SELECT idP \r\n                FROM tblRel \r\n                WHERE rtA = {(int)Rel.enType.UserTeamApproval} \r\n                  AND idC = {userId}";
+            string q = $"\r\n                SELECT idP \r\n                FROM tblRel \r\n                WHERE rtA = {(int)RelTypes.Team_User} \r\n                  AND idC = {userId}";
             // Every UserTeamApproval relation is returned whatever its kind or role, so a team can
             // appear more than once if several relations exist.
             DataTable dt = db.ExDt(q);
@@ -51,7 +51,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 return new List<int>();
 
             // tblRel-based team-user relationships only (no att-based teams)
-            string q = $"\r\n                SELECT idC \r\n                FROM tblRel \r\n                WHERE rtA = {(int)Rel.enType.UserTeamApproval} \r\n                  AND idP = {teamTelbevex_id} \r\n                  AND rtB = {(int)enKind.TeamMember}";
+            string q = $"\r\n                SELECT idC \r\n                FROM tblRel \r\n                WHERE rtA = {(int)RelTypes.Team_User} \r\n                  AND idP = {teamTelbevex_id} \r\n                  AND rtB = {(int)Rel_Parent_User.enStatus.Approved}";
 
             // A null or empty role list means no role filter, so members of every role are
             // returned.

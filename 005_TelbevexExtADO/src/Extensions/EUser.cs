@@ -65,7 +65,7 @@ namespace Telbevex.Ext.ADO.Extensions
             }
 
             // Column C of a user object holds the Telbevex id it was copied from.
-            string q = $"select * from tblObj where a = {(int)EObj.enAId.user} and C in ({string.Join(",", ids)})";
+            string q = $"select * from tblObj where a = {(int)ObjTypes.User} and C in ({string.Join(",", ids)})";
 
             var dt = dbAE.ExDt(q);
             if (dt == null || dt.Rows.Count == 0)
@@ -82,9 +82,9 @@ namespace Telbevex.Ext.ADO.Extensions
             return users;
         }
 
-        public static User GetAEUserFromTelbevexId(DbConn dbAE, int telbevex_id)
+        public static User GetAEUserFromTelbevexId(this DbConn dbAE, int telbevex_id)
         {
-            string q = $"select * from tblObj where a = {(int)EObj.enAId.user} and C = {telbevex_id}";
+            string q = $"select * from tblObj where a = {(int)ObjTypes.User} and C = {telbevex_id}";
 
             var dt = dbAE.ExDt(q);
             if (dt == null || dt.Rows.Count == 0)
@@ -113,7 +113,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return GetNewObj(dt.Rows[0]);
         }
 
-        public static User GetCloudUserByAzureActiveDirectory_idKey(DbConn dbTelbevex, string AAD_idKey)
+        public static User GetCloudUserByAzureActiveDirectory_idKey(this DbConn dbTelbevex, string AAD_idKey)
         {
             if (AAD_idKey == null || AAD_idKey.Length == 0)
                 throw new ArgumentException("Invalid AAD Key");
@@ -139,14 +139,14 @@ namespace Telbevex.Ext.ADO.Extensions
         /// <summary>
         /// Only finds user w/ Azure cloud authentication, not AD.
         /// </summary>
-        public static User GetSqlUser(DbConn dbTelbevex, string username)
+        public static User GetSqlUser(this DbConn dbTelbevex, string username)
         {
             if (username == null)
                 throw new ArgumentNullException("Username needs to be specified.");
 
             string q = "select * from vwUsers where ";
-            q += "a = " + (int)EObj.enAId.user + " and ";
-            q += "b = " + (int)User.enUserType.standard + " and ";
+            q += "a = " + (int)ObjTypes.User + " and ";
+            q += "b = " + (int)User.AuthContexts.Sql + " and ";
             // Only standard users are searched, by the value of attribute 1241.
             q += "att_1241_v = '" + username.Replace("'", "''") + "'";
 

@@ -18,7 +18,7 @@ namespace Telbevex.Ext.ADO.Extensions
             // The user-driven event filter sits in the join condition; for an inner join this
             // gives the same rows as a where clause.
             q += " and ai_ude.idC = " + ude.id;
-            q += " where ai_ude.rtA = " + (int)Rel.enType.ActivityInstance_UserDrivenEvent;
+            q += " where ai_ude.rtA = " + (int)RelTypes.ActivityInstance_UserDrivenEvent;
             DataTable dt = dbAE.ExDt(q);
 
             ude.ActivityCount = dt.Rows.Count;
@@ -52,7 +52,7 @@ namespace Telbevex.Ext.ADO.Extensions
         {
             // Deleting an attachment is itself recorded as a new comment-update event, linked to
             // every activity the original event was linked to.
-            var ude = CreateUserDrivenEventInstance(dbAE, user_id, UserDrivenEvent.Category.activityCommnentsUpdated, teamAE_id, 0, 0, "Attachment removed.", "");
+            var ude = CreateUserDrivenEventInstance(dbAE, user_id, UserDrivenEvent.Category.UserDeletedFileFromUde, teamAE_id, 0, 0, "Attachment removed.", "");
             var tierComment = new Rel_ActivityInstance_UserDrivenEvent {
                 idC = ude_id
             };
@@ -83,7 +83,7 @@ namespace Telbevex.Ext.ADO.Extensions
             Rel tier = null;
             // Only user-driven events can own blob files; any other object type gives an empty
             // list.
-            if (o.A == EObj.enAId.userDrivenEvent)
+            if (o.A == ObjTypes.UserDrivenEvent)
             {
                 tier = new Rel_UserDrivenEvent_BlobFile
                 {
@@ -161,7 +161,7 @@ namespace Telbevex.Ext.ADO.Extensions
 
             if (!(dr["UserId"] is DBNull))
             {
-                ude.User_id = (int)dr["UserId"];
+                ude.UserTelbevex_id = (int)dr["UserId"];
             }
 
             if (!(dr["ActivityCount"] is DBNull))

@@ -22,7 +22,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 throw new ArgumentException("Invalid Telbevex UserQualificationType id.");
             }
 
-            string q = $"select * from tblObj where A = {(int)EObj.enAId.userQualificationType} and C = {telbevexId}";
+            string q = $"select * from tblObj where A = {(int)ObjTypes.UserQualificationType} and C = {telbevexId}";
             DataTable dt = dbAE.ExDt(q);
 
             int objId;

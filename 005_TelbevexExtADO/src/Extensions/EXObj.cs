@@ -3,9 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Base.CompositeObjects.Tables;
 using Telbevex.Ext.ADO.Connectivity;
-using Telbevex.Ext.ADO.QueryEngine.Query;
 
 namespace Telbevex.Ext.ADO.Extensions
 {
@@ -19,10 +17,10 @@ namespace Telbevex.Ext.ADO.Extensions
             // columns, so an activity can still appear more than once if it has several parent
             // rulesets; rows are ordered by the parent ruleset's Seq.
             string q = $@"select distinct * from tblObj ai
-inner join tblRel ai_xo on ai_xo.idP = ai.id and ai_xo.rtA = {(int)Rel.enType.XObj_ActivityInstance} and ai_xo.rtB = {xo_id}
-inner join tblRel rs_ai on ai_xo.idP = rs_ai.idC and rs_ai.rtA = {(int)Rel.enType.ActivityRuleset_ActivityInstance}  
+inner join tblRel ai_xo on ai_xo.idP = ai.id and ai_xo.rtA = {(int)RelTypes.ActivityInstance_WorldObj} and ai_xo.rtB = {xo_id}
+inner join tblRel rs_ai on ai_xo.idP = rs_ai.idC and rs_ai.rtA = {(int)RelTypes.ActivityRuleset_ActivityInstance}  
 inner join tblObj rs on rs_ai.idP = rs.id -- and rs.B in (1,5,4,2)
-inner join tblRel parent_rs on parent_rs.idC = rs.id and parent_rs.rtA = {(int)Rel.enType.ActivityRuleset_ActivityRuleset} 
+inner join tblRel parent_rs on parent_rs.idC = rs.id and parent_rs.rtA = {(int)RelTypes.RulesetViewFolders} 
 order by parent_rs.Seq;";
 
             DataTable dt = dbAE.ExDt(q);

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
 using Telbevex.Base;
-using Telbevex.Base.Attributes;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.CompositeObjects;
@@ -34,7 +33,7 @@ namespace Telbevex.Ext.ADO.Master
             switch (thisobj.A)
             {
                 case ObjTypes.Project:
-                case ObjTypes.ConnInfoExchange:
+                case ObjTypes.DbConnInfo:
                     {
                         EObj.UpdateX(dbTelbevex, "B", id, new_value);
                         thisobj.B = new_value;

@@ -77,7 +77,7 @@ namespace Telbevex.Ext.ADO.Master
         /// </summary>
         public void Connect_dbTelbevex_ActiveDirectory()
         {
-            Globals.dbTelbevex = new DbConn(Category.YourApplicationExchange)
+            Globals.dbTelbevex = new DbConn(Category.TelbevexMaster)
             {
                 Params = new DbConnParams()
                 {
@@ -93,7 +93,7 @@ namespace Telbevex.Ext.ADO.Master
 
         public void Connect_dbTelbevex_AzureCloud()
         {
-            Globals.dbTelbevex = new DbConn(Category.YourApplicationExchange)
+            Globals.dbTelbevex = new DbConn(Category.TelbevexMaster)
             {
                 Params = new DbConnParams()
                 {
@@ -114,7 +114,7 @@ namespace Telbevex.Ext.ADO.Master
 
         public void Connect_dbTelbevex_Sql()
         {
-            Globals.dbTelbevex = new DbConn(Category.YourApplicationExchange)
+            Globals.dbTelbevex = new DbConn(Category.TelbevexMaster)
             {
                 Params = new DbConnParams()
                 {

@@ -54,8 +54,8 @@ namespace Telbevex.Ext.ADO.Master
             var rels = ERel.GetMatches_backendOnly(objRel, dbTelbevex);
             foreach (Rel_Root_User rel in rels)
             {
-                if (rel.rtB == Rel_Parent_User.enStatus.A
-                    && rel.rtC == Rel_Parent_User.enRole.SysAdmin)
+                if (rel.rtB == Rel_Parent_User.enStatus.Approved
+                    && rel.rtC == Rel_Parent_User.enRole.EditAndApproveAndConfigure)
                 {
                     return true;
                 }

@@ -3,7 +3,6 @@ using System.Data;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
 using Telbevex.Base;
-using Telbevex.Base.Attributes;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.CompositeObjects;
@@ -57,13 +56,13 @@ namespace Telbevex.Ext.ADO.Master
             var loadDbConns = false;
             if (loadDbConnInfoIfAvailable == true) // requested...
             {
-                loadDbConns = specialFlags.HasFlag(Project.SpecialProjectFlags.RelatedToDbConnInfos); // flagged as dbconns exist
+                loadDbConns = specialFlags.HasFlag(Project.SpecialProjectFlags.AllowADO); // flagged as dbconns exist
             }
 
             EClientAssetProjectTeamUser.LoadDbConnInfosFromDataTable(captu.project, dsCaptu.Tables[1], loadDbConns);
             // Both the activity exchange and DAD connection infos must be present. If either is
             // missing this throws, whether or not connections were loaded.
-            if (captu.project.dbInfoActivityExchange == null || captu.project.dbInfoDAD == null)
+            if (captu.project.dbInfoActivityExchange == null || captu.project.dbInfoWorld == null)
             {
                 throw new Exception("Unable to load scope container. Database connections have not been defined by the System Administrators.");
             }

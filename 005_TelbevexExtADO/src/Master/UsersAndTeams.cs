@@ -13,16 +13,13 @@ using static Telbevex.Ext.ADO.Helpers;
 using Rel = Telbevex.Base.Rel.Rel;
 using Telbevex.Base.Rel;
 using Telbevex.Ext.ADO.Extensions;
-using static Telbevex.Base.Rights.Right;
 using Newtonsoft.Json;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Base.ActivationCodeStrings;
 using Telbevex.Base.Business;
 using Microsoft.Azure.NotificationHubs;
 using static Telbevex.Base.Rel.Rel_Email_Parent_User.enAlertType;
 using static Telbevex.Base.Rel.Rel_Email_Parent_User.enSubscriptionType;
-using Telbevex.Base.CompositeObjects.ActivationCodes;
 using SendGrid.Helpers.Mail;
 
 namespace Telbevex.Ext.ADO.Master
@@ -118,7 +115,7 @@ namespace Telbevex.Ext.ADO.Master
             {
                 userTelbevex = new User()
                 {
-                    B = User.AuthContexts.AzureAccount,
+                    B = User.AuthContexts.AzureCloud,
                     D = DisplayName,
                     //other attributes updated below for new and existing  users
                 };
@@ -216,13 +213,13 @@ namespace Telbevex.Ext.ADO.Master
             if (activationCode.Length == 8)
             {
                 team_proj = dbTelbevex.GetTeamByActivationCode(activationCode);
-                parent_rt = RelTypes.TeamUser;
+                parent_rt = RelTypes.Team_User;
             }
 
             if (activationCode.Length == 10)
             {
                 team_proj = dbTelbevex.GetProjectByActivationCode(activationCode);
-                parent_rt = RelTypes.ProjectUser;
+                parent_rt = RelTypes.Project_User;
             }
 
             // -1 is not a defined enStatus member, so callers must test for the raw value to
@@ -253,7 +250,7 @@ namespace Telbevex.Ext.ADO.Master
             {
                 // The requesting user is passed both as the child of the new relation and as the
                 // acting user, so the request is recorded as made by that user.
-                int rel_id = dbTelbevex.Add(user_id, team_proj.id, user_id, (int)parent_rt);
+                int rel_id = dbTelbevex.Add(user_id, team_proj.id, user_id, (int)parent_rt, 0, 0, 0);
                 time2link = (Rel_Parent_User)dbTelbevex.GetNewRel(rel_id);
                 // These calls are not awaited, so the status returned below is read before the
                 // request handling has finished with the relation.
@@ -378,7 +375,7 @@ namespace Telbevex.Ext.ADO.Master
                 }
             }
 
-            List<Tier1> parentMatches = dbTelbevex.GetParentMatches(authdUser_id, null, null, null);
+            List<Tier1> parentMatches = dbTelbevex.GetParentMatches(authdUser_id, null, null, null, null);
 
             if (parentMatches != null && parentMatches.Count > 0)
             {
@@ -403,7 +400,7 @@ namespace Telbevex.Ext.ADO.Master
 
         private static List<User> GetApprovedTeamUsers(DbConn dbTelbevex, int teamTelbevex_id)
         {
-            var members = dbTelbevex.GetChildMatches(RelTypes.TeamUser, new List<int> { teamTelbevex_id }, null, null, null, null, null);
+            var members = dbTelbevex.GetChildMatches(RelTypes.Team_User, new List<int> { teamTelbevex_id });
 
             List<int> userIDs = new List<int>();
 
@@ -476,8 +473,8 @@ namespace Telbevex.Ext.ADO.Master
 
                 // A failure in either alert type is swallowed on its own, so the other type can
                 // still return results.
-                try { emailSubs_statuschange = await GetSubRows_BackendOnly(dbTelbevex, dbAE, allApprovedTeamUsers, teamAE.id, teamTelbevex_id, IssueStatusChange); } catch (Exception ex) { }
-                try { emailSubs_raised = await GetSubRows_BackendOnly(dbTelbevex, dbAE, allApprovedTeamUsers, teamAE.id, teamTelbevex_id, RaiseIssue); } catch (Exception ex) { }
+                try { emailSubs_statuschange = await GetSubRows_BackendOnly(dbTelbevex, dbAE, allApprovedTeamUsers, teamAE.id, teamTelbevex_id, UpdatingActivities); } catch (Exception ex) { }
+                try { emailSubs_raised = await GetSubRows_BackendOnly(dbTelbevex, dbAE, allApprovedTeamUsers, teamAE.id, teamTelbevex_id, RaisingAnActivity); } catch (Exception ex) { }
 
                 var emailSubsAll = new List<ParentEmailSubscriberRow>();
                 if (emailSubs_statuschange != null && emailSubs_statuschange.Count > 0)
@@ -498,7 +495,7 @@ namespace Telbevex.Ext.ADO.Master
 
                         // Rows whose subscription type is neither Explicit nor OptOut are left
                         // out, and a user can appear once for each alert type.
-                        if (subscriptionType == Explicit || subscriptionType == OptOut)
+                        if (subscriptionType == Always || subscriptionType == Optional)
                         {
                             emailSubs.Add(new Tuple2_UserRel_Email_Parent_User(item.telbevexUser, item.email_parent_user));
                         }
@@ -540,10 +537,10 @@ namespace Telbevex.Ext.ADO.Master
             // Only clients and teams have pivot trees; any other object type returns the options
             // without PivotTrees, which stay unset.
             if (proj_or_teamAE.A == Base.Objects.ObjTypes.Client)
-                pivotTree_parent_rt = RelTypes.ClientPivotTree;
+                pivotTree_parent_rt = RelTypes.Project_PivotTree;
             else
             if (proj_or_teamAE.A == Base.Objects.ObjTypes.Team)
-                pivotTree_parent_rt = RelTypes.TeamPivotTree;
+                pivotTree_parent_rt = RelTypes.Team_PivotTree;
             else 
                 return n;
             
@@ -625,7 +622,7 @@ namespace Telbevex.Ext.ADO.Master
 
             foreach (DataRow dr in dt.Rows)
             {
-                results.Add(new Tuple2_IntString(GetIntFromDataRow(dr, "user_id"), GetStringFromDataRow(dr, "user")));
+                results.Add(new Tuple2_IntString(Helpers.GetIntFromDataRow(dr, "user_id"), Helpers.GetStringFromDataRow(dr, "user")));
             }
 
             return results;

@@ -373,7 +373,7 @@ public class AzureNotificationHubService
                     { "projectId", payload.ProjectId.ToString() },
                     { "activityId", payload.Activity_id.ToString() },
                     { "activityCount", payload.ActivityCount.ToString() },
-                    { "teamId", payload.TeamId?.ToString() ?? "" },
+                    { "teamId", payload.TeamTelbevexId?.ToString() ?? "" },
                     { "relId", payload.RelId?.ToString() ?? "" },
                     { "userDrivenEventIds", payload.UserDrivenEvent_ids != null ? string.Join(",", payload.UserDrivenEvent_ids) : "" },
                     { "deepLink", payload.GetDeepLink() }
@@ -424,8 +424,8 @@ public class AzureNotificationHubService
             apnsNotification["activityId"] = payload.Activity_id.ToString();
         if (payload.ActivityCount > 0)
             apnsNotification["activityCount"] = payload.ActivityCount.ToString();
-        if (payload.TeamId.HasValue)
-            apnsNotification["teamId"] = payload.TeamId.Value.ToString();
+        if (payload.TeamTelbevexId.HasValue)
+            apnsNotification["teamId"] = payload.TeamTelbevexId.Value.ToString();
         if (payload.RelId.HasValue)
             apnsNotification["relId"] = payload.RelId.Value.ToString();
         if (payload.UserDrivenEvent_ids != null && payload.UserDrivenEvent_ids.Count > 0)

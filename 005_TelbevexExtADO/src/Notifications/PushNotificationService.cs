@@ -77,7 +77,7 @@ namespace Telbevex.Ext.ADO.Notifications
                 // The hub registration id is only known after the hub call, so index 1 is saved
                 // separately. It is not covered by the earlier SaveSystemAtts pass.
                 var attNHRegId = existing.SystemAtts[1];
-                if (attNHRegId.DataRec != null) EDat.Update_backendOnly(attNHRegId.DataRec, _db);
+                if (attNHRegId.DataRec != null) EDat.Update_backendOnly(attNHRegId.DataRec, _db, userId_Telbevex);
 
                 return existing;
             }
@@ -90,7 +90,7 @@ namespace Telbevex.Ext.ADO.Notifications
                 request.DeviceName);
 
             // Create DB record before registering with Azure NH
-            var (objId, objSysAtts) = EObj.AddAndReturnIdAndSystemData(_db, userId_Telbevex, (int)DataRec.Domains.Device, (int)newDevice.B, (int)newDevice.C, newDevice.D, newDevice.E);
+            var (objId, objSysAtts) = EObj.AddAndReturnIdAndSystemData(_db, userId_Telbevex, (int)ObjTypes.DeviceRegistration, (int)newDevice.B, (int)newDevice.C, newDevice.D, newDevice.E);
             newDevice.id = objId;
             newDevice.SystemAtts = objSysAtts;
             newDevice.DeviceToken = request.DeviceToken;
@@ -103,7 +103,7 @@ namespace Telbevex.Ext.ADO.Notifications
             // The HasDevice relation links the user to the device. Lookups by user find devices
             // only through this relation, so a device without it cannot be found by
             // GetDeviceRegistration.
-            await ERel.Create(_db, userId_Telbevex, userId_Telbevex, newDevice.id, RelTypes.HasDevice, 0, 0, 0);
+            await ERel.Create(_db, userId_Telbevex, userId_Telbevex, newDevice.id, RelTypes.User_DeviceRegistration, 0, 0, 0);
 
             callinfo?.AddTimestamp($"DB record created. id={newDevice.id}. Calling Azure NH RegisterDeviceAsync (new). Token={request.DeviceToken?.Substring(0, Math.Min(20, request.DeviceToken?.Length ?? 0))}..., Platform={newDevice.B}");
             // The new device is registered with the hub only after the database record exists.
@@ -112,7 +112,7 @@ namespace Telbevex.Ext.ADO.Notifications
             callinfo?.AddTimestamp($"Azure NH returned registrationId={newDevice.NotificationHubRegistrationId}");
 
             var attNHRegIdNew = newDevice.SystemAtts[1];
-            if (attNHRegIdNew.DataRec != null) EDat.Update_backendOnly(attNHRegIdNew.DataRec, _db);
+            if (attNHRegIdNew.DataRec != null) EDat.Update_backendOnly(attNHRegIdNew.DataRec, _db, userId_Telbevex);
 
             return newDevice;
         }
@@ -184,7 +184,7 @@ namespace Telbevex.Ext.ADO.Notifications
             // If the preference record does not exist, nothing is written and the in-memory change
             // is dropped.
             if (dr == null) return;
-            EDat.Update_backendOnly(dr, _db);
+            EDat.Update_backendOnly(dr, _db, userId_Telbevex);
         }
 
         // --- Private helpers ---
@@ -194,10 +194,10 @@ namespace Telbevex.Ext.ADO.Notifications
             var rels = ERel.GetChildMatches(
                 _db,
                 new List<int> { userId_Telbevex },
-                new List<int> { (int)RelTypes.HasDevice },
+                new List<int> { (int)RelTypes.User_DeviceRegistration },
                 null,
                 null,
-                new List<int> { (int)DataRec.Domains.Device },
+                new List<int> { (int)ObjTypes.DeviceRegistration },
                 null);
 
             // Only active devices (E == 1) are returned. Deactivated rows stay linked to the user.
@@ -222,10 +222,10 @@ namespace Telbevex.Ext.ADO.Notifications
             var matches = ERel.GetChildMatches(
                 _db,
                 new List<int> { userId_Telbevex },
-                new List<int> { (int)RelTypes.HasDevice },
+                new List<int> { (int)RelTypes.User_DeviceRegistration },
                 null,
                 null,
-                new List<int> { (int)DataRec.Domains.Device },
+                new List<int> { (int)ObjTypes.DeviceRegistration },
                 null);
             // Unlike the per-user list, this match ignores E. This lets an inactive device be
             // found and reactivated on re-registration. If the user has duplicates, the first
@@ -250,7 +250,7 @@ namespace Telbevex.Ext.ADO.Notifications
                 if (user_obj == null) continue;
                 EObj.LoadAndPopulateSystemDataRecs_backendOnly(user_obj, _db);
                 User u = user_obj as User;
-                if (u != null && u.IsNotificationTypeEnabled(type))
+                if (u != null && u.GetNotificationTypePrefs().HasFlag(type))
                 {
                     validUserIds.Add(uid_Telbevex);
                 }
@@ -275,10 +275,10 @@ namespace Telbevex.Ext.ADO.Notifications
             // others use the generic update.
             if (att.C == DataAtt.DataTypes.Date && att.DataRec.v is DateTime d)
             {
-                EDat.UpdateDate_backendOnly(_db, att.DataRec.idD, d);
+                EDat.UpdateDate_backendOnly(_db, att.DataRec.idD, d, _db.User?.id ?? 0);
                 return;
             }
-            EDat.Update_backendOnly(att.DataRec, _db);
+            EDat.Update_backendOnly(att.DataRec, _db, _db.User?.id ?? 0);
         }
 
         private static DeviceRegistration ConvertToDeviceRegistration(Obj obj) =>
@@ -298,7 +298,7 @@ namespace Telbevex.Ext.ADO.Notifications
                 return;
 
             // Searches device objects across all users by device id, not just the current owner.
-            var matches = EObj.FindMatches_A_and_D(_db, (int)DataRec.Domains.Device, deviceId);
+            var matches = EObj.FindMatches_A_and_D(_db, (int)ObjTypes.DeviceRegistration, deviceId);
             if (matches == null || matches.Count == 0)
                 return;
 
@@ -310,7 +310,7 @@ namespace Telbevex.Ext.ADO.Notifications
 
                 int deviceRegId = device_reg.id;
                 var users = ERel.GetParentMatches(_db, deviceRegId,
-                    new List<int> { (int)RelTypes.HasDevice },
+                    new List<int> { (int)RelTypes.User_DeviceRegistration },
                     null,
                     new List<int> { 503 },
                     null);

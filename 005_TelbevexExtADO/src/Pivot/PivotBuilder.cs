@@ -53,7 +53,7 @@ namespace Telbevex.Ext.ADO.Pivot
                 dbAE,
                 tempTableRef,
                 filter.limitToTeamAE_id,
-                filter.limitToUser_id,
+                filter.limitToUserAE_id,
                 aasCsv,
                 whereClient,
                 callinfo);
@@ -71,11 +71,11 @@ namespace Telbevex.Ext.ADO.Pivot
             switch (filter.Category)
             {
 
-                case PivotTreeFilter.Categories.ProjectWBS:
+                case PivotTreeFilter.Categories.NotInWBS:
                     Telbevex.Ext.ADO.SP.spPivot_BuildExclude_WBS.Go(dbAE, tempTableRef, filter.Proj_or_Team_AE_id);
                     break;
 
-                case PivotTreeFilter.Categories.Alerts:
+                case PivotTreeFilter.Categories.HasAlerts:
                     int alertsFlag = 0;
 
                     if (filter.param1 != null && filter.param1.Length > 0 && filter.param1 != "0")
@@ -85,13 +85,13 @@ namespace Telbevex.Ext.ADO.Pivot
                     SP.spPivot_BuildExclude_Alerts.Go(dbAE, tempTableRef, alertsFlag);
                     break;
 
-                case PivotTreeFilter.Categories.OpsDueDates:    // Ops Due Date Falls
+                case PivotTreeFilter.Categories.DueInDays:    // Ops Due Date Falls
                     spPivot_Stage3_Ops_BuildSidecar_DueDates.Go(dbAE, tempTableRef, proj_id, filter.limitToTeamAE_id, callinfo);
                     ExcludeOverdues_FromOpsDD(dbAE, tempTableRef, int.Parse(filter.param1) , -1);
                     ExcludeCompletedStates(dbAE, tempTableRef);
                     break;
 
-                case PivotTreeFilter.Categories.OpsOverdue:     // Delayed/Overdue
+                case PivotTreeFilter.Categories.OverdueByDays:     // Delayed/Overdue
                     spPivot_Stage3_Ops_BuildSidecar_DueDates.Go(dbAE, tempTableRef, proj_id, filter.limitToTeamAE_id, callinfo);
                     int minDays = int.Parse(filter.param1);
                     int? maxDays = string.IsNullOrEmpty(filter.param2) ? null : int.Parse(filter.param2);
@@ -99,12 +99,12 @@ namespace Telbevex.Ext.ADO.Pivot
                     ExcludeCompletedStates(dbAE, tempTableRef);
                     break;
 
-                case PivotTreeFilter.Categories.ActionInDate:     // Action in Date Range
+                case PivotTreeFilter.Categories.ShowActionInDate:     // Action in Date Range
                     PivotTreeFilter.ShowActionInDateCategories cat = (PivotTreeFilter.ShowActionInDateCategories)int.Parse(filter.param1);
 
                     switch (cat)
                     {
-                        case PivotTreeFilter.ShowActionInDateCategories.dueIn:
+                        case PivotTreeFilter.ShowActionInDateCategories.Due_Between_Date:
                         spPivot_Stage3_Ops_BuildSidecar_DueDates.Go(dbAE, tempTableRef, proj_id, filter.limitToTeamAE_id, callinfo);
                         long dueFromTicks = long.Parse(filter.param2);
                         long dueToTicks   = long.Parse(filter.param3);
@@ -117,7 +117,7 @@ where opsdd.Activity_id is null or opsdd.DueDateTicks < {dueFromTicks}  or opsdd
                         dbAE.ExNq(spCall3, 30, true);
                         break;
 
-                    case PivotTreeFilter.ShowActionInDateCategories.eventsIn:
+                    case PivotTreeFilter.ShowActionInDateCategories.Modified:
                         long eventsFromTicks = long.Parse(filter.param2);
                         long eventsToTicks   = long.Parse(filter.param3);
                         string spCall2 = $@"
@@ -128,7 +128,7 @@ WHERE EXISTS (
     FROM tblRel AS ai_ude
     INNER JOIN vwUserDrivenEvents AS ude ON ude.id = ai_ude.idC
     WHERE ai_ude.idP = t1.Activity_id
-      AND ai_ude.rtA = {(int)Base.Rel.Types.Activity_to_UserDrivenEvent} 
+      AND ai_ude.rtA = {(int)Base.Rel.RelTypes.ActivityInstance_UserDrivenEvent} 
     GROUP BY ai_ude.idP
     HAVING MAX(ude.ChangeTicks) < {eventsFromTicks} OR MAX(ude.ChangeTicks) > {eventsToTicks} );
 ";
@@ -142,7 +142,7 @@ WHERE EXISTS (
                     }
                     break;
 
-                case PivotTreeFilter.Categories.Standard:
+                case PivotTreeFilter.Categories.All:
                     break;
             }
 

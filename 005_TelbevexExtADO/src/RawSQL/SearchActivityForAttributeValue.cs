@@ -13,7 +13,7 @@ namespace Telbevex.Ext.ADO.RawSQL
             string sql = $@"select idO 
 from tblDat da1
 inner join tblRel rs_ai on rs_ai.idC = da1.idO 
-   and rs_ai.rtA = {(int)Telbevex.Base.Rel.Types.Ruleset_to_Activity_Instance} 
+   and rs_ai.rtA = {(int)Telbevex.Base.Rel.RelTypes.ActivityRuleset_ActivityInstance} 
 where idA = {attrib_id} and v = '{value.ReturnSQLString()}' and idP = {rs_id}";
 
             var dt = dbAE.ExDt(sql);

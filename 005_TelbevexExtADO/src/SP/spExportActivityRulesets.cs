@@ -10,8 +10,7 @@ using Telbevex.Ext.ADO.Extensions;
 using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Telbevex.Base.Objects.Sim;
-using Telbevex.Base.Business.Portfolio.Sp;
+using Telbevex.Base.Objects.Dad;
 
 namespace Telbevex.Ext.ADO.SP
 {
@@ -32,7 +31,7 @@ namespace Telbevex.Ext.ADO.SP
                 ActivityRuleset ruleset = EActivityRuleset.GetNewObj(dr, "rs");
                 ActivityTemplate template = EActivityTemplate.GetNewObj(dr,"te");
                 // Template attributes need a separate query per row.
-                template.TemplateAtts = EObj.GetDataAtts(dbAE, template.id, (int)LinkService.objTypes.EO_DataRec, (int)LinkService.AttTypes.Template);
+                template.TemplateAtts = EObj.GetDataAtts(dbAE, template.id, (int)Telbevex.Base.Rel.RelTypes.ActivityTemplate_Attribute, (int)DataAtt.Category.ActivityTemplate);
                 list.Add(new Tuple3_StringActivityRulesetActivityTemplate(parentName, ruleset, template));
             }
             return list;

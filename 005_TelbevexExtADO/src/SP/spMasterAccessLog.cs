@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Base.Business.Admin;
-using Telbevex.Base.Objects.Sim;
+using Telbevex.Base.Objects.Dad;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
 using Newtonsoft.Json.Linq;

@@ -26,7 +26,7 @@ namespace Telbevex.Ext.ADO.SP
                     if (dt == null || dt.Rows.Count == 0) { return null; }
                     foreach (DataRow dr in dt.Rows)
                     {
-                        ActivityInstance ai = dr.GetNewObj();
+                        ActivityInstance ai = EActivityInstance.GetNewObj(dr);
                         long changeTicks = (long)dr["ChangeTicks"];
                         ai.LastModifiedDateTicks = changeTicks;
                         results.Add(ai);

@@ -6,9 +6,6 @@ using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.Business.Admin;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Base.DataResults.Mobile;
-using Telbevex.Base.Exceptions;
-using Telbevex.Base.Messaging;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
@@ -28,7 +25,7 @@ namespace Telbevex.Ext.ADO._ApiSecured
                 return null;
             }
 
-            string sql = $"select * from tblObj where A = {(int)Telbevex.Base.LinkService.objTypes.EO_UserQualificationType} order by D";
+            string sql = $"select * from tblObj where A = {(int)Telbevex.Base.Objects.ObjTypes.UserQualificationType} order by D";
             DataTable dt = dbTelbevex.ExDt(sql);
 
             List<UserQualificationType> quals = new List<UserQualificationType>();

@@ -7,9 +7,6 @@ using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.Business.Admin;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Base.DataResults.Mobile;
-using Telbevex.Base.Exceptions;
-using Telbevex.Base.Messaging;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
@@ -30,7 +27,7 @@ namespace Telbevex.Ext.ADO._ApiSecured
             }
 
             // Ids go in as one comma-separated string, e.g. [3,7] gives '3,7'.
-            string sql = $"exec spGetObjectsWithSystemData {(int)LinkService.objTypes.EO_User}, '{String.Join(",", ids)}';";
+            string sql = $"exec spGetObjectsWithSystemData {(int)ObjTypes.User}, '{String.Join(",", ids)}';";
             System.Data.DataTable dt = dbTelbevex.ExDt(sql);
 
             List<User> users = new List<User>();

@@ -55,4 +55,9 @@ public enum ObjTypes {
    Linker = 649,
    NetworkMap = 650,
    AttributeSet = 652,
+   /// <summary>
+   /// Types that Telbevex.Ext.ADO EObj.Add gives a generated number (batch: 10 digits, task list: 8).
+   /// </summary>
+   Batch = 653,
+   TaskList = 654,
 }

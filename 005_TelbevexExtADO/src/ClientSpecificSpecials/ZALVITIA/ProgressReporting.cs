@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telbevex.Base.ClientSpecificSpecials.ZALVITIA;
 using Telbevex.Ext.ADO.Connectivity;
 
 namespace Telbevex.Ext.ADO.ClientSpecificSpecials.ZALVITIA
