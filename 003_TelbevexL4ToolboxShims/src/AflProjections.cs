@@ -433,7 +433,7 @@ public static class AflProjections
                         idA = dataRec.IdA,
                         idO = dataRec.IdO,
                         idD = dataRec.IdD,
-                        dt  = dataRec.Dt,
+                        dt  = (Telbevex.Base.Objects.DataAtt.DataTypes)dataRec.Dt,
                         v   = dataRec.V
                     };
                 }
@@ -471,14 +471,17 @@ public static class AflProjections
         // Compute per-role button permission flags
         switch (role)
         {
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Assigned:
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Member:
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Executor:
+            // Team members (TM, and TLA which includes TM) execute the activity and may enter data.
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.TM:
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.TLA:
                 afl.isActivityDataEntryEnabled = true;
                 break;
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Checker:
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Verifier:
-            case Telbevex.Base.TelbevexConstants.TelbevexRoles.Approver:
+            // Reviewing roles: TL reviews after team completion, PE posts and reviews, PC and PCA
+            // control and approve the project's activities.
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.TL:
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.PE:
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.PC:
+            case Telbevex.Base.TelbevexConstants.TelbevexRoles.PCA:
                 // With no activity loaded, checker-type roles leave data entry at its default.
                 if (afl.Activity is { } activityForChecker)
                 {
@@ -488,7 +491,8 @@ public static class AflProjections
                     afl.isActivityDataEntryEnabled = activityForChecker.IsThisMyExecutionTeam(teamAeId);
                 }
                 break;
-            // Any other role gets neither a state update nor data-entry permission.
+            // Any other role (None, the viewers TV and PV) gets neither a state update nor data-entry
+            // permission.
             default:
                 break;
         }

@@ -58,7 +58,7 @@ public static class ApiShim {
                 // i-th slot, and extra atts beyond the slot count are ignored.
                 if (rec != null && obj.SystemAtts.Count > i) {
                     obj.SystemAtts[i].DataRec = new DataRec {
-                        dt = rec.Dt, idA = rec.IdA, idD = rec.IdD, idO = rec.IdO, v = rec.V,
+                        dt = (DataAtt.DataTypes)rec.Dt, idA = rec.IdA, idD = rec.IdD, idO = rec.IdO, v = rec.V,
                     };
                 }
                 // The index advances even for null atts or records, so later atts keep their
@@ -225,7 +225,7 @@ public static class ApiShim {
                 B = objTypeId,
                 C = kind,
                 D = s.Definition?.Name ?? string.Empty,
-                E = DataAtt.Category.SystemAtt,
+                E = DataAtt.Category.System,
             };
             if (s.DataRec != null)
                 a.DataRec = new DataRec { idA = s.DataRec.AttId, idD = s.DataRec.RowId, idO = s.DataRec.ObjId, dt = kind, v = s.DataRec.Value?.Raw };
@@ -243,9 +243,9 @@ public static class ApiShim {
             var d = new DataAtt {
                 id = a.Id,
                 B = a.B,
-                C = a.C,
+                C = (DataAtt.DataTypes)a.C,
                 D = a.D ?? string.Empty,
-                E = a.E,
+                E = (DataAtt.Category)a.E,
                 SetId = a.SetId,
                 SetName = a.SetName,
                 Slot = a.Slot,
@@ -254,7 +254,7 @@ public static class ApiShim {
             if (a.DataRec != null)
                 d.DataRec = new DataRec {
                     idA = a.DataRec.IdA, idD = a.DataRec.IdD, idO = a.DataRec.IdO,
-                    dt = a.DataRec.Dt, v = a.DataRec.V,
+                    dt = (DataAtt.DataTypes)a.DataRec.Dt, v = a.DataRec.V,
                 };
             // Carry populated SystemAtts through.
             if (a.SystemAtts is { Count: > 0 }) {

@@ -74,11 +74,11 @@ public static class DadWrapperProjections
         if (src.Relationships != null && wrapper.Obj != null)
         {
             wrapper.Relationships = ToLegacyRelationships(src.Relationships, wrapper.Obj.id);
-            // Category id 5 selects the Block labels and every other value falls back to Wire; the
+            // Category id 5 selects the DAD_v14 labels and every other value falls back to DAD_v13; the
             // same id 5 also keeps the tree flat in ToLegacyRelationships.
             var cat = src.Relationships.DadCategoryId == 5
-                ? Telbevex.Base.Objects.DbConnInfo.Category.Block
-                : Telbevex.Base.Objects.DbConnInfo.Category.Wire;
+                ? Telbevex.Base.Objects.DbConnInfo.Category.DAD_v14
+                : Telbevex.Base.Objects.DbConnInfo.Category.DAD_v13;
             // This runs after Relationships is assigned, in case the label update reads the
             // relationships just set.
             wrapper.UpdateLocationTypeStrings(cat);
@@ -94,13 +94,13 @@ public static class DadWrapperProjections
 
     public static Telbevex.Base.External.XObj? ToLegacyXObj(AeXObjDto? src)
     {
-        // The type is always ObjTypes.XObj whatever the source says; E takes IdTeam here, whereas
+        // The type is always ObjTypes.DADXObj whatever the source says; E takes IdTeam here, whereas
         // the search-hit overload fills E from IdLayer.
         if (src == null) return null;
         return new Telbevex.Base.External.XObj
         {
             id          = src.Id,
-            A           = Telbevex.Base.Objects.ObjTypes.XObj,
+            A           = Telbevex.Base.Objects.ObjTypes.DADXObj,
             B           = src.IdType,
             C           = src.IdSubType,
             D           = src.Description ?? string.Empty,
@@ -119,7 +119,7 @@ public static class DadWrapperProjections
     public static Telbevex.Base.External.XObj ToLegacyXObj(AeQuickSearchHit src) => new()
     {
         id            = src.Id,
-        A             = Telbevex.Base.Objects.ObjTypes.XObj,
+        A             = Telbevex.Base.Objects.ObjTypes.DADXObj,
         B             = src.IdType,
         C             = src.IdSubType,
         D             = src.Description ?? string.Empty,
@@ -173,12 +173,12 @@ public static class DadWrapperProjections
         // compressed flag.
         sas[0].DataRec = new Telbevex.Base.Objects.DataRec
         {
-            idA = sas[0].id, idO = bf.id, dt = Telbevex.Base.Objects.DataAtt.DataTypes.Integer,
+            idA = sas[0].id, idO = bf.id, dt = Telbevex.Base.Objects.DataAtt.DataTypes.Numeric,
             v = src.BlobTableId,
         };
         sas[1].DataRec = new Telbevex.Base.Objects.DataRec
         {
-            idA = sas[1].id, idO = bf.id, dt = Telbevex.Base.Objects.DataAtt.DataTypes.Integer,
+            idA = sas[1].id, idO = bf.id, dt = Telbevex.Base.Objects.DataAtt.DataTypes.Numeric,
             v = src.BlobSize,
         };
         sas[2].DataRec = new Telbevex.Base.Objects.DataRec
@@ -416,7 +416,7 @@ public static class DadWrapperProjections
     private static Telbevex.Base.External.XObj MakeLegacyXObjForTreeRow(AeRelationshipsItemRow row) => new()
     {
         id    = row.XObjId,
-        A     = Telbevex.Base.Objects.ObjTypes.XObj,
+        A     = Telbevex.Base.Objects.ObjTypes.DADXObj,
         B     = row.IdType,
         C     = row.IdSubType,
         D     = row.Description ?? string.Empty,
@@ -472,7 +472,7 @@ public static class DadWrapperProjections
                     B  = 502,
                     C  = Telbevex.Base.Objects.DataAtt.DataTypes.String,
                     D  = string.IsNullOrEmpty(def.DisplayName) ? (def.Name ?? string.Empty) : def.DisplayName,
-                    E  = Telbevex.Base.Objects.DataAtt.Category.Summary,
+                    E  = Telbevex.Base.Objects.DataAtt.Category.ExternalSummary,
                 };
                 // idA is the real definition id here, while the kedge loop below uses the
                 // sequential id.
@@ -503,7 +503,7 @@ public static class DadWrapperProjections
                     B  = 502,
                     C  = Telbevex.Base.Objects.DataAtt.DataTypes.String,
                     D  = string.IsNullOrEmpty(k.Label) ? (k.SchemaAttId ?? string.Empty) : k.Label,
-                    E  = Telbevex.Base.Objects.DataAtt.Category.Summary,
+                    E  = Telbevex.Base.Objects.DataAtt.Category.ExternalSummary,
                 };
                 da.DataRec = new Telbevex.Base.Objects.DataRec
                 {

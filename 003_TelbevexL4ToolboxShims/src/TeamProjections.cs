@@ -55,7 +55,7 @@ public static class TeamProjections
         var u = new Telbevex.Base.Objects.User
         {
             id = src.Id,
-            B  = src.B,
+            B  = (Telbevex.Base.Objects.User.AuthContexts)src.B,
             C  = src.C,
             D  = src.D ?? string.Empty,
             E  = src.E,
@@ -83,8 +83,8 @@ public static class TeamProjections
             idP = src.IdP,
             idC = src.IdC,
             Seq = src.Seq,
-            rtB = src.RtB,
-            rtC = src.RtC,
+            rtB = (Telbevex.Base.Rel.Rel_Email_Parent_User.enAlertType)src.RtB,
+            rtC = (Telbevex.Base.Rel.Rel_Email_Parent_User.enSubscriptionType)src.RtC,
         };
     }
 
@@ -97,7 +97,7 @@ public static class TeamProjections
         if (src == null) return null;
         // Whether the result is a Team depends on ObjFromType; any other type becomes null through
         // the cast.
-        Telbevex.Base.Objects.Obj target = Telbevex.Base.Objects.Obj.ObjFromType(src.A);
+        Telbevex.Base.Objects.Obj target = Telbevex.Base.Objects.Obj.ObjFromType((Telbevex.Base.Objects.ObjTypes)src.A);
         target.id = src.Id;
         // B is cast to int here, while the other fields are copied as they are.
         target.B  = (int)src.B;

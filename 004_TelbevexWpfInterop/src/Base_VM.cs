@@ -58,7 +58,7 @@ namespace Telbevex.WpfInterop
         /// </summary>
         public bool IsProgressVisible { get { return _IsProgressVisible; } private set { if (value != _IsProgressVisible) { _IsProgressVisible = value; RaisePropertyChanged("IsProgressVisible"); } } }
 
-        protected void RaisePropertyChanged(string propName)
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propName = null)
         {
             // With no subscribers, nothing is raised.
             if (this.PropertyChanged == null) { return; }

@@ -21,12 +21,46 @@ namespace Telbevex.WpfInterop
             this.Add(new KeyValuePair<string, CachedImage>(name, n));
             return n; 
         }
+        /// <summary>
+        /// Icon image of an object type: the unknown and team icons are bitmaps, the other listed
+        /// types draw their catalog icon (id1 picks the team type, id2 the attribute data type);
+        /// any other type gives null.
+        /// </summary>
         public virtual ImageSource GetIconFromObj(ObjTypes objType, int id1, int id2)
         {
-            // Only CompanyTelbevex has an icon here; id1 and id2 are ignored, and every other type
-            // gives null.
-            if (objType == ObjTypes.CompanyTelbevex) return this.GetIcon("ic_team_internal_blue.png").ImageSource;
-            return null;
+            switch (objType)
+            {
+                case ObjTypes.Unknown:
+                    return this.GetIcon("ic_unknown_blue.png").ImageSource;
+                case ObjTypes.Team:
+                    return this.GetIcon("ic_team_internal_blue.png").ImageSource;
+                case ObjTypes.DataAtt:
+                case ObjTypes.User:
+                case ObjTypes.ActivityTemplate:
+                case ObjTypes.ActivityRuleset:
+                case ObjTypes.ActivityInstance:
+                case ObjTypes.Client:
+                case ObjTypes.Asset:
+                case ObjTypes.Project:
+                case ObjTypes.Folder:
+                case ObjTypes.PivotTree:
+                case ObjTypes.PivotTreeSavedReport:
+                case ObjTypes.PivotTreeSavedScope:
+                    return DrawIcon(GetIconStyleFromObj(objType, id1, id2));
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Draws a catalog icon's Material geometry in its resolved brush as a frozen image.
+        /// </summary>
+        private static ImageSource DrawIcon(Icons.IconStyle style)
+        {
+            var geometry = Geometry.Parse(Material.Icons.MaterialIconDataProvider.GetData(style.Kind));
+            var image = new DrawingImage(new GeometryDrawing(Icons.IconBrushKeys.ResolveBrush(style), null, geometry));
+            if (image.CanFreeze) image.Freeze();
+            return image;
         }
 
         /// <summary>

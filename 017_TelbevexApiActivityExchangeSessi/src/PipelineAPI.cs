@@ -181,7 +181,7 @@ namespace Telbevex.Api.ActivityExchange.Session
         private async Task MSAL_SignIn()
         {
             // Ensure
-            if (MSALAppContext == AppContext.Undefined)
+            if (MSALAppContext == default(AppContext))
             {
                 var message = "Application context has not been set, unable to sign-in.";
                 Step1Log += Environment.NewLine + message;

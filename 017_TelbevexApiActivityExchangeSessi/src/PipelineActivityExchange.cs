@@ -61,7 +61,7 @@ namespace Telbevex.Api.ActivityExchange.Session
 
         public List<User> CachedAEUsers { get; } = new();
 
-        public PipelineActivityExchange(DbTarget targetDb, AuthMethods authMethod, ConnMethods connMethod, bool isAdditionalLoggingEnabled, DbConnInfo? loadedDbConnInfo, User? currentUser, int? projId, int? teamTelbevexId, AppContext appContext = AppContext.Avalonia)
+        public PipelineActivityExchange(DbTarget targetDb, AuthMethods authMethod, ConnMethods connMethod, bool isAdditionalLoggingEnabled, DbConnInfo? loadedDbConnInfo, User? currentUser, int? projId, int? teamTelbevexId, AppContext appContext = AppContext.DesktopClient_AE)
             : base(authMethod, connMethod, DbConnInfo.Category.ActivityExchange, appContext)
         {
             TargetDb = targetDb;

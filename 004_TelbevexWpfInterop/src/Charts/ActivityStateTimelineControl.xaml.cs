@@ -8,7 +8,7 @@ namespace Telbevex.WpfInterop.Charts
     public partial class ActivityStateTimelineControl : UserControl
     {
         /// <summary>
-        /// The XAML declares no content, so the control starts out empty.
+        /// The XAML shows the bound ActivityStateTimeline_VM chart and its status text.
         /// </summary>
         public ActivityStateTimelineControl()
         {

@@ -14,14 +14,20 @@ namespace CustomChromeLibrary
         /// </summary>
         private int _overlayDepth;
 
+        static CustomChromeWindow()
+        {
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(CustomChromeWindow),
+                new FrameworkPropertyMetadata(typeof(CustomChromeWindow)));
+        }
+
         /// <summary>
-        /// With no kind set, the window shows the AppsCircle icon.
+        /// With no kind set, the window shows the Apps icon.
         /// </summary>
         public static readonly DependencyProperty WindowIconKindProperty =
             DependencyProperty.Register("WindowIconKind",
             typeof(MaterialIconKind),
             typeof(CustomChromeWindow),
-            new PropertyMetadata(MaterialIconKind.AppsCircle));
+            new PropertyMetadata(MaterialIconKind.Apps));
 
         public MaterialIconKind WindowIconKind
         {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using Material.Icons;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Dashboards;
 
 namespace Telbevex.WpfInterop.Icons
 {
@@ -31,12 +30,12 @@ namespace Telbevex.WpfInterop.Icons
         private static readonly Dictionary<AppIcon, string> _appIconPng = new()
         {
             [AppIcon.Activity] = "ic_activity_blue.png",
-            [AppIcon.Complete] = "ic_activity_complete_blue.png",
-            [AppIcon.Return] = "ic_activity_return_blue.png",
-            [AppIcon.Person] = "ic_activity_person_blue.png",
-            [AppIcon.Urgent] = "ic_activity_urgent_blue.png",
-            [AppIcon.DownArrow] = "ic_activity_downarrow_blue.png",
-            [AppIcon.Template] = "ic_activity_template_blue.png",
+            [AppIcon.ActivityComplete] = "ic_activity_complete_blue.png",
+            [AppIcon.ActivityReturn] = "ic_activity_return_blue.png",
+            [AppIcon.ActivityPerson] = "ic_activity_person_blue.png",
+            [AppIcon.ActivityUrgent] = "ic_activity_urgent_blue.png",
+            [AppIcon.ActivityDown] = "ic_activity_downarrow_blue.png",
+            [AppIcon.ActivityTemplate] = "ic_activity_template_blue.png",
         };
 
         /// <summary>
@@ -90,29 +89,27 @@ namespace Telbevex.WpfInterop.Icons
         /// <summary>Resolve an <c>ObjTypes</c> + optional subtype to an <c>IconStyle</c>.</summary>
         public static IconStyle ForObjType(ObjTypes type, int b = 0, int c = 0) => For(type switch
         {
-            ObjTypes.DataAttribute => DataAtt.IconFor((DataAtt.DataTypes)c),
-            ObjTypes.Tabview => AppIcon.BadgeProgress,
-            ObjTypes.Account => AppIcon.Principal,
-            ObjTypes.Level => AppIcon.Template,
-            ObjTypes.Plan => AppIcon.Record,
-            ObjTypes.BaseState => AppIcon.Record,
-            ObjTypes.BasePlanTemplate => AppIcon.Bookmark,
-            ObjTypes.Base => AppIcon.Activity,
-            ObjTypes.Company => AppIcon.Teacher,
-            ObjTypes.ResTag => AppIcon.Student,
-            ObjTypes.Permission => AppIcon.HUD,
-            ObjTypes.ConnectionStrings => AppIcon.Plan,
+            ObjTypes.DataAtt => DataAtt.IconFor((DataAtt.DataTypes)c),
+            ObjTypes.Unknown => AppIcon.FieldUnknown,
+            ObjTypes.User => AppIcon.User,
+            ObjTypes.ActivityTemplate => AppIcon.ActivityTemplate,
+            ObjTypes.ActivityRuleset => AppIcon.ExecuteAuto,
+            ObjTypes.ActivityInstance => AppIcon.Activity,
+            ObjTypes.Client => AppIcon.Client,
+            ObjTypes.Asset => AppIcon.Asset,
+            ObjTypes.Project => AppIcon.Project,
+            ObjTypes.Folder => AppIcon.Folder,
             ObjTypes.Team => Team.IconFor((Team.TeamTypes)b),         // derive the icon from the team subtype
-            ObjTypes.Chart => AppIcon.OtherBar,
-            ObjTypes.Subscription => AppIcon.Tabview,
-            ObjTypes.ClassDiary => AppIcon.Tab,
-            _ => AppIcon.Unknown,
+            ObjTypes.PivotTree => AppIcon.PivotTree,
+            ObjTypes.PivotTreeSavedReport => AppIcon.SavedReport,
+            ObjTypes.PivotTreeSavedScope => AppIcon.SavedScope,
+            _ => AppIcon.None,
         });
 
         /// <summary>Resolve a raw <c>DataAtt.DataTypes</c> value straight to its Material icon Kind. Used by editor rows that already know the data type.</summary>
         public static MaterialIconKind ForDataType(DataAtt.DataTypes dt) => KindFor(DataAtt.IconFor(dt));
 
-        /// <summary>Resolve a <c>UserDrivenEvent.Category</c> to an <c>IconStyle</c>; alarm/error rows get the error colour, others the accent.</summary>
+        /// <summary>Resolve a <c>UserDrivenEvent.Category</c> to an <c>IconStyle</c>; rows of events that remove something get the error colour, others the accent.</summary>
         public static IconStyle ForUserEventCategory(UserDrivenEvent.Category cat)
         {
             // Unmapped categories resolve to HelpCircleOutline through KindFor, so the colour
@@ -120,15 +117,15 @@ namespace Telbevex.WpfInterop.Icons
             MaterialIconKind kind = KindFor(UserDrivenEvent.IconFor(cat));
             // Only these three categories take the "Error" brush key; every other category,
             // including any added later, stays on "Accent".
-            bool isError = cat == UserDrivenEvent.Category.Alarm
-                        || cat == UserDrivenEvent.Category.Error
-                        || cat == UserDrivenEvent.Category.ErrorConsole;
+            bool isError = cat == UserDrivenEvent.Category.ActivityUnlinkedFromObject
+                        || cat == UserDrivenEvent.Category.RemoveExecutionTeam
+                        || cat == UserDrivenEvent.Category.PivotTreeDeleted;
             return IconStyle.Themed(kind, isError ? "Error" : "Accent");
         }
 
         /// <summary>
         /// Resolve a DB connection-string (X-Object) table + field to an
-        /// IconStyle. Only the studio and hosting sources get per-table
+        /// IconStyle. Only the DAD v13 and v14 sources get per-table
         /// icons; every other source, and every unmapped table, gets the
         /// fallback icon.
         /// </summary>
@@ -136,8 +133,8 @@ namespace Telbevex.WpfInterop.Icons
         {
             // Every source other than these two skips all the table checks and gets the
             // HelpCircleOutline fallback at the end, whatever a and b are.
-            if (src == DbConnInfo.Category.ActStudio
-                || src == DbConnInfo.Category.ActHosting)
+            if (src == DbConnInfo.Category.DAD_v13
+                || src == DbConnInfo.Category.DAD_v14)
             {
                 // The numbers compared against a and b are used as plain values; a table number
                 // that matches none of these checks falls through to the fallback.
@@ -174,13 +171,10 @@ namespace Telbevex.WpfInterop.Icons
                         : IconStyle.Themed(MaterialIconKind.Folder, "Accent");
                 }
             }
-            // This is also the result for a studio or hosting table that none of the checks above
+            // This is also the result for a DAD v13 or v14 table that none of the checks above
             // matched.
             return IconStyle.Themed(MaterialIconKind.HelpCircleOutline, "Accent");
         }
-
-        /// <summary>Resolve a <c>DashboardTile.ChartTypes</c> to its Material icon Kind. Used by the analytics chart tiles.</summary>
-        public static MaterialIconKind ForChartType(DashboardTile.ChartTypes c) => KindFor(DashboardTile.IconFor(c));
 
         // ------------------------------------------------------------
         // Coverage auditor — used by tests / smoke harness to surface
@@ -196,10 +190,10 @@ namespace Telbevex.WpfInterop.Icons
             // This list is kept by hand and must follow the ForObjType switch; a type added there
             // but not here is never audited.
             foreach (var t in new[] {
-                ObjTypes.DataAttribute, ObjTypes.Tabview, ObjTypes.Account, ObjTypes.Level,
-                ObjTypes.Plan, ObjTypes.BaseState, ObjTypes.BasePlanTemplate,
-                ObjTypes.Base, ObjTypes.Company, ObjTypes.ResTag, ObjTypes.Permission, ObjTypes.ConnectionStrings,
-                ObjTypes.Team, ObjTypes.Chart, ObjTypes.Subscription, ObjTypes.ClassDiary })
+                ObjTypes.DataAtt, ObjTypes.Unknown, ObjTypes.User, ObjTypes.ActivityTemplate,
+                ObjTypes.ActivityRuleset,
+                ObjTypes.ActivityInstance, ObjTypes.Client, ObjTypes.Asset, ObjTypes.Project, ObjTypes.Folder,
+                ObjTypes.Team, ObjTypes.PivotTree, ObjTypes.PivotTreeSavedReport, ObjTypes.PivotTreeSavedScope })
             {
                 // Only the Kind is checked; the subtype arguments stay 0, so Team and
                 // DataAttribute are audited for subtype 0 alone. Unmapped entries resolve to
@@ -221,9 +215,9 @@ namespace Telbevex.WpfInterop.Icons
             // the mapping requirement so Validate() doesn't always fail.
             foreach (AppIcon ic in Enum.GetValues<AppIcon>())
             {
-                // Without this skip the audit would fail on every run, because Unknown is never
+                // Without this skip the audit would fail on every run, because None is never
                 // put in the map.
-                if (ic == AppIcon.Unknown) continue;  // unspecified placeholder, not a real mapping gap
+                if (ic == AppIcon.None) continue;  // unspecified placeholder, not a real mapping gap
                 // Reading the dictionary directly, not KindFor, is what lets this loop catch a
                 // missing entry that KindFor would hide behind its fallback.
                 if (!_appIcon.TryGetValue(ic, out var k) || k == default)
@@ -251,110 +245,110 @@ namespace Telbevex.WpfInterop.Icons
             _appIcon = new Dictionary<AppIcon, MaterialIconKind>
             {
                 [AppIcon.Activity]                  = MaterialIconKind.ClipboardTextOutline,
-                [AppIcon.Complete]                  = MaterialIconKind.ClipboardCheckOutline,
-                [AppIcon.Return]                    = MaterialIconKind.ClipboardArrowLeftOutline,
-                [AppIcon.Person]                    = MaterialIconKind.ClipboardAccountOutline,
-                [AppIcon.Urgent]                    = MaterialIconKind.ClipboardAlertOutline,
-                [AppIcon.DownArrow]                 = MaterialIconKind.ClipboardArrowDownOutline,
-                [AppIcon.Template]                  = MaterialIconKind.ClipboardListOutline,
-                [AppIcon.HUD]                       = MaterialIconKind.BookOpenVariant,
-                [AppIcon.Student]                   = MaterialIconKind.ChartLine,
-                [AppIcon.Parent]                    = MaterialIconKind.Eye,
-                [AppIcon.Teacher]                   = MaterialIconKind.Eye,
-                [AppIcon.Principal]                 = MaterialIconKind.AccountOutline,
-                [AppIcon.Bookmark]                  = MaterialIconKind.AccountGroup,
-                [AppIcon.Full]                      = MaterialIconKind.AccountMultipleOutline,
-                [AppIcon.Plan]                      = MaterialIconKind.FormatListBulletedSquare,
-                [AppIcon.Folder]                    = MaterialIconKind.FormatListBulleted,
-                [AppIcon.TopBar]                    = MaterialIconKind.DotsHorizontal,
-                [AppIcon.OtherBar]                  = MaterialIconKind.Folder,
-                [AppIcon.Tabview]                   = MaterialIconKind.Animation,
-                [AppIcon.Tab]                       = MaterialIconKind.Menu,
-                [AppIcon.Action]                    = MaterialIconKind.FolderCog,
-                [AppIcon.Forward]                   = MaterialIconKind.Menu,
-                [AppIcon.Back]                      = MaterialIconKind.ProgressCheck,
-                [AppIcon.Grid]                      = MaterialIconKind.ShapeOutline,
-                [AppIcon.Inset]                     = MaterialIconKind.Folder,
-                [AppIcon.Embed]                     = MaterialIconKind.ShapeOutline,
-                [AppIcon.Account]                   = MaterialIconKind.FormatText,
-                [AppIcon.Manager]                   = MaterialIconKind.NoteTextOutline,
-                [AppIcon.Checkbox]                  = MaterialIconKind.TooltipTextOutline,
-                [AppIcon.MoreCS]                    = MaterialIconKind.BriefcaseOutline,
-                [AppIcon.PCR]                       = MaterialIconKind.Delete,
-                [AppIcon.C]                         = MaterialIconKind.FormatPaint,
-                [AppIcon.CR]                        = MaterialIconKind.PencilOutline,
-                [AppIcon.If]                        = MaterialIconKind.MessageOutline,
-                [AppIcon.Branch]                    = MaterialIconKind.ArchiveOutline,
-                [AppIcon.CX]                        = MaterialIconKind.TableLarge,
-                [AppIcon.Inputs]                    = MaterialIconKind.Magnify,
-                [AppIcon.BadgeProgress]             = MaterialIconKind.HelpCircleOutline,
-                [AppIcon.MenuBar]                   = MaterialIconKind.Receipt,
-                [AppIcon.SortAsc]                   = MaterialIconKind.Refresh,
-                [AppIcon.SortDesc]                  = MaterialIconKind.HammerWrench,
-                [AppIcon.FilterActiveAll]           = MaterialIconKind.ContentSaveEdit,
-                [AppIcon.MenuButton]                = MaterialIconKind.ContentSave,
-                [AppIcon.FilterActive]              = MaterialIconKind.ContentSaveAll,
-                [AppIcon.Data]                      = MaterialIconKind.CloseCircleOutline,
-                [AppIcon.ToggleLeftSquare]          = MaterialIconKind.PlayCircleOutline,
-                [AppIcon.AnalyticsChart]            = MaterialIconKind.Monitor,
-                [AppIcon.OTAFile]                   = MaterialIconKind.CubeOutline,
-                [AppIcon.TablecellsClose]           = MaterialIconKind.Download,
-                [AppIcon.DataFileManagement]        = MaterialIconKind.FormatListChecks,
-                [AppIcon.XOBJ]                      = MaterialIconKind.Sync,
-                [AppIcon.Authored]                  = MaterialIconKind.ApplicationCog,
-                [AppIcon.TemplateManagement]        = MaterialIconKind.Play,
-                [AppIcon.Record]                    = MaterialIconKind.LockOutline,
-                [AppIcon.Workspace]                 = MaterialIconKind.FilterOutline,
-                [AppIcon.Widget]                    = MaterialIconKind.FlagOutline,
-                [AppIcon.TemplateEditor]            = MaterialIconKind.Menu,
-                [AppIcon.Web]                       = MaterialIconKind.Magnify,
-                [AppIcon.Browser]                   = MaterialIconKind.Application,
-                [AppIcon.FormEditor]                = MaterialIconKind.AlphaUBox,
-                [AppIcon.FormEditorFill]            = MaterialIconKind.AlphaXBox,
-                [AppIcon.ActivityUserDrivenHappenings] = MaterialIconKind.Animation,
-                [AppIcon.Library]                   = MaterialIconKind.ContentCopy,
-                [AppIcon.Local]                     = MaterialIconKind.ArrowRightBold,
-                [AppIcon.Download]                  = MaterialIconKind.AccountPlus,
-                [AppIcon.Search]                    = MaterialIconKind.Magnify,
-                [AppIcon.Tools]                     = MaterialIconKind.MagnifyClose,
-                [AppIcon.WrenchScrewdriver]         = MaterialIconKind.CommentOutline,
-                [AppIcon.Form]                      = MaterialIconKind.Key,
-                [AppIcon.TextDoc]                   = MaterialIconKind.CodeBraces,
-                [AppIcon.WhatsNew]                  = MaterialIconKind.CloudDownload,
-                [AppIcon.U3D]                       = MaterialIconKind.Database,
-                [AppIcon.Authoring]                 = MaterialIconKind.Medal,
-                [AppIcon.Review]                    = MaterialIconKind.Phone,
-                [AppIcon.Library2]                  = MaterialIconKind.FolderOpen,
-                [AppIcon.Runtime]                   = MaterialIconKind.FileDocument,
-                [AppIcon.Brightness]                = MaterialIconKind.Cart,
-                [AppIcon.Sound]                     = MaterialIconKind.OpenInNew,
-                [AppIcon.Bell]                      = MaterialIconKind.ViewList,
-                [AppIcon.Clear]                     = MaterialIconKind.ChartBox,
-                [AppIcon.Message]                   = MaterialIconKind.CheckboxMarkedOutline,
-                [AppIcon.Send]                      = MaterialIconKind.CheckboxBlankOutline,
-                [AppIcon.MOTD]                      = MaterialIconKind.MonitorAccount,
-                [AppIcon.Border1]                   = MaterialIconKind.RadioboxMarked,
-                [AppIcon.Border0]                   = MaterialIconKind.RadioboxBlank,
-                [AppIcon.BorderLine]                = MaterialIconKind.ClockOutline,
-                [AppIcon.Cloud]                     = MaterialIconKind.Cloud,
-                [AppIcon.Pdf]                       = MaterialIconKind.FilePdfBox,
-                [AppIcon.Select]                    = MaterialIconKind.FormSelect,
-                [AppIcon.Factory]                   = MaterialIconKind.Factory,
-                [AppIcon.Vector]                    = MaterialIconKind.VectorSquare,
-                [AppIcon.Filter]                    = MaterialIconKind.Filter,
-                [AppIcon.Tree]                      = MaterialIconKind.FileTree,
-                [AppIcon.Palette]                   = MaterialIconKind.Palette,
-                [AppIcon.Dashboard]                 = MaterialIconKind.ViewDashboard,
-                [AppIcon.School]                    = MaterialIconKind.School,
-                [AppIcon.Profile]                   = MaterialIconKind.AccountCircle,
-                [AppIcon.Users]                     = MaterialIconKind.AccountMultiple,
-                [AppIcon.Progress]                  = MaterialIconKind.ChartLine,
-                [AppIcon.Donut]                     = MaterialIconKind.ChartDonut,
-                [AppIcon.Debug]                     = MaterialIconKind.Bug,
-                [AppIcon.Alarm]                     = MaterialIconKind.Alarm,
-                [AppIcon.Table]                     = MaterialIconKind.FileTableBoxOutline,
-                [AppIcon.Gauge]                     = MaterialIconKind.ChartArc,
-                [AppIcon.Image]                     = MaterialIconKind.FileImage,
+                [AppIcon.ActivityComplete]                  = MaterialIconKind.ClipboardCheckOutline,
+                [AppIcon.ActivityReturn]                    = MaterialIconKind.ClipboardArrowLeftOutline,
+                [AppIcon.ActivityPerson]                    = MaterialIconKind.ClipboardAccountOutline,
+                [AppIcon.ActivityUrgent]                    = MaterialIconKind.ClipboardAlertOutline,
+                [AppIcon.ActivityDown]                 = MaterialIconKind.ClipboardArrowDownOutline,
+                [AppIcon.ActivityTemplate]                  = MaterialIconKind.ClipboardListOutline,
+                [AppIcon.Project]                       = MaterialIconKind.BookOpenVariant,
+                [AppIcon.Asset]                   = MaterialIconKind.ChartLine,
+                [AppIcon.AssetOwner]                    = MaterialIconKind.Eye,
+                [AppIcon.Client]                   = MaterialIconKind.Eye,
+                [AppIcon.User]                 = MaterialIconKind.AccountOutline,
+                [AppIcon.TeamInternal]                  = MaterialIconKind.AccountGroup,
+                [AppIcon.TeamExternal]                      = MaterialIconKind.AccountMultipleOutline,
+                [AppIcon.Folder]                      = MaterialIconKind.FormatListBulletedSquare,
+                [AppIcon.FolderOpen]                    = MaterialIconKind.FormatListBulleted,
+                [AppIcon.Database]                    = MaterialIconKind.DotsHorizontal,
+                [AppIcon.PivotTree]                  = MaterialIconKind.Folder,
+                [AppIcon.SavedReport]                   = MaterialIconKind.Animation,
+                [AppIcon.SavedScope]                       = MaterialIconKind.Menu,
+                [AppIcon.Filter]                    = MaterialIconKind.FolderCog,
+                [AppIcon.Search]                   = MaterialIconKind.Menu,
+                [AppIcon.DadComponent]                      = MaterialIconKind.ProgressCheck,
+                [AppIcon.DadConnector]                      = MaterialIconKind.ShapeOutline,
+                [AppIcon.DadView]                     = MaterialIconKind.Folder,
+                [AppIcon.DadCable]                     = MaterialIconKind.ShapeOutline,
+                [AppIcon.FieldText]                   = MaterialIconKind.FormatText,
+                [AppIcon.FieldNumeric]                   = MaterialIconKind.NoteTextOutline,
+                [AppIcon.FieldBoolean]                  = MaterialIconKind.TooltipTextOutline,
+                [AppIcon.FieldDate]                    = MaterialIconKind.BriefcaseOutline,
+                [AppIcon.FieldCurrency]                       = MaterialIconKind.Delete,
+                [AppIcon.FieldPickList]                         = MaterialIconKind.FormatPaint,
+                [AppIcon.FieldAttach]                        = MaterialIconKind.PencilOutline,
+                [AppIcon.FieldGeo]                        = MaterialIconKind.MessageOutline,
+                [AppIcon.FieldBarcode]                    = MaterialIconKind.ArchiveOutline,
+                [AppIcon.FieldAttribute]                        = MaterialIconKind.TableLarge,
+                [AppIcon.FieldHyperlink]                    = MaterialIconKind.Magnify,
+                [AppIcon.FieldUnknown]             = MaterialIconKind.HelpCircleOutline,
+                [AppIcon.Refresh]                   = MaterialIconKind.Receipt,
+                [AppIcon.Rename]                   = MaterialIconKind.Refresh,
+                [AppIcon.Grid]                  = MaterialIconKind.HammerWrench,
+                [AppIcon.Paste]           = MaterialIconKind.ContentSaveEdit,
+                [AppIcon.Copy]                = MaterialIconKind.ContentSave,
+                [AppIcon.Cut]              = MaterialIconKind.ContentSaveAll,
+                [AppIcon.Close]                      = MaterialIconKind.CloseCircleOutline,
+                [AppIcon.Add]          = MaterialIconKind.PlayCircleOutline,
+                [AppIcon.Minus]            = MaterialIconKind.Monitor,
+                [AppIcon.Save]                   = MaterialIconKind.CubeOutline,
+                [AppIcon.Delete]           = MaterialIconKind.Download,
+                [AppIcon.NewFolder]        = MaterialIconKind.FormatListChecks,
+                [AppIcon.Resequence]                      = MaterialIconKind.Sync,
+                [AppIcon.Raise]                  = MaterialIconKind.ApplicationCog,
+                [AppIcon.Execute]        = MaterialIconKind.Play,
+                [AppIcon.ExecuteAuto]                    = MaterialIconKind.LockOutline,
+                [AppIcon.ExportExcel]                 = MaterialIconKind.FilterOutline,
+                [AppIcon.ExportPdf]                    = MaterialIconKind.FlagOutline,
+                [AppIcon.Search2]            = MaterialIconKind.Menu,
+                [AppIcon.Hyperlink]                       = MaterialIconKind.Magnify,
+                [AppIcon.ArrowUp]                   = MaterialIconKind.Application,
+                [AppIcon.ArrowDown]                = MaterialIconKind.AlphaUBox,
+                [AppIcon.ArrowLeft]            = MaterialIconKind.AlphaXBox,
+                [AppIcon.ArrowRight] = MaterialIconKind.Animation,
+                [AppIcon.Comment]                   = MaterialIconKind.ContentCopy,
+                [AppIcon.ReleaseCleared]                     = MaterialIconKind.ArrowRightBold,
+                [AppIcon.AddUser]                  = MaterialIconKind.AccountPlus,
+                [AppIcon.Linked]                    = MaterialIconKind.Magnify,
+                [AppIcon.Unlinked]                     = MaterialIconKind.MagnifyClose,
+                [AppIcon.Cog]         = MaterialIconKind.CommentOutline,
+                [AppIcon.Inbox]                      = MaterialIconKind.Key,
+                [AppIcon.Cloud]                   = MaterialIconKind.CodeBraces,
+                [AppIcon.CloudComplete]                  = MaterialIconKind.CloudDownload,
+                [AppIcon.Gps]                       = MaterialIconKind.Database,
+                [AppIcon.Logout]                 = MaterialIconKind.Medal,
+                [AppIcon.Edit]                    = MaterialIconKind.Phone,
+                [AppIcon.Flag]                  = MaterialIconKind.FolderOpen,
+                [AppIcon.Mail]                   = MaterialIconKind.FileDocument,
+                [AppIcon.Mobile]                = MaterialIconKind.Cart,
+                [AppIcon.Pc]                     = MaterialIconKind.OpenInNew,
+                [AppIcon.Dashboard]                      = MaterialIconKind.ViewList,
+                [AppIcon.ChartBar]                     = MaterialIconKind.ChartBox,
+                [AppIcon.CheckboxChecked]                   = MaterialIconKind.CheckboxMarkedOutline,
+                [AppIcon.CheckboxBlank]                      = MaterialIconKind.CheckboxBlankOutline,
+                [AppIcon.CheckboxIndeterminate]                      = MaterialIconKind.MonitorAccount,
+                [AppIcon.RadioChecked]                   = MaterialIconKind.RadioboxMarked,
+                [AppIcon.RadioBlank]                   = MaterialIconKind.RadioboxBlank,
+                [AppIcon.AlarmOverdue]                = MaterialIconKind.ClockOutline,
+                [AppIcon.Denied]                     = MaterialIconKind.Cloud,
+                [AppIcon.View]                       = MaterialIconKind.FilePdfBox,
+                [AppIcon.FolderView]                    = MaterialIconKind.FormSelect,
+                [AppIcon.Download]                   = MaterialIconKind.Factory,
+                [AppIcon.Upload]                    = MaterialIconKind.VectorSquare,
+                [AppIcon.NewReport]                    = MaterialIconKind.Filter,
+                [AppIcon.OpenReport]                      = MaterialIconKind.FileTree,
+                [AppIcon.PackageAdd]                   = MaterialIconKind.Palette,
+                [AppIcon.VectorLink]                 = MaterialIconKind.ViewDashboard,
+                [AppIcon.SelectNone]                    = MaterialIconKind.School,
+                [AppIcon.AccountSettings]                   = MaterialIconKind.AccountCircle,
+                [AppIcon.ReportTeamBreakdown]                     = MaterialIconKind.AccountMultiple,
+                [AppIcon.ReportStatusOverview]                  = MaterialIconKind.ChartLine,
+                [AppIcon.ReportProgress]                     = MaterialIconKind.ChartDonut,
+                [AppIcon.ReportSchedule]                     = MaterialIconKind.Bug,
+                [AppIcon.ReportAlerts]                     = MaterialIconKind.Alarm,
+                [AppIcon.ReportSpreadsheet]                     = MaterialIconKind.FileTableBoxOutline,
+                [AppIcon.ReportTimeline]                     = MaterialIconKind.ChartArc,
+                [AppIcon.ReportDefault]                     = MaterialIconKind.FileImage,
             };
         }
     }

@@ -42,23 +42,23 @@ namespace Telbevex.WpfInterop.List
                     return Colors.Black;
                 }
 
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.EnumsUserRole)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.Approved)
                 {
                     return Colors.Green;
                 }
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.Invited)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.Denied)
                 {
                     return Colors.Red;
                 }
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.DeletedByUser)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.DeniedAndBlocked)
                 {
                     return Colors.DarkRed;
                 }
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.InvitationPending)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.New)
                 {
                     return Colors.DodgerBlue;
                 }
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.GrantAccessPending)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.RequestPending)
                 {
                     return Colors.Goldenrod;
                 }
@@ -67,7 +67,7 @@ namespace Telbevex.WpfInterop.List
         }
 
         /// <summary>
-        /// Only the EnumsUserRole status shows the role description; every other status shows its
+        /// Only the Approved status shows the role description; every other status shows its
         /// enum name, and a missing relation shows the literal "null".
         /// </summary>
         public string statusText
@@ -79,7 +79,7 @@ namespace Telbevex.WpfInterop.List
                     return "null";
                 }
 
-                if (this.parent_user.rtB == Rel_Parent_User.enStatus.EnumsUserRole)
+                if (this.parent_user.rtB == Rel_Parent_User.enStatus.Approved)
                 {
                     return parent_user.GetRoleDesc();
                 }
@@ -114,7 +114,7 @@ namespace Telbevex.WpfInterop.List
         }
 
         /// <summary>
-        /// Must match the EnumsUserRole case in statusText, so the role area shows only when a role
+        /// Must match the Approved case in statusText, so the role area shows only when a role
         /// description is the text.
         /// </summary>
         public Visibility roleVisibility
@@ -122,7 +122,7 @@ namespace Telbevex.WpfInterop.List
             get
             {
                 if (this.parent_user != null
-                    && this.parent_user.rtB == Rel_Parent_User.enStatus.EnumsUserRole)
+                    && this.parent_user.rtB == Rel_Parent_User.enStatus.Approved)
                 {
                     return Visibility.Visible;
                 }

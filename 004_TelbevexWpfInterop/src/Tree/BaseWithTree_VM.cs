@@ -88,7 +88,7 @@ namespace Telbevex.WpfInterop.Tree
         expanded = objRoot.GetExpandedHierarchies();
       }
 
-      await root.ResetChildren(Core, dispatcher);
+      await root.ResetChildren(Core, dispatcher, true);
       await root.LoadChildren(Core, dispatcher);
 
       if (expanded != null)

@@ -73,6 +73,9 @@ namespace Telbevex.MSALInterop
         /// </summary>
         protected string cacheFile = "msalcache2.bin3";
 
+        /// <summary>Without a parent window (the desktop sign-in embeds its own view).</summary>
+        public Auth(AppContext appContext, string userDir, bool loggingEnabled) : this(appContext, userDir, loggingEnabled, null) { }
+
         public Auth(AppContext appContext, string userDir, bool loggingEnabled, object parentActivity)
         {
             this.appContext = appContext;

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 /// using System.Net.Http;
 ///
 /// var inner = new HttpClientHandler { UseDefaultCredentials = true };
-/// var http  = new HttpClient(new DbTargetHandler(DbTarget.EXTERNAL, inner));
+/// var http  = new HttpClient(new DbTargetHandler(DbTarget.V6Dad, inner));
 /// </code>
 ///
 /// If a per-call HttpRequestMessage already carries X-DB-Target (e.g. for ad-hoc use),

@@ -1,0 +1,10 @@
+namespace Telbevex.Api.ActivityExchange.Client.Generated
+{
+    using System = global::System;
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "14.7.1.0 (NJsonSchema v11.6.1.0 (Newtonsoft.Json v13.0.0.0))")]
+    public enum Telbevex_L0_Storage_MSSQL_Model_BitmaskOp
+    {
+        AllSet = 0,
+    }
+}

@@ -1,0 +1,17 @@
+namespace Telbevex.Api.ActivityExchange.Client.Generated
+{
+    using System = global::System;
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "14.7.1.0 (NJsonSchema v11.6.1.0 (Newtonsoft.Json v13.0.0.0))")]
+    public partial class Telbevex_L3_Operations_Dad_ContainedChildRow
+    {
+        [Newtonsoft.Json.JsonProperty("locationString", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string LocationString { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("typeString", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string TypeString { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("obj", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public Telbevex_L3_Operations_Dad_GetXObjOutput Obj { get; set; }
+    }
+}
