@@ -25,5 +25,8 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
 
         [Newtonsoft.Json.JsonProperty("workPackagesWithoutWindow", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public int WorkPackagesWithoutWindow { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("activitiesRemaining", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public int ActivitiesRemaining { get; set; }
     }
 }

@@ -7,5 +7,8 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     {
         [Newtonsoft.Json.JsonProperty("totalRowsBeforeCap", Required = Newtonsoft.Json.Required.DisallowNull, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public int TotalRowsBeforeCap { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("activities", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public System.Collections.Generic.ICollection<Telbevex_L3_Operations_AE_ActivitySearchRow> Activities { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     public partial class Telbevex_L3_Operations_Dad_GetXObjLastModifiedOutput
     {
         [Newtonsoft.Json.JsonProperty("lastModifiedUtc", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public DateTime LastModifiedUtc { get; set; }
+        public System.DateTimeOffset? LastModifiedUtc { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     public partial class Telbevex_L3_Operations_EvmsBookActualHoursOutput
     {
         [Newtonsoft.Json.JsonProperty("bookingEventIds", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public int? BookingEventIds { get; set; }
+        public System.Collections.Generic.ICollection<int> BookingEventIds { get; set; }
     }
 }

@@ -1,0 +1,14 @@
+namespace Telbevex.Api.ActivityExchange.Client.Generated
+{
+    using System = global::System;
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "14.7.1.0 (NJsonSchema v11.6.1.0 (Newtonsoft.Json v13.0.0.0))")]
+    public partial class Telbevex_L3_Operations_AE_WorkPackageRow
+    {
+        [Newtonsoft.Json.JsonProperty("systemAtts", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public System.Collections.Generic.ICollection<Telbevex_L3_Operations_AE_SimpleObjAtt> SystemAtts { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("workPackage", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public Telbevex_L3_Operations_AE_SimpleObjRow WorkPackage { get; set; }
+    }
+}
