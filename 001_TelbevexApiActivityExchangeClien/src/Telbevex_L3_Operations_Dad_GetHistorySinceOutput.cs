@@ -6,6 +6,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     public partial class Telbevex_L3_Operations_Dad_GetHistorySinceOutput
     {
         [Newtonsoft.Json.JsonProperty("entries", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public IEnumerable<(DateTime date, string shortDescription)> Entries { get; set; }
+        public System.Collections.Generic.ICollection<Telbevex_L3_Operations_Dad_HistorySinceEntry> Entries { get; set; }
     }
 }

@@ -5,5 +5,10 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "14.7.1.0 (NJsonSchema v11.6.1.0 (Newtonsoft.Json v13.0.0.0))")]
     public partial class Telbevex_L3_Operations_SpreadsheetEarlyResultsOutput
     {
+        [Newtonsoft.Json.JsonProperty("item1", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public System.Collections.Generic.ICollection<Telbevex_Base_DataResults_SpreadsheetQuery_WorldAttributeRow> Item1 { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("item2", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public System.Collections.Generic.ICollection<Telbevex_Base_PivotData_PivotE> Item2 { get; set; }
     }
 }

@@ -29,9 +29,8 @@ namespace Telbevex.DataLakeInterfaces
             string[] aeList = Directory.GetFiles(rootDir);
             List<string> files = aeList.ToList();
 
-            // The prefix uses lowercase "ae" and the match is case-sensitive, while GetFilename_AE
-            // writes "AE", so files cached by GetFilename_AE are not found here.
-            List<string> fileMatches = files.Where(f => f.StartsWith($"{rootDir}\\ae{proj_id}_{bf_id}")).ToList();
+            // The prefix is the one GetFilename_AE writes: "AE{proj_id}_{id} ".
+            List<string> fileMatches = files.Where(f => f.StartsWith(Path.Combine(rootDir, $"AE{proj_id}_{bf_id} "))).ToList();
             // Null is returned for zero matches and also for two or more, so any ambiguity counts
             // as not cached.
             if(fileMatches == null || fileMatches.Count() != 1)
@@ -82,7 +81,7 @@ namespace Telbevex.DataLakeInterfaces
             // Contains call below throw.
             fileExtension = ToFileNamePart(fileExtension);
 
-            string filename = $"{rootDir}\\AE{proj_id}_{bf.id} {ToFileNamePart(bf.GetOriginalName())}";
+            string filename = Path.Combine(rootDir, $"AE{proj_id}_{bf.id} {ToFileNamePart(bf.GetOriginalName())}");
 
             // When the original name already ends with the extension, nothing is appended, so
             // "report.pdf" with "pdf" stays "AE5_9 report.pdf" instead of becoming
@@ -113,10 +112,10 @@ namespace Telbevex.DataLakeInterfaces
             // document can be cached under two names depending on how its extension was stored.
             if (fileExtension.Contains("."))
             {
-                return $"{rootDir}\\bm_{bf.id}{fileExtension}";
+                return Path.Combine(rootDir, $"bm_{bf.id}{fileExtension}");
             }
 
-            return $"{rootDir}\\bm{bf.id}.{fileExtension}";
+            return Path.Combine(rootDir, $"bm{bf.id}.{fileExtension}");
         }
 
         public async Task<String> GetFilename_DAD(Telbevex.L4.Toolbox.Core.ToolDispatcher tools, XObj xo)
@@ -327,7 +326,7 @@ namespace Telbevex.DataLakeInterfaces
                 Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjSystemAttsInput,
                 List<Telbevex.Base.Objects.DataAtt>>(
                 new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjSystemAttsTool(),
-                new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjSystemAttsInput(bf.id, (int)bf.A, Telbevex.L4.Toolbox.Core.ToolDbTarget.Ae));
+                new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjSystemAttsInput(bf.id, (int)bf.A, Telbevex.L4.Toolbox.Core.ToolDbTarget.AE));
 
             EnsureOk(res, "AE/Obj/SystemAtts");
             return res.Value ?? new List<Telbevex.Base.Objects.DataAtt>();
@@ -335,7 +334,7 @@ namespace Telbevex.DataLakeInterfaces
 
         private static async Task<byte[]?> LoadAeFileContentsAsync(Telbevex.L4.Toolbox.Core.ToolDispatcher tools, int blobFileObjId)
         {
-            return await LoadFileContentsAsync(tools, blobFileObjId, Telbevex.L4.Toolbox.Core.ToolDbTarget.Ae, "AE/File/Get");
+            return await LoadFileContentsAsync(tools, blobFileObjId, Telbevex.L4.Toolbox.Core.ToolDbTarget.AE, "AE/File/Get");
         }
 
         private static async Task<byte[]?> LoadTelbevexFileContentsAsync(Telbevex.L4.Toolbox.Core.ToolDispatcher tools, int blobFileObjId)

@@ -246,7 +246,7 @@ public class dad_api_export_row_item
 				xo_id = trustedXoId;
 				// Relation type 37 connects the activity to the DAD object. The literal is passed
 				// as is.
-				var rr = await tools.Execute(new CreateRelTool(), new CreateRelInput(activity.id, 0, 37, xo_id));
+				var rr = await tools.Execute(new CreateRelTool(), new CreateRelInput(activity.id, xo_id, 37, 0, 0, 0));
 				EnsureOk(rr, "AE/Rel/Create");
 				Results = "Activity successfully linked to DAD object.";
 			}
@@ -264,7 +264,7 @@ public class dad_api_export_row_item
 
 		try
 		{
-			// Events are loaded only when none are attached, with original file versions removed.
+			// Events are loaded only when none are attached.
 			if (activity.UserDrivenEvents == null || activity.UserDrivenEvents.Count == 0)
 				activity.UserDrivenEvents = await LoadActivityUdesAsync(tools, activity.id, teamAE_id);
 
@@ -296,7 +296,7 @@ public class dad_api_export_row_item
 						{
 							// Contents must be loaded before the insert. The second call reports
 							// the loaded length instead of the blob size.
-							await fileOps.LoadFileContents_AE_TryCache(tools, f, skipCache: false);
+							await fileOps.LoadFileContents_AE_TryCache(tools, f, openFile: false);
 
 							// Empty or null contents return file id 0 without inserting anything.
 							var win32FileId = await InsertFileViaTool(tools, f.Contents);
@@ -370,7 +370,7 @@ public class dad_api_export_row_item
 	private static async Task<List<UserDrivenEvent>> LoadActivityUdesAsync(ToolDispatcher tools, int activityId, int teamAeId)
 	{
 		var r = await tools.Execute(new LoadActivityUserEventsTool(),
-			new LoadActivityUserEventsInput(activityId, teamAeId, afterRemovingOriginalFileVersions: true));
+			new LoadActivityUserEventsInput(activityId, teamAeId, IncludeUnsubscribed: true));
 		EnsureOk(r, "AE/Activity/UdeTimeline");
 		return r.Value ?? new List<UserDrivenEvent>();
 	}

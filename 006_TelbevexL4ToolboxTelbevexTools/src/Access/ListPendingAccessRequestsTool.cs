@@ -8,7 +8,7 @@ using NfApi = Telbevex.Api.ActivityExchange.Client.Generated;
 namespace Telbevex.L4.Toolbox.Telbevex.Tools.Access;
 
 /// <summary>
-/// <c>GET AccessRequest/Pending</c> (<c>DbTarget.single_operational</c>): the access requests awaiting the current user's team.
+/// <c>GET AccessRequest/Pending</c> (<c>DbTarget.ActivityExchange</c>): the access requests awaiting the current user's team.
 /// <para>The route needs a live session: the tool resolves the single Activity Exchange pipeline ITSELF from <see cref="ToolContext"/>
 /// (nothing handed in through the input).</para>
 /// <para>A <see cref="ToolKind.Read"/> tool, idempotent; the rows are lifted by
@@ -45,7 +45,7 @@ public sealed class ListPendingAccessRequestsTool : IAETool<ListPendingAccessReq
         // The route's Tuple<TrafficRouterCallInfo, …> result is destructured — the infra call info (Item1) is checked for faults,
         // the application payload (Item2) is what the projection lifts.
         var response = await (await pipe.ApiAsync()).AccessRequest_Pending_GETAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            NfApi.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.single_operational);
+            NfApi.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A faulted call throws here, before the payload is read, so a transport or routing
         // failure never turns into an empty list.
         ApiShim.ThrowIfFaulted(response?.Item1, "AccessRequest/Pending");

@@ -6,19 +6,19 @@ using NfApi = Telbevex.Api.ActivityExchange.Client.Generated;
 namespace Telbevex.L4.Toolbox.Telbevex.Tools.Access;
 
 /// <summary>
-/// <c>GET AppStartup/RequestAccess</c> (<c>DbTarget.single_operational</c>): files a new access request from an activation code and a short
+/// <c>GET AppStartup/RequestAccess</c> (<c>DbTarget.ActivityExchange</c>): files a new access request from an activation code and a short
 /// message — the route's query parameters are <c>user_id</c>, <c>proj_id</c>, <c>teamTelbevex_id</c>, <c>ActivationCode</c> and <c>short_msg</c>.
 /// The route needs a live session, so the tool resolves the single Activity Exchange pipeline ITSELF from
 /// <see cref="ToolContext"/> (nothing handed in through the input).
 ///
-/// Classified as <see cref="ToolKind.AppStateDependent"/>.
+/// Classified as <see cref="ToolKind.Write"/>.
 /// </summary>
 /// <remarks>The tool is stateless — its identity lives entirely in <see cref="ToolId"/> and every run-specific fact arrives
 /// through the <see cref="ToolContext"/>. There is no static Instance handle.</remarks>
 public sealed class RequestAccessTool : IAETool<RequestAccessInput, RequestAccessResult>
 {
     public string ToolId => "telbevex.access.request";
-    public ToolKind Kind => ToolKind.AppStateDependent;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Marked idempotent even though the route files a request, so the flag must stay in step with
     /// how the route treats a repeated activation code.
@@ -43,7 +43,7 @@ public sealed class RequestAccessTool : IAETool<RequestAccessInput, RequestAcces
         // The route's Tuple<TrafficRouterCallInfo, …> result is destructured — the infra call info (Item1) is checked for faults,
         // the application payload (Item2) supplies the Status/Reason pair; missing values fall back to 0.
         var response = await (await pipe.ApiAsync()).AppStartup_RequestAccess_GETAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            input.ActivationCode, input.ShortMessage, NfApi.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.single_operational);
+            input.ActivationCode, input.ShortMessage, NfApi.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Faults are raised before Item2 is touched, so a failed call never surfaces as a Status
         // of 0.
         ApiShim.ThrowIfFaulted(response?.Item1, "AppStartup/RequestAccess");

@@ -9,7 +9,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Access;
 public sealed class RespondToAccessRequestTool : IAETool<RespondToAccessRequestInput, RespondToAccessRequestResult>
 {
     public string ToolId => "telbevex.access.respond";
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
 
     /// <summary>

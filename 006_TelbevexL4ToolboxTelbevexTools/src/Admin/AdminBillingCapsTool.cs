@@ -53,7 +53,7 @@ public sealed class AdminBillingCapsTool :
             pipeline.currentUser?.id ?? 0,
             input.StartDate,
             input.EndDate,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.SQL);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Faults throw before conversion, so a partial list is never returned for a failed call.
         ApiShim.ThrowIfFaulted(call?.Item1, "Telbevex/Admin/BillingCaps");
 

@@ -16,7 +16,7 @@ public sealed record AdminBillingForCapInput(string StartDate, string EndDate, i
 public sealed class AdminBillingForCapTool : IAETool<AdminBillingForCapInput, List<string>>
 {
     public string ToolId => "telbevex.admin.billing-for-cap";
-    public ToolKind Kind => ToolKind.Tool;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "billing", "read" };
@@ -31,7 +31,7 @@ public sealed class AdminBillingForCapTool : IAETool<AdminBillingForCapInput, Li
         var api = await pipeline.ApiAsync();
         // With no signed-in user the id sent is 0; the report is read from the Admin database
         // target.
-        var response = await api.Admin_BillingForCap_GETAsync(pipeline.currentUser?.id ?? 0, input.StartDate, input.EndDate, input.ProjId, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Admin);
+        var response = await api.Admin_BillingForCap_GETAsync(pipeline.currentUser?.id ?? 0, input.StartDate, input.EndDate, input.ProjId, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A faulted status throws here, so a failed call never reaches the Ok result below.
         ApiShim.ThrowIfFaulted(response?.Item1, "Telbevex/Admin/BillingForCap");
         var rows = response?.Item2;

@@ -41,7 +41,7 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Objects.Obj Obj(gen.Telbevex_Base_Objects_Obj a)
 	{
 		if (a == null) return null;
-		var n = global::Telbevex.Base.Objects.Obj.ObjFromType(a.A);
+		var n = global::Telbevex.Base.Objects.Obj.ObjFromType((global::Telbevex.Base.Objects.ObjTypes)a.A);
 		if (n == null) return null;
 		n.B = a.B;
 		n.C = a.C;
@@ -58,9 +58,9 @@ internal static class AdminConvert
 		// The cast throws InvalidCastException when A names a type whose registered class isn't a
 		// Team; a null from ObjFromType passes the cast and is caught below. Root, Project and
 		// DbConnInfo follow the same rule.
-		var n = (global::Telbevex.Base.Objects.Team)global::Telbevex.Base.Objects.Obj.ObjFromType(a.A);
+		var n = (global::Telbevex.Base.Objects.Team)global::Telbevex.Base.Objects.Obj.ObjFromType((global::Telbevex.Base.Objects.ObjTypes)a.A);
 		if (n == null) return null;
-		n.B = a.B;
+		n.B = (global::Telbevex.Base.Objects.Team.TeamTypes)a.B;
 		n.C = a.C;
 		n.D = a.D;
 		n.E = a.E;
@@ -72,9 +72,9 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Objects.Root Root(gen.Telbevex_Base_Objects_Root a)
 	{
 		if (a == null) return null;
-		var n = (global::Telbevex.Base.Objects.Root)global::Telbevex.Base.Objects.Obj.ObjFromType(a.A);
+		var n = (global::Telbevex.Base.Objects.Root)global::Telbevex.Base.Objects.Obj.ObjFromType((global::Telbevex.Base.Objects.ObjTypes)a.A);
 		if (n == null) return null;
-		n.B = a.B;
+		n.B = (global::Telbevex.Base.Objects.Root.RootStates)a.B;
 		n.C = a.C;
 		n.D = a.D;
 		n.E = a.E;
@@ -86,7 +86,7 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Objects.Project Project(gen.Telbevex_Base_Objects_Project a)
 	{
 		if (a == null) return null;
-		var n = (global::Telbevex.Base.Objects.Project)global::Telbevex.Base.Objects.Obj.ObjFromType(a.A);
+		var n = (global::Telbevex.Base.Objects.Project)global::Telbevex.Base.Objects.Obj.ObjFromType((global::Telbevex.Base.Objects.ObjTypes)a.A);
 		if (n == null) return null;
 		n.B = a.B;
 		n.C = a.C;
@@ -105,9 +105,9 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Objects.DbConnInfo DbConnInfo(gen.Telbevex_Base_Objects_DbConnInfo a)
 	{
 		if (a == null) return null;
-		var n = (global::Telbevex.Base.Objects.DbConnInfo)global::Telbevex.Base.Objects.Obj.ObjFromType(a.A);
+		var n = (global::Telbevex.Base.Objects.DbConnInfo)global::Telbevex.Base.Objects.Obj.ObjFromType((global::Telbevex.Base.Objects.ObjTypes)a.A);
 		if (n == null) return null;
-		n.B = a.B;
+		n.B = (global::Telbevex.Base.Objects.DbConnInfo.Category)a.B;
 		n.C = a.C;
 		n.D = a.D;
 		n.E = a.E;
@@ -128,7 +128,7 @@ internal static class AdminConvert
 			// An entry with no DataRec is skipped, so the native slot at that index keeps whatever
 			// it already holds rather than being cleared.
 			if (wire == null) continue;
-			var native = new global::Telbevex.Base.Objects.DataRec { dt = wire.Dt, idA = wire.IdA, idD = wire.IdD, idO = wire.IdO, v = wire.V };
+			var native = new global::Telbevex.Base.Objects.DataRec { dt = (global::Telbevex.Base.Objects.DataAtt.DataTypes)wire.Dt, idA = wire.IdA, idD = wire.IdD, idO = wire.IdO, v = wire.V };
 			// Only slots that ObjFromType already created are filled, matched by position; wire
 			// entries past the native count are dropped, and extra native slots keep their
 			// existing DataRec.
@@ -139,12 +139,12 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Rel.Rel Rel(gen.Telbevex_Base_Rel_Rel a)
 	{
 		if (a == null) return null;
-		var n = global::Telbevex.Base.Rel.Rel.RelFromType(a.RtA);
+		var n = global::Telbevex.Base.Rel.Rel.RelFromType((global::Telbevex.Base.Rel.RelTypes)a.RtA);
 		if (n == null) return null;
 		n.id = a.Id;
 		n.idC = a.IdC;
 		n.idP = a.IdP;
-		n.rtA = a.RtA;
+		n.rtA = (global::Telbevex.Base.Rel.RelTypes)a.RtA;
 		n.rtB = a.RtB;
 		n.rtC = a.RtC;
 		n.Seq = a.Seq;
@@ -156,12 +156,12 @@ internal static class AdminConvert
 		if (a == null) return null;
 		// RelFromType picks the class from RtA, so the cast throws when RtA names a different
 		// relationship type.
-		var n = (global::Telbevex.Base.Rel.Rel_Client_Team)global::Telbevex.Base.Rel.Rel.RelFromType(a.RtA);
+		var n = (global::Telbevex.Base.Rel.Rel_Client_Team)global::Telbevex.Base.Rel.Rel.RelFromType((global::Telbevex.Base.Rel.RelTypes)a.RtA);
 		if (n == null) return null;
 		n.id = a.Id;
 		n.idC = a.IdC;
 		n.idP = a.IdP;
-		n.rtA = a.RtA;
+		n.rtA = (global::Telbevex.Base.Rel.RelTypes)a.RtA;
 		n.rtB = a.RtB;
 		n.rtC = a.RtC;
 		n.Seq = a.Seq;
@@ -171,7 +171,7 @@ internal static class AdminConvert
 	public static global::Telbevex.Base.Rel.Rel_Project_Team RelProjectTeam(gen.Telbevex_Base_Rel_Rel_Project_Team a)
 	{
 		if (a == null) return null;
-		var n = (global::Telbevex.Base.Rel.Rel_Project_Team)global::Telbevex.Base.Rel.Rel.RelFromType(a.RtA);
+		var n = (global::Telbevex.Base.Rel.Rel_Project_Team)global::Telbevex.Base.Rel.Rel.RelFromType((global::Telbevex.Base.Rel.RelTypes)a.RtA);
 		if (n == null) return null;
 		n.id = a.Id;
 		n.idC = a.IdC;

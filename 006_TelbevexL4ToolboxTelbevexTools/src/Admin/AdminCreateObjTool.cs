@@ -9,9 +9,6 @@ using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_Act
 
 namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 
-/// <summary>Create an object; returns the new object id. Route /Admin/ObjCreate.</summary>
-public sealed record AdminCreateObjInput(int A, int B, int C, string D, int E);
-
 /// <summary>
 /// Not idempotent: each successful run creates another object, so a retry after a lost reply can
 /// leave a duplicate.
@@ -31,7 +28,7 @@ public sealed class AdminCreateObjTool : IAETool<AdminCreateObjInput, int>
         // Runs as the signed-in user; with no user the id sent is 0. Always writes to the live
         // database, never a test target.
         var r = await (await pipe.ApiAsync()).Admin_ObjCreate_PUTAsync(
-            pipe.currentUser?.id ?? 0, input.A, input.B, input.C, input.D, input.E, DbTarget.Live);
+            pipe.currentUser?.id ?? 0, input.A, input.B, input.C, input.D, input.E, DbTarget.ActivityExchange);
         // Must come before the result is built, so a faulted reply throws instead of returning an
         // id.
         ApiShim.ThrowIfFaulted(r?.Item1, "Telbevex/Admin/ObjCreate");

@@ -19,7 +19,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminCreateOrUpdateRelTool : IAETool<AdminCreateOrUpdateRelInput, Rel>
 {
     public string ToolId => "telbevex.admin.create-or-update-rel";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "rel", "create+update" };
@@ -35,7 +35,7 @@ public sealed class AdminCreateOrUpdateRelTool : IAETool<AdminCreateOrUpdateRelI
         // type is written.
         var raw = await api.Admin_CreateOrUpdateRel_PUTAsync(
             pipe.currentUser?.id ?? 0, (int)input.RtA, input.IdP, input.IdC,
-            input.NewRtB, input.NewRtC, input.NewSeq, DbTarget.Db2);
+            input.NewRtB, input.NewRtC, input.NewSeq, DbTarget.ActivityExchange);
         // Throws before conversion, so AdminConvert only ever sees a reply the server reported as
         // successful.
         ApiShim.ThrowIfFaulted(raw?.Item1, "Telbevex/Admin/CreateOrUpdateRel");

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 
 using Telbevex.Api.ActivityExchange.Client.Generated;
 
-using Telbevex.L4.Toolbox.Consumers;
-using Telbevex.Base.Core;
 using Telbevex.Base;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
@@ -74,7 +72,7 @@ public sealed record AdminDatabaseStatusInput;
 public sealed class AdminDatabaseStatusTool : IAETool<AdminDatabaseStatusInput, DbStatusResult>
 {
     public string                           ToolId           => "telbevex.admin.database-status";
-    public ToolKind                         Kind             => ToolKind.Query;
+    public ToolKind                         Kind             => ToolKind.Read;
     /// <summary>
     /// The tool only reads through the status endpoint, so repeating it has no side effect.
     /// </summary>
@@ -116,7 +114,7 @@ public sealed class AdminDatabaseStatusTool : IAETool<AdminDatabaseStatusInput, 
         var gesture = ctx.Services.Get<global::Telbevex.Api.ActivityExchange.Session.PipelineActivityExchange>();
         var api     = await gesture.ApiAsync();
         // A missing current user sends id 0 rather than failing locally.
-        var resp    = await api.Admin_DatabaseStatus_GETAsync(gesture.currentUser?.id ?? 0, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.TelbevexMaster, ct);
+        var resp    = await api.Admin_DatabaseStatus_GETAsync(gesture.currentUser?.id ?? 0, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, ct);
         // A faulted response throws here, so everything after only handles success or an absent
         // payload.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/DatabaseStatus");

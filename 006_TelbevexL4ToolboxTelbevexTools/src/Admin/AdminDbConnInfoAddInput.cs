@@ -2,8 +2,6 @@
 
 using Telbevex.Api.ActivityExchange.Client.Generated;
 
-using Telbevex.L4.Toolbox.Consumers;
-using Telbevex.Base.Core;
 using Telbevex.Base;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;

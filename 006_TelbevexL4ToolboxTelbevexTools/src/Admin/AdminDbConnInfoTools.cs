@@ -38,7 +38,7 @@ public sealed class AdminDbConnInfoAddTool : IAETool<AdminDbConnInfoAddInput, in
             input.ParentProjId,
             input.B,
             input.D,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // The fault check runs before Item2 is read, so a faulted server reply surfaces as an
         // exception instead of a bogus id.
         ApiShim.ThrowIfFaulted(result?.Item1, "Telbevex/Admin/DbConnInfoAdd");
@@ -88,7 +88,7 @@ public sealed class AdminDbConnInfoUpdateTool : IAETool<AdminDbConnInfoUpdateInp
             input.D,
             input.U,
             input.P,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(result?.Item1, "Telbevex/Admin/DbConnInfoUpdate");
         // True is only reached once the fault check has passed; a failed update throws rather than
         // returning false.
@@ -125,7 +125,7 @@ public sealed class AdminVerifyProjectConfigTool : IAETool<AdminVerifyProjectCon
         var tup = await (await pipe.ApiAsync()).Admin_VerifyProjectConfig_GETAsync(
             pipe.currentUser?.id ?? 0,
             input.ProjId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A null tuple or a null first item both give a null result, which the summary documents
         // as "server returned none".
         return AEToolResult<TrafficRouterCallInfo>.Ok(
@@ -159,7 +159,7 @@ public sealed class AdminTimelineGetTool
         var result = await (await pipe.ApiAsync()).Admin_TimelineGet_GETAsync(
             pipe.currentUser?.id ?? 0,
             input.ProjId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // The fault check runs before the rows are converted, so a faulted reply never yields a
         // partial list.
         ApiShim.ThrowIfFaulted(result?.Item1, "Telbevex/Admin/TimelineGet");

@@ -31,7 +31,7 @@ public sealed class AdminDeleteObjTool : IAETool<AdminDeleteObjInput, bool>
         var api = await pipe.ApiAsync();
         // The record id comes before the user id here, and the two zeros are passed unchanged on
         // every call.
-        var raw = await api.Obj_AdminDelete_DELETEAsync(input.Id, pipe.currentUser?.id ?? 0, 0, 0, DbTarget.Db2);
+        var raw = await api.Obj_AdminDelete_DELETEAsync(input.Id, pipe.currentUser?.id ?? 0, 0, 0, DbTarget.ActivityExchange);
         // Throws when the server reports a fault, so callers never get true for a delete that
         // failed.
         ApiShim.ThrowIfFaulted(raw?.Item1, "Telbevex/Obj/Admin delete");

@@ -30,7 +30,7 @@ public sealed class AdminDeleteRelTool : IAETool<AdminDeleteRelInput, bool>
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipe.ApiAsync();
         // A missing user falls back to id 0, and the server applies its own checks to that.
-        var raw = await api.Admin_DeleteRel_DELETEAsync(pipe.currentUser?.id ?? 0, input.RelId, DbTarget.Db2);
+        var raw = await api.Admin_DeleteRel_DELETEAsync(pipe.currentUser?.id ?? 0, input.RelId, DbTarget.ActivityExchange);
         // Whether a second delete of the same id faults depends on the server, so repeat calls may
         // throw here.
         ApiShim.ThrowIfFaulted(raw?.Item1, "Telbevex/Admin/DeleteRel");

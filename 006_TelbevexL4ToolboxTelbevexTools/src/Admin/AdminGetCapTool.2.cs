@@ -8,6 +8,9 @@ using Telbevex.L4.Toolbox.Shims;
 
 namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 
+/// <summary>Typed input for <c>Telbevex/Admin/GetCap</c>.</summary>
+public sealed record AdminGetCapInput(int ProjId);
+
 /// <summary>
 /// Tool for retrieving a client or project asset definition (capability tree node).
 /// </summary>
@@ -20,7 +23,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminGetCapTool : IAETool<AdminGetCapInput, ClientAssetProject>
 {
     public string ToolId => "telbevex.admin.get-cap";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "cap", "read" };
@@ -38,7 +41,7 @@ public sealed class AdminGetCapTool : IAETool<AdminGetCapInput, ClientAssetProje
         var pipeline = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipeline.ApiAsync();
         var dto = await api.Admin_Cap_GETAsync(
-            userId: pipeline.currentUser?.id ?? 0,
+            untrusted_user_id: pipeline.currentUser?.id ?? 0,
             ProjId: input.ProjId);
 
         // Faults are checked before conversion, so a faulted reply throws and its payload is never

@@ -16,7 +16,7 @@ public sealed record AdminGetCapInput(int ProjId);
 public sealed class AdminGetCapTool : IAETool<AdminGetCapInput, byte[]?>
 {
     public string ToolId => "telbevex.admin.get-cap";
-    public ToolKind Kind => ToolKind.Tool;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "cap", "read" };

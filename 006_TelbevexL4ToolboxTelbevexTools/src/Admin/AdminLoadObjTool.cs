@@ -17,7 +17,7 @@ public sealed record AdminLoadObjInput(int Id);
 public sealed class AdminLoadObjTool : IAETool<AdminLoadObjInput, Obj?>
 {
     public string ToolId => "telbevex.admin.load-obj";
-    public ToolKind Kind => ToolKind.Tool;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "obj", "read" };
@@ -32,7 +32,7 @@ public sealed class AdminLoadObjTool : IAETool<AdminLoadObjInput, Obj?>
         var api = await pipeline.ApiAsync();
         // A missing current user sends id 0 rather than failing; the lookup goes to the Admin
         // database target.
-        var response = await api.Admin_Obj_GETAsync(pipeline.currentUser?.id ?? 0, input.Id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Admin);
+        var response = await api.Admin_Obj_GETAsync(pipeline.currentUser?.id ?? 0, input.Id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(response?.Item1, "Telbevex/Admin/Obj");
         // Conversion runs only after the fault check, so a faulted response never reaches
         // AdminConvert.Obj.

@@ -17,7 +17,7 @@ public sealed record AdminLoadProjectInput(int Id);
 public sealed class AdminLoadProjectTool : IAETool<AdminLoadProjectInput, Project?>
 {
     public string ToolId => "telbevex.admin.load-project";
-    public ToolKind Kind => ToolKind.Tool;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "project", "read" };
@@ -32,7 +32,7 @@ public sealed class AdminLoadProjectTool : IAETool<AdminLoadProjectInput, Projec
         var api = await pipeline.ApiAsync();
         // Without a signed-in user the call is made with user id 0 against the Admin database
         // target.
-        var response = await api.Admin_Proj_GETAsync(pipeline.currentUser?.id ?? 0, input.Id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Admin);
+        var response = await api.Admin_Proj_GETAsync(pipeline.currentUser?.id ?? 0, input.Id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(response?.Item1, "Telbevex/Admin/Proj");
         // A null payload is handed to AdminConvert.Project as is, so a null project may come back.
         return AEToolResult<Project?>.Ok(AdminConvert.Project(response?.Item2), new TrafficRouterCallInfo(ToolId));

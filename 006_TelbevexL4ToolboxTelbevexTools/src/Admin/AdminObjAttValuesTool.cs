@@ -28,7 +28,7 @@ public sealed class AdminObjAttValuesTool : IAETool<AdminObjAttValuesInput, Dict
         // A missing current user is sent as id 0; the target is always the Admin database.
         var resp = await api.Admin_ObjAttValues_GETAsync(
             pipe.currentUser?.id ?? 0, objs, input.AttId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Admin);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/ObjAttValues");
         var dict = new Dictionary<int, string>();
         if (resp?.Item2 != null)

@@ -4,6 +4,7 @@ using Telbevex.Base;
 using Telbevex.Base.DataResults;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
+using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget;
 
 namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 
@@ -18,7 +19,7 @@ public sealed class AdminProjTeamUserReportTool
     private const int ContextTeam = 2;
 
     public string ToolId => "telbevex.admin.proj-team-user-report";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "admin", "report", "read", "composite"];
@@ -53,7 +54,7 @@ public sealed class AdminProjTeamUserReportTool
         {
             // Any failure here, including a faulted response, is caught below and leaves the three
             // section fields unset.
-            var response = await api.Admin_ProjTeamUserReportAeSections_GETAsync(userId, input.ProjId, DbTarget.Detail);
+            var response = await api.Admin_ProjTeamUserReportAeSections_GETAsync(userId, input.ProjId, DbTarget.ActivityExchange);
             ApiShim.ThrowIfFaulted(response?.Item1, "Telbevex/Admin/ProjTeamUserReportAeSections");
             var sections = response?.Item2;
             if (sections is not null)
@@ -79,7 +80,7 @@ public sealed class AdminProjTeamUserReportTool
     {
         // A faulted response throws here; unlike the sections call, this one is not caught, so the
         // whole tool fails.
-        var response = await api.Admin_ProjTeamUserReport_GETAsync(userId, projId, context, DbTarget.Detail);
+        var response = await api.Admin_ProjTeamUserReport_GETAsync(userId, projId, context, DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(response?.Item1, "Telbevex/Admin/ProjTeamUserReport");
         var rows = response?.Item2;
         // Null means the service returned no row set, which the caller turns into an empty list.

@@ -18,7 +18,7 @@ public sealed record AdminRecentAccessInput();
 public sealed class AdminRecentAccessTool : IAETool<AdminRecentAccessInput, List<RecentAccessRecord>>
 {
     public string ToolId => "telbevex.admin.recent-access";
-    public ToolKind Kind => ToolKind.ReadOnly;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "admin", "access-log", "read"];
@@ -28,7 +28,7 @@ public sealed class AdminRecentAccessTool : IAETool<AdminRecentAccessInput, List
     {
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipe.ApiAsync();
-        var env = await api.Admin_RecentAccess_GETAsync(pipe.currentUser?.id ?? 0, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Cloud);
+        var env = await api.Admin_RecentAccess_GETAsync(pipe.currentUser?.id ?? 0, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Faults throw here, so the empty list below only ever means a non-faulted reply with no
         // entries.
         ApiShim.ThrowIfFaulted(env?.Item1, "Telbevex/Admin/RecentAccess");

@@ -15,7 +15,7 @@ public sealed record AdminTier1RelsInput(
 public sealed class AdminTier1RelsTool : IAETool<AdminTier1RelsInput, List<Tier1>>
 {
     public string ToolId => "telbevex.admin.tier1-rels";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "admin", "rel", "read"];
@@ -37,7 +37,7 @@ public sealed class AdminTier1RelsTool : IAETool<AdminTier1RelsInput, List<Tier1
                 pipeline.currentUser?.id ?? 0,
                 input.SourceIdP, input.SourceIdC, input.SourceRtA, input.SourceRtB,
                 input.A, input.B, input.C, input.ChildRtAs, input.ExcludeIds,
-                Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Live);
+                Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
         // Faults reported in Item1 are raised before the records are read, so a faulted call never
         // returns a partial list.
@@ -61,7 +61,7 @@ public sealed record AdminTier1ParentsInput(IReadOnlyList<int> ChildIds, int RtA
 public sealed class AdminTier1ParentsTool : IAETool<AdminTier1ParentsInput, List<Tier1>>
 {
     public string ToolId => "telbevex.admin.tier1-parents";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "admin", "rel", "read"];
@@ -85,7 +85,7 @@ public sealed class AdminTier1ParentsTool : IAETool<AdminTier1ParentsInput, List
                 pipeline.currentUser?.id ?? 0,
                 childIds,
                 input.RtA,
-                Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Live);
+                Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
         // Same order as the rels tool: check the fault first, then convert each record through
         // AdminConvert.Tier1.

@@ -17,7 +17,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminSetSystemAttStringTool : IAETool<AdminSetSystemAttStringInput, bool>
 {
     public string ToolId => "telbevex.admin.set-system-att-string";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "data", "set-value" };
@@ -31,7 +31,7 @@ public sealed class AdminSetSystemAttStringTool : IAETool<AdminSetSystemAttStrin
         // With no signed-in user the call goes out with user id 0, so the server decides whether
         // that is allowed.
         var raw = await api.Admin_ObjSetSystemAttString_PUTAsync(
-            pipe.currentUser?.id ?? 0, input.ObjId, input.AttId, input.Value, DbTarget.Db2);
+            pipe.currentUser?.id ?? 0, input.ObjId, input.AttId, input.Value, DbTarget.ActivityExchange);
         // A faulted first item throws here, so the success result below is only reached after the
         // server accepted the write.
         ApiShim.ThrowIfFaulted(raw?.Item1, "Telbevex/Admin/ObjSetSystemAttString");

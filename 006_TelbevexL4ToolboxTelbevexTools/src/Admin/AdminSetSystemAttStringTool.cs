@@ -32,7 +32,7 @@ public sealed class AdminSetSystemAttStringTool : IAETool<AdminSetSystemAttStrin
         var r = await (await pipe.ApiAsync()).Admin_SetSystemAttString_PUTAsync(
             new Telbevex_Api_ActivityExchange_Infrastructure_Structs_SystemAttString
             { id_user = pipe.currentUser?.id ?? 0, id_obj = input.ObjId, id_att = input.AttId, value = input.Value },
-            DbTarget.Live);
+            DbTarget.ActivityExchange);
         // Throws on a faulted reply, so reaching the next line means the server stored the value.
         ApiShim.ThrowIfFaulted(r?.Item1, "Telbevex/Admin/SetSystemAttString");
         // True carries no server data; it only marks that no fault was raised.

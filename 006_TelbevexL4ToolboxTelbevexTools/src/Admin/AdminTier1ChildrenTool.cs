@@ -30,7 +30,7 @@ public sealed class AdminTier1ChildrenTool : IAETool<AdminTier1ChildrenInput, Li
         // A missing current user is sent as id 0, and the query always targets the Admin database.
         var resp = await api.Admin_Tier1Children_GETAsync(
             pipe.currentUser?.id ?? 0, pars, input.RtA, input.RtB,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Admin);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A service fault throws here, before any results are read, so a faulted call never
         // returns a partial list.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/Tier1Children");

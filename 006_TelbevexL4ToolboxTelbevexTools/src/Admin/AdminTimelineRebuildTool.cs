@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminTimelineRebuildTool : IAETool<AdminTimelineRebuildInput, int>
 {
     public string ToolId => "telbevex.admin.timeline-rebuild";
-    public ToolKind Kind => ToolKind.Mutating;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Marked idempotent although mutating, so a repeated run is treated as safe to retry.
     /// </summary>
@@ -29,7 +29,7 @@ public sealed class AdminTimelineRebuildTool : IAETool<AdminTimelineRebuildInput
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipe.ApiAsync();
         // With no signed-in user the call is made with user id 0 rather than failing here.
-        var env = await api.Admin_TimelineRebuild_POSTAsync(pipe.currentUser?.id ?? 0, input.ProjId, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Cloud);
+        var env = await api.Admin_TimelineRebuild_POSTAsync(pipe.currentUser?.id ?? 0, input.ProjId, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Must run before reading Item2, so a faulted reply throws instead of returning a default
         // count.
         ApiShim.ThrowIfFaulted(env?.Item1, "Telbevex/Admin/TimelineRebuild");
@@ -45,7 +45,7 @@ public sealed record AdminTimelineHasSnapshotsInput(int ProjId);
 public sealed class AdminTimelineHasSnapshotsTool : IAETool<AdminTimelineHasSnapshotsInput, bool>
 {
     public string ToolId => "telbevex.admin.timeline-has-snapshots";
-    public ToolKind Kind => ToolKind.ReadOnly;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "admin", "timeline", "read"];
@@ -55,7 +55,7 @@ public sealed class AdminTimelineHasSnapshotsTool : IAETool<AdminTimelineHasSnap
     {
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipe.ApiAsync();
-        var env = await api.Admin_TimelineHasSnapshots_GETAsync(pipe.currentUser?.id ?? 0, input.ProjId, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Cloud);
+        var env = await api.Admin_TimelineHasSnapshots_GETAsync(pipe.currentUser?.id ?? 0, input.ProjId, Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(env?.Item1, "Telbevex/Admin/TimelineHasSnapshots");
         // A missing reply yields false, so "no answer" and "no snapshots" look the same to
         // callers.

@@ -30,7 +30,7 @@ public sealed class AdminUpdateBTool : IAETool<AdminUpdateBInput, bool>
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         // Sends user id 0 when nobody is signed in and always targets the live database.
         var r = await (await pipe.ApiAsync()).Admin_ObjUpdateB_PUTAsync(
-            pipe.currentUser?.id ?? 0, input.Id, input.Value, DbTarget.Live);
+            pipe.currentUser?.id ?? 0, input.Id, input.Value, DbTarget.ActivityExchange);
         // Throws on a faulted reply, so reaching the next line means the server accepted the
         // change.
         ApiShim.ThrowIfFaulted(r?.Item1, "Telbevex/Admin/ObjUpdateB");

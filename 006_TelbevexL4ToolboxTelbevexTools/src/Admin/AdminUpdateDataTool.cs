@@ -29,7 +29,7 @@ public sealed class AdminUpdateDataTool : IAETool<AdminUpdateDataInput, bool>
         var pipe = ctx.Services.Get<PipelineActivityExchange>();
         // Sends user id 0 when nobody is signed in and always targets the live database.
         var r = await (await pipe.ApiAsync()).Admin_ObjUpdateData_PUTAsync(
-            pipe.currentUser?.id ?? 0, input.IdData, input.Value, DbTarget.Live);
+            pipe.currentUser?.id ?? 0, input.IdData, input.Value, DbTarget.ActivityExchange);
         // Throws on a faulted reply, so reaching the next line means the server accepted the
         // change.
         ApiShim.ThrowIfFaulted(r?.Item1, "Telbevex/Admin/ObjUpdateData");

@@ -17,7 +17,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminUpdateSeqTool : IAETool<AdminUpdateSeqInput, bool>
 {
     public string ToolId => "telbevex.admin.rel-update-seq";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "rel", "update" };
@@ -31,7 +31,7 @@ public sealed class AdminUpdateSeqTool : IAETool<AdminUpdateSeqInput, bool>
         // Argument order here is type first, then parent and child, unlike the create-or-update
         // call.
         var raw = await api.Admin_RelUpdateSeq_PUTAsync(
-            pipe.currentUser?.id ?? 0, input.RtA, input.IdP, input.IdC, input.Seq, DbTarget.Db2);
+            pipe.currentUser?.id ?? 0, input.RtA, input.IdP, input.IdC, input.Seq, DbTarget.ActivityExchange);
         // Only a thrown fault signals failure; the returned true carries no further information.
         ApiShim.ThrowIfFaulted(raw?.Item1, "Telbevex/Admin/RelUpdateSeq");
         return AEToolResult<bool>.Ok(true, new TrafficRouterCallInfo(ToolId));

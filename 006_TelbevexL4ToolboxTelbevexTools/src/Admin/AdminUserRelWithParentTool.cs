@@ -24,7 +24,7 @@ public sealed record AdminUserRelWithParentInput(
 public sealed class AdminUserRelWithParentTool : IAETool<AdminUserRelWithParentInput, Rel_Parent_User>
 {
   public string ToolId => "telbevex.admin.user-rel-with-parent";
-  public ToolKind Kind => ToolKind.Query;
+  public ToolKind Kind => ToolKind.Read;
   public bool IsIdempotent => true;
   public Type[] RequiresPipelines =>
     new[] { typeof(PipelineActivityExchange) };
@@ -49,12 +49,12 @@ public sealed class AdminUserRelWithParentTool : IAETool<AdminUserRelWithParentI
     // The call filters by parent, child user and rel type; the positional 0 and empty strings fill
     // the remaining parameters unchanged on every call.
     var resp = await api.Admin_Tier1Rels_GETAsync(
-      currentUser: pipe.currentUser?.id ?? 0,
+      untrusted_user_id: pipe.currentUser?.id ?? 0,
       parentId: input.ParentId,
       userId: input.ChildUserId,
       rt: (int)Rt.Value,
       0, "", "", "", "", "",
-      targetDb: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Current);
+      target: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
     ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/Tier1Rels");
 

@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 public sealed class AdminUserSearchTool : IAETool<AdminUserSearchInput, List<Base.CompositeObjects.Tier1>>
 {
   public string ToolId => "telbevex.admin.user-search";
-  public ToolKind Kind => ToolKind.Query;
+  public ToolKind Kind => ToolKind.Read;
   public bool IsIdempotent => true;
   public Type[] RequiresPipelines =>
     new[] { typeof(PipelineActivityExchange) };
@@ -35,11 +35,11 @@ public sealed class AdminUserSearchTool : IAETool<AdminUserSearchInput, List<Bas
 
     // When no user is loaded, 0 is sent as the current user id rather than failing here.
     var resp = await api.Admin_UserSearch_GETAsync(
-      currentUser: pipe.currentUser?.id ?? 0,
+      untrusted_user_id: pipe.currentUser?.id ?? 0,
       idP: input.IdP,
       rtA: input.RtA,
       query: input.Query,
-      targetDb: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Current);
+      target: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
     // A faulted response throws before the records are read, so a fault never comes back as an
     // empty list.

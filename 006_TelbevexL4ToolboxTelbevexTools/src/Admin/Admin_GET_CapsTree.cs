@@ -22,7 +22,7 @@ public sealed record AdminCapsTreeInput;
 public sealed class AdminCapsTreeTool : IAETool<AdminCapsTreeInput, List<ClientAssetProject>>
 {
     public string ToolId => "telbevex.admin.caps-tree";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "tree", "read" };
@@ -41,7 +41,7 @@ public sealed class AdminCapsTreeTool : IAETool<AdminCapsTreeInput, List<ClientA
         var pipeline = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipeline.ApiAsync();
         var dto = await api.Admin_CapsTree_GETAsync(
-            userId: pipeline.currentUser?.id ?? 0);
+            untrusted_user_id: pipeline.currentUser?.id ?? 0);
 
         // A fault throws before the list is built, so callers never receive a partial tree.
         ApiShim.ThrowIfFaulted(dto?.Item1, "Telbevex/Admin/CapsTree");

@@ -23,7 +23,7 @@ public sealed record AdminTeamsForProjectInput(int ClientId, int ProjId);
 public sealed class AdminTeamsForProjectTool : IAETool<AdminTeamsForProjectInput, List<Tuple3_TeamRel_Client_TeamRel_Project_Team>>
 {
     public string ToolId => "telbevex.admin.teams-for-project";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "admin", "teams", "read" };
@@ -42,7 +42,7 @@ public sealed class AdminTeamsForProjectTool : IAETool<AdminTeamsForProjectInput
         // Both ids are sent as given with no local range check; the service decides what a zero or
         // unknown id returns.
         var dto = await api.Admin_ProjTeams_GETAsync(
-            userId: pipeline.currentUser?.id ?? 0,
+            untrusted_user_id: pipeline.currentUser?.id ?? 0,
             ClientId: input.ClientId,
             ProjId: input.ProjId);
 

@@ -38,7 +38,7 @@ public sealed class AuthenticatedUserTool : IAETool<AuthenticatedUserInput, Auth
     /// <inheritdoc />
     public string ToolId => "telbevex.auth.authenticated-user";
     /// <inheritdoc />
-    public ToolKind Kind => ToolKind.Debug;
+    public ToolKind Kind => ToolKind.Read;
     /// <inheritdoc />
     public bool IsIdempotent => true;
     /// <inheritdoc />
@@ -73,7 +73,7 @@ public sealed class AuthenticatedUserTool : IAETool<AuthenticatedUserInput, Auth
             input.Email,
             input.FamilyName,
             input.GivenName,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.SQL);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A fault reported by the server throws here, before any result is built, so a failed
         // sign-in never yields an Ok result with default values.
         ApiShim.ThrowIfFaulted(call?.Item1, "AppStartup/AuthenticatedUser");

@@ -10,7 +10,7 @@ public sealed record WriteBlobInput(FileAddition File);
 
 public sealed class WriteBlobTool : IAETool<WriteBlobInput, int> {
     public string ToolId => "telbevex.blob.write";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Each call stores a new blob, so retrying may create duplicates.
     /// </summary>
@@ -31,13 +31,13 @@ public sealed class WriteBlobTool : IAETool<WriteBlobInput, int> {
         using var stream = new MemoryStream(bytes);
         var fileParam = new FileParameter(stream);
         var result = await api.Blob_Write_POSTAsync(
-            appuser_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
-            team_id: pipe.teamTelbevex_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
             dataLength: f.BinaryData?.Length ?? 0,
             filename: f.Filename ?? string.Empty,
             fileExtension: f.FileExtension ?? string.Empty,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.TbmProject,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
             file: fileParam);
 
         ApiShim.ThrowIfFaulted(result?.Item1, "Blob/Write");

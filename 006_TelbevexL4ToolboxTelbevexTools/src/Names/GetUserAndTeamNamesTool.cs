@@ -13,7 +13,7 @@ public sealed record GetUserAndTeamNamesInput(List<int> ObjIds);
 /// </summary>
 public sealed class GetUserAndTeamNamesTool : IAETool<GetUserAndTeamNamesInput, List<Tuple2_IntString>> {
     public string ToolId => "telbevex.obj.user-and-team-names";
-    public ToolKind Kind => ToolKind.Atomic;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "obj", "composite"];
@@ -33,10 +33,10 @@ public sealed class GetUserAndTeamNamesTool : IAETool<GetUserAndTeamNamesInput, 
         var api  = await pipe.ApiAsync();
 
         var result = await api.Obj_Names_POSTAsync(
-            appuser_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
-            team_id: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.TbmProject,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
             body: new Telbevex_L3_Operations_Telbevex_TelbevexGetObjNamesInput { ObjIds = input.ObjIds });
 
         // The fault check comes before reading rows, so a failed lookup throws instead of

@@ -20,7 +20,7 @@ public sealed class TelbevexLoadObjTool : IAETool<TelbevexLoadObjInput, Obj>
     /// <inheritdoc/>
     public string ToolId => "telbevex.obj.load";
     /// <inheritdoc/>
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     /// <inheritdoc/>
     public bool IsIdempotent => true;
     /// <inheritdoc/>
@@ -39,7 +39,7 @@ public sealed class TelbevexLoadObjTool : IAETool<TelbevexLoadObjInput, Obj>
         // same id can load differently for a different session.
         var t = await api.Obj_Load_GETAsync(input.Id,
             new int?(ap.currentUser.id), new int?(ap.proj_id), new int?(ap.teamTelbevex_id),
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_packbase3i);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Any fault in the call info is thrown here, before the payload is looked at.
         ApiShim.ThrowIfFaulted(t?.Item1, "Telbevex/Obj/Load");
         var dto = t?.Item2?.Obj;

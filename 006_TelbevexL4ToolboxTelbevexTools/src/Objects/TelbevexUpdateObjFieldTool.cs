@@ -11,7 +11,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Objects;
 /// </summary>
 public sealed class TelbevexUpdateObjFieldTool : IAETool<TelbevexUpdateObjFieldInput, bool> {
     public string ToolId => "telbevex.obj.update-field";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "obj", "composite"];
@@ -24,13 +24,13 @@ public sealed class TelbevexUpdateObjFieldTool : IAETool<TelbevexUpdateObjFieldI
         var api  = await pipe.ApiAsync();
 
         var result = await api.TelbevexObj_UpdateField_POSTAsync(
-            appuser_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id:    pipe.proj_id,
-            team_id:    pipe.teamTelbevex_id,
+            teamTelbevex_id:    pipe.teamTelbevex_id,
             objId:      input.Id,
             field:      input.Field,
             value:      input.Value,
-            target:     Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.TbmProject,
+            target:     Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
             cancellationToken: ct);
 
         // A faulted call throws here, so a zero row count below means the call went through but

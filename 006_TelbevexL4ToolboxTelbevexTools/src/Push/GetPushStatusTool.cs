@@ -20,7 +20,7 @@ public sealed record PushStatusResult(bool IsEnabled, bool IsConfigured, string?
 public sealed class GetPushStatusTool : IAETool<GetPushStatusInput, PushStatusResult>
 {
     public string ToolId => "telbevex.push.status";
-    public ToolKind Kind => ToolKind.Data;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "push" };
@@ -31,7 +31,7 @@ public sealed class GetPushStatusTool : IAETool<GetPushStatusInput, PushStatusRe
     {
         var aex = ctx.Services.Get<PipelineActivityExchange>();
         var api = await aex.ApiAsync();
-        var resp = await api.Push_Status_GETAsync(aex.currentUser.id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Default);
+        var resp = await api.Push_Status_GETAsync(aex.currentUser.id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A faulted call throws here; only a successful but empty response falls back to the
         // defaults below.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Push/Status");

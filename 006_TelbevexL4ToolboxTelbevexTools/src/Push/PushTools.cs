@@ -12,7 +12,7 @@ public sealed class RegisterDeviceTool : IAETool<RegisterDeviceInput, DeviceRegi
     /// <inheritdoc/>
     public string ToolId => "telbevex.push.register";
     /// <inheritdoc/>
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <inheritdoc/>
     public bool IsIdempotent => true;
     /// <inheritdoc/>
@@ -40,7 +40,7 @@ public sealed class RegisterDeviceTool : IAETool<RegisterDeviceInput, DeviceRegi
         };
 
         // Result comes back as (callInfo, response) — take the response half.
-        var t = await api.Push_Register_POSTAsync(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_packbase3i, req);
+        var t = await api.Push_Register_POSTAsync(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, req);
         // Faults in the call info are thrown before the response is read, so a failed call never
         // reaches the DTO below.
         ApiShim.ThrowIfFaulted(t?.Item1, "Push/Register");
@@ -49,7 +49,7 @@ public sealed class RegisterDeviceTool : IAETool<RegisterDeviceInput, DeviceRegi
         // result rather than null even when the server sent nothing back.
         var dto = new DeviceRegistrationResult(
             Success: resp?.Success ?? false,
-            RegistrationId: resp?.NotificationHubRegistrationId ?? string.Empty,
+            NotificationHubRegistrationId: resp?.NotificationHubRegistrationId ?? string.Empty,
             ErrorMessage: resp?.ErrorMessage);
         // The server's own failure is reported inside the DTO; the tool result is Ok whenever the
         // call itself did not fault.
@@ -67,7 +67,7 @@ public sealed class UnregisterDeviceTool : IAETool<UnregisterDeviceInput, Device
     /// <inheritdoc/>
     public string ToolId => "telbevex.push.unregister";
     /// <inheritdoc/>
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <inheritdoc/>
     public bool IsIdempotent => true;
     /// <inheritdoc/>
@@ -91,7 +91,7 @@ public sealed class UnregisterDeviceTool : IAETool<UnregisterDeviceInput, Device
 
         // Same database target as registration, so unregistering acts on the store the device was
         // registered in.
-        var t = await api.Push_Unregister_POSTAsync(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_packbase3i, req);
+        var t = await api.Push_Unregister_POSTAsync(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, req);
         // Checked before reading Item2, matching the register tool's order.
         ApiShim.ThrowIfFaulted(t?.Item1, "Push/Unregister");
         var resp = t?.Item2;
@@ -99,7 +99,7 @@ public sealed class UnregisterDeviceTool : IAETool<UnregisterDeviceInput, Device
         // empty, ErrorMessage null.
         var dto = new DeviceRegistrationResult(
             Success: resp?.Success ?? false,
-            RegistrationId: resp?.NotificationHubRegistrationId ?? string.Empty,
+            NotificationHubRegistrationId: resp?.NotificationHubRegistrationId ?? string.Empty,
             ErrorMessage: resp?.ErrorMessage);
         return AEToolResult<DeviceRegistrationResult>.Ok(dto, new TrafficRouterCallInfo(ToolId));
     }

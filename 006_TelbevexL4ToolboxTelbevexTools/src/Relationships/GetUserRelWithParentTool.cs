@@ -14,7 +14,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Relationships;
 public sealed class GetUserRelWithParentTool : IAETool<GetUserRelWithParentInput, Rel_Parent_User>
 {
     public string ToolId => "telbevex.rel.user-rel-with-parent";
-    public ToolKind Kind => ToolKind.Data;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "rel", "composite" };
@@ -31,7 +31,7 @@ public sealed class GetUserRelWithParentTool : IAETool<GetUserRelWithParentInput
             (int)input.ParentA,
             input.ParentId,
             input.UserTelbevexId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Default);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // Fault check must precede reading the payload, so a failed call throws rather than
         // looking like "no relationship".
         ApiShim.ThrowIfFaulted(resp?.Item1, "Rel/UserRelWithParent");

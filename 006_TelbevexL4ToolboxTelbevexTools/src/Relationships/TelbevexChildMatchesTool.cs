@@ -14,7 +14,7 @@ public sealed class TelbevexChildMatchesTool
     : IAETool<TelbevexChildMatchesInput, List<global::Telbevex.Base.Rel.Rel>>
 {
     public string ToolId => "telbevex.rel.child-matches";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(PipelineActivityExchange) };
     public string[] Tags => new[] { "telbevex", "rel", "composite" };
@@ -36,10 +36,10 @@ public sealed class TelbevexChildMatchesTool
         // Every call targets the Main database and is scoped to the pipeline's current user,
         // project and team.
         var dto = await api.Rel_ChildMatches_POSTAsync(
-                userId: pipeline.currentUser.id,
-                projId: pipeline.proj_id,
-                teamId: pipeline.teamTelbevex_id,
-                dbTarget: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main,
+                untrusted_user_id: pipeline.currentUser.id,
+                proj_id: pipeline.proj_id,
+                teamTelbevex_id: pipeline.teamTelbevex_id,
+                target: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
                 body: new global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_L3_Operations_Telbevex_TelbevexRelGetChildMatchesInput
                 {
                     RelTypeId = input.RtA,

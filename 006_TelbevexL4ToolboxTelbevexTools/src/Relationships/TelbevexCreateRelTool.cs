@@ -16,7 +16,7 @@ public sealed class TelbevexCreateRelTool
     : IAETool<TelbevexCreateRelInput, global::Telbevex.Base.Rel.Rel>
 {
     public string ToolId => "telbevex.rel.create";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Each call sends a new create request, so a retry can produce a second relation.
     /// </summary>
@@ -31,10 +31,10 @@ public sealed class TelbevexCreateRelTool
         var pipeline = ctx.Services.Get<PipelineActivityExchange>();
         var api = await pipeline.ApiAsync().ConfigureAwait(false);
         var dto = await api.TelbevexRel_Create_POSTAsync(
-                userId: pipeline.currentUser.id,
-                projId: pipeline.proj_id,
-                teamId: pipeline.teamTelbevex_id,
-                dbTarget: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main,
+                untrusted_user_id: pipeline.currentUser.id,
+                proj_id: pipeline.proj_id,
+                teamTelbevex_id: pipeline.teamTelbevex_id,
+                target: global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
                 body: new global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_L3_Operations_Telbevex_TelbevexRelCreateInput
                 {
                     // The current user id is sent both as the userId argument and inside the body

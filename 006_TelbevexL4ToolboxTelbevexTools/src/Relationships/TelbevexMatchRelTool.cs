@@ -18,7 +18,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Relationships;
 public sealed class TelbevexMatchRelTool : IAETool<TelbevexMatchRelInput, List<Rel>>
 {
     public string ToolId => "telbevex.rel.matches";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     /// <summary>
     /// ExecuteAsync resolves this pipeline from ctx.Services, so it has to be registered before the
@@ -39,14 +39,14 @@ public sealed class TelbevexMatchRelTool : IAETool<TelbevexMatchRelInput, List<R
         var api = await pl.ApiAsync();
 
         var resp = await api.Rel_Matches_GETAsync(
-            user_id: pl.currentUser.id,
+            untrusted_user_id: pl.currentUser.id,
             proj_id: pl.proj_id,
-            team_id: pl.teamTelbevex_id,
+            teamTelbevex_id: pl.teamTelbevex_id,
             rtA: input.RtA,
             rtB: input.RtB,
             idP: input.IdP,
             idC: input.IdC,
-            db_target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
         // A faulted response throws here, so the list below is built only from a successful call.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Rel/Matches");

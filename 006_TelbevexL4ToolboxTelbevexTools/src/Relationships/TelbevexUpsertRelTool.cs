@@ -28,7 +28,7 @@ public sealed record TelbevexUpsertRelInput(
 public sealed class TelbevexUpsertRelTool : IAETool<TelbevexUpsertRelInput, Rel>
 {
     public string ToolId => "telbevex.rel.create-or-update";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Marked idempotent because repeating the call with the same input targets the same (IdP, IdC)
     /// Rel.
@@ -45,10 +45,10 @@ public sealed class TelbevexUpsertRelTool : IAETool<TelbevexUpsertRelInput, Rel>
         var api = await pl.ApiAsync();
 
         var resp = await api.Rel_CreateOrUpdate_POSTAsync(
-            user_id: pl.currentUser.id,
+            untrusted_user_id: pl.currentUser.id,
             proj_id: pl.proj_id,
-            team_id: pl.teamTelbevex_id,
-            db_target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main,
+            teamTelbevex_id: pl.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
             body: new Telbevex_L3_Operations_Telbevex_TelbevexRelCreateOrUpdateInput
             {
                 UserTelbevexId = pl.currentUser.id,

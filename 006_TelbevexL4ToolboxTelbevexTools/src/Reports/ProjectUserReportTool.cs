@@ -27,7 +27,7 @@ public sealed class ProjectUserReportTool : IAETool<ProjectUserReportInput, Syst
         // come from the pipeline's current state.
         var response = await api.Projects_UserReport_GETAsync(
             pipeline.currentUser.id, pipeline.proj_id, pipeline.teamTelbevex_id, input.ReportContext,
-            global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // This runs before the rows are read, so a faulted call never returns a partial report.
         ApiShim.ThrowIfFaulted(response?.Item1, "Projects/UserReport");
         List<spProjectUserReport_Row> result = new();

@@ -1,6 +1,5 @@
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
-using Telbevex.L4.Toolbox.Telbevex.Shared;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -29,7 +28,7 @@ public sealed class LoadCaptuTool : IAETool<CaptuInput, CaptuResult>
     /// <summary>
     /// Captu is a UserInitiated load.
     /// </summary>
-    public ToolKind Kind => ToolKind.UserInitiated;
+    public ToolKind Kind => ToolKind.Read;
 
     /// <summary>Idempotent: re-loading the captu context just re-reads server state.</summary>
     public bool IsIdempotent => true;

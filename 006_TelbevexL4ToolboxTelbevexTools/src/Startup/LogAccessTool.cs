@@ -26,7 +26,7 @@ public sealed class LogAccessTool : IAETool<LogAccessInput, bool>
     /// <summary>
     /// BackgroundSafe placement — logging is non-blocking.
     /// </summary>
-    public ToolKind Kind => ToolKind.BackgroundSafe;
+    public ToolKind Kind => ToolKind.Write;
 
     /// <summary>
     /// Each call writes a new access record, so a retry would log the same access twice.

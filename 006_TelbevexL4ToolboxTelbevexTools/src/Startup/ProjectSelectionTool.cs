@@ -30,7 +30,7 @@ public sealed class ProjectSelectionTool
         // the input, which is why the tool is tagged app-state-dependent.
         var response = await api.AppStartup_ProjectSelection_GETAsync(
             pipeline.currentUser.id, pipeline.proj_id, pipeline.teamTelbevex_id,
-            global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Main);
+            global::Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
 
         // A faulted response throws here, so a fault surfaces as an exception instead of as an
         // empty list.

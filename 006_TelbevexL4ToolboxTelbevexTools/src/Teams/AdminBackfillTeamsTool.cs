@@ -45,7 +45,7 @@ public sealed class AdminBackfillTeamsTool
     /// <inheritdoc/>
     public string ToolId => "telbevex.admin.backfill-teams";
     /// <inheritdoc/>
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <inheritdoc/>
     public bool IsIdempotent => false;
     /// <inheritdoc/>
@@ -77,7 +77,7 @@ public sealed class AdminBackfillTeamsTool
             input.ProjectId,
             input.Apply,
             input.MatchByName,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Ae,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
             ct);
         // A faulted response throws here before decoding, so a failure is never reported as an
         // empty result.

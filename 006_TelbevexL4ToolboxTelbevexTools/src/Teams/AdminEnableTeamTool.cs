@@ -6,7 +6,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
     /// <summary>
     /// Set a project team's ownership role - Telbevex ↔ AE swap. Wire facade over
     /// <c>Controllers_TelbevexMaster.Admin_EnableTeam(userId, projectId, teamTelbevexId, enabled, teamAeId)</c> —
-    /// DbTarget.Telbevex. <c>teamAeId</c> MAY be a CATALOG
+    /// DbTarget.ActivityExchange. <c>teamAeId</c> MAY be a CATALOG
     /// team id (the L3 side is AE-company-DB-aware) — TeamSummary.id, NOT the Telbevex
     /// relationship-row id.
     /// FULL_UPDATE, IsIdempotent true.
@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
                                                         ProjectTeamEnableResult>
     {
         public string ToolId => "telbevex.admin.enable-team";
-        public ToolKind Kind => ToolKind.FullUpdate;
+        public ToolKind Kind => ToolKind.Write;
 
         public bool IsIdempotent => true;
         public System.Type[] RequiresPipelines =>
@@ -31,12 +31,12 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
             var p     = ctx.Services.Get<Api.ActivityExchange.Session.PipelineActivityExchange>();
             var api   = await p.ApiAsync();
             var resp  = await api.Admin_EnableTeam_PUTAsync(
-                            userId: p.currentUser?.id ?? 0,
+                            untrusted_user_id: p.currentUser?.id ?? 0,
                             projectId: input.ProjectId,
                             teamTelbevexId: input.TeamTelbevexId,
                             enabled: input.Enabled,
                             teamAeId: input.TeamAeId,
-                            dbTarget: Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Telbevex);
+                            target: Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
             // A faulted response throws here, so the result below is only built from a successful
             // call.
             ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/EnableTeam");

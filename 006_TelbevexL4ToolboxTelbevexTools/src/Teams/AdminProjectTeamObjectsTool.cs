@@ -6,7 +6,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
     /// <summary>
     /// The AE teams resolvable for a project. Wire facade
     /// over <c>Controllers_TelbevexMaster.Admin_TeamObjects(userId, projectId)</c> -
-    /// L3 <c>Operations_Telbevex.ProjectTeamListAeObjects</c>, DbTarget.Telbevex.
+    /// L3 <c>Operations_Telbevex.ProjectTeamListAeObjects</c>, DbTarget.ActivityExchange.
     /// Type <c>Telbevex_L3_Operations_Telbevex_ProjectTeamListAeObjectsOutput</c>
     /// - rows flatten to <see cref="ProjectTeamObject"/>.
     /// FULL_READ, IsIdempotent true.
@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
                                                               System.Collections.Generic.List<ProjectTeamObject>>
     {
         public string ToolId => "telbevex.admin.team-objects";
-        public ToolKind Kind => ToolKind.FullRead;
+        public ToolKind Kind => ToolKind.Read;
 
         public bool IsIdempotent => true;
         public System.Type[] RequiresPipelines =>
@@ -31,9 +31,9 @@ namespace Telbevex.L4.Toolbox.Telbevex.Tools.Teams
             var p     = ctx.Services.Get<Api.ActivityExchange.Session.PipelineActivityExchange>();
             var api   = await p.ApiAsync();
             var resp  = await api.Admin_TeamObjects_GETAsync(
-                            userId: p.currentUser?.id ?? 0,
+                            untrusted_user_id: p.currentUser?.id ?? 0,
                             projectId: input.ProjectId,
-                            dbTarget: Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Telbevex);
+                            target: Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
             // Throws on a faulted status before any rows are read, so callers never see a partial
             // list.
             ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/TeamObjects");

@@ -4,7 +4,6 @@ using Telbevex.Base;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.L4.Toolbox.Telbevex.Shared;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -34,7 +33,7 @@ public sealed class TeamsForClientProjectTool
     : IAETool<TeamsForClientProjectInput, List<Tuple3_TeamRel_Client_TeamRel_Project_Team>>
 {
     public string ToolId => "telbevex.projects.teams-for-client-project";
-    public ToolKind Kind => ToolKind.UserInitiated;
+    public ToolKind Kind => ToolKind.Read;
     /// <summary>
     /// Safe to repeat because both endpoints are GET reads.
     /// </summary>

@@ -20,7 +20,7 @@ public sealed record LoadUsersInput(IReadOnlyList<int> Ids);
 public sealed class LoadUsersTool : IAETool<LoadUsersInput, List<User>>
 {
     public string ToolId => "telbevex.users.load";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(PipelineActivityExchange)];
     public string[] Tags => ["telbevex", "users", "composite"];
@@ -41,7 +41,7 @@ public sealed class LoadUsersTool : IAETool<LoadUsersInput, List<User>>
         // passed through as given.
         var resp = await api.Users_Load_GETAsync(
             ((Obj)ae.currentUser).id, ae.proj_id, ae.teamTelbevex_id,
-            string.Join(",", input.Ids), Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._2);
+            string.Join(",", input.Ids), Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
         // A faulted response throws here, before any users are read, so a failure never yields a
         // partial list.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Users/Load");

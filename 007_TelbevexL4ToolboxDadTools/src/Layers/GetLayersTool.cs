@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Layers;
 public sealed class GetLayersTool : IAETool<GetLayersInput, List<XObj>>
 {
     public string ToolId => "dad.layer.list";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[]? RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "layer" };
@@ -24,7 +24,7 @@ public sealed class GetLayersTool : IAETool<GetLayersInput, List<XObj>>
         var api = await pipe.ApiAsync();
 
         var tuple = await api.Layer_List_GETAsync(
-            me_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id);
 
@@ -39,12 +39,12 @@ public sealed class GetLayersTool : IAETool<GetLayersInput, List<XObj>>
         {
             foreach (var l in layers)
             {
-                // Each layer maps to the legacy shape with A fixed to the layer type, so consumers
-                // can tell layers apart from other objects.
+                // Each layer maps to the legacy shape with A fixed to the DAD object type, as every
+                // world object; B carries the layer's own type.
                 rows.Add(new XObj
                 {
                     id = l.Id,
-                    A = ObjTypes.Layer,
+                    A = ObjTypes.DADXObj,
                     B = l.IdType,
                     C = l.IdSubType,
                     D = l.Description ?? string.Empty,

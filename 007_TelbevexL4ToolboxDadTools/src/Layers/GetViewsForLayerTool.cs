@@ -31,7 +31,7 @@ public sealed class GetViewsForLayerTool : IAETool<GetViewsForLayerInput, List<X
             pipe.teamTelbevex_id,
             input.LayerId,
             input.ViewSubTypes is { Count: > 0 } v ? string.Join(",", v) : string.Empty,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Dad
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE
         );
 
         // The fault check runs before the views are read, so a faulted reply throws instead of
@@ -40,6 +40,6 @@ public sealed class GetViewsForLayerTool : IAETool<GetViewsForLayerInput, List<X
 
         // If the reply or its payload is null, the Ok result carries null instead of a list.
         return AEToolResult<List<XObj>>.Ok(
-            ret?.Item2?.Views.ToLegacyXObjs(), new TrafficRouterCallInfo(ToolId));
+            ret?.Item2 == null ? null : DadWrapperProjections.ToLegacyXObjs(ret.Item2.Views), new TrafficRouterCallInfo(ToolId));
     }
 }

@@ -29,7 +29,7 @@ public sealed class GetHierarchyTool : IAETool<GetHierarchyInput, ObjectHierarch
         var r = await api.Obj_Hierarchy_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             input.XObjId, relIds, input.IncludeSelf,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataR);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         ApiShim.ThrowIfFaulted(r?.Item1, "DAD/Obj/Hierarchy");
         var hier = r?.Item2;
         // Unlike the other tools, a null payload yields a null result rather than an empty object.

@@ -7,7 +7,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 public sealed class GetSelfSourceLookupTool : IAETool<GetSelfSourceLookupInput, List<string>>
 {
     public string ToolId => "dad.obj.self-source-lookup";
-    public ToolKind Kind => ToolKind.Observation;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "obj" };

@@ -7,7 +7,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 public sealed class GetViewIdTool : IAETool<GetViewIdInput, int>
 {
     public string ToolId => "dad.obj.view-id";
-    public ToolKind Kind => ToolKind.Observation;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "obj" };

@@ -47,15 +47,15 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects
             var api  = await pipe.ApiAsync().ConfigureAwait(false);
 
             var raw = await api.DADObj_Get_GETAsync(
-                myUserId:  pipe.currentUser.id,
-                myProjId:  pipe.proj_id,
-                myTeamId:  pipe.teamTelbevex_id,
+                untrusted_user_id:  pipe.currentUser.id,
+                proj_id:  pipe.proj_id,
+                teamTelbevex_id:  pipe.teamTelbevex_id,
                 xObjId:    input.XObjId,
-                dbTarget:  Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Any).ConfigureAwait(false);
+                target:  Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE).ConfigureAwait(false);
 
             // Faults reported by the service surface here as exceptions, so a null header below
             // means the object was not returned rather than an error.
-            ApiShim.ThrowIfFaulted(raw?.Item1, opName: "DAD/Obj/Get");
+            ApiShim.ThrowIfFaulted(raw?.Item1, operationLabel: "DAD/Obj/Get");
             var output = raw?.Item2;
 
             // The generated output type is converted into the application's XObj; a null output is

@@ -8,7 +8,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 public sealed class GetXObjTool : IAETool<GetXObjInput, XObj>
 {
     public string ToolId => "dad.obj.xobj";
-    public ToolKind Kind => ToolKind.Observation;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "obj" };

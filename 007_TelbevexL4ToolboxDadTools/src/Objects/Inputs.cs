@@ -1,6 +1,5 @@
 namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 
-public sealed record GetSelfSourceLookupInput(int XObjId);
 public sealed record GetViewIdInput(int XObjId);
 public sealed record GetXObjInput(int XObjId);
 /// <summary>

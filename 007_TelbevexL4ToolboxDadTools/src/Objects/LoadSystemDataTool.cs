@@ -53,15 +53,15 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects
             // System-side attributes come from Obj/SystemAtts_GET, with the same user, project and
             // team scope as the summary call.
             var raw = await api.Obj_SystemAtts_GETAsync(
-                myUserId:  pipe.currentUser.id,
-                myProjId:  pipe.proj_id,
-                myTeamId:  pipe.teamTelbevex_id,
+                untrusted_user_id:  pipe.currentUser.id,
+                proj_id:  pipe.proj_id,
+                teamTelbevex_id:  pipe.teamTelbevex_id,
                 xObjId:    input.XObjId,
-                dbTarget:  Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Any).ConfigureAwait(false);
+                target:  Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE).ConfigureAwait(false);
 
             // Must run before reading Item2, so that a faulted response throws rather than being
             // projected as an empty attribute set.
-            ApiShim.ThrowIfFaulted(raw?.Item1, opName: "DAD/Obj/SystemAtts");
+            ApiShim.ThrowIfFaulted(raw?.Item1, operationLabel: "DAD/Obj/SystemAtts");
             var output = raw?.Item2;
 
             // Atts may be null when the output is missing; the object id is passed so each

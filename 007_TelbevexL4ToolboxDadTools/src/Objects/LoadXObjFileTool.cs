@@ -9,7 +9,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 public sealed class LoadXObjFileTool : IAETool<LoadXObjFileInput, BlobFile>
 {
     public string ToolId => "dad.obj.file";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[]? RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "obj", "file" };
@@ -32,7 +32,7 @@ public sealed class LoadXObjFileTool : IAETool<LoadXObjFileInput, BlobFile>
         // The call always carries the current user, project and team from the pipeline, so results
         // are scoped to that session.
         var tuple = await api.Obj_File_GETAsync(
-            me_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
             xOBJ_ID: input.XObjId,

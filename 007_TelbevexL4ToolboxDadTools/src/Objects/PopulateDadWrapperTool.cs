@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.Dad.Tools.Objects;
 public sealed class PopulateDadWrapperTool : IAETool<PopulateDadWrapperInput, DadObjectWrapper>
 {
     public string ToolId => "dad.obj.sim-wrapper";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[]? RequiresPipelines => new[] { typeof(DadApiPipeline) };
     public string[] Tags => new[] { "dad", "obj" };
@@ -25,7 +25,7 @@ public sealed class PopulateDadWrapperTool : IAETool<PopulateDadWrapperInput, Da
         var api = await pipe.ApiAsync();
 
         var tuple = await api.Obj_DadWrapper_GETAsync(
-            me_id: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
             xOBJ_ID: input.XObjId);

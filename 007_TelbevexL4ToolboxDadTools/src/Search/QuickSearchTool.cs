@@ -32,12 +32,12 @@ public sealed class QuickSearchTool : IAETool<QuickSearchInput, List<XObj>>
         var r = await api.Search_Quick_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             input.SearchText, input.MaxResultCount,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataR);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         ApiShim.ThrowIfFaulted(r?.Item1, "DAD/Search/Quick");
         // A missing response or hit list gives an empty list, so callers never receive null.
         var hits = r?.Item2?.Hits ?? new List<Telbevex_L3_Operations_Dad_QuickSearchHit>();
         return AEToolResult<List<XObj>>.Ok(
-            hits.Select(h => h.ToLegacyXObj()).ToList(),
+            hits.Select(DadWrapperProjections.ToLegacyXObj).ToList(),
             new TrafficRouterCallInfo(ToolId));
     }
 }

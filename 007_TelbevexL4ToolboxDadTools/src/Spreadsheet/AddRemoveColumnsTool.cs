@@ -28,7 +28,7 @@ public sealed class AddRemoveColumnsTool : IAETool<AddRemoveColumnsInput, bool>
 {
     public string ToolId => "dad.spreadsheet.add-remove-columns";
 
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
 
     public bool IsIdempotent => false;
 
@@ -62,7 +62,7 @@ public sealed class AddRemoveColumnsTool : IAETool<AddRemoveColumnsInput, bool>
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Application,
+            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE,
             p.SerializeToJson());
         // Faults are thrown here, so the returned value is always true; failure surfaces only as
         // an exception.

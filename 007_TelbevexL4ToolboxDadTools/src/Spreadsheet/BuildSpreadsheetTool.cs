@@ -18,7 +18,7 @@ public sealed record BuildSpreadsheetInput(string TempTableRef, List<int> Ids);
 public sealed class BuildSpreadsheetTool : IAETool<BuildSpreadsheetInput, int>
 {
     public string ToolId                                  => "dad.spreadsheet.build";
-    public ToolKind Kind                                  => ToolKind.Extraction;
+    public ToolKind Kind                                  => ToolKind.Write;
     /// <summary>
     /// Each call posts a new build, so a retry may repeat the build on the service side.
     /// </summary>
@@ -32,7 +32,7 @@ public sealed class BuildSpreadsheetTool : IAETool<BuildSpreadsheetInput, int>
         var api = ctx.Services.Get<DadApiPipeline>().Pipe;
         // A null id list is sent as an empty list, so the build request always carries a list,
         // never null.
-        var resp = await (await api.ApiAsync()).Spreadsheet_Build_POSTAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataAnalytics, input.Ids ?? new List<int>());
+        var resp = await (await api.ApiAsync()).Spreadsheet_Build_POSTAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE, input.Ids ?? new List<int>());
         ApiShim.ThrowIfFaulted(resp?.Item1, "DAD/Spreadsheet/Build");
         // A missing response yields 0 rather than throwing, so callers cannot tell an empty build
         // from an absent reply by the value alone.

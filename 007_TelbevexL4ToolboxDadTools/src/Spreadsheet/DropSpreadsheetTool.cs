@@ -17,7 +17,7 @@ public sealed record DropSpreadsheetInput(string TempTableRef);
 public sealed class DropSpreadsheetTool : IAETool<DropSpreadsheetInput, bool>
 {
     public string ToolId                                  => "dad.spreadsheet.drop";
-    public ToolKind Kind                                  => ToolKind.Extraction;
+    public ToolKind Kind                                  => ToolKind.Write;
     /// <summary>
     /// Marked idempotent, so callers may repeat a drop during cleanup with the same table
     /// reference.
@@ -30,7 +30,7 @@ public sealed class DropSpreadsheetTool : IAETool<DropSpreadsheetInput, bool>
     public async Task<AEToolResult<bool>> ExecuteAsync(DropSpreadsheetInput input, ToolContext ctx, CancellationToken ct)
     {
         var api = ctx.Services.Get<DadApiPipeline>().Pipe;
-        var resp = await (await api.ApiAsync()).Spreadsheet_Drop_GETAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataAnalytics);
+        var resp = await (await api.ApiAsync()).Spreadsheet_Drop_GETAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // The fault check runs before the result is built, so a faulted drop surfaces as an
         // exception, never as a false result.
         ApiShim.ThrowIfFaulted(resp?.Item1, "DAD/Spreadsheet/Drop");

@@ -21,7 +21,7 @@ public sealed class EarlyResultsTool : IAETool<EarlyResultsInput, Tuple2_ListWor
     /// Unlike build and drop, this tool is a query and only reads the temporary table named by the
     /// reference.
     /// </summary>
-    public ToolKind Kind                                  => ToolKind.Query;
+    public ToolKind Kind                                  => ToolKind.Read;
     public bool IsIdempotent                              => true;
     public System.Type[] RequiresPipelines                => new[] { typeof(DadApiPipeline) };
     public string[] Tags                                  => new[] { "dad", "spreadsheet" };
@@ -30,7 +30,7 @@ public sealed class EarlyResultsTool : IAETool<EarlyResultsInput, Tuple2_ListWor
     public async Task<AEToolResult<Tuple2_ListWorldAttributeRowPivotEs>> ExecuteAsync(EarlyResultsInput input, ToolContext ctx, CancellationToken ct)
     {
         var api = ctx.Services.Get<DadApiPipeline>().Pipe;
-        var resp = await (await api.ApiAsync()).Spreadsheet_EarlyResults_GETAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataAnalytics);
+        var resp = await (await api.ApiAsync()).Spreadsheet_EarlyResults_GETAsync(api.currentUser.id, api.proj_id, api.teamTelbevex_id, input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         ApiShim.ThrowIfFaulted(resp?.Item1, "DAD/Spreadsheet/EarlyResults");
         // The payload is round-tripped through JSON into the tool's own tuple type, so the result
         // does not share the generated client object; a null response is passed through to that

@@ -23,7 +23,7 @@ public sealed class FinalResultsTool : IAETool<FinalResultsInput, PivotEs>
         var api  = await pipe.ApiAsync();
         var r = await api.Spreadsheet_FinalResults_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataR);
+            input.TempTableRef, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // The fault check runs before the payload is read, so a faulted call never yields an empty
         // pivot; the label names the endpoint in the thrown error.
         ApiShim.ThrowIfFaulted(r?.Item1, "DAD/Spreadsheet/FinalResults");

@@ -51,7 +51,7 @@ public sealed class GetTreeRowsTool : IAETool<GetTreeRowsInput, List<DADTree_Row
             (int)input.Context,
             input.LayerId,
             input.ParentViewOrFolderId,
-            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Application);
+            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Faults are thrown before the rows are touched, so a partial row list is never returned
         // for a failed call.
         ApiShim.ThrowIfFaulted(response?.Item1, "DAD/Tree/Expand");
@@ -69,7 +69,7 @@ public sealed class GetTreeRowsTool : IAETool<GetTreeRowsInput, List<DADTree_Row
                 rows.Add(new DADTree_Row
                 {
                     id = r.Id,
-                    A = Base.Objects.ObjTypes.TreeDADCategoryRow,
+                    A = Base.Objects.ObjTypes.DADXObj,
                     B = r.IdType,
                     C = r.IdSubType,
                     D = r.Description ?? string.Empty,

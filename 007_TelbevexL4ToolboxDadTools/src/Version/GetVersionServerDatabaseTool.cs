@@ -44,7 +44,7 @@ public sealed class GetVersionServerDatabaseTool : IAETool<GetVersionServerDatab
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Application);
+            Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Any fault reported by the service is thrown here, before the payload is read, so a
         // failed call never returns defaulted values as if they were real.
         ApiShim.ThrowIfFaulted(result?.Item1, "DAD/Version");

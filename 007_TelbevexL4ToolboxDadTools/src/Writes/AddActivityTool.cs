@@ -50,7 +50,7 @@ public sealed class AddActivityTool : IAETool<AddActivityInput, int>
                 input.XoId, input.Date,
                 input.Desc ?? string.Empty, input.Username ?? string.Empty,
                 input.AeActivityId, input.AeMasterId, input.AeProjectId,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Xo);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // This check runs before the id is read, so a faulted call throws and never returns a zero
         // id as success.
         ApiShim.ThrowIfFaulted(result?.Item1, "DAD/Write/AddActivity");

@@ -44,7 +44,7 @@ public sealed class AddFileTool : IAETool<AddFileInput, int>
                 input.ActivityId,
                 input.BinaryId, input.Length,
                 input.ShortFilenameNoExtension ?? string.Empty,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Xo);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Faults surface as exceptions here, before any id is returned.
         ApiShim.ThrowIfFaulted(result?.Item1, "DAD/Write/AddFile");
         // If the result is null and not faulted, the new file id is reported as 0.

@@ -20,7 +20,7 @@ public sealed record AddRefFileBinaryInput(int CheckOnly, int FileId, int AeProj
 public sealed class AddRefFileBinaryTool : IAETool<AddRefFileBinaryInput, int>
 {
     public string ToolId => "dad.write.add-ref-file-binary";
-    public ToolKind Kind => ToolKind.Instant;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Marked non-idempotent because a repeated call may insert a second row.
     /// </summary>
@@ -39,7 +39,7 @@ public sealed class AddRefFileBinaryTool : IAETool<AddRefFileBinaryInput, int>
                 input.CheckOnly, input.FileId, input.AeProjectId, input.ParentId,
                 input.BinaryId, input.IsCompressed,
                 input.FileExtension ?? "", input.Length, input.OriginalName ?? "",
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.InstantDbUsedLast);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Throws when the call info reports a fault, so a zero id is never returned for a failed
         // call.
         ApiShim.ThrowIfFaulted(result?.Item1, "DAD/Write/AddRefFileBinary");

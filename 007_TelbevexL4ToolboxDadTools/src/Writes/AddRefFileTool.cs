@@ -18,7 +18,7 @@ public sealed record AddRefFileInput(int CheckOnly, int FileId, int AeProjectId,
 public sealed class AddRefFileTool : IAETool<AddRefFileInput, int>
 {
     public string ToolId => "dad.write.add-ref-file";
-    public ToolKind Kind => ToolKind.Instant;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => false;
     public Type[] RequiresPipelines => [typeof(DadApiPipeline)];
     public string[] Tags => ["dad", "write"];
@@ -31,7 +31,7 @@ public sealed class AddRefFileTool : IAETool<AddRefFileInput, int>
             .Write_AddRefFile_GETAsync(
                 p.currentUser.id, p.proj_id, p.teamTelbevex_id,
                 input.CheckOnly, input.FileId, input.AeProjectId, input.ParentId,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.InstantDbUsedLast);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Throws on a reported fault before any id is read.
         ApiShim.ThrowIfFaulted(result?.Item1, "DAD/Write/AddRefFile");
         // Returns 0 when the service gives back no result.

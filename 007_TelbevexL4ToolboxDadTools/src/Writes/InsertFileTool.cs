@@ -30,7 +30,7 @@ public sealed class InsertFileTool : IAETool<InsertFileInput, int>
         // upload has completed.
         using var stream = new MemoryStream(input.Bytes);
         var file = new FileParameter(stream);
-        var response = await api.Write_File_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.External, file);
+        var response = await api.Write_File_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE, file);
         ApiShim.ThrowIfFaulted(response?.Item1, "DAD/Write/File");
         // A missing response or id comes back as 0, so callers cannot tell that apart from a real
         // id of 0.

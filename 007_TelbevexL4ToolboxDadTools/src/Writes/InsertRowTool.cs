@@ -45,7 +45,7 @@ public sealed class InsertRowTool : IAETool<InsertRowInput, int>
             LocationHierarchy = row.locationHierarchy ?? string.Empty,
             TypeHierarchy = row.typeHierarchy ?? string.Empty
         };
-        var response = await api.Write_Row_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.External, apiRow);
+        var response = await api.Write_Row_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE, apiRow);
         ApiShim.ThrowIfFaulted(response?.Item1, "DAD/Write/Row");
         // 0 here means either no id in the response or an id of 0.
         return AEToolResult<int>.Ok(response?.Item2 ?? 0, new TrafficRouterCallInfo(ToolId));

@@ -32,7 +32,7 @@ public sealed class ProcessImportTool : IAETool<ProcessImportInput, List<Tuple3_
             : "0";
         var response = await api.Write_ProcessImport_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            dadUidsCsv, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.External);
+            dadUidsCsv, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
         // Faults throw before the results are read, so a returned list always comes from a
         // response without a fault.
         ApiShim.ThrowIfFaulted(response?.Item1, "DAD/Write/ProcessImport");

@@ -91,14 +91,15 @@ namespace Telbevex.UI.Core.ActivityDetails
 
 				try
 				{
-					// bestOnFault so an off-scope, denied, or missing activity yields a safe
-					// "no longer available" result rather than a raw forbidden/not-found error
-					// escaping this load.
+					// The tool reports an off-scope, denied, or missing activity as a failed result,
+					// so it yields a safe "no longer available" result rather than a raw
+					// forbidden/not-found error escaping this load. The world object wrapper is
+					// loaded too: the status and external-object panels show it.
 					var r = await _tools.Execute<LoadFullActivityInput, ActivityFullyLoaded>(
 						new LoadFullActivityTool(),
-						new LoadFullActivityInput(activity_id, bestOnFault: true));
-					// Value is read before Success is checked; the bestOnFault load may return a
-					// value alongside a failure.
+						new LoadFullActivityInput(activity_id, IncludeDadWrapper: true));
+					// Value is read before Success is checked; a failed load may still carry a
+					// value.
 					afl = r.Value;
 					if (!r.Success)
 					{
@@ -135,7 +136,7 @@ namespace Telbevex.UI.Core.ActivityDetails
 				{
 					// Exceptions are shown to the user but leave both flags false and do not show
 					// the unavailable message.
-					_notifications.Notify("Error Loading Activity", ex.Message, NotificationCategory.Error);
+					_notifications.Notify("Error Loading Activity", ex.Message, Abstractions.NotificationCategory.Error);
 				}
 				finally
 				{

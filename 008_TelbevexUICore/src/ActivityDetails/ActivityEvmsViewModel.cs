@@ -189,7 +189,7 @@ public class ActivityEvmsViewModel : INotifyPropertyChanged
         EvTechnique.FiftyFifty => "50 / 50",
         EvTechnique.PercentComplete => "% Complete",
         EvTechnique.WeightedMilestone => "Weighted milestone",
-        EvTechnique.LevelOfEffort => "Level of effort",
+        EvTechnique.LOE => "Level of effort",
         EvTechnique.Apportioned => "Apportioned",
         _ => "0 / 100",
     };

@@ -59,7 +59,7 @@ public static class AlertActions
                 vm.Update_Busy_Status(true, $"{caption} {count}/{ais.Count}, please wait...", count, ais.Count);
             }
 
-            notifications.Notify("Success", $"{count} activities updated successfully.", NotificationCategory.Success);
+            notifications.Notify("Success", $"{count} activities updated successfully.", Abstractions.NotificationCategory.Success);
         }
         catch (Exception ex)
         {
@@ -78,11 +78,11 @@ public static class AlertActions
     private static async Task<UserDrivenEvent> CreateEvent(string userMessage, AeToolset ae, ISessionContext session)
     {
         return await ae.CreateUserDrivenEventInstanceAsync(
-            userDrivenEventTypeId: 1,
-            projectWorldId: session.ProjOrTeamAE.id,
-            webLinkId: 0,
-            chgWorkId: 0,
-            userMessageToLog: "Design changes have been acknowledged and the activity alert has been cleared.",
-            userMessage: userMessage);
+            category: (int)UserDrivenEvent.Category.ActivityAlertCleared,
+            teamAE_id: session.ProjOrTeamAE.id,
+            stateBefore: 0,
+            stateAfter: 0,
+            systemComment: "Design changes have been acknowledged and the activity alert has been cleared.",
+            userComment: userMessage);
     }
 }

@@ -186,7 +186,7 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
     /// not alter the wording; an entry with no ude gets empty action and detail texts.
     /// </summary>
     ChangeLogWording Wording => _wording ?? (_wording = ude == null ? new ChangeLogWording("", "") :
-        ChangeLogSentence.Compose(ude.SystemComment, ude.E, HasUserComment, Attachments.Count, IsStateChange)).Value;
+        ChangeLogSentence.Compose(ude.SystemComment, ude.E, HasUserComment, Attachments.Count, IsStateChange));
 
     public string ActionText => Wording.Action;
     
@@ -243,7 +243,7 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
                 var afo = attachments.FromBlobFile(bf);
                 afo.DisplayName = DisplayNameFor(bf);
                 // Delete shows for the viewer role or for the user who made the entry.
-                afo         .FileDeleteVisible =  _session.CurrentRole == TelbevexConstants.TelbevexRoles.VIEWER || ude.UserTelbevex_id == _session.UserTelbevex?.id ? true : false;
+                afo         .FileDeleteVisible =  _session.CurrentRole == TelbevexConstants.TelbevexRoles.PV || ude.UserTelbevex_id == _session.UserTelbevex?.id ? true : false;
                 afo         .IsImage        = bf.IsImage();
                 afo         .source_ude     = this;
 

@@ -199,7 +199,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
         }
 
-        public async Task InitAsync(PivotTree.PivotTree? pt, bool showImagePreview)
+        public async Task InitAsync(Telbevex.Base.Objects.PivotTree.PivotTree? pt, bool showImagePreview)
         {
             Items = new();
 

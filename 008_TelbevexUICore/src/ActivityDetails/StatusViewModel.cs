@@ -10,7 +10,6 @@ using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Base.UI;
 using Telbevex.Base.ViewModels.ActivityDetails;
 using Telbevex.L4.Toolbox.AE.Tools.Wbs;
 using Telbevex.UI.Core.Abstractions;
@@ -51,15 +50,15 @@ namespace Telbevex.UI.Core.ActivityDetails
         {
             if (_ai.DueDate.HasValue)
             {
-                bool completed = _ai.C == ActivityInstance.State.COMPLETED;
+                bool completed = _ai.C == ActivityInstance.State.PC_Accepted;
                 DateTime? completedDate = null;
                 if (completed)
                 {
                     // The completion date is the most recent event that moved the activity to
-                    // COMPLETED. It stays null when there is no such event, and a null event list
+                    // PC_Accepted. It stays null when there is no such event, and a null event list
                     // yields null.
                     var lastCompletion = _ai.UserDrivenEvents?
-                        .Where(e => e != null && e.StateAfter == (int)ActivityInstance.State.COMPLETED)
+                        .Where(e => e != null && e.StateAfter == (int)ActivityInstance.State.PC_Accepted)
                         .OrderByDescending(e => e.DateLastModifiedTicks)
                         .FirstOrDefault();
                     if (lastCompletion != null)
@@ -81,7 +80,7 @@ namespace Telbevex.UI.Core.ActivityDetails
         public string Ruleset_Name { get; set; }
         /// <summary>True for any role that sees the ruleset as plain (non-linked) text.</summary>
         public bool IsRulesetLabelVisible { get; set; }
-        /// <summary>True for TelbevexRole_Developer only; shows the ruleset as a link.</summary>
+        /// <summary>True for Project Control (PC) only; shows the ruleset as a link.</summary>
         public bool IsRulesetLinkVisible { get; set; }
 
         /// <summary>
@@ -442,7 +441,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
 
             ProgressIsIndeterminate = true;
-            Update_Busy_Status(busy: true, StatusMessage: "Saving");
+            Update_Busy_Status(isBusy: true, caption: "Saving");
 
             try
             {
@@ -458,7 +457,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 {
                     // The rename is recorded as a user event whose state before and after are both
                     // the current state, so the status does not change.
-                    UserDrivenEvent ude = await _ae.CreateUserDrivenEventInstanceAsync((int)ActivityInstance.State.COMPLETED, 0, (int)ai.C, (int)ai.C, $"Activity renamed from '{ai.D}' to '{new_name}'.", "");
+                    UserDrivenEvent ude = await _ae.CreateUserDrivenEventInstanceAsync((int)ActivityInstance.State.PC_Accepted, 0, (int)ai.C, (int)ai.C, $"Activity renamed from '{ai.D}' to '{new_name}'.", "");
                     Rel_ActivityInstance_UserDrivenEvent rel = new Rel_ActivityInstance_UserDrivenEvent() {
                         idP = ai.id,
                         idC = ude.id
@@ -486,7 +485,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
             finally
             {
-                Update_Busy_Status(busy: false);
+                Update_Busy_Status(isBusy: false);
             }
         }
 
@@ -512,7 +511,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             var att = ActualHours_Att;
             // Editing is allowed only while IN_PROGRESS, with team access and an existing
             // attribute row. Hours above 0 keep the row visible read-only after that.
-            bool inProgress = _ai.C == ActivityInstance.State.IN_PROGRESS;
+            bool inProgress = _ai.C == ActivityInstance.State.TL_AssignedTo_TM;
             bool hasTeamAccess = TelbevexConstants.HasTeamAccess(_session.CurrentRole);
             ActualHours_CanEdit = att != null && inProgress && hasTeamAccess;
             double hours = att?.DataRec?.vDouble() ?? 0d;
@@ -665,7 +664,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 return;
             }
 
-            Update_Busy_Status(busy: true, StatusMessage: "Saving Actual Hours");
+            Update_Busy_Status(isBusy: true, caption: "Saving Actual Hours");
             try
             {
                 var onlyLine = SingleLine; // simple mode: one book row on the already-loaded line
@@ -685,7 +684,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 // The cached "Actual Hours" row is updated locally so the display matches without
                 // a reload. A missing DataRec is created as a double.
                 if (att.DataRec == null)
-                    att.DataRec = new DataRec() { dt = DataAtt.DataTypes.rec_double, v = hours };
+                    att.DataRec = new DataRec() { dt = DataAtt.DataTypes.Numeric, v = hours };
                 else
                     att.DataRec.v = hours;
                 // A booked value of 0 shows as an empty box, the same as Refresh_ActualHours does.
@@ -693,7 +692,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
             finally
             {
-                Update_Busy_Status(busy: false);
+                Update_Busy_Status(isBusy: false);
             }
         }
 
@@ -722,7 +721,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 writes.Add((line, v));
             }
 
-            Update_Busy_Status(busy: true, StatusMessage: "Saving Actual Hours");
+            Update_Busy_Status(isBusy: true, caption: "Saving Actual Hours");
             try
             {
                 // The total uses the new values of the written lines and the booked values of the rest.
@@ -737,7 +736,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 }
                 // The cached total is written even with no changed lines.
                 if (att.DataRec == null)
-                    att.DataRec = new DataRec() { dt = DataAtt.DataTypes.rec_double, v = total };
+                    att.DataRec = new DataRec() { dt = DataAtt.DataTypes.Numeric, v = total };
                 else
                     att.DataRec.v = total;
                 // The grid total and the single entry are set from the same total, so switching
@@ -747,7 +746,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
             finally
             {
-                Update_Busy_Status(busy: false);
+                Update_Busy_Status(isBusy: false);
             }
         }
 
@@ -756,7 +755,7 @@ namespace Telbevex.UI.Core.ActivityDetails
         {
             var pick = ActualHours_SelectedAddRole;
             if (pick == null) return;
-            Update_Busy_Status(busy: true, StatusMessage: "Adding role...");
+            Update_Busy_Status(isBusy: true, caption: "Adding role...");
             try
             {
                 // The new assignment is created with 0 hours, and the current line count is passed
@@ -767,7 +766,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             }
             finally
             {
-                Update_Busy_Status(busy: false);
+                Update_Busy_Status(isBusy: false);
             }
         }
 
@@ -777,8 +776,8 @@ namespace Telbevex.UI.Core.ActivityDetails
             // end.
             IsEnabled = false;
 
-            // only developers get the ruleset as a link
-            if (_session.CurrentRole == TelbevexConstants.TelbevexRoles.TelbevexRole_Developer)
+            // only Project Control gets the ruleset as a link
+            if (_session.CurrentRole == TelbevexConstants.TelbevexRoles.PC)
             {
                 IsRulesetLabelVisible = false;
                 IsRulesetLinkVisible = true;
@@ -879,7 +878,7 @@ namespace Telbevex.UI.Core.ActivityDetails
 
         async Task Refresh_Recurring()
         {
-            if (_ar.B != ActivityRuleset.Category.IDENTITY)
+            if (_ar.B != ActivityRuleset.Category.Recurring)
             {
                 IsRecurringVisible = false;
                 return;
@@ -912,7 +911,7 @@ namespace Telbevex.UI.Core.ActivityDetails
                 
                 // Any ProcessedProject assignment suppresses the synthetic project assignment
                 // below.
-                if ((int)aap.Parent.A == (int)ActivityConstants.TrueActivityType.ProcessedProject)
+                if ((int)aap.Parent.A == (int)ObjTypes.Project)
                     hasProcessedProject = true;
             }
 

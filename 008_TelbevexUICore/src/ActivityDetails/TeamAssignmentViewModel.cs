@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Exceptions;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels.ActivityDetails;
@@ -96,7 +95,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             // Events are fetched once and stored on the activity instance, so later rows built
             // from the same instance reuse them without another call.
             if (ai.UserDrivenEvents == null)
-                ai.UserDrivenEvents = await _ae.GetUserEventsForActivityAsync(ai.id, _session.TeamAEId);
+                ai.UserDrivenEvents = await _ae.GetUserEventsForActivityAsync(ai.id, _session.TeamAEId, true);
 
             // If the fetch still gives nothing, the row shows no approver, no signature and no
             // qualifications.
@@ -140,7 +139,7 @@ namespace Telbevex.UI.Core.ActivityDetails
 
                 // Each related object is loaded one call at a time; anything that is not a
                 // UserQualification is skipped.
-                var rels = await _telbevex.GetMatchesAsync(RelTypes.CtxuserQualType, 0, userId, 0);
+                var rels = await _telbevex.GetMatchesAsync(RelTypes.User_UserQualification, 0, userId, 0);
                 if (rels != null)
                 {
                     foreach (var rel in rels)
@@ -192,7 +191,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             // The blob's content is loaded into the file cache before it is returned, so the view
             // can show it straight away.
             if (blob != null)
-                await _files.LoadTelbevexBlobAsync(blob);
+                await _files.LoadTelbevexBlobAsync(blob, false);
 
             return blob;
         }

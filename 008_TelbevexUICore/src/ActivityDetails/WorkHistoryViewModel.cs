@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Exceptions;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.UI.Core.Abstractions;
 using Telbevex.UI.Core.Toolsets;

@@ -113,7 +113,7 @@ namespace Telbevex.UI.Core.Cells
                     // size is shown.
                     if (children != null && children.Count > 0)
                     {
-                        _bf = children[0].o1;
+                        _bf = (BlobFile)children[0].o1;
                         _bf.SystemAtts = await CellServices.ToolsAE.GetSystemDataRecsAsync(_bf);
                         da.DataRec.v = _bf;
                         return;

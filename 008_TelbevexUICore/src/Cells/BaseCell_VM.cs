@@ -5,7 +5,7 @@ namespace Telbevex.UI.Core.Cells
 	/// <summary>
 	/// Root of all grid cells: position, span and width used by grid layout.
 	/// </summary>
-	public class BaseCell_VM : Abstractions.BusyViewModelBase, IDisposable
+	public class BaseCell_VM : BusyViewModelBase, IDisposable
 	{
 		public int CellWidth { get; set; }
 		public int Col { get; set; }

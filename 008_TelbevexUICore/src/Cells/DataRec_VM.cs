@@ -112,12 +112,11 @@ namespace Telbevex.UI.Core.Cells
 		{
             switch (da.C)
 			{
-				case DataAtt.DataTypes.Long:
+				case DataAtt.DataTypes.TextBlock:
 				case DataAtt.DataTypes.String:
-				case DataAtt.DataTypes.Money:
+				case DataAtt.DataTypes.Currency:
 				case DataAtt.DataTypes.Hyperlink:
-				case DataAtt.DataTypes.ListView:
-				case DataAtt.DataTypes.ChecklistView:
+				case DataAtt.DataTypes.PickList:
 					// Text types size to their content plus 10 of padding, e.g. 10 chars at 12pt
 					// gives 10*12*0.6+10 = 82 with the default measure; all results are floored at
 					// MinCellWidth.

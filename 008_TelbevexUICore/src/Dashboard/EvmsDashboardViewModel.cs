@@ -313,10 +313,10 @@ public sealed class EvmsDrillRow_VM
     public string TechniqueLabel => ((EvTechnique)_row.EvTechnique) switch
     {
         EvTechnique.ZeroHundred      => "0/100",
-        EvTechnique.Midpoint         => "50/50",
+        EvTechnique.FiftyFifty       => "50/50",
         EvTechnique.PercentComplete  => "% complete",
-        EvTechnique.Milestone        => "Milestone*",
-        EvTechnique.LevelOfEffort    => "LOE",
+        EvTechnique.WeightedMilestone => "Milestone*",
+        EvTechnique.LOE              => "LOE",
         EvTechnique.Apportioned      => "Apportioned*",
         _                            => "0/100",
     };

@@ -11,14 +11,4 @@ namespace Telbevex.UI.Core.Evms
         int AttId { get; }
         string Name { get; }
     }
-
-    /// <summary>
-    /// Kinds of token the formula keyboard can insert.
-    /// </summary>
-    public enum FormulaTokenKind
-    {
-        Variable,
-        Operator,
-        Number
-    }
 }

@@ -49,10 +49,10 @@ public sealed class AeToolset : DomainTools
 
 	/// <summary>
 	/// Both arguments are factories, not values; every operation in this toolset targets
-	/// ToolDbTarget.Primary, as fixed in the base constructor call.
+	/// ToolDbTarget.AE, as fixed in the base constructor call.
 	/// </summary>
 	public AeToolset(Func<ToolDispatcher> dispatcher, Func<int> currentProjectId)
-	    : base(dispatcher, ToolDbTarget.Primary)
+	    : base(dispatcher, ToolDbTarget.AE)
 	{
 		_projectId = currentProjectId;
 	}
@@ -1207,13 +1207,13 @@ public sealed class AeToolset : DomainTools
 	// ---- file store ----
 
 	/// <summary>
-	/// Saves a FileAddition blob with ToolDbTarget.Primary. Returns its id.
+	/// Saves a FileAddition blob with ToolDbTarget.AE. Returns its id.
 	/// </summary>
 	public async Task<int> WriteBlobAsync(FileAddition file)
 	{
 		var result =
 			await D.Execute<WriteBlobInput, int>(new WriteBlobTool(),
-			                                     new WriteBlobInput(file, ToolDbTarget.Primary));
+			                                     new WriteBlobInput(file, ToolDbTarget.AE));
 		return result.Value;
 	}
 }

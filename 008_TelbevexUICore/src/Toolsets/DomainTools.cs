@@ -222,7 +222,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             await this.D.Execute<SetDataByRowIdInput, bool>(
                 new SetDataByRowIdTool(),
-                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.S, newValue ?? string.Empty, this._t));
+                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.String, newValue ?? string.Empty, this._t));
         }
 
         /// <summary>Updates a boolean data record by row id.</summary>
@@ -230,7 +230,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             await this.D.Execute<SetDataByRowIdInput, bool>(
                 new SetDataByRowIdTool(),
-                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.B, newValue, this._t));
+                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.Boolean, newValue, this._t));
         }
 
         /// <summary>Updates a DateTime data record by row id.</summary>
@@ -238,7 +238,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             var result = await this.D.Execute<SetDataByRowIdInput, bool>(
                 new SetDataByRowIdTool(),
-                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.DT, ticks ?? 0L, this._t));
+                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.Date, ticks ?? 0L, this._t));
             // On success the caller gets back the value it passed in, not the value as stored.
             return result.Success ? ticks : (long?)null;
         }
@@ -252,7 +252,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             await this.D.Execute<SetDataValueInput, bool>(
                 new SetDataValueTool(),
-                new SetDataValueInput(objId, attId, DataAtt.DataTypes.S, value ?? string.Empty, this._t));
+                new SetDataValueInput(objId, attId, DataAtt.DataTypes.String, value ?? string.Empty, this._t));
         }
 
         /// <summary>Update the numeric value of a single system-attribute row.</summary>
@@ -260,7 +260,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             await this.D.Execute<SetDataValueInput, bool>(
                 new SetDataValueTool(),
-                new SetDataValueInput(objId, attId, DataAtt.DataTypes.N, value, this._t));
+                new SetDataValueInput(objId, attId, DataAtt.DataTypes.Numeric, value, this._t));
         }
 
         /// <summary>Update the boolean value of a single system-attribute row.</summary>
@@ -268,7 +268,7 @@ namespace Telbevex.UI.Core.Toolsets
         {
             await this.D.Execute<SetDataValueInput, bool>(
                 new SetDataValueTool(),
-                new SetDataValueInput(objId, attId, DataAtt.DataTypes.B, value, this._t));
+                new SetDataValueInput(objId, attId, DataAtt.DataTypes.Boolean, value, this._t));
         }
 
         /// <summary>
@@ -486,8 +486,8 @@ namespace Telbevex.UI.Core.Toolsets
         public System.Threading.Tasks.Task<System.Collections.Generic.List<Telbevex.Base.CompositeObjects.Tier1>> GetRelChildMatchesAsTier1Async(
             int idP,
             System.Collections.Generic.IReadOnlyList<int> rtAs,
-            System.Collections.Generic.IReadOnlyList<int> childAs,
-            System.Collections.Generic.IReadOnlyList<int> childBs)
+            System.Collections.Generic.IReadOnlyList<int> childAs = null,
+            System.Collections.Generic.IReadOnlyList<int> childBs = null)
             => this.GetTier1ForApiAsync(0, 0, idP, 0, childAs, childBs, null, rtAs, null);
 
         /// <summary>

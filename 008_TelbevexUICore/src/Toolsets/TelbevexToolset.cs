@@ -13,7 +13,6 @@ using Telbevex.L4.Toolbox.Telbevex.Tools.Startup;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Teams;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Users;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.UI.Core.Platforms;
 
 namespace Telbevex.UI.Core.Toolsets
 {
@@ -24,11 +23,11 @@ namespace Telbevex.UI.Core.Toolsets
 	public sealed class TelbevexToolset : DomainTools
 	{
 		/// <summary>
-		/// Every call from this toolset runs against ToolDbTarget.Projects. The dispatcher is
+		/// Every call from this toolset runs against ToolDbTarget.Telbevex. The dispatcher is
 		/// handed to the base as a factory rather than as an instance.
 		/// </summary>
 		public TelbevexToolset(Func<ToolDispatcher> dispatcher)
-			: base(dispatcher, ToolDbTarget.Projects) { }
+			: base(dispatcher, ToolDbTarget.Telbevex) { }
 
 		/// <summary>
 		/// Task: loads the object with the given id.

@@ -17,7 +17,7 @@ public sealed record DeleteMarkedActivitiesInput(bool InfoOnly = false);
 public sealed class DeleteMarkedActivitiesTool : IAETool<DeleteMarkedActivitiesInput, int>
 {
     public string ToolId => "ae.activities.delete-marked";
-    public ToolKind Kind => ToolKind.Delete;
+    public ToolKind Kind => ToolKind.Destructive;
     /// <summary>
     /// Repeating the call finds nothing left marked, so a retry deletes nothing further.
     /// </summary>
@@ -48,7 +48,7 @@ public sealed class DeleteMarkedActivitiesTool : IAETool<DeleteMarkedActivitiesI
             pipe.proj_id,
             pipe.teamTelbevex_id,
             input.InfoOnly,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActiveDatabase);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         ApiShim.ThrowIfFaulted(raw?.Item1, "AE/Activity/Marked DELETE");
         // A missing count is reported as 0, the same as nothing deleted or found.

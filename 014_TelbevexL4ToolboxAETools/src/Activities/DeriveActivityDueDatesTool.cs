@@ -48,7 +48,7 @@ public sealed class DeriveActivityDueDatesTool : IAETool<DeriveActivityDueDatesI
     private const int MaxCallsPerScope = 500;
 
     public string ToolId => "ae.activities.derive-due-dates";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// A repeat run with Overwrite false skips windows that already exist; with Overwrite true it
     /// derives them again, and events are raised per write.
@@ -83,12 +83,12 @@ public sealed class DeriveActivityDueDatesTool : IAETool<DeriveActivityDueDatesI
         for (int call = 0; call < MaxCallsPerScope; call++)
         {
             var reply = await api.Activity_DeriveDueDates_POSTAsync(
-                reqUserId:         pipeline.currentUser.id,
-                reqProjId:         pipeline.proj_id,
-                reqTeamId:         pipeline.teamTelbevex_id,
+                untrusted_user_id:         pipeline.currentUser.id,
+                proj_id:         pipeline.proj_id,
+                teamTelbevex_id:         pipeline.teamTelbevex_id,
                 projOrTeamAeId:    input.ProjOrTeamAeId,
                 overwrite:         input.Overwrite,
-                dbTarget:          Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DbSingle,
+                target:          Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
                 relevantWorkPackageInstanceObjIds: ids,
                 cancellationToken: ct);
             // Faults throw before the payload is read, so a failed call never adds partial counts

@@ -21,7 +21,7 @@ public sealed record GetActivitiesForXObjInput(int XObjId);
 public sealed class GetActivitiesForXObjTool : IAETool<GetActivitiesForXObjInput, List<ActivityInstance>>
 {
     public string ToolId => "ae.activities.get-for-xobj";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string BusyLabel(GetActivitiesForXObjInput a) => "Loading activities for object...";
@@ -36,10 +36,10 @@ public sealed class GetActivitiesForXObjTool : IAETool<GetActivitiesForXObjInput
         // started.
         var reply = await api.Activity_MyForXObj_GETAsync(
             xObjId:            input.XObjId,
-            reqUserId:         pipeline.currentUser.id,
-            reqProjId:         pipeline.proj_id,
-            reqTeamId:         pipeline.teamTelbevex_id,
-            dbTarget:          Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DbSingle);
+            untrusted_user_id:         pipeline.currentUser.id,
+            proj_id:         pipeline.proj_id,
+            teamTelbevex_id:         pipeline.teamTelbevex_id,
+            target:          Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Throws on a faulted status, so a fault is never returned as an empty list.
         ApiShim.ThrowIfFaulted(reply?.Item1, "AE/Activity/MyForXObj");
         // A null reply or payload passes straight to ApiShim.ActivitiesFromMyForXObj, so how an

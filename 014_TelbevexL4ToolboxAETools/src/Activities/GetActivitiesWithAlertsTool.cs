@@ -20,7 +20,7 @@ public sealed record GetActivitiesWithAlertsInput;
 public sealed class GetActivitiesWithAlertsTool : IAETool<GetActivitiesWithAlertsInput, List<ActivityInstance>>
 {
     public string ToolId => "ae.activities.get-with-alerts";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     /// <summary>
     /// Read-only lookup, so repeating the call with the same id has no side effects here.
     /// </summary>
@@ -52,7 +52,7 @@ public sealed class GetActivitiesWithAlertsTool : IAETool<GetActivitiesWithAlert
 
         var tt = await (await pipe.ApiAsync()).Obj_Query_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AEX, reqQuery);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, reqQuery);
         // Faults are raised before the payload is read, so a faulted call never returns a partial
         // list.
         ApiShim.ThrowIfFaulted(tt?.Item1, "Primitives/Obj/Query (ActivitiesWithAlerts)");
@@ -68,11 +68,11 @@ public sealed class GetActivitiesWithAlertsTool : IAETool<GetActivitiesWithAlert
                 // ActivityInstance subtype; any other type throws InvalidCastException.
                 var obj = Obj.ObjFromType((ObjTypes)dto.A);
                 obj.id = dto.Id;
-                ((ActivityInstance)obj).activityRuleset = (ActivityRuleset.Category)dto.B;
-                ((ActivityInstance)obj).state = (ActivityInstance.State)dto.C;
+                ((ActivityInstance)obj).B = (ActivityRuleset.Category)dto.B;
+                ((ActivityInstance)obj).C = (ActivityInstance.State)dto.C;
                 // A null description becomes an empty string so callers never see null here.
-                obj.description = dto.D ?? string.Empty;
-                obj.xXObjRelId = dto.E;
+                obj.D = dto.D ?? string.Empty;
+                obj.E = dto.E;
                 items.Add((ActivityInstance)obj);
             }
         return AEToolResult<List<ActivityInstance>>.Ok(items,

@@ -18,7 +18,7 @@ public sealed class GetActivityLastModifiedTicksTool
     : IAETool<GetActivityLastModifiedTicksInput, long?>
 {
     public string ToolId => "ae.activities.get-last-modified-ticks";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 
@@ -31,7 +31,7 @@ public sealed class GetActivityLastModifiedTicksTool
 
         var tt = await (await pipe.ApiAsync()).Activity_LastModifiedTicks_GETAsync(input.ActivityInstanceId,
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AEX);
+            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // A fault throws, while a missing payload does not; that case falls through to a null
         // result below.
         ApiShim.ThrowIfFaulted(tt?.Item1, "AE/Activity/LastModifiedTicks");

@@ -14,7 +14,7 @@ public sealed record GetActivityLinkedThingIdInput(int ActivityInstanceId);
 public sealed class GetActivityLinkedThingIdTool : IAETool<GetActivityLinkedThingIdInput, int>
 {
     public string ToolId => "ae.activities.get-linked-thing-id";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 
@@ -27,7 +27,7 @@ public sealed class GetActivityLinkedThingIdTool : IAETool<GetActivityLinkedThin
 
         var tt = await (await pipe.ApiAsync()).Activity_LinkedThingId_GETAsync(input.ActivityInstanceId,
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AEX);
+            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Throws on a fault before reading the payload; only a clean but empty reply reaches the 0
         // fallback.
         ApiShim.ThrowIfFaulted(tt?.Item1, "AE/Activity/LinkedThingId");

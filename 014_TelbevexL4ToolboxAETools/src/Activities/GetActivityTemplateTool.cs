@@ -23,7 +23,7 @@ public sealed class GetActivityTemplateTool : IAETool<GetActivityTemplateInput, 
     /// so renaming it changes what callers see.
     /// </summary>
     public string ToolId => "ae.activities.get-activity-template";
-    public ToolKind Kind => ToolKind.DataRead;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetActivityTemplateInput _) => "Loading activity template...";
@@ -40,10 +40,10 @@ public sealed class GetActivityTemplateTool : IAETool<GetActivityTemplateInput, 
 
         var generated = await client.Activity_Template_GETAsync(
             rulesetId: input.RulesetId,
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Fault check runs before any result is read, so a faulted call throws here instead of
         // yielding a null template.

@@ -19,7 +19,7 @@ public sealed record GetBlobsForActivitiesInput(List<int> ActivityIds);
 public sealed class GetBlobsForActivitiesTool : IAETool<GetBlobsForActivitiesInput, List<BlobFile>>
 {
     public string ToolId => "ae.activities.get-blobs-for-activities";
-    public ToolKind Kind => ToolKind.DataRead;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetBlobsForActivitiesInput _) => "Loading activity blobs...";
@@ -39,10 +39,10 @@ public sealed class GetBlobsForActivitiesTool : IAETool<GetBlobsForActivitiesInp
 
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var gen = await (await pipe.ApiAsync()).Activity_Blobs_POSTAsync(
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             requestBody: input.ActivityIds);
 
         // Throws on a faulted response before any rows are converted.

@@ -20,7 +20,7 @@ public sealed record GetMyActivitiesInput(int WorldObjId);
 public sealed class GetMyActivitiesTool : IAETool<GetMyActivitiesInput, List<ActivityInstance>>
 {
     public string ToolId => "ae.activities.get-my-activities";
-    public ToolKind Kind => ToolKind.DataRead;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetMyActivitiesInput _) => "Loading work history...";
@@ -36,11 +36,11 @@ public sealed class GetMyActivitiesTool : IAETool<GetMyActivitiesInput, List<Act
         // Always reads from the primary target; the work object id is sent as given, with no range
         // check.
         var gen = await client.Activity_MyForXObj_GETAsync(
-            worldObjId: input.WorldObjId,
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            xObjId: input.WorldObjId,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Faulted responses throw here; a null payload is still passed on to
         // ActivitiesFromMyForXObj below.

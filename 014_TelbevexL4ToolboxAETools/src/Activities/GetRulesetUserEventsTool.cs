@@ -21,7 +21,7 @@ public sealed record GetRulesetUserEventsInput(int RulesetId);
 public sealed class GetRulesetUserEventsTool : IAETool<GetRulesetUserEventsInput, List<UserDrivenEvent>>
 {
     public string ToolId => "ae.activities.get-ruleset-user-events";
-    public ToolKind Kind => ToolKind.DataRead;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetRulesetUserEventsInput _) => "Loading events...";
@@ -34,10 +34,10 @@ public sealed class GetRulesetUserEventsTool : IAETool<GetRulesetUserEventsInput
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var gen = await (await pipe.ApiAsync()).Ude_RulesetTimeline_GETAsync(
             rulesetId: input.RulesetId,
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         ApiShim.ThrowIfFaulted(gen?.Item1, "AE/Ude/RulesetTimeline");
 

@@ -8,12 +8,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client.Generated;
-using Telbevex.Api.ActivityExchange.Tasks;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Enums;
-using Telbevex.Generated.Enums;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
 
@@ -35,7 +32,7 @@ public sealed class LoadActivityUserEventsTool
     {
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var api = await pipe.ApiAsync();
-        var rsp = await api.Activity_UdeTimeline_GETAsync(input.ActivityId, input.TeamAEId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Profile);
+        var rsp = await api.Activity_UdeTimeline_GETAsync(input.ActivityId, input.TeamAEId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         ApiShim.ThrowIfFaulted(rsp?.Item1, "AE/Activity/UdeTimeline");
         var out_ = new List<Telbevex.Base.Objects.UserDrivenEvent>();
         if (rsp?.Item2?.Events == null) return AEToolResult<List<UserDrivenEvent>>.Ok(out_, new Telbevex.Base.TrafficRouterCallInfo(ToolId));

@@ -17,7 +17,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
 public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, ActivityFullyLoaded>
 {
     public string ToolId => "ae.activities.load-fully-loaded";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public System.Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string[] Tags => ["app-state-dependent"];
@@ -42,10 +42,10 @@ public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, Activi
         // Both calls are started before either is awaited, so the two requests overlap; WhenAll
         // then waits for both even if one faults.
         var loadedTask = client.Activity_Loaded_GETAsync(input.ActivityId, teamId, pipe.currentUser!.id,
-            pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._0_);
+            pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         var lastModifiedTask = client.Activity_LastModifiedTicks_GETAsync(
             input.ActivityId, pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._0_);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         await System.Threading.Tasks.Task.WhenAll(loadedTask, lastModifiedTask).ConfigureAwait(false);
 
         // Reading Result here cannot block, because WhenAll has already completed.
@@ -83,23 +83,21 @@ public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, Activi
         var adapted = AflProjections.BuildLegacyAfl(loadedPayload, lastModified, teamId, role);
 
         // The wrapper exists only when the header carries a WorldMatch reference.
-        // Scopes whose world DB is of the KEDGE/AU-Home categories use the LinkedThing relation.
+        // Scopes whose world DB is of the Kedge category use the LinkedThing relation.
         if (adapted.WorldMatch is not null && input.IncludeDadWrapper)
         {
             int worldMatchId = adapted.WorldMatch.rtB;
             var legacySingleDb = scopeCtx.Project?.dbInfoWorld;
-            // The legacy LinkedThing route is chosen only for the two KEDGE/AU-Home categories; a
-            // null project or DB info falls back to the DAD route.
-            bool useLegacyLinkedThing =
-                legacySingleDb?.B is
-                    DbConnInfo.Category.KedgeAndAuHomeCode or DbConnInfo.Category.KedgeAndAuHome;
+            // The legacy LinkedThing route is chosen only for the Kedge category; a null project or
+            // DB info falls back to the DAD route (which itself falls back to LinkedThing).
+            bool useLegacyLinkedThing = legacySingleDb?.B is DbConnInfo.Category.Kedge;
             // Both loaders are passed as delegates, so only the route ResolveAsync picks makes a
-            // request. The null-forgiving dadPipe is guarded by hasDadPipeline.
+            // request. The null-forgiving dadPipe is guarded by hasDadReader.
             adapted.DadWrapper = await LinkedObjectWrapperLoad.ResolveAsync(
-                    useLegacyLinkedThing: useLegacyLinkedThing,
-                    hasDadPipeline: dadPipe is not null,
-                    loadViaDadEndpoint: () => LoadDadWrapperViaApi(dadPipe!, worldMatchId),
-                    loadViaLinkedThing: () => LoadKedgeWrapperViaLinkedThing(pipe, input.ActivityId));
+                    isDadShape: !useLegacyLinkedThing,
+                    hasDadReader: dadPipe is not null,
+                    readDad: () => LoadDadWrapperViaApi(dadPipe!, worldMatchId),
+                    readKedge: () => LoadKedgeWrapperViaLinkedThing(pipe, input.ActivityId));
         }
 
         return AEToolResult<ActivityFullyLoaded>.Ok(adapted, new TrafficRouterCallInfo(ToolId));
@@ -120,7 +118,7 @@ public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, Activi
             var client = await dadPipe.ApiAsync();
             var result = await client.Obj_DadWrapper_GETAsync(
                 dadPipe.currentUser!.id, dadPipe.proj_id, dadPipe.teamTelbevex_id, xObjId,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._2_);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
 
             // A faulted call gives null rather than a partial wrapper, so wrapper failure never
             // fails the whole load.
@@ -151,7 +149,7 @@ public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, Activi
             var client = await pipe.ApiAsync();
             var result = await client.LinkedThing_Get_GETAsync(
                 activityId, pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._0_);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             return result?.Item1?.ExceptionEncountered == true
                 ? null
                 : DadWrapperProjections.BuildKedgeWrapper(result?.Item2);
@@ -168,7 +166,7 @@ public sealed class LoadFullActivityTool : IAETool<LoadFullActivityInput, Activi
         Telbevex_Base_TrafficRouterCallInfo? callinfo, string operationLabel, string toolId) =>
         callinfo?.ExceptionEncountered == true
             ? AEToolResult<ActivityFullyLoaded>.Failure(
-                callinfo.ToLegacyCallInfo(toolId),
-                $"{operationLabel} failed: {callinfo.FaultDetail()}")
+                ApiShim.ToLegacyCallInfo(callinfo, toolId),
+                $"{operationLabel} failed: {ApiShim.FaultDetail(callinfo)}")
             : null;
 }

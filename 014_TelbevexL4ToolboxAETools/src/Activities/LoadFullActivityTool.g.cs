@@ -5,12 +5,9 @@
 using System.Linq;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client.Generated;
-using Telbevex.Api.ActivityExchange.Tasks;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Enums;
-using Telbevex.Generated.Enums;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
 

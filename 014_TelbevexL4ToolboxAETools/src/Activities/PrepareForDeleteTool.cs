@@ -32,7 +32,7 @@ public sealed class PrepareForDeleteTool : IAETool<PrepareForDeleteInput, Telbev
         Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_ObjPrepareForDeleteOutput? outp =
             await api.Obj_PrepareForDelete_PUTAsync(
                 input.ObjId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-                input.Role, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Currenttier);
+                input.Role, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         TrafficRouterCallInfo info = new(ToolId);
         // A transport exception outranks the payload: its messages are copied into the call info

@@ -6,7 +6,7 @@ using Telbevex.L4.Toolbox.Core;
 namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
 
 /// <summary>
-/// <c>ae.activities.run-ruleset</c> — a <see cref="ToolKind.Action"/> tool that runs a
+/// <c>ae.activities.run-ruleset</c> — a <see cref="ToolKind.Write"/> tool that runs a
 /// ruleset through <c>Ruleset_Run_POST</c>, passing the scope's assets connection
 /// parameters. It mutates server state, invalidates the pivot table, and is not
 /// idempotent.
@@ -17,7 +17,7 @@ public sealed class RunRulesetTool : IAETool<RunRulesetInput, RunRulesetResult>
     public string ToolId => "ae.activities.run-ruleset";
 
     /// <inheritdoc />
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
 
     /// <inheritdoc />
     public bool IsIdempotent => false;
@@ -53,7 +53,7 @@ public sealed class RunRulesetTool : IAETool<RunRulesetInput, RunRulesetResult>
         };
         Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_RunRulesetOutput? outp =
             await api.Ruleset_Run_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Currenttier, request);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, request);
 
         // On a server exception only its messages are kept; the failure carries no user-facing
         // text, unlike the delete tool.

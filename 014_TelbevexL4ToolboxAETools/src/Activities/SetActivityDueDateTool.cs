@@ -14,7 +14,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Activities;
 public sealed class SetActivityDueDateTool : IAETool<SetActivityDueDateInput, int>
 {
     public string ToolId => "ae.activities.set-due-date";
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 
@@ -43,7 +43,7 @@ public sealed class SetActivityDueDateTool : IAETool<SetActivityDueDateInput, in
                 await api.Activity_SetDueDate_POSTAsync(
                     pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, input.ProjOrTeamAeId,
                     input.Yy, input.Mm, input.Dd,
-                    Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Currenttier, band);
+                    Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, band);
 
             // A faulted band throws and stops the loop; bands already sent stay written, and their
             // count is not returned.

@@ -65,9 +65,9 @@ public sealed class UpdateActivityLinkedThingTool : IAETool<UpdateActivityLinked
         // Throw if the call itself faulted; otherwise unwrap RowsAffected (0 if no DB object resolved).
         var call = await api.Activity_LinkedThingUpdate_POSTAsync(
             Activity_Id: input.AiId,
-            UserId:      pipeline.Pipe.currentUser.id,
-            ProjId:      (int?)pipeline.Pipe.proj_id,
-            TeamTelbevexId:   (int?)pipeline.Pipe.teamTelbevex_id,
+            untrusted_user_id:      pipeline.Pipe.currentUser.id,
+            proj_id:      (int?)pipeline.Pipe.proj_id,
+            teamTelbevex_id:   (int?)pipeline.Pipe.teamTelbevex_id,
             RulesetVerb: input.RulesetVerb,
             AiC:         input.AiC,
             AiD:         input.AiD ?? string.Empty,

@@ -26,7 +26,7 @@ public sealed record AttributeSetChangeResult(
 public sealed class ApplyAttributeSetChangeTool : IAETool<AttributeSetChangeInput, AttributeSetChangeResult>
 {
     public string ToolId => "ae.attribute-sets.apply-change";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent: repeating a non-dry-run change applies it again to every type using the set.
     /// </summary>
@@ -42,7 +42,7 @@ public sealed class ApplyAttributeSetChangeTool : IAETool<AttributeSetChangeInpu
         // Null attribute lists are sent as empty lists, so the request always carries both lists
         // even when the caller gave neither.
         var ex = await (await pipe.ApiAsync()).AttributeSet_Change_POSTAsync(
-            pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Build,
+            pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             new Telbevex_L3_Operations_AE_ApplyAttributeSetChangeInput
             {
                 SetId = input.SetId, Mode = input.Mode, AttributeIds = (input.AttributeIds ?? Array.Empty<int>()).ToList(),

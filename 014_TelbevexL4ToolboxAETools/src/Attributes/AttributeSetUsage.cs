@@ -36,7 +36,7 @@ public sealed class GetAttributeSetUsageTool : IAETool<AttributeSetUsageInput, A
             pipe.teamTelbevex_id,
             input.SetId,
             input.AttributeId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ReadCastell,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             ct);
         // The fault check runs before the payload is read. Item1 is passed with null propagation,
         // so a null result reaches this check as null.

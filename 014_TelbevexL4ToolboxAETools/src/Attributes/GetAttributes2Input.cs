@@ -1,5 +1,4 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
-using Telbevex.Api.ActivityExchange.DomainBase;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;

@@ -28,7 +28,7 @@ public sealed class GetAttributes2Tool : IAETool<GetAttributes2Input, List<Tuple
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe!;
         var raw = await (await pipe.ApiAsync()).Attribute_List_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, null,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActiveDatabase);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Must run before the row check so a faulted response throws instead of returning an empty
         // list.

@@ -28,7 +28,7 @@ public sealed class GetEmailAttributesTool : IAETool<GetEmailAttributesInput, Li
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe!;
         var raw = await (await pipe.ApiAsync()).EmailOptions_Attributes_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            input.ProjOrTeamAEId, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActiveDatabase);
+            input.ProjOrTeamAEId, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Checked first so a fault throws rather than being mistaken for an empty attribute list.
         ApiShim.ThrowIfFaulted(raw?.Item1, "AE/EmailOptions/Attributes");

@@ -28,7 +28,7 @@ public sealed class GetLinkedPicklistAttributesTool : IAETool<GetLinkedPicklistA
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe!;
         var raw = await (await pipe.ApiAsync()).Attribute_LinkedPicklist_GETAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActiveDatabase);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         ApiShim.ThrowIfFaulted(raw?.Item1, "AE/Attribute/LinkedPicklist");
 

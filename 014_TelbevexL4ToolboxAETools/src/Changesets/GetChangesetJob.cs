@@ -3,7 +3,6 @@ using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
-using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Changesets;
 
@@ -22,8 +21,8 @@ public sealed class GetChangesetJobTool
     /// <summary>The stable tool identifier.</summary>
     public string ToolId => "ae.changesets.get-job";
 
-    /// <summary>This is a <see cref="ToolKind.Query"/>: it only reports; it starts nothing and changes nothing.</summary>
-    public ToolKind Kind => ToolKind.Query;
+    /// <summary>This is a <see cref="ToolKind.Read"/>: it only reports; it starts nothing and changes nothing.</summary>
+    public ToolKind Kind => ToolKind.Read;
 
     /// <summary>True: asking about a job changes nothing.</summary>
     public bool IsIdempotent => true;
@@ -59,7 +58,7 @@ public sealed class GetChangesetJobTool
         // Unlike the feed-read call, this one passes the cancellation token, so a cancelled wait
         // ends the request itself.
         var res = await api
-            .ChangeSet_Job_GETAsync(input.JobId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Logged, ct)
+            .ChangeSet_Job_GETAsync(input.JobId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6, ct)
             .ConfigureAwait(false);
 
         // The label names the endpoint in the thrown fault, which keeps job failures apart from
@@ -85,7 +84,7 @@ public sealed class GetChangesetJobTool
             {
                 JobId = src.JobId,
                 Name = src.Name ?? string.Empty,
-                Status = src.Status,
+                Status = (ChangeSetJobStatus)src.Status,
                 BatchesDone = src.BatchesDone,
                 BatchesTotal = src.BatchesTotal,
                 ActivitiesTotal = src.ActivitiesTotal,

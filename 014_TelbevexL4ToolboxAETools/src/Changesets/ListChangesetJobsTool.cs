@@ -3,7 +3,6 @@ using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Serialization.Json;
 using Telbevex.L4.Toolbox.Core;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Changesets;
@@ -28,7 +27,7 @@ public sealed class ListChangesetJobsTool : IAETool<ListChangesetJobsInput, List
         var pipeline = ctx.Services.Get<AeApiPipeline>().Pipe;
         var client = await pipeline.ApiAsync();
         // Jobs are scoped to the current user, project and team held by the pipeline.
-        var response = await client.ChangeSet_Jobs_GETAsync(pipeline.currentUser.id, pipeline.proj_id, pipeline.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.NonPublic, ct);
+        var response = await client.ChangeSet_Jobs_GETAsync(pipeline.currentUser.id, pipeline.proj_id, pipeline.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, ct);
         // Faults reported by the server are raised here, before any job list is read.
         Shims.ApiShim.ThrowIfFaulted(response?.Item1, "AE/ChangeSet/Jobs");
 

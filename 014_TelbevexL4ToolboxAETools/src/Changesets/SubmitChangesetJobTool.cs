@@ -4,7 +4,6 @@ using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Serialization.Json;
 using Telbevex.L4.Toolbox.Core;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Changesets;
@@ -67,7 +66,7 @@ public sealed class SubmitChangesetJobTool : IAETool<SubmitChangesetJobInput, in
 
         var client = await pipeline.ApiAsync();
         var response = await client.ChangeSet_Submit_POSTAsync(
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.NonPublic,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             payload.SerializeToJson(), ct);
 
         // Without converted call info, the fallback is marked as failed, so a missing response can

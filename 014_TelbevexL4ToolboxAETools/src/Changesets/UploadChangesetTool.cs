@@ -68,33 +68,36 @@ public sealed class UploadChangesetTool : IAETool<UploadChangesetInput, TrafficR
             ude_fileAdditions = input.UdeFileAdditions
         };
 
-        // Ids are attached only for the listed role and circumstance pairs; any other combination
+        // Ids are attached only for the listed role and circumstance pairs (the planning roles
+        // assign; the server reads the team id in [0] or the user ids); any other combination
         // leaves SpecialCircumstances_ids unset on the payload.
         switch (input.SpecialCircumstances)
         {
-            case ChangeSetPayload.enSpecialCircumstances.UserIds_CreateNewUdeUnderParent:
+            case ChangeSetPayload.enSpecialCircumstances.AssignToExecutionTeam:
                 switch (scope.CurrentRole)
                 {
-                    case TelbevexConstants.TelbevexRoles.eLimitedUser:
-                    case TelbevexConstants.TelbevexRoles.eFullMobileUser:
-                    case TelbevexConstants.TelbevexRoles.eAuthenticated:
+                    case TelbevexConstants.TelbevexRoles.PC:
+                    case TelbevexConstants.TelbevexRoles.PCA:
+                    case TelbevexConstants.TelbevexRoles.TL:
+                    case TelbevexConstants.TelbevexRoles.TLA:
                         csp.SpecialCircumstances_ids = [input.TargetParentAE];
                         break;
                 }
                 break;
 
-            case ChangeSetPayload.enSpecialCircumstances.UserReferences_AssignUserCategoryInUdes:
+            case ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers:
                 switch (scope.CurrentRole)
                 {
-                    case TelbevexConstants.TelbevexRoles.eUser:
-                    case TelbevexConstants.TelbevexRoles.eUserNonInteractive:
-                    case TelbevexConstants.TelbevexRoles.eObserver:
+                    case TelbevexConstants.TelbevexRoles.TL:
+                    case TelbevexConstants.TelbevexRoles.TLA:
+                    case TelbevexConstants.TelbevexRoles.PC:
+                    case TelbevexConstants.TelbevexRoles.PCA:
                         csp.SpecialCircumstances_ids = input.TargetUserAeIds;
                         break;
                 }
                 break;
 
-            case ChangeSetPayload.enSpecialCircumstances.UdeReferences_UnlinkUserAssociations:
+            case ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToTeamMembers:
                 if (TelbevexConstants.HasTeamAccess(scope.CurrentRole))
                 {
                     csp.SpecialCircumstances_ids = input.TargetUserAeIds;
@@ -164,7 +167,7 @@ public sealed class UploadChangesetTool : IAETool<UploadChangesetInput, TrafficR
         var client = await pipe.ApiAsync();
         var payloadJson = payload.SerializeToJson();
         var tuple = await client.ChangeSet_Receive_POSTAsync(
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.db1_write,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             payloadJson);
 
         // A missing response or call info is treated as a failure rather than a success with no
@@ -201,6 +204,6 @@ public sealed class UploadChangesetTool : IAETool<UploadChangesetInput, TrafficR
         // Success depends only on exceptionEncountered; result_int is not inspected.
         return info.exceptionEncountered
             ? AEToolResult<TrafficRouterCallInfo>.Failure(info)
-            : AEToolResult<TrafficRouterCallInfo>.Ok(info, data: info);
+            : AEToolResult<TrafficRouterCallInfo>.Ok(info, info);
     }
 }

@@ -23,7 +23,7 @@ public sealed record LoadEvmsDashboardInput(
 public sealed class LoadEvmsDashboardTool : IAETool<LoadEvmsDashboardInput, EvmsDashboardData>
 {
     public string         ToolId          => "ae.dashboards.evms.load";
-    public ToolKind       Kind            => ToolKind.Query;
+    public ToolKind       Kind            => ToolKind.Read;
     public bool           IsIdempotent    => true;
     public Type[] RequiresPipelines => [typeof(Telbevex.Api.ActivityExchange.Session.AeApiPipeline)];
     public string[]       Tags            => ["composite"];
@@ -43,14 +43,14 @@ public sealed class LoadEvmsDashboardTool : IAETool<LoadEvmsDashboardInput, Evms
         var r    = await (await pipe.ApiAsync()).Evms_Dashboard_GETAsync(
             checked((int)pipe.currentUser.id), pipe.proj_id, pipe.teamTelbevex_id,
             input.TempTableRef ?? "", input.MaxDrillRows, input.IncludeTimeSeries,
-            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ReadOnly);
+            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         ApiShim.ThrowIfFaulted(r?.Item1, "AE/Evms/Dashboard");
 
         // If the response or its KPI block is null, every headline figure falls back to 0, so the
         // client always receives a complete KPI strip.
         var kpis = r?.Item2?.Kpis;
         var drillKpis = new EvmsDashboardKpis(
-            ActivityCount:  kpis?.TotalActivities ?? 0,
+            TotalActivities: kpis?.TotalActivities ?? 0,
             WithLinesCount: kpis?.WithLinesCount  ?? 0,
             WithActualsCount: kpis?.WithActualsCount ?? 0,
             AcceptedCount:  kpis?.AcceptedCount   ?? 0,
@@ -129,7 +129,7 @@ public sealed class LoadEvmsDashboardTool : IAETool<LoadEvmsDashboardInput, Evms
         }
 
         return AEToolResult<EvmsDashboardData>.Ok(new EvmsDashboardData(
-            Kpis: drillKpis, Folders: folders, DrillRows: drill,
+            Kpis: drillKpis, Folders: folders, Rows: drill,
             BcwpWeekly: bcwpWeekly,
             AcwpWeekly: acwpWeekly,
             BcwsAnchors: bcwsAnchors,

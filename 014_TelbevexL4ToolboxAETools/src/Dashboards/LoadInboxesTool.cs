@@ -26,7 +26,7 @@ public sealed record LoadInboxesInput(
 public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxes_Inbox>>
 {
     public string         ToolId          => "ae.dashboards.inboxes.load";
-    public ToolKind       Kind            => ToolKind.Query;
+    public ToolKind       Kind            => ToolKind.Read;
     public bool           IsIdempotent    => true;
     public Type[] RequiresPipelines => [typeof(Telbevex.Api.ActivityExchange.Session.AeApiPipeline)];
     public string         BusyLabel(LoadInboxesInput _) => "Loading inboxes...";
@@ -52,7 +52,7 @@ public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxe
                        input.TempTableRef ?? "",
                        input.AlertIndex,
                        input.MaxCount,
-                       Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ReadOnly,
+                       Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
                        input.VisibleActivityStates ?? []);
         ApiShim.ThrowIfFaulted(r?.Item1, "AE/Activity/Inboxes");
 
@@ -101,10 +101,10 @@ public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxe
         var ai = new ActivityInstance
         {
             id                     = row.Id,
-            c_cmdCategory          = (ActivityRuleset.Category)row.B,
-            StateForApp            = (ActivityInstance.State)row.C,
-            StateForApp_name       = row.D ?? "",
-            StateForApp_transactSeq = row.E,
+            B                      = (ActivityRuleset.Category)row.B,
+            C                      = (ActivityInstance.State)row.C,
+            D                      = row.D ?? "",
+            E                      = row.E,
             LastModifiedDateTicks  = row.LastModifiedTicks,
             LastUserDrivenEvent_id = row.LastUdeId,
             DueDate_planned        = row.DueDatePlannedTicks,
@@ -117,7 +117,7 @@ public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxe
             var dateAtt = ai.SystemAtts.FirstOrDefault(a => a.id == dueDatePlannedAttId);
             if (dateAtt is not null)
                 dateAtt.DataRec = new DataRec(dueDatePlannedAttId, ai.id,
-                    DataAtt.DataTypes.DateTime, ttl.ToString());
+                    DataAtt.DataTypes.Date, ttl.ToString());
         }
 
         return ai;

@@ -39,7 +39,7 @@ public sealed class LoadOperationsDashboardTool : IAETool<LoadOperationsDashboar
             pipe.teamTelbevex_id,
             teamAe: projTeamId,
             tempTableRef: input.TempTableRef ?? string.Empty,
-            dbTarget: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Target_Primary);
+            target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // A reported fault throws here, before any mapping, so a partial payload is never turned
         // into a dashboard.
         Shims.ApiShim.ThrowIfFaulted(call?.Item1, "AE/Operations/Dashboard");

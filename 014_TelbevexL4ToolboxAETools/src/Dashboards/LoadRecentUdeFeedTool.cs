@@ -89,7 +89,7 @@ public sealed class LoadRecentUdeFeedTool : IAETool<LoadRecentUdeFeedInput, List
             tempTableRef: input.TempTableRef ?? string.Empty,
             maxCount: input.MaxCount,
             onlyActionable: input.FilterToActionable,
-            dbTarget: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Target_Primary);
+            target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Faults throw before mapping, so a failed call never comes back as an empty feed.
         Shims.ApiShim.ThrowIfFaulted(call?.Item1, "AE/Ude/Feed");
 

@@ -1,7 +1,6 @@
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
-using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 
@@ -13,8 +12,8 @@ public sealed class MarkFeedReadTool : IAETool<MarkFeedReadInput, int>
     /// <summary>The stable tool identifier.</summary>
     public string ToolId => "ae.dashboards.feed-read.mark";
 
-    /// <summary>This is a <see cref="ToolKind.Mutation"/>: it changes server state.</summary>
-    public ToolKind Kind => ToolKind.Mutation;
+    /// <summary>This is a <see cref="ToolKind.Write"/>: it changes server state.</summary>
+    public ToolKind Kind => ToolKind.Write;
 
     /// <summary>True: marking a feed read twice is a no-op the second time.</summary>
     public bool IsIdempotent => true;
@@ -47,7 +46,7 @@ public sealed class MarkFeedReadTool : IAETool<MarkFeedReadInput, int>
         var api = await pipe.ApiAsync();
 
         var res = await api
-            .Ude_FeedRead_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Logged, udeIds)
+            .Ude_FeedRead_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6, udeIds)
             .ConfigureAwait(false);
 
         // A faulted reply throws here, before the count is read, so a failed call is never

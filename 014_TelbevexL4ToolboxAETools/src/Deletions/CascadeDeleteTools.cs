@@ -30,7 +30,7 @@ public sealed record CascadeDeleteInput(int ObjId, int Role);
 public sealed class CascadeDeletePreviewTool : IAETool<CascadeDeleteInput, CascadeDeletePlanResult>
 {
     public string ToolId => "ae.deletions.cascade-preview";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 
@@ -42,8 +42,8 @@ public sealed class CascadeDeletePreviewTool : IAETool<CascadeDeleteInput, Casca
         var api = await pipe.ApiAsync();
         // The target is fixed to PROD here rather than taken from the input.
         var tuple = await api.Obj_CascadeDeletePreview_GETAsync(
-            input.ObjId, user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
-            role: input.Role, target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.PROD);
+            input.ObjId, untrusted_user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
+            role: input.Role, target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // The preview reports a refusal as a successful result; only faults become failures here.
         return Project(tuple, ToolId, "Unable to preview the delete operation.", refuseOnNotAllowed: false);
@@ -99,7 +99,7 @@ public sealed class CascadeDeletePreviewTool : IAETool<CascadeDeleteInput, Casca
 public sealed class CascadeDeleteTool : IAETool<CascadeDeleteInput, CascadeDeletePlanResult>
 {
     public string ToolId => "ae.deletions.cascade";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Destructive;
     public bool IsIdempotent => false;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     /// <summary>
@@ -117,8 +117,8 @@ public sealed class CascadeDeleteTool : IAETool<CascadeDeleteInput, CascadeDelet
         // This call is not idempotent: each run asks the server to carry out the cascade for the
         // object and everything under it, so it is gated by ConfirmPrompt.
         var tuple = await api.Obj_CascadeDelete_PUTAsync(
-            input.ObjId, user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
-            role: input.Role, target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.PROD);
+            input.ObjId, untrusted_user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
+            role: input.Role, target: Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Both tools share one projection, so preview and execute return the same result shape and
         // differ only in the fault message and in how a refusal is reported.

@@ -10,14 +10,14 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Kedge;
 public sealed record SetFolderFilesInput(
     int FolderObjId,
     IReadOnlyList<KedgeBlobManifestEntry>? Entries,
-    ToolDbTarget Target = ToolDbTarget.Project);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary><c>ae.kedge.folder-set-files</c> — overwrite a project folder's file
 /// attachments (the <c>blob-manifest</c> JSON) as one whole value.</summary>
 public sealed class SetFolderFilesTool : IAETool<SetFolderFilesInput, bool>
 {
     public string ToolId => "ae.kedge.folder-set-files";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => ["kedge", "blob"];
 

@@ -6,5 +6,5 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Kedge;
 public sealed record ThingContextInput(
     int ObjId,
     KedgeSchema? Schema = null,
-    ToolDbTarget Target = ToolDbTarget.Project,
+    ToolDbTarget Target = ToolDbTarget.AE,
     int MaxDepth = 12);

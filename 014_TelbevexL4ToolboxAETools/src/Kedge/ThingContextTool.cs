@@ -18,7 +18,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Kedge;
 public sealed class ThingContextTool : IAETool<ThingContextInput, KedgeThingContext>
 {
     public string ToolId => "ae.kedge.thing-context";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "composite", "kedge", "hierarchy", "blob" };
     public string BusyLabel(ThingContextInput a) => "Loading object context...";

@@ -17,7 +17,7 @@ public sealed class ThingHierarchiesManyTool : IAETool<ThingHierarchiesManyInput
     private const int BatchSize = 1000;
 
     public string ToolId => "ae.kedge.thing-hierarchies-many";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["composite", "kedge", "hierarchy"];
 
@@ -53,7 +53,7 @@ public sealed class ThingHierarchiesManyTool : IAETool<ThingHierarchiesManyInput
                 {
                     token.ThrowIfCancellationRequested();
                     var resp = await api.Rel_ParentsByChildBatch_POSTAsync(
-                        user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
+                        untrusted_user_id: pipe.currentUser.id, proj_id: pipe.proj_id, teamTelbevex_id: pipe.teamTelbevex_id,
                         target: target,
                         parameters: new Telbevex_L3_Operations_RelGetParentsByChildInput
                         {

@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Kedge;
 // Input and per-object result for resolving the folder hierarchies of many things.
 public sealed record ThingHierarchiesManyInput(
     IReadOnlyList<int> ObjIds,
-    ToolDbTarget Target = ToolDbTarget.prodfresh,
+    ToolDbTarget Target = ToolDbTarget.Kedge,
     int MaxDepth = 12);
 
 /// <summary>

@@ -39,7 +39,7 @@ public sealed record GenerateModelResult(
 public sealed class GenerateModelTool : IAETool<GenerateModelInput, GenerateModelResult>
 {
     public string ToolId => "ae.model.generate";
-    public ToolKind Kind => ToolKind.LiveApi;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent because each non-dry call asks the service to build and store a new model.
     /// </summary>
@@ -55,7 +55,7 @@ public sealed class GenerateModelTool : IAETool<GenerateModelInput, GenerateMode
         var pipeline = ctx.Services.Get<AeApiPipeline>().Pipe;
         var output = await (await pipeline.ApiAsync()).Model_Generate_POSTAsync(
             pipeline.currentUser.id, pipeline.proj_id, pipeline.teamTelbevex_id,
-            input.DryRun, input.Replace, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Live,
+            input.DryRun, input.Replace, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             input.Plan, ct);
         // Check the fault part before reading the result, so a service error surfaces as that
         // fault rather than as a missing result.

@@ -16,7 +16,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Model;
 public sealed class ModelOverlayTool : IAETool<ModelOverlayInput, ModelOverlayResult>
 {
     public string ToolId => "ae.model.overlay";
-    public ToolKind Kind => ToolKind.LookUp;
+    public ToolKind Kind => ToolKind.Read;
     /// <summary>
     /// Look-up only, so repeating the call with the same input is allowed.
     /// </summary>
@@ -29,7 +29,7 @@ public sealed class ModelOverlayTool : IAETool<ModelOverlayInput, ModelOverlayRe
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var api = await pipe.ApiAsync();
         var call = await api.Model_Overlay_GETAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            input.BlobFileObjId, input.AsAtTicks, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Temporary_db, ct);
+            input.BlobFileObjId, input.AsAtTicks, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, ct);
         // Fails before the payload is read, so a faulted call never reaches the null-result check
         // below.
         ApiShim.ThrowIfFaulted(call?.Item1, "AE/Model/Overlay");

@@ -41,7 +41,7 @@ public sealed class RemoveModelTool : IAETool<RemoveModelInput, RemoveModelResul
         Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_RemoveModelOutput? result =
             await api.Model_Remove_POSTAsync(
                 pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, input.BlobFileObjId,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.project, ct);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, ct);
 
         // The fault check runs before the null check, so a server fault surfaces as that fault
         // rather than as the generic "returned no result" error.

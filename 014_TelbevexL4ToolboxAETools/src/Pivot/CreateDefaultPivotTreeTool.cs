@@ -51,12 +51,12 @@ public sealed class CreateDefaultPivotTreeTool : IAETool<CreateDefaultPivotTreeI
         // User, project and team always come from the session pipeline, never from the input, so
         // callers can only target their own context.
         var r = await client.Pivot_CreateDefault_POSTAsync(
-            userId: p.currentUser.id,
-            projId: p.proj_id,
-            teamId: p.teamTelbevex_id,
+            untrusted_user_id: p.currentUser.id,
+            proj_id: p.proj_id,
+            teamTelbevex_id: p.teamTelbevex_id,
             parentId: input.ParentId,
             d: input.D ?? string.Empty,
-            dbTarget: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Prod,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             actvlTransTypes: input.LayerIds ?? new System.Collections.Generic.List<int>());
 
         // The fault is checked before success is reported; a null response passes a null fault to

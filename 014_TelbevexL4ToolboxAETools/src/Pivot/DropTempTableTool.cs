@@ -46,10 +46,10 @@ public sealed class DropTempTableTool : IAETool<DropTempTableInput, bool>
         // the call returns without throwing.
         _ = await client.TempTable_Drop_DELETEAsync(
             tempTableRef: input.TempTableRef ?? string.Empty,
-            userId: p.currentUser.id,
-            projId: p.proj_id,
-            teamId: p.teamTelbevex_id,
-            dbTarget: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Prod);
+            untrusted_user_id: p.currentUser.id,
+            proj_id: p.proj_id,
+            teamTelbevex_id: p.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         return AEToolResult<bool>.Ok(true, new Telbevex.Base.TrafficRouterCallInfo(ToolId));
     }

@@ -35,10 +35,10 @@ public sealed class GetActivityTypeTreeTool : IAETool<GetActivityTypeTreeInput, 
         // The endpoint takes no filters and returns the whole tree, so each call costs the same
         // whatever the caller needs.
         var r = await client.Pivot_ActivityTypeTree_GETAsync(
-            userId: p.currentUser.id,
-            projId: p.proj_id,
-            teamId: p.teamTelbevex_id,
-            dbTarget: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Prod);
+            untrusted_user_id: p.currentUser.id,
+            proj_id: p.proj_id,
+            teamTelbevex_id: p.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // The fault check runs before the rows are read, so a faulted call throws instead of
         // returning a partial list.

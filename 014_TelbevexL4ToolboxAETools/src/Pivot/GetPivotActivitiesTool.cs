@@ -17,7 +17,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Pivot;
 public sealed class GetPivotActivitiesTool : IAETool<GetPivotActivitiesInput, PivotActivitiesPage>
 {
     public string ToolId => "ae.pivot.get-activities";
-    public ToolKind Kind => ToolKind.GetSP;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public System.Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetPivotActivitiesInput a) => "Loading pivot activities...";
@@ -28,7 +28,7 @@ public sealed class GetPivotActivitiesTool : IAETool<GetPivotActivitiesInput, Pi
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         // TempTableRef is sent as an empty string when the input holds null, so the request always
         // carries a value; MaxResults goes through unchanged as the row cap.
-        var c = await (await pipe.ApiAsync()).Pivot_Activities_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Default,
+        var c = await (await pipe.ApiAsync()).Pivot_Activities_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
             new Telbevex_L3_Operations_AE_PivotGetActivitiesInput
             {
                 TempTableRef = input.TempTableRef ?? string.Empty,

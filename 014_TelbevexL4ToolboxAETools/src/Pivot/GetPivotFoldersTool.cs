@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Pivot;
 public sealed class GetPivotFoldersTool : IAETool<GetPivotFoldersInput, List<spPivot_Folders2_Row>>
 {
     public string ToolId => "ae.pivot.get-folders";
-    public ToolKind Kind => ToolKind.GetSP;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public System.Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetPivotFoldersInput a) => "Loading pivot folders...";
@@ -26,7 +26,7 @@ public sealed class GetPivotFoldersTool : IAETool<GetPivotFoldersInput, List<spP
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         // The legacy int flags become booleans by testing for non-zero, so any non-zero value,
         // such as 2 or -1, counts as true. A null TempTableRef is sent as an empty string.
-        var c = await (await pipe.ApiAsync()).Pivot_Folders_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Default,
+        var c = await (await pipe.ApiAsync()).Pivot_Folders_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
             new Telbevex_L3_Operations_AE_PivotGetFoldersInput
             {
                 TempTableRef = input.TempTableRef ?? string.Empty,

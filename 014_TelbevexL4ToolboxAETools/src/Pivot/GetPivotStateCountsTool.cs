@@ -16,7 +16,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Pivot;
 public sealed class GetPivotStateCountsTool : IAETool<GetPivotStateCountsInput, List<spPivot_GetStateCounts_Row>>
 {
     public string ToolId => "ae.pivot.get-state-counts";
-    public ToolKind Kind => ToolKind.GetSP;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public System.Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetPivotStateCountsInput a) => "Loading pivot state counts...";
@@ -27,7 +27,7 @@ public sealed class GetPivotStateCountsTool : IAETool<GetPivotStateCountsInput, 
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         // A null VisibleActivityStates is sent as an empty list, so the request never carries a
         // null list.
-        var c = await (await pipe.ApiAsync()).Pivot_StateCounts_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Default,
+        var c = await (await pipe.ApiAsync()).Pivot_StateCounts_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
             new Telbevex_L3_Operations_AE_PivotGetStateCountsInput
             {
                 TempTableRef = input.TempTableRef ?? string.Empty,

@@ -14,7 +14,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Pivot;
 public sealed class GetPivotTreeUserEventsTool : IAETool<GetPivotTreeUserEventsInput, List<UserDrivenEvent>>
 {
     public string ToolId => "ae.pivot.get-user-events";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string BusyLabel(GetPivotTreeUserEventsInput _) => "Loading events...";
@@ -26,7 +26,7 @@ public sealed class GetPivotTreeUserEventsTool : IAETool<GetPivotTreeUserEventsI
         var api = await pipe.ApiAsync();
         var call = await api.Ude_PivotTreeTimeline_GETAsync(
             input.PivotTreeId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._1);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Checks the status part before the payload is read, so a faulted call raises here instead
         // of yielding an empty list.
         ApiShim.ThrowIfFaulted(call?.Item1, "AE/Ude/PivotTreeTimeline");
@@ -53,5 +53,3 @@ public sealed class GetPivotTreeUserEventsTool : IAETool<GetPivotTreeUserEventsI
         return AEToolResult<List<UserDrivenEvent>>.Ok(out_, new TrafficRouterCallInfo(ToolId));
     }
 }
-
-public sealed record GetPivotTreeUserEventsInput(int PivotTreeId);

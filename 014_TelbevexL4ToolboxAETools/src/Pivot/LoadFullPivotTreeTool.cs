@@ -17,7 +17,7 @@ public sealed record LoadFullPivotTreeInput(int PivotTreeId);
 public sealed class LoadFullPivotTreeTool : IAETool<LoadFullPivotTreeInput, PivotTree>
 {
     public string ToolId => "ae.pivot.load-full-tree";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string BusyLabel(LoadFullPivotTreeInput _) => "Loading pivot tree...";
@@ -29,7 +29,7 @@ public sealed class LoadFullPivotTreeTool : IAETool<LoadFullPivotTreeInput, Pivo
         var api = await pipe.ApiAsync();
         var pivotTreeCall = await api.Pivot_Loaded_GETAsync(
             input.PivotTreeId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._1);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // A faulted call throws here, so the conversion below only runs on a non-faulted response.
         ApiShim.ThrowIfFaulted(pivotTreeCall?.Item1, "AE/Pivot/Loaded");
         return AEToolResult<PivotTree>.Ok(

@@ -16,9 +16,6 @@ public sealed record GetPivotFoldersInput(string TempTableRef, int Level, int Is
 
 #region GetPivotActivities
 
-/// <summary>Input for <see cref="GetPivotActivitiesTool"/> — the legacy call-processor parameters.</summary>
-public sealed record GetPivotActivitiesInput(string TempTableRef, int MaxResults);
-
 /// <summary>
 /// Result of <see cref="GetPivotActivitiesTool"/>: the freshly materialized pivot-tree activity chunk —
 /// the legacy <c>spPivot_Activities2</c> row shape, <see cref="TotalRows"/> the count in the materialized

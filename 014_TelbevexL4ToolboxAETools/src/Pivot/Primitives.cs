@@ -20,7 +20,7 @@ public sealed class BuildPivotTreeTempTableTool
     : IAETool<BuildPivotTreeTempTableInput, string>
 {
     public string ToolId => "ae.pivot.build-temp-table";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Declared non-idempotent, so each call is treated as building a separate temp table.
     /// </summary>
@@ -42,7 +42,7 @@ public sealed class BuildPivotTreeTempTableTool
         // nonzero value is true, so 2 maps to true.
         var apiResult = await api.Pivot_BuildTable_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Live,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             new Telbevex_L3_Operations_AE_PivotBuildTableInput
             {
                 LimitToTeamAE             = f.limitToTeamAE_id,
@@ -89,7 +89,7 @@ public sealed record BuildProjectPivotTableInput;
 public sealed class BuildProjectPivotTableTool : IAETool<BuildProjectPivotTableInput, bool>
 {
     public string ToolId => "ae.pivot.build-project-pivot-table";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     /// <summary>
     /// The rebuild scope comes only from the pipeline's project and team ids, which is why the
@@ -108,7 +108,7 @@ public sealed class BuildProjectPivotTableTool : IAETool<BuildProjectPivotTableI
         // without throwing.
         await api.Pivot_RebuildProjectCache_PUTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Live);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         return AEToolResult<bool>.Ok(true, new Telbevex.Base.TrafficRouterCallInfo(ToolId));
     }

@@ -13,7 +13,7 @@ public sealed record RefreshPivotTableInput;
 public sealed class RefreshPivotTableTool : IAETool<RefreshPivotTableInput, bool>
 {
     public string ToolId => "ae.pivot.refresh";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string BusyLabel(RefreshPivotTableInput _) => "Refreshing pivot table...";
@@ -26,7 +26,7 @@ public sealed class RefreshPivotTableTool : IAETool<RefreshPivotTableInput, bool
         // The response is not inspected, so this tool always reports true once the call returns
         // without throwing.
         await api.Ruleset_ResyncPivotTable_PUTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._1);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         return AEToolResult<bool>.Ok(true, new TrafficRouterCallInfo(ToolId));
     }
 }

@@ -15,7 +15,7 @@ public sealed record RefreshSavedScopeStateCountInput(int SavedScopeId);
 public sealed class RefreshSavedScopeStateCountTool : IAETool<RefreshSavedScopeStateCountInput, List<int>>
 {
     public string ToolId => "ae.savedscope.refresh-state-count";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
     public string BusyLabel(RefreshSavedScopeStateCountInput _) => "Refreshing scope state counts...";
@@ -27,7 +27,7 @@ public sealed class RefreshSavedScopeStateCountTool : IAETool<RefreshSavedScopeS
         var api = await pipe.ApiAsync();
         var call = await api.Pivot_RefreshSavedScopeStateCount_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget._1,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             new Telbevex_L3_Operations_AE_SavedScopeRefreshStateCountInput
             {
                 SavedScopeId = input.SavedScopeId,

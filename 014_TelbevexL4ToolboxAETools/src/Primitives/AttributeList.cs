@@ -14,7 +14,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// all categories.
 /// </summary>
 public sealed record AttributeListInput(string? Category = null,
-                                        ToolDbTarget Target = ToolDbTarget.Transaction);
+                                        ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>getAttributeList — Tuple4_DataAttIntIntInt by optional Category.</summary>
 public sealed class AttributeListTool

@@ -13,7 +13,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// </summary>
 public sealed record AttributeMatchingDInput(
     string D,
-    ToolDbTarget Target = ToolDbTarget.Transaction);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>getAttributeMatchingD.</summary>
 public sealed class AttributeMatchingDTool

@@ -8,4 +8,4 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// </summary>
 public sealed record BatchObjInput(
     IReadOnlyList<int> Ids,
-    ToolDbTarget Target = ToolDbTarget.Default);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -16,7 +16,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class BatchObjTool : IAETool<BatchObjInput, List<Obj>>
 {
     public string ToolId => "ae.obj.batch";
-    public ToolKind Kind => ToolKind.Reader;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "obj" };
 
@@ -34,7 +34,7 @@ public sealed class BatchObjTool : IAETool<BatchObjInput, List<Obj>>
         var (pipe, target) = PrimitivePipe.Resolve(ctx, input.Target);
         ActivityExchangeApiClient api = await pipe.ApiAsync();
         var reply = await api.Obj_GetBatch_POSTAsync(
-            userId: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
             target: target,

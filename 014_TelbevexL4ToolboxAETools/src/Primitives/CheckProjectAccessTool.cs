@@ -29,7 +29,7 @@ public sealed class CheckProjectAccessTool : IAETool<CheckProjectAccessInput, Ac
 {
     public string ToolId => "ae.access.check";
 
-    public ToolKind Kind => ToolKind.Ae;
+    public ToolKind Kind => ToolKind.Read;
 
     /// <summary>A read — safe to re-check any time.</summary>
     public bool IsIdempotent => true;
@@ -41,7 +41,7 @@ public sealed class CheckProjectAccessTool : IAETool<CheckProjectAccessInput, Ac
     public async Task<AEToolResult<AccessProbeResult>> ExecuteAsync(
         CheckProjectAccessInput input, ToolContext ctx, CancellationToken ct)
     {
-        var (pipe, target) = PrimitivePipe.Resolve(ctx);
+        var (pipe, target) = PrimitivePipe.Resolve(ctx, ToolDbTarget.AE);
         var api = await pipe.ApiAsync();
 
         // Top = 1 with an empty match keeps the probe to a single row, because only whether the
@@ -49,9 +49,9 @@ public sealed class CheckProjectAccessTool : IAETool<CheckProjectAccessInput, Ac
         var search = new COA.Telbevex_L0_Storage_MSSQL_Model_RowFilter { Match = new Dictionary<string, object>(), Top = 1 };
         var result = await api.Obj_Query_POSTAsync(
             baseCallUserTelbevexId: input.UserTelbevexId,
-            baseCallProjId: pipe.proj_id,
+            proj_id: pipe.proj_id,
             baseCallTeamTelbevexId: input.TeamTelbevexId,
-            dbTarget: target,
+            target: target,
             requestBody_: new COA.Telbevex_L3_Operations_ObjQueryInput
             {
                 ObjTypeId = 503,

@@ -13,13 +13,13 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed record ChildrenByParentInput(
     IReadOnlyList<int> ParentIds,
     int                RelTypeId,
-    ToolDbTarget       Target = ToolDbTarget.ActivityExchange,
+    ToolDbTarget       Target = ToolDbTarget.AE,
     IReadOnlyList<int>? RelTypeIds = null);
 
 public sealed class ChildrenByParentTool : IAETool<ChildrenByParentInput, List<Rel>>
 {
     public string   ToolId       => "ae.rel.children-by-parent";
-    public ToolKind Kind         => ToolKind.Query;
+    public ToolKind Kind         => ToolKind.Read;
     public bool     IsIdempotent => true;
     public string[] Tags         => ["ae", "primitive", "rel"];
     public string   BusyLabel(ChildrenByParentInput a) => "Loading...";

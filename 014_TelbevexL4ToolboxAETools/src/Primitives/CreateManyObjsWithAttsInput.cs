@@ -1,4 +1,4 @@
-using Telbevex.Base.Objects.DataAtt;
+using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.L4.Toolbox.Core;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
@@ -15,18 +15,18 @@ public sealed record CreateObjAtt(
     object? Value);
 
 /// <summary>One object to create/write, with its attributes.</summary>
-/// <param name="ObjTelbevexId">The id of the object's type.</param>
-/// <param name="ObjAttTelbevexId">The id of the object's standard att.</param>
-/// <param name="ObjId">The object's id.</param>
-/// <param name="ObjGUID">Optional object GUID.</param>
-/// <param name="ObjTypeId">The object type id.</param>
+/// <param name="A">The object type id.</param>
+/// <param name="B">The object's B field (category).</param>
+/// <param name="C">The object's C field.</param>
+/// <param name="D">The object's name (D); null is sent as an empty string.</param>
+/// <param name="E">The object's E field.</param>
 /// <param name="Atts">The atts to write.</param>
 public sealed record CreateManyObjItem(
-    int ObjTelbevexId,
-    int ObjAttTelbevexId,
-    int ObjId,
-    string? ObjGUID,
-    int ObjTypeId,
+    int A,
+    int B,
+    int C,
+    string? D,
+    int E,
     IReadOnlyList<CreateObjAtt> Atts);
 
 /// <summary>Input for creating/writing many objects with their attributes in one batch.</summary>
@@ -34,4 +34,4 @@ public sealed record CreateManyObjItem(
 /// <param name="Target">The database target.</param>
 public sealed record CreateManyObjsWithAttsInput(
     IReadOnlyList<CreateManyObjItem> Items,
-    ToolDbTarget Target = ToolDbTarget.Persistent);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -11,7 +11,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class CreateManyObjsWithAttsTool : IAETool<CreateManyObjsWithAttsInput, System.Collections.Generic.List<int>>
 {
     public string ToolId => "ae.obj.create-many-with-atts";
-    public ToolKind Kind => ToolKind.ProvideData;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent: rerunning the same input creates a second set of objects.
     /// </summary>
@@ -49,7 +49,7 @@ public sealed class CreateManyObjsWithAttsTool : IAETool<CreateManyObjsWithAttsI
                     atts.Add(new AEC.Telbevex_L3_Operations_DataAttValue
                     {
                         AttId = a.AttId,
-                        Value = new AEC.Telbevex_L1_Objects_DataKindValue { Kind = a.Kind, Raw = a.Value }
+                        Value = new AEC.Telbevex_L1_Objects_DataKindValue { Kind = (AEC.Telbevex_L1_Schema_Model_DataKind)a.Kind, Raw = a.Value }
                     });
                 }
             }

@@ -12,4 +12,4 @@ public sealed record CreateObjWithAttsInput(
     int C,
     string D,
     int E,
-    ToolDbTarget Target = ToolDbTarget.Db);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class CreateObjWithAttsTool : IAETool<CreateObjWithAttsInput, Telbevex.Base.Objects.Obj>
 {
     public string ToolId => "ae.obj.create-with-atts";
-    public ToolKind Kind => ToolKind.ProvideData;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent: each call creates a new object on the server.
     /// </summary>

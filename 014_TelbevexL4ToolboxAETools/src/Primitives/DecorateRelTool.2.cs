@@ -13,7 +13,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class DecorateRelTool : IAETool<DecorateRelInput, bool>
 {
     public string ToolId => "ae.rel.decorate";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "rel"];
     public string? BusyLabel(DecorateRelInput a) => "Saving...";
@@ -24,7 +24,7 @@ public sealed class DecorateRelTool : IAETool<DecorateRelInput, bool>
         var api = await pipe.ApiAsync();
         var resp = await api.Rel_Decorate_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            dbTarget: target,
+            target: target,
             data: new AE::Telbevex_L3_Operations_RelDecorateInput
             {
                 // The acting user goes both in the route and in the body.

@@ -11,7 +11,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class DeleteRelTool : IAETool<DeleteRelInput, bool>
 {
     public string ToolId => "ae.rel.delete";
-    public ToolKind Kind => ToolKind.GenericApi;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "rel" };
     public string? BusyLabel(DeleteRelInput input) => "Deleting...";
@@ -28,10 +28,10 @@ public sealed class DeleteRelTool : IAETool<DeleteRelInput, bool>
         // is raised as an exception tagged with this operation path.
         ApiShim.ThrowIfFaulted((await (await pipe.ApiAsync()).Rel_Delete_DELETEAsync(
             id:           input.Id,
-            userTelbevexId:    pipe.currentUser.id,
-            projTelbevexId:    pipe.proj_id,
-            teamTelbevexId:    pipe.teamTelbevex_id,
-            dbTarget:     target))
+            untrusted_user_id:    pipe.currentUser.id,
+            proj_id:    pipe.proj_id,
+            teamTelbevex_id:    pipe.teamTelbevex_id,
+            target:     target))
          ?.Item1, "Primitives/Rel/Delete");
         return AEToolResult<bool>.Ok(true, new(ToolId));
     }

@@ -22,7 +22,7 @@ public sealed record DeleteRelWhereInput(
 public sealed class DeleteRelWhereTool : IAETool<DeleteRelWhereInput, bool>
 {
     public string ToolId => "ae.rel.delete-where";
-    public ToolKind Kind => ToolKind.GenericApi;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "rel" };
     public string? BusyLabel(DeleteRelWhereInput input) => "Deleting...";
@@ -48,10 +48,10 @@ public sealed class DeleteRelWhereTool : IAETool<DeleteRelWhereInput, bool>
         // Faults from the bulk delete surface as exceptions; success returns true regardless of
         // how many links matched, including none.
         ApiShim.ThrowIfFaulted((await (await pipe.ApiAsync()).Rel_DeleteWhere_POSTAsync(
-            userTelbevexId: pipe.currentUser.id,
-            projTelbevexId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            dbTarget:  target,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target:  target,
             args:      body))
          ?.Item1, "Primitives/Rel/DeleteWhere");
         return AEToolResult<bool>.Ok(true, new(ToolId));

@@ -7,7 +7,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 
 public sealed record GetFileInput(
     int BlobFileObjId,
-    ToolDbTarget Target = ToolDbTarget.Pipeline);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 public sealed record GetFileOutput(
     Stream Content,
@@ -36,7 +36,7 @@ public sealed class GetFileTool : IAETool<GetFileInput, GetFileOutput>
         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
 
     public string ToolId => "ae.file.get";
-    public ToolKind Kind => ToolKind.Knowledge;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "file", "blob"];
 

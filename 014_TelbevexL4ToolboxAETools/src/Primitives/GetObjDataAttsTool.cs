@@ -8,7 +8,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// Target defaults to Runtime, so callers that omit it read from the runtime database.
 /// </summary>
 public sealed record GetObjDataAttsInput(int ObjId, int RtA, int Category,
-    ToolDbTarget Target = ToolDbTarget.Runtime);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// AE/Obj/DataAtts; mapping in <see cref="ApiShim.ToLegacyDataAttListFromTelbevexDto"/>.

@@ -8,15 +8,15 @@ using Telbevex.L4.Toolbox.Shims;
 
 /// <summary>
 /// Input for reading one record's raw attribute values; Target selects the store and falls back to
-/// ToolDbTarget.Default when omitted.
+/// ToolDbTarget.AE when omitted.
 /// </summary>
-public sealed record GetObjRawValuesInput(int ObjId, ToolDbTarget Target = ToolDbTarget.Default);
+public sealed record GetObjRawValuesInput(int ObjId, ToolDbTarget Target = ToolDbTarget.AE);
 
 public sealed class GetObjRawValuesTool
     : IAETool<GetObjRawValuesInput, List<RawAttValue>>
 {
     public string ToolId => "ae.obj.raw-values";
-    public ToolKind Kind => ToolKind.ReadMemory;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "obj", "data"];
     public string BusyLabel(GetObjRawValuesInput _) => "Loading...";

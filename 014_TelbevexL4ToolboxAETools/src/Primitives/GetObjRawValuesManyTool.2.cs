@@ -10,7 +10,7 @@ public sealed class GetObjRawValuesManyTool
     : IAETool<GetObjRawValuesManyInput, List<ObjRawValuesResult>>
 {
     public string ToolId => "ae.obj.raw-values-many";
-    public ToolKind Kind => ToolKind.ReadMemory;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "obj", "data"];
     public string BusyLabel(GetObjRawValuesManyInput _) => "Loading...";

@@ -9,7 +9,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed record GetObjRawValuesManyInput(
     IReadOnlyList<int>   ObjIds,
     IReadOnlyList<int>? AttIds  = null,
-    ToolDbTarget        Target  = ToolDbTarget.Pipeline);
+    ToolDbTarget        Target  = ToolDbTarget.AE);
 
 /// <summary>
 /// One entry per object, with its values matched to it by ObjId.

@@ -6,7 +6,7 @@ using G = Telbevex.Api.ActivityExchange.Client.Generated;
 namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 
 public sealed record GetObjSystemAttsManyInput(IReadOnlyList<int> ObjIds, int ObjTypeId,
-    ToolDbTarget Target = ToolDbTarget.Runtime);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// Primitives/Data/SystemAttsBatch.

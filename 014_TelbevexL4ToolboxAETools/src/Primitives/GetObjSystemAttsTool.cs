@@ -5,7 +5,7 @@ using Telbevex.L4.Toolbox.Shims;
 namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 
 public sealed record GetObjSystemAttsInput(int ObjId, int ObjTypeId,
-    ToolDbTarget Target = ToolDbTarget.Runtime);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// Primitives/Data/SystemAtts.

@@ -7,4 +7,4 @@ using Telbevex.L4.Toolbox.Core;
 /// </summary>
 public sealed record LoadBlobInput(
     int BlobId,
-    ToolDbTarget Target = ToolDbTarget.Default);
+    ToolDbTarget Target = ToolDbTarget.AE);

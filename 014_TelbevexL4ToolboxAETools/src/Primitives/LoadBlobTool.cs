@@ -9,7 +9,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class LoadBlobTool : IAETool<LoadBlobInput, byte[]>
 {
     public string ToolId => "ae.blob.load";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "blob"];
 

@@ -49,10 +49,10 @@ public sealed class MatchRelTool : IAETool<MatchRelInput, List<Rel>>
             var result = await api.Rel_ChildrenByParent_GETAsync(
                 idP:       input.IdP,
                 rtA:       input.RtA,
-                userTelbevexId: pipe.currentUser.id,
-                projTelbevexId: pipe.proj_id,
-                teamTelbevexId: pipe.teamTelbevex_id,
-                dbTarget:  target);
+                untrusted_user_id: pipe.currentUser.id,
+                proj_id: pipe.proj_id,
+                teamTelbevex_id: pipe.teamTelbevex_id,
+                target:  target);
             ApiShim.ThrowIfFaulted(result?.Item1, "Primitives/Rel/ChildrenByParent");
             raw = ApiShim.ToLegacyRels(result?.Item2);
         }
@@ -61,10 +61,10 @@ public sealed class MatchRelTool : IAETool<MatchRelInput, List<Rel>>
             var result = await api.Rel_ParentsByChild_GETAsync(
                 idC:       input.IdC,
                 rtA:       input.RtA,
-                userTelbevexId: pipe.currentUser.id,
-                projTelbevexId: pipe.proj_id,
-                teamTelbevexId: pipe.teamTelbevex_id,
-                dbTarget:  target);
+                untrusted_user_id: pipe.currentUser.id,
+                proj_id: pipe.proj_id,
+                teamTelbevex_id: pipe.teamTelbevex_id,
+                target:  target);
             ApiShim.ThrowIfFaulted(result?.Item1, "Primitives/Rel/ParentsByChild");
             raw = ApiShim.ToLegacyRels(result?.Item2);
         }

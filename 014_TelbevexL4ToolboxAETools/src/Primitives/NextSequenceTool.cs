@@ -15,7 +15,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class NextSequenceTool : IAETool<NextSequenceInput, int>
 {
     public string ToolId => "ae.rel.next-sequence";
-    public ToolKind Kind => ToolKind.Primitive;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "rel" };
 

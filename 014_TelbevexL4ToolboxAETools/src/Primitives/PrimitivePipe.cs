@@ -14,17 +14,17 @@ internal static class PrimitivePipe
     {
         switch (target)
         {
-            case ToolDbTarget.ActivityExchange:
+            case ToolDbTarget.AE:
                 return (ctx.Services.Get<AeApiPipeline>().Pipe,
-                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
-            // AutomotiveNexus takes the pipeline service itself rather than the Pipe property of a
+                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
+            // The Telbevex (master) case takes the pipeline service itself rather than the Pipe property of a
             // wrapper, as the other two cases do.
-            case ToolDbTarget.AutomotiveNexus:
+            case ToolDbTarget.Telbevex:
                 return (ctx.Services.Get<PipelineActivityExchange>(),
-                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AutomotiveNexus);
-            case ToolDbTarget.DataAccess:
+                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange);
+            case ToolDbTarget.Kedge:
                 return (ctx.Services.Get<DadApiPipeline>().Pipe,
-                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DataAccess);
+                        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DB_NONE);
             // Any target not listed throws ArgumentOutOfRangeException, so a new enum member needs
             // a case here first.
             default:

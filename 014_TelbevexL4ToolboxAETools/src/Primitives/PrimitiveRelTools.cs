@@ -12,12 +12,12 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 
 public sealed record CreateManyRelsInput(
     IReadOnlyList<CreateManyRelItem> Items,
-    ToolDbTarget               Target = ToolDbTarget.Primary);
+    ToolDbTarget               Target = ToolDbTarget.AE);
 
 public sealed class CreateManyRelsTool : IAETool<CreateManyRelsInput, List<int>>
 {
     public string ToolId => "ae.rel.create-many";
-    public ToolKind Kind => ToolKind.Native;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent: repeating a call creates duplicate links, so the runner must not retry it
     /// blindly.
@@ -76,12 +76,12 @@ public sealed record CreateRelInput(
     int               RtB,
     int               RtC,
     int               Seq,
-    ToolDbTarget Target = ToolDbTarget.Primary);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 public sealed class CreateRelTool : IAETool<CreateRelInput, Rel>
 {
     public string ToolId => "ae.rel.create";
-    public ToolKind Kind => ToolKind.Native;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => false;
     public string[] Tags => new[] { "ae", "primitive", "rel" };
 
@@ -124,4 +124,4 @@ public sealed class CreateRelTool : IAETool<CreateRelInput, Rel>
 
 public sealed record DeleteRelInput(
     int Id,
-    ToolDbTarget Target = ToolDbTarget.Primary);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -11,4 +11,4 @@ public sealed record QueryObjsInput(
     string? OrderBy = null,
     bool Descending = false,
     int? Top = null,
-    ToolDbTarget Target = ToolDbTarget.Sql);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -13,7 +13,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class QueryObjsTool : IAETool<QueryObjsInput, List<Telbevex.Base.Objects.Obj>>
 {
     public string ToolId => "ae.obj.query";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "obj", "query" };
 

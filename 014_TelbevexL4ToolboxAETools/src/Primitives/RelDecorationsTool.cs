@@ -15,7 +15,7 @@ public sealed record RelDecorationLink(int RelId, int ObjId);
 /// RelIds is sent as one batch; duplicates are passed through unchanged.
 /// </summary>
 public sealed record RelDecorationsInput(
-    IReadOnlyList<int> RelIds, ToolDbTarget Target = ToolDbTarget.ActivityExchange);
+    IReadOnlyList<int> RelIds, ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// Fetch rel-decoration links for a SET of RelIds — L3 <c>Rel_DecorationsBatch</c> (<c>/Rel/DecorationsBatch</c>).
@@ -23,7 +23,7 @@ public sealed record RelDecorationsInput(
 public sealed class RelDecorationsTool : IAETool<RelDecorationsInput, System.Collections.Generic.List<RelDecorationLink>>
 {
     public string ToolId => "ae.rel.decorations";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "rel"];
     public string? BusyLabel(RelDecorationsInput a) => "Loading...";
@@ -39,7 +39,7 @@ public sealed class RelDecorationsTool : IAETool<RelDecorationsInput, System.Col
         var api = await pipe.ApiAsync();
         var resp = await api.Rel_DecorationsBatch_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            dbTarget: target,
+            target: target,
             data: input.RelIds.ToList());
         ApiShim.ThrowIfFaulted(resp?.Item1, "Primitives/Rel/DecorationsBatch");
         // A missing payload is treated as no links, so callers always get a list.

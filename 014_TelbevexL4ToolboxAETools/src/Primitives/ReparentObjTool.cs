@@ -21,7 +21,7 @@ public sealed record ReparentObjInput(
 public sealed class ReparentObjTool : IAETool<ReparentObjInput, bool>
 {
     public string ToolId => "ae.obj.reparent";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "obj" };
 

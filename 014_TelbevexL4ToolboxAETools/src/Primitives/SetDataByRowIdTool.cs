@@ -1,6 +1,6 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.Base.Objects.DataAtt;
+using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 using static Telbevex.L4.Toolbox.AE.Tools.Primitives.PrimitivePipe;
@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// <summary>
 /// Single-cell write keyed by the column's RecId.
 /// </summary>
-public sealed record SetDataByRowIdInput(int RecId, DataTypes Kind, object? Value, ToolDbTarget Target = ToolDbTarget.Main);
+public sealed record SetDataByRowIdInput(int RecId, DataTypes Kind, object? Value, ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// Wraps <c>API_Data_SetByRowId_POST</c>.
@@ -18,7 +18,7 @@ public sealed record SetDataByRowIdInput(int RecId, DataTypes Kind, object? Valu
 public sealed class SetDataByRowIdTool : IAETool<SetDataByRowIdInput, bool>
 {
     public string ToolId => "ae.data.set-by-row-id";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "data"];
 
@@ -35,7 +35,7 @@ public sealed class SetDataByRowIdTool : IAETool<SetDataByRowIdInput, bool>
         {
             UserTelbevexId = pae.currentUser.id,
             RecId     = input.RecId,
-            Value     = new Telbevex_L1_Objects_DataKindValue { Kind = input.Kind, Raw = input.Value },
+            Value     = new Telbevex_L1_Objects_DataKindValue { Kind = (Telbevex_L1_Schema_Model_DataKind)input.Kind, Raw = input.Value },
         };
         var r = await api.Data_SetByRowId_POSTAsync(pae.currentUser.id, pae.proj_id, pae.teamTelbevex_id, t, req);
         // A fault from the service is thrown rather than returned, so a result of true only ever
@@ -46,8 +46,3 @@ public sealed class SetDataByRowIdTool : IAETool<SetDataByRowIdInput, bool>
     public string? BusyLabel(SetDataByRowIdInput a) => "Saving...";
 }
 
-/// <summary>Single-cell input for <see cref="SetDataValuesManyTool"/>.</summary>
-public sealed record DataValueWrite(int ObjId, int AttId, DataTypes Kind, object? Value);
-
-/// <summary>Multi-cell input for <see cref="SetDataValuesManyTool"/>.</summary>
-public sealed record SetDataValuesManyInput(IReadOnlyList<DataValueWrite> Writes, ToolDbTarget Target = ToolDbTarget.Main);

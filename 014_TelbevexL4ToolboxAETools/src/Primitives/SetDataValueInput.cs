@@ -1,4 +1,4 @@
-using Telbevex.Base.Objects.DataAtt;
+using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.L4.Toolbox.Core;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
@@ -14,4 +14,4 @@ public sealed record SetDataValueInput(
     int AttId,
     DataTypes Kind,
     object? Value,
-    ToolDbTarget Target = ToolDbTarget.Default);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -1,5 +1,5 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
-using Telbevex.Base.Objects.DataAtt;
+using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.L4.Toolbox.AE.Tools;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
@@ -22,7 +22,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class SetDataValueTool : IAETool<SetDataValueInput, bool>
 {
     public string ToolId => "ae.data.set-value";
-    public ToolKind Kind => ToolKind.Writer;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "data" };
 
@@ -45,7 +45,7 @@ public sealed class SetDataValueTool : IAETool<SetDataValueInput, bool>
         // The user id is sent twice, as the query userId and as UserTelbevexId in the body, and
         // both come from pipe.currentUser.
         var result = await api.Data_SetValue_POSTAsync(
-            userId: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
             target: target,
@@ -54,7 +54,7 @@ public sealed class SetDataValueTool : IAETool<SetDataValueInput, bool>
                 UserTelbevexId = pipe.currentUser.id,
                 AttId     = input.AttId,
                 ObjId     = input.ObjId,
-                Value     = new Telbevex_L1_Objects_DataKindValue { Kind = input.Kind, Raw = input.Value }
+                Value     = new Telbevex_L1_Objects_DataKindValue { Kind = (Telbevex_L1_Schema_Model_DataKind)input.Kind, Raw = input.Value }
             });
 
         // Throws on a faulted reply; past this point the result is always true.

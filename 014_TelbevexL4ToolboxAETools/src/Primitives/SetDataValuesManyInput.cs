@@ -1,4 +1,4 @@
-using Telbevex.Base.Objects.DataAtt;
+using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.L4.Toolbox.Core;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
@@ -10,7 +10,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// </summary>
 public sealed record SetDataValuesManyInput(
     IReadOnlyList<DataValueWrite> Writes,
-    ToolDbTarget Target = ToolDbTarget.Default);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>One (Obj, Att) write — the value is a typed boxed object paired with its typed enum.</summary>
 public sealed record DataValueWrite(

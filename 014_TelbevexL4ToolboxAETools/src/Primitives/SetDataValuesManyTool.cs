@@ -17,7 +17,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class SetDataValuesManyTool : IAETool<SetDataValuesManyInput, int>
 {
     public string ToolId => "ae.data.set-value-batch";
-    public ToolKind Kind => ToolKind.Writer;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "data", "batch" };
 
@@ -43,11 +43,11 @@ public sealed class SetDataValuesManyTool : IAETool<SetDataValuesManyInput, int>
             UserTelbevexId = pipe.currentUser.id,
             AttId     = w.AttId,
             ObjId     = w.ObjId,
-            Value     = new Telbevex_L1_Objects_DataKindValue { Kind = w.Kind, Raw = w.Value }
+            Value     = new Telbevex_L1_Objects_DataKindValue { Kind = (Telbevex_L1_Schema_Model_DataKind)w.Kind, Raw = w.Value }
         }).ToList();
 
         var result = await api.Data_SetValueBatch_POSTAsync(
-            userId: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
             target: target,

@@ -9,12 +9,12 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed record UpdateRelFieldInput(
     int Id,
     IReadOnlyList<FieldUpdate> Updates,
-    ToolDbTarget Target = ToolDbTarget.Main);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 public sealed class UpdateRelFieldTool : IAETool<UpdateRelFieldInput, bool>
 {
     public string ToolId => "ae.rel.update-field";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "rel"];
 

@@ -19,4 +19,4 @@ public sealed record Tier1Input(
     IReadOnlyList<int> ResultObjCValues,
     IReadOnlyList<int>? RelTypeIds = null,
     IReadOnlyList<int>? ExcludeObjIds = null,
-    ToolDbTarget Target = ToolDbTarget.DataModelDB);
+    ToolDbTarget Target = ToolDbTarget.AE);

@@ -7,4 +7,4 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 /// </summary>
 public sealed record UndecorateRelInput(
     int RelId,
-    ToolDbTarget Target = ToolDbTarget.ActivityExchange);
+    ToolDbTarget Target = ToolDbTarget.AE);

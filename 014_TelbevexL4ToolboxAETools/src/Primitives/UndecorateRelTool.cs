@@ -8,7 +8,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed class UndecorateRelTool : IAETool<UndecorateRelInput, int>
 {
     public string ToolId => "ae.rel.undecorate";
-    public ToolKind Kind => ToolKind.Procedure;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Marked idempotent because repeating the call on the same Rel only removes what is left,
     /// returning 0 on the second run.

@@ -21,7 +21,7 @@ public sealed record UpdateObjFieldConditionalInput(
 public sealed class UpdateObjFieldConditionalTool : IAETool<UpdateObjFieldConditionalInput, bool>
 {
     public string ToolId => "ae.obj.update-field-conditional";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => new[] { "ae", "primitive", "obj" };
 

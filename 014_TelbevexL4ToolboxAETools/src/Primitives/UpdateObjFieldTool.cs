@@ -12,12 +12,12 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Primitives;
 public sealed record UpdateObjFieldInput(
     int                            Id,
     IReadOnlyList<FieldUpdate>     Updates,
-    ToolDbTarget                   Target = ToolDbTarget.ActivityExchange);
+    ToolDbTarget                   Target = ToolDbTarget.AE);
 
 public sealed class UpdateObjFieldTool : IAETool<UpdateObjFieldInput, bool>
 {
     public string       ToolId      => "ae.obj.update-field";
-    public ToolKind     Kind        => ToolKind.Command;
+    public ToolKind     Kind        => ToolKind.Write;
     public bool         IsIdempotent => true;
     public string[]     Tags        => ["ae", "primitive", "obj"];
     public string       BusyLabel(UpdateObjFieldInput a) => "Saving...";

@@ -12,12 +12,12 @@ public sealed record UpdateRelSeqInput(
     int IdP,
     int IdC,
     int Seq,
-    ToolDbTarget Target = ToolDbTarget.Main);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 public sealed class UpdateRelSeqTool : IAETool<UpdateRelSeqInput, bool>
 {
     public string ToolId => "ae.rel.update-seq";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => true;
     public string[] Tags => ["ae", "primitive", "rel", "composite"];
 

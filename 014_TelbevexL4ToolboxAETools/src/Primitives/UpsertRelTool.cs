@@ -24,7 +24,7 @@ public sealed record UpsertRelInput(
     int RtB,
     int RtC,
     int Seq,
-    ToolDbTarget Target = ToolDbTarget.Live);
+    ToolDbTarget Target = ToolDbTarget.AE);
 
 /// <summary>
 /// Inserts or updates a relationship through the API's Rel.Upsert endpoint.
@@ -36,7 +36,7 @@ public sealed record UpsertRelInput(
 public sealed class UpsertRelTool : IAETool<UpsertRelInput, Rel>
 {
     public string ToolId => "ae.rel.upsert";
-    public ToolKind Kind => ToolKind.Mutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Declared idempotent: sending the same input again is treated as an upsert of the same row.
     /// </summary>

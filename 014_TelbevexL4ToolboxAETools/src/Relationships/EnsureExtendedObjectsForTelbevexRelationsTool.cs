@@ -31,7 +31,7 @@ public sealed class EnsureExtendedObjectsForTelbevexRelationsTool
         var body = ExtendedObjectsWire.Keys(input);
         var raw = await client.Rel_ExtendedForTelbevex_POSTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-            DbTarget.DEV,
+            DbTarget.V6,
             body);
         // Faulted responses throw here, so the conversion below only runs on a non-faulted result.
         ApiShim.ThrowIfFaulted(raw?.Item1, "AE/Rel/ExtendedForTelbevex");

@@ -1,3 +1,8 @@
+using Telbevex.Api.ActivityExchange.Client.Generated;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.Base;
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Relationships;
@@ -10,7 +15,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Relationships;
 public sealed class FindExtendedObjectsForTelbevexRelationsTool : IAETool<ExtendedObjectsForTelbevexRelationsInput, List<RelParentUserExtended>> {
 
 	public string ToolId => "ae.rel.find-extended-objects-for-telbevex-relations";
-	public ToolKind Kind => ToolKind.Report;
+	public ToolKind Kind => ToolKind.Read;
 	public bool IsIdempotent => true;
 	public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -27,10 +32,10 @@ public sealed class FindExtendedObjectsForTelbevexRelationsTool : IAETool<Extend
 		PipelineActivityExchange pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
 		ActivityExchangeApiClient client = await pipe.ApiAsync().ConfigureAwait(false);
 
-		// The request always targets DbTarget.FourPoint; the keys are converted to their wire form
+		// The request always targets DbTarget.V6; the keys are converted to their wire form
 		// before sending.
 		var resp = await client.Rel_FindExtendedForTelbevex_POSTAsync(pipe.currentUser.id,
-			    pipe.proj_id, pipe.teamTelbevex_id, DbTarget.FourPoint,
+			    pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
 			    ExtendedObjectsWire.Keys(input)).ConfigureAwait(false);
 
 		// The status is checked before the payload is converted, so a faulted call throws rather

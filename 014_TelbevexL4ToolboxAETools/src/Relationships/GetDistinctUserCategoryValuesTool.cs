@@ -32,7 +32,7 @@ public sealed class GetDistinctUserCategoryValuesTool
         var raw = await client.Rel_DistinctUserCategories_GETAsync(
             input.ParentId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             (int)input.RtA,
-            DbTarget.DEV);
+            DbTarget.V6);
         ApiShim.ThrowIfFaulted(raw?.Item1, "AE/Rel/DistinctUserCategories");
         // A missing value list becomes an empty list, so callers never receive null.
         return AEToolResult<List<string>>.Ok(raw?.Item2?.ToList() ?? new List<string>(), new TrafficRouterCallInfo(ToolId));

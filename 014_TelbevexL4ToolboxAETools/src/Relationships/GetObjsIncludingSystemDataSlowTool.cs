@@ -27,7 +27,7 @@ public sealed class GetObjsIncludingSystemDataSlowTool
     : IAETool<GetObjsIncludingSystemDataSlowInput, List<Obj>>
 {
     public string ToolId => "ae.rel.get-objs-including-system-data-slow";
-    public ToolKind Kind => ToolKind.Workflow;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
 
     public Type[]? RequiresPipelines => new[] { typeof(AeApiPipeline) };
@@ -46,7 +46,7 @@ public sealed class GetObjsIncludingSystemDataSlowTool
 
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var api = await pipe.ApiAsync();
-        const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget target = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AEProvider;
+        const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget target = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6;
 
         // 1) one batched Obj_GetBatch replaces N x api.Obj_Get.
         var objBatch = await api.Obj_GetBatch_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, target,

@@ -30,7 +30,7 @@ public sealed class GetRelParentMatchesTool
     : IAETool<GetRelParentMatchesInput, List<Tier1>>
 {
     public string ToolId => "ae.rel.get-parent-matches";
-    public ToolKind Kind => ToolKind.Workflow;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
 
     public Type[]? RequiresPipelines => new[] { typeof(AeApiPipeline) };
@@ -47,7 +47,7 @@ public sealed class GetRelParentMatchesTool
 
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var api = await pipe.ApiAsync();
-        const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget target = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AEProvider;
+        const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget target = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6;
 
         // SplitList: the recursive CTE returns EMPTY for > 150 child ids — never send more,
         // each <=150-id call runs its own recursion. Mirrors the slow tool's MSSQL _150 chunking.

@@ -50,7 +50,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Relationships
 
             // RtB of zero or less is sent as null so the server skips the type-B filter; only RtA
             // is ever placed in the type list.
-            var result = await api.Rel_Tier1_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.User, new Telbevex_L3_Operations_RelTier1Input
+            var result = await api.Rel_Tier1_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, new Telbevex_L3_Operations_RelTier1Input
             {
                 SourceChildId = input.IdC,
                 RelTypeIds    = new[] { input.RtA },

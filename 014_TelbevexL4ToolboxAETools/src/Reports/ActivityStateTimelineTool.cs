@@ -1,3 +1,9 @@
+using Telbevex.Api.ActivityExchange.Client.Generated;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.Base;
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.Core;
+using Telbevex.Base.DataResults;
 using Telbevex.L4.Toolbox.Shims;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Reports;
@@ -13,7 +19,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Reports;
 public sealed class ActivityStateTimelineTool : IAETool<ActivityStateTimelineInput, List<ActivityStateTimelineRow>> {
 
 	public string ToolId => "ae.report.activity-state-timeline";
-	public ToolKind Kind => ToolKind.Report;
+	public ToolKind Kind => ToolKind.Read;
 	public bool IsIdempotent => true;
 	public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -23,11 +29,11 @@ public sealed class ActivityStateTimelineTool : IAETool<ActivityStateTimelineInp
 		   ToolContext ctx, CancellationToken ct) {
 		PipelineActivityExchange pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
 		ActivityExchangeApiClient client = await pipe.ApiAsync().ConfigureAwait(false);
-		// The source is always DbTarget.FourPoint, and a null TempTableRef is sent as an empty
+		// The source is always DbTarget.V6, and a null TempTableRef is sent as an empty
 		// string.
 		var resp = await client.Activity_StateTimeline_GETAsync(pipe.currentUser.id,
 			    pipe.proj_id, pipe.teamTelbevex_id, input.ScopeId, input.TempTableRef ?? string.Empty,
-			    DbTarget.FourPoint).ConfigureAwait(false);
+			    DbTarget.V6).ConfigureAwait(false);
 		// Faults throw here, so an empty result below means the scope had no rows, not that the
 		// call failed.
 		ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Activity/StateTimeline");

@@ -10,7 +10,6 @@ using Telbevex.L4.Toolbox.Shims;
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 {
@@ -24,7 +23,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 	public sealed class CreateSavedScopeTool : IAETool<CreateSavedScopeInput, SavedScope>
 	{
 		public string ToolId => "ae.scopes.create-saved-scope";
-		public ToolKind Kind => ToolKind.Command;
+		public ToolKind Kind => ToolKind.Write;
 		public bool IsIdempotent => false;
 		public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 		public string[] Tags => ["composite", "create+link", "app-state-dependent"];
@@ -48,7 +47,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 			};
 			if (input.WriteToDatabase)
 			{
-				var create = await api.Obj_CreateWithAtts_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Telbevex, new Telbevex_L3_Operations_ObjCreateWithAttsInput
+				var create = await api.Obj_CreateWithAtts_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6, new Telbevex_L3_Operations_ObjCreateWithAttsInput
 				{
 					UserTelbevexId = pipe.currentUser.id,
 					ObjTypeId = (int)scope.A,
@@ -70,7 +69,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 					return AEToolResult<SavedScope>.Failure(ApiShim.ToLegacyCallInfo(create?.Item1, ToolId),
 						"Primitives/Obj/CreateWithAtts returned no id for the SavedScope.");
 				scope.id = newId;
-				var sysAttsCall = await api.Data_GetSystemAtts_GETAsync(newId, (int)scope.A, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Telbevex);
+				var sysAttsCall = await api.Data_GetSystemAtts_GETAsync(newId, (int)scope.A, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6);
 				ApiShim.ThrowIfFaulted(sysAttsCall?.Item1, "Primitives/Data/GetSystemAtts (SavedScope)");
 				// The ids are indexed so each returned row reaches the matching system att in one
 				// lookup. Rows whose id is absent here are dropped, and atts with no returned row
@@ -99,10 +98,10 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 					if (att.DataRec == null || att.DataRec.idD <= 0) continue;
 					// Only string atts are written here; atts of other data types keep whatever
 					// the create call stored.
-					if (att.DataRec.dt != DataAtt.DataTypes.vString && att.DataRec.dt != DataAtt.DataTypes.pString) continue;
+					if (att.DataRec.dt != DataAtt.DataTypes.String) continue;
 					// Writes run one at a time and stop at the first fault, so a failure can leave
 					// earlier settings saved with the links not yet made.
-					var w = await api.Data_SetByRowId_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Telbevex, new Telbevex_L3_Operations_DataSetByRowIdInput
+					var w = await api.Data_SetByRowId_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6, new Telbevex_L3_Operations_DataSetByRowIdInput
 					{
 						UserTelbevexId = pipe.currentUser.id,
 						RecId = att.DataRec.idD,
@@ -118,7 +117,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 				// The tree link is made before the folder link, so a failure here leaves the new
 				// object in neither.
 				var rel = await api.PrimitivesRel_Create_POSTAsync(
-					pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Telbevex,
+					pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
 					new Telbevex_L3_Operations_RelCreateInput
 					{
 						UserTelbevexId = pipe.currentUser.id,
@@ -132,7 +131,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 
 				// Also place the new row in the chosen folder (TypeId 66).
 				var folderRel = await api.PrimitivesRel_Create_POSTAsync(
-					pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.Telbevex,
+					pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, DbTarget.V6,
 					new Telbevex_L3_Operations_RelCreateInput
 					{
 						UserTelbevexId = pipe.currentUser.id,

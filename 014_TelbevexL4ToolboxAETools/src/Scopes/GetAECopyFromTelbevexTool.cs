@@ -13,7 +13,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes;
 public sealed class GetAECopyFromTelbevexTool : IAETool<GetAECopyFromTelbevexInput, Telbevex.Base.Objects.UserQualificationType>
 {
     public string ToolId => "ae.scopes.get-ae-copy-from-telbevex";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Not idempotent: each call asks the service to create a new exchange copy, so a retry may
     /// leave a second copy behind.
@@ -37,7 +37,7 @@ public sealed class GetAECopyFromTelbevexTool : IAETool<GetAECopyFromTelbevexInp
             pipe.teamTelbevex_id,
             input.TelbevexId,
             input.DisplayName ?? string.Empty,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Staging);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Faults are raised before the payload is read, so a faulted call never returns a partial
         // object.

@@ -15,7 +15,7 @@ public sealed record GetScopesTreeInput(int ParentId, int Context);
 public sealed class GetScopesTreeTool : IAETool<GetScopesTreeInput, List<Telbevex.Base.CompositeObjects.Tier1>>
 {
     public string ToolId => "ae.scopes.get-scopes-tree";
-    public ToolKind Kind => ToolKind.Composite;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string[] Tags => new[] { "composite" };
@@ -32,10 +32,10 @@ public sealed class GetScopesTreeTool : IAETool<GetScopesTreeInput, List<Telbeve
         var tuple = await api.Scopes_Tree_GETAsync(
             input.ParentId,
             input.Context,
-            authuserid: pipe.currentUser.id,
+            untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
-            teamb2i_id: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Staging);
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Faults are raised before the rows are read, so the tree is never built from a faulted
         // response.

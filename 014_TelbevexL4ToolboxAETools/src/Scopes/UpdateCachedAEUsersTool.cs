@@ -14,7 +14,7 @@ public sealed record UpdateCachedAEUsersInput(List<int> TelbevexIds);
 public sealed class UpdateCachedAEUsersTool : IAETool<UpdateCachedAEUsersInput, bool>
 {
     public string ToolId => "ae.scopes.update-cached-ae-users";
-    public ToolKind Kind => ToolKind.Cache;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => false;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string[] Tags => new[] { "composite", "cache" };
@@ -47,10 +47,10 @@ public sealed class UpdateCachedAEUsersTool : IAETool<UpdateCachedAEUsersInput, 
         foreach (List<int> batch in Telbevex.Base.Helpers.SplitList(toFetch, 100))
         {
             var tuple = await api.User_FromTelbevexIds_POSTAsync(
-                authuserid: pipe.currentUser.id,
+                untrusted_user_id: pipe.currentUser.id,
                 proj_id: pipe.proj_id,
-                teamb2i_id: pipe.teamTelbevex_id,
-                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Staging,
+                teamTelbevex_id: pipe.teamTelbevex_id,
+                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
                 ids: batch);
 
             // A faulted batch throws. Users added from earlier batches stay in the cache, so a

@@ -8,4 +8,4 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes;
 /// <summary>
 /// Target defaults to Staging unless the caller sets it.
 /// </summary>
-public sealed record WriteBlobInput(Telbevex.Base.Business.FileAddition File, ToolDbTarget Target = ToolDbTarget.Staging);
+public sealed record WriteBlobInput(Telbevex.Base.Business.FileAddition File, ToolDbTarget Target = ToolDbTarget.AE);

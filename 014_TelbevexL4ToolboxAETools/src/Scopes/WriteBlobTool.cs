@@ -1,3 +1,8 @@
+using Telbevex.Api.ActivityExchange.Client.Generated;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.Base;
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -10,7 +15,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes;
 public sealed class WriteBlobTool : IAETool<WriteBlobInput, int> {
 
 	public string ToolId => "ae.blob.write";
-	public ToolKind Kind => ToolKind.Primitive;
+	public ToolKind Kind => ToolKind.Write;
 	public bool IsIdempotent => false;
 
 	public string BusyLabel(WriteBlobInput input) => "Uploading " + (input.File?.Filename ?? "file") + "...";
@@ -22,7 +27,7 @@ public sealed class WriteBlobTool : IAETool<WriteBlobInput, int> {
 		// uploaded" rather than as an issued id.
 		if(input.File == null) { return AEToolResult<int>.Ok(0, new(ToolId)); }
 
-		(HGCL.Session.PipelineActivityExchange pipe, DbTarget dbTarget) = PrimitivePipe.Resolve(ctx, input.Target);
+		(PipelineActivityExchange pipe, DbTarget dbTarget) = PrimitivePipe.Resolve(ctx, input.Target);
 		ActivityExchangeApiClient client = await pipe.ApiAsync().ConfigureAwait(false);
 
 		using MemoryStream ms = new(input.File.BinaryData ?? Array.Empty<byte>());

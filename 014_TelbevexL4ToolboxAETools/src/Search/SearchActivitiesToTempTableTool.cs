@@ -14,7 +14,7 @@ public sealed class SearchActivitiesToTempTableTool : IAETool<SearchActivitiesTo
     public string ToolId => "ae.search.activities-to-temp-table";
 
     /// <inheritdoc/>
-    public ToolKind Kind => ToolKind.BackendRoute;
+    public ToolKind Kind => ToolKind.Write;
 
     /// <inheritdoc/>
     public bool IsIdempotent => false;
@@ -34,7 +34,7 @@ public sealed class SearchActivitiesToTempTableTool : IAETool<SearchActivitiesTo
         // The inner await obtains the API client; the outer await runs the search, which creates a
         // server-side table, so the tool is marked non-idempotent.
         var r = await ( await ep.ApiAsync().ConfigureAwait( false ) )
-            .Activity_SearchToTempTable_POSTAsync( ep.currentUser.id, ep.proj_id, ep.teamTelbevex_id, Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.DbSQLServer,
+            .Activity_SearchToTempTable_POSTAsync( ep.currentUser.id, ep.proj_id, ep.teamTelbevex_id, Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
                 new Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_L3_Operations_AE_SearchActivitiesToTempTableInput {
                     ProjOrTeamAeId = input.ProjOrTeamAE_id,
                     VisibleActivityStates = input.VisibleActivityStates?.ToList() ?? new List<int>(),

@@ -20,7 +20,7 @@ using Telbevex.L4.Toolbox.Shims;
 public sealed class SearchActivitiesTool : IAETool<SearchActivitiesInput, Tuple2_ListActivityInstanceInt>
 {
     public string ToolId => "ae.search.activities";
-    public ToolKind Kind => ToolKind.ReadOnly;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => [typeof(AeApiPipeline)];
 
@@ -43,10 +43,10 @@ public sealed class SearchActivitiesTool : IAETool<SearchActivitiesInput, Tuple2
         var api = await pipe.ApiAsync();
 
         var apiRes = await api.Activity_Search_POSTAsync(
-            userId: pipe.currentUser.id,
-            projId: pipe.proj_id,
-            teamTelbevexId: pipe.teamTelbevex_id,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ProjOrTeam,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             input: req);
 
         ApiShim.ThrowIfFaulted(apiRes?.Item1, "AE/Activity/Search");

@@ -10,7 +10,7 @@ public sealed record AddSpreadsheetPlannedColumnInput(string TempTableRef, int R
 public sealed class AddSpreadsheetPlannedColumnTool : IAETool<AddSpreadsheetPlannedColumnInput, bool>
 {
     public string ToolId => "ae.spreadsheet.column.add-planned";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Each run adds another column, so retries are not safe.
     /// </summary>
@@ -24,7 +24,7 @@ public sealed class AddSpreadsheetPlannedColumnTool : IAETool<AddSpreadsheetPlan
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         // Project and team come from the session, so TempTableRef must belong to the current
         // project. A null ref goes out as empty.
-        var res = await (await pipe.ApiAsync()).Spreadsheet_AddPlannedColumn_POSTAsync(pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id, input.RsId, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE);
+        var res = await (await pipe.ApiAsync()).Spreadsheet_AddPlannedColumn_POSTAsync(pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id, input.RsId, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Only the fault part of the reply is checked; success always reports true.
         ApiShim.ThrowIfFaulted(res?.Item1, "AE/Spreadsheet/Column/Planned");
         return AEToolResult<bool>.Ok(true, new Telbevex.Base.TrafficRouterCallInfo(ToolId));

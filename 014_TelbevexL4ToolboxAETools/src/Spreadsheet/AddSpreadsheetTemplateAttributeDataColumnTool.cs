@@ -10,7 +10,7 @@ public sealed record AddSpreadsheetTemplateAttributeDataColumnInput(string TempT
 public sealed class AddSpreadsheetTemplateAttributeDataColumnTool : IAETool<AddSpreadsheetTemplateAttributeDataColumnInput, bool>
 {
     public string ToolId => "ae.spreadsheet.column.add-template-att";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     public bool IsIdempotent => false;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -21,7 +21,7 @@ public sealed class AddSpreadsheetTemplateAttributeDataColumnTool : IAETool<AddS
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         // The attribute id is DaId; project and team come from the session, not the input. A null
         // ref becomes an empty string.
-        var res = await (await pipe.ApiAsync()).Spreadsheet_AddTemplateAttributeDataColumn_POSTAsync(pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id, input.DaId, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE);
+        var res = await (await pipe.ApiAsync()).Spreadsheet_AddTemplateAttributeDataColumn_POSTAsync(pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id, input.DaId, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Throws under its own route tag so failures can be told apart from the other column
         // calls.
         ApiShim.ThrowIfFaulted(res?.Item1, "AE/Spreadsheet/Column/TemplateAtt");

@@ -14,7 +14,7 @@ public sealed record BuildSpreadsheetTempTableInput(int TeamAeId, string SourceA
 public sealed class BuildSpreadsheetTempTableTool : IAETool<BuildSpreadsheetTempTableInput, string>
 {
     public string ToolId => "ae.spreadsheet.build-temp-table";
-    public ToolKind Kind => ToolKind.Command;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Each call builds a new table; the ref returned must be the one passed to later column-add
     /// calls.
@@ -34,7 +34,7 @@ public sealed class BuildSpreadsheetTempTableTool : IAETool<BuildSpreadsheetTemp
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var res = await (await pipe.ApiAsync()).Spreadsheet_TempTable_GETAsync(
             pipe.currentUser!.id, pipe.proj_id, pipe.teamTelbevex_id,
-            input.TeamAeId, input.SourceActivityTable, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE);
+            input.TeamAeId, input.SourceActivityTable, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         ApiShim.ThrowIfFaulted(res?.Item1, "AE/Spreadsheet/TempTable");
         // A missing reply body yields an empty ref, not a failure, so callers should check for
         // empty before adding columns.

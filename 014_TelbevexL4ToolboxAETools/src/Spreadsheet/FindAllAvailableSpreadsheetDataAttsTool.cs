@@ -14,7 +14,7 @@ public sealed class FindAllAvailableSpreadsheetDataAttsTool
     : IAETool<FindAllAvailableSpreadsheetDataAttsInput, List<DataAtt>>
 {
     public string ToolId => "ae.spreadsheet.find-available-data-atts";
-    public ToolKind Kind => ToolKind.Api;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -31,7 +31,7 @@ public sealed class FindAllAvailableSpreadsheetDataAttsTool
         // argument.
         var response = await apiClient.Spreadsheet_AvailableDataAtts_GETAsync(
             (int?)pipe.currentUser.id, (int?)pipe.proj_id, (int?)pipe.teamTelbevex_id,
-            input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Template);
+            input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Checked before conversion so a faulted call throws instead of returning an empty or
         // partial list.

@@ -14,7 +14,7 @@ public sealed class FindAllPertinentSpreadsheetPlannedRulesetsTool
     : IAETool<FindAllPertinentSpreadsheetPlannedRulesetsInput, List<ActivityRuleset>>
 {
     public string ToolId => "ae.spreadsheet.find-pertinent-planned-rulesets";
-    public ToolKind Kind => ToolKind.Api;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -27,7 +27,7 @@ public sealed class FindAllPertinentSpreadsheetPlannedRulesetsTool
         var apiClient = await pipe.ApiAsync();
         var response = await apiClient.Spreadsheet_PertinentPlannedRulesets_GETAsync(
             (int?)pipe.currentUser.id, (int?)pipe.proj_id, (int?)pipe.teamTelbevex_id,
-            input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Template);
+            input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Throws on a faulted response before any ruleset is built, so a failed call never yields
         // an empty list as if successful.
@@ -44,7 +44,7 @@ public sealed class FindAllPertinentSpreadsheetPlannedRulesetsTool
                 if (obj is null) continue;
                 // The concrete ruleset type is chosen from obj.A; the cast throws if that type is
                 // not an ActivityRuleset.
-                var ruleset = (ActivityRuleset)Obj.ObjFromType(obj.A);
+                var ruleset = (ActivityRuleset)Obj.ObjFromType((ObjTypes)obj.A);
                 ruleset.id = obj.Id;
                 // Direct cast, so an undefined category number is kept as is rather than rejected.
                 ruleset.B = (ActivityRuleset.Category)obj.B;

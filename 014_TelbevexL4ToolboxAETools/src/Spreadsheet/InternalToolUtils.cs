@@ -25,7 +25,7 @@ internal static class InternalToolUtils
     /// A null source yields an empty QueryResults, so callers never get null back. Missing lists
     /// inside the source become empty lists.
     /// </summary>
-    public static SpreadsheetQuery.QueryResults ToLegacyQueryResults(Telbevex_Base_DataResults_SpreadsheetQuery_QueryResults? src)
+    public static SpreadsheetQuery.QueryResults ToLegacyQueryResults(this Telbevex_Base_DataResults_SpreadsheetQuery_QueryResults? src)
     {
         var legacy = new SpreadsheetQuery.QueryResults();
         if (src is null)
@@ -69,10 +69,10 @@ internal static class InternalToolUtils
 
         // The concrete type comes from A through Obj.ObjFromType. The cast fails if that type is
         // not an ActivityInstance.
-        var ai = (ActivityInstance)Obj.ObjFromType(src.A);
+        var ai = (ActivityInstance)Obj.ObjFromType((ObjTypes)src.A);
         ai.id = src.Id;
-        ai.B = src.B;
-        ai.C = src.C;
+        ai.B = (ActivityRuleset.Category)src.B;
+        ai.C = (ActivityInstance.State)src.C;
         // A null D is stored as an empty string.
         ai.D = src.D ?? string.Empty;
         ai.E = src.E;
@@ -136,7 +136,7 @@ internal static class InternalToolUtils
                 idA = r.IdA,
                 idD = r.IdD,
                 idO = r.IdO,
-                dt = r.Dt,
+                dt = (Objects.DataAtt.DataTypes)r.Dt,
                 v = r.V,
             });
         }
@@ -191,9 +191,9 @@ internal static class InternalToolUtils
 
         // As with activities, A picks the concrete type, and the cast fails if it is not an
         // ActivityRuleset.
-        var rs = (ActivityRuleset)Obj.ObjFromType(src.A);
+        var rs = (ActivityRuleset)Obj.ObjFromType((ObjTypes)src.A);
         rs.id = src.Id;
-        rs.B = src.B;
+        rs.B = (ActivityRuleset.Category)src.B;
         rs.C = src.C;
         rs.D = src.D ?? string.Empty;
         rs.E = src.E;
@@ -239,7 +239,7 @@ internal static class InternalToolUtils
                     idA = dto.IdA,
                     idD = dto.IdD,
                     idO = dto.IdO,
-                    dt = dto.Dt,
+                    dt = (Objects.DataAtt.DataTypes)dto.Dt,
                     v = dto.V,
                 };
             }

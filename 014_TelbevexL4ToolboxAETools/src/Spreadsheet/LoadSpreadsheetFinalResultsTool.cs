@@ -1,6 +1,5 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.Api.ActivityExchange.Util;
 using Telbevex.Base;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.L4.Toolbox.Core;
@@ -16,7 +15,7 @@ public sealed class LoadSpreadsheetFinalResultsTool
     : IAETool<LoadSpreadsheetFinalResultsInput, QueryResults>
 {
     public string ToolId => "ae.spreadsheet.load-final-results";
-    public ToolKind Kind => ToolKind.Api;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
 
@@ -41,7 +40,7 @@ public sealed class LoadSpreadsheetFinalResultsTool
 
         // The payload is serialized by the caller and sent as a raw JSON string.
         var response = await apiClient.Spreadsheet_FinalResults_POSTAsync(
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Template,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             payload.SerializeToJson());
 
         ApiShim.ThrowIfFaulted(response?.Item1, "AE/Spreadsheet/FinalResults");

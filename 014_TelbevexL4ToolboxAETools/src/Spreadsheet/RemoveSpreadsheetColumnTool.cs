@@ -14,7 +14,7 @@ using Telbevex.L4.Toolbox.Shims;
 public sealed class RemoveSpreadsheetColumnTool : IAETool<RemoveSpreadsheetColumnInput, bool>
 {
     public string ToolId => "ae.spreadsheet.column.remove";
-    public ToolKind Kind => ToolKind.DataMutatingCommand;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Deleting a column changes server data, so a retry could remove a column a second time.
     /// </summary>
@@ -32,7 +32,7 @@ public sealed class RemoveSpreadsheetColumnTool : IAETool<RemoveSpreadsheetColum
         // A null temp table reference is sent as an empty string. The call always targets the
         // project or team database of the current pipe.
         var apiRes = await (await pipe.ApiAsync()).Spreadsheet_RemoveColumn_DELETEAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-                input.ColType, input.Param1, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ProjOrTeam);
+                input.ColType, input.Param1, input.TempTableRef ?? string.Empty, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // Faults from the service surface here as exceptions, so success is only reported after
         // this check.

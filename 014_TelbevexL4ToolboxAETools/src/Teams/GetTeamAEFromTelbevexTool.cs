@@ -19,7 +19,7 @@ public sealed record GetTeamAEFromTelbevexInput(int TeamTelbevexId, int TeamTelb
 public sealed class GetTeamAEFromTelbevexTool : IAETool<GetTeamAEFromTelbevexInput, Telbevex.Base.Objects.Team>
 {
     public string ToolId => "ae.teams.get-ae-from-telbevex";
-    public ToolKind Kind => ToolKind.PureCall;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(GetTeamAEFromTelbevexInput _) => "Loading team...";
@@ -39,7 +39,7 @@ public sealed class GetTeamAEFromTelbevexTool : IAETool<GetTeamAEFromTelbevexInp
                 input.TeamTelbevexB,
                 input.TeamTelbevexD ?? string.Empty,
                 includeTeamStatsRequested: 1,
-                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Mariadb);
+                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Runs before any result is read, so a faulted call throws and never returns an empty
         // success; a null response passes a null status here.
         ApiShim.ThrowIfFaulted(response?.Item1, "AE/Team/MatchingTelbevex");

@@ -19,7 +19,7 @@ public sealed record ListTeamAEsForTelbevexInput(int TeamTelbevexId, int TeamTel
 public sealed class ListTeamAEsForTelbevexTool : IAETool<ListTeamAEsForTelbevexInput, List<Telbevex.Base.Objects.Team>>
 {
     public string ToolId => "ae.teams.list-aes-for-telbevex";
-    public ToolKind Kind => ToolKind.PureCall;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string BusyLabel(ListTeamAEsForTelbevexInput _) => "Loading teams...";
@@ -39,7 +39,7 @@ public sealed class ListTeamAEsForTelbevexTool : IAETool<ListTeamAEsForTelbevexI
                 input.TeamTelbevexB,
                 input.TeamTelbevexD ?? string.Empty,
                 includeTeamStatsRequested: 0,
-                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Mariadb);
+                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         ApiShim.ThrowIfFaulted(response?.Item1, "AE/Team/MatchingTelbevex");
 
         // The list is never null: no matches or a null Teams collection give an empty list.

@@ -20,7 +20,7 @@ public sealed class LogAccessAndOptionsTool
     : IAETool<LogAccessAndOptionsInput, TeamOptions?>
 {
     public string ToolId => "ae.teams.log-access-and-options";
-    public ToolKind Kind => ToolKind.CompositeMutation;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// False because every call writes an access log entry, so a retry logs the access twice.
     /// </summary>
@@ -42,7 +42,7 @@ public sealed class LogAccessAndOptionsTool
                 pipe.teamTelbevex_id,
                 input.DeviceDetails ?? string.Empty,
                 input.VersionInfo ?? string.Empty,
-                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Mariadb);
+                target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Checked before the options are read, so a failed log call surfaces as an exception
         // rather than null options.
         ApiShim.ThrowIfFaulted(response?.Item1, "AE/Team/LogAccessAndOptions");

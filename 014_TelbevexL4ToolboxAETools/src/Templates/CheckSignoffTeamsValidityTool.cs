@@ -43,7 +43,7 @@ public sealed class CheckSignoffTeamsValidityTool : IAETool<CheckSignoffTeamsVal
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Check the fault before reading rows; a faulted response must not be mistaken for an
         // empty team list.
         ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Ruleset/SignoffTeamsValidity");

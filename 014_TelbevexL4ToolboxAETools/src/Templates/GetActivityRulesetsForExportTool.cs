@@ -47,7 +47,7 @@ public sealed class GetActivityRulesetsForExportTool : IAETool<GetActivityRulese
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Fail on a faulted response first, so an error is never reported as an empty export.
         ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Ruleset/ForExport");
 

@@ -44,7 +44,7 @@ public sealed class GetAvailableAdhocTemplatesForProjectTool : IAETool<GetAvaila
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Throw on a faulted response before touching the template list.
         ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Template/AdhocsForProject");
 

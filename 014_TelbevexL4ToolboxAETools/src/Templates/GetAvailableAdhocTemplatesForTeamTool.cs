@@ -41,7 +41,7 @@ public sealed class GetAvailableAdhocTemplatesForTeamTool : IAETool<GetAvailable
             pipe.proj_id,
             pipe.teamTelbevex_id,
             input.TeamTelbevexId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Throw on a faulted response before reading templates.
         ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Template/AdhocsForTeam");
 

@@ -45,7 +45,7 @@ public sealed class ResyncActivitiesWithTemplateTool : IAETool<ResyncActivitiesW
             pipe.proj_id,
             pipe.teamTelbevex_id,
             input.TemplateId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Primary);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // The result is true only when no fault is raised; any failure surfaces as an exception,
         // never as false.
         ApiShim.ThrowIfFaulted(resp?.Item1, "AE/Ruleset/ResyncActivities");

@@ -1,6 +1,5 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.L4.Toolbox.AE.Shapes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -48,10 +47,10 @@ public sealed class CreateUserDrivenEventInstanceTool
             UserComment = input.UserComment ?? string.Empty,
         };
         var output = await client.Ude_Create_POSTAsync(
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamId: pipe.teamTelbevex_id,
-            target: DbTarget.Production,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
+            target: DbTarget.V6,
             dto: dto);
         ApiShim.ThrowIfFaulted(output?.Item1, "AE/Ude/Create");
         // The generic event is converted to the legacy object. System attributes are copied only
@@ -75,8 +74,8 @@ public sealed class CreateUserDrivenEventInstanceTool
         // empty line, then "b". UserMessage is null when there are none.
         return new AEToolResult<Telbevex.Base.Objects.UserDrivenEvent>(
             Success: true,
-            Data: ude,
-            Call: new Telbevex.Base.TrafficRouterCallInfo(ToolId),
+            Value: ude,
+            Callinfo: new Telbevex.Base.TrafficRouterCallInfo(ToolId),
             UserMessage: notices.Count == 0 ? null : string.Join(Environment.NewLine + Environment.NewLine, notices));
     }
 }

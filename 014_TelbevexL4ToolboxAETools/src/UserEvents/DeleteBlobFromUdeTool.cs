@@ -1,6 +1,5 @@
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.L4.Toolbox.AE.Shapes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -34,10 +33,10 @@ public sealed class DeleteBlobFromUdeTool : IAETool<DeleteBlobFromUdeInput, bool
             blobFileId: input.BlobFileId,
             udeId: input.UdeId,
             teamAeId: input.TeamAEId,
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
             teamId: pipe.teamTelbevex_id,
-            target: DbTarget.Production);
+            target: DbTarget.V6);
         ApiShim.ThrowIfFaulted(output?.Item1, "AE/Blob/DeleteFromUde");
         // True is returned only after the fault check passes. A failed delete throws instead of
         // returning false.

@@ -1,5 +1,4 @@
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.L4.Toolbox.AE.Shapes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -31,12 +30,12 @@ public sealed class UpdateNotificationPreferenceTool : IAETool<UpdateNotificatio
         // The flags travel as their decimal string, so 5 is sent as "5". The write targets only
         // the signed-in user's own attribute.
         var postOut = await client.DataRec_SetOwnSystemAtt_POSTAsync(
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamId: pipe.teamTelbevex_id,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
             attId: input.DataAttId,
             valueAsString: input.FlagsValue.ToString(),
-            target: DbTarget.CI);
+            target: DbTarget.ActivityExchange);
         ApiShim.ThrowIfFaulted(postOut?.Item1, "Telbevex/DataRec/SetOwnSystemAtt");
         // True is returned only after the fault check passes. A failure surfaces as an exception,
         // never as false.

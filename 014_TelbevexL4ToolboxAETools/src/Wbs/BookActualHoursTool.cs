@@ -16,7 +16,7 @@ public sealed class BookActualHoursTool : IAETool<BookActualHoursToolInput, int>
     public string ToolId => "ae.evms.book-actual-hours";
 
     /// <summary>Action tool — one POST, no follow-up read.</summary>
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
 
     /// <summary>Not idempotent.</summary>
     public bool IsIdempotent => false;
@@ -64,7 +64,7 @@ public sealed class BookActualHoursTool : IAETool<BookActualHoursToolInput, int>
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             body);
         // A faulted first item throws before the result is read, so a reported count always comes
         // from a call that did not fault.

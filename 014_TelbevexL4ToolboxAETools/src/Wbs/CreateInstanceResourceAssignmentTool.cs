@@ -15,7 +15,7 @@ public sealed class CreateInstanceResourceAssignmentTool : IAETool<CreateInstanc
     public string ToolId => "ae.wbs.create-instance-resource-assignment";
 
     /// <summary>Action tool — one POST, no follow-up read.</summary>
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
 
     /// <summary>Not idempotent (each run adds another line).</summary>
     public bool IsIdempotent => false;
@@ -42,7 +42,7 @@ public sealed class CreateInstanceResourceAssignmentTool : IAETool<CreateInstanc
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE,
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             new Telbevex_L3_Operations_AE_CreateInstanceResourceAssignmentInput
             {
                 UserTelbevexId = pipe.currentUser.id,

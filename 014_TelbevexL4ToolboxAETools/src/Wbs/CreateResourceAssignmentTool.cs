@@ -28,7 +28,7 @@ public sealed record CreateResourceAssignmentResult(int AssignmentId, int RelId)
 public sealed class CreateResourceAssignmentTool : IAETool<CreateResourceAssignmentInput, CreateResourceAssignmentResult>
 {
 	public string ToolId => "ae.wbs.create-resource-assignment";
-	public ToolKind Kind => ToolKind.Mutation;
+	public ToolKind Kind => ToolKind.Write;
 	/// <summary>
 	/// Not idempotent because each call posts a new create, so a retried call adds a second record.
 	/// </summary>
@@ -45,10 +45,10 @@ public sealed class CreateResourceAssignmentTool : IAETool<CreateResourceAssignm
 		var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
 		var api = await pipe.ApiAsync();
 		var out_ = await api.ResourceAssignment_Create_POSTAsync(
-			userTelbevexId: pipe.currentUser.id,
-			projObjId: pipe.proj_id,
-			teamTelbevexId: pipe.teamTelbevex_id,
-			dbTarget: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
+			untrusted_user_id: pipe.currentUser.id,
+			proj_id: pipe.proj_id,
+			teamTelbevex_id: pipe.teamTelbevex_id,
+			target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
 			input: new Telbevex_L3_Operations_AE_CreateResourceAssignmentInput
 			{
 				UserTelbevexId           = pipe.currentUser.id,

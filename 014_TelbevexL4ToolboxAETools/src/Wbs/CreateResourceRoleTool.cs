@@ -23,7 +23,7 @@ public sealed record CreateResourceRoleInput(
 public sealed class CreateResourceRoleTool : IAETool<CreateResourceRoleInput, int>
 {
 	public string ToolId => "ae.wbs.create-resource-role";
-	public ToolKind Kind => ToolKind.Mutation;
+	public ToolKind Kind => ToolKind.Write;
 	/// <summary>
 	/// Each call creates another role, so retrying after a timeout can leave a duplicate with the
 	/// same name.
@@ -44,10 +44,10 @@ public sealed class CreateResourceRoleTool : IAETool<CreateResourceRoleInput, in
 		var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
 		var api = await pipe.ApiAsync();
 		var out_ = await api.ResourceRole_Create_POSTAsync(
-			userTelbevexId: pipe.currentUser.id,
-			projObjId: pipe.proj_id,
-			teamTelbevexId: pipe.teamTelbevex_id,
-			dbTarget: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange,
+			untrusted_user_id: pipe.currentUser.id,
+			proj_id: pipe.proj_id,
+			teamTelbevex_id: pipe.teamTelbevex_id,
+			target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
 			input: new Telbevex_L3_Operations_AE_CreateResourceRoleInput
 			{
 				UserTelbevexId    = pipe.currentUser.id,

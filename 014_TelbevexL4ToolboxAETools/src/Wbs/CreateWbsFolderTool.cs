@@ -17,7 +17,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
   /// call info carries.
   /// </summary>
   public string     ToolId           => "ae.wbs.create-folder";
-  public ToolKind   Kind             => ToolKind.Mutation;
+  public ToolKind   Kind             => ToolKind.Write;
   /// <summary>
   /// Not idempotent: every run creates a new folder record and a new link, so retrying after a
   /// partial failure leaves duplicates.
@@ -45,7 +45,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_ObjCreateWithAttsInput
         {
           UserTelbevexId = pipe.currentUser.id,
@@ -68,7 +68,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_ObjUpdateFieldInput
         {
           Id = createdId,
@@ -83,7 +83,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_RelCreateInput
         {
           UserTelbevexId = pipe.currentUser.id,

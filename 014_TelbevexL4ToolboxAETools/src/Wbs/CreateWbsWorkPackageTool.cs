@@ -13,7 +13,7 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
   /// Not idempotent: each run creates another work package and link.
   /// </summary>
   public string     ToolId              => "ae.wbs.create-work-package";
-  public ToolKind   Kind                => ToolKind.Mutation;
+  public ToolKind   Kind                => ToolKind.Write;
   public bool       IsIdempotent        => false;
   public Type[]     RequiresPipelines   => [typeof(AeApiPipeline)];
   public bool       InvalidatesPivotTable => true;
@@ -37,7 +37,7 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_ObjCreateWithAttsInput
         {
           UserTelbevexId = pipe.currentUser.id,
@@ -58,7 +58,7 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_ObjUpdateFieldInput
         {
           Id = createdId,
@@ -75,7 +75,7 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_RelCreateInput
         {
           UserTelbevexId = pipe.currentUser.id,

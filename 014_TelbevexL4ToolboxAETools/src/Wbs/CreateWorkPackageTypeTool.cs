@@ -12,7 +12,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Wbs;
 public sealed class CreateWorkPackageTypeTool : IAETool<CreateWorkPackageTypeInput, int>
 {
   public string     ToolId            => "ae.wbs.create-work-package-type";
-  public ToolKind   Kind              => ToolKind.Mutation;
+  public ToolKind   Kind              => ToolKind.Write;
   public bool       IsIdempotent      => false;
   public Type[]     RequiresPipelines => [typeof(AeApiPipeline)];
   /// <summary>
@@ -33,7 +33,7 @@ public sealed class CreateWorkPackageTypeTool : IAETool<CreateWorkPackageTypeInp
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
-        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.IMPORT,
+        Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
         new Telbevex_L3_Operations_AE_CreateWorkPackageTypeInput
         {
           UserTelbevexId   = pipe.currentUser.id,

@@ -17,7 +17,7 @@ public sealed class GetProjectResourceRolesTool
     : IAETool<GetProjectResourceRolesInput, List<ResourceRole>>
 {
     public string ToolId => "ae.wbs.get-project-resource-roles";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string[] Tags => new[] { "composite" };
@@ -37,7 +37,7 @@ public sealed class GetProjectResourceRolesTool
         // 1) ChildrenByParentBatch — proj'un direkt child Rel'leri (Rel_Type=112).
         Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_GenericRelList? rels
             = await api.Rel_ChildrenByParentBatch_POSTAsync(
-                pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Dbl,
+                pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
                 new Telbevex_L3_Operations_RelGetChildrenByParentInput
                 {
                     ParentIds = [input.ProjectId],
@@ -68,7 +68,7 @@ public sealed class GetProjectResourceRolesTool
         {
             Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_GenericObj? generic
                 = await api.PrimitivesObj_Get_GETAsync(
-                    childId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Dbl);
+                    childId, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             ApiShim.ThrowIfFaulted(generic?.Item1, "Primitives/Obj/Get");
 
             Obj? obj = ApiShim.ToLegacyObjFromGeneric(generic?.Item2);
@@ -78,7 +78,7 @@ public sealed class GetProjectResourceRolesTool
             Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_SystemAttList? sysResult
                 = await api.Data_GetSystemAtts_GETAsync(
                     childId, 646, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-                    Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Dbl);
+                    Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             ApiShim.ThrowIfFaulted(sysResult?.Item1, "Primitives/Data/GetSystemAtts");
             // The attributes are filled in on the same object before it is added, so every
             // returned role carries them.

@@ -64,7 +64,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Wbs
             // for this idempotent read tool.
             var tuple = await p.Wbs_FolderChildren_GETAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
                 input.FolderId, input.Recursive, input.IncludeStateTimes, input.ScopeTable,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Replica);
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             // Checked before the payload is read, so a faulted reply never yields a partial
             // result. A null reply gives null to the check, and every section below then stays
             // empty.

@@ -19,7 +19,7 @@ public sealed class GetWbsFolderRollupsTool
     public string ToolId => "ae.wbs.get-folder-rollups";
 
     /// <inheritdoc />
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
 
     /// <inheritdoc />
     public bool IsIdempotent => true;
@@ -45,11 +45,11 @@ public sealed class GetWbsFolderRollupsTool
         // scope come from the input.
         var output = await api.Wbs_FolderRollups_GETAsync(
             pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            authTeamId: pipe.teamTelbevex_id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
             rootId: input.RootId,
             scopeTable: input.ScopeTable,
-            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Index);
+            target: Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         // Must run before reading Item2, so a faulted call surfaces as an exception instead of an
         // empty rollup list.
         ApiShim.ThrowIfFaulted(output?.Item1, "AE/Wbs/FolderRollups");

@@ -14,7 +14,7 @@ public sealed class GetWbsWorkPackageActivitiesTool
     : IAETool<GetWbsWorkPackageActivitiesInput, WbsWorkPackageActivities>
 {
     public string           ToolId         => "ae.wbs.get-work-package-activities";
-    public ToolKind         Kind           => ToolKind.Composite;
+    public ToolKind         Kind           => ToolKind.Read;
     public bool             IsIdempotent   => true;
     public Type[]           RequiresPipelines => [typeof(AeApiPipeline)];
     public string[]         Tags           => ["composite"];

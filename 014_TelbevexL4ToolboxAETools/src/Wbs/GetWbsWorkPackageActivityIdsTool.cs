@@ -12,7 +12,7 @@ public sealed class GetWbsWorkPackageActivityIdsTool
     : IAETool<GetWbsWorkPackageActivityIdsInput, List<int>>
 {
     public string     ToolId         => "ae.wbs.get-work-package-activity-ids";
-    public ToolKind   Kind           => ToolKind.Composite;
+    public ToolKind   Kind           => ToolKind.Read;
     public bool       IsIdempotent   => true;
     public Type[]     RequiresPipelines => [typeof(AeApiPipeline)];
     public string[]   Tags           => ["composite"];

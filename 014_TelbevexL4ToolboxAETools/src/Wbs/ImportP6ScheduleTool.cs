@@ -87,7 +87,7 @@ public sealed class ImportP6ScheduleTool : IAETool<ImportP6ScheduleInput, Import
         // held by the pipeline.
         var response = await apiClient.Wbs_ImportP6Schedule_POSTAsync(
             aePipe.currentUser.id, aePipe.proj_id, aePipe.teamTelbevex_id,
-            input.DryRun, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Execution, body, ct);
+            input.DryRun, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, body, ct);
         // Faults are checked before reading the payload, so a service error surfaces as that error
         // and not as a missing result.
         ApiShim.ThrowIfFaulted(response?.Item1, "AE/Wbs/ImportP6Schedule");

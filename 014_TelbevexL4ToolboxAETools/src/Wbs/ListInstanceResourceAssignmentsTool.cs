@@ -27,13 +27,13 @@ public sealed record InstanceResourceAssignmentRow(
 
 /// <summary>
 /// Lists the resource/estimate lines of a concrete activity instance via
-/// <c>ResourceAssignment_ListForInstance_GET</c>. Idempotent and read-only (DbTarget.Default).
+/// <c>ResourceAssignment_ListForInstance_GET</c>. Idempotent and read-only (DbTarget.V6).
 /// </summary>
 public sealed class ListInstanceResourceAssignmentsTool
     : IAETool<ListInstanceResourceAssignmentsInput, List<InstanceResourceAssignmentRow>>
 {
     public string ToolId => "ae.wbs.list-instance-resource-assignments";
-    public ToolKind Kind => ToolKind.Query;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     /// <summary>
     /// The tool depends on AeApiPipeline being registered, since ExecuteAsync resolves it from
@@ -59,7 +59,7 @@ public sealed class ListInstanceResourceAssignmentsTool
             pipe.proj_id,
             pipe.teamTelbevex_id,
             input.ActivityInstanceId,
-            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Default);
+            Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
 
         // The fault check runs before the rows are read, so a faulted response is not treated as
         // an empty list; it comes before the null-tolerant projection below.

@@ -1,5 +1,4 @@
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.L4.Toolbox.AE.Shapes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Shims;
 
@@ -26,11 +25,11 @@ public sealed class ListResourceAssignmentsTool
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var client = await pipe.ApiAsync();
         var output = await client.ResourceAssignment_ListForRuleset_GETAsync(
-            currentUserTelbevexId: pipe.currentUser.id,
-            projectId: pipe.proj_id,
-            teamId: pipe.teamTelbevex_id,
+            untrusted_user_id: pipe.currentUser.id,
+            proj_id: pipe.proj_id,
+            teamTelbevex_id: pipe.teamTelbevex_id,
             rulesetId: input.RulesetId,
-            target: DbTarget.Production);
+            target: DbTarget.V6);
         // Faults are thrown before the payload is read, so a failed call never comes back as an
         // empty list.
         ApiShim.ThrowIfFaulted(output?.Item1, "AE/ResourceAssignment/ListForRuleset");

@@ -21,7 +21,7 @@ public sealed record ResourceAssignmentRow(
 /// Inputs for <see cref="ListResourceAssignmentsTool"/>.
 ///
 /// Lists the resource/estimate lines of a MoldingRuleKey via
-/// <c>ResourceAssignment_ListForRuleset_GET</c>. Idempotent and read-only (DbTarget.Default).
+/// <c>ResourceAssignment_ListForRuleset_GET</c>. Idempotent and read-only (DbTarget.V6).
 /// </summary>
 /// <param name="RulesetId">The MoldingRuleKey id — pair with <see cref="ListRulesTool"/> to browse breakdowns.</param>
 public sealed record ListResourceAssignmentsInput(int RulesetId);

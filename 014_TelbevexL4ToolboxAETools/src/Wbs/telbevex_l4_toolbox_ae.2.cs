@@ -10,7 +10,7 @@ public sealed record GetLoadedWorkPackagesInput(List<int> Ids);
 public sealed class GetLoadedWorkPackagesTool: IAETool<GetLoadedWorkPackagesInput, List<WorkPackage>>
 {
     public string ToolId => "ae.wbs.get-loaded-work-packages";
-    public ToolKind Kind => ToolKind.Navigation;
+    public ToolKind Kind => ToolKind.Read;
     public bool IsIdempotent => true;
     public System.Type[] RequiresPipelines => new[] { typeof(AeApiPipeline) };
     public string[] Tags => new[] { "composite" };
@@ -30,7 +30,7 @@ public sealed class GetLoadedWorkPackagesTool: IAETool<GetLoadedWorkPackagesInpu
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Activity,
+            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             input.Ids);
         Telbevex.L4.Toolbox.Shims.ApiShim.ThrowIfFaulted(response?.Item1, "AE/Wbs/WorkPackages/Loaded");
         // Missing rows give an empty list rather than an error, because only a faulted response

@@ -5,7 +5,7 @@ public sealed record DeleteResourceAssignmentInput(int RelId, int AssignmentId);
 public sealed class DeleteResourceAssignmentTool: IAETool<DeleteResourceAssignmentInput, bool>
 {
     public string ToolId => "ae.wbs.delete-resource-assignment";
-    public ToolKind Kind => ToolKind.Action;
+    public ToolKind Kind => ToolKind.Write;
     /// <summary>
     /// Deleting is not idempotent, so a repeated call can fail or act on something else after the
     /// first one succeeds.
@@ -26,7 +26,7 @@ public sealed class DeleteResourceAssignmentTool: IAETool<DeleteResourceAssignme
             pipe.currentUser.id,
             pipe.proj_id,
             pipe.teamTelbevex_id,
-            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.Activity,
+            Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
             new Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_L3_Operations_AE_DeleteResourceAssignmentInput
             {
                 UserTelbevexId = pipe.currentUser.id,

@@ -51,7 +51,7 @@ public class DataPanelRow_VM : BusyViewModelBase
     ///     what the layout rules say of a caption or comments row.
     /// </summary>
     public bool Spans
-        => SectionLayoutRules.Spans(DataAtt.DataTypes.comment, IsGroupCaption, IsCommentsRow)
+        => SectionLayoutRules.Spans(DataAtt.DataTypes.String, IsGroupCaption, IsCommentsRow)
            || full_width_cell != null
            || IsCompactRow;
 
@@ -180,7 +180,7 @@ public class DataPanelRow_VM : BusyViewModelBase
         {
             id = header.id,
             B = header.B,
-            C = DataAtt.DataTypes.comment,
+            C = DataAtt.DataTypes.String,
             D = "Comments",
             E = header.E,
             DataRec = header.DataRec,
@@ -211,28 +211,28 @@ public class DataPanelRow_VM : BusyViewModelBase
         // sign-offs skip them.
         switch (da.C)
         {
-            case DataAtt.DataTypes.attachments:
+            case DataAtt.DataTypes.AttachmentBlock:
                 full_width_cell = new AttachmentCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                 break;
 
-            case DataAtt.DataTypes.block_hyperlink:
+            case DataAtt.DataTypes.HyperlinkBlock:
                 full_width_cell = new HyperlinkCell_VM(da, DataRowRules.HyperlinkBlockUrl(da), cell_id)
                 {
                     DisplayText = DataRowRules.HyperlinkBlockText(da)
                 };
                 break;
 
-            case DataAtt.DataTypes.image:
+            case DataAtt.DataTypes.ImageBlock:
                 full_width_cell = new ImageCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                 break;
 
-            case DataAtt.DataTypes.block_string:
+            case DataAtt.DataTypes.TextBlock:
                 full_width_cell =
                     new ReadOnlyStringCell_VM(0, DataRowRules.TextBlockText(da));
                 break;
 
             // A set row only carries the group caption; its members are separate rows.
-            case DataAtt.DataTypes.set:
+            case DataAtt.DataTypes.SetHeader:
                 IsGroupCaption = true;
                 PlacementId = da.id;
                 GroupKey = "set:" + da.id;
@@ -245,34 +245,34 @@ public class DataPanelRow_VM : BusyViewModelBase
 
                 switch (da.C)
                 {
-                    case DataAtt.DataTypes.hyperlink:
+                    case DataAtt.DataTypes.Hyperlink:
                         cell = new HyperlinkCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                         break;
 
-                    case DataAtt.DataTypes.date:
+                    case DataAtt.DataTypes.Date:
                         cell = new DateCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                         break;
 
-                    case DataAtt.DataTypes.multiple_constrained:
+                    case DataAtt.DataTypes.PickList:
                     {
                         var items = DataRowRules.PicklistItems(da);
                         cell = new PicklistCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id, items);
                         break;
                     }
 
-                    case DataAtt.DataTypes.barcode:
+                    case DataAtt.DataTypes.Barcode:
                         cell = new BarcodeCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                         break;
 
-                    case DataAtt.DataTypes.time:
+                    case DataAtt.DataTypes.Time:
                         cell = new TimeCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                         break;
 
-                    case DataAtt.DataTypes.geo_location:
+                    case DataAtt.DataTypes.GeoCoords:
                         cell = new GeoCell_VM(da, da.DataRec, dataAttRow.isEditable, cell_id);
                         break;
 
-                    case DataAtt.DataTypes.LegacyPassFailNA:
+                    case DataRowRules.LegacyPassFailNA:
                         cell = new LegacyPassFailNACell_VM(da, da.DataRec, cell_id);
                         break;
 

@@ -92,7 +92,7 @@ namespace Telbevex.UI.Core.ActivityDetails.External
 
             int result = await _ae.UpdateActivityLinkedThingAsync(
                 _ai.id, _ruleset.Verb, (int)_ai.C, _ai.D,
-                thisXo.id, thisXo.D, linkedWith, user_id);
+                thisXo.id, thisXo.D, linkedWith, user_id, false);
 
             // Only a positive result counts as saved; on failure StatusChanged is not raised.
             if (result <= 0)

@@ -2,8 +2,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Objects;
-using Telbevex.L4.Toolbox.Core.Dad;
-using Telbevex.Base.Exceptions;
 using Telbevex.Base.External;
 using Telbevex.UI.Core.Abstractions;
 using Telbevex.UI.Core.Toolsets;

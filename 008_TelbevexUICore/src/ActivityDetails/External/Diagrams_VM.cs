@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.L4.Toolbox.Core.Dad;
 
 namespace Telbevex.UI.Core.ActivityDetails.External
 {
@@ -19,13 +18,13 @@ namespace Telbevex.UI.Core.ActivityDetails.External
 
             // Only equipment and connectors get diagrams, two each: block connections then wiring.
             // The list contexts are never added here.
-            if (sw != null && sw.Obj.B == (int)DadClasses.Equipment)
+            if (sw != null && sw.Obj.B == (int)Telbevex.Base.DADids.Types.Component)
             {
                 diagrams.Add(new Diagram_VM(sw, Diagram_VM.Contexts.ComponentBlock, requires_checking));
                 diagrams.Add(new Diagram_VM(sw, Diagram_VM.Contexts.ComponentTerminalWiring, requires_checking));
                 hasContent = true;
             }
-            else if (sw != null && sw.Obj.B == (int)DadClasses.Connector)
+            else if (sw != null && sw.Obj.B == (int)Telbevex.Base.DADids.Types.Connector)
             {
                 diagrams.Add(new Diagram_VM(sw, Diagram_VM.Contexts.ConnectorBlock, requires_checking));
                 diagrams.Add(new Diagram_VM(sw, Diagram_VM.Contexts.ConnectorWiring, requires_checking));

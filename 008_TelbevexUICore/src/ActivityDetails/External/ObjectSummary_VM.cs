@@ -2,10 +2,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Exceptions;
 using Telbevex.Base.External;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.L4.Toolbox.Core.Dad;
 using Telbevex.L4.Toolbox.Dad.Tools.Objects;
 using Telbevex.UI.Core.Abstractions;
 using Telbevex.UI.Core.Toolsets;
@@ -81,7 +79,7 @@ namespace Telbevex.UI.Core.ActivityDetails.External
                 xoLocation = sw.Obj.LocationString;
                 xoType = sw.Obj.TypeString;
 
-                if (sw.Obj.B == (int)DadClasses.Connector)
+                if (sw.Obj.B == (int)Telbevex.Base.DADids.Types.Connector)
                 {
                     xoTypeDesc = "Connector Details";
                     IsTypeVisible = true;
@@ -96,20 +94,20 @@ namespace Telbevex.UI.Core.ActivityDetails.External
                         Component2_Name = sw.Block[1].Component_Description;
                     }
                 }
-                else if (sw.Obj.B == (int)DadClasses.Equipment)    // A component or equipment
+                else if (sw.Obj.B == (int)Telbevex.Base.DADids.Types.Component)    // A component or equipment
                 {
                     IsLocationVisible = true;
                     xoTypeDesc = "Equipment Details ";
                     IsTypeVisible = true;
                 }
-                else if (sw.Obj.B == (int)DadClasses.File)
+                else if (sw.Obj.B == (int)Telbevex.Base.DADids.Types.File)
                 {
                     IsLocationVisible = true;
                     xoTypeDesc = "Document Details ";
                     IsTypeVisible = false;
                     IsDocumentObject = true;
                 }
-                else if (sw.Obj.B == (int)DadClasses.Container && sw.Obj.C == (int)DadCategories.SavedLayout)
+                else if (sw.Obj.B == (int)Telbevex.Base.DADids.Types.Folder && sw.Obj.C == (int)Telbevex.Base.DADids.SubTypes.Folder_SavedLayout)
                 {
                     IsLocationVisible = true;
                     xoTypeDesc = "Saved Layout Details ";
@@ -121,7 +119,7 @@ namespace Telbevex.UI.Core.ActivityDetails.External
                     if (sw.RefFiles != null && sw.RefFiles.Count > 1)
                     {
                         var thumb = sw.RefFiles[1];
-                        await _files.LoadExternalFileAsync(thumb);
+                        await _files.LoadExternalFileAsync(thumb, false);
 
                         var afo = _attachments.FromExternalFile(thumb);
                         // The image source is set only after the file has been loaded into the

@@ -21,7 +21,7 @@ namespace Telbevex.L4.Toolbox.AE.Schema;
 public sealed class KedgeObjectReader
 {
     /// DB-object attribute entities live on tenancy R (see The Toolbox ToolDbTarget).
-    private const ToolDbTarget Target = ToolDbTarget.R;
+    private const ToolDbTarget Target = ToolDbTarget.Kedge;
 
     private readonly ToolDispatcher _tools;
     private readonly KedgeSchema _schema;

@@ -1,0 +1,182 @@
+using Telbevex.Base.Business.Xer;
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.AE.Tools.Activities;
+using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
+using Telbevex.L4.Toolbox.AE.Tools.Deletions;
+using Telbevex.L4.Toolbox.AE.Tools.Pivot;
+using Telbevex.L4.Toolbox.AE.Tools.Search;
+using Telbevex.L4.Toolbox.AE.Tools.Wbs;
+using Xunit;
+
+namespace Telbevex.Tests.AeTools;
+
+/// <summary>One test a job: each tool runs through the dispatcher and the AE pipeline to the listener.</summary>
+public class AeToolJobsTests
+{
+    [Fact]
+    public async Task Load_activity_reads_the_activity_and_its_last_modified_ticks_from_the_project_db()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/Loaded", "{\"activity\":{\"id\":42,\"a\":611,\"b\":1,\"c\":3,\"d\":\"Pour slab\",\"e\":0}}");
+        h.Answer("Activity/LastModifiedTicks", "{\"ticks\":123456}");
+
+        var r = await h.Run(new LoadFullActivityTool(), new LoadFullActivityInput(42, false));
+
+        Assert.True(r.Success, r.UserMessage);
+        Assert.Equal((42, "Pour slab", 123456L), (r.Value!.Activity.id, r.Value.Activity.D, r.Value.LastModifiedTicks!.Value));
+        var loaded = h.Only("Activity/Loaded");
+        Assert.Contains("activityId=42", loaded.Query);
+        Assert.Contains("teamId=31", loaded.Query);
+        Assert.Equal("V6", loaded.DbTarget);
+    }
+
+    [Fact]
+    public async Task Set_due_date_sends_the_ids_in_bands_of_500_and_sums_the_rows()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/SetDueDate", "{\"rowsAffected\":4}");
+
+        var r = await h.Run(new SetActivityDueDateTool(), new SetActivityDueDateInput(Enumerable.Range(1, 501).ToList(), 31, 2025, 6, 30));
+
+        Assert.Equal(8, r.Value);
+        var sent = h.Requests.Where(q => q.Path == "/api/Activity/SetDueDate").ToList();
+        Assert.Equal(2, sent.Count);
+        Assert.Contains(sent, q => q.Body == "[501]");
+        Assert.All(sent, q => Assert.Contains("yy=2025&mm=6&dd=30", q.Query));
+    }
+
+    [Fact]
+    public async Task Search_activities_keeps_distinct_activities_and_the_uncapped_count()
+    {
+        using var h = new AeHarness();
+        string act(int id) => $"{{\"activity\":{{\"id\":{id},\"a\":611,\"d\":\"A{id}\"}}}}";
+        h.Answer("Activity/Search", $"{{\"activities\":[{act(1)},{act(2)},{act(1)}],\"totalRowsBeforeCap\":250}}");
+
+        var r = await h.Run(new SearchActivitiesTool(), new SearchActivitiesInput(31, new List<int> { 3 }, "slab", 100));
+
+        Assert.Equal(new[] { 1, 2 }, r.Value!.Item1.Select(a => a.id));
+        Assert.Equal(250, r.Value.Item2);
+        Assert.Contains("\"searchText\":\"slab\"", h.Only("Activity/Search").Body);
+    }
+
+    [Fact]
+    public async Task Pivot_folders_and_state_counts_are_read_from_the_temp_table()
+    {
+        using var h = new AeHarness();
+        h.Answer("Pivot/Folders", "{\"folders\":[{\"attribValue\":\"North\",\"rulesetId\":12,\"seq\":1,\"level\":2,\"isFinalLevel\":true}]}");
+        h.Answer("Pivot/StateCounts", "{\"rows\":[{\"attribValue\":\"North\",\"activityStateCounts\":[1,0,4]}]}");
+
+        var folders = await h.Run(new GetPivotFoldersTool(), new GetPivotFoldersInput("#t1", 2, 1, 0));
+        var counts = await h.Run(new GetPivotStateCountsTool(), new GetPivotStateCountsInput("#t1", new List<int> { 1, 3 }));
+
+        var f = Assert.Single(folders.Value!);
+        Assert.Equal(("North", 12, 2, true), (f.D, f.Ruleset_id, f.Level, f.isFinalLevel));
+        Assert.Equal(new List<int> { 1, 0, 4 }, Assert.Single(counts.Value!).Activity_State);
+        Assert.Contains("\"tempTableRef\":\"#t1\"", h.Only("Pivot/Folders").Body);
+        Assert.Contains("\"isFinalLevel\":true", h.Only("Pivot/Folders").Body);
+    }
+
+    [Fact]
+    public async Task Wbs_folder_children_gives_folders_work_packages_and_rollups()
+    {
+        using var h = new AeHarness();
+        h.Answer("Wbs/FolderChildren",
+            "{\"folders\":[{\"id\":3,\"a\":606,\"d\":\"Civil\",\"hasChildren\":true}]," +
+            "\"workPackages\":[{\"workPackage\":{\"id\":8,\"a\":616,\"d\":\"WP-8\"}}]," +
+            "\"rollups\":[{\"workPackageId\":8,\"activityCount\":5,\"stateCounts\":[{\"state\":3,\"count\":2}]}]}");
+
+        var r = await h.Run(new GetWbsFolderChildrenTool(), new GetWbsFolderChildrenInput(2));
+
+        Assert.Equal("Civil", Assert.Single(r.Value!.Folders).D);
+        Assert.True(r.Value.FolderHasChildrenById[3]);
+        Assert.Equal(8, Assert.Single(r.Value.WorkPackages).id);
+        Assert.Equal((5, 2), (r.Value.RollupByWorkPackageId[8].ActivityCount, r.Value.RollupByWorkPackageId[8].StateCounts[3]));
+        Assert.Contains("folderId=2", h.Only("Wbs/FolderChildren").Query);
+    }
+
+    [Fact]
+    public async Task P6_import_preview_sends_the_plan_as_a_dry_run()
+    {
+        using var h = new AeHarness();
+        h.Answer("Wbs/ImportP6Schedule", "{\"dryRun\":true,\"foldersInFile\":1,\"workPackagesInFile\":1,\"workPackagesCreated\":1,\"touchedWorkPackageIds\":[]}");
+        var plan = new XerWbsImportPlan(new[] { new XerImportNode(1, 0, "Civil") },
+            new[] { new XerImportTask("T100", "Dig", 1, new DateTime(2025, 3, 1), new DateTime(2025, 3, 9), 8) }, 0, 0, 0);
+
+        var r = await h.Run(new ImportP6ScheduleTool(), new ImportP6ScheduleInput(plan, DryRun: true));
+
+        Assert.True(r.Value!.DryRun);
+        Assert.Equal(1, r.Value.WorkPackagesCreated);
+        var sent = h.Only("Wbs/ImportP6Schedule");
+        Assert.Contains("dryRun=true", sent.Query, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("\"start\":\"2025-03-01\"", sent.Body);
+        Assert.Contains("\"taskCode\":\"T100\"", sent.Body);
+    }
+
+    [Fact]
+    public async Task Inboxes_dashboard_turns_rows_into_activities_and_skips_other_types()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/Inboxes", "{\"inboxes\":[{\"activityStateForAppScopeIndex\":2,\"totalCount\":9,\"activities\":[" +
+            "{\"id\":42,\"a\":611,\"b\":1,\"c\":3,\"d\":\"Pour slab\",\"e\":7},{\"id\":43,\"a\":606}]}]}");
+
+        var r = await h.Run(new LoadInboxesTool(), new LoadInboxesInput(7, 31, true, false, new List<int> { 3 }, "#t", 0, 50));
+
+        var inbox = Assert.Single(r.Value!);
+        Assert.Equal((2, 9), (inbox.ActivityStateForAppScopeIndex, inbox.TotalCount));
+        var ai = Assert.Single(inbox.Activities);
+        Assert.Equal((42, ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL, "Pour slab", 7), (ai.id, ai.C, ai.D, ai.E));
+    }
+
+    [Fact]
+    public async Task Operations_dashboard_reads_kpis_and_aging_for_the_team()
+    {
+        using var h = new AeHarness();
+        h.Answer("Operations/Dashboard", "{\"kpis\":{\"totalActivities\":20,\"overdueCount\":4},\"agingBuckets\":[{\"bucketOrder\":1,\"bucketLabel\":\"1-7 days\",\"activityCount\":3}]}");
+
+        var r = await h.Run(new LoadOperationsDashboardTool(), new LoadOperationsDashboardInput("#t", 7, new Team { id = 31 }));
+
+        Assert.Equal((20, 4), (r.Value!.Kpis.TotalActivities, r.Value.Kpis.OverdueCount));
+        Assert.Equal(("1-7 days", 3), (Assert.Single(r.Value.Aging).BucketLabel, r.Value.Aging[0].ActivityCount));
+        Assert.Null(r.Value.ForecastDiagnostics);
+        Assert.Contains("teamAe=31", h.Only("Operations/Dashboard").Query);
+    }
+
+    [Fact]
+    public async Task Evms_dashboard_reads_the_kpis()
+    {
+        using var h = new AeHarness();
+        h.Answer("Evms/Dashboard", "{\"kpis\":{\"totalActivities\":12,\"bacHours\":40.5}}");
+
+        var r = await h.Run(new LoadEvmsDashboardTool(), new LoadEvmsDashboardInput("#t"));
+
+        Assert.Equal((12, 40.5), (r.Value!.Kpis.TotalActivities, r.Value.Kpis.BacHours));
+        Assert.Empty(r.Value.Rows);
+    }
+
+    [Fact]
+    public async Task Ruleset_run_posts_the_ruleset_and_refreshes_the_pivot_table()
+    {
+        using var h = new AeHarness();
+        h.Answer("Ruleset/Run", "{\"summary\":\"3 activities raised\"}");
+
+        var r = await h.Run(new RunRulesetTool(), new RunRulesetInput(12, "Weekly check"));
+
+        Assert.Equal(new RunRulesetResult(true, "3 activities raised"), r.Value);
+        Assert.Contains("\"rulesetId\":12", h.Only("Ruleset/Run").Body);
+        Assert.Contains("invalidate ae.activities.run-ruleset", h.Log);
+    }
+
+    [Fact]
+    public async Task Cascade_delete_preview_runs_unasked_and_returns_the_plan()
+    {
+        using var h = new AeHarness();
+        h.Answer("Obj/CascadeDeletePreview", "{\"allowed\":true,\"objectsToDelete\":2,\"actions\":[{\"verb\":\"delete\",\"targetId\":8,\"typeName\":\"Work package\"}]}");
+
+        var r = await h.Run(new CascadeDeletePreviewTool(), new CascadeDeleteInput(8, 1));
+
+        Assert.True(r.Value!.Allowed);
+        Assert.Equal(("delete", 8), (Assert.Single(r.Value.Actions).Verb, r.Value.Actions[0].TargetId));
+        Assert.DoesNotContain(h.Log, l => l.StartsWith("ask"));
+        Assert.Contains("role=1", h.Only("Obj/CascadeDeletePreview").Query);
+    }
+}

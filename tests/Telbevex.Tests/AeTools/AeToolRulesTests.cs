@@ -1,0 +1,89 @@
+using Telbevex.Base.Objects;
+using Telbevex.L4.Toolbox.AE.Tools.Activities;
+using Telbevex.L4.Toolbox.AE.Tools.Deletions;
+using Telbevex.L4.Toolbox.AE.Tools.Search;
+using Xunit;
+
+namespace Telbevex.Tests.AeTools;
+
+/// <summary>The rules the AE jobs rest on: confirm prompts, pipelines, faults, the wrapper route.</summary>
+public class AeToolRulesTests
+{
+    [Fact]
+    public async Task Deleting_asks_first_and_a_refusal_sends_nothing()
+    {
+        using var h = new AeHarness { ConfirmAnswer = false };
+
+        var marked = await h.Run(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput());
+        var cascade = await h.Run(new CascadeDeleteTool(), new CascadeDeleteInput(8, 1));
+
+        Assert.False(marked.Success);
+        Assert.False(cascade.Success);
+        Assert.Equal(2, h.Log.Count(l => l.StartsWith("ask")));
+        Assert.Empty(h.Requests);
+
+        h.ConfirmAnswer = true;
+        h.Answers["/api/Activity/DeleteMarked"] = "{\"item1\":{},\"item2\":3}";
+        var confirmed = await h.Run(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput());
+        Assert.Equal(3, confirmed.Value);
+        Assert.Equal("DELETE", h.Only("Activity/DeleteMarked").Method);
+        Assert.Contains("invalidate ae.activities.delete-marked", h.Log);
+    }
+
+    [Fact]
+    public async Task Refused_cascade_delete_fails_with_the_servers_reason_while_the_preview_returns_it()
+    {
+        using var h = new AeHarness();
+        h.Answer("Obj/CascadeDelete", "{\"allowed\":false,\"refusalReason\":\"Has signed-off data\"}");
+        h.Answer("Obj/CascadeDeletePreview", "{\"allowed\":false,\"refusalReason\":\"Has signed-off data\"}");
+
+        var run = await h.Run(new CascadeDeleteTool(), new CascadeDeleteInput(8, 1));
+        var preview = await h.Run(new CascadeDeletePreviewTool(), new CascadeDeleteInput(8, 1));
+
+        Assert.Equal((false, "Has signed-off data"), (run.Success, run.UserMessage));
+        Assert.Equal((true, "Has signed-off data"), (preview.Success, preview.Value!.RefusalReason));
+        Assert.Equal("PUT", h.Only("Obj/CascadeDelete").Method);
+    }
+
+    [Fact]
+    public async Task Without_a_project_pipeline_the_dispatcher_stops_before_any_request()
+    {
+        using var h = new AeHarness(withPipelines: false);
+
+        var r = await h.Run(new SearchActivitiesTool(), new SearchActivitiesInput(31, new List<int>(), "", 10));
+
+        Assert.False(r.Success);
+        Assert.Contains("AeApiPipeline", r.UserMessage);
+        Assert.Empty(h.Requests);
+    }
+
+    [Fact]
+    public async Task A_server_fault_becomes_a_failure_with_its_detail_and_a_toast()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/Search", "null", "{\"exceptionEncountered\":true,\"msgs\":[\"db timeout\"]}");
+
+        var r = await h.Run(new SearchActivitiesTool(), new SearchActivitiesInput(31, new List<int>(), "", 10));
+
+        Assert.False(r.Success);
+        Assert.Contains("db timeout", r.UserMessage);
+        Assert.Contains(h.Log, l => l.StartsWith("toast Error") && l.Contains("db timeout"));
+    }
+
+    [Theory]
+    [InlineData(DbConnInfo.Category.DAD_v14, "Obj/DadWrapper")]
+    [InlineData(DbConnInfo.Category.Kedge, "LinkedThing/Get")]
+    public async Task The_world_wrapper_comes_from_the_dad_db_unless_the_world_is_kedge(DbConnInfo.Category world, string route)
+    {
+        using var h = new AeHarness();
+        h.Scope.Project = new Project { id = 7, dbInfoWorld = new DbConnInfo { B = world } };
+        h.Answer("Activity/Loaded", "{\"activity\":{\"id\":42,\"a\":611},\"worldMatch\":{\"id\":1,\"parentId\":42,\"childId\":77,\"rtA\":37,\"rtB\":77}}");
+        h.Answer("Activity/LastModifiedTicks", "{\"ticks\":1}");
+
+        var r = await h.Run(new LoadFullActivityTool(), new LoadFullActivityInput(42, IncludeDadWrapper: true));
+
+        Assert.True(r.Success, r.UserMessage);
+        var first = h.Requests.First(q => q.Path is "/api/Obj/DadWrapper" or "/api/LinkedThing/Get");
+        Assert.Equal("/api/" + route, first.Path);
+    }
+}
