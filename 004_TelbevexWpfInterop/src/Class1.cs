@@ -101,12 +101,12 @@ public class Display2
 
 public static class Extensions
 {
-    public static BitmapImage GetBitmapImage(BlobFile bf_loaded)
+    public static BitmapImage GetBitmapImage(this BlobFile bf_loaded)
     {
         return GetRotatedBitmapImage(bf_loaded, Rotation.Rotate0);
     }
 
-    public static BitmapImage GetRotatedBitmapImage(BlobFile bf_loaded, Rotation rotation)
+    public static BitmapImage GetRotatedBitmapImage(this BlobFile bf_loaded, Rotation rotation)
     {
         var bmp = new BitmapImage();
         // The stream is disposed at the end of the block, so OnLoad caching is required to decode
@@ -145,7 +145,7 @@ public static class Extensions
         fa.BinaryData = bf.Contents;
     }
 
-    public static Window GetParentWindow(DependencyObject child)
+    public static Window GetParentWindow(this DependencyObject child)
     {
         var parentObject = VisualTreeHelper.GetParent(child);
 

@@ -8,7 +8,7 @@ namespace Telbevex.WpfInterop
   /// Exposes sign-in state, the user's display name and email, and a running text log for binding;
   /// IsEnabled is driven off IsAuthenticating.
   /// </summary>
-  public class PipelineStatus_VM : Telbevex.Base.ViewModels.Base_VM
+  public class PipelineStatus_VM : Base_VM
   {
     private bool _IsAuthenticating;
     private string _LoggedInAs;

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
+using Telbevex.Base.Rel;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Extensions;
 using Telbevex.Ext.ADO.SP;
@@ -12,6 +13,10 @@ namespace Telbevex.Ext.ADO.AECalls
 {
     public static class ActivityTemplates
     {
+        // Stored attribute ids of the ruleset's Verb and Scope Description system attributes.
+        private static readonly int RulesetVerbAttId = new ActivityRuleset().SystemAtts[(int)ActivityRuleset.SysAttIdx.Verb].id;
+        private static readonly int RulesetScopeAttId = new ActivityRuleset().SystemAtts[(int)ActivityRuleset.SysAttIdx.ScopeDescription].id;
+
         public static List<ActivityTemplate> GetAvailableAdhocTemplates_ForProject(DbConn dbAE)
         {
             // The template's d comes from the ruleset (rs.d), and its e carries the ruleset id.
@@ -19,11 +24,11 @@ namespace Telbevex.Ext.ADO.AECalls
                 @" select ate.id [o3id], ate.a [o3a], ate.b [o3b], ate.c [o3c], rs.d [o3d], rs.id [o3e],
  verb.v [o3verb], scope.v [o3scope]
  from tblObj rs
- inner join tblRel rs_at on rs.id = rs_at.idP and rs_at.rtA = " + (int)Rel.RelType.Rel_Ruleset_AtivityTemplate + @"
+ inner join tblRel rs_at on rs.id = rs_at.idP and rs_at.rtA = " + (int)RelTypes.ActivityRuleset_ActivityTemplate + @"
  inner join tblObj ate on rs_at.idC = ate.id
- left join tblDat verb on verb.idO = rs.id and verb.idA = " + (int)RulesetAttribute.attMarker_att_ruleset_verb + @"
- left join tblDat scope on scope.idO = rs.id and scope.idA = " + (int)RulesetAttribute.attMarker_att_ruleset_scope + @"
- where rs.b = " + (int)ActivityRuleset.Category.adhocProvider + @"
+ left join tblDat verb on verb.idO = rs.id and verb.idA = " + RulesetVerbAttId + @"
+ left join tblDat scope on scope.idO = rs.id and scope.idA = " + RulesetScopeAttId + @"
+ where rs.b = " + (int)ActivityRuleset.Category.AdHoc + @"
  order by rs.d";
 
             var dt = dbAE.ExDt(sql);
@@ -43,7 +48,7 @@ namespace Telbevex.Ext.ADO.AECalls
                 cat.RaiseDescription = row["o3scope"] as string;
                 // Every template is fully loaded. This costs extra queries per row.
                 cat.LoadAndPopulateSystemDataRecs_backendOnly(dbAE);
-                cat.TemplateAtts = EObj.GetDataAtts(dbAE, cat.id, (int)RelType.Rel_ActTemplate_TemplateAttribute, (int)TemplateAttribute.Category.Input_Style_or_Default_value);
+                cat.TemplateAtts = EObj.GetDataAtts(dbAE, cat.id, (int)RelTypes.ActivityTemplate_Attribute, (int)DataAtt.Category.ActivityTemplate);
                 EDat.PopulateBlobIds(dbAE, cat.TemplateAtts);
                 Imposters.Add(cat);
             }
@@ -51,7 +56,7 @@ namespace Telbevex.Ext.ADO.AECalls
         }
 
         /// <summary>
-        /// Returns the ad-hoc activity rulesets (adHocType = <see cref="ActivityRuleset.Category.adhocProvider"/>) that a team can run, i.e. have a
+        /// Returns the ad-hoc activity rulesets (adHocType = <see cref="ActivityRuleset.Category.AdHoc"/>) that a team can run, i.e. have a
         /// rel_rulesetTeam (31) row linking the ruleset to the team, plus each ruleset's underlying template activity (rel_template = 29).
         ///
         /// The team link lives on the ruleset's rel_rulesetTeam (31) rel row, NOT on the template activity.
@@ -73,16 +78,16 @@ namespace Telbevex.Ext.ADO.AECalls
 select distinct template.id [o3id], template.a [o3a], template.b [o3b], template.c [o3c], rs.d [o3d], rs.id [o3e],
     verb.v [o3verb], scope.v [o3scope]
 from tblObj rs
-    inner join tblRel rs_team on rs.id = rs_team.idP AND rs_team.rtA = {(int)RulesetAttribute.attMarker_rel_rulesetgroup}
+    inner join tblRel rs_team on rs.id = rs_team.idP AND rs_team.rtA = {(int)RelTypes.ActivityRuleset_Teams}
     inner join tblObj team on team.id = rs_team.idC
-    inner join tblRel rs_template on rs.id = rs_template.idP AND rs_template.rtA = {(int)RulesetAttribute.attMarker_rel_template}
+    inner join tblRel rs_template on rs.id = rs_template.idP AND rs_template.rtA = {(int)RelTypes.ActivityRuleset_ActivityTemplate}
     inner join tblObj template on template.id = rs_template.idC
-    left join tblDat verb on verb.idO = rs.id and verb.idA = {(int)RulesetAttribute.attMarker_att_ruleset_verb}
-    left join tblDat scope on scope.idO = rs.id and scope.idA = {(int)RulesetAttribute.attMarker_att_ruleset_scope}
-where rs.a = {(int)RulesetAttribute.attMarkers_objs_activityRuleset}
-    and rs.b = {(int)ActivityRuleset.Category.adhocProvider}
+    left join tblDat verb on verb.idO = rs.id and verb.idA = {RulesetVerbAttId}
+    left join tblDat scope on scope.idO = rs.id and scope.idA = {RulesetScopeAttId}
+where rs.a = {(int)ObjTypes.ActivityRuleset}
+    and rs.b = {(int)ActivityRuleset.Category.AdHoc}
     and team.c = {teamTelbevex_id}
-    and rs_team.rtB = {(int)ActivityRuleset.RelType_RulesetGroup.team_can_adhoc_run}
+    and rs_team.rtB = {(int)Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion}
 ";
             var dt = dbAE.ExDt(sql);
             if (dt == null || dt.Rows.Count == 0)
@@ -100,8 +105,8 @@ where rs.a = {(int)RulesetAttribute.attMarkers_objs_activityRuleset}
                 if (fullLoad)
                 {
                     template.LoadAndPopulateSystemDataRecs_backendOnly(dbAE);
-                    template.TemplateAtts = EObj.GetDataAtts(dbAE, template.id, (int)RelType.Rel_ActTemplate_TemplateAttribute,
-                        (int)TemplateAttribute.Category.Input_Style_or_Default_value);
+                    template.TemplateAtts = EObj.GetDataAtts(dbAE, template.id, (int)RelTypes.ActivityTemplate_Attribute,
+                        (int)DataAtt.Category.ActivityTemplate);
                     EDat.PopulateBlobIds(dbAE, template.TemplateAtts);
                 }
                 result.Add(template);

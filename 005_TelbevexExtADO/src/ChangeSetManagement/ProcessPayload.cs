@@ -1,6 +1,6 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Extensions;
+using static Telbevex.Base.Extensions;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Ext.ADO.ChangeSetManagement;

@@ -43,6 +43,12 @@ namespace Telbevex.Ext.ADO.DADInterop
             Discussions = -24,                   // not held
         }
 
+        public enum objTypes_CAT
+        {
+            ProcessPlant = -41,                  // not held
+            TagPlantObject = -42,                // not held
+        }
+
         public enum iType_Rel
         {
             Layering = SubTypes.Rel_Layers,      // the relation subtype that the layer query sends (..., 20, 1415, ...)

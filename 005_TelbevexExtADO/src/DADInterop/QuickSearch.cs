@@ -6,9 +6,9 @@ using System.Data;
 using Telbevex.Base.Objects;
 using System.Linq;
 using Telbevex.Ext.ADO.Connectivity;
-using Telbevex.Base.Objects.Sim;
 using static Telbevex.Base.External.XObj;
-using static Telbevex.Ext.ADO.DADInterop.Module1;
+using static Telbevex.Ext.ADO.Module1;
+using static Telbevex.Ext.ADO.DADInterop.DadIds;
 
 namespace Telbevex.Ext.ADO.DADInterop
 {
@@ -24,7 +24,7 @@ namespace Telbevex.Ext.ADO.DADInterop
             int qsrs_tagType = (int) (objTypes_CAT.ProcessPlant) + (int) objTypes_CAT.TagPlantObject;
 
             string sql = "";
-            if (dbDAD.DataSourceCategory == Base.Objects.DbConnInfo.Category.ServerDAD_v13)
+            if (dbDAD.DataSourceCategory == Base.Objects.DbConnInfo.Category.DAD_v13)
             {
                 // The v13 procedure takes a per-user key, so concurrent users of the same database
                 // get separate keys.
@@ -33,7 +33,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                 // quoted literal in the command text.
                 sql = "exec spQueryQuickFind '" + stringKey + "', '" + ReturnSQLString(searchString, true) + "', " + qsrs_tagType.ToString() + ", " + 9500.ToString() + ", 0, 1";
             }
-            else if (dbDAD.DataSourceCategory == Base.Objects.DbConnInfo.Category.ServerDAD_v14)
+            else if (dbDAD.DataSourceCategory == Base.Objects.DbConnInfo.Category.DAD_v14)
             {
                 sql = "exec spQueryQuickFindAE '" + ReturnSQLString(searchString, true) + "'";
             }

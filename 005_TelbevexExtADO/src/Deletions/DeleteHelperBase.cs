@@ -118,7 +118,7 @@ namespace Telbevex.Ext.ADO.Deletions
             // Always set to a list, possibly empty, unlike children.
             parents = new List<DeleteHelperBase>();
 
-            var parentMatches = db.GetParentMatches(t1.o1.id);
+            var parentMatches = db.GetParentMatches(t1.o1.id, null, null, null, null);
             foreach (var dr in parentMatches)
             {
                 parents.Add(GetNewDeleteHelper(dr));
@@ -165,7 +165,7 @@ namespace Telbevex.Ext.ADO.Deletions
                     {
                         // For relations that are not followed only the link row is removed and the
                         // child object stays.
-                        db.Delete(db.User.id, child_helper.t1.rel0.id);
+                        ERel.Delete(db, db.User.id, child_helper.t1.rel0.id);
                     }
                 }
             }
@@ -175,7 +175,7 @@ namespace Telbevex.Ext.ADO.Deletions
                 {
                     // Only the root has parents filled in, so recursive child deletes do not
                     // unlink the child's other parents.
-                    db.Delete(db.User.id, parent_helper.t1.rel0.id);
+                    ERel.Delete(db, db.User.id, parent_helper.t1.rel0.id);
                 }
             }
             // The object itself goes last, after all of its links are gone.

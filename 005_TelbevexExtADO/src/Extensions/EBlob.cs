@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
+using Telbevex.Base.External;
 using Telbevex.Ext.ADO.Connectivity;
 using Telbevex.Ext.ADO.Deletions;
 

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Dat;
+using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Log;
+
 using Telbevex.Ext.ADO.Connectivity;
 
 namespace Telbevex.Ext.ADO.Extensions

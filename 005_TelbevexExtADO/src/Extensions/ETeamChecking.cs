@@ -24,14 +24,14 @@ namespace Telbevex.Ext.ADO.Extensions
                 Rel_Team_ActivityInstance aR = match.Assignment;
                 // Only visible or activated assignments are moved to approved-by-prime;
                 // assignments in any other state keep their status.
-                if (aR.rtC == Rel_Team_ActivityInstance.enStatus.isVisible)
+                if (aR.rtC == Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team)
                 {
-                    aR.rtC = Rel_Team_ActivityInstance.enStatus.isApprovedByPrime;
+                    aR.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_bypassed_by_PC;
                     ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                 }
-                else if (aR.rtC == Rel_Team_ActivityInstance.enStatus.isActivated)
+                else if (aR.rtC == Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team)
                 {
-                    aR.rtC = Rel_Team_ActivityInstance.enStatus.isApprovedByPrime;
+                    aR.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_bypassed_by_PC;
                     ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                 }
             }
@@ -54,15 +54,15 @@ namespace Telbevex.Ext.ADO.Extensions
                 // The given team's assignment moves only if it is currently activated; an
                 // assignment already past that state sets nothing, so nothing after it is
                 // activated.
-                if (aR.idP == teamAE_id && aR.rtC == Rel_Team_ActivityInstance.enStatus.isActivated)
+                if (aR.idP == teamAE_id && aR.rtC == Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team)
                 {
-                    aR.rtC = Rel_Team_ActivityInstance.enStatus.isReadyForChecking;
+                    aR.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_already_passed_by_this_team;
                     ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                     update = true;
                 }
-                else if (update == true && aR.rtC == Rel_Team_ActivityInstance.enStatus.isVisible)
+                else if (update == true && aR.rtC == Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team)
                 {
-                    aR.rtC = Rel_Team_ActivityInstance.enStatus.isActivated;
+                    aR.rtC = Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team;
                     ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                     update = null;
                 }
@@ -89,24 +89,23 @@ namespace Telbevex.Ext.ADO.Extensions
             foreach (ActivityAssignmentAndPlan match in tier2)
             {
                 Rel_Team_ActivityInstance aR = match.Assignment;
-                // Only team-owned assignments are handled, and resolved ones are skipped. The
-                // status is compared through the structure-instance enum, so the two enums must
-                // share the same numeric value for resolved.
-                if (match.Parent != null && match.Parent.A == EObj.enAId.team && (Rel_ActivityInstance_StructureInstance.enStatus)aR.rtC != Rel_ActivityInstance_StructureInstance.enStatus.resolved)
+                // Only team-owned assignments are handled, and resolved ones (no longer assigned to
+                // the team) are skipped.
+                if (match.Parent != null && match.Parent.A == ObjTypes.Team && aR.rtC != Rel_Team_ActivityInstance.enStatus.Inactive_no_longer_assigned_to_this_team)
                 {
                     var team = (Team)match.Parent;
                     // Inform-only teams are reactivated whatever the reset scope, so they are told
                     // again after the reset.
-                    if (aR.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.inform)
+                    if (aR.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.None)
                     {
-                        aR.rtC = Rel_Team_ActivityInstance.enStatus.isActivated;
+                        aR.rtC = Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team;
                         ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                     }
                     if (resetStatusForAllTeams || team.id == teamAE_id)
                     {
-                        if (aR.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.approval)
+                        if (aR.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking)
                         {
-                            aR.rtC = Rel_Team_ActivityInstance.enStatus.isVisible;
+                            aR.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team;
                             ERel.UpdateRel_BCSeq_backendOnly(aR, dbAE);
                         }
                     }

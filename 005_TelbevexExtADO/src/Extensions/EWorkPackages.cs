@@ -21,7 +21,7 @@ namespace Telbevex.Ext.ADO.Extensions
             var objWorkPackage = new WorkPackage
             {
                 B = (Category)category,
-                Parent_id = proj_or_teamAE_id,
+                ParentId = proj_or_teamAE_id,
                 D = d
             };
 
@@ -64,7 +64,7 @@ namespace Telbevex.Ext.ADO.Extensions
                     ERel.Delete(dbAE, user_id, parent.rel0.id);
                 }
 
-                ERel.Add(dbAE, user_id, targetWorkPackage_id, aiId, (int)Rel.enType.WorkPackage_ActivityInstance, proj_or_team_id, 0, 0);
+                ERel.Add(dbAE, user_id, targetWorkPackage_id, aiId, (int)RelTypes.WorkPackage_ActivityInstance, proj_or_team_id, 0, 0);
             }
         }
     }

@@ -175,21 +175,21 @@ where dd.Activity_id is null";
         {
             string spCall = $@"delete from t1 from ##{tempTableRef} t1  
             left join tblRel AS assignee_ai on t1.Activity_id = assignee_ai.idC
-                and assignee_ai.rtA = {(int)Telbevex.Base.Rel.Types.Activity_to_User} and assignee_ai.idP = {user_id} 
+                and assignee_ai.rtA = {(int)Telbevex.Base.Rel.RelTypes.User_ActivityInstance} and assignee_ai.idP = {user_id} 
             left join (
                 select ai_cat.idP as Activity_id
                 from tblRel ai_cat
-                inner join tblObj cat_obj on ai_cat.idC = cat_obj.id and cat_obj.a = {(int)Telbevex.Base.Objects.Types.Attribute}
-                inner join tblDat cat_dat on cat_dat.idO = cat_obj.id and cat_dat.idA = {(int)Telbevex.Base.Attributes.PlatformEnum.Ops_Filter_Category}
+                inner join tblObj cat_obj on ai_cat.idC = cat_obj.id and cat_obj.a = {(int)Telbevex.Base.Objects.ObjTypes.RelActivityInstanceUserCategoryExtended}
+                inner join tblDat cat_dat on cat_dat.idO = cat_obj.id and cat_dat.idA = {(int)Telbevex.Base.Objects.RelActivityInstanceUserCategoryExtended.SysAttId.CategoryTag}
                 inner join (
                     select user_cat_dat.v as UserCategory
                     from tblRelTelbevexToObj ro
-                    inner join tblObj user_ext on ro.Obj_id = user_ext.id and user_ext.a = {(int)Telbevex.Base.Objects.Types.Telbevex2OnPremiseExt}
-                    inner join tblDat user_cat_dat on user_cat_dat.idO = user_ext.id and user_cat_dat.idA = {(int)Telbevex.Base.Attributes.PlatformEnum.Ops_User_Category}
+                    inner join tblObj user_ext on ro.Obj_id = user_ext.id and user_ext.a = {(int)Telbevex.Base.Objects.ObjTypes.RelParentUserExtended}
+                    inner join tblDat user_cat_dat on user_cat_dat.idO = user_ext.id and user_cat_dat.idA = {(int)Telbevex.Base.Objects.RelParentUserExtended.SysAttId.CategoryTag}
                     where user_ext.c = {user_id}
                         and user_cat_dat.v is not null and user_cat_dat.v <> ''
                 ) user_cats on cat_dat.v = user_cats.UserCategory
-                where ai_cat.rtA = {(int)Telbevex.Base.Rel.Types.Ruleset_to_Attribute}
+                where ai_cat.rtA = {(int)Telbevex.Base.Rel.RelTypes.ActivityInstance_UserCategory}
             ) AS category_ai on t1.Activity_id = category_ai.Activity_id
             where assignee_ai.idC is NULL AND category_ai.Activity_id is NULL;";            
 

@@ -25,9 +25,9 @@ namespace Telbevex.Ext.ADO.SP
             }
 
 
-            // Sent and Complete are passed as one quoted comma list, e.g. '1,3' if those are their
-            // values.
-            string activityStates = "'" + ((int)LinkService.ActivityState.Sent).ToString() + "," + ((int)LinkService.ActivityState.Complete).ToString() + "'";
+            // Sent (assigned to the team member) and Complete (submitted by the team member, the
+            // TMComplete state) are passed as one quoted comma list, e.g. '2,3'.
+            string activityStates = "'" + ((int)ActivityInstance.State.TL_AssignedTo_TM).ToString() + "," + ((int)ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL).ToString() + "'";
             List<int> results = new List<int>();
             try
             {

@@ -17,6 +17,7 @@ namespace Telbevex.UI.Core.Features
         WbsScheduling = 7,
         TempTableDiagnostics = 8,
         ModelWindow = 9,
-        ConfigProblems = 10
+        ConfigProblems = 10,
+        RequirementsWorkflow = 11
     }
 }

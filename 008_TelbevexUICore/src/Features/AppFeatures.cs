@@ -93,6 +93,12 @@ public static class AppFeatureCatalog
             Description: "A warning badge on Activity Types, pivot trees and saved scopes the nightly check found a problem with, and a list of them all. Report only: nothing is blocked or fixed for you.",
             Surfaces: "Activity Types tree, Scopes tree and Pivot Trees list (badge); Configure Project -> Platform Health.",
             DefaultEnabled: false),
+
+        new(AppFeature.RequirementsWorkflow,
+            Title: "Requirements workflow",
+            Description: "The requirements-workflow (RWF) field on an Activity Type's properties.",
+            Surfaces: "Activity Type designer -> Properties.",
+            DefaultEnabled: false),
     };
 
     /// <summary>The metadata for <paramref name="feature"/>. Throws ArgumentOutOfRangeException if the feature is not in the catalogue.</summary>

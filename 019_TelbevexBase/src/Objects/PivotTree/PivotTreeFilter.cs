@@ -31,7 +31,16 @@ namespace Telbevex.Base.Objects.PivotTree
             Flagged_to_Team = 6,
             Flagged_to_Project_Control = 7,
             Due_Between_Date = 8,
-            Modified = 9
+            Modified = 9,
+            // the date kinds the desktop's "action within dates" filter offers besides Modified
+            Start_Date = 10,
+            Planned_Finish_Date = 11,
+            Promise_Date = 12,
+            Actual_Start_Date = 13,
+            Actual_Finish_Date = 14,
+            Forecast_Start_Date = 15,
+            Forecast_Finish_Date = 16,
+            Last_Working_Date = 17
         }
 
         public Categories Category { get; set; }

@@ -47,7 +47,8 @@ namespace Telbevex.Base.Objects.PivotTree {
 			aStateCount,
 			aStateCountQueried,
 			ValidatorFindings,
-			LastUsedTicks
+			LastUsedTicks,
+			Description
 		}
 
 		/// <summary>
@@ -110,6 +111,7 @@ namespace Telbevex.Base.Objects.PivotTree {
 					_SystemAtts.Add(new DataAtt() { id = 1474, B = (int)A, C = DataAtt.DataTypes.String, D = "aStateCountQueried", E = DataAtt.Category.System });
 					_SystemAtts.Add(new DataAtt() { id = 1476, B = (int)A, C = DataAtt.DataTypes.String, D = "ValidatorFindings", E = DataAtt.Category.System });
 					_SystemAtts.Add(new DataAtt() { id = 1477, B = (int)A, C = DataAtt.DataTypes.String, D = "LastUsedTicks", E = DataAtt.Category.System });
+					_SystemAtts.Add(new DataAtt() { id = 1475, B = (int)A, C = DataAtt.DataTypes.String, D = "Description", E = DataAtt.Category.System });
 				}
 				return _SystemAtts;
 			}
