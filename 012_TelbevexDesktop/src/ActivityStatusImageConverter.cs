@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Telbevex.Base;
 using Telbevex.WpfInterop;
-using Telbevex.TrafficRouter;
 using Newtonsoft.Json;
-using Telbevex.Base.STD.Cache2;
 using Newtonsoft.Json.Linq;
 using static Telbevex.Base.Objects.Obj;
 
@@ -24,7 +22,7 @@ namespace Telbevex.Desktop
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             ActivityStateForAppScope asTemp = App.CurrentScopeContainer.GetActivityStateForAppScope((Base.Objects.ActivityInstance.State)value);
-            return App.CurrentScopeContainer.CachedImages.GetIcon(asTemp.icon_name).ImageSource;
+            return App.CurrentScopeContainer.CachedImages.GetIcon(Telbevex.WpfInterop.Icons.IconCatalog.ExportPngFor(asTemp.Icon, asTemp.colorR, asTemp.colorG, asTemp.colorB)).ImageSource;
         }
         /// <summary>
         /// One-way only; a TwoWay binding that writes back will throw here.

@@ -140,18 +140,18 @@ namespace Telbevex.Desktop
                     break;
                 case SavedScope.ScopeSource.FlaggedActivities:
                     {
-                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.attrib_EId, MatchOn.AttribValue);
+                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.AE_ActivityIds, MatchOn.AttribValue);
                     }
                     break;
                 case SavedScope.ScopeSource.Assets:
                     {
-                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.attrib_Client, MatchOn.AttribValue);
+                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.World_ViewHierarchy, MatchOn.AttribValue);
                     }
                     break;
                 case SavedScope.ScopeSource.AllTeams:
                     {
                         // open everything and all teams
-                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.teamAE, MatchOn.E_id);
+                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.AE_AssignedTeam, MatchOn.E_id);
                         // Every-team view starts from the default states without deleted ones and
                         // adds states 7 and 16, then clears the team and user limits so only the
                         // project bounds the query.
@@ -224,9 +224,9 @@ namespace Telbevex.Desktop
 
             var c = (PivotCoreWPF_VM)this.core;
             s = new PivotSelection(this.core, this.scopedNodes);
-            // A whole-tree or parent selection is reduced to the tree root so the team levels are
+            // A whole-tree selection is reduced to the tree root so the team levels are
             // added once at the top rather than under each chosen node.
-            if (s.selectionType == PivotSelection.SelectionType.WholeTree || s.selectionType == PivotSelection.SelectionType.Parent)
+            if (s.selectionType == PivotSelection.SelectionType.NullOrRootNode)
             {
                 this.scopedNodes = new List<PivotNode_VM>();
                 this.scopedNodes.Add((PivotNode_VM)((PivotCoreWPF_VM)core).TreeRoot_DataNode);
@@ -322,7 +322,7 @@ namespace Telbevex.Desktop
 
             var treeloaded = await Tools.AE.GetEntireLoadedPivotTreeAsync(PivotTreeId);
 
-            this.core = await App.CurrentScopeContainer.GetNewPivotTreeCore(treeloaded);
+            this.core = await App.CurrentScopeContainer.GetNewPivotTreeCore(treeloaded, false, false);
             var dn = (PivotNodeWPF_VM)core.TreeRoot_DataNode;
             var sn = savedScope.SystemAtts[9].DataRec.vString();
             var ss = savedScope.SystemAtts[10].DataRec.vString();
@@ -330,7 +330,7 @@ namespace Telbevex.Desktop
             // the root so the scope is never empty.
             this.scopedNodes = PivotNode_VM.Deserialise(core, dn, sn, ss); //ok
 
-            if (scopedNodes.Count == 0) scopedNodes.Add( core.TreeRoot_DataNode);
+            if (scopedNodes.Count == 0) scopedNodes.Add((PivotNode_VM)core.TreeRoot_DataNode);
 
 
 
@@ -352,7 +352,7 @@ namespace Telbevex.Desktop
             if (dbrows == null || dbrows.Count == 0) { return; }
 
             var treeloaded = (PivotTree)dbrows.FirstOrDefault().o1;
-            this.core = await App.CurrentScopeContainer.GetNewPivotTreeCore(treeloaded);
+            this.core = await App.CurrentScopeContainer.GetNewPivotTreeCore(treeloaded, false, false);
             // Shares the filter object with the core so later where-clause updates reach both.
             this.core.Filter = this.filter;
             var dn = (PivotNodeWPF_VM)core.TreeRoot_DataNode;
@@ -360,7 +360,7 @@ namespace Telbevex.Desktop
             var ss = savedScope.SystemAtts[10].DataRec.vString();
             this.scopedNodes = PivotNode_VM.Deserialise(core, dn, sn, ss); //ok
 
-            if (scopedNodes.Count == 0) scopedNodes.Add(core.TreeRoot_DataNode);
+            if (scopedNodes.Count == 0) scopedNodes.Add((PivotNode_VM)core.TreeRoot_DataNode);
             SavedScopeChanges.UpdateFilterWhereClauseToNewScopedNodes(core, scopedNodes, filter);
         }
 
@@ -415,7 +415,7 @@ namespace Telbevex.Desktop
             }
 
             filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
-            string parWhere = $" Attrib_a = {(int)PivotTreeLevel.Category.attrib_EId} and Attrib_Value in ({string.Join(",", ids)}) ";
+            string parWhere = $" Attrib_a = {(int)PivotTreeLevel.Category.AE_ActivityIds} and Attrib_Value in ({string.Join(",", ids)}) ";
             filter.parentWhere = parWhere;
         }
 
@@ -431,7 +431,7 @@ namespace Telbevex.Desktop
         public async Task BuildTheTempTable(Contexts context)
         {
             int Proj_or_Team_AE_id = 0;
-            if (App.Proj_or_TeamAE().A == Obj._Cats.Project) Proj_or_Team_AE_id = App.Proj_or_TeamAE().id;
+            if (App.Proj_or_TeamAE().A == ObjTypes.Project) Proj_or_Team_AE_id = App.Proj_or_TeamAE().id;
 
             if (filter != null)
             {

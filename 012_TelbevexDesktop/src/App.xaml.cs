@@ -207,7 +207,7 @@ namespace Telbevex.Desktop
 					// The target is picked from the object's type code, not from the link itself,
 					// so a link only ever opens what the object really is.
 					AELink.Targets targetObject = Telbevex.Base.AELink.TargetForObjType((int)obj.A);
-					if (targetObject == Telbevex.Base.AELink.Targets.ActivityDetails)
+					if (targetObject == Telbevex.Base.AELink.Targets.Activity)
 					{
 						OpenActivityDetails.Go(startup_link.id);
 					}
@@ -324,7 +324,7 @@ namespace Telbevex.Desktop
 			get
 			{
 				// With no scope container the role is always Unauthorized, never a stale value.
-				if (CurrentScopeContainer == null) return TelbevexConstants.TelbevexRoles.Unauthorized;
+				if (CurrentScopeContainer == null) return TelbevexConstants.TelbevexRoles.None;
 				return CurrentScopeContainer.role;
 			}
 		}

@@ -31,11 +31,11 @@ namespace Telbevex.Desktop
             txtContent.Text = content;
             switch (category)
             {
-                case Display2.Category.CATEGORY_INFO: Background = new SolidColorBrush(Colors.DarkGreen); break;
-                case Display2.Category.CATEGORY_QUESTION: Background = new SolidColorBrush(Colors.DarkBlue); break;
+                case Display2.Category.Info: Background = new SolidColorBrush(Colors.DarkGreen); break;
+                case Display2.Category.Success: Background = new SolidColorBrush(Colors.DarkBlue); break;
                 default: Background = new SolidColorBrush(Colors.DarkGray); break;
-                case Display2.Category.CATEGORY_WARNING: Background = new SolidColorBrush(Colors.DarkRed); break;
-                case Display2.Category.CATEGORY_CURIOSITY: Background = new SolidColorBrush(Colors.DarkOrange); break;
+                case Display2.Category.Error: Background = new SolidColorBrush(Colors.DarkRed); break;
+                case Display2.Category.FunctionalityMissing: Background = new SolidColorBrush(Colors.DarkOrange); break;
             }
             // The notice stays fully visible for 6 seconds, then fades over 2 seconds and is
             // removed 2.2 seconds after the fade starts.

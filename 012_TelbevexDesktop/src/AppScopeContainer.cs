@@ -1,24 +1,20 @@
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Business.Caching;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.External;
 using Telbevex.Base.Kedge;
 using Telbevex.Base.Objects;
+using Rel = Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels;
-using Telbevex.Base.ViewModels.ActivityStateForAppScopeInfo;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.ChangeActivityStatus2;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.ScopesAndReports.ScopesTree;
 using Telbevex.L4.Toolbox.AE.Schema;
 using Telbevex.L4.Toolbox.AE.Tools.Templates;
-using Telbevex.L4.Toolbox.Telbevex.Tools.AppDebug;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.L4.Toolbox.Dad.Tools.DatabaseSetup;
 using Telbevex.L4.Toolbox.Dad.Tools.Layers;
-using Telbevex.L4.Toolbox.Dad.Tools.TreeV2;
 using Telbevex.L4.Toolbox.Dad.Tools.Version;
 using Telbevex.UI.Core;
 using System;
@@ -52,6 +48,12 @@ namespace Telbevex.Desktop
 		/// Every layer on the active project's DAD database. Loaded in Init_UI().
 		/// </summary>
 		public List<XObj> CachedLayers { get; private set; } = new();
+
+		/// <summary>
+		/// The qualification types an activity type may require (Teams panel). Nothing on the API
+		/// lists them, so it stays empty and the panel says none are configured.
+		/// </summary>
+		public List<UserQualificationType> validQualifications { get; } = new();
 
 		/// <summary>
 		/// Expands a layer into its views on this container's project DAD database,
@@ -177,10 +179,10 @@ namespace Telbevex.Desktop
 			CurrentPivotTreeFilter = GetNewPivotTreeFilter();
 
 			if (TelbevexConstants.HasProjectAccess(role) || TelbevexConstants.HasTeamAccess(role)) {
-				// Layers and DAD version are read only for SQL Server style world databases;
+				// Layers and DAD version are read only for dad world databases (the v13/v14 kinds a world pipe signs in to);
 				// otherwise CachedLayers stays empty and the version stays unset.
-				if (captu.project.dbInfoWorld?.B is DbConnInfo.Category.SqlServer
-					or DbConnInfo.Category.FendatroSqlServer) {
+				if (captu.project.dbInfoWorld?.B is DbConnInfo.Category.DAD_v13
+					or DbConnInfo.Category.DAD_v14) {
 					var tres = await GeneralContext.Tools.Execute(
 						new GetLayersTool(),
 						new GetLayersInput());
@@ -228,7 +230,7 @@ namespace Telbevex.Desktop
 						_cachedAdhocRaiseTemplates = tres.Value;
 						break;
 					}
-					case AdhocTemplateScope.TeamPlusProject: {
+					case AdhocTemplateScope.Team: {
 						var tres = await GeneralContext.Tools.Execute(
 							new GetAvailableAdhocTemplatesForTeamTool(),
 							new GetAvailableAdhocTemplatesForTeamInput(teamTelbevex.id));
@@ -278,12 +280,12 @@ namespace Telbevex.Desktop
 
 			// Access is logged only for these roles and only when the Telbevex pipe exists.
 			switch (role) {
-				case TelbevexConstants.TelbevexRoles.Standard:
-				case TelbevexConstants.TelbevexRoles.Super:
-				case TelbevexConstants.TelbevexRoles.SuperDesktop:
-				case TelbevexConstants.TelbevexRoles.TeamStandard:
-				case TelbevexConstants.TelbevexRoles.TeamSuper:
-				case TelbevexConstants.TelbevexRoles.TeamSuperDesktop:
+				case TelbevexConstants.TelbevexRoles.PC:
+				case TelbevexConstants.TelbevexRoles.PCA:
+				case TelbevexConstants.TelbevexRoles.PE:
+				case TelbevexConstants.TelbevexRoles.TM:
+				case TelbevexConstants.TelbevexRoles.TLA:
+				case TelbevexConstants.TelbevexRoles.TL:
 					if (GeneralContext.pipeTelbevexNew != null) {
 						await Tools.Telbevex.LogAccessAsync(source, app, string.Empty);
 					}
@@ -368,11 +370,9 @@ namespace Telbevex.Desktop
 			ResetFilter();
 
 			//Load/reload email notifications
-			var flags = (Project.SpecialProjectFlags)App.CurrentScopeContainer.cap.project.C;
-			// Projects flagged IsWD skip e-mail subscriber loading; the cached lists keep their
-			// last values.
-			if (!flags.HasFlag(Project.SpecialProjectFlags.IsWD))
-				LoadEmailSubs_All(role);
+			// Project.SpecialProjectFlags declares no IsWD flag (the skip this was guarded by), so
+			// every project loads its e-mail subscribers.
+			LoadEmailSubs_All(role);
 
 			// Not awaited: templates load in the background and AdhocRaiseTemplatesLoaded tells
 			// when done.
@@ -423,8 +423,8 @@ namespace Telbevex.Desktop
 		/// Fire and forget from SwitchToThisContainer; OnRaise is loaded before OnChange.
 		/// </summary>
 		async Task LoadEmailSubs_All(TelbevexConstants.TelbevexRoles role) {
-			await LoadEmailSubs_forAlertType(Rel.Rel_Email_Parent_User.enAlertType.OnRaise, role);
-			await LoadEmailSubs_forAlertType(Rel.Rel_Email_Parent_User.enAlertType.OnChange, role);
+			await LoadEmailSubs_forAlertType(Rel.Rel_Email_Parent_User.enAlertType.RaisingAnActivity, role);
+			await LoadEmailSubs_forAlertType(Rel.Rel_Email_Parent_User.enAlertType.UpdatingActivities, role);
 		}
 
 		async Task LoadEmailSubs_forAlertType(Rel.Rel_Email_Parent_User.enAlertType alertType, TelbevexConstants.TelbevexRoles role) {
@@ -447,10 +447,10 @@ namespace Telbevex.Desktop
 				results = results.OrderBy(e => e.telbevexUser.D).ToList();
 
 				switch (alertType) {
-					case Rel.Rel_Email_Parent_User.enAlertType.OnRaise:
+					case Rel.Rel_Email_Parent_User.enAlertType.RaisingAnActivity:
 						CachedEmailSubs_RaisingAnActivity = results;
 						break;
-					case Rel.Rel_Email_Parent_User.enAlertType.OnChange:
+					case Rel.Rel_Email_Parent_User.enAlertType.UpdatingActivities:
 						CachedEmailSubs_UpdatingActivities = results;
 						break;
 				}

@@ -16,7 +16,7 @@ namespace Telbevex.Desktop {
         /// ignored for them.
         /// </summary>
         public override ImageSource GetIconFromObj(ObjTypes a, int b, int c) {
-            if (a == ObjTypes.Activity_Instance_State) {
+            if (a == ObjTypes.ActivityInstance) {
                 var stateAttr = App.CurrentScopeContainer.GetActivityStateForAppScope((Telbevex.Base.Objects.ActivityInstance.State)c);
                 // Unknown states give no image, unlike the style method below which falls back to
                 // an accent alert icon.
@@ -28,7 +28,7 @@ namespace Telbevex.Desktop {
         }
 
         public override IconStyle GetIconStyleFromObj(ObjTypes a, int b, int c) {
-            if (a == ObjTypes.Activity_Instance_State) {
+            if (a == ObjTypes.ActivityInstance) {
                 var stateAttr = App.CurrentScopeContainer.GetActivityStateForAppScope((Telbevex.Base.Objects.ActivityInstance.State)c);
                 if (stateAttr is null) return IconStyle.Themed(Material.Icons.MaterialIconKind.AlertCircleOutline, "Accent");
                 return stateAttr.IconStyle();

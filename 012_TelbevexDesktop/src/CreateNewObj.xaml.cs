@@ -112,7 +112,7 @@ public partial class CreateNewObj : CustomChromeWindow
         WindowIconKind = result_ab.Item1 switch
         {
             ObjTypes.Folder => IconCatalog.KindFor(AppIcon.Folder),
-            ObjTypes.Package => IconCatalog.KindFor(AppIcon.Package),
+            ObjTypes.WorkPackage => IconCatalog.KindFor(AppIcon.PackageAdd),
             _ => MaterialIconKind.FileDocumentOutline
         };
 
@@ -124,13 +124,13 @@ public partial class CreateNewObj : CustomChromeWindow
         string s = t switch
         {
             ObjTypes.ActivityTemplate => "activity template",
-            ObjTypes.Organisation => "organisation",
+            ObjTypes.Client => "organisation",
             ObjTypes.Asset => "asset",
             ObjTypes.Project => "project",
             ObjTypes.Folder => "folder",
-            ObjTypes.SavedScope => "saved scope",
+            ObjTypes.PivotTreeSavedScope => "saved scope",
             ObjTypes.Team => "team",
-            ObjTypes.Package => "work package",
+            ObjTypes.WorkPackage => "work package",
             _ => "item"
         };
         // Plurals only add "s"; every noun above forms its plural that way.

@@ -33,7 +33,7 @@ namespace Telbevex.Desktop
                 // False when there's no project or no world connection info.
                 if (proj?.dbInfoWorld == null) return false;
                 var category = proj.dbInfoWorld.B;
-                return category == DbConnInfo.Category.Dad || category == DbConnInfo.Category.DadApi;
+                return category == DbConnInfo.Category.DAD_v13 || category == DbConnInfo.Category.DAD_v14;
             }
         }
 

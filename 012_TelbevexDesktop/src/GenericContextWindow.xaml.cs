@@ -49,7 +49,7 @@ namespace Telbevex.Desktop
             }
             catch (Exception e1)
             {
-                Display.Notify("Error", e1.Message, WpfInterop.Display2.Category.CATEGORY_WARNING);
+                Display.Notify("Error", e1.Message, WpfInterop.Display2.Category.Error);
             }
         }
 

@@ -15,7 +15,6 @@ using Telbevex.Base.Rel;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.MainInterface;
-using Telbevex.Desktop.MainInterface.Toolbar;
 using Telbevex.Desktop.MainInterface.VersionIssues;
 using Telbevex.Desktop.Features;
 using Telbevex.Desktop.ProjectSelection;
@@ -25,7 +24,6 @@ using CustomChromeLibrary;
 using Telbevex.L4.Toolbox.Dad;
 using System.Windows.Threading;
 using Telbevex.Desktop.Interop;
-using AppContext = Telbevex.Desktop.Interop.AppContext;
 using Telbevex.L4.Toolbox.AE;
 using Telbevex.L4.Toolbox.Telbevex;
 using Telbevex.UI.Core.Toolsets;
@@ -99,17 +97,17 @@ namespace Telbevex.Desktop
 
             // AppConfig 1 selects directory login and 2 selects database login. Any other value,
             // including 0, falls back to Azure.
-            var authMethod = PipelineBase.AuthMethods.Azure;
+            var authMethod = PipelineBase.AuthMethods.AzureB2CWithMSAL;
             switch (Settings.Default.AppConfig)
             {
                 case 1:
                     authMethod = PipelineBase.AuthMethods.ActiveDirectory;
                     break;
                 case 2:
-                    authMethod = PipelineBase.AuthMethods.Sql;
+                    authMethod = PipelineBase.AuthMethods.SQL;
                     break;
                 default:
-                    authMethod = PipelineBase.AuthMethods.Azure;
+                    authMethod = PipelineBase.AuthMethods.AzureB2CWithMSAL;
                     break;
             }
             // SwitchConfig must run before SignIn, because it replaces DataContext with a fresh
@@ -191,7 +189,7 @@ namespace Telbevex.Desktop
             }
             catch (Exception mbException)
             {
-                Display.Notify("Error Loading Interface", mbException.Message, Display2.Category.critical);
+                Display.Notify("Error Loading Interface", mbException.Message, Display2.Category.Error);
             }
         }
 
@@ -304,7 +302,7 @@ namespace Telbevex.Desktop
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.critical);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
         }
 
@@ -341,7 +339,7 @@ namespace Telbevex.Desktop
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.critical);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
         }
 

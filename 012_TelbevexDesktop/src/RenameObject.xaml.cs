@@ -1,7 +1,6 @@
 using System.Windows;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.Interop;
-using AppContext = Telbevex.Desktop.Interop.AppContext;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.L4.Toolbox.AE;
 using Telbevex.WpfInterop;
@@ -72,7 +71,7 @@ namespace Telbevex.Desktop
                 // throws, _obj.D keeps its old value and the dialog stays disabled.
                 await Tools.AE.UpdateObjDAsync(_obj.id, "", txtName.Text);
                 _obj.D = txtName.Text;
-                Display.Notify("Renamed", $"{_obj.D} renamed successfully.", Display2.Category.info);
+                Display.Notify("Renamed", $"{_obj.D} renamed successfully.", Display2.Category.Info);
             }
 
             DialogResult = true;

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Telbevex.Base;
 using Telbevex.WpfInterop;
-using Telbevex.TrafficRouter;
 using Newtonsoft.Json;
-using Telbevex.Base.STD.Cache2;
 using Newtonsoft.Json.Linq;
 using static Telbevex.Base.Objects.Obj;
 

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Telbevex.Base;
 using Telbevex.WpfInterop;
-using Telbevex.TrafficRouter;
 using Newtonsoft.Json;
-using Telbevex.Base.STD.Cache2;
 using Newtonsoft.Json.Linq;
 using static Telbevex.Base.Objects.Obj;
 
@@ -23,7 +21,8 @@ namespace Telbevex.Desktop
         //---------------
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string iconName = Base.Objects.UserDrivenEvent.GetIconName((Base.Objects.UserDrivenEvent.Category)value);
+            // The icon in the accent blue of the activity-state palette.
+            string iconName = Telbevex.WpfInterop.Icons.IconCatalog.ExportPngFor(Base.Objects.UserDrivenEvent.IconFor((Base.Objects.UserDrivenEvent.Category)value), 0x00, 0x6B, 0xBB);
             return App.CurrentScopeContainer.CachedImages.GetIcon(iconName).ImageSource;
         }
         /// <summary>

@@ -99,6 +99,29 @@ namespace Telbevex.WpfInterop.Tree
 			RaisePropertyChanged("HasStateSummary");
 		}
 
+		public bool HasConfigAlert { get; private set; }
+		public Brush ConfigAlertBrush { get; private set; }
+		public string ConfigAlertToolTip { get; private set; }
+
+		/// <summary>
+		/// Badges the node with its configuration problem: the colour from the severity bits, the
+		/// tooltip from all the flags and the finding line. Flags with no problem leave it unbadged.
+		/// </summary>
+		public void SetConfigAlert(int objType, int flags, string findings)
+		{
+			if (!ConfigAlert.HasProblem(flags))
+				return;
+			ConfigAlert ca = new ConfigAlert(ConfigAlert.FromE(flags) & ConfigAlert.ComputedMask);
+			var b = new SolidColorBrush(Color.FromRgb(ca.colorR, ca.colorG, ca.colorB));
+			b.Freeze();
+			ConfigAlertBrush = b;
+			ConfigAlertToolTip = ConfigAlert.ToolTip(objType, flags, findings);
+			HasConfigAlert = true;
+			RaisePropertyChanged("ConfigAlertBrush");
+			RaisePropertyChanged("ConfigAlertToolTip");
+			RaisePropertyChanged("HasConfigAlert");
+		}
+
 		private Obj _Obj;
 		public Obj Obj
 		{

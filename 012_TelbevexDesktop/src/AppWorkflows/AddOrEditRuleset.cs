@@ -30,7 +30,7 @@ namespace Telbevex.Desktop.AppWorkflows
                 wasOk = CustomChromeLibrary.ModalDialog.Show(w);
                 if (wasOk.GetValueOrDefault())
                 {
-                    Display.Notify("Saved", "Activity ruleset updated successfully.", Display2.Category.Information);
+                    Display.Notify("Saved", "Activity ruleset updated successfully.", Display2.Category.Info);
                     // Runs the ruleset again only when the edit needs it, before the pivot table
                     // resync.
                     if (vm.NeedsRulesetRun)
@@ -45,7 +45,7 @@ namespace Telbevex.Desktop.AppWorkflows
                             + "Activities made before this change keep their old sign-off teams until you do. "
                             + "You can also do it later with \"Apply to existing activities…\" on the Teams tab.")
                         && SyncSignoffTeamsWindow.ShowForRuleset(ruleset.id))
-                        Display.Notify("Sign-off teams", "Existing activities updated.", Display2.Category.Information);
+                        Display.Notify("Sign-off teams", "Existing activities updated.", Display2.Category.Info);
                 }
             }
             catch (Exception ex)

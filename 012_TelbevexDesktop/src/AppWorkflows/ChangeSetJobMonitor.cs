@@ -301,13 +301,13 @@ namespace Telbevex.Desktop.AppWorkflows
                 job.FinishHandled = true;
                 if (job.IsFailed)
                 {
-                    Telbevex.WpfInterop.Display.Notify("Some activities were not saved",
+                    Telbevex.Desktop.Display.Notify("Some activities were not saved",
                         job.Name + Environment.NewLine + job.BandText,
                         Telbevex.WpfInterop.Display2.Category.Error);
                 }
                 else
                 {
-                    Telbevex.WpfInterop.Display.Notify("Success",
+                    Telbevex.Desktop.Display.Notify("Success",
                         $"{job.Name}{Environment.NewLine}{job.BandText}{Environment.NewLine}Transaction id: {job.JobId}",
                         Telbevex.WpfInterop.Display2.Category.Success);
                 }

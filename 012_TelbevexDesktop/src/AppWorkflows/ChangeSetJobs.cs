@@ -1,13 +1,9 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Controls;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
-using Telbevex.Base.ServerCommunication;
-using Telbevex.Desktop.Generation;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.AE.Tools.Changesets;
-using Telbevex.L4.Toolbox.AE.Tools.Generation;
 using Telbevex.L4.Toolbox.Shims;
 using System;
 using System.Collections.Generic;
@@ -39,13 +35,13 @@ namespace Telbevex.Desktop.AppWorkflows
             List<string> emails,
             string jobName)
         {
-            // notify and recordHistory are off and there is no busy host, so the caller decides
+            // The call is silent and there is no busy host, so the caller decides
             // what the user sees.
             var result = await GeneralContext.Tools.Execute(
                 new SubmitChangesetJobTool(),
                 new SubmitChangesetJobInput(emailSubject, changes, systemComment, userComment, fileAdditions, special,
-                                            targetParentAeId, targetUserAeIds, emails: emails, jobName: jobName),
-                busyHost: null, notify: false, recordHistory: false);
+                                            targetParentAeId, targetUserAeIds, Emails: emails, JobName: jobName),
+                busy: null, silent: true);
 
             // A job id of zero or less counts as failure even when the tool reports success.
             if (!result.Success || result.Value <= 0)
@@ -62,7 +58,7 @@ namespace Telbevex.Desktop.AppWorkflows
             var result = await GeneralContext.Tools.Execute(
                 new GetChangesetJobTool(),
                 new GetChangesetJobInput(jobId),
-                busyHost: null, notify: false, recordHistory: false);
+                busy: null, silent: true);
 
             // A missing job state is treated as an error, so callers never get null back.
             if (!result.Success || result.Value == null)
@@ -79,7 +75,7 @@ namespace Telbevex.Desktop.AppWorkflows
             var result = await GeneralContext.Tools.Execute(
                 new ListChangesetJobsTool(),
                 new ListChangesetJobsInput(),
-                busyHost: null, notify: false, recordHistory: false);
+                busy: null, silent: true);
 
             if (!result.Success)
             {

@@ -2,7 +2,6 @@ using Telbevex.Desktop.Exporting;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.Desktop.Spreadsheet.Editors;
-using Telbevex.Desktop.WindowControl;
 using Telbevex.WpfInterop;
 using System.Collections.Generic;
 

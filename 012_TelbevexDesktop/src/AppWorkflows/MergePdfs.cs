@@ -16,7 +16,7 @@ namespace Telbevex.Desktop.AppWorkflows
         /// </summary>
         public static async Task Go(PdfMergeAction pdf_info)
         {
-            await GeneralContext.Tools.Execute(new MergePdfsTool(), new MergePdfsInput(pdf_info), busyHost: null, notify: false, recordHistory: false);
+            await GeneralContext.Tools.Execute(new MergePdfsTool(), new MergePdfsInput(pdf_info), busy: null, silent: true);
         }
 
         public static async Task Go(string dir, List<string> listOfFilenamesForPdfMerging, string shortFilenameNoExtension, bool openFile)

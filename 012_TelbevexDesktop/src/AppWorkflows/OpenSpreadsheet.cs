@@ -1,5 +1,5 @@
 using Telbevex.Base.Business;
-using Telbevex.Base.Extensions;
+using static Telbevex.Base.Extensions;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.Spreadsheet;
@@ -142,7 +142,7 @@ namespace Telbevex.Desktop.AppWorkflows
             // defaults to the user's full team scope) and discard the bucket.
             // Pin the result to the current user so the open stays scoped to
             // the same activities the inbox card was showing.
-            if (App.CurrentRole == Telbevex.Base.TelbevexConstants.TelbevexRoles.User)
+            if (App.CurrentRole == Telbevex.Base.TelbevexConstants.TelbevexRoles.TM)
                 filter.limitToUserAE_id = App.CurrentScopeContainer.CurrentUserAE?.id ?? 0;
         }
 
@@ -153,7 +153,7 @@ namespace Telbevex.Desktop.AppWorkflows
         public static async Task Go_FromInbox(ActivitySubsetDefinition_VM subset, ActivityAlert alert, SavedReport? savedReport = null)
         {
             var filter = subset.filter.Clone();
-            filter.Category = PivotTreeFilter.Categories.Flags;
+            filter.Category = PivotTreeFilter.Categories.HasAlerts;
             // The alert flags are sent as their integer value in text form, for example flags with
             // value 4 become "4".
             filter.param1 = ((int)alert.Flags).ToString();

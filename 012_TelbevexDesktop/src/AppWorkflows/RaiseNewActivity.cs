@@ -4,13 +4,10 @@ using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.HierarchicalRulesetsTreeListView;
 using Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView;
-using Telbevex.Desktop.ListView;
 using Telbevex.Desktop.RaiseActivityWizard;
 using Telbevex.Desktop.Resequence;
 using Telbevex.Desktop.Support;
-using Telbevex.Desktop.UserDrivenEvents;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
 using System;
@@ -20,8 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Telbevex.Base.Rel;
-using Telbevex.L4.Toolbox.Telbevex.Persist;
-using Telbevex.Base.Extensions;
+using static Telbevex.Base.Extensions;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
 
 namespace Telbevex.Desktop.AppWorkflows
@@ -61,16 +57,16 @@ namespace Telbevex.Desktop.AppWorkflows
                 {
                     // Project level roles raise straight into Open. Team level roles raise into
                     // Waiting and notify the raising user.
-                    cs.NewState = ActivityInstance.State.Open;
+                    cs.NewState = ActivityInstance.State.PC_Created;
                 }
                 // JIRA Issue.Value ZAM-1050
                 else if (TelbevexConstants.HasTeamAccess(App.CurrentRole))
                 {
                     // Roles with neither access still upload, but NewState is left at its default
                     // and no notification is sent.
-                    cs.NewState = ActivityInstance.State.Waiting;
+                    cs.NewState = ActivityInstance.State.TL_EscalatedTo_PC;
 
-                    enSpecialCircumstances = enSpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.SendNotification;
+                    enSpecialCircumstances = enSpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.None;
                     notifyAEIds = new List<int>();
                     notifyAEIds.Add(GeneralContext.userAE.id);
                 }
@@ -79,7 +75,7 @@ namespace Telbevex.Desktop.AppWorkflows
                 changeSets.Add(cs);
                 string comments = GeneralContext.userTelbevex.D + " has raised a new activity";
                 var r = await UploadChangesetPayload.Go(comments, changeSets,
-                    "Raised", "", null, enSpecialCircumstances, 0, notifyAEIds);
+                    "Raised", "", null, enSpecialCircumstances, 0, notifyAEIds, null);
 
                 //we are getting back into this changeset the new object ids
                 var newActivityIds = r.result_ints;
@@ -96,12 +92,12 @@ namespace Telbevex.Desktop.AppWorkflows
                 // An empty list gives no success notice either.
                 if (newActivityIds != null && newActivityIds.Count == 1)
                 {
-                    Display.Notify("Success", "Activity has been raised successfully.", Display2.Category.Notice);
+                    Display.Notify("Success", "Activity has been raised successfully.", Display2.Category.Success);
                 }
                 else if (newActivityIds != null && newActivityIds.Count > 1)
                 {
                     Display.Notify("Success", $"{newActivityIds.Count} activities have been raised successfully.",
-                        Display2.Category.Notice);
+                        Display2.Category.Success);
                 }
             }
             catch (Exception e)
@@ -131,7 +127,7 @@ namespace Telbevex.Desktop.AppWorkflows
                     var hydrated = await GeneralContext.Tools.Execute<Telbevex.L4.Toolbox.Dad.Tools.Objects.GetXObjsInput, List<XObj>>(
                         new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetXObjsTool(),
                         new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetXObjsInput(dadIds),
-                        progress: null, scopeInputs: false, showBusy: true);
+                        busy: null);
 
                     if (!hydrated.Success)
                         throw new Exception(hydrated.UserMessage ?? hydrated.Callinfo?.ToString() ?? "dad object load failed.");

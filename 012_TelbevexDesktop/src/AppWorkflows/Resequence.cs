@@ -3,12 +3,7 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView;
 using Telbevex.Desktop.Resequence;
-using Telbevex.Desktop.Tasks;
-using Telbevex.Desktop.UserDrivenEvents;
-using Telbevex.UI.Core.ViewModels;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Dockables;
-using Telbevex.WpfInterop.Tile;
 using Telbevex.WpfInterop.Tree;
 using System;
 using System.Collections.Generic;
@@ -18,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Telbevex.Base.Rel;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.L4.Toolbox.Dad.Tools.Projects;
 
 namespace Telbevex.Desktop.AppWorkflows
 {

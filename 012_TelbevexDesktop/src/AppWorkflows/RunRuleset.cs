@@ -1,20 +1,16 @@
-using Telbevex.Base.Events;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.RaiseActivityWizard;
-using Telbevex.Desktop.Raising;
-using Telbevex.Desktop.UserDrivenEvents;
 using Telbevex.WpfInterop;
 using CustomChromeLibrary;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Extensions;
+using static Telbevex.Base.Extensions;
 using Telbevex.Base;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.WpfInterop.BusyUi;
 using Telbevex.Desktop.MainInterface;
 
 namespace Telbevex.Desktop.AppWorkflows
@@ -48,7 +44,7 @@ namespace Telbevex.Desktop.AppWorkflows
 
             // The view model is passed as the progress sink, so the tool's progress replaces the
             // "Running..." header.
-            var r = await GeneralContext.Tools.Execute<RunRulesetInput, RunRulesetResult>(new RunRulesetTool(), new RunRulesetInput(ruleset_id, ruleset_d), progress: vm, scopeInputs: false, showBusy: true);
+            var r = await GeneralContext.Tools.Execute<RunRulesetInput, RunRulesetResult>(new RunRulesetTool(), new RunRulesetInput(ruleset_id, ruleset_d), busy: vm);
             // A missing result value gives a null summary, not an error.
             return (r.Callinfo, r.Value?.Summary);
         }

@@ -9,21 +9,13 @@ using Telbevex.Desktop.Dashboard;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.L4.Toolbox.AE.Tools.Scopes;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.UI.Core.Context;
 using Telbevex.UI.Core.Toolsets;
 using static Telbevex.Base.Objects.PivotTree.SavedScope;
 using WpfInterop;
-using Telbevex.Desktop.MainInterface.Pivot;
-using GeneralControls.MainWindowMenu;
-using Telbevex.Desktop.Navigatable.ColourFilteringTree;
-using WpfInterop.EmptyObjects;
-using Telbevex.Base.Objects.BusinessInsights;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Telbevex.Desktop.Dashboard.CustomerDashboard;
 using Telbevex.Desktop.GeneralControls.UserList;
 using Telbevex.Desktop.MainInterface.CurrentContext;
-using Telbevex.Desktop.ToolsInterfaces;
 using Telbevex.L4.Toolbox.AE.Tools.Users;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Users;
 using Telbevex.Desktop.AppWorkflows.TeamPicker;
@@ -141,7 +133,7 @@ public static class SavedScopeChanges
 
     public static void Populate_SearchQuery(SavedScope s, string searchString, List<int> VisibleActivityStates)
     {
-        PrePopulate(s, ScopeSource.SearchQuery);
+        PrePopulate(s, ScopeSource.SavedSearch);
         s.D = searchString;
         s.SystemAtts[5].DataRec.v = string.Join(",", VisibleActivityStates);
     }
@@ -287,7 +279,7 @@ public static class SavedScopeChanges
         catch (Exception ex)
         {
             // Errors are shown to the user, not rethrown, so callers cannot see a failed switch.
-            Display.Notify("Error switching scope", ex.Message, Icon: WpfInterop.Display2.Category.Error);
+            Display.Notify("Error switching scope", ex.Message, category: WpfInterop.Display2.Category.Error);
         }
         finally
         {

@@ -2,7 +2,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.GeneralControls.UserList;
 using Telbevex.WpfInterop;
-using Telbevex.L4.Toolbox.Telbevex.Tools.Attributes;
 using CustomChromeLibrary;
 using Telbevex.WpfInterop.List;
 using static Telbevex.Base.Rel.Rel_ActivityRuleset_Teams;

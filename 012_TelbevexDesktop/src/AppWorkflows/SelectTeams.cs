@@ -2,21 +2,15 @@ using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Base.ViewModels.Sequences;
-using Telbevex.Desktop.AppWorkflows.Selection;
 using Telbevex.Desktop.AppWorkflows.TeamPicker;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using Telbevex.Desktop.GeneralControls.TeamControl;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.Desktop.MainInterface.CurrentContext;
-using Telbevex.Desktop.ToolsInterfaces;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
 using Telbevex.L4.Toolbox.AE.Tools.Teams;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Teams;
-using Telbevex.UI.Core.Context;
 using System.Windows;
-using Telbevex.WpfInterop.Display2;
-using XamlFormatingLibrary.Misc;
+using static Telbevex.WpfInterop.Display2;
 
 namespace Telbevex.Desktop.AppWorkflows;
 
@@ -46,7 +40,7 @@ public static class SelectTeams
         catch (Exception ex)
         {
             // Errors are shown and then treated as a cancel by returning null.
-            Display.Notify("Error", ex.Message, Icon: Category.Error);
+            Display.Notify("Error", ex.Message, category: Category.Error);
         }
         return null;
     }
@@ -57,8 +51,8 @@ public static class SelectTeams
         string? noneTooltip = null,
         IEnumerable<int>? alreadyAddedAeIds = null)
     {
-        // When not given, multi-select is on only for the Add action.
-        bool mode_multi_select = multiSelect ?? (context == Rel_ActivityRuleset_Teams.enRequiredActions.Add);
+        // When not given, multi-select is on only for picking checking teams.
+        bool mode_multi_select = multiSelect ?? (context == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking);
 
         var teamsTelbevex = SelectTeamB2is(context, mode_multi_select, allowNone, noneTooltip, alreadyAddedAeIds);
         if (teamsTelbevex == null)
@@ -87,7 +81,7 @@ public static class SelectTeams
             Display.Notify(
                 title,
                 $"{string.Join(", ", missing)} {(missing.Count == 1 ? "has" : "have")} no record in this project yet, so {(missing.Count == 1 ? "it was" : "they were")} not added.",
-                Icon: Category.Warning);
+                category: Category.Error);
         }
         // If every picked team was missing, returns null, the same as a cancel, not an empty list.
         if (teamsAE.Count == 0) return null;

@@ -111,7 +111,7 @@ namespace Telbevex.Desktop.AppWorkflows {
     public bool IsFailed => ChangeSetJobRules.IsFailure(Info);
 
     /// <summary>True once the server has said the job succeeded.</summary>
-    public bool IsDone => Info.Status == ChangeSetJobStatus.Succeeded;
+    public bool IsDone => Info.Status == ChangeSetJobStatus.Done;
 
     /// <summary>The start time, in local time; the tracking time when the server gave none.</summary>
     private DateTime StartedLocal {

@@ -1,11 +1,7 @@
 using Telbevex.Base;
-using Telbevex.Base.CaseStatements;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.ActivityDetails.ActivityData;
-using Telbevex.Desktop.Core.Controls.File;
-using Telbevex.Desktop.Inspecta;
-using Telbevex.TrafficRouter.DesktopAE;
 using Telbevex.WpfInterop;
 using Material.Icons;
 using System;

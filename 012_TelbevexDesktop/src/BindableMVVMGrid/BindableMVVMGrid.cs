@@ -273,8 +273,8 @@ namespace Telbevex.Desktop.BindableMVVMGrid
         /// <summary>
         /// With no qab both are false: IsSortVisible compares null to none.
         /// </summary>
-        public bool IsSortVisible => qab?.Sort_dir != enSortDirection.none;
-        public bool IsSortAscending => qab?.Sort_dir == enSortDirection.ascending;
+        public bool IsSortVisible => qab?.Sort_dir != 0;
+        public bool IsSortAscending => qab?.Sort_dir == 1;
 
         /// <summary>
         /// Notifies the header that the column's sort changed in the query layer, so the

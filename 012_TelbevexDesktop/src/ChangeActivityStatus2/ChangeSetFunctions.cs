@@ -52,9 +52,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             // positive.
             List<Rel>? telbevex_rels = null;
             if (isProject)
-                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.ProjectHasTeam, new List<int> { proj_or_teamTelbevex_id });
+                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.Project_Team, new List<int> { proj_or_teamTelbevex_id });
             else if (proj_or_teamTelbevex_id > 0)
-                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.TeamHasMember, new List<int> { proj_or_teamTelbevex_id });
+                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.Team_User, new List<int> { proj_or_teamTelbevex_id });
             if (telbevex_rels == null || telbevex_rels.Count == 0)
                 return null;
 
@@ -116,7 +116,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 {
                     // Writes the user's email into the cached AE user's SystemAtts slot 4,
                     // changing the shared cache entry.
-                    cached_tm_ae.SystemAtts[4].DataRec = new DataRec { dt = Base.Objects.DataAtt.DataTypes.SingleLineString, v = tm_telbevex.Email };
+                    cached_tm_ae.SystemAtts[4].DataRec = new DataRec { dt = Base.Objects.DataAtt.DataTypes.String, v = tm_telbevex.Email };
                     var match = tm_sub_rels.Where(q => q.rel0.idC == cached_tm_ae.id).ToList();
                     if (match.Count > 0 && match.Count > 0)
                     {

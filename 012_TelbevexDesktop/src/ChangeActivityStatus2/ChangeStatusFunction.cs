@@ -28,6 +28,8 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
         ChangeActivityStatusWindow _cscw = null;
         DestinationStatus_WPF _ds;
         bool _wasConfirmed = false;
+        /// <summary>Whether the last confirmation was submitted; the details window's Save reads it.</summary>
+        public bool WasConfirmed => _wasConfirmed;
 
         List<Tuple<Telbevex.Base.Objects.ActivityInstance, List<Rel_Team_ActivityInstance>>> Selecteds { get; set; }
 
@@ -81,20 +83,20 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             // Phase-specific flows with their own confirmation view models
             switch (_ds.context)
             {
-                case DestinationStatus_Base.enContext.PC_Assign_an_Execute_Team:
+                case DestinationStatus_Base.enContext.PCAssignToTeam:
                     await Go_PC_Assign_an_Execute_Team();
                     return;
-                case DestinationStatus_Base.enContext.TL_Assign:
+                case DestinationStatus_Base.enContext.TLAssign:
                     await Go_TL_AssignAsync();
                     return;
-                case DestinationStatus_Base.enContext.AE_AssignToMe:
+                case DestinationStatus_Base.enContext.TMAssignToMe:
                     await ShowConfirmation_OtherAsync(new ConfirmAssignToMe_VM(
-                        Base.Objects.UserDrivenEvent.Category.WFAssign_AssignCategory, GetChangesFromSource(), _ds));
+                        Base.Objects.UserDrivenEvent.Category.ModifyAssignedTeamMembers, GetChangesFromSource(), _ds));
                     return;
             }
 
             // Standard status-change confirmation (both per-status and "Change to" status from one window)
-            if (cm is SpreadsheetContextFunctions.Menu ssMenu)
+            if (cm is Spreadsheet.SpreadsheetContextFunctions.Menu ssMenu)
             {
                 // The spreadsheet path runs its own required-fields check and confirms once per
                 // upload group, not once for the whole selection.
@@ -102,7 +104,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 return;
             }
 
-            var vm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.ChangeState, GetChangesFromSource(), _ds);
+            var vm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.UserChangingState, GetChangesFromSource(), _ds);
             if (await RefusedForRequiredAsync(vm.Changes, vm.NewState))
                 return;
 
@@ -113,11 +115,11 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
         /// Confirms the spreadsheet selection one upload group at a time, groups with pending
         /// files first and their files seeded as attachments. Cancel stops the remaining groups.
         /// </summary>
-        async Task ShowConfirmation_SpreadsheetGroupsAsync(SpreadsheetContextFunctions.Menu ssMenu)
+        async Task ShowConfirmation_SpreadsheetGroupsAsync(Spreadsheet.SpreadsheetContextFunctions.Menu ssMenu)
         {
             var changes = ssMenu.spreadsheet.GetChanges(true);
             var fileMap = ssMenu.spreadsheet.GetPendingFilePaths(true);
-            var vm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.ChangeState, changes, _ds);
+            var vm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.UserChangingState, changes, _ds);
             // Checked once for the whole selection before any group is shown, so a refusal stops
             // every group.
             if (await RefusedForRequiredAsync(changes, vm.NewState))
@@ -128,7 +130,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             // inside each half.
             foreach (var group in groups.OrderBy(g => g.FilePaths.Count == 0 ? 1 : 0))
             {
-                var groupVm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.ChangeState, group.ChangeSets, _ds);
+                var groupVm = new ConfirmChangeState_VM(Base.Objects.UserDrivenEvent.Category.UserChangingState, group.ChangeSets, _ds);
                 // A null seed list leaves the attachments untouched; a false return (cancel or
                 // error) skips the remaining groups.
                 if (!await ShowConfirmation_OtherAsync(groupVm, group.FilePaths.Count > 0 ? group.FilePaths : null))
@@ -159,8 +161,8 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             if (refusal == null)
                 return false;
 
-            // NA means no state change, so the edit is a save rather than a completion.
-            var title = newState == Telbevex.Base.Objects.ActivityInstance.State.NA
+            // None means no state change, so the edit is a save rather than a completion.
+            var title = newState == Telbevex.Base.Objects.ActivityInstance.State.None
                 ? "Cannot save yet"
                 : "Cannot complete yet";
             var advice = changes.Count == 1
@@ -238,7 +240,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             if (cm == null) return false;
 
             // Caches the selection for GetChangesFromSource, which runs later in GoAsync.
-            Selecteds = cm.Selected_Activities_And_TeamRelations;
+            Selecteds = ((BaseMenu)cm).Selected_Activities_And_TeamRelations;
             if (Selecteds == null || Selecteds.Count == 0)
                 return false;
 
@@ -248,9 +250,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
             // AE "Assign to me": nothing to offer when every selected activity is already assigned to the current user.
             // Computed from the grid/spreadsheet the menu already has loaded - no extra fetch needed.
-            if (_ds.context == DestinationStatus_Base.enContext.AE_AssignToMe)
+            if (_ds.context == DestinationStatus_Base.enContext.TMAssignToMe)
             {
-                var mine = cm.MyAssignedActivityIds;
+                var mine = ((BaseMenu)cm).MyAssignedActivityIds;
                 // When MyAssignedActivityIds is null the entry stays offered.
                 if (mine != null && Selecteds.All(s => mine.Contains(s.Item1.id)))
                     return false;
@@ -261,7 +263,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
         async Task<Tuple<Telbevex.Base.Objects.Team, bool>> Select_an_Execute_Team()
         {
-            var resp = await SelectTeams.SelectTeamAEs(Base.Rel.Rel_ActivityRuleset_Teams.enRequiredActions.ASSIGN, selectOne: true, title: "Take the execution team off the selected activities");
+            var resp = await SelectTeams.SelectTeamAEs(Base.Rel.Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion, allowNone: true, multiSelect: false, noneTooltip: "Take the execution team off the selected activities");
             // Item2 true means the picker was cancelled; Item1 null with Item2 false means no team
             // was chosen, which becomes an unassignment.
             if (resp == null)
@@ -280,9 +282,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                 ConfirmModifyExecutionTeam_VM vm;
                 if (result.Item1 == null)
-                    vm = new ConfirmModifyExecutionTeam_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.WFMember_Unasgmt_Team, GetChangesFromSource(), _ds, null);
+                    vm = new ConfirmModifyExecutionTeam_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.RemoveExecutionTeam, GetChangesFromSource(), _ds, null);
                 else
-                    vm = new ConfirmModifyExecutionTeam_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.WFMember_Asgmt_Team, GetChangesFromSource(), _ds, result.Item1);
+                    vm = new ConfirmModifyExecutionTeam_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.AssignExecutionTeam, GetChangesFromSource(), _ds, result.Item1);
                 await ShowConfirmation_OtherAsync(vm);
             }
             catch (System.Exception ex)
@@ -307,9 +309,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                 ConfirmAssignTeamMembersOrCategory_VM vm;
                 if (selection.IsNoneSelected)
-                    vm = new ConfirmAssignTeamMembersOrCategory_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.WFAssign_AssignCategory, GetChangesFromSource(), _ds, null, null);
+                    vm = new ConfirmAssignTeamMembersOrCategory_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.ModifyAssignedTeamMembers, GetChangesFromSource(), _ds, null, null);
                 else
-                    vm = new ConfirmAssignTeamMembersOrCategory_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.WFAssign_AssignCategory, GetChangesFromSource(), _ds, selection.SelectedUsers, selection.SelectedCategory);
+                    vm = new ConfirmAssignTeamMembersOrCategory_VM(Telbevex.Base.Objects.UserDrivenEvent.Category.ModifyAssignedTeamMembers, GetChangesFromSource(), _ds, selection.SelectedUsers, selection.SelectedCategory);
                 await ShowConfirmation_OtherAsync(vm);
             }
             catch (System.Exception ex)

@@ -3,7 +3,6 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.L4.Toolbox.Shims.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +39,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 Title = "Remove Assignments";
                 StatusText = $"Remove all team member and category assignments from the selected activities.";
                 EmailSubject = $"{GeneralContext.userTelbevex.D} has removed assignments from {this.ActivityString}.";
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignments;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToTeamMembers;
             }
             else if (hasCategory)
             {
@@ -49,7 +48,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 // member assignments go away.
                 StatusText = $"Assign the selected activities to User Category '{targetCategory}'.\n\nNote: This will remove any existing Team Member assignments.";
                 EmailSubject = $"{GeneralContext.userTelbevex.D} has assigned {this.ActivityString} to User Category '{targetCategory}'.";
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignToUserCategory;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToUserCategory;
             }
             else if (hasUsers)
             {
@@ -58,7 +57,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 // even though the parameter is nullable.
                 StatusText = $"Assign the selected activities to: {string.Join(", ", targetUsers.Select(u => u.D))}.\n\nNote: This will remove any existing User Category assignment.";
                 EmailSubject = $"{GeneralContext.userTelbevex.D} has assigned {this.ActivityString} to {targetUsers.Count} team member(s).";
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignToTeamMembers;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers;
             }
 
             // This list gathers the changes that pass the state filter; the payload is still built
@@ -78,24 +77,24 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                     // states with no case keep their existing NewState.
                     switch (allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingTeamMember:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                            cs.NewState = ActivityInstance.State.PendingExecutionTeam;
+                        case ActivityInstance.State.TL_AssignedTo_TM:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                            cs.NewState = ActivityInstance.State.PC_AllocatedTo_TL;
                             finalListOfChanges.Add(cs);
                             break;
 
                         // skip status's that are closed, on hold, or already pending the execution team
-                        case ActivityInstance.State.OnHold:
-                        case ActivityInstance.State.Closed:
-                        case ActivityInstance.State.Closed_NoLongerNeeded:
+                        case ActivityInstance.State.TL_EscalatedTo_PC:
+                        case ActivityInstance.State.PC_Accepted:
+                        case ActivityInstance.State.ToBeDeleted:
                         // PendingExecutionTeam is skipped because it is already the state a clear
                         // would produce.
-                        case ActivityInstance.State.PendingExecutionTeam:
+                        case ActivityInstance.State.PC_AllocatedTo_TL:
                             continue;
                     }
                 }
@@ -111,21 +110,21 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                     // already pending the execution team.
                     switch (allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingExecutionTeam:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                            cs.NewState = ActivityInstance.State.PendingTeamMember;
+                        case ActivityInstance.State.PC_AllocatedTo_TL:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                            cs.NewState = ActivityInstance.State.TL_AssignedTo_TM;
                             finalListOfChanges.Add(cs);
                             break;
 
                         // skip status's that are closed or on hold
-                        case ActivityInstance.State.OnHold:
-                        case ActivityInstance.State.Closed:
-                        case ActivityInstance.State.Closed_NoLongerNeeded:
+                        case ActivityInstance.State.TL_EscalatedTo_PC:
+                        case ActivityInstance.State.PC_Accepted:
+                        case ActivityInstance.State.ToBeDeleted:
                             // Closed and on-hold activities are left without a new state so an
                             // assignment cannot reopen them.
                             continue;
@@ -194,7 +193,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             {
                 // The circumstance is set here, next to the state loop, so it cannot drift from
                 // the branch that chose the target state.
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignments;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToTeamMembers;
 
                 foreach (ChangeSet cs in changes)
                 {
@@ -202,22 +201,22 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                     switch (allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingTeamMember:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                            cs.NewState = ActivityInstance.State.PendingExecutionTeam;
+                        case ActivityInstance.State.TL_AssignedTo_TM:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                            cs.NewState = ActivityInstance.State.PC_AllocatedTo_TL;
                             finalListOfChanges.Add(cs);
                             break;
 
                         // skip status's that are closed, on hold, or already pending the execution team
-                        case ActivityInstance.State.OnHold:
-                        case ActivityInstance.State.Closed:
-                        case ActivityInstance.State.Closed_NoLongerNeeded:
-                        case ActivityInstance.State.PendingExecutionTeam:
+                        case ActivityInstance.State.TL_EscalatedTo_PC:
+                        case ActivityInstance.State.PC_Accepted:
+                        case ActivityInstance.State.ToBeDeleted:
+                        case ActivityInstance.State.PC_AllocatedTo_TL:
                             continue;
 
                     }
@@ -225,7 +224,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             }
             else
             {
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignToTeamMembers;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers;
 
                 foreach (ChangeSet cs in changes)
                 {
@@ -233,21 +232,21 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                     switch(allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingExecutionTeam:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                            cs.NewState = ActivityInstance.State.PendingTeamMember;
+                        case ActivityInstance.State.PC_AllocatedTo_TL:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                            cs.NewState = ActivityInstance.State.TL_AssignedTo_TM;
                             finalListOfChanges.Add(cs);
                             break;
 
                         // skip status's that are closed or on hold
-                        case ActivityInstance.State.OnHold:
-                        case ActivityInstance.State.Closed:
-                        case ActivityInstance.State.Closed_NoLongerNeeded:
+                        case ActivityInstance.State.TL_EscalatedTo_PC:
+                        case ActivityInstance.State.PC_Accepted:
+                        case ActivityInstance.State.ToBeDeleted:
                             continue;
                     }
                 }
@@ -291,7 +290,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             foreach (ChangeSet cs in changes)
             {
                 ActivityInstance.State s = cs.temp_ai_loaded.C;
-                if (s == ActivityInstance.State.PendingExecutionTeam)
+                if (s == ActivityInstance.State.PC_AllocatedTo_TL)
                 {
                     pendingExecutionTeam++;
                 }
@@ -304,7 +303,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             StatusText = AssignToMeRules.ConfirmText(changes.Count, pendingExecutionTeam);
             EmailSubject = $"{GeneralContext.userTelbevex.D} has assigned themselves to {this.ActivityString}.";
             SystemComments = AssignToMeRules.SystemComment(changes.Count);
-            SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToMe;
+            SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AddTeamMembers;
         }
 
         protected override Task<ConfirmBase_VM.UploadArguments> UploadArgumentsAsync(string comments, List<FileAddition> fileAdditions, List<string> emails)
@@ -348,7 +347,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
             if (string.IsNullOrEmpty(targetCategory))
             {
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.DeleteAllUserCategory;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToUserCategory;
                 
                 foreach (ChangeSet cs in changes)
                 {
@@ -357,14 +356,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                     // Reset like "Clear Everything"
                     switch (allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingTeamMember:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                            cs.NewState = ActivityInstance.State.PendingExecutionTeam;
+                        case ActivityInstance.State.TL_AssignedTo_TM:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                            cs.NewState = ActivityInstance.State.PC_AllocatedTo_TL;
                             finalListOfChanges.Add(cs);
                             break;
 
@@ -377,7 +376,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             }
             else
             {
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyAssignToUserCategory;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToUserCategory;
 
                 foreach (ChangeSet cs in changes)
                 {
@@ -385,14 +384,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                     switch (allowAssignmentStatuses)
                     {
-                        case ActivityInstance.State.PendingExecutionTeam:
-                        case ActivityInstance.State.Rejected_Back_To_Execution_Team:
-                        case ActivityInstance.State.PendingConfirmationOfReview:
-                        case ActivityInstance.State.Rejected_Back_To_TeamMembers:
-                        case ActivityInstance.State.PendingInitialReviewByResponsibleUser:
-                        case ActivityInstance.State.CreatedOnTheFly_CanBeOmitted:
-                        case ActivityInstance.State.AcceptedByResponsibleUser:
-                            cs.NewState = ActivityInstance.State.PendingTeamMember;
+                        case ActivityInstance.State.PC_AllocatedTo_TL:
+                        case ActivityInstance.State.FailedAndFlagged_TL:
+                        case ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL:
+                        case ActivityInstance.State.TL_FailedAndReturnedTo_TM:
+                        case ActivityInstance.State.TM_FlaggedFor_TL:
+                        case ActivityInstance.State.PC_Created:
+                        case ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams:
+                            cs.NewState = ActivityInstance.State.TL_AssignedTo_TM;
                             finalListOfChanges.Add(cs);
                             break;
 

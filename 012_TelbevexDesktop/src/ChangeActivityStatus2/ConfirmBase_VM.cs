@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2 {
             Display.Notify( caption, text, Display2.Category.Error );
         }
 
-        public BaseContextFunctions.BaseMenu Calling_ContextMenu { get; private set; }
+        public WpfInterop.BaseContextFunctions.BaseMenu Calling_ContextMenu { get; private set; }
 
         /// <summary>
         /// The busy state set here is cleared only at the end of Init.
@@ -92,14 +92,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2 {
             if( changes.Count > 1 ) {
                 ActivityString = $"{changes.Count} activities";
             }
-            vm_Email = new EmailDistributionControl_VM( Rel_Email_Parent_User.enAlertType.STATUS_UPDATE );
+            vm_Email = new EmailDistributionControl_VM( Rel_Email_Parent_User.enAlertType.UpdatingActivities );
         }
 
         /// <summary>
         /// A failure in vm_Email.InitAsync is not caught here, so it propagates and the busy state
         /// stays on. Failures in OnInitAsync are only traced, and the window still opens.
         /// </summary>
-        public async Task Init( BaseContextFunctions.BaseMenu calling_ContextMenu ) {
+        public async Task Init( WpfInterop.BaseContextFunctions.BaseMenu calling_ContextMenu ) {
             Calling_ContextMenu = calling_ContextMenu;
             await vm_Email.InitAsync();
             try {
@@ -169,7 +169,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2 {
                     double duration = ( double )( callInfo?.elapsed / 1000d );
                     string durationText = duration.ToString( "N1" );
                     applied = true;
-                    Display.Notify( "Success", $"Activity updates submitted successfully.{Environment.NewLine}Operation took {durationText} seconds.{Environment.NewLine}Transaction id: {callInfo.result_int}", Display2.Category.Confirmed );
+                    Display.Notify( "Success", $"Activity updates submitted successfully.{Environment.NewLine}Operation took {durationText} seconds.{Environment.NewLine}Transaction id: {callInfo.result_int}", Display2.Category.Success );
                 }
             } catch( Exception ex ) {
                 NotifyNotApplied( "Error", "Activity updates were NOT applied." + Environment.NewLine + ex.Message );
@@ -298,7 +298,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2 {
                 string duration = ( ( double )elapsed / 1000d ).ToString( "N1" );
                 Display.Notify( "Success",
                                 $"Activity updates submitted successfully.{Environment.NewLine}{total} activities in {batches.Count} batches. Operation took {duration} seconds.{Environment.NewLine}Transaction id: {lastReceipt}",
-                                Display2.Category.Confirmed );
+                                Display2.Category.Success );
                 ssMenu.spreadsheet.Refresh( true );
                 return true;
             }

@@ -3,7 +3,6 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.L4.Toolbox.Shims.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,27 +28,28 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
             switch (menuAction.context)
             {
-                case DestinationStatus_Base.enContext.GenericChangeState:
+                case DestinationStatus_Base.enContext.PCApprove:
+                case DestinationStatus_Base.enContext.TLApprove:
 
                     // Roles not listed keep the menu's destination state and get the generic
                     // subject set below.
                     switch (App.CurrentRole)
                     {
-                        case TelbevexConstants.TelbevexRoles.ExecReviewer:
-                        case TelbevexConstants.TelbevexRoles.EndUser_ExecutionReviewer:
+                        case TelbevexConstants.TelbevexRoles.PC:
+                        case TelbevexConstants.TelbevexRoles.PCA:
                             {
-                                // Reviewers close the activity outright, tagged as FinalReview,
+                                // Project Control closes the activity outright, tagged as PC_Final_Approval,
                                 // whatever the menu's destination.
-                                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.FinalReview;
-                                NewState = ActivityInstance.State.Closed;
+                                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.PC_Final_Approval;
+                                NewState = ActivityInstance.State.PC_Accepted;
                                 EmailSubject = $"{GeneralContext.userTelbevex.D} has accepted {this.ActivityString}";
 
                                 break;
                             }
-                        case TelbevexConstants.TelbevexRoles.ResponsibleUser:
-                        case TelbevexConstants.TelbevexRoles.EndUser_ResponsibleUser:
+                        case TelbevexConstants.TelbevexRoles.TL:
+                        case TelbevexConstants.TelbevexRoles.TLA:
                             {
-                                NewState = ActivityInstance.State.AcceptedByResponsibleUser;
+                                NewState = ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams;
                                 EmailSubject = $"{GeneralContext.userTelbevex.D} has approved {this.ActivityString}";
                                 break;
                             }
@@ -57,25 +57,26 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
                     break;
 
-                case DestinationStatus_Base.enContext.GenericReject:
+                case DestinationStatus_Base.enContext.PCReject:
+                case DestinationStatus_Base.enContext.TLRejectToExecution:
 
-                    NewState = ActivityInstance.State.Rejected_Back_To_Execution_Team;
+                    NewState = ActivityInstance.State.FailedAndFlagged_TL;
                     // This text is lost, because SystemComments is overwritten with EmailSubject
                     // at the end of the constructor.
                     SystemComments = "Rejected back to Execution Team";
                     EmailSubject = $"{GeneralContext.userTelbevex.D} has rejected {this.ActivityString} back to the execution team";
                     break;
 
-                case DestinationStatus_Base.enContext.GenericReject2:
+                case DestinationStatus_Base.enContext.TLRejectToTeamMembers:
 
-                    NewState = ActivityInstance.State.Rejected_Back_To_TeamMembers;
+                    NewState = ActivityInstance.State.TL_FailedAndReturnedTo_TM;
                     SystemComments = "Rejected back to Team Member(s)";
                     EmailSubject = $"{GeneralContext.userTelbevex.D} has rejected {this.ActivityString} back to team members";
                     break;
             }
 
             // update-only scenario
-            if (NewState == ActivityInstance.State.queryError)
+            if (NewState == ActivityInstance.State.None)
             {
                 StatusText = $"Save/append details to {this.ActivityString}.";
                 if(EmailSubject is not { Length: > 0 })

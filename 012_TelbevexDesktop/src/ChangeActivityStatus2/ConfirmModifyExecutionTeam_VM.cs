@@ -3,7 +3,6 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.L4.Toolbox.Shims.Services;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -26,14 +25,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             {
                 Title = "Remove Execution Team";
                 StatusText = $"Set the execution team to 'none'.";
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyExecutionTeam_Remove;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToExecutionTeam;
                 EmailSubject = $"{GeneralContext.userTelbevex.D} has set the execution team to 'none' for {ActivityString}.";
             }
             else
             {
                 Title = "Modify Execution Team";
                 StatusText = $"Set the execution team to '{execTeamAE.D}'.";
-                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.ModifyExecutionTeam;
+                SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToExecutionTeam;
                 EmailSubject = $"{GeneralContext.userTelbevex.D} has set the execution team to '{execTeamAE.D}' for {ActivityString}.";
             }
         }
@@ -63,7 +62,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 // pending the execution team are looked up on the server.
                 if (ai.Assignments is { Count: > 0 } && Base.ViewModels.ActivityDetails.ActivitySummaryRules.ExecutionTeam(ai) is { } exec)
                     execById[ai.id] = exec.id;
-                else if (ai.C == ActivityInstance.State.PendingExecutionTeam)
+                else if (ai.C == ActivityInstance.State.PC_AllocatedTo_TL)
                     ids.Add(ai.id);
             }
 
@@ -74,7 +73,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 {
                     // Only ExecutionTeam relations count, keyed by the activity id (idC) and
                     // giving the team id (idP).
-                    if (t.rel0 is Rel_Team_ActivityInstance { rtB: Rel_ActivityRuleset_Teams.enRequiredActions.ExecutionTeam } r)
+                    if (t.rel0 is Rel_Team_ActivityInstance { rtB: Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion } r)
                         execById[r.idC] = r.idP;
                 }
             }
@@ -99,7 +98,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 {
                     // Setting a team always moves every selected activity to PendingExecutionTeam,
                     // without filtering by current state.
-                    cs.NewState = ActivityInstance.State.PendingExecutionTeam;
+                    cs.NewState = ActivityInstance.State.PC_AllocatedTo_TL;
                 }
             }
             else
@@ -107,9 +106,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 // Removing explicitly needs to be going to 'new' state
                 foreach (ChangeSet cs in Changes)
                 {
-                    // Removing the team sends every selected activity back to New; the team id
+                    // Removing the team sends every selected activity back to PC_Created; the team id
                     // passed stays 0.
-                    cs.NewState = ActivityInstance.State.New;
+                    cs.NewState = ActivityInstance.State.PC_Created;
                 }
             }
 

@@ -44,13 +44,13 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 }
 
                 // Not the open activity: judge it with the overlay the change set was built with.
-                var currentState = change.temp_ai_loaded?.C ?? ActivityInstance.State.NA;
+                var currentState = change.temp_ai_loaded?.C ?? ActivityInstance.State.None;
                 items[i] = new RequiredFieldRules.Item(null, currentState, change.DataChanges);
 
-                // With an explicit target state, only a done state needs a fresh load; with NA (a
+                // With an explicit target state, only a done state needs a fresh load; with None (a
                 // plain save), only changes carrying data edits whose current state is unknown or
                 // already done.
-                var relevant = newState != ActivityInstance.State.NA
+                var relevant = newState != ActivityInstance.State.None
                     ? RequiredFieldRules.IsDone(newState)
                     : (change.DataChanges?.Count ?? 0) > 0 && (change.temp_ai_loaded == null || RequiredFieldRules.IsDone(currentState));
                 if (relevant)

@@ -41,27 +41,27 @@ namespace Telbevex.Desktop.ChangeConfig
 
             switch (category)
             {
-                case Base.Objects.UserDrivenEvent.Category.CreatePivotTree:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeCreated:
                     Title = "Create Pivot Tree";
                     StatusText = $"Creating new Pivot Tree with the following configuration:\n\n{changeDescription}";
                     break;
-                case Base.Objects.UserDrivenEvent.Category.EditPivotTree:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeEdited:
                     Title = "Edit Pivot Tree";
                     StatusText = $"The following changes will be made to this Pivot Tree:\n\n{changeDescription}";
                     break;
-                case Base.Objects.UserDrivenEvent.Category.DeletePivotTree:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeDeleted:
                     Title = "Delete Pivot Tree";
                     StatusText = "This Pivot Tree will be deleted.";
                     break;
-                case Base.Objects.UserDrivenEvent.Category.CreateActivityType:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetCreated:
                     Title = "Create Activity Type";
                     StatusText = $"Creating new Activity Type with the following configuration:\n\n{changeDescription}";
                     break;
-                case Base.Objects.UserDrivenEvent.Category.EditActivityType:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetEdited:
                     Title = "Edit Activity Type";
                     StatusText = $"The following changes will be made to this Activity Type:\n\n{changeDescription}";
                     break;
-                case Base.Objects.UserDrivenEvent.Category.DeleteActivityType:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetDeleted:
                     Title = "Delete Activity Type";
                     StatusText = "This Activity Type will be deleted.";
                     break;
@@ -120,8 +120,8 @@ namespace Telbevex.Desktop.ChangeConfig
                 var result = await _submitAction(comments!, fileAdditions!);
 
                 // Log the submitted config change; skipped for Create cases.
-                var skipLogging = EventCategory == Base.Objects.UserDrivenEvent.Category.CreatePivotTree
-                               || EventCategory == Base.Objects.UserDrivenEvent.Category.CreateActivityType;
+                var skipLogging = EventCategory == Base.Objects.UserDrivenEvent.Category.PivotTreeCreated
+                               || EventCategory == Base.Objects.UserDrivenEvent.Category.ActivityRulesetCreated;
                 // Logging runs only when enabled, when the submit action reported success, and
                 // never for the two Create categories.
                 if (_logEventOnSave && result && !skipLogging)
@@ -129,7 +129,7 @@ namespace Telbevex.Desktop.ChangeConfig
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.ERROR);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
                 // The error is shown to the user and then rethrown, so the caller sees it too.
                 throw;
             }
@@ -188,9 +188,9 @@ namespace Telbevex.Desktop.ChangeConfig
 
             switch (EventCategory)
             {
-                case Base.Objects.UserDrivenEvent.Category.CreatePivotTree:
-                case Base.Objects.UserDrivenEvent.Category.EditPivotTree:
-                case Base.Objects.UserDrivenEvent.Category.DeletePivotTree:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeCreated:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeEdited:
+                case Base.Objects.UserDrivenEvent.Category.PivotTreeDeleted:
                     rel = new Base.Rel.Rel_PivotTree_UserDrivenEvent
                     {
                         idP = ObjectId,
@@ -198,9 +198,9 @@ namespace Telbevex.Desktop.ChangeConfig
                     };
                     break;
 
-                case Base.Objects.UserDrivenEvent.Category.CreateActivityType:
-                case Base.Objects.UserDrivenEvent.Category.EditActivityType:
-                case Base.Objects.UserDrivenEvent.Category.DeleteActivityType:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetCreated:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetEdited:
+                case Base.Objects.UserDrivenEvent.Category.ActivityRulesetDeleted:
                     rel = new Base.Rel.Rel_ActivityRuleset_UserDrivenEvent
                     {
                         idP = ObjectId,

@@ -5,7 +5,7 @@ using Telbevex.Base.Objects.PivotTree;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.WpfInterop.Display2;
+using static Telbevex.WpfInterop.Display2;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -99,7 +99,7 @@ public partial class ConfigProblemsControl : UserControl
             }
             // Built only from the rows that were read; a null list or a thrown read both give
             // null, and the types then have no place.
-            return new PivotTreeTypeFilterPicker(nodes.Select(r => new PivotTreeTypeFilterPicker.Node(r.Id, r.ParentId, r.IsFolder, r.Name, r.Seq)));
+            return new PivotTreeTypeFilterPicker(nodes.Select(r => new PivotTreeTypeFilterPicker.Node(r.Id, r.ParentId, r.IsFolder, r.Name, r.Seq)), null);
         }
         catch (Exception)
         {
@@ -190,7 +190,7 @@ public partial class ConfigProblemsControl : UserControl
             foreach (int type in new[] { 612, 617, 624 })
             {
                 var result = await GeneralContext.Tools.Execute<QueryObjsInput, List<Obj>>(new QueryObjsTool(),
-                    new QueryObjsInput(type, null, null, false, null, ToolDbTarget.Routed),
+                    new QueryObjsInput(type, null, null, false, null, ToolDbTarget.AE),
                     null, false, true, false, CancellationToken.None);
                 // A type that fails to read is skipped, so the other types can still be listed;
                 // the failure is only shown when nothing at all was found.

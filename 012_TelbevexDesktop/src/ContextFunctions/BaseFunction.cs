@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.ContextFunctions
 
             foreach (Obj o in selecteds)
             {
-                if (o.A != TelbevexObject.ACTIVITY_INSTANCE)
+                if (o.A != ObjTypes.ActivityInstance)
                     return false;
             }
             return true;
@@ -126,7 +126,7 @@ namespace Telbevex.Desktop.ContextFunctions
             // A null link launches nothing and gives no notice.
             if (link != null)
             {
-                Display.Notify("Launch", "Launching external link: " + System.Environment.NewLine + link, Display2.Category.Low);
+                Display.Notify("Launch", "Launching external link: " + System.Environment.NewLine + link, Display2.Category.Info);
                 AppWorkflows.FileOperations.OpenFileOnWindows(link);
             }
         }

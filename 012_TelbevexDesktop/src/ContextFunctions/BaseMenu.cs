@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Telbevex.AE_Client;
 using Telbevex.Base;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Diameter;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.External;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Sim;
-using Telbevex.Desktop.Workflows.CreateNewAssignment;
 using Telbevex.WpfInterop;
 
 namespace Telbevex.Desktop.ContextFunctions
@@ -129,14 +125,14 @@ namespace Telbevex.Desktop.ContextFunctions
                 {
                     case Base.TelbevexConstants.TelbevexRoles.TL:
                     case Base.TelbevexConstants.TelbevexRoles.TV:
-                        team_relations = await Tools.AE.GetRelParentMatchesAsync(ais_ids, TelbevexObject.TEAM);
+                        team_relations = await Tools.AE.GetRelParentMatchesAsync(ais_ids, (int)Base.Rel.RelTypes.Team_ActivityInstance);
                         break;
                     case Base.TelbevexConstants.TelbevexRoles.TM:
-                        team_relations = await Tools.AE.GetRelParentMatchesAsync(ais_ids, TelbevexObject.TEAM);
+                        team_relations = await Tools.AE.GetRelParentMatchesAsync(ais_ids, (int)Base.Rel.RelTypes.Team_ActivityInstance);
                         // With no current user, the id is 0, the meAeId > 0 filter rejects every
                         // assignment, and the set comes out empty rather than null.
                         int meAeId = App.CurrentScopeContainer.CurrentUserAE?.id ?? 0;
-                        var assignments = await Tools.AE.GetRelParentMatchesAsync(ais_ids, TelbevexObject.ASSIGNMENT);
+                        var assignments = await Tools.AE.GetRelParentMatchesAsync(ais_ids, (int)Base.Rel.RelTypes.User_ActivityInstance);
                         MyAssignedActivityIds = new HashSet<int>(
                             (assignments ?? new List<Tier1>())
                                 .Where(t => t.rel0 != null && meAeId > 0 && t.rel0.idP == meAeId)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telbevex.AE;
 using Telbevex.Base.Objects;
 using Telbevex.Base.ViewModels.ActivityDetails;
 using Telbevex.Desktop.Spreadsheet.RowContextFunctions;
@@ -16,7 +15,7 @@ namespace Telbevex.Desktop.ContextFunctions
         public ClearActivityAlert(BaseMenu cm) : base(cm)
         {
             caption = "Clear Activity Alert";
-            Icon = AppIcon.REFRESH;
+            Icon = AppIcon.Refresh;
         }
 
         private List<ActivityInstance> GetAlertedActivities()
@@ -59,7 +58,7 @@ namespace Telbevex.Desktop.ContextFunctions
             // An empty string is passed as the user message; the progress host is the spreadsheet
             // view model, so this assumes the menu was opened from a spreadsheet row.
             await ClearForActivities(menu.row_vm.ss_vm.spreadsheet.vm, alerted, "");
-            Display.Notify("Finished", $"{caption} function has completed.", Telbevex.WpfInterop.Display2.Category.Low);
+            Display.Notify("Finished", $"{caption} function has completed.", Telbevex.WpfInterop.Display2.Category.Info);
         }
 
         /// <summary>

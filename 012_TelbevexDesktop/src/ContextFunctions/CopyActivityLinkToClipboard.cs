@@ -10,7 +10,7 @@ namespace Telbevex.Desktop.ContextFunctions
     {
         private BaseMenu menu => (BaseMenu)cm;
 
-        public CopyActivityLinkToClipboard(BaseMenu cm) : base(cm) { caption = "Copy Activity link to clipboard"; Icon = AppIcon.LINK; }
+        public CopyActivityLinkToClipboard(BaseMenu cm) : base(cm) { caption = "Copy Activity link to clipboard"; Icon = AppIcon.Hyperlink; }
 
         public override async Task<bool> IsValidAsync()
         {
@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.ContextFunctions
 
             // Offered only when exactly one object is selected and AllOfA reports the kind as 611;
             // any other kind hides the item.
-            if (Extensions.AllOfA(menu.Selected_Objs) == 611)
+            if (WpfInterop.Extensions.AllOfA(menu.Selected_Objs) == 611)
                 return true;
 
             return false;
@@ -31,8 +31,8 @@ namespace Telbevex.Desktop.ContextFunctions
             // This cast is sound only because IsValidAsync admitted just that kind of object.
             var ai = (ActivityInstance)menu.Selected_Objs[0];
             var link = AELink.GetURL(App.CurrentScopeContainer.cap.project.id, ai.id);
-            Clipboard.SetDataObject(link);
-            Display.Notify("Copied", "The activity link has successfully been copied to the Windows clipboard.", Telbevex.WpfInterop.Display2.Category.Neutral);
+            System.Windows.Clipboard.SetDataObject(link);
+            Display.Notify("Copied", "The activity link has successfully been copied to the Windows clipboard.", Telbevex.WpfInterop.Display2.Category.Info);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Telbevex.Base.Objects;
 using System.Threading.Tasks;
 using System.Windows;
 using Telbevex.Base;
@@ -12,7 +13,7 @@ namespace Telbevex.Desktop.ContextFunctions
         public CopyScopeLinkToClipboard(BaseMenu cm) : base(cm)
         {
             caption = "Copy Scope link to clipboard";
-            Icon = AppIcon.LINK;
+            Icon = AppIcon.Hyperlink;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -21,7 +22,7 @@ namespace Telbevex.Desktop.ContextFunctions
                 return false;
             var o = menu.Selected_Objs[0];
             // Requires a positive id, so a scope without an id cannot produce a link.
-            return o != null && o.A == TelbevexObject.SCOPE && o.id > 0;
+            return o != null && o.A == ObjTypes.PivotTreeSavedScope && o.id > 0;
         }
 
         public override async Task GoAsync()
@@ -29,8 +30,8 @@ namespace Telbevex.Desktop.ContextFunctions
             var target = menu.Selected_Objs[0];
             // The link is built from the current project id plus the scope's own id.
             var link = AELink.GetURL(App.CurrentScopeContainer.cap.project.id, target.id);
-            Clipboard.SetDataObject(link);
-            Display.Notify("Copied", $"The link to the scope '{target.D}' has been copied to the Windows clipboard.", Telbevex.WpfInterop.Display2.Category.Neutral);
+            System.Windows.Clipboard.SetDataObject(link);
+            Display.Notify("Copied", $"The link to the scope '{target.D}' has been copied to the Windows clipboard.", Telbevex.WpfInterop.Display2.Category.Info);
         }
     }
 }

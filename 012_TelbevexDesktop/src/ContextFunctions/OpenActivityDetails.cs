@@ -1,3 +1,4 @@
+using Telbevex.Base.Objects;
 using System.Threading.Tasks;
 using Telbevex.Desktop.ActivityDetails;
 using Telbevex.WpfInterop;
@@ -8,7 +9,7 @@ namespace Telbevex.Desktop.ContextFunctions
     {
         private BaseMenu menu => (BaseMenu)cm;
 
-        public OpenActivityDetails(BaseMenu cm) : base(cm) { caption = "Open Activity Details"; Icon = AppIcon.KANBAN; }
+        public OpenActivityDetails(BaseMenu cm) : base(cm) { caption = "Open Activity Details"; Icon = AppIcon.View; }
 
         public override async Task<bool> IsValidAsync()
         {

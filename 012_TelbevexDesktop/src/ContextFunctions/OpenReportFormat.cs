@@ -1,7 +1,7 @@
+using Telbevex.Base.Objects;
 using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Base.ViewModels;
-using Telbevex.Base.ViewModels.PivotObj;
 using Telbevex.Desktop.ScopesAndReports.SelectReportFormat;
 using Telbevex.Desktop.Dashboard.Feed;
 using Telbevex.Desktop.Dashboard.Inboxes;
@@ -17,7 +17,7 @@ namespace Telbevex.Desktop.ContextFunctions
     {
         private BaseMenu menu => (BaseMenu)cm;
 
-        public OpenReportFormat(BaseMenu cm) : base(cm) { caption = "Open in Report Format..."; Icon = AppIcon.MULTI_LINE_BAR_CHART; }
+        public OpenReportFormat(BaseMenu cm) : base(cm) { caption = "Open in Report Format..."; Icon = AppIcon.OpenReport; }
 
         public override async Task<bool> IsValidAsync()
         {

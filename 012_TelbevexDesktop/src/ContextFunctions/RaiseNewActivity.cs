@@ -1,3 +1,4 @@
+using Telbevex.Base.Objects;
 using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Base.CompositeObjects;
@@ -11,7 +12,7 @@ namespace Telbevex.Desktop.ContextFunctions
     {
         private BaseMenu menu => (BaseMenu)cm;
 
-        public RaiseNewActivity(BaseMenu cm) : base(cm) { caption = "Raise New Activity"; Icon = AppIcon.KANBAN; }
+        public RaiseNewActivity(BaseMenu cm) : base(cm) { caption = "Raise New Activity"; Icon = AppIcon.Raise; }
 
         public override Task<bool> IsValidAsync()
         {

@@ -1,3 +1,4 @@
+using Telbevex.Base.Objects;
 using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Desktop.Spreadsheet.Editors.Popups;
@@ -14,7 +15,7 @@ namespace Telbevex.Desktop.ContextFunctions
     {
         private BaseMenu menu => (BaseMenu)cm;
 
-        public SetDueDate(BaseMenu cm) : base(cm) { caption = "Set Due Date"; Icon = AppIcon.CALENDAR; }
+        public SetDueDate(BaseMenu cm) : base(cm) { caption = "Set Due Date"; Icon = AppIcon.FieldDate; }
 
         public override async Task<bool> IsValidAsync()
         {
@@ -52,11 +53,11 @@ namespace Telbevex.Desktop.ContextFunctions
             // The returned count can be lower than the number requested, so zero, partial and full
             // success are reported separately.
             if (set == 0)
-                Display.Notify("Nothing changed", "No due dates were set. If this project is planned in P6, dates come from the imported schedule and cannot be edited here.", Display2.Category.Low);
+                Display.Notify("Nothing changed", "No due dates were set. If this project is planned in P6, dates come from the imported schedule and cannot be edited here.", Display2.Category.Info);
             else if (set < ids.Count)
-                Display.Notify("Partly set", $"{set} of {ids.Count} due dates were set.", Display2.Category.Low);
+                Display.Notify("Partly set", $"{set} of {ids.Count} due dates were set.", Display2.Category.Info);
             else
-                Display.Notify("Success", set == 1 ? "Due date set." : $"{set} due dates set.", Display2.Category.Neutral);
+                Display.Notify("Success", set == 1 ? "Due date set." : $"{set} due dates set.", Display2.Category.Success);
 
             // Only the activity-details menu has a window to refresh; other hosts keep showing
             // their old data.

@@ -1,15 +1,9 @@
 using Telbevex.Base;
-using Telbevex.Base.AR;
-using Telbevex.Base.AttributeMatching;
 using Telbevex.Base.Business;
-using Telbevex.Base.EntryAdding;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.New;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Desktop.Actions.EditSingleObject;
 using Telbevex.Desktop.ClientSpecificSpecials.JalnoVik;
-using Telbevex.Desktop.Transactions;
 using System;
 using System.Threading.Tasks;
 using Desktop = Telbevex.Desktop;
@@ -35,8 +29,8 @@ namespace Telbevex.Desktop.ContextFunctions
         public override async Task<bool> IsValidAsync()
         {
 
-            // Hidden entirely when the project has DAD SIM disabled.
-            if (GeneralContext.proj.IsDADSIMEnabled() == false)
+            // Hidden entirely when the project has dad disabled.
+            if (GeneralContext.proj.IsDadEnabled() == false)
                 return false;
 
             if (menu.Selected_Activities_And_TeamRelations != null && menu.Selected_Activities_And_TeamRelations.Count > 0)

@@ -17,8 +17,6 @@ using Telbevex.Desktop.DesktopTreeMVVM.WBS;
 using Telbevex.Desktop.GeneralControls.ConfigurePivotTree;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.Desktop.MainInterface.CurrentContext;
-using Telbevex.Shared.Objects.From_Desktop;
-using Telbevex.Tools.PivotTrees;
 using Telbevex.UI.Core.Dashboard;
 using Telbevex.UI.Core.Dashboard.Feed;
 using Telbevex.UI.Core.Features;
@@ -98,7 +96,7 @@ namespace Telbevex.Desktop.Dashboard
         /// visibility on the dashboard and its tab (the pane is also hidden
         /// unless devAccess, via XAML DataTriggers).
         /// </summary>
-        public bool IsDebugMode => FeatureGate.IsEnabled(AppFeature.DigitalReality);
+        public bool IsDebugMode => FeatureGate.IsEnabled(AppFeature.TempTableDiagnostics);
 
         // VM properties
         private bool _hasItems;
@@ -237,7 +235,7 @@ namespace Telbevex.Desktop.Dashboard
 
             // operations_vm stays null when the feature is off, so the Operations load and the
             // other optional views check for null.
-            if(FeatureGate.IsEnabled(AppFeature.PowerSchedulingLite))
+            if(FeatureGate.IsEnabled(AppFeature.Operations))
                 operations_vm = new OperationsDashboard_VM();
 
             alerts_vm = new();
@@ -247,11 +245,11 @@ namespace Telbevex.Desktop.Dashboard
             var currentRole = App.CurrentRole;
             // WBS, network map and earned-value views exist only for the Projects and Contractor
             // roles. For other roles they stay null.
-            if((currentRole == TelbevexConstants.TelbevexRoles.Projects) || (currentRole == TelbevexConstants.TelbevexRoles.Contractor))
+            if((currentRole == TelbevexConstants.TelbevexRoles.PC) || (currentRole == TelbevexConstants.TelbevexRoles.PCA) || (currentRole == TelbevexConstants.TelbevexRoles.TL) || (currentRole == TelbevexConstants.TelbevexRoles.TLA))
             {
                 var projOrTeam = App.Proj_or_TeamAE();
 
-                if((projOrTeam != null) && FeatureGate.IsEnabled(AppFeature.SchedulingAndCosts))
+                if((projOrTeam != null) && FeatureGate.IsEnabled(AppFeature.WbsScheduling))
                 {
                     wbs_vm = new WBS_VM(projOrTeam);
                     // Scheduling: the WBS plugin reads the authoritative
@@ -273,14 +271,14 @@ namespace Telbevex.Desktop.Dashboard
                             : null;
                     };
                     // In-app jump to the Dependency Checker tab (was a browser nav).
-                    if(FeatureGate.IsEnabled(AppFeature.NewIntegrations))
+                    if(FeatureGate.IsEnabled(AppFeature.DependencyMaps))
                         wbs_vm.OpenDependencyMapsRequested = () => SelectedDashIndex = 6;
                 }
 
-                if(FeatureGate.IsEnabled(AppFeature.NewIntegrations))
+                if(FeatureGate.IsEnabled(AppFeature.DependencyMaps))
                     networkmap_vm = new();
 
-                if(FeatureGate.IsEnabled(AppFeature.AdvancedDashboards))
+                if(FeatureGate.IsEnabled(AppFeature.EarnedValue))
                     evms_vm = new EvmsDashboardViewModel(Tools.AE);
             }
 
@@ -488,7 +486,7 @@ namespace Telbevex.Desktop.Dashboard
                         break;
                     case enDashTypes.EarnedValue:
                         if(evms_vm != null)
-                            await evms_vm.LoadAsync(subset.TempTableRef, syncLimit: 500);
+                            await evms_vm.LoadAsync(subset.TempTableRef, maxDrillRows: 500);
                         break;
                 }
             }
@@ -516,7 +514,7 @@ namespace Telbevex.Desktop.Dashboard
             if(pivot == null)
                 return new List<PivotNode_VM>();
 
-            if(new PivotSelection(pivot, scopedNodes).selectionType == PivotSelection.SelectionType.Pivot)
+            if(new PivotSelection(pivot, scopedNodes).selectionType != PivotSelection.SelectionType.NullOrRootNode)
             {
                 // For a pivot selection, all scoped nodes share one parent, so the first node's
                 // parent serves for all of them. Its children are ordered by tree position.

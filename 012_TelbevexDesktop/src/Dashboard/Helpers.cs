@@ -34,7 +34,7 @@ namespace Telbevex.Desktop.Dashboard
                 png.Save(fs);
 
             // Also put bitmap in clipboard
-            Clipboard.SetImage(bmp);
+            System.Windows.Clipboard.SetImage(bmp);
         }
     }
 }

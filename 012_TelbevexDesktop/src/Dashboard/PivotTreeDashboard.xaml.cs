@@ -85,8 +85,8 @@ namespace Telbevex.Desktop.Dashboard
             // Only the network map allows multi-select, limited to items of the same type. Every
             // other tab allows a single item.
             core.AllowMultiSelect = tabDash.SelectedItem == tiNetworkMap
-                ? Tree.MultiSelectOptions.MultiOnlySameType
-                : Tree.MultiSelectOptions.SingleItem;
+                ? Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.AllowMulti_SiblingsOnly
+                : Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.None;
         }
 
         private async void OnBtnRefresh_Click(object sender, RoutedEventArgs e)

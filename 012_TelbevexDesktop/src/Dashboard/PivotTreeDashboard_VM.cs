@@ -10,11 +10,8 @@ using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Objects.PivotSettings;
-using Telbevex.Base.Util;
 using Telbevex.Base.ViewModels.Dashboard;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Desktop.CanvasModule;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.WpfInterop;
 using Telbevex.Base.Objects.PivotTree;
@@ -22,9 +19,6 @@ using PivotTreeTypeFilter = Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter;
 using Telbevex.Desktop.MainInterface;
 using PivotNode_VM = Telbevex.Base.ViewModels.Pivot.PivotNode_VM;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.WpfInterop.InputHandlers.IAcquisition;
-using Telbevex.WpfInterop.InputHandlers.IPrint;
-using Telbevex.Base.Xml;
 using Telbevex.UI.Core;
 using Telbevex.UI.Core.Toolsets;
 
@@ -145,7 +139,7 @@ namespace Telbevex.Desktop.Dashboard
 
         string DescribeScope(DashboardScope target)
         {
-            return target.Describe(_history.Current, CurrentContext.SavedScope_VM.IsTeamTree(), CanToggleBrowse);
+            return target.Describe(_history.Current, MainInterface.CurrentContext.SavedScope_VM.IsTeamTree(), CanToggleBrowse);
         }
 
         void RaiseHistoryChanged()
@@ -233,7 +227,7 @@ namespace Telbevex.Desktop.Dashboard
             List<PivotNode_VM>  nodes   = sc.gcw?.ScopedToPivotTreeNodes;
             // Folders are stored only when the view is restricted. At the root, or when the scoped
             // nodes cover the whole tree, the entry has no folders and stands for the whole tree.
-            bool                restrict = !parent_vm.isRoot && !CurrentContext.SavedScope_VM.IsWholeTree(nodes);
+            bool                restrict = !parent_vm.isRoot && !MainInterface.CurrentContext.SavedScope_VM.IsWholeTree(nodes);
 
             if (restrict)
                 foreach (var node in nodes)
@@ -323,7 +317,7 @@ namespace Telbevex.Desktop.Dashboard
                 // line so the load can be awaited.
                 if (!SwitchToPivotTree_ComboBoxOnly(target.PivotTreeId))
                 {
-                    Display.Notify("Pivot tree not found", $"The pivot tree '{target.PivotTreeName}' is no longer there.", Display2.Category.Warning);
+                    Display.Notify("Pivot tree not found", $"The pivot tree '{target.PivotTreeName}' is no longer there.", Display2.Category.Error);
                     if (teamSwitch)
                         await parent_vm.RefreshClicked(dispatcher, AllDashboards_VM.WhatToRefresh.InPlace);
                     return;
@@ -343,7 +337,7 @@ namespace Telbevex.Desktop.Dashboard
                 var bc = parent_vm.vm_Context;
                 // Resets only when the view is currently restricted; a view already at the whole
                 // tree needs no reset.
-                if (!parent_vm.isRoot && !CurrentContext.SavedScope_VM.IsWholeTree(sc.gcw.ScopedToPivotTreeNodes) && bc != null)
+                if (!parent_vm.isRoot && !MainInterface.CurrentContext.SavedScope_VM.IsWholeTree(sc.gcw.ScopedToPivotTreeNodes) && bc != null)
                     await bc.ResetScopeAsync();
                 return;
             }
@@ -354,7 +348,7 @@ namespace Telbevex.Desktop.Dashboard
             // warning is shown.
             if (nodes.Count == 0)
             {
-                Display.Notify("Folders not found", $"'{target.Where(CurrentContext.SavedScope_VM.IsTeamTree())}' is no longer in this tree.", Display2.Category.Warning);
+                Display.Notify("Folders not found", $"'{target.Where(MainInterface.CurrentContext.SavedScope_VM.IsTeamTree())}' is no longer in this tree.", Display2.Category.Error);
                 return;
             }
             await SavedScopeChanges.ScopeToPivotTreeNodes(core, nodes);
@@ -472,7 +466,7 @@ namespace Telbevex.Desktop.Dashboard
             PivotTreeComboItems.Clear();
             RaiseBrowseScopeChanged();
             // Returns the project's or team's pivot trees in both tables.
-            List<Tier1>     existing    = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int) Telbevex.Base.Schema.ae.DBTablesEnum.ProjPivotTrees, (int) Telbevex.Base.Schema.ae.DBTablesEnum.TeamPivotTrees }, [(int) Telbevex.Base.Schema.ae.ProjPivotTreesAttributes.PivotTreeType]);
+            List<Tier1>     existing    = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int) Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int) Telbevex.Base.Rel.RelTypes.Team_PivotTree }, [(int) Telbevex.Base.Objects.ObjTypes.PivotTree]);
             // With no trees and project or team access, a default tree is created and the list
             // fetched again. Other roles keep an empty combo.
             if (existing == null || existing.Count == 0)
@@ -480,7 +474,7 @@ namespace Telbevex.Desktop.Dashboard
                 {
                     List<int>   lyrsIds     = App.CurrentScopeContainer.CachedLayers.ids();
                     await Tools.AE.CreateDefaultPivotTreeAsync(App.Proj_or_TeamAE().id, "Activities By Type", lyrsIds);
-                    existing = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int) Telbevex.Base.Schema.ae.DBTablesEnum.ProjPivotTrees, (int) Telbevex.Base.Schema.ae.DBTablesEnum.TeamPivotTrees }, [(int) Telbevex.Base.Schema.ae.ProjPivotTreesAttributes.PivotTreeType]);
+                    existing = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int) Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int) Telbevex.Base.Rel.RelTypes.Team_PivotTree }, [(int) Telbevex.Base.Objects.ObjTypes.PivotTree]);
                 }
 
             foreach (var pt in InComboOrder(existing))
@@ -539,8 +533,8 @@ namespace Telbevex.Desktop.Dashboard
                 return false;
 
             List<Tier1>     list    = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id,
-                                                                                    new List<int>() { (int) Telbevex.Base.Schema.ae.DBTablesEnum.ProjPivotTrees, (int) Telbevex.Base.Schema.ae.DBTablesEnum.TeamPivotTrees },
-                                                                                    [(int) Telbevex.Base.Schema.ae.ProjPivotTreesAttributes.PivotTreeType]);
+                                                                                    new List<int>() { (int) Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int) Telbevex.Base.Rel.RelTypes.Team_PivotTree },
+                                                                                    [(int) Telbevex.Base.Objects.ObjTypes.PivotTree]);
             var fresh = InComboOrder(list);
             int chosen_idx  = fresh.FindIndex(pt => pt.id == chosen_id);
             if (chosen_idx < 0)

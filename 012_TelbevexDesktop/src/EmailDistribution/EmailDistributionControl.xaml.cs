@@ -48,13 +48,13 @@ namespace Telbevex.Desktop.EmailDistribution;
                 switch (this.AlertType)
                 {
 
-                    case enAlertType.Alert_For_Raising_An_Activity:
+                    case enAlertType.RaisingAnActivity:
 
                         cachedEmailSubs = App.CurrentScopeContainer.CachedEmailSubs_RaisingAnActivity;
                         break;
 
 
-                    case enAlertType.Alert_For_Updating_An_Activity:
+                    case enAlertType.UpdatingActivities:
 
                         cachedEmailSubs = App.CurrentScopeContainer.CachedEmailSubs_UpdatingActivities;
 
@@ -84,9 +84,9 @@ namespace Telbevex.Desktop.EmailDistribution;
 
 
                     // A user with no relation row is listed, as is one with any subscription type
-                    // except not_subscribed; users who opted out never appear.
+                    // except Disabled; users who opted out never appear.
                     if (parentEmailSubscriberRow.email_parent_user == null
-                        || parentEmailSubscriberRow.email_parent_user.rtC != enSubscriptionType.not_subscribed
+                        || parentEmailSubscriberRow.email_parent_user.rtC != enSubscriptionType.Disabled
                         )
                     {
                         childRecordsFound = true;
@@ -194,16 +194,16 @@ namespace Telbevex.Desktop.EmailDistribution;
                 this.IsEnabled = true;
                 return;
             }
-            // An explicit subscribed or not_subscribed relation fixes the box and disables it;
+            // An explicit Always or Disabled relation fixes the box and disables it;
             // only other subscription types stay editable.
             switch (rel.rtC)
             {
-                case enSubscriptionType.subscribed:
+                case enSubscriptionType.Always:
                     this.IsChecked = true;
                     this.IsEnabled = false;
                     break;
 
-                case enSubscriptionType.not_subscribed:
+                case enSubscriptionType.Disabled:
                     this.IsChecked = false;
                     this.IsEnabled = false;
                     break;

@@ -3,7 +3,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Desktop.Exporting.Exporters;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
 using Telbevex.Desktop.Exporting.Logos;
-using Telbevex.UI.Core.Palette;
 using Telbevex.WpfInterop;
 using System;
 using System.Windows;

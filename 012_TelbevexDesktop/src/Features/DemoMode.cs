@@ -26,8 +26,8 @@ namespace Telbevex.Desktop.Features
 
         /// <summary>
         /// Whether a project may be listed/picked. While inactive everything may be listed; while
-        /// active only projects with the all-sites-and-share structure that are flagged
-        /// <see cref="Project.SpecialProjectFlags.DemoProject"/> are. False on a null project.
+        /// active only projects in the demo state that are flagged
+        /// <see cref="Project.SpecialProjectFlags.IsPlatformV2"/> are. False on a null project.
         /// </summary>
         public static bool ShouldList(Project project)
         {
@@ -35,12 +35,12 @@ namespace Telbevex.Desktop.Features
             if (!IsActive) return true;
             if (project == null) return false;
 
-            // Both the structure value and the demo flag must match. A project flagged as demo
-            // with any other structure is not listed.
-            bool everySiteShare = project.B == (int)Project.DaD_Structure.All_Sites_and_Share;
-            bool flaggedAsDemo = ((Project.SpecialProjectFlags)project.C).HasFlag(Project.SpecialProjectFlags.DemoProject);
+            // Both the demo state and the v2 flag must match. A v2 project in any other state is
+            // not listed.
+            bool isDemoState = project.B == (int)Project.ProjectStates.Demo;
+            bool isPlatformV2 = ((Project.SpecialProjectFlags)project.C).HasFlag(Project.SpecialProjectFlags.IsPlatformV2);
 
-            return everySiteShare && flaggedAsDemo;
+            return isDemoState && isPlatformV2;
         }
 
         /// <summary>The badge color.</summary>

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Telbevex.Base.TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
 
@@ -65,7 +65,7 @@ namespace Telbevex.Desktop.GeneralControls
             // Children[0].
             switch (this.da.C)
             {
-                case DataAtt.DataTypes.boolean:
+                case DataAtt.DataTypes.Boolean:
                     CheckBox c = new CheckBox();
                     c.Padding = new Thickness(3);
                     c.Margin = new Thickness(2);
@@ -75,7 +75,7 @@ namespace Telbevex.Desktop.GeneralControls
                     this.grdContent.Children.Add(c);
                     break;
 
-                case DataAtt.DataTypes.date:
+                case DataAtt.DataTypes.Date:
                     DatePicker d = new DatePicker();
                     d.Padding = new Thickness(3);
                     d.Margin = new Thickness(2);
@@ -86,7 +86,7 @@ namespace Telbevex.Desktop.GeneralControls
                     this.grdContent.Children.Add(d);
                     break;
 
-                case DataAtt.DataTypes.choice:
+                case DataAtt.DataTypes.PickList:
                     ComboBox cb = new ComboBox();
                     cb.VerticalAlignment = VerticalAlignment.Center;
                     try
@@ -115,8 +115,8 @@ namespace Telbevex.Desktop.GeneralControls
                     if (this.da.DataRec != null) cb.SelectedValue = this.da.DataRec.vString();
                     break;
 
-                case DataAtt.DataTypes.flt:
-                case DataAtt.DataTypes.USday:
+                case DataAtt.DataTypes.Numeric:
+                case DataAtt.DataTypes.Currency:
                     if (_isDataEntryAllowed)
                     {
                         TextBox tbval = new TextBox();
@@ -145,13 +145,13 @@ namespace Telbevex.Desktop.GeneralControls
         {
             switch (this.da.C)
             {
-                case DataAtt.DataTypes.boolean:
+                case DataAtt.DataTypes.Boolean:
                     CheckBox c = (CheckBox)this.grdContent.Children[0];
                     // An unchecked or indeterminate box gives "0"; a checked box gives "1".
                     if (c.IsChecked??false) return "1";
                     else return "0";
 
-                case DataAtt.DataTypes.date:
+                case DataAtt.DataTypes.Date:
                     DatePicker dp = (DatePicker)this.grdContent.Children[0];
                     long ticks = 0;
                     // No date is encoded as ticks 0. Otherwise the value is DateTime ticks as a
@@ -159,8 +159,8 @@ namespace Telbevex.Desktop.GeneralControls
                     if (dp.SelectedDate.HasValue) ticks = dp.SelectedDate.Value.Ticks;
                     return ticks.ToString();
 
-                case DataAtt.DataTypes.flt:
-                case DataAtt.DataTypes.USday:
+                case DataAtt.DataTypes.Numeric:
+                case DataAtt.DataTypes.Currency:
                     TextBox tbval = (TextBox)this.grdContent.Children[0];
                     return tbval.Text;
 

@@ -1,13 +1,10 @@
 using Telbevex.Base.External;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.ExternalAggregation.WorkPackageDetails;
-using Telbevex.TrafficRouter.DesktopDAD;
 using Telbevex.WpfInterop;
 using CustomChromeLibrary;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Telbevex.TrafficRouter.DesktopTelbevex;
 using Telbevex.Base.Objects;
 using Telbevex.Base.DataResults.DAD;
 

@@ -3,7 +3,6 @@ using static Telbevex.Desktop.Dashboard.Helpers;
 using Telbevex.Desktop.Dashboard.StatusOverview;
 using Telbevex.Desktop.Exporting.Exporters;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Shims;
 using System;
 using System.ComponentModel;
 using System.Windows;

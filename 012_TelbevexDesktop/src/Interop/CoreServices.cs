@@ -86,7 +86,13 @@ internal sealed class DesktopNotificationService : INotificationService
 {
     public void Notify(string caption, string content, NotificationCategory category)
     {
-        Display.Notify(caption, content, category);
+        Display.Notify(caption, content, category switch
+        {
+            NotificationCategory.Success => Display2.Category.Success,
+            NotificationCategory.Info => Display2.Category.Info,
+            NotificationCategory.Error => Display2.Category.Error,
+            _ => Display2.Category.FunctionalityMissing
+        });
     }
 
     public void NotifyError(string content, Exception exception)

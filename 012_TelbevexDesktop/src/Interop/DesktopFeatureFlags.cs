@@ -23,13 +23,11 @@ internal sealed class DesktopFeatureFlags : IFeatureFlags
     /// </summary>
     static readonly Dictionary<AppFeature, SpecialProjectFlags> ProjectDrivenFeatures = new()
     {
-        { AppFeature.PermitEditing,                SpecialProjectFlags.PermitViewing },
-        { AppFeature.BarcodeScanning,              SpecialProjectFlags.BarcodeScanning },
-        { AppFeature.Economics,                    SpecialProjectFlags.MacroDashboard },
-        { AppFeature.WorkOrder,                    SpecialProjectFlags.MacroDashboard },
-        { AppFeature.PartsManagement,              SpecialProjectFlags.MacroDashboard },
-        { AppFeature.SpreadsheetCalculator,        SpecialProjectFlags.MacroDashboard },
-        { AppFeature.LiveMassAndBalance,           SpecialProjectFlags.EnableWebcams }
+        { AppFeature.Evms,                         SpecialProjectFlags.IsEvmsEnabled },
+        { AppFeature.EarnedValue,                  SpecialProjectFlags.IsEvmsEnabled },
+        { AppFeature.WbsScheduling,                SpecialProjectFlags.IsWbsSchedulingEnabled },
+        { AppFeature.Operations,                   SpecialProjectFlags.IsOpsAndMaintenanceProject },
+        { AppFeature.ModelWindow,                  SpecialProjectFlags.Is3DModelEnabled }
     };
 
     readonly Dictionary<AppFeature, bool> _userToggles = new();
@@ -84,7 +82,7 @@ internal sealed class DesktopFeatureFlags : IFeatureFlags
         // The SpecialProjectFlags bits are stored in the project's C field.
         var flags = (SpecialProjectFlags)((Telbevex.Base.Objects.Obj)project).C;
 
-        // With the combined MacroDashboard flag, one project bit turns on four features together.
+        // One project bit may turn on more than one feature (IsEvmsEnabled turns on two).
         return flags.HasFlag(projectFlag);
     }
 

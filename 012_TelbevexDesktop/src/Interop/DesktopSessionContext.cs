@@ -1,4 +1,4 @@
-using Telbevex.Base.TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.Objects;
 using Telbevex.UI.Core.Abstractions;
 

@@ -43,7 +43,7 @@ public static class TelbevexCompositeShim
             o1 = client,
             o2 = asset,
             o3 = project,
-            o4 = team ?? new Obj { id = -1, A = ObjTypes.Person, D = "Project Control" },         // synthetic "Project Control" placeholder
+            o4 = team ?? new Obj { id = -1, A = ObjTypes.Team, D = "Project Control" },         // synthetic "Project Control" placeholder
             rel4 = team is null ? new Rel_Project_User() : new Rel_Team_User()
         };
 

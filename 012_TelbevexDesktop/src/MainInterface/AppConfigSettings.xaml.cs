@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Telbevex.Api.ActivityExchange.Session;
 
 namespace Telbevex.Desktop.MainInterface;
 
@@ -34,10 +35,10 @@ public partial class AppConfigSettings : UserControl
       case PipelineBase.AuthMethods.AzureB2CWithMSAL:
         this.rad1.IsChecked = new bool?(true);
         break;
-      case PipelineBase.AuthMethods.Ad:
+      case PipelineBase.AuthMethods.ActiveDirectory:
         this.rad2.IsChecked = new bool?(true);
         break;
-      case PipelineBase.AuthMethods.Sql:
+      case PipelineBase.AuthMethods.SQL:
         this.rad3.IsChecked = new bool?(true);
         break;
     }
@@ -51,7 +52,7 @@ public partial class AppConfigSettings : UserControl
   {
     // Ad wins over Sql, and anything else, including no radio checked, is saved as
     // AzureB2CWithMSAL.
-    PipelineBase.AuthMethods authMethods = this.rad2.IsChecked.GetValueOrDefault() ? PipelineBase.AuthMethods.Ad : (this.rad3.IsChecked.GetValueOrDefault() ? PipelineBase.AuthMethods.Sql : PipelineBase.AuthMethods.AzureB2CWithMSAL);
+    PipelineBase.AuthMethods authMethods = this.rad2.IsChecked.GetValueOrDefault() ? PipelineBase.AuthMethods.ActiveDirectory : (this.rad3.IsChecked.GetValueOrDefault() ? PipelineBase.AuthMethods.SQL : PipelineBase.AuthMethods.AzureB2CWithMSAL);
     // Stored as the enum's integer value, so reordering AuthMethods changes what saved settings
     // mean.
     SettingsDesktop.Default.AppConfig = (int)authMethods;

@@ -23,7 +23,7 @@ namespace Telbevex.Desktop.MainInterface
 
             //#### remembered across runs, so a developer who always wants the same answer ###
             //####  can press Enter and move on.                                            ###
-            string last = Settings.Default.DebugApiEnvironment;
+            string last = Properties.Settings.Default.DebugApiEnvironment;
             if (last == DemoChoice)
             {
                 btnDemo.IsDefault = true;
@@ -60,8 +60,8 @@ namespace Telbevex.Desktop.MainInterface
             ApiEnvironment.Target = env;
             // The value is saved as the enum name, "Production" or "DevServer", which matches the
             // strings parsed in the constructor.
-            Settings.Default.DebugApiEnvironment = remember ?? env.ToString();
-            Settings.Default.Save();
+            Properties.Settings.Default.DebugApiEnvironment = remember ?? env.ToString();
+            Properties.Settings.Default.Save();
             DialogResult = true;
             Close();
         }

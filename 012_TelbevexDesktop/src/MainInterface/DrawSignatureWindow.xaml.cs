@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -28,7 +29,7 @@ public partial class DrawSignatureWindow : CustomChromeWindow
   {
     if (this.inkCanvas.Strokes.Count == 0)
     {
-        Display.Notify("No Signature", "Please draw a signature before clicking OK.", Display2.Category.Warning);
+        Display.Notify("No Signature", "Please draw a signature before clicking OK.", Display2.Category.Error);
       return;
     }
     try

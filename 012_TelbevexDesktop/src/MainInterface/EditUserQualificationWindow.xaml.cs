@@ -1,5 +1,4 @@
 using Telbevex.Base.Objects;
-using Telbevex.Base.DREAM;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.WpfInterop;
 using CustomChromeLibrary;

@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
-using Telbevex.Base.DREAM;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.WpfInterop;
 using System;
@@ -47,7 +46,7 @@ namespace Telbevex.Desktop.MainInterface
                 // contents fall back to the stored blob size, and the value is 0 when neither is
                 // known.
                 int size = Contents?.Length ?? ExistingFile?.GetBlobSize() ?? 0;
-                return Helpers.GetBytesReadable(size);
+                return Telbevex.Base.Helpers.GetBytesReadable(size);
             }
         }
 

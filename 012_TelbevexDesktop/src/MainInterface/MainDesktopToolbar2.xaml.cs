@@ -66,13 +66,13 @@ namespace Telbevex.Desktop.MainInterface
         {
             switch (App.CurrentRole)
             {
-                case TelbevexConstants.TelbevexRoles.ProjectAdmin:
+                case TelbevexConstants.TelbevexRoles.PCA:
                     try { ModalDialog.Show(new Desktop.ProjectControl.Configure.ConfigureProject { WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner }); }
-                    catch (Exception ex) { Display.Notify("Error", ex.Message, Display2.Category.Alert); }
+                    catch (Exception ex) { Display.Notify("Error", ex.Message, Display2.Category.Error); }
                     break;
-                case TelbevexConstants.TelbevexRoles.TeamAdmin:
+                case TelbevexConstants.TelbevexRoles.TLA:
                     try { ModalDialog.Show(new Desktop.TeamLeader.Configure.ConfigureTeam { WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner }); }
-                    catch (Exception ex) { Display.Notify("Error", ex.Message, Display2.Category.Alert); }
+                    catch (Exception ex) { Display.Notify("Error", ex.Message, Display2.Category.Error); }
                     break;
             }
             // Refreshes after the modal closes so names or roles changed in configuration show at

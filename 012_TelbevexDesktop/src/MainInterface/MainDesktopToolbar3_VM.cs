@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Collections;
 using Telbevex.Base.Objects;
 using Telbevex.Base.ViewModels.ProjectSelection;
 using Telbevex.Desktop.AppWorkflows;
@@ -393,7 +392,7 @@ namespace Telbevex.Desktop.MainInterface
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.Alert);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
         }
 
@@ -489,7 +488,7 @@ namespace Telbevex.Desktop.MainInterface
 
                     this.ShowingDeletedVisibility = Visibility.Visible;
                     this.ConfigureToolTip = "Configure Project";
-                    if (sapp.role == TelbevexConstants.TelbevexRoles.ProjectAdmin)
+                    if (sapp.role == TelbevexConstants.TelbevexRoles.PCA)
                     {
                         this.ConfigureVisibility = Visibility.Visible;
                     }
@@ -501,7 +500,7 @@ namespace Telbevex.Desktop.MainInterface
                     this.RoleText = sapp.teamAE.D + " - " + sapp.parent_user.GetRoleDesc();
 
                     this.ConfigureToolTip = "Configure Team";
-                    if (sapp.role == TelbevexConstants.TelbevexRoles.TeamAdmin)
+                    if (sapp.role == TelbevexConstants.TelbevexRoles.TLA)
                     {
                         this.ConfigureVisibility = Visibility.Visible;
                     }
@@ -509,7 +508,7 @@ namespace Telbevex.Desktop.MainInterface
                 }
                 // special states such as OpsAndMaint add more stuff to be visible
                 Project.SpecialProjectFlags flags = (Project.SpecialProjectFlags)App.CurrentScopeContainer.cap.project.C;
-                IsOpsAndMaintMode = flags.HasFlag(Project.SpecialProjectFlags.OpsAndMaint);
+                IsOpsAndMaintMode = flags.HasFlag(Project.SpecialProjectFlags.IsOpsAndMaintenanceProject);
                 RefreshConnectionIndicators();
                 RaiseButtonVisibility = (App.CurrentScopeContainer?.CanRaiseActivity ?? false) ? Visibility.Visible : Visibility.Collapsed;
                 // Re-enabled on every signed-in refresh; the error and signed-out paths leave

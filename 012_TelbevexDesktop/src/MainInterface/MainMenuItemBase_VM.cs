@@ -2,6 +2,10 @@ namespace Telbevex.Desktop.MainInterface;
 
 
 using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 
 /// <summary>
 /// Menu item view model; only Icon raises change notification, so other properties set after

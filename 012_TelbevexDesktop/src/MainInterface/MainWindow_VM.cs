@@ -1,6 +1,12 @@
-#if ACTIVITYEXCHANGE
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Telbevex.Api.ActivityExchange.Session;
+using Telbevex.Base;
 using Telbevex.Desktop.GeneralControls.BrowseByHierarchy;
-#endif
+using Telbevex.Desktop.Utilities;
+using Telbevex.WpfInterop;
 
 namespace Telbevex.Desktop.MainInterface;
 using SettingsDesktop = Desktop.Properties.Settings;
@@ -94,22 +100,22 @@ using SettingsDesktop = Desktop.Properties.Settings;
       this.ScopesAndReports_VM = new ScopesAndReports.ScopesAndReports_VM();
       this.Toolbar = new MainDesktopToolbar3_VM() { IsEnabled = true };
       this.SelectedAuthMethod = authMethod;
-      if (this.SelectedAuthMethod == PipelineBase.AuthMethods.Ad || this.SelectedAuthMethod == PipelineBase.AuthMethods.Sql)
-        this.SelectedConnMethod_Telbevex = PipelineBase.ConnMethods.DirectConnection;
+      if (this.SelectedAuthMethod == PipelineBase.AuthMethods.ActiveDirectory || this.SelectedAuthMethod == PipelineBase.AuthMethods.SQL)
+        this.SelectedConnMethod_Telbevex = PipelineBase.ConnMethods.ADO;
       if (SettingsDesktop.Default.IsDirectConnectionEnabled)
-        this.SelectedConnMethod_AE_DAD = PipelineBase.ConnMethods.DirectConnection;
+        this.SelectedConnMethod_AE_DAD = PipelineBase.ConnMethods.ADO;
       else
-        this.SelectedConnMethod_AE_DAD = PipelineBase.ConnMethods.Api;
+        this.SelectedConnMethod_AE_DAD = PipelineBase.ConnMethods.API;
       this.RemoteHost = SettingsDesktop.Default.TelbevexHost;
       this.SqlUsername = SettingsDesktop.Default.Username;
       this.ProgressHeader = "Initialising...";
       this.ProgressCaption = "Initialising the application...";
       switch (authMethod)
       {
-        case PipelineBase.AuthMethods.Ad:
+        case PipelineBase.AuthMethods.ActiveDirectory:
           this.IsWindowsVisible = true;
           break;
-        case PipelineBase.AuthMethods.Sql:
+        case PipelineBase.AuthMethods.SQL:
           this.IsSqlVisible = true;
           break;
         default:
@@ -125,7 +131,7 @@ using SettingsDesktop = Desktop.Properties.Settings;
       this.IsEnabled = true;
       this.ProgressVisibility = Visibility.Collapsed;
       await base.RefreshAuthStatusBindingsAsync(pipeline);
-      await Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher);
+      await Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher, null);
       if (this.RefreshUIRequested != null)
         this.RefreshUIRequested((object) this, (EventArgs) null);
     }
@@ -134,16 +140,16 @@ using SettingsDesktop = Desktop.Properties.Settings;
     {
       base.SignOut(GeneralContext.pipeTelbevexNew);
       GeneralContext.pipeTelbevexNew = (PipelineActivityExchange) null;
-      GeneralContext.pipeAENew = (PipelineAEDatabase) null;
-      GeneralContext.pipeWorld = (PipelineSqlServer) null;
-      App.CurrentScopeContainer_set = (UserInterfaceAdapter) null;
-      await this.Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher);
+      GeneralContext.pipeAENew = (PipelineActivityExchange) null;
+      GeneralContext.pipeWorld = (PipelineActivityExchange) null;
+      App.CurrentScopeContainer_set = (AppScopeContainer) null;
+      await this.Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher, null);
     }
 
     public async Task SignIn(Dispatcher dispatcher, bool isFirstTimeStartup)
     {
       Exception authError = null;
-      if (isFirstTimeStartup && this.SelectedAuthMethod == PipelineBase.AuthMethods.Sql)
+      if (isFirstTimeStartup && this.SelectedAuthMethod == PipelineBase.AuthMethods.SQL)
         return;
       try
       {
@@ -169,15 +175,15 @@ using SettingsDesktop = Desktop.Properties.Settings;
           }
 
           GeneralContext.pipeTelbevexNew = new PipelineActivityExchange(
-              db: Telbevex.Api.ActivityExchange.Client.DbTarget.ActivityExchange,
-              auth: this.SelectedAuthMethod,
-              conn: PipelineBase.ConnMethods.Api,
+              targetDb: DbTarget.ActivityExchange,
+              authMethod: this.SelectedAuthMethod,
+              connMethod: PipelineBase.ConnMethods.API,
               isAdditionalLoggingEnabled: SettingsDesktop.Default.IsAdditionalLoggingEnabled,
-              dbConnInfo: null,
-              windowsUser: null,
-              orgFK: null,
-              partnerScope: null,
-              Telbevex.MSALInterop.Auth.AppContext.Desktop);
+              loadedDbConnInfo: null,
+              currentUser: null,
+              projId: null,
+              teamTelbevexId: null,
+              Telbevex.MSALInterop.Auth.AppContext.DesktopClient_AE);
 
           swStep.Restart();
           await this.Step1to4_SignIn(GeneralContext.pipeTelbevexNew);
@@ -238,15 +244,15 @@ using SettingsDesktop = Desktop.Properties.Settings;
       try
       {
         FileLog fileLog = new FileLog(AppPaths.MyDocumentsRoot() + "\\LoginResult.txt");
-        fileLog.Write(DateTime.Now.ToLongDateString());
-        fileLog.Write(DateTime.Now.ToLongTimeString(), isAppend: true);
+        fileLog.Write(DateTime.Now.ToLongDateString(), append: false);
+        fileLog.Write(DateTime.Now.ToLongTimeString(), append: true);
         if (GeneralContext.pipeTelbevexNew == null)
-          fileLog.Write("desktop pipeline is null", isAppend: true);
+          fileLog.Write("desktop pipeline is null", append: true);
         if (authError != null)
         {
-          fileLog.Write(this.AuthLog, isAppend: true);
-          fileLog.Write(authError.Message, isAppend: true);
-          fileLog.Write(authError.StackTrace, isAppend: true);
+          fileLog.Write(this.AuthLog, append: true);
+          fileLog.Write(authError.Message, append: true);
+          fileLog.Write(authError.StackTrace, append: true);
         }
       }
       catch (Exception)

@@ -35,7 +35,7 @@ namespace Telbevex.Desktop.MainInterface
         public ClearSignInCache(BaseMenu cm):base(cm)
         {
             caption = "Clear Sign-in Cache...";
-            Icon = AppIcon.User1;
+            Icon = AppIcon.User;
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Telbevex.Desktop.MainInterface
         public SignOut(BaseMenu cm):base(cm)
         {
             caption = "Sign Out";
-            Icon = AppIcon.Logout1;
+            Icon = AppIcon.Logout;
         }
 
         public async override Task<bool> IsValidAsync()
@@ -112,7 +112,7 @@ namespace Telbevex.Desktop.MainInterface
         public AppSettings(BaseMenu cm):base(cm)
         {
             caption = "Application Settings...";
-            Icon = AppIcon.Gear2;
+            Icon = AppIcon.Cog;
         }
 
         public async override Task<bool> IsValidAsync()
@@ -139,7 +139,7 @@ namespace Telbevex.Desktop.MainInterface
         public UserSettings(BaseMenu cm) : base(cm)
         {
             caption = "My Account Settings...";
-            Icon = AppIcon.Admin1;
+            Icon = AppIcon.AccountSettings;
         }
 
         public async override Task<bool> IsValidAsync()

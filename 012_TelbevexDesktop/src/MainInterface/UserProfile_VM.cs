@@ -1,7 +1,6 @@
 using Telbevex.WpfInterop;
 using System.Runtime.CompilerServices;
 using Telbevex.Base.Objects;
-using Telbevex.Base.DREAM;
 
 namespace Telbevex.Desktop.MainInterface
 {

@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
-using Telbevex.Base.DREAM;
 using Telbevex.WpfInterop;
 using System;
 using System.Collections.Generic;

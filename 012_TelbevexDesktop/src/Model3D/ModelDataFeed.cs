@@ -18,7 +18,7 @@ namespace Telbevex.Desktop.Model3D;
 public sealed class ModelDataFeed
 {
     // The 3D feed always asks the AE database target.
-    private const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget AE = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.AE;
+    private const Telbevex_Api_ActivityExchange_Infrastructure_DbTarget AE = Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6;
 
     private readonly int _projectId;
     private readonly Func<PipelineActivityExchange?> _pipe;
@@ -42,7 +42,7 @@ public sealed class ModelDataFeed
         {
             switch (route.Kind)
             {
-                case ModelFeedRouteKind.List:
+                case ModelFeedRouteKind.Models:
                 {
                     var api = await ApiAsync();
                     var list = await api.Client.Model_List_GETAsync(
@@ -57,7 +57,7 @@ public sealed class ModelDataFeed
                         route.BlobFileObjId, route.AsAtTicks, AE, ct);
                     return ModelFeedRules.JsonReply(ToOverlay(overlay));
                 }
-                case ModelFeedRouteKind.File:
+                case ModelFeedRouteKind.ModelFile:
                 {
                     var api = await ApiAsync();
                     // The response is disposed only after its stream is copied out, so the whole
@@ -70,7 +70,7 @@ public sealed class ModelDataFeed
                     await response.Stream.CopyToAsync(buffer, ct);
                     return ModelFeedRules.FileReply(buffer.ToArray());
                 }
-                case ModelFeedRouteKind.Css:
+                case ModelFeedRouteKind.Theme:
                     return ModelFeedRules.CssReply(_themeCss());
                 default:
                     return ModelFeedRules.NotFound(route.Error);
@@ -116,7 +116,7 @@ public sealed class ModelDataFeed
         // Theme brushes that are not solid colours, or are not found, are dropped, so their CSS
         // properties are left out rather than emitted empty.
         var colours = ModelFeedRules.ThemeTokens
-            .Select(t => new { Name = t.Name, Brush = ThemeManager.Brush(t.Brush, null) as System.Windows.Media.SolidColorBrush })
+            .Select(t => new { Name = t.CssName, Brush = ThemeManager.Brush(t.ThemeKey, null) as System.Windows.Media.SolidColorBrush })
             .Where(x => x.Brush != null)
             .Select(x => new ModelThemeColour(x.Name, ModelFeedRules.Alpha(x.Brush!.Color.A, x.Brush.Opacity),
                 x.Brush.Color.R, x.Brush.Color.G, x.Brush.Color.B));

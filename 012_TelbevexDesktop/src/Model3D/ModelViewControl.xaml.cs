@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Resources;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.Themes;
 using Telbevex.UI.Core.Features;
@@ -63,7 +62,7 @@ namespace Telbevex.Desktop.Model3D
         {
             try
             {
-                if (_disposed || FeatureGate.IsDisabled(AppFeature.FeedDetails)) return;
+                if (_disposed || FeatureGate.IsDisabled(AppFeature.ModelWindow)) return;
 
                 Project proj = GeneralContext.proj;
                 if (proj == null || proj.id <= 0) return;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base.Business;
-using Telbevex.Base.Resources;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.WpfInterop;
 

@@ -221,14 +221,14 @@ namespace Telbevex.Desktop.ProjectSelection
 
                 GeneralContext.pipeAENew = new Telbevex.Api.ActivityExchange.Session.PipelineActivityExchange(
                 DbTarget.V6,
-                    Telbevex.Api.ActivityExchange.Session.PipelineBase.AuthMethods.Login,
-                    Telbevex.Api.ActivityExchange.Session.PipelineBase.ConnMethods.Machine,
+                    Telbevex.Api.ActivityExchange.Session.PipelineBase.AuthMethods.AzureB2CWithMSAL,
+                    Telbevex.Api.ActivityExchange.Session.PipelineBase.ConnMethods.API,
                     Properties.Settings.Default.IsAdditionalLoggingEnabled,
                     captu.project.dbInfoActivityExchange,
                     captu.user,
                     captu.project?.id,
                     captu.team?.id,
-                    Telbevex.MSALInterop.Auth.AppContext.ActivityExchange);
+                    Telbevex.MSALInterop.Auth.AppContext.DesktopClient_AE);
 
                string customer_api = captu.project.SystemAtts[3].DataRec.v.ToString();
 
@@ -262,8 +262,8 @@ namespace Telbevex.Desktop.ProjectSelection
                 // Sign in to the external data source; the target depends on the project's data source category.
                 GeneralContext.pipeWorld = null;
                 DbConnInfo? worldNow = captu.project.dbInfoWorld;
-                bool dadIsV3 = worldNow?.B is DbConnInfo.Category.MySql or DbConnInfo.Category.ExternalDataSource;
-                bool dadIsV6 = worldNow?.B is DbConnInfo.Category.MySqlV6;
+                bool dadIsV3 = worldNow?.B is DbConnInfo.Category.DAD_v13 or DbConnInfo.Category.Kedge;
+                bool dadIsV6 = worldNow?.B is DbConnInfo.Category.DAD_v14;
 
                 // Only the three listed categories lead to an external sign-in; for any other
                 // category, or when dbInfoWorld is null, pipeWorld stays null and the project
@@ -277,14 +277,14 @@ namespace Telbevex.Desktop.ProjectSelection
                         {
                             GeneralContext.pipeWorld = new Telbevex.Api.ActivityExchange.Session.PipelineActivityExchange(
                                 dadIsV3 ? DbTarget.V3Dad : DbTarget.V6Dad,
-                                Telbevex.Api.ActivityExchange.Session.PipelineBase.AuthMethods.Login,
-                                Telbevex.Api.ActivityExchange.Session.PipelineBase.ConnMethods.Machine,
+                                Telbevex.Api.ActivityExchange.Session.PipelineBase.AuthMethods.AzureB2CWithMSAL,
+                                Telbevex.Api.ActivityExchange.Session.PipelineBase.ConnMethods.API,
                                 Properties.Settings.Default.IsAdditionalLoggingEnabled,
                                 captu.project.dbInfoWorld,
                                 captu.user,
                                 captu.project?.id,
                                 captu.team?.id,
-                                Telbevex.MSALInterop.Auth.AppContext.ActivityExchange);
+                                Telbevex.MSALInterop.Auth.AppContext.DesktopClient_AE);
 
                             // Customer-specific API override for the external data source (SystemAtt id=4).
                             string dad_customer_api = captu.project.SystemAtts[4].DataRec.v.ToString();

@@ -93,8 +93,8 @@ namespace Telbevex.Desktop.ProjectSelection
                     c.client?.id ?? 0,  c.client?.D ?? "",
                     c.asset?.id ?? 0,   c.asset?.D  ?? "",
                     c.project?.id ?? 0, c.project?.D ?? "", c.project?.B ?? 0,
-                    (c as ClientAssetProjectTeam)?.o4?.id is int x and not -1 ? x : 0,
-                    (c as ClientAssetProjectTeam)?.o4?.D ?? "",
+                    c.o4?.id is int x and not -1 ? x : 0,
+                    c.o4?.D ?? "",
                     (c as ClientAssetProjectTeamUser)?.rel4?.rtC ?? 0,
                     (c as ClientAssetProjectTeamUser)?.rel4?.Seq ?? 0);
         }

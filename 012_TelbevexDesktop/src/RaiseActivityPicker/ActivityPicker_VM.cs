@@ -48,7 +48,7 @@ namespace Telbevex.Desktop.RaiseActivityPicker {
                 // A missing team is passed as 0; any scope other than the two handled leaves
                 // templates null and the list empty.
                 switch (AdhocTemplateScopes.Resolve(App.CurrentRole, GeneralContext.teamTelbevex?.id ?? 0)) {
-                    case AdhocTemplateScope.ProjectUnion:
+                    case AdhocTemplateScope.Project:
                         templates = await Tools.AE.GetAvailableAdhocTemplatesForProjectAsync();
                         break;
                     case AdhocTemplateScope.Team:

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using Telbevex.Base.Business;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Command;
 
 using CustomChromeLibrary;
 

@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Telbevex.Base.Business;
-using Telbevex.Base.Business.Context;
-using Telbevex.Base.Business.Sessions;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Command;
 
 using Prism.Commands;
 

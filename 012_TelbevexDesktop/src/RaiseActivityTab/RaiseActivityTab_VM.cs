@@ -35,10 +35,10 @@ namespace Telbevex.Desktop.RaiseActivityTab
 
         public DataEntry_VM vm_DataEntry { get; } = new();
         public AppliesTo_VM vm_AppliesTo { get; } = new();
-        public SelectTeams_VM vm_SelectExecTeam { get; } = new(Rel_ActivityRuleset_Teams.enRequiredActions.TL_SelectingTeam);
+        public SelectTeams_VM vm_SelectExecTeam { get; } = new(Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion);
         public SelectTeamMembers_VM vm_SelectTeamMembers { get; } = new();
         public RaiseComments_VM vm_Comments { get; } = new();
-        public EmailDistributionControl_VM vm_Email { get; } = new(Rel_Email_Parent_User.enAlertType.Raised);
+        public EmailDistributionControl_VM vm_Email { get; } = new(Rel_Email_Parent_User.enAlertType.RaisingAnActivity);
         public Finish_VM vm_Finish { get; } = new();
 
         /// <summary>Raised when the configuration is cancelled or cleared.</summary>
@@ -325,8 +325,8 @@ namespace Telbevex.Desktop.RaiseActivityTab
             // PC sends to the team leader only when a team is chosen. TL sends to the team only
             // when members are chosen. Any other role raises as a team member. SetResult runs
             // before ResultState is read below.
-            var finishResult = vm_Finish.IsPC ? (teamSelected ? Finish_VM.FinishClickResult.PC_SendingToTL : Finish_VM.FinishClickResult.PC_No_TL)
-                             : vm_Finish.IsTL ? (membersSelected ? Finish_VM.FinishClickResult.TL_SendingToTeam : Finish_VM.FinishClickResult.TL_No_Team)
+            var finishResult = vm_Finish.IsPC ? (teamSelected ? Finish_VM.FinishClickResult.PC_RaiseAndAssign : Finish_VM.FinishClickResult.PC_Raise)
+                             : vm_Finish.IsTL ? (membersSelected ? Finish_VM.FinishClickResult.TL_RaiseAndAssign : Finish_VM.FinishClickResult.TL_Raise)
                              : Finish_VM.FinishClickResult.TM_Raise;
             vm_Finish.SetResult(finishResult);
 
@@ -337,12 +337,12 @@ namespace Telbevex.Desktop.RaiseActivityTab
             // is targeted and the member ids stay null.
             if (teamSelected)
             {
-                special = ChangeSetPayload.enSpecialCircumstances.Sending_to_TL;
+                special = ChangeSetPayload.enSpecialCircumstances.AssignToExecutionTeam;
                 targetParentAe = vm_SelectExecTeam.Items[0].id;
             }
             else if (membersSelected)
             {
-                special = ChangeSetPayload.enSpecialCircumstances.Sending_to_TM;
+                special = ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers;
                 var members = new List<User>();
                 // Every selected member is cast to User. A selection item of any other type would
                 // throw here.
@@ -376,12 +376,12 @@ namespace Telbevex.Desktop.RaiseActivityTab
         /// <summary>Sends the given change sets through the raise pipeline.</summary>
         public Task<Telbevex.Base.TrafficRouterCallInfo> SendRaiseAsync(List<Telbevex.Base.CompositeObjects.ChangeSet> changes, RaisePayloadArgs args)
             => UploadChangesetPayload.Go(
-                topic:                GeneralContext.userTelbevex.D + " has raised a new activity",
-                changesets:           changes,
-                noun:                 "Raised",
-                comments:             args.Comments,
-                fileAdditions:        args.FileAdditions,
-                special:              args.Special,
+                emailSubject:         GeneralContext.userTelbevex.D + " has raised a new activity",
+                changes:              changes,
+                ude_systemComments:   "Raised",
+                ude_userComments:     args.Comments,
+                ude_fileAdditions:    args.FileAdditions,
+                SpecialCircumstances: args.Special,
                 targetParentAE:       args.TargetParentAE,
                 targetUserAeIds:      args.TargetUserAeIds,
                 emails:               args.Emails);
@@ -474,9 +474,9 @@ namespace Telbevex.Desktop.RaiseActivityTab
                 // Any action other than these three, including null, just shows the window.
                 switch (action)
                 {
-                    case "paste":    _importVm.PasteCommand.Execute();         break;
-                    case "open":     _importVm.OpenCommand.Execute();          break;
-                    case "template": _importVm.SaveTemplateCommand.Execute();  break;
+                    case "paste":    _importVm.PasteCommand.Execute(null);       break;
+                    case "open":     _importVm.OpenCommand.Execute(null);       break;
+                    case "template": _importVm.SaveTemplateCommand.Execute(null);  break;
                 }
             }
             catch (Exception ex) { Display.Notify("Error", ex.Message, Display2.Category.Error); }
@@ -505,19 +505,19 @@ namespace Telbevex.Desktop.RaiseActivityTab
             bool membersSelected = vm_SelectTeamMembers.Items != null && vm_SelectTeamMembers.Items.Count > 0;
 
             // This mirrors the branches of BuildRaisePayloadArgs, but as the state each row will
-            // end in. For example, PC with one team gives SendingToTL, and PC with no team gives
-            // Raised. Other roles use vm_Finish.ResultState as it currently stands.
-            var state = vm_Finish.IsPC ? (teamSelected ? ActivityInstance.State.SendingToTL : ActivityInstance.State.Raised)
-                      : vm_Finish.IsTL ? (membersSelected ? ActivityInstance.State.Active : ActivityInstance.State.SendingToTL)
+            // end in. For example, PC with one team gives PC_AllocatedTo_TL, and PC with no team gives
+            // PC_Created. Other roles use vm_Finish.ResultState as it currently stands.
+            var state = vm_Finish.IsPC ? (teamSelected ? ActivityInstance.State.PC_AllocatedTo_TL : ActivityInstance.State.PC_Created)
+                      : vm_Finish.IsTL ? (membersSelected ? ActivityInstance.State.TL_AssignedTo_TM : ActivityInstance.State.PC_AllocatedTo_TL)
                       : vm_Finish.ResultState;
 
             return new SpreadsheetImportRules.RaiseDefaults(
-                State:        SpreadsheetImportRules.StateWord(state),
-                TeamChoice:   teamSelected ? vm_SelectExecTeam.Items[0].D : null,
-                TeamSize:     membersSelected && !teamSelected ? vm_SelectTeamMembers.Items.Count : 0,
-                FileCount:    vm_Comments.Files?.Count ?? 0,
-                EmailCount:   vm_Email.GetSelectedEmails()?.Count ?? 0,
-                HasComment:   !string.IsNullOrWhiteSpace(vm_Comments.Comments));
+                StateName:     SpreadsheetImportRules.StateWord(state),
+                ExecutionTeam: teamSelected ? vm_SelectExecTeam.Items[0].D : null,
+                TeamMembers:   membersSelected && !teamSelected ? vm_SelectTeamMembers.Items.Count : 0,
+                Files:         vm_Comments.Files?.Count ?? 0,
+                CopiedIn:      vm_Email.GetSelectedEmails()?.Count ?? 0,
+                HasComment:    !string.IsNullOrWhiteSpace(vm_Comments.Comments));
         }
 
         #endregion

@@ -1,7 +1,5 @@
 using Telbevex.Base;
-using Telbevex.Base.Assets;
 using Telbevex.Base.Business;
-using Telbevex.Base.Dao;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.WpfInterop;
@@ -10,7 +8,6 @@ using System;
 using System.Buffers;
 using System.Windows;
 using System.Windows.Controls;
-using WpfInterop;
 
 namespace Telbevex.Desktop.RaiseActivityTab
 {

@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Dao;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.GeneralControls;

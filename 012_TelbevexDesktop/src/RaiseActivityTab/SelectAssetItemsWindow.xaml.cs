@@ -1,7 +1,5 @@
 using Telbevex.Base;
-using Telbevex.Base.Assets;
 using Telbevex.Base.Business;
-using Telbevex.Base.Dao;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.Desktop.WorldUiInterop;
@@ -31,7 +29,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
             InitializeComponent();
 
             _items = new ObservableCollection<Obj>(current);
-            lvwItems.Init(_items, dragReordableItems: true, emptyLabel: "No items yet", orientation: System.Windows.Controls.Orientation.Vertical);
+            lvwItems.Init(_items, allowMultiple: true, emptyDescription: "No items yet", buttonOrientation: System.Windows.Controls.Orientation.Vertical);
 
             lvwItems.btnAddRow.Click += (_, __) => Find();
             btnFind.Click += (_, __) => Find();
@@ -62,7 +60,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
             txtSummary.Text = AppliesToRules.ItemsSummary(_items.Count);
             // The count is raised to at least 1 only for the button text; the button is still
             // disabled at zero.
-            btnOk.Content = AppliesToRules.UseButtonText(AppliesToRules.Kind.Assets, Math.Max(1, _items.Count));
+            btnOk.Content = AppliesToRules.UseButtonText(AppliesToRules.Kind.Items, Math.Max(1, _items.Count));
             btnOk.IsEnabled = _items.Count > 0;
         }
 
@@ -72,7 +70,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
             {
                 SearchForWorldObjectWindow selectAssetWindow = new SearchForWorldObjectWindow();
                 selectAssetWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                selectAssetWindow.Init(justTypes: true, noFilters: true);
+                selectAssetWindow.Init(allowMultiple: true, canCancel: true);
                 bool? rc = ModalDialog.Show(selectAssetWindow, null);
                 if (rc == true && selectAssetWindow.Results != null && selectAssetWindow.Results.Count > 0)
                 {

@@ -2,7 +2,6 @@ using Telbevex.Base;
 using Telbevex.Desktop.RaiseActivityWizard;
 using Telbevex.Desktop.WorldUiInterop;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Controls.Databinding;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -64,10 +63,10 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             // Dispatcher.Invoke runs the list setup on the UI thread even when Init is awaited
             // from elsewhere.
             Application.Current.Dispatcher.Invoke(() => {
-                lvwApplicableAssetItems.Init(itemsSource: xos
-                                            , showMenuFilters: (bool)true
-                                            , dad_message: "No dad object(s) selected."
-                                            , AddRemoveOrientation: Orientation.Vertical
+                lvwApplicableAssetItems.Init(currentItems: xos
+                                            , allowMultiple: true
+                                            , emptyDescription: "No dad object(s) selected."
+                                            , buttonOrientation: Orientation.Vertical
                 );
             }
             );

@@ -1,7 +1,6 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Community.ViewModels;
 using Telbevex.Desktop.Interop;
 using Telbevex.WpfInterop;
 using System.Collections.Generic;

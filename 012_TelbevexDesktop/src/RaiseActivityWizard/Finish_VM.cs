@@ -43,17 +43,16 @@ namespace Telbevex.Desktop.RaiseActivityWizard
         {
             switch (App.CurrentScopeContainer.role)
             {
-                case TelbevexConstants.TelbevexRoles.PrimaryContributor1:
-                case TelbevexConstants.TelbevexRoles.PrimaryContributor2:
-                case TelbevexConstants.TelbevexRoles.PrimaryContributor3:
+                case TelbevexConstants.TelbevexRoles.PC:
+                case TelbevexConstants.TelbevexRoles.PCA:
+                case TelbevexConstants.TelbevexRoles.PE:
                     IsPC = true;
                     break;
-                case TelbevexConstants.TelbevexRoles.TaskLead1:
-                case TelbevexConstants.TelbevexRoles.TaskLead2:
+                case TelbevexConstants.TelbevexRoles.TL:
+                case TelbevexConstants.TelbevexRoles.TLA:
                     IsTL = true;
                     break;
-                case TelbevexConstants.TelbevexRoles.TeamMember1:
-                case TelbevexConstants.TelbevexRoles.TeamMember2:
+                case TelbevexConstants.TelbevexRoles.TM:
                     IsTM = true;
                     break;
                 default:
@@ -98,7 +97,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
         public FinishClickResult Result { get; private set; }
         /// <summary>
         /// Mapped from Result in SetResult. Flag and Submit give the same state for TL and TM. TL
-        /// Raise and PC Raise-and-Assign both give Executable.
+        /// Raise and PC Raise-and-Assign both give PC_AllocatedTo_TL.
         /// </summary>
         public ActivityInstance.State ResultState { get; private set; }
 
@@ -118,34 +117,34 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             switch (result)
             {
                 case FinishClickResult.PC_Raise:
-                    ResultState = ActivityInstance.State.Captured;
+                    ResultState = ActivityInstance.State.PC_Created;
                     break;
                 case FinishClickResult.PC_RaiseAndAssign:
-                    ResultState = ActivityInstance.State.Executable;
+                    ResultState = ActivityInstance.State.PC_AllocatedTo_TL;
                     break;
                 case FinishClickResult.TL_Raise:
-                    ResultState = ActivityInstance.State.Executable;
+                    ResultState = ActivityInstance.State.PC_AllocatedTo_TL;
                     break;
                 case FinishClickResult.TL_RaiseAndAssign:
-                    ResultState = ActivityInstance.State.InProgress;
+                    ResultState = ActivityInstance.State.TL_AssignedTo_TM;
                     break;
                 case FinishClickResult.TL_Flag:
-                    ResultState = ActivityInstance.State.Flagged;
+                    ResultState = ActivityInstance.State.TM_FlaggedFor_TL;
                     break;
                 case FinishClickResult.TL_Submit:
-                    ResultState = ActivityInstance.State.Completed;
+                    ResultState = ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL;
                     break;
                 case FinishClickResult.TL_Complete:
-                    ResultState = ActivityInstance.State.Reviewed;
+                    ResultState = ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams;
                     break;
                 case FinishClickResult.TM_Raise:
-                    ResultState = ActivityInstance.State.InProgress;
+                    ResultState = ActivityInstance.State.TL_AssignedTo_TM;
                     break;
                 case FinishClickResult.TM_Flag:
-                    ResultState = ActivityInstance.State.Flagged;
+                    ResultState = ActivityInstance.State.TM_FlaggedFor_TL;
                     break;
                 case FinishClickResult.TM_Submit:
-                    ResultState = ActivityInstance.State.Completed;
+                    ResultState = ActivityInstance.State.TM_DoneAndAwaitingCheckBy_TL;
                     break;
             }
             ControlStatusChanged?.Invoke(this, null);

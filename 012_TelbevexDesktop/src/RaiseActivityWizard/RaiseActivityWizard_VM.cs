@@ -1,6 +1,5 @@
-using Telbevex.Base.TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.CompositeObjects.CompositePayloads.Standard;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
@@ -142,12 +141,12 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             vm_SelectTemplate = new SelectTemplate_VM();
             vm_SelectTemplate.ControlStatusChanged += Vm_ControlStatusChanged;
 
-            vm_SelectExecTeam = new SelectTeams_VM(Rel_ActivityRuleset_Teams.enRequiredActions.ExecutionTeam);
+            vm_SelectExecTeam = new SelectTeams_VM(Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion);
             vm_SelectTeamMembers = new SelectTeamMembers_VM();
 
             vm_DataEntry = new DataEntry_VM();
 
-            vm_Email = new EmailDistributionControl_VM(Rel_Email_Parent_User.enAlertType.RaiseActivity);
+            vm_Email = new EmailDistributionControl_VM(Rel_Email_Parent_User.enAlertType.RaisingAnActivity);
 
             vm_Finish = new Finish_VM();
             vm_Finish.ControlStatusChanged += Vm_ControlStatusChanged;
@@ -466,13 +465,13 @@ namespace Telbevex.Desktop.RaiseActivityWizard
                 if (vm_SelectExecTeam != null && vm_SelectExecTeam.Items.Count == 1)
                 {
                     // PC flagging to only ONE execution team
-                    spEnum = ChangeSetPayload.enSpecialCircumstances.FlagToExecutionTeam;
+                    spEnum = ChangeSetPayload.enSpecialCircumstances.AssignToExecutionTeam;
                     execution_team = vm_SelectExecTeam.Items[0].id;
                 }
                 else if (vm_SelectTeamMembers != null && vm_SelectTeamMembers.Items.Count > 0)
                 {
                     // TL flags to Team Members
-                    spEnum = ChangeSetPayload.enSpecialCircumstances.FlagToTeamMembers;
+                    spEnum = ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers;
 
                     List<User> items = new List<User>();
                     foreach (Obj item in vm_SelectTeamMembers.Items)
@@ -500,11 +499,11 @@ namespace Telbevex.Desktop.RaiseActivityWizard
                 // Zero or null ids gives no success message, but Finished is still raised.
                 if (result_ids != null && result_ids.Count == 1)
                 {
-                    Display.Notify("Success", "Activity has been raised successfully.");
+                    Display.Notify("Success", "Activity has been raised successfully.", Display2.Category.Success);
                 }
                 else if (result_ids != null && result_ids.Count > 1)
                 {
-                    Display.Notify("Success", $"{result_ids.Count} activities have been raised successfully.");
+                    Display.Notify("Success", $"{result_ids.Count} activities have been raised successfully.", Display2.Category.Success);
                 }
 
 

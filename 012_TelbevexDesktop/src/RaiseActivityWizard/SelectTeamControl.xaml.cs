@@ -1,9 +1,7 @@
-using Telbevex.Base.TelbevexConstants;
-using Telbevex.Base.TelbevexExceptions;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Desktop.FilterSelect;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -32,7 +30,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             {
                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                 {
-                    lvw.Init(vm.Items, vm.AllowMultiple, vm.NoneSelectedCaption);
+                    lvw.Init(vm.Items, vm.AllowMultiple, vm.NoneSelectedCaption, System.Windows.Controls.Orientation.Vertical);
                 }));
             }
             catch (System.Exception)
@@ -49,9 +47,9 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             var AddNoneOption = true;
             // A "none" entry is offered so the user can clear the choice; it comes back as an
             // empty list.
-            var noneOption = vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.ExecutionTeam ? "Raise it with no execution team" : "Raise it with no sign-off team";
+            var noneOption = vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion ? "Raise it with no execution team" : "Raise it with no sign-off team";
 
-            var ss = await SelectTeams.SelectTeamAEs(context, AddNoneOption: AddNoneOption, NoneCaption: noneOption);
+            var ss = await SelectTeams.SelectTeamAEs(context, allowNone: AddNoneOption, noneTooltip: noneOption);
             if (ss == null)
                 return;
 
@@ -67,11 +65,11 @@ namespace Telbevex.Desktop.RaiseActivityWizard
 
             // The execution team allows a single choice, so only the first pick is added. Note
             // that AddIfNotAlready may keep an earlier team in the list.
-            if (vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.ExecutionTeam)
+            if (vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion)
             {
                 this.lvw.AddIfNotAlready(ss[0]);
             }
-            else if (vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.SignoffTeam)
+            else if (vm.Context == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking)
             {
                 foreach (Team o in ss)
                 {

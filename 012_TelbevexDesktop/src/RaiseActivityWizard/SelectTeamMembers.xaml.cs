@@ -1,6 +1,5 @@
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Desktop.FilterSelect;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,7 +26,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             {
                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                 {
-                    lvw.Init(vm.Items, vm.AllowMultiple, vm.NoneSelectedCaption);
+                    lvw.Init(vm.Items, vm.AllowMultiple, vm.NoneSelectedCaption, System.Windows.Controls.Orientation.Vertical);
                 }));
             }
             catch (System.Exception)

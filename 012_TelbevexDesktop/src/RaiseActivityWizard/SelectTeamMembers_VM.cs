@@ -1,4 +1,4 @@
-using Telbevex.Base.TelbevexConstants;
+using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
 using System.Collections.Generic;
@@ -28,7 +28,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
         public SelectTeamMembers_VM()
         {
             var role = App.CurrentRole;
-            if (role == TelbevexConstants.TelbevexRoles.TL || role == TelbevexConstants.TelbevexRoles.SYS)
+            if (role == TelbevexConstants.TelbevexRoles.TL || role == TelbevexConstants.TelbevexRoles.TLA)
                 Visibility = Visibility.Visible;
             else
                 Visibility = Visibility.Collapsed;

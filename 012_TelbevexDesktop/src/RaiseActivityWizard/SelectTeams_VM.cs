@@ -1,4 +1,4 @@
-using Telbevex.Base.TelbevexConstants;
+using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.WpfInterop;
@@ -9,7 +9,7 @@ using System.Windows;
 namespace Telbevex.Desktop.RaiseActivityWizard
 {
     /// <summary>
-    /// Holds the teams chosen for one required action. The page is visible only to PM, ADMIN and
+    /// Holds the teams chosen for one required action. The page is visible only to PC and PCA
     /// SYS roles.
     /// </summary>
     public class SelectTeams_VM : Base_VM
@@ -33,7 +33,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             Context = context;
 
             var role = App.CurrentRole;
-            if (role == TelbevexConstants.TelbevexRoles.PM || role == TelbevexConstants.TelbevexRoles.ADMIN || role == TelbevexConstants.TelbevexRoles.SYS)
+            if (role == TelbevexConstants.TelbevexRoles.PC || role == TelbevexConstants.TelbevexRoles.PCA)
                 Visibility = Visibility.Visible;
             else
                 Visibility = Visibility.Collapsed;
@@ -41,14 +41,14 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             // Any other context leaves titles unset and AllowMultiple false.
             switch (context)
             {
-                case Rel_ActivityRuleset_Teams.enRequiredActions.ExecutionTeam:
+                case Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion:
                     AllowMultiple = false;
                     Title = "Execution Team";
                     NoneSelectedCaption = "No execution team selected.";
                     SubTitle = "(Optional) Select an Execution Team to assign to:";
                     break;
 
-                case Rel_ActivityRuleset_Teams.enRequiredActions.SignoffTeam:
+                case Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking:
                     AllowMultiple = true;
                     Title = "Sign-off Team(s)";
                     NoneSelectedCaption = "No sign-off teams selected.";

@@ -1,5 +1,5 @@
 using Telbevex.Api.ActivityExchange.Session;
-using Telbevex.Base.TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;

@@ -21,7 +21,7 @@ namespace Telbevex.Desktop.Resequence
         }
         public override void ErrorEncountered(string message)
         {
-            Display.Notify("Uh-Oh", message, Display2.Category.Warning);
+            Display.Notify("Uh-Oh", message, Display2.Category.Error);
         }
 
         public override ResequenceItem GetItemFromObj(object obj)

@@ -1,22 +1,18 @@
-using Telbevex.Base.Authorizations;
 using Telbevex.Base.Exporting;
 using Telbevex.Base.JsonMapping;
-using Telbevex.Base.JsonMapping.JSBridge;
 using Telbevex.Base.JsonMapping.PdfMerge;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.Base.Supports.J2000;
-using Telbevex.Base.UtilityClasses;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.Dashboard;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
+using Telbevex.Desktop.Exporting;
 using Telbevex.Desktop.Exporting.Exporters;
 using Telbevex.Desktop.GeneralControls.ConfigurePivotTree;
 using Telbevex.Desktop.ScopesAndReports.ScopesTree;
-using Telbevex.Desktop.ScopesAndReports.Tree;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.Desktop.Spreadsheet.Editors;
 using Telbevex.WpfInterop;
@@ -34,7 +30,7 @@ using PivotTree = Telbevex.Base.Objects.PivotTree;
 
 namespace Telbevex.Desktop.ScopesAndReports
 {
-    public class ScopesAndReports_VM : Base_VM
+    public class ScopesAndReports_VM : WpfInterop.Base_VM
     {
         // ------------------------------------------------------------------
         // Trees
@@ -188,13 +184,13 @@ namespace Telbevex.Desktop.ScopesAndReports
             // the same length and order.
             for (int i = 0; i < savedScopes.Count; i++)
             {
-                Update_Busy_Status(is_busy: true, message: "Counting the activities in " + savedScopes[i].D);
+                Update_Busy_Status(isBusy: true, caption: "Counting the activities in " + savedScopes[i].D);
                 int? count = null;
                 try { count = await CountScopeActivitiesAsync(savedScopes[i], selectedNodeIds[i]); }
                 catch { }   // Not being able to count a scope must not stop the report opening
                 if (count.HasValue) counted.Add((savedScopes[i].D, count.Value));
             }
-            Update_Busy_Status(is_busy: false, message: "");
+            Update_Busy_Status(isBusy: false, caption: "");
             return counted;
         }
 
@@ -343,7 +339,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                         activeSavedScope = await GetCurrentSelectionScopeAsync();
                         if (activeSavedScope == null)
                         {
-                            Display.Notify("Nothing selected", CURRENT_SELECTION_NONE, display_category: Display.Category.Alert);
+                            Display.Notify("Nothing selected", CURRENT_SELECTION_NONE, category: Display2.Category.Error);
                             // Returning here still runs the finally block, which closes any sheets
                             // and clears the busy status.
                             return;
@@ -371,7 +367,7 @@ namespace Telbevex.Desktop.ScopesAndReports
 
                 // Scopes are only counted when at least one picked report opens a spreadsheet,
                 // because counting can be slow.
-                if (selectedFormats.OfType<PivotTree.SavedReport>().Any(r => r.B == PivotTree.SavedReport.OutputDestination.S))
+                if (selectedFormats.OfType<PivotTree.SavedReport>().Any(r => r.B == PivotTree.SavedReport.OutputDestination.Spreadsheet))
                 {
                     var counted = await CountScopesAsync(savedScopes, selectedNodeIds);
                     string warning = Base.DataResults.SpreadsheetQuery.SpreadsheetLoadWarningRules.Message(counted);
@@ -396,46 +392,44 @@ namespace Telbevex.Desktop.ScopesAndReports
                     {
                         if (outputNode is PivotTree.SavedReport)
                         {
-                            Update_Busy_Status(is_busy: true,
-                                message: "Generating report: " + outputNode.D + " for " + savedScopeNode.D,
-                                index: index, total: total);
+                            Update_Busy_Status(isBusy: true,
+                                caption: "Generating report: " + outputNode.D + " for " + savedScopeNode.D,
+                                value: index, max: total);
 
                             var savedReport = (SavedReport)outputNode;
 
                             switch (savedReport.B)
                             {
-                                // Delimited output makes nothing here.
-                                case PivotTree.SavedReport.OutputDestination.T: break;  //  Comma/Tab Delimited
+                                // A format with no destination makes nothing here.
+                                case PivotTree.SavedReport.OutputDestination.Undefined: break;
 
-                                case PivotTree.SavedReport.OutputDestination.S:         //  Spreadsheet
+                                case PivotTree.SavedReport.OutputDestination.Spreadsheet:         //  Spreadsheet
                                     showSpreadsheetMainTab = true;
-                                    SpreadsheetControl sc = await OpenSpreadsheet.Go_FromSavedScope(savedScopeNode, savedReport, show_spreadsheet: false);
+                                    SpreadsheetControl sc = await AppWorkflows.OpenSpreadsheet.Go_FromSavedScope(savedScopeNode, savedReport, SwitchMainTab: false);
                                     // A sheet is only kept when the post-processing needs it. Kept
                                     // sheets are closed in the finally block.
                                     if (ScopesPdfRules.KeepsSheets(post_process) && sc != null)
                                         scs.Add(new Tuple<SpreadsheetControl, string, string>(sc, outputNode.D, savedScopeNode.D));
                                     break;
 
-                                case PivotTree.SavedReport.OutputDestination.D:         //  On Screen
+                                case PivotTree.SavedReport.OutputDestination.Dashboard:         //  On Screen
                                     // The scope has to be switched to before the dashboard tab is
                                     // picked, so the tab shows that scope.
                                     await SavedScopeChanges.SwitchToSavedScope(activeSavedScope);
                                     var dv = (AllDashboards_VM)App.CurrentScopeContainer.gcw.pivotDash.DataContext;
                                     switch (savedReport.C)
                                     {
-                                        case PivotTree.SavedReport.SpecialConditions.SdRclick:
-                                        // Both right-click variants open the Activities dashboard.
+                                        // Each dashboard report condition opens its own dashboard.
                                         // Any other condition leaves the current tab as it is.
-                                        case PivotTree.SavedReport.SpecialConditions.SdRclickEdiah: dv.SelectedDashIndex = (int)(AllDashboards_VM.iTypes.Activities); break;
-                                        case PivotTree.SavedReport.SpecialConditions.SmRclick: dv.SelectedDashIndex = (int)(AllDashboards_VM.iTypes.Measurement); break;
-                                        case PivotTree.SavedReport.SpecialConditions.SpRclick: dv.SelectedDashIndex = (int)(AllDashboards_VM.iTypes.Pivot); break;
-
-                                        case PivotTree.SavedReport.SpecialConditions.SaRclick: dv.SelectedDashIndex = (int)(AllDashboards_VM.iTypes.StateTrends); break;
+                                        case PivotTree.SavedReport.SpecialConditions.StatusOverview: dv.SelectedDashIndex = (int)(AllDashboards_VM.enDashTypes.Overview_of_ActivityStatus); break;
+                                        case PivotTree.SavedReport.SpecialConditions.TeamBreakdown: dv.SelectedDashIndex = (int)(AllDashboards_VM.enDashTypes.TeamsSummary); break;
+                                        case PivotTree.SavedReport.SpecialConditions.ProgressBreakdown: dv.SelectedDashIndex = (int)(AllDashboards_VM.enDashTypes.RetiredBreakdown); break;
+                                        case PivotTree.SavedReport.SpecialConditions.Alerts: dv.SelectedDashIndex = (int)(AllDashboards_VM.enDashTypes.Alerts); break;
                                     }
 
                                     break;
 
-                                case PivotTree.SavedReport.OutputDestination.I:         //  Activity State Timeline
+                                case PivotTree.SavedReport.OutputDestination.Timeline:         //  Activity State Timeline
                                     await OpenActivityStateTimeline(savedScopeNode, savedReport);
                                     break;
                             }
@@ -455,7 +449,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                     // least one spreadsheet was made.
                     App.CurrentScopeContainer.gcw.SwitchContext_Spreadsheet(true);
                 }
-                else if (post_process == ScopesPostProcess.SinglePdf)
+                else if (post_process == ScopesPostProcess.ExcelIndividual)
                 {
                     // One Excel file per sheet, named after the report and the scope it was made from.
                     var taken = ScopesPdfRules.NewNameSet();
@@ -471,9 +465,9 @@ namespace Telbevex.Desktop.ScopesAndReports
                     // Several files are reported together in one notice. A single file is not
                     // announced here.
                     if (scs.Count > 1 && made > 0)
-                        Display.Notify(ScopesPdfRules.SavedCaption(post_process, made), "They are in " + GeneralContext.dbAE_tempDir);
+                        Display.Notify(ScopesPdfRules.SavedCaption(post_process, made), "They are in " + GeneralContext.dbAE_tempDir, Display2.Category.Success);
                 }
-                else if (post_process == ScopesPostProcess.ExcelWorkbook)
+                else if (post_process == ScopesPostProcess.ExcelCombined)
                 {
                     // One workbook per report, with a tab for each scope.
                     foreach (var g in scs.GroupBy(x => x.Item2).ToList())
@@ -492,7 +486,7 @@ namespace Telbevex.Desktop.ScopesAndReports
             }
             catch (Exception ex)
             {
-                Display.Notify("Error Generating Reports", ex.Message, display_category: Display.Category.Error);
+                Display.Notify("Error Generating Reports", ex.Message, category: Display2.Category.Error);
             }
             finally
             {
@@ -506,7 +500,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                     catch (Exception) { /* The window can already be closed by the user */ }
                 }
 
-                Update_Busy_Status(is_busy: false, message: "");
+                Update_Busy_Status(isBusy: false, caption: "");
             }
         }
 
@@ -528,7 +522,7 @@ namespace Telbevex.Desktop.ScopesAndReports
             }
             catch (Exception ex)
             {
-                Display.Notify("Timeline Error", ex.Message, display_category: Display.Category.Error);
+                Display.Notify("Timeline Error", ex.Message, category: Display2.Category.Error);
             }
             finally
             {
@@ -559,12 +553,12 @@ namespace Telbevex.Desktop.ScopesAndReports
                 int index = 1;
                 foreach (var savedScope in savedScopes)
                 {
-                    Update_Busy_Status(is_busy: true, message: "Counting folders for " + savedScope.D, index: index, total: savedScopes.Count);
+                    Update_Busy_Status(isBusy: true, caption: "Counting folders for " + savedScope.D, value: index, max: savedScopes.Count);
 
                     // A scope that fails is reported and left out. The others still go into the
                     // file.
                     try { sheets.Add(await PivotGroupCountsExporter.BuildSheetAsync(savedScope, depth, levelText)); }
-                    catch (Exception ex) { Display.Notify("Group counts", savedScope.D + ": " + ex.Message, display_category: Display.Category.Error); }
+                    catch (Exception ex) { Display.Notify("Group counts", savedScope.D + ": " + ex.Message, category: Display2.Category.Error); }
 
                     index++;
                 }
@@ -572,17 +566,17 @@ namespace Telbevex.Desktop.ScopesAndReports
                 // No file is written when every scope failed.
                 if (sheets.Count > 0)
                 {
-                    Update_Busy_Status(is_busy: true, message: "Writing the Excel file");
-                    PivotGroupCountsExporter.Write(sheets, openResultingFile: true);
+                    Update_Busy_Status(isBusy: true, caption: "Writing the Excel file");
+                    PivotGroupCountsExporter.Write(sheets, openFile: true);
                 }
             }
             catch (Exception ex)
             {
-                Display.Notify("Error Generating Reports", ex.Message, display_category: Display.Category.Error);
+                Display.Notify("Error Generating Reports", ex.Message, category: Display2.Category.Error);
             }
             finally
             {
-                Update_Busy_Status(is_busy: false, message: "");
+                Update_Busy_Status(isBusy: false, caption: "");
             }
         }
 
@@ -603,14 +597,14 @@ namespace Telbevex.Desktop.ScopesAndReports
 
             switch (option)
             {
-                case ScopesPostProcess.IndividualPdf:   // a PDF of each spreadsheet
+                case ScopesPostProcess.PdfPerScope:   // a PDF of each spreadsheet
                     for (int i = 0; i < scs.Count; i++)
                     {
                         var sc = scs[i].Item1;
                         var caption = scs[i].Item2;
                         var searched = scs[i].Item3;
 
-                        Update_Busy_Status(is_busy: true, message: $"Making PDF {i + 1}/{scs.Count}: {caption} for {searched}");
+                        Update_Busy_Status(isBusy: true, caption: $"Making PDF {i + 1}/{scs.Count}: {caption} for {searched}");
 
                         var path = await ExportSheetToPdfAsync(sc);
                         if (path != null)
@@ -622,7 +616,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                     }
                     break;
 
-                case ScopesPostProcess.GroupedPdf:      // a PDF of each report with the same caption, merged
+                case ScopesPostProcess.PdfCombined:      // a PDF of each report with the same caption, merged
                     // The progress counter runs across all the groups, so it ends at scs.Count.
                     int made = 1;
                     foreach (var grp in scs.GroupBy(x => x.Item2).ToList())
@@ -631,7 +625,7 @@ namespace Telbevex.Desktop.ScopesAndReports
 
                         foreach (var sc in grp)
                         {
-                            Update_Busy_Status(is_busy: true, message: $"Making PDF {made}/{scs.Count}: {sc.Item2} for {sc.Item3}");
+                            Update_Busy_Status(isBusy: true, caption: $"Making PDF {made}/{scs.Count}: {sc.Item2} for {sc.Item3}");
                             made++;
 
                             var path = await ExportSheetToPdfAsync(sc.Item1);
@@ -640,7 +634,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                         // A report whose sheets all failed to export makes no merged file.
                         if (parts.Count == 0) continue;
 
-                        Update_Busy_Status(is_busy: true, message: $"Merging {parts.Count} PDFs into {grp.Key}");
+                        Update_Busy_Status(isBusy: true, caption: $"Merging {parts.Count} PDFs into {grp.Key}");
                         // The merged file is moved into the folder of the first part.
                         var directory = Path.GetDirectoryName(parts[0]);
                         var finished = await MergeIntoOneAsync(parts);
@@ -684,7 +678,7 @@ namespace Telbevex.Desktop.ScopesAndReports
 
                         for (int a = 0; a < ids.Count; a++)
                         {
-                            Update_Busy_Status(is_busy: true, message: $"Sheet {i + 1}/{scs.Count} ({caption} for {searched}): activity {a + 1}/{ids.Count} '{ids[a].D}'");
+                            Update_Busy_Status(isBusy: true, caption: $"Sheet {i + 1}/{scs.Count} ({caption} for {searched}): activity {a + 1}/{ids.Count} '{ids[a].D}'");
 
                             // One activity that will not draw must not cost the others
                             try
@@ -698,10 +692,10 @@ namespace Telbevex.Desktop.ScopesAndReports
                         }
                         // Activities that could not be drawn are reported once per sheet, not once
                         // per activity.
-                        if (failed > 0) Display.Notify("Activity PDFs", $"{failed} of {ids.Count} activities in {searched} could not be drawn and are not in the file.", display_category: Display.Category.Alert);
+                        if (failed > 0) Display.Notify("Activity PDFs", $"{failed} of {ids.Count} activities in {searched} could not be drawn and are not in the file.", category: Display2.Category.Error);
                         if (parts.Count == 0) continue;
 
-                        Update_Busy_Status(is_busy: true, message: $"Merging {parts.Count} activity PDFs for {searched}");
+                        Update_Busy_Status(isBusy: true, caption: $"Merging {parts.Count} activity PDFs for {searched}");
                         var finished = await MergeIntoOneAsync(parts);
                         var moved = finished == null ? null : MoveToFinalName(finished, bundleInto, ScopesPdfRules.BaseFileName(option, caption, searched), named);
                         if (moved != null)
@@ -712,7 +706,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                         else
                         {
                             // The single files are left in place so the work is not lost.
-                            Display.Notify("Activity PDFs", $"The PDFs for {searched} could not be merged. The single files are in {App.MyDocumentsTemp()}.", display_category: Display.Category.Error);
+                            Display.Notify("Activity PDFs", $"The PDFs for {searched} could not be merged. The single files are in {App.MyDocumentsTemp()}.", category: Display2.Category.Error);
                         }
                     }
                     break;
@@ -722,7 +716,7 @@ namespace Telbevex.Desktop.ScopesAndReports
             if (opened.Count == 1)
                 FileOperations.OpenFileOnWindows(opened[0]);
             else if (opened.Count > 1)
-                Display.Notify(ScopesPdfRules.SavedCaption(option, opened.Count), "They are in " + Path.GetDirectoryName(opened[0]));
+                Display.Notify(ScopesPdfRules.SavedCaption(option, opened.Count), "They are in " + Path.GetDirectoryName(opened[0]), Display2.Category.Success);
         }
 
         // Exports one spreadsheet to PDF with the saved export settings, without opening the file and
@@ -892,7 +886,7 @@ namespace Telbevex.Desktop.ScopesAndReports
         }
 
         // What the picked scopes come to, in words (ScopesRunRules.ScopeLine)
-        public string ScopeLine { get; private set; } = ScopesRunRules.ScopeLine(ScopesPick.NotReady, null);
+        public string ScopeLine { get; private set; } = ScopesRunRules.ScopeLine(ScopesPick.Nothing, null);
 
         //  A hint under the scope line, when ScopesRunRules has one.
         public string ScopeHint { get; private set; }
@@ -912,8 +906,8 @@ namespace Telbevex.Desktop.ScopesAndReports
         public bool HasStepThreeNote { get { return !String.IsNullOrEmpty(_Plan.StepThreeNote); } }
 
         //  The format line and the last step's caption (ScopesRunRules.StepThreeTitle)
-        public string FormatLine { get; private set; } = ScopesRunRules.FormatLine(ScopesFormatKind.NotReady, null, null);
-        public string StepThreeTitle { get; private set; } = ScopesRunRules.StepThreeTitle(ScopesFormatKind.NotReady);
+        public string FormatLine { get; private set; } = ScopesRunRules.FormatLine(ScopesFormatKind.None, null, null);
+        public string StepThreeTitle { get; private set; } = ScopesRunRules.StepThreeTitle(ScopesFormatKind.None);
 
         //  The line over the button, from the plan.
         public string GoLine { get { return _Plan.GoLine; } }
@@ -935,6 +929,10 @@ namespace Telbevex.Desktop.ScopesAndReports
 
         public void WatchTrees()
         {
+            // The trees belong to the current scope container, so the view reads them again here.
+            RaisePropertyChanged(nameof(ScopesTree_VM));
+            RaisePropertyChanged(nameof(ReportsTree_VM));
+
             var scopes = ScopesTree_VM?.Core;
             // Compared by reference, so a core replaced by a new scope container is unsubscribed
             // and the new one subscribed once. Calling this again with the same cores adds no
@@ -997,9 +995,9 @@ namespace Telbevex.Desktop.ScopesAndReports
             var (kind, formats, badChoice) = ReadFormatPick();
 
             // Only a pick of saved scopes is counted. Any other pick shows 0 and hides the badge.
-            PickedScopeCount = pick == ScopesPick.SourcedObjects ? nodes.Count : 0;
-            Step1Done = pick == ScopesPick.SourcedObjects && PickedScopeCount > 0;
-            Step2Done = kind != ScopesFormatKind.NotReady && formats.Count > 0;
+            PickedScopeCount = pick == ScopesPick.Scopes ? nodes.Count : 0;
+            Step1Done = pick == ScopesPick.Scopes && PickedScopeCount > 0;
+            Step2Done = kind != ScopesFormatKind.None && formats.Count > 0;
 
             ScopeLine = ScopesRunRules.ScopeLine(pick, nodes?.Select(n => n.Description).ToList());
             ScopeHint = ScopesRunRules.ScopeHint(pick, PickedScopeCount);
@@ -1010,7 +1008,7 @@ namespace Telbevex.Desktop.ScopesAndReports
 
             // Not awaited. The choices update when the captions arrive, and the ticket discards
             // stale results.
-            if (kind == ScopesFormatKind.GroupCounts) RefreshLevelChoicesAsync(pick == ScopesPick.SourcedObjects ? nodes : null);
+            if (kind == ScopesFormatKind.GroupCounts) RefreshLevelChoicesAsync(pick == ScopesPick.Scopes ? nodes : null);
 
             // Everything shown is raised on every refresh, because most of the values depend on
             // several picks at once.
@@ -1022,13 +1020,13 @@ namespace Telbevex.Desktop.ScopesAndReports
         }
 
         //  The last plan the run card was built from.
-        ScopesRunPlan _Plan = ScopesRunRules.Plan(new ScopesRunInput(ScopesPick.NotReady, 0, ScopesFormatKind.NotReady, 0, ScopesMake.OnScreen, ScopesFiles.EachScope, null));
+        ScopesRunPlan _Plan = ScopesRunRules.Plan(new ScopesRunInput(ScopesPick.Nothing, 0, ScopesFormatKind.None, 0, ScopesMake.OnScreen, ScopesFiles.EachScope, null));
 
         ScopesRunPlan CurrentPlan()
         {
             var (pick, nodes) = ReadScopePick();
             var (kind, formats, _) = ReadFormatPick();
-            return ScopesRunRules.Plan(new ScopesRunInput(pick, pick == ScopesPick.SourcedObjects ? nodes.Count : 0, kind, formats.Count, _Make, _Files, formats.FirstOrDefault()?.Description));
+            return ScopesRunRules.Plan(new ScopesRunInput(pick, pick == ScopesPick.Scopes ? nodes.Count : 0, kind, formats.Count, _Make, _Files, formats.FirstOrDefault()?.Description));
         }
 
         // What was picked on the Scopes tree as it is right now: nothing or a root counts as not ready,
@@ -1038,10 +1036,10 @@ namespace Telbevex.Desktop.ScopesAndReports
             var selected = ScopesTree_VM?.Core?.SelectedNodes?.OfType<ScopeNode_VM>().ToList() ?? new List<ScopeNode_VM>();
 
             // A root node in the pick, or an empty pick, makes the whole pick not ready.
-            if (selected.Count == 0 || selected.Exists(n => n.IsRootNode)) return (ScopesPick.NotReady, new List<ScopeNode_VM>());
+            if (selected.Count == 0 || selected.Exists(n => n.IsRootNode)) return (ScopesPick.Nothing, new List<ScopeNode_VM>());
             // Any node that is not a saved scope makes the pick not ready.
-            if (selected.TrueForAll(n => n.Obj is PivotTree.SavedScope)) return (ScopesPick.SourcedObjects, selected);
-            return (ScopesPick.NotReady, new List<ScopeNode_VM>());
+            if (selected.TrueForAll(n => n.Obj is PivotTree.SavedScope)) return (ScopesPick.Scopes, selected);
+            return (ScopesPick.Nothing, new List<ScopeNode_VM>());
         }
 
         // What was picked on the Reports tree: one kind of report, or not ready - with the first leaf that
@@ -1049,13 +1047,13 @@ namespace Telbevex.Desktop.ScopesAndReports
         (ScopesFormatKind, List<ScopeNode_VM>, string badChoice) ReadFormatPick()
         {
             var selected = ReportsTree_VM?.Core?.SelectedNodes?.OfType<ScopeNode_VM>().ToList() ?? new List<ScopeNode_VM>();
-            if (selected.Count == 0 || selected.Exists(n => n.IsRootNode)) return (ScopesFormatKind.NotReady, new List<ScopeNode_VM>(), null);
+            if (selected.Count == 0 || selected.Exists(n => n.IsRootNode)) return (ScopesFormatKind.None, new List<ScopeNode_VM>(), null);
 
             var kinds = selected.Select(n => KindOf(n.Obj)).Distinct().ToList();
             // Reports of mixed kinds, or any leaf that is not a report, are not ready. The first
             // such leaf is named in the format line.
-            if (kinds.Count != 1 || kinds[0] == ScopesFormatKind.NotReady)
-                return (ScopesFormatKind.NotReady, new List<ScopeNode_VM>(), selected.FirstOrDefault(n => KindOf(n.Obj) == ScopesFormatKind.NotReady)?.Description);
+            if (kinds.Count != 1 || kinds[0] == ScopesFormatKind.None)
+                return (ScopesFormatKind.None, new List<ScopeNode_VM>(), selected.FirstOrDefault(n => KindOf(n.Obj) == ScopesFormatKind.None)?.Description);
 
             return (kinds[0], selected, null);
         }
@@ -1067,11 +1065,11 @@ namespace Telbevex.Desktop.ScopesAndReports
                 // The -10 id is checked before B, so it is group counts whatever its destination.
                 if (r.id == -10) return ScopesFormatKind.GroupCounts;
 
-                if (r.B == SavedReport.OutputDestination.S) return ScopesFormatKind.Spreadsheet;
-                if (r.B == SavedReport.OutputDestination.D) return ScopesFormatKind.OnScreen;
-                if (r.B == SavedReport.OutputDestination.I) return ScopesFormatKind.ImageFiles;
+                if (r.B == SavedReport.OutputDestination.Spreadsheet) return ScopesFormatKind.Spreadsheet;
+                if (r.B == SavedReport.OutputDestination.Dashboard) return ScopesFormatKind.Dashboard;
+                if (r.B == SavedReport.OutputDestination.Timeline) return ScopesFormatKind.Chart;
             }
-            return ScopesFormatKind.NotReady;
+            return ScopesFormatKind.None;
         }
 
         // The pivot tree's folder captions below the level each picked scope ends at; null unless every

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Base.RelObjects;
 using Telbevex.Base.CompositeObjects;
 
 using Telbevex.WpfInterop;

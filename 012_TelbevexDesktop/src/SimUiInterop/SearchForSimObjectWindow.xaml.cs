@@ -11,7 +11,6 @@ using Telbevex.Base.External;
 using Telbevex.WpfInterop;
 using Telbevex.TrafficRouter.DesktopDAD;
 
-using Telbevex.Desktop.GeneralStyles;
 
 namespace Telbevex.Desktop.SimUiInterop
 {

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 
 
 using Telbevex.Base.External;
-using Telbevex.Base.Managers;
 using Telbevex.Base.DataResults.DAD;
 using Telbevex.Desktop.DesktopTreeMVVM.DAD;
 using Telbevex.WpfInterop;

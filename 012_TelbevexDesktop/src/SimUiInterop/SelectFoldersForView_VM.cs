@@ -1,7 +1,5 @@
 using System;
 
-using Telbevex.Base.Managers;
-using Telbevex.Base.Detail.DAD;
 using Telbevex.Base.External;
 
 using Telbevex.WpfInterop;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.External;
-using Telbevex.Base.Managers;
 using Telbevex.WpfInterop;
 using Prism.Mvvm;
 

@@ -1,3 +1,5 @@
+using Telbevex.Base.DataResults.SpreadsheetQuery;
+
 namespace Telbevex.Desktop.Spreadsheet;
 
 /// <summary>

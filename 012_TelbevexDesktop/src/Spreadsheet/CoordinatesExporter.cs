@@ -107,7 +107,7 @@ internal static class CoordinatesExporter
         bool geoCoordActMap_exists = false;
         foreach (var item in activity.Activity.InstanceAtts)
         {
-            if (item.C == DataAtt.DataTypes.geoCoord)
+            if (item.C == DataAtt.DataTypes.GeoCoords)
             {
                 if (item.DataRec != null)
                 {

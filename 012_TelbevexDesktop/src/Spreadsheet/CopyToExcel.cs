@@ -34,7 +34,7 @@ internal static class CopyToExcel
         }
 
         // If the clipboard is unavailable, zero is returned, as if nothing had been copied.
-        try { Clipboard.SetText(sb.ToString()); } catch { return 0; }
+        try { System.Windows.Clipboard.SetText(sb.ToString()); } catch { return 0; }
         return source.Count;
     }
 
@@ -57,7 +57,7 @@ internal static class CopyToExcel
             return CellToString(row.Cells[col - 1]);
         });
 
-        try { Clipboard.SetText(string.Join(Environment.NewLine, lines.Select(EscapeForTsv))); } catch { return 0; }
+        try { System.Windows.Clipboard.SetText(string.Join(Environment.NewLine, lines.Select(EscapeForTsv))); } catch { return 0; }
         return source.Count;
     }
 
@@ -76,7 +76,7 @@ internal static class CopyToExcel
             case DateCell_VM dateCell:
                 return dateCell.ValueDate?.ToShortDateString() ?? "";
             case DataRec_VM dataRecCell:
-                if (dataRecCell.da?.C == DataAtt.DataTypes.boolean)
+                if (dataRecCell.da?.C == DataAtt.DataTypes.Boolean)
                     return dataRecCell.ValueBoolean == true ? "true" : "false";
                 return dataRecCell.ValueString ?? "";
             case ReadOnlyStringCell_VM stringCell:

@@ -70,7 +70,7 @@ namespace Telbevex.Desktop.Spreadsheet
         {
             EditorGrid_VM vm = (EditorGrid_VM)grid.DataContext;
             List<ChangeSet> cs = new List<ChangeSet>();
-            foreach (var row in vm.Rows)
+            foreach (ColumnarRow_VM row in vm.Rows)
             {
                 // A null `IsSelected` counts as not selected.
                 if (selectedRowsOnly && !row.IsSelected.GetValueOrDefault()) continue;
@@ -86,7 +86,7 @@ namespace Telbevex.Desktop.Spreadsheet
             Dictionary<int, List<string>> pendingFiles = new Dictionary<int, List<string>>();
             // A grid without this view model returns an empty dictionary.
             if (!(grid.DataContext is EditorGrid_VM vm)) return pendingFiles;
-            foreach (var row in vm.Rows)
+            foreach (ColumnarRow_VM row in vm.Rows)
             {
                 if (selectedRowsOnly && !row.IsSelected.GetValueOrDefault()) continue;
                 if (!row.HasPendingFiles) continue;
@@ -152,7 +152,7 @@ namespace Telbevex.Desktop.Spreadsheet
             {
                 // The UqID column is skipped and gets no ColDef, so `Col` numbers only the visible
                 // columns, starting at 0.
-                if (cc.colType != QueryColumn.ColTypes.UqID) gvm.ColDefs.Add(new RowCol_VM(cc.header) { qab = cc.qab, Col = cCol++ });
+                if (cc.colType != QueryColumn.ColTypes.None) gvm.ColDefs.Add(new RowCol_VM(cc.header) { qab = cc.qab, Col = cCol++ });
             }
             gvm.RaiseColDefsPropertyChanged();
 
@@ -184,21 +184,21 @@ namespace Telbevex.Desktop.Spreadsheet
                 {
                     switch (cc.colType)
                     {
-                        case QueryColumn.ColTypes.General:
+                        case QueryColumn.ColTypes.GeneralData:
                             QueryAttributeGeneral qag = (QueryAttributeGeneral)cc.qab;
                             switch (qag.gd)
                             {
-                                case QueryColumn.GeneralDataAttributes.Link:
+                                case QueryColumn.GeneralDataAttributes.ActivityLink:
                                     string url = AELink.GetURL(App.CurrentScopeContainer.cap.project.id, result.ai.id);
                                     row_vm.Cells.Add(new HyperlinkCell_VM(null, url, col));
                                     break;
-                                case QueryColumn.GeneralDataAttributes.ExecutionStatus:
-                                case QueryColumn.GeneralDataAttributes.ApprovalStatus:
+                                case QueryColumn.GeneralDataAttributes.ExecutionTeamStatus:
+                                case QueryColumn.GeneralDataAttributes.ProjectControlStatus:
                                     // When no status views are assigned, `smap` is null and the
                                     // cell is left blank.
                                     row_vm.Cells.Add(new ReadOnlyStringCell_VM(col, (smap?.NameFor(qag.gd, result.ai.C)) ?? ""));
                                     break;
-                                case QueryColumn.GeneralDataAttributes.CustomDescription:
+                                case QueryColumn.GeneralDataAttributes.AdhocCustomDescription:
                                     dr = result.dataRecs[drs];
                                     switch (CustomDescriptionAccess(result.ai, role, sessionTeamAeId))
                                     {
@@ -259,7 +259,7 @@ namespace Telbevex.Desktop.Spreadsheet
                             }
                             col++;
                             break;
-                        case QueryColumn.ColTypes.Attribute:
+                        case QueryColumn.ColTypes.TemplateAttributeData:
                             // Every Attribute column consumes one data record, even when the
                             // attribute does not apply to the row's ruleset or the record is
                             // empty, so `drs` stays aligned with `dataRecs`.
@@ -282,16 +282,16 @@ namespace Telbevex.Desktop.Spreadsheet
                                 QueryAttributeDataAtt q = (QueryAttributeDataAtt)cc.qab;
                                 switch (q.da.C)
                                 {
-                                    case DataAtt.DataTypes.AttDate:
+                                    case DataAtt.DataTypes.Date:
                                         drdv = new DateCell_VM(q.da, dr, reporting, col);
                                         break;
-                                    case DataAtt.DataTypes.AttPicklist:
+                                    case DataAtt.DataTypes.PickList:
                                         drdv = new PicklistCell_VM(q.da, dr, reporting, col, cc.PicklistItems);
                                         break;
-                                    case DataAtt.DataTypes.AttBarCode:
+                                    case DataAtt.DataTypes.Barcode:
                                         drdv = new BarcodeCell_VM(q.da, dr, reporting, col);
                                         break;
-                                    case DataAtt.DataTypes.AttHyperlink:
+                                    case DataAtt.DataTypes.Hyperlink:
                                         drdv = new HyperlinkCell_VM(q.da, dr, reporting, col);
                                         break;
                                     default:
@@ -308,7 +308,7 @@ namespace Telbevex.Desktop.Spreadsheet
                             drs++;
                             col++;
                             break;
-                        case QueryColumn.ColTypes.XObj:
+                        case QueryColumn.ColTypes.WorldDataSource:
                             if (result.pe != null)
                             {
                                 QueryAttributeXObj qado = (QueryAttributeXObj)cc.qab;
@@ -354,10 +354,10 @@ namespace Telbevex.Desktop.Spreadsheet
                                     {
                                         switch (((DataAtt.DataTypes)kedgeAttr.attribDataType))
                                         {
-                                            case DataAtt.DataTypes.AttDate:
+                                            case DataAtt.DataTypes.Date:
                                                 row_vm.Cells.Add(new ReadOnlyStringCell_VM(col, FormatKedgeDate(kedgeAttr.v)));
                                                 break;
-                                            case DataAtt.DataTypes.AttBoolean:
+                                            case DataAtt.DataTypes.Boolean:
                                                 row_vm.Cells.Add(new ReadOnlyBooleanCell_VM(col, kedgeAttr.v));
                                                 break;
                                             default:
@@ -462,9 +462,9 @@ namespace Telbevex.Desktop.Spreadsheet
         private static CustomDescriptionEdit CustomDescriptionAccess(
             ActivityInstance ai, TelbevexConstants.TelbevexRoles role, int sessionTeamAeId)
         {
-            // Only rows whose activity category is `Activy` can ever have an editable Custom
+            // Only rows whose activity category is `AdHoc` can ever have an editable Custom
             // Description. A null activity also gives No.
-            if (!(ai != null && ai.B == ActivityRuleset.Category.Activy)) return CustomDescriptionEdit.No;
+            if (!(ai != null && ai.B == ActivityRuleset.Category.AdHoc)) return CustomDescriptionEdit.No;
             if (AdhocCustomDescriptionRules.NeedsExecutionTeam(role))
             {
                 // A role that needs the executing team can never edit without a session team, so 0
@@ -484,9 +484,9 @@ namespace Telbevex.Desktop.Spreadsheet
             {
                 id = 1027,
                 B = 611,
-                C = DataAtt.DataTypes.AttText50Lines,
+                C = DataAtt.DataTypes.String,
                 D = "Custom Description",
-                E = DataAtt.Category.DataAttribute,
+                E = DataAtt.Category.ActivityTemplate,
             }, dr, true, col)
             { MaxLength = 90 };
             cell.GridEvents = new Telbevex.Desktop.Interop.PrismGridEventSink(ea);

@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.Spreadsheet
                                 XlsxStyle.HeaderRow(ws, r, 1, qq.Columns.Count);
                             // Freeze and styling are anchored to the last header row. That keeps
                             // the data range correct when the band row is present.
-                            XlsxStyle.Finish(ws, headerStartRow, 1, qq.Columns.Count, lastRow, freeze: false);
+                            XlsxStyle.Finish(ws, headerStartRow, 1, qq.Columns.Count, lastRow, fitWidths: false);
                             ApplySectionBorders(ws, qq, nextStartRow, headerStartRow);
                         }
 
@@ -164,7 +164,7 @@ namespace Telbevex.Desktop.Spreadsheet
             int col = 1;
             foreach (QueryColumn qc in qq.Columns)
             {
-                string text = qc.colType != QueryColumn.ColTypes.ActivityState ? qc.header ?? "" : StatusHeader();
+                string text = qc.colType != QueryColumn.ColTypes.Icon ? qc.header ?? "" : StatusHeader();
                 ws.Cell(headerRow, col).Value = text;
                 col++;
             }
@@ -246,10 +246,10 @@ namespace Telbevex.Desktop.Spreadsheet
         {
             switch (qc.colType)
             {
-                case QueryColumn.ColTypes.ActivityState:
+                case QueryColumn.ColTypes.Icon:
                     cell.Value = App.CurrentScopeContainer.GetActivityStateForAppScope(result.ai.C).short_name;
                     break;
-                case QueryColumn.ColTypes.ActivityPlannedFinishState:
+                case QueryColumn.ColTypes.PlannedRuleset:
                     var tPFns = result.planned_records.FirstOrDefault(q => q.Item1 == qc.qab.UniqueId);
                     if (tPFns != null && tPFns.Item3 > 0)
                     {
@@ -257,20 +257,20 @@ namespace Telbevex.Desktop.Spreadsheet
                         cell.Value = st2 != null ? st2.short_name : "";
                     }
                     break;
-                case QueryColumn.ColTypes.ActivityName:
+                case QueryColumn.ColTypes.Description:
                     // Control and format characters are collapsed to one space. Tab, CR and LF are
                     // left out of that, so multi-line text survives and the other characters do
                     // not corrupt the cell.
                     cell.Value = Regex.Replace(result.ai.D, @"[\p{C}-[\t\r\n]]+", " ");
                     ApplyEditableTint(cell, isCellEditable);
                     break;
-                case QueryColumn.ColTypes.AttributeGeneral:
+                case QueryColumn.ColTypes.GeneralData:
                     WriteGeneralDataCell(cell, qc, result, status, ref dataIndex);
                     break;
-                case QueryColumn.ColTypes.AttributeTemplate:
+                case QueryColumn.ColTypes.TemplateAttributeData:
                     WriteTemplateAttributeDataCell(cell, result, isCellEditable, ref dataIndex);
                     break;
-                case QueryColumn.ColTypes.AttributeExternal:
+                case QueryColumn.ColTypes.WorldDataSource:
                     WriteExternalDataCell(cell, qc, result, ref externalIndex);
                     break;
             }
@@ -282,12 +282,12 @@ namespace Telbevex.Desktop.Spreadsheet
             string cellValue = "";
             switch (qab.gd)
             {
-                case QueryColumn.GeneralDataAttributes.LastStateName:
-                case QueryColumn.GeneralDataAttributes.StartStateName:
+                case QueryColumn.GeneralDataAttributes.ActivityStatus:
+                case QueryColumn.GeneralDataAttributes.ExecutionTeamStatus:
                     cellValue = status?.NameFor(qab.gd, result.ai.C) ?? "";
                     break;
 
-                case QueryColumn.GeneralDataAttributes.URL:
+                case QueryColumn.GeneralDataAttributes.ActivityLink:
                     var projId = App.CurrentScopeContainer.cap.project.id;
                     cellValue = AELink.GetURL(projId, result.ai.id);
                     break;
@@ -296,7 +296,7 @@ namespace Telbevex.Desktop.Spreadsheet
                     // Dates and numbers are written as typed values so Excel sorts/filters correctly.
                     var dataRec = result.dataRecs[dataIndex++];
                     if (qab.dt == DataAtt.DataTypes.Date
-                        || qab.dt == DataAtt.DataTypes.Number)
+                        || qab.dt == DataAtt.DataTypes.Numeric)
                     {
                         WriteValue(cell, SpreadsheetExcelCellRules.ForValue(qab.dt, dataRec?.v));
                         return;
@@ -307,7 +307,7 @@ namespace Telbevex.Desktop.Spreadsheet
 
             // Non-typed general values go through the same wrap handling as the grid and are set
             // to wrap inside the cell.
-            cell.Value = Cell_VM.GetWrapValue(cellValue);
+            cell.Value = Cell_VM.GetWrapValue(cellValue, EditorGridInterop.CommentsDelim);
             cell.Style.Alignment.WrapText = true;
         }
 
@@ -322,7 +322,7 @@ namespace Telbevex.Desktop.Spreadsheet
             switch (dataRec.dt)
             {
                 case DataAtt.DataTypes.Date:
-                case DataAtt.DataTypes.Number:
+                case DataAtt.DataTypes.Numeric:
                 case DataAtt.DataTypes.Boolean:
                     WriteValue(cell, SpreadsheetExcelCellRules.ForValue(dataRec.dt, dataRec.v));
                     ApplyEditableTint(cell, isCellEditable);
@@ -344,7 +344,7 @@ namespace Telbevex.Desktop.Spreadsheet
                     if (value is not null) value = Regex.Replace(value, @"[\p{C}-[\t\r\n]]+", " ");
                     cell.Value = value ?? "";
                     cell.Style.Alignment.WrapText = true;
-                    if (dataRec.dt == DataAtt.DataTypes.Text)
+                    if (dataRec.dt == DataAtt.DataTypes.String)
                         ApplyEditableTint(cell, isCellEditable);
                     break;
             }
@@ -366,22 +366,22 @@ namespace Telbevex.Desktop.Spreadsheet
             {
                 switch (qab.xo.id)
                 {
-                    case Query_Helpers.EXTERNAL_OBJECT_EXT_SYS_ID:
+                    case (int)QueryColumn.WorldDataAttributes.id:
                         cell.Value = result.pe.EObj_id.ToString();
                         break;
-                    case Query_Helpers.EXTERNAL_OBJECT_NAME:
+                    case (int)QueryColumn.WorldDataAttributes.TagName:
                         cell.Value = result.pe.d;
                         break;
                     // Of the fixed external columns (B == -1), only these and LXP take a slot from
                     // pe.data. ID, name, layer, thing name and the DAD link are read from pe
                     // itself.
-                    case Query_Helpers.EXTERNAL_OBJECT_LT:
-                    case Query_Helpers.EXTERNAL_OBJECT_LAYER_IMPORT_TYPE:
+                    case (int)QueryColumn.WorldDataAttributes.ConnectorFrom:
+                    case (int)QueryColumn.WorldDataAttributes.ConnectorTo:
                         var pivotEDataProps = result.pe.data[externalIndex];
                         cell.Value = pivotEDataProps?.v ?? "";
                         externalIndex++;
                         break;
-                    case Query_Helpers.EXTERNAL_OBJECT_LAYER:
+                    case (int)QueryColumn.WorldDataAttributes.LayerName:
                         XObj l = null;
                         if (result.pe.Layer_id > 0)
                             l = App.CurrentScopeContainer.CachedLayers.FirstOrDefault(x => x.id == result.pe.Layer_id);
@@ -394,12 +394,12 @@ namespace Telbevex.Desktop.Spreadsheet
                             cell.Style.Fill.BackgroundColor = XLColor.DarkGray;
                         }
                         break;
-                    case Query_Helpers.EXTERNAL_OBJECT_LXP:
+                    case (int)QueryColumn.WorldDataAttributes.LayerLinks:
                         var pivotEDataPropsLXP = result.pe.data[externalIndex];
                         cell.Value = pivotEDataPropsLXP.v ?? "";
                         externalIndex++;
                         break;
-                    case Query_Helpers.EXTERNAL_OBJECT_THING_NAME:
+                    case (int)QueryColumn.WorldDataAttributes.KedgeThingType:
                         var sc = App.CurrentScopeContainer;
                         ResolvedThingType? kst = sc != null && sc.CurrentKedgeSchema != null
                             ? KedgeSchemaLookups.FindThing(sc.CurrentKedgeSchema, result.pe.a, result.pe.b, result.pe.c)
@@ -413,7 +413,7 @@ namespace Telbevex.Desktop.Spreadsheet
                             cell.Style.Fill.BackgroundColor = XLColor.DarkGray;
                         }
                         break;
-                    case Query_Helpers.EXTERNAL_OBJECT_DAD_LINK:
+                    case (int)QueryColumn.WorldDataAttributes.HyperlinkObject:
                         var DADLinkURL = DADLink.GetDADLink(App.CurrentScopeContainer.DAD_VersionServerDatabase.Item2,
                             App.CurrentScopeContainer.DAD_VersionServerDatabase.Item3,
                             (Telbevex.Base.Objects.DbConnInfo.Category)App.CurrentScopeContainer.DAD_VersionServerDatabase.Item1,
@@ -477,10 +477,10 @@ namespace Telbevex.Desktop.Spreadsheet
             int col = 1;
             foreach (QueryColumn qc in qq.Columns)
             {
-                QueryColumn.GeneralDataAttributes? gd = qc.colType == QueryColumn.ColTypes.AttributeGeneral
+                QueryColumn.GeneralDataAttributes? gd = qc.colType == QueryColumn.ColTypes.GeneralData
                     ? ((qc.qab as QueryAttributeGeneral)?.gd)
                     : null;
-                if (qc.colType == QueryColumn.ColTypes.ActivityState ||
+                if (qc.colType == QueryColumn.ColTypes.Icon ||
                     (gd.HasValue && QueryColumn.IsStatusView(gd.Value)))
                 {
                     ws.Column(col).AdjustToContents(headerRow, lastRow);
@@ -491,8 +491,8 @@ namespace Telbevex.Desktop.Spreadsheet
                     continue;
                 }
 
-                bool bigdata = gd == QueryColumn.GeneralDataAttributes.Instructions
-                    || gd == QueryColumn.GeneralDataAttributes.Results;
+                bool bigdata = gd == QueryColumn.GeneralDataAttributes.Comments
+                    || gd == QueryColumn.GeneralDataAttributes.ChangeLog;
                 if (bigdata)
                 {
                     ws.Column(col).Width = 80;
@@ -504,7 +504,7 @@ namespace Telbevex.Desktop.Spreadsheet
                     if (ws.Column(col).Width < 12) ws.Column(col).Width = 12;
                     // Only attribute columns are capped at 60. Other fitted columns, such as the
                     // activity name, can grow past it.
-                    if ((qc.colType == QueryColumn.ColTypes.AttributeTemplate || qc.colType == QueryColumn.ColTypes.AttributeGeneral)
+                    if ((qc.colType == QueryColumn.ColTypes.TemplateAttributeData || qc.colType == QueryColumn.ColTypes.GeneralData)
                         && ws.Column(col).Width > 60) ws.Column(col).Width = 60;
                 }
                 col++;

@@ -52,7 +52,7 @@ public sealed class KedgeSpreadsheetSource
         new()
         {
             id = KedgeLayerId.ColumnId(LayerIdFor(a, b, c), attId),
-            B = KedgeAnchors.B_Attribute,
+            B = QueryColumn.Special_Kedge_Attribute_id,
             C = attId,
             D = label,
             E = LayerIdFor(a, b, c),
@@ -60,9 +60,9 @@ public sealed class KedgeSpreadsheetSource
         };
 
     /// <summary>True when <paramref name="qab"/> is a data-attribute column (XObj-based,
-    /// B == KedgeAnchors.B_Attribute).</summary>
+    /// B == QueryColumn.Special_Kedge_Attribute_id).</summary>
     public static bool IsAttributeColumn(QueryAttributeBase qab) =>
-        qab is QueryAttributeXObj xo && xo.xo.B == KedgeAnchors.B_Attribute;
+        qab is QueryAttributeXObj xo && xo.xo.B == QueryColumn.Special_Kedge_Attribute_id;
 
     /// <summary>External (negative) id for a hierarchy column: columns are per
     /// (root folder, depth) — depth 0 = full path, depth k = parent folder at depth k.</summary>
@@ -78,7 +78,7 @@ public sealed class KedgeSpreadsheetSource
         return new XObj
         {
             id = -(HierarchyIdBase + (rootFolderId * HierarchyIdDepthSlots) + depth),
-            B = KedgeAnchors.B_Hierarchy,
+            B = QueryColumn.Special_Kedge_Hierarchy_id,
             C = depth,
             D = depth == 0 ? rootName : $"{rootName} - Level {depth}",
             E = rootFolderId
@@ -86,7 +86,7 @@ public sealed class KedgeSpreadsheetSource
     }
 
     private static bool IsDataColumn(QueryAttributeXObj q) =>
-        q.xo.B == KedgeAnchors.B_Attribute || q.xo.B == KedgeAnchors.B_Hierarchy;
+        q.xo.B == QueryColumn.Special_Kedge_Attribute_id || q.xo.B == QueryColumn.Special_Kedge_Hierarchy_id;
 
     public async Task<(List<WorldAttributeRow> Groups, PivotEs Data)> LoadAsync(
         IReadOnlyList<int> xoIds,
@@ -103,7 +103,7 @@ public sealed class KedgeSpreadsheetSource
             return (groups, data);
 
         var batch = await GeneralContext.Tools.Execute(
-            new BatchObjTool(), new BatchObjInput(ids, ToolDbTarget.World),
+            new BatchObjTool(), new BatchObjInput(ids, ToolDbTarget.Kedge),
             ct: ct);
         if (!batch.Success || batch.Value == null)
             return (groups, data);
@@ -120,7 +120,7 @@ public sealed class KedgeSpreadsheetSource
         {
             var hier = await GeneralContext.Tools.Execute(
                 new ThingHierarchiesManyTool(),
-                new ThingHierarchiesManyInput(unresolved, ToolDbTarget.World, 12),
+                new ThingHierarchiesManyInput(unresolved, ToolDbTarget.Kedge, 12),
                 ct: ct);
             // If the hierarchy query fails, those objects stay uncached and are retried on the
             // next load; their hierarchy cells are blank meanwhile.
@@ -142,7 +142,7 @@ public sealed class KedgeSpreadsheetSource
             var attIds = attColumns.Where(IsAttributeColumn).Select(q => q.xo.C).Distinct().ToList();
             var raw = await GeneralContext.Tools.Execute(
                 new GetObjRawValuesManyTool(),
-                new GetObjRawValuesManyInput(ids, attIds, ToolDbTarget.World),
+                new GetObjRawValuesManyInput(ids, attIds, ToolDbTarget.Kedge),
                 ct: ct);
             if (raw.Success)
                 foreach (var r in raw.Value ?? new List<ObjRawValuesResult>())
@@ -172,7 +172,7 @@ public sealed class KedgeSpreadsheetSource
             // Things still become rows.
             if (rt == null || rt.Atts.Count == 0) continue;
 
-            var elem = new XObj { id = LayerIdFor(a, b, c), B = KedgeAnchors.B_Attribute, C = 0, D = rt.TypeId, E = LayerIdFor(a, b, c) };
+            var elem = new XObj { id = LayerIdFor(a, b, c), B = QueryColumn.Special_Kedge_Attribute_id, C = 0, D = rt.TypeId, E = LayerIdFor(a, b, c) };
             var cols = rt.Atts
                 .OrderBy(a => a.Order).ThenBy(a => a.Id)
                 .Select(at => AttributeXObj(a, b, c, at.Id, at.AttId, at.Group))
@@ -196,7 +196,7 @@ public sealed class KedgeSpreadsheetSource
 
         foreach (var p in KedgeProjection.OrderHierarchies(firstPaths))
         {
-            var field = new XObj { id = p.RootFolderId, B = KedgeAnchors.B_Hierarchy, D = p.RootFolderName, E = p.RootFolderId };
+            var field = new XObj { id = p.RootFolderId, B = QueryColumn.Special_Kedge_Hierarchy_id, D = p.RootFolderName, E = p.RootFolderId };
             var cols = new List<XObj> { HierarchyXObj(p.RootFolderId, p.RootFolderName, FullPathDepth) };
             // Level columns are capped at MaxHierarchyDepth (8); deeper segments are never
             // exported. The cap also stays below the 16 id depth slots.
@@ -248,7 +248,7 @@ public sealed class KedgeSpreadsheetSource
         valuesByObj.TryGetValue(o.id, out var vals);
         foreach (var qab in attColumns)
         {
-            if (qab.xo.B == KedgeAnchors.B_Hierarchy)
+            if (qab.xo.B == QueryColumn.Special_Kedge_Hierarchy_id)
             {
                 row.data.Add(BuildHierarchyCell(o, qab.xo));
                 continue;
@@ -273,7 +273,7 @@ public sealed class KedgeSpreadsheetSource
             var at = rt == null ? null : KedgeSchemaLookups.FindAtt(rt, attId);
             // Without schema info the value is treated as a string, so it passes through
             // NormaliseValue unchanged.
-            var dt = at?.DataType ?? DataAtt.DataTypes.STRING; // unknown schema: strings only (lossless)
+            var dt = at?.DataType ?? DataAtt.DataTypes.String; // unknown schema: strings only (lossless)
             RawAttValue? result = null;
             vals?.TryGetValue(attId, out result);
             row.data.Add(new PivotED
@@ -298,7 +298,7 @@ public sealed class KedgeSpreadsheetSource
         // Null or empty values export as an empty string for every type, so booleans stay blank
         // rather than becoming "0".
         if (string.IsNullOrEmpty(value)) return string.Empty;
-        if (dataType != DataAtt.DataTypes.BOOLEAN) return value;
+        if (dataType != DataAtt.DataTypes.Boolean) return value;
 
         var t = value.Trim();
         return t == "1" || t == "-1"

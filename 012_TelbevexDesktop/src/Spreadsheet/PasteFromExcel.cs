@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.Spreadsheet
             int added = 0;
             try
             {
-                tNV = Clipboard.GetText(TextDataFormat.Text);
+                tNV = System.Windows.Clipboard.GetText(TextDataFormat.Text);
             }
             catch (Exception _)
             {
@@ -74,14 +74,14 @@ namespace Telbevex.Desktop.Spreadsheet
                             string nv = ClipboardGridParser.Unquote(cols[i]);
                             switch (dr_VM.da.C) //we are editing it, so we don't look for Category.Auo because those are read-only
                             {
-                                case DataAtt.DataTypes.Text:
-                                case DataAtt.DataTypes.UID:
-                                case DataAtt.DataTypes.URL:
-                                case DataAtt.DataTypes.Finance:
+                                case DataAtt.DataTypes.String:
+                                case DataAtt.DataTypes.Barcode:
+                                case DataAtt.DataTypes.Hyperlink:
+                                case DataAtt.DataTypes.Currency:
                                     dr_VM.ValueString = nv;
                                     dr_VM.RaiseValueChanged();
                                     break;
-                                case DataAtt.DataTypes.Number:
+                                case DataAtt.DataTypes.Numeric:
                                     // A blank value clears the number; anything that does not
                                     // parse as a double is left unchanged and counted.
                                     if (string.IsNullOrWhiteSpace(nv) || double.TryParse(nv, out _))
@@ -114,7 +114,7 @@ namespace Telbevex.Desktop.Spreadsheet
                                         ++failures;
                                     }
                                     break;
-                                case DataAtt.DataTypes.Bool:
+                                case DataAtt.DataTypes.Boolean:
                                     // Anything other than true, 1 or yes, including a blank, sets
                                     // false, so boolean cells never count as failures.
                                     var bb = nv.ToLower();

@@ -12,24 +12,15 @@ using Telbevex.Base;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.External;
-using Telbevex.Base.Misc;
 using Telbevex.Base.Objects;
 using Telbevex.Base.PivotData;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Desktop.Objects.CellTypes;
 using Telbevex.Desktop.Spreadsheet.Editors;
 using Telbevex.Desktop.Spreadsheet.Editors.CellTypes;
 using Telbevex.Ext.ADO.DataInterfaces;
-using Telbevex.Ext.CellTypes;
 using Telbevex.TrafficRouter;
 using Telbevex.WpfInterop;
 using unvell.ReoGrid;
-using unvell.ReoGrid.CellTypes;
-using unvell.ReoGrid.DataFormat;
-using unvell.ReoGrid.Graphics;
-using unvell.ReoGrid.IO;
-using unvell.ReoGrid.IO.OpenXML.Schema;
-using unvell.ReoGrid.Rendering;
 using static Telbevex.Base.DataResults.SpreadsheetQuery.QueryColumn;
 
 namespace Telbevex.Desktop.Spreadsheet

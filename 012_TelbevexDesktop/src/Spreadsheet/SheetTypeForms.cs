@@ -33,11 +33,11 @@ namespace Telbevex.Desktop.Spreadsheet
             // Activity type -> configuration template.
             var templateOf = new Dictionary<int, int>();
             // TryAdd keeps the first template found when an activity type has more than one.
-            foreach (var rel in await ChildRelsAsync(RelTypes.ActivityTypeRuleSet, rsIds)) templateOf.TryAdd(rel.idP, rel.idC);
+            foreach (var rel in await ChildRelsAsync(RelTypes.ActivityRuleset_ActivityTemplate, rsIds)) templateOf.TryAdd(rel.idP, rel.idC);
             if (templateOf.Count == 0) return forms;
 
             // Rows of all those templates, in further batched queries.
-            var rowRels = await ChildRelsAsync(RelTypes.TemplateDataSplit, templateOf.Values.Distinct().ToList());
+            var rowRels = await ChildRelsAsync(RelTypes.ActivityTemplate_Attribute, templateOf.Values.Distinct().ToList());
 
             // Resolve only what the available attributes don't already carry.
             var columnable = new Dictionary<int, DataAtt>();
@@ -53,7 +53,7 @@ namespace Telbevex.Desktop.Spreadsheet
             // Row attribute per configured row (labelled + typed).
             var rowById = new Dictionary<int, DataAtt>(columnable);
             foreach (var id in otherIds)
-                if (objs.TryGetValue(id, out var o)) rowById[id] = o as DataAtt ?? new DataAtt { id = o.id, B = o.B, C = (DataAtt.DataTypes)o.C, D = o.D ?? "", E = DataAtt.Category.In };
+                if (objs.TryGetValue(id, out var o)) rowById[id] = o as DataAtt ?? new DataAtt { id = o.id, B = o.B, C = (DataAtt.DataTypes)o.C, D = o.D ?? "", E = DataAtt.Category.ActivityTemplate };
 
             // Fill in the categories of the attributes the forms use.
             await AttributeSets.FillAsync(GeneralContext.projAE!.id, rowById.Values.ToList());

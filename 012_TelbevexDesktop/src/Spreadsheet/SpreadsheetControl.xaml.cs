@@ -22,7 +22,6 @@ using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.BaseContextFunctions;
 using Telbevex.WpfInterop.Icons;
 using Telbevex.WpfInterop.Tree;
-using Kedge.Interface.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -34,7 +33,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Tools = Telbevex.Base.Tools;
 
 namespace Telbevex.Desktop.Spreadsheet;
 
@@ -165,7 +163,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			// Each Delim2-separated segment is one serialised attribute. Segments that fail to
 			// deserialise (null) are dropped without error.
 			string[] seg = stringDataAttributeSet.Split(TelbevexConstants.Delim2);
-			QueryAttributeBasic qab = new QueryAttributeBasic(QueryColumn.ColTypes.activityAttribute);
+			QueryAttributeBasic qab = new QueryAttributeBasic(QueryColumn.ColTypes.TemplateAttributeData);
 			int index = 0;
 			foreach(var s in seg)
 			{
@@ -238,7 +236,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
             int teamAE_id = 0;
             // Restrict to the team only when a team is current and the subset isn't showing every
             // team. 0 means no team filter.
-            if (App.Proj_or_TeamAE().A == Obj.AObj.TeamAE && !vm.subset.ShowsEveryTeam)
+            if (App.Proj_or_TeamAE().A == ObjTypes.Team && !vm.subset.ShowsEveryTeam)
             {
                 teamAE_id = App.Proj_or_TeamAE().id;
             }
@@ -256,14 +254,14 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 				{
 					switch(q.colType)
 					{
-						case(QueryColumn.ColTypes.activityAttribute):
-						case (QueryColumn.ColTypes.systemAttribute):
-						case(QueryColumn.ColTypes.plannedActivity):
+						case(QueryColumn.ColTypes.TemplateAttributeData):
+						case (QueryColumn.ColTypes.GeneralData):
+						case(QueryColumn.ColTypes.PlannedRuleset):
 						{
 							columnsToLoad_AE.Add(q);
 							break;
 						}
-						case (QueryColumn.ColTypes.externalDataSource):
+						case (QueryColumn.ColTypes.WorldDataSource):
 						{
 							columnsToLoad_External.Add(q);
 							break;
@@ -291,15 +289,15 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			{
 				// Placement rules apply only when activity attributes were saved. Otherwise the
 				// first load is kept unchanged.
-				if(selectedAttribs.Any(q => q.colType == QueryColumn.ColTypes.activityAttribute))
+				if(selectedAttribs.Any(q => q.colType == QueryColumn.ColTypes.TemplateAttributeData))
 				{
 					SpreadsheetPlacementRules.Resolved resolved = SpreadsheetPlacementRules.ResolveSaved(selectedAttribs, typeForms);
 					// The resolved count feeds the warning shown after loading. 0 gives no
 					// message.
 					missingSavedColumns = resolved.MissingCount;
 					selectedAttribs = resolved.Columns;
-					columnsToLoad_External = selectedAttribs.Where(q => q.colType == QueryColumn.ColTypes.externalDataSource).ToList();
-					List<QueryAttributeBase> columnsToLoad_Resolved = selectedAttribs.Where(q => q.colType != QueryColumn.ColTypes.externalDataSource).ToList();
+					columnsToLoad_External = selectedAttribs.Where(q => q.colType == QueryColumn.ColTypes.WorldDataSource).ToList();
+					List<QueryAttributeBase> columnsToLoad_Resolved = selectedAttribs.Where(q => q.colType != QueryColumn.ColTypes.WorldDataSource).ToList();
 					// Step2 returns true only when the column set changed. Only then are results
 					// downloaded again; otherwise the existing results are keyed to the current
 					// columns.
@@ -376,8 +374,8 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			// Carry the saved widths and layout over to the fixed columns before reordering,
 			// matching columns by key.
 			SpreadsheetColumnWidthRules.CarryLayoutByKey(layoutAsLoaded, _qq.Columns
-				.Where(c => c.colType == QueryColumn.ColTypes.activityFixed
-					|| c.colType == QueryColumn.ColTypes.externalFixed)
+				.Where(c => c.colType == QueryColumn.ColTypes.Description
+					|| c.colType == QueryColumn.ColTypes.Icon)
 				.Select(c => c.qab));
 			Refresh_ResequenceColumnsToMatchSelectedAttribs(selectedAttribs);
 			//Re-Process the new results by columns.
@@ -406,16 +404,16 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			string? missingSavedMessage = SpreadsheetPlacementRules.MissingColumnsMessage(missingSavedColumns);
 			if(missingSavedMessage is not null)
 			{
-				Display.Notify("Saved columns", missingSavedMessage, Display2.Category.Warning);
+				Display.Notify("Saved columns", missingSavedMessage, Display2.Category.Error);
 			}
 
 			SavedScope sso = vm.subset?.savedScope;
-			if(sso?.C == SavedScope.ScopeSource.handPickedList)
+			if(sso?.C == SavedScope.ScopeSource.ActivityIds)
 			{
 				IReadOnlyCollection<int> picked = SpreadsheetHandPickedRules.ParsePickedIds(sso.SystemAtts?[6]?.DataRec?.vString());
 				IEnumerable<int> found = _qr.UnorderedResultList.Where(r => r.ai is not null).Select(r => r.ai.id);
 				string? missingMessage = SpreadsheetHandPickedRules.MissingPickedMessage(picked, found);
-				if(missingMessage is not null) Display.Notify("Picked activities", missingMessage, Display2.Category.Warning);
+				if(missingMessage is not null) Display.Notify("Picked activities", missingMessage, Display2.Category.Error);
 			}
 		}
 		catch(Exception ex)
@@ -501,7 +499,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			job.FinishHandled = true;
 			if(job.IsDone)
 			{
-				Display.Notify("Success", $"Activity updates submitted successfully.{Environment.NewLine}{job.BandText}{Environment.NewLine}Transaction id: {job.JobId}", Display2.Category.Information);
+				Display.Notify("Success", $"Activity updates submitted successfully.{Environment.NewLine}{job.BandText}{Environment.NewLine}Transaction id: {job.JobId}", Display2.Category.Info);
 				// The refresh is fire-and-forget. Refresh reports its own exceptions through
 				// Display.Notify.
 				_ = Refresh(true);
@@ -573,7 +571,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		bool locked = IsJobLocked;
 		foreach(var item in _menu.Items)
 		{
-			if(item is not BaseMenuItem menuItem) continue;
+			if(item is not Telbevex.WpfInterop.BaseContextFunctions.BaseMenuItem menuItem) continue;
 			// Only status changes, refresh and applying a report format are disabled while locked.
 			// Other menu functions stay available.
 			bool meddles = menuItem.function is ChangeStatusFunction
@@ -611,7 +609,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		List<QueryColumn> ordered = new List<QueryColumn>();
 		foreach (QueryColumn col in _qq.Columns)
 		{
-			if (col.colType == QueryColumn.ColTypes.activityFixed || col.colType == QueryColumn.ColTypes.externalFixed) ordered.Add(col);
+			if (col.colType == QueryColumn.ColTypes.Description || col.colType == QueryColumn.ColTypes.Icon) ordered.Add(col);
 		}
 		foreach (QueryAttributeBase attrib in selectedAttribs)
 		{
@@ -699,7 +697,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		ediGrid.RefreshPageEdge();			// refresh it either way
 		if(ok == true && App.CurrentScopeContainer?.ReportsTree_VM is { } tree)
 		{
-			await tree.RefreshSomething(Application.Current.Dispatcher, BaseWithTree_VM.RefreshType.SpecificContainerData, true);
+			await tree.RefreshSomething(Application.Current.Dispatcher, BaseWithTree_VM.RefreshType.RefreshRoot, true);
 		}
 	}
 	public async Task SelectAndApplyReportFormat()
@@ -711,8 +709,8 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			Spreadsheet_VM sheetVm = this.DataContext as Spreadsheet_VM;
 			ActivitySubsetDefinition_VM subset = sheetVm.subset.ClonePartial();
 			SavedScope? scope = subset.savedScope;
-			await subset.InitAsync(Application.Current.MainWindow.Dispatcher, scopeShouldResetToDefaultValueOnInit: false, initReportCommandText: selectedReport);
-			_ = await OpenSpreadsheet.Go(subset, keepSelectedAttribs: true);
+			await subset.InitAsync(Application.Current.MainWindow.Dispatcher, IfPivotTree_ReuseCurrentAppTree: false, sso: selectedReport);
+			_ = await AppWorkflows.OpenSpreadsheet.Go(subset);
 		}
 	}
 	public async Task Sort(int sortDir)
@@ -748,10 +746,10 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		}
 		if (ticked.Count == 0)
 		{
-			Display.Notify("Oops", "You need to select at least 1 activity for this function.", Display2.Category.Warning);
+			Display.Notify("Oops", "You need to select at least 1 activity for this function.", Display2.Category.Error);
 			return;
 		}
-		Telbevex.Desktop.Spreadsheet.ExcelExporter.Go(_qq, _qr, _states_and_icons, filter: r => ticked.Contains((r.ai?.id ?? 0, r.xo?.id ?? 0)));
+		Telbevex.Desktop.Spreadsheet.ExcelExporter.Go(_qq, _qr, _states_and_icons, includeRow: r => ticked.Contains((r.ai?.id ?? 0, r.xo?.id ?? 0)));
 	}
     public void ExportToPdf()
     {
@@ -762,10 +760,10 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		List<ActivityInstance> selected = ((EditorGrid_VM)ediGrid.DataContext).GetSelectedActivities();
 		if (selected == null || selected.Count == 0)
 		{
-			Display.Notify("Oops", "You need to select at least 1 activity for this function.", Display2.Category.Warning);
+			Display.Notify("Oops", "You need to select at least 1 activity for this function.", Display2.Category.Error);
 			return;
 		}
-		ExportGateway.ExportActivities(selected, silent: selected.Count == 1);
+		ExportGateway.ExportActivities(selected, openAfterExport: selected.Count == 1);
 	}
 
 	//########################################################################
@@ -792,7 +790,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 
 			int teamAE_id = 0;
 			// Unlike Refresh, this applies the team filter even when the subset shows every team.
-			if(App.Proj_or_TeamAE().A == Obj.AObj.TeamAE) teamAE_id = App.Proj_or_TeamAE().id;
+			if(App.Proj_or_TeamAE().A == ObjTypes.Team) teamAE_id = App.Proj_or_TeamAE().id;
 
 			List<QueryAttributeBase> columnsSelected = e.ColumnsToLoad_External;
 			List<QueryAttributeBase> columnsToAdd = new List<QueryAttributeBase>();
@@ -805,7 +803,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 			{
 				foreach (QueryColumn col in _qq.Columns)
 				{
-					if (col.colType == QueryColumn.ColTypes.externalDataSource) columns_old_external.Add(col.qab);
+					if (col.colType == QueryColumn.ColTypes.WorldDataSource) columns_old_external.Add(col.qab);
 				}
 				if (columnsSelected.Count > 0)
 				{
@@ -889,7 +887,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 	/// External columns in their current order.
 	/// </summary>
 	private List<QueryAttributeBase> CurrentExternalColumns()
-		=> _qq.Columns.Where(c => c.colType == QueryColumn.ColTypes.externalDataSource).Select(c => c.qab).ToList();
+		=> _qq.Columns.Where(c => c.colType == QueryColumn.ColTypes.WorldDataSource).Select(c => c.qab).ToList();
 
 	/// <summary>
 	/// Replace the whole external block with the new selection, in order: remove the old
@@ -897,7 +895,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 	/// </summary>
 	private async Task ReloadKedgeAttributes(List<QueryAttributeBase> columnsSelected)
 	{
-		List<QueryColumn> old = _qq.Columns.Where(c => c.colType == QueryColumn.ColTypes.externalDataSource).ToList();
+		List<QueryColumn> old = _qq.Columns.Where(c => c.colType == QueryColumn.ColTypes.WorldDataSource).ToList();
 		foreach (QueryColumn q in old) _qq.Columns.Remove(q);
 		// Widths are carried from the removed external columns to the new selection by key, before
 		// the new columns are added.

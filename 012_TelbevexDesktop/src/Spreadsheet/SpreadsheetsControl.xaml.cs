@@ -1,7 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
-using Telbevex.Desktop.Display;
-using Telbevex.Desktop.DesktopManager;
 using Telbevex.Desktop.DesktopTreeMVVM;
 using Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes;
 using Telbevex.WpfInterop;
@@ -53,7 +51,7 @@ namespace Telbevex.Desktop.Spreadsheet
 
       // Whether the picker starts collapsed depends on how the sheet was opened.
       var exportOpenPath = subset.savedScope != null
-                           && subset.savedScope.C == Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.SelectedLines;
+                           && subset.savedScope.C == Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.ActivityIds;
       if (SpreadsheetSheetRules.PickerStartsCollapsed(subset.sso != null,
                                                       exportOpenPath,
                                                       subset.IsWholeTreeOfCurrentApp))

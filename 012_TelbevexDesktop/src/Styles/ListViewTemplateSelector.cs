@@ -1,5 +1,8 @@
 namespace Telbevex.Desktop.Styles;
 
+using System.Windows;
+using System.Windows.Controls;
+
 /// <summary>
 /// Returns the same template for every item, whatever the item is.
 /// </summary>

@@ -147,10 +147,9 @@ namespace Telbevex.Desktop.ToolHost
         /// </summary>
         static Display2.Category Map(NotificationCategory c) => c switch
         {
-            NotificationCategory.Information => Display2.Category.Information,
+            NotificationCategory.Info => Display2.Category.Info,
             NotificationCategory.Error => Display2.Category.Error,
-            NotificationCategory.Warning => Display2.Category.Warning,
-            _ => Display2.Category.Information
+            _ => Display2.Category.Info
         };
     }
 

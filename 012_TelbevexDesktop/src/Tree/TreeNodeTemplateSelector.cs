@@ -1,4 +1,3 @@
-using Telbevex.Desktop.DesktopTreeMVVM.TelbevexTier1Team;
 using Telbevex.Desktop.DesktopTreeMVVM.DAD;
 using Telbevex.Desktop.WorldUiInterop.Relationships;
 using Telbevex.WpfInterop.Tree;

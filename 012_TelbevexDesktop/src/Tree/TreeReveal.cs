@@ -125,7 +125,7 @@ public static class TreeReveal
     private static TreeViewItem? RowOf(WpfCore_VM core, IReadOnlyList<ObjNode_VM> chain, DependencyObject host)
     {
         // Only the tree bound to this core counts, since the host may contain several trees.
-        Telbevex.WpfInterop.TreeMVVM.Tree? tree = VisualTreeHelpers.FindVisualChildren<Telbevex.WpfInterop.TreeMVVM.Tree>(host).FirstOrDefault(t => t.DataContext == core);
+        Telbevex.WpfInterop.TreeMVVM.Tree? tree = Telbevex.WpfInterop.VisualTreeHelpers.FindVisualChildren<Telbevex.WpfInterop.TreeMVVM.Tree>(host).FirstOrDefault(t => t.DataContext == core);
         if (tree == null) return null;
 
         ItemsControl level = tree.dtvw;

@@ -9,11 +9,7 @@ using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Telbevex;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Access;
-using Telbevex.L4.Toolbox.Telbevex.Tools.Project;
-using Telbevex.L4.Toolbox.Telbevex.Tools.Team;
 using CustomChromeLibrary;
-using static ActivityExchange.ApplicationContext;
-using static Telbevex.Base.Shims;
 
 
 

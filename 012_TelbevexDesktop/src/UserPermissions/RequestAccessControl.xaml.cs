@@ -5,13 +5,8 @@ using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Telbevex;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Access;
-using Telbevex.L4.Toolbox.Telbevex.Tools.Project;
-using Telbevex.L4.Toolbox.Telbevex.Tools.Team;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Popups;
 using System.Windows;
-using static ActivityExchange.ApplicationContext;
-using static Telbevex.Base.Shims;
 
 
 namespace Telbevex.Desktop.UserPermissions {
@@ -69,7 +64,7 @@ namespace Telbevex.Desktop.UserPermissions {
         // The code is accepted if it has either a team or a project format; only the format is
         // checked before the request is sent.
         if (!Team.IsActivationCodeValid(teamCode) && !Project.IsActivationCodeValid(teamCode)) {
-          Display.Notify("Invalid", "The format of the team code is invalid.", WpfInterop.Display2.Category.Advisory);
+          Display.Notify("Invalid", "The format of the team code is invalid.", WpfInterop.Display2.Category.Error);
           return;
         }
 
@@ -88,18 +83,18 @@ namespace Telbevex.Desktop.UserPermissions {
             Display.Notify("Invalid", Telbevex.Base.Rel.RequestAccessReasons.UserMessage(
                 (Telbevex.Base.Rel.RequestAccessReason)(result.Value?.Reason ?? 0)), WpfInterop.Display2.Category.Error);
             break;
-          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.Requested:
+          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.RequestPending:
             Display.Notify("Request Sent", "Access requested successfully and is pending approval.", WpfInterop.Display2.Category.Success);
             break;
           case Telbevex.Base.Rel.Rel_Parent_User.enStatus.Approved:
             Display.Notify("Approved", "Access is approved.", WpfInterop.Display2.Category.Success);
             break;
           case Telbevex.Base.Rel.Rel_Parent_User.enStatus.Denied:
-          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.Blocked:
-            Display.Notify("Denied", "Access is denied.", WpfInterop.Display2.Category.Advisory);
+          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.DeniedAndBlocked:
+            Display.Notify("Denied", "Access is denied.", WpfInterop.Display2.Category.Error);
             break;
-          // Deleted is reported to the user the same way as Requested.
-          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.Deleted:
+          // New is reported to the user the same way as a pending request.
+          case Telbevex.Base.Rel.Rel_Parent_User.enStatus.New:
             Display.Notify("Request Sent", "Access requested successfully and is pending approval.", WpfInterop.Display2.Category.Success);
             break;
         }
@@ -108,7 +103,7 @@ namespace Telbevex.Desktop.UserPermissions {
         // the format check returns early or an exception is caught.
         Submitted?.Invoke(this, null);
       } catch (Exception ex) {
-        Shims.Oops(ex);
+        Globals.Display.Notify_Error(ex.Message, ex);
       }
     }
 

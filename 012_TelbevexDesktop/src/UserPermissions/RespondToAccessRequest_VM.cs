@@ -24,12 +24,12 @@ namespace Telbevex.Desktop.UserPermissions
         public AccessRequestAnswer Answer { get; }
 
         public bool IsOr => Answer == null;
-        public bool IsRole => Answer != null && Answer.Kind == AccessRequestAnswerKind.Role;
+        public bool IsRole => Answer != null && Answer.Kind == AccessRequestAnswerKind.Approve;
         /// <summary>
         /// Any answer that is not a role counts as a refusal, Block included.
         /// </summary>
         public bool IsRefusal => Answer != null && !IsRole;
-        public bool IsBlock => Answer != null && Answer.Kind == AccessRequestAnswerKind.Block;
+        public bool IsBlock => Answer != null && Answer.Kind == AccessRequestAnswerKind.DenyAndBlock;
 
         public string Name => Answer?.Name ?? "or";
         public string Meaning => Answer?.Meaning ?? "";
@@ -130,12 +130,12 @@ namespace Telbevex.Desktop.UserPermissions
         /// </summary>
         public string ButtonIcon => _selected?.Answer?.Kind switch
         {
-            AccessRequestAnswerKind.Refusal => "Minus",
-            AccessRequestAnswerKind.Block => "Cancel",
+            AccessRequestAnswerKind.Deny => "Minus",
+            AccessRequestAnswerKind.DenyAndBlock => "Cancel",
             _ => "Check"
         };
 
-        public bool IsBlockChosen => _selected?.Answer?.Kind == AccessRequestAnswerKind.Block;
+        public bool IsBlockChosen => _selected?.Answer?.Kind == AccessRequestAnswerKind.DenyAndBlock;
 
         bool _isSending;
         public bool IsSending

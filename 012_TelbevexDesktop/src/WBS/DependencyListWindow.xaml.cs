@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Telbevex.Base.Business.CriticalPath;
+using static Telbevex.Base.Business.CriticalPath;
 
 namespace Telbevex.Desktop.WBS
 {
@@ -74,9 +74,9 @@ public partial class DependencyListWindow
 		// The work package id goes in the parent slot here and in the child slot below; both calls
 		// filter on the single relation type 616.
 		var outgoing = await Tools.AE.GetTier1ForApiAsync(95, 0, wpId, 0,
-			[616]);
+			[616], null, null);
 		var incoming = await Tools.AE.GetTier1ForApiAsync(95, 0, 0, wpId,
-			[616]);
+			[616], null, null);
 
 		if (outgoing is not null)
 			foreach (var t1 in outgoing)

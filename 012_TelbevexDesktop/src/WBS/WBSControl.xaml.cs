@@ -14,7 +14,6 @@ using Telbevex.Base.Business.Xer;
 using Telbevex.Desktop.DesktopTreeMVVM.WBS;
 using Telbevex.Desktop.WBS.Gantt;
 using Telbevex.Desktop.WBS.ProofCard;
-using Telbevex.Desktop.WBS.Reporting;
 using Telbevex.WpfInterop.Tree;
 using Telbevex.WpfInterop.TreeMVVM;
 using Telbevex.WpfInterop;
@@ -83,7 +82,7 @@ namespace Telbevex.Desktop.WBS
                 return;
             }
 
-            Tree tree = (Tree)FindName("wbsTree");
+            Telbevex.WpfInterop.TreeMVVM.Tree tree = (Telbevex.WpfInterop.TreeMVVM.Tree)FindName("wbsTree");
             if (tree != null)
             {
                 tree.dtvw.AllowDrop = true;
@@ -119,7 +118,7 @@ namespace Telbevex.Desktop.WBS
 
             //--- Importing a schedule is a project function. On a team it would write into a
             //    structure that belongs to the project itself.
-            if ((DataContext as WBS_VM)?.proj_or_team?.A == ObjTypes.TEAM)
+            if ((DataContext as WBS_VM)?.proj_or_team?.A == ObjTypes.Team)
                 btnImportP6.Visibility = Visibility.Collapsed;
 
             btnZoomIn.Click += (_, _) => ZoomBy(1.30);
@@ -252,7 +251,7 @@ namespace Telbevex.Desktop.WBS
                     // The scope has just changed: refetch the roll-ups before rebuilding the tree.
                     await vm.FetchFolderRollupsAsync();
                     await vm.RefreshRoot(Application.Current.Dispatcher);
-                    await vm.LoadFolderRollupsAsync(showGantt: false);
+                    await vm.LoadFolderRollupsAsync(fetch: false);
 
                     // Every card is dropped because a card cannot tell whether its work package is
                     // still in scope. SyncProofCardOverlay recreates the ones the new layout asks
@@ -345,13 +344,13 @@ namespace Telbevex.Desktop.WBS
                     //    of an empty file.
                     Display.Notify("Import from P6",
                                    $"{fileName} holds no task with a task code and planned dates. Nothing to import.",
-                                   Display2.Category.Warning);
+                                   Display2.Category.Error);
                     return;
                 }
 
                 // With confirmImport true the call returns only counts for the preview; the second
                 // call with false performs the writes.
-                var preview = await Tools.AE.ImportP6ScheduleAsync(plan, confirmImport: true);
+                var preview = await Tools.AE.ImportP6ScheduleAsync(plan, dryRun: true);
                 // The overlay is hidden before any dialog so it does not cover the question.
                 HideBusy();
                 if (preview == null) return;   // cancelled
@@ -378,14 +377,14 @@ namespace Telbevex.Desktop.WBS
                 // count as work.
                 if (preview.FoldersCreated + preview.WorkPackagesCreated + preview.WorkPackagesUpdated == 0)
                 {
-                    Display.Notify("Import from P6", $"The schedule already matches this file. Nothing to import.", Display2.Category.Warning);
+                    Display.Notify("Import from P6", $"The schedule already matches this file. Nothing to import.", Display2.Category.Error);
                     return;
                 }
 
                 if (Display2.QuestionDialog("Import from P6", sentence) != MessageBoxResult.Yes) return;
 
                 ShowBusy("Importing the P6 schedule…");
-                var result = await Tools.AE.ImportP6ScheduleAsync(plan, confirmImport: false);
+                var result = await Tools.AE.ImportP6ScheduleAsync(plan, dryRun: false);
                 if (result == null) return;
 
                 //--- 4. The imported work packages now carry their dates, so let the server derive
@@ -673,7 +672,7 @@ namespace Telbevex.Desktop.WBS
             if (DataContext is not WBS_VM vm || _canvas == null) return;
             try
             {
-                await vm.LoadFolderRollupsAsync(showGantt: true);
+                await vm.LoadFolderRollupsAsync(fetch: true);
 
                 if (vm.GanttData?.Layout != null)
                     ApplyLayout(vm.GanttData.Layout, vm.GanttData.TimeScale);
@@ -700,8 +699,8 @@ namespace Telbevex.Desktop.WBS
             if (vm.GanttData.Layout != null)
             {
                 ApplyLayout(vm.GanttData.Layout, vm.GanttData.TimeScale);
-                int wpRows = vm.GanttData.Layout.Rows.Count(r => r.ObjType == ObjTypes.WORK_PACKAGE);
-                int flRows = vm.GanttData.Layout.Rows.Count(r => r.ObjType == ObjTypes.FOLDER);
+                int wpRows = vm.GanttData.Layout.Rows.Count(r => r.ObjType == ObjTypes.WorkPackage);
+                int flRows = vm.GanttData.Layout.Rows.Count(r => r.ObjType == ObjTypes.Folder);
                 int bars = vm.GanttData.Layout.Rows.Count(r => r.Bar != null);
                 WBSDiagnostics.Log(nameof(RefreshGanttLayout), $"applied. Rows={vm.GanttData.Layout.Rows.Count} (WP={wpRows} F={flRows}), bars={bars}, scale={vm.GanttData.TimeScale.ProjectStart:yyyy-MM-dd}→{vm.GanttData.TimeScale.ProjectEnd:yyyy-MM-dd}");
             }
@@ -892,10 +891,10 @@ namespace Telbevex.Desktop.WBS
             var obj = node.Obj;
             if (obj == null) return "#607D8B";
 
-            if (obj.A == ObjTypes.WORK_PACKAGE)
+            if (obj.A == ObjTypes.WorkPackage)
                 return WBSSettings.WorkPackageColour;
 
-            if (obj.A == ObjTypes.FOLDER)
+            if (obj.A == ObjTypes.Folder)
             {
                 // For folders C is read as the level; for activities it is passed as the state
                 // key.
@@ -906,7 +905,7 @@ namespace Telbevex.Desktop.WBS
             }
 
             // Activity status colour.
-            if (obj.A == ObjTypes.ACTIVITY)
+            if (obj.A == ObjTypes.ActivityInstance)
             {
                 // An activity without a state colour falls through to the default grey.
                 string? stateHex = vm?.GetActivityStateHex(obj.C);

@@ -106,8 +106,8 @@ namespace Telbevex.Desktop.WBS
 				else
 				{
 					sb.AppendLine($"  TreeNodes (flat, visible): {gd.TreeNodes.Count}");
-					int treeWPs = gd.TreeNodes.Count(n => n.ObjType == ObjTypes.wp);
-					int treeFolders = gd.TreeNodes.Count(n => n.ObjType == ObjTypes.fldr);
+					int treeWPs = gd.TreeNodes.Count(n => n.ObjType == ObjTypes.WorkPackage);
+					int treeFolders = gd.TreeNodes.Count(n => n.ObjType == ObjTypes.Folder);
 					sb.AppendLine($"    of which Folders: {treeFolders}, WorkPackages: {treeWPs}");
 					sb.AppendLine($"  Folder rollups loaded: {gd.FolderRollupById.Count}");
 					sb.AppendLine($"  TimeScale: ProjectStart={gd.TimeScale.ProjectStart:yyyy-MM-dd}, ProjectEnd={gd.TimeScale.ProjectEnd:yyyy-MM-dd}, PixelsPerDay={gd.TimeScale.PixelsPerDay:F2}");
@@ -119,10 +119,10 @@ namespace Telbevex.Desktop.WBS
 					{
 						int rows = gd.Layout.Rows.Count;
 						int barred = gd.Layout.Rows.Count(r => r.Bar != null);
-						int barredWp = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.wp && r.Bar != null);
-						int barredFolder = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.fldr && r.Bar != null);
-						int rowWps = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.wp);
-						int rowFolders = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.fldr);
+						int barredWp = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.WorkPackage && r.Bar != null);
+						int barredFolder = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.Folder && r.Bar != null);
+						int rowWps = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.WorkPackage);
+						int rowFolders = gd.Layout.Rows.Count(r => r.ObjType == ObjTypes.Folder);
 						// Bar may be null on a row; comparing with true counts only rows with a
 						// bar and an actual overlay.
 						int withActual = gd.Layout.Rows.Count(r => r.Bar?.HasActual == true);
@@ -189,10 +189,10 @@ namespace Telbevex.Desktop.WBS
 			{
 				switch (obj.A)
 				{
-					case ObjTypes.fldr:
+					case ObjTypes.Folder:
 						stats.FolderCount++;
 						break;
-					case ObjTypes.wp:
+					case ObjTypes.WorkPackage:
 						stats.WPCount++;
 						if (obj is WorkPackage wp)
 						{
@@ -204,7 +204,7 @@ namespace Telbevex.Desktop.WBS
 								stats.SampleWPs.Add($"id={wp.id} '{wp.D}' planned={wp.StartDate_planned:yyyy-MM-dd}/{wp.FinishDate_planned:yyyy-MM-dd} actual={wp.StartDate_actual:yyyy-MM-dd}/{wp.FinishDate_actual:yyyy-MM-dd}");
 						}
 						break;
-					case ObjTypes.acty:
+					case ObjTypes.ActivityInstance:
 						stats.ActivityCount++;
 						break;
 				}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.UI.Core.Helper;
 
 namespace Telbevex.Desktop.WBS
 {

@@ -27,15 +27,15 @@ namespace Telbevex.Desktop.WBS
 			weights ??= ProgressWeights.Default;
 
 			return new WorkPackageProgress(
-				taskCode: wp.TaskCode ?? "",
-				activityCount: rollup?.ActivityCount ?? 0,
-				approvedCount: rollup?.ApprovedCount ?? 0,
-				startedCount: rollup?.StartedCount ?? 0,
-				planStart:    rollup?.StartedTicks is long startedTicks ? new DateTime(startedTicks) : null,
-				currentStart: rollup?.AcceptedTicks is long acceptedTicks ? new DateTime(acceptedTicks) : null,
-				title:        wp.D,
-				stateCounts:  rollup?.StateCounts,
-				weights:      weights);
+				TaskCode: wp.TaskCode ?? "",
+				TotalActivities: rollup?.ActivityCount ?? 0,
+				ApprovedActivities: rollup?.ApprovedCount ?? 0,
+				StartedActivities: rollup?.StartedCount ?? 0,
+				ActualStart:  rollup?.StartedTicks is long startedTicks ? new DateTime(startedTicks) : null,
+				ActualFinish: rollup?.AcceptedTicks is long acceptedTicks ? new DateTime(acceptedTicks) : null,
+				Name:         wp.D,
+				StateCounts:  rollup?.StateCounts,
+				Weights:      weights);
 		}
 	}
 }

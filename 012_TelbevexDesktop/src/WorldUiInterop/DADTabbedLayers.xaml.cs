@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Raisins.Reserved.Res.KedgeDefault;
-using Telbevex.Base.Raisins.Reserved.Res.Sim;
 using Telbevex.WpfInterop;
 using Newtonsoft.Json;
-using XmlBase.AE.Config;
 using Telbevex.Base.External;
 
 namespace Telbevex.Desktop.WorldUiInterop;

@@ -5,7 +5,6 @@ using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.Desktop.Spreadsheet.Editors;
-using Telbevex.Desktop.Env;
 using Telbevex.Desktop.WorldUiInterop.ViewModels;
 using Telbevex.L4.Toolbox.AE;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
@@ -58,7 +57,7 @@ public partial class ExportToDADAPIWindow : CustomChromeWindow
 
         ExportToDADApi_VM vm = new ExportToDADApi_VM();
         this.DataContext = vm;
-        await vm.Init(selectedai, sc.customerLicense, _sc.GetRegoCode());
+        await vm.Init(selectedai, sc._qq, _sc._qr);
 
         return;
     }
@@ -75,7 +74,7 @@ public partial class ExportToDADAPIWindow : CustomChromeWindow
         ExportToDADApi_VM vm = (ExportToDADApi_VM)this.DataContext;
 
         // The Go button is not re-enabled here, so a window allows one export run.
-        await vm.GoAsync(_sc.GetRegoCode());
+        await vm.GoAsync(_sc._qr);
         return;
     }
 }

@@ -3,7 +3,6 @@ using System.Windows;
 using Telbevex.UI.Core.ActivityDetails.External;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Base.Raisins.Reserved.Res.KedgeDefault;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects.Dad;
 using Telbevex.Desktop.GeneralControls.Attachments;
@@ -40,7 +39,7 @@ public partial class ObjectSummaryControl : UserControl
             {
                 Display.Notify("No document",
                     "This saved layout has no document in dad.",
-                    Display2.Category.Warning);
+                    Display2.Category.Error);
                 return;
             }
 

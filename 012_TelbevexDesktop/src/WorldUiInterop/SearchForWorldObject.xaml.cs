@@ -10,7 +10,6 @@ using Telbevex.Base;
 using Telbevex.Base.External;
 using Telbevex.Base.Kedge;
 using Telbevex.Base.Objects;
-using Telbevex.Desktop.Env;
 using Telbevex.L4.Toolbox.AE;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.Dad.Tools.Search;

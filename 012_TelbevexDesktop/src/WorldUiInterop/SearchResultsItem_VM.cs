@@ -42,7 +42,7 @@ namespace Telbevex.Desktop.WorldUiInterop
             {
                 if (_Icon == null)
                 {
-                    _Icon = MaterialIcon_VM.GetIconForXObj(Telbevex.Base.Objects.DbConnInfo.Category.DAD, _xo.B, _xo.C);
+                    _Icon = MaterialIcon_VM.GetIconForXObj(Telbevex.Base.Objects.DbConnInfo.Category.DAD_v14, _xo.B, _xo.C);
                 }
                 return _Icon;
             }

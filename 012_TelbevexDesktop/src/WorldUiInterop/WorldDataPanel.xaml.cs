@@ -133,7 +133,7 @@ namespace Telbevex.Desktop.WorldUiInterop
                             }
                             break;
 
-                        case DataAtt.DataTypes.Flag:
+                        case DataAtt.DataTypes.Boolean:
                             // Flag (boolean) - display a checkbox, checked if the value represents true.
                             var checkbox              = new CheckBox();
                                 checkbox.VerticalAlignment = VerticalAlignment.Center;

@@ -8,11 +8,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows;
 using Telbevex.Base.DataResults.DAD;
 using Telbevex.Desktop.Tree;
-using SectionLibrary.Helpers;
 using Telbevex.Desktop.DesktopTreeMVVM.DAD;
 using Telbevex.Base.Rel;
 using System.Threading.Tasks;
-using Telbevex.WpfInterop.Helpers;
+using static Telbevex.WpfInterop.Helpers;
 
 
 namespace Telbevex.Desktop.WorldUiInterop
@@ -69,7 +68,7 @@ namespace Telbevex.Desktop.WorldUiInterop
         {
             Core = new Desktop.DesktopTreeMVVM.DAD.DADCore_VM(context, layer_id, view.id);
             Core.CachedImages = new CachedImages();
-            Core.CustomNodeTemplateSelector = new TreeNodeTemplateSelector();
+            Core.CustomNodeTemplateSelector = new Telbevex.Desktop.Tree.TreeNodeTemplateSelector();
             DesktopTreeMVVM.DAD.DADNode_VM root = new DesktopTreeMVVM.DAD.DADNode_VM();
             root.InitObjAndChildren(Core, view, true, null);
             Core.TreeRoot_DataNode = root;

@@ -211,14 +211,13 @@ namespace Telbevex.Desktop.WorldUiInterop
             }
 
             if (vm.context == AE_selection_context.PivotTree_Attributes ||
-                vm.context == AE_selection_context.Layer_CanvasConfig ||
-                vm.context == AE_selection_context.Layer_MappingConfig)
+                vm.context == AE_selection_context.AE_to_DAD_attribute_link)
             {
                 tabs.SelectedIndex = (int)TabIndexes.SelectAttribute;
                 tabSelectAttribute.Visibility = Visibility.Visible;
 
                 vm.Update_Busy_Status(true, "Loading attributes...");
-                await selectAttributesForView.InitAsync(Base.DataResults.DAD.Contexts.AttributeSelection, vm.selectedLayerView.Item1, vm.selectedLayerView.Item2);
+                await selectAttributesForView.InitAsync(Base.DataResults.DAD.Contexts.Attributes, vm.selectedLayerView.Item1, vm.selectedLayerView.Item2);
                 vm.Update_Busy_Status(false);
             }
 
@@ -230,7 +229,7 @@ namespace Telbevex.Desktop.WorldUiInterop
                 tabSelectFolder.Visibility = Visibility.Visible;
 
                 vm.Update_Busy_Status(true, "Loading folders...");
-                await selectFoldersForView.InitAsync(Base.DataResults.DAD.Contexts.FolderAndRelation, vm.selectedLayerView.Item1, vm.selectedLayerView.Item2);
+                await selectFoldersForView.InitAsync(Base.DataResults.DAD.Contexts.FoldersOnlyForView, vm.selectedLayerView.Item1, vm.selectedLayerView.Item2);
                 vm.Update_Busy_Status(false);
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
-using Telbevex.Base.Iterator;
 using Telbevex.Base.Objects;
 using Telbevex.Ext.ADO.DataInterfaces;
 using Telbevex.TrafficRouter.DesktopAE;

@@ -1,4 +1,3 @@
-using Telbevex.Base.Constants;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;

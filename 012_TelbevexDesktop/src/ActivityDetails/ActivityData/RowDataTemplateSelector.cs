@@ -1,8 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Telbevex.UI.Core.Cells;
-using Telbevex.Base.Objects.DataAtt;
-using Telbevex.UI.Core.Scope;
+using static Telbevex.Base.Objects.DataAtt;
 using System.Linq;
 
 namespace Telbevex.Desktop.ActivityDetails.ActivityData
@@ -36,50 +35,36 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityData
                 if (rec.da == null) return (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
                 switch (rec.da.C)
                 {
-                    // These datatypes render read-only even when the record is editable.
-                    case DataTypes.uri1:
-                    case DataTypes.multiline:
-                    case DataTypes.structured:
-                        return (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
-
-                    case DataTypes.textblock:
-                    case DataTypes.richtext:
+                    case DataTypes.String:
                         return rec.isEditable ? (DataTemplate)fe.FindResource("DataCell_Editor_String") : (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
 
-                    case DataTypes.date:
+                    case DataTypes.Date:
                         return rec.isEditable ? (DataTemplate)fe.FindResource("Editor_Date") : (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
 
-                    case DataTypes.numeric:
+                    case DataTypes.Numeric:
+                    case DataTypes.Currency:
                         return rec.isEditable ? (DataTemplate)fe.FindResource("Editor_Numeric") : (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
 
-                    case DataTypes.boolean:
+                    case DataTypes.Boolean:
                         return rec.isEditable ? (DataTemplate)fe.FindResource("Editor_Boolean_Big") : (DataTemplate)fe.FindResource("DataCell_ReadOnlyBooleanCell");
 
-                    // Hyperlink, barcode, image and both attachment types choose their template
+                    // Hyperlink, barcode, image and attachment cells choose their template
                     // without checking isEditable.
-                    case DataTypes.hyperlink:
+                    case DataTypes.Hyperlink:
+                    case DataTypes.HyperlinkBlock:
                         return (DataTemplate)fe.FindResource("DataCell_Hyperlink");
 
-                    case DataTypes.picklist:
+                    case DataTypes.PickList:
                         return rec.isEditable ? (DataTemplate)fe.FindResource("Editor_Picklist") : (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
 
-                    case DataTypes.barcode:
+                    case DataTypes.Barcode:
                         return (DataTemplate)fe.FindResource("BarcodeCell");
 
-                    case DataTypes.image:
+                    case DataTypes.ImageBlock:
                         return (DataTemplate)fe.FindResource("ImageCell");
 
-                    case DataTypes.formula:
-                    case DataTypes.question:
-                    case DataTypes.signature:
-                    case DataTypes.picture:
-                        return (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");
-
-                    case DataTypes.file_attachment: // editable drop zone
+                    case DataTypes.AttachmentBlock: // editable drop zone
                         return (DataTemplate)fe.FindResource("DataCell_AttachmentCell");
-
-                    case DataTypes.file_attachment_ro: // read-only attachments list
-                        return (DataTemplate)fe.FindResource("DataCell_ReadOnlyHyperlink");
 
                     default:
                         return (DataTemplate)fe.FindResource("DataCell_ReadOnlyStringCell");

@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
         public ShowLastEditHistory(BaseMenu cm) : base(cm)
         {
             this.caption = "Toggle Last Edit History";
-            this.Icon = AppIcon.edit_history;
+            this.Icon = AppIcon.Edit;
         }
         public async override Task<bool> IsValidAsync()
         {
@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
         {
             this.caption = "Show On Map";
             this.tooltip = " (via browser)";
-            this.Icon = AppIcon.earth;
+            this.Icon = AppIcon.Gps;
         }
 
         public async override Task<bool> IsValidAsync()
@@ -135,7 +135,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
             this.caption = "Unlink From " + GeneralContext.WorldObjectNoun;
 
 
-            this.Icon = AppIcon.auto_join;
+            this.Icon = AppIcon.Unlinked;
             // Red marks this as a destructive action.
             this.IconColour = System.Windows.Media.Color.FromRgb(255, 0, 0);
         }
@@ -145,16 +145,16 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
             // Only these three roles may unlink; every other role gets false.
             switch (App.CurrentRole)
             {
-                case TelbevexConstants.TelbevexRoles.LoneRanger:
-                case TelbevexConstants.TelbevexRoles.Accountable:
-                case TelbevexConstants.TelbevexRoles.Pioneer:
+                case TelbevexConstants.TelbevexRoles.PC:
+                case TelbevexConstants.TelbevexRoles.PCA:
+                case TelbevexConstants.TelbevexRoles.TLA:
 
                     if (!GeneralContext.proj.IsDadEnabled())
                     {
                         return false;
                     }
 
-                    if( this.menu.adw.Activity.B == ActivityRuleset.Category.DAD_WorldObject && this.menu.adw.afl.WorldMatch != null)
+                    if( this.menu.adw.Activity.B == ActivityRuleset.Category.Planned && this.menu.adw.afl.WorldMatch != null)
                     {
                         return true;
                     }
@@ -216,7 +216,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
         public Refresh(BaseMenu cm) : base(cm)
         {
             this.caption = "Refresh";
-            this.Icon = AppIcon.refresh;
+            this.Icon = AppIcon.Refresh;
         }
         public async override Task<bool> IsValidAsync()
         {
@@ -235,7 +235,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
         public Export(BaseMenu cm) : base(cm)
         {
             this.caption = "Generate PDF Report";
-            this.Icon = AppIcon.pdf;
+            this.Icon = AppIcon.ExportPdf;
         }
         public async override Task<bool> IsValidAsync()
         {

@@ -2,7 +2,6 @@ using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Tools.Client.Desktop;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
 using CommunityToolkit.Mvvm.Input;
@@ -55,7 +54,7 @@ public sealed class TeamPicker_VM : BaseWithTree_VM
     }
 
     public Rel_ActivityRuleset_Teams.enRequiredActions Context { get; }
-    public bool IsSignOff => Context == Rel_ActivityRuleset_Teams.enRequiredActions.SignOff;
+    public bool IsSignOff => Context == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking;
     public bool IsMultiSelect { get; }
     public bool AllowNone { get; }
     public string NoneTooltip { get; }

@@ -1,5 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.AR;
 using Telbevex.Base.Business;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;

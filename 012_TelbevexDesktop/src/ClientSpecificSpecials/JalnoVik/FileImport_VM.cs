@@ -1,4 +1,3 @@
-using Telbevex.ClientAPIs.DAD.dadwKickOffService;
 using Telbevex.TrafficRouter.DesktopDAD;
 using Telbevex.WpfInterop;
 using CustomChromeLibrary;
@@ -21,10 +20,6 @@ using Telbevex.Base;
 using Telbevex.Base.External;
 using Telbevex.Base.CompositeObjects.Tuples;
 using System.Drawing.Imaging;
-using Tuple3_XObj_XResult_XObj = Telbevex.Base.CompositeObjects.Tuples.Tuple3_XObj_XResult_XObj;
-using Tuple4_XObj_XObj_XObj_XResult = Telbevex.Base.CompositeObjects.Tuples.Tuple4_XObj_XObj_XObj_XResult;
-using fid = Telbevex.Base.CommonFileImportDefs;
-using bss = Telbevex.Base.SpecialSettings;
 using System.Windows.Input;
 using MessageBox = System.Windows.MessageBox;
 

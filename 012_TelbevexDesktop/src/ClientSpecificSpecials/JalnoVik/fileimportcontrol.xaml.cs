@@ -1,7 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.AR;
-using Telbevex.Base.AttributeMatching;
-using Telbevex.Base.EquivalenceTablesEditorWPF.ViewModels;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;

@@ -2,7 +2,6 @@ using Telbevex.Base;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.Launching;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.WpfInterop;
 using System.Linq;
@@ -44,8 +43,8 @@ namespace Telbevex.Desktop.Dashboard.Feed
         internal static void OpenActivity(Telbevex.UI.Core.Dashboard.Feed.DashboardFeedItem item)
             {
             if (item.ActivityId is not int id || id <= 0) return;
-            try { OpenActivityDetails.Go(id); }
-            catch (System.Exception ex) { Display.Notify("Could not open the activity.", ex.Message); }
+            try { AppWorkflows.OpenActivityDetails.Go(id); }
+            catch (System.Exception ex) { Display.Notify("Could not open the activity.", ex.Message, Display2.Category.Error); }
             }
 
         /// <summary>
@@ -127,7 +126,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
         public OpenInSpreadsheet(BaseMenu cm) : base(cm)
             {
             caption = "Open in Spreadsheet";
-            Icon = Telbevex.Base.Objects.AppIcon.spreadsheet;
+            Icon = Telbevex.Base.Objects.AppIcon.Grid;
 	        // Reads menu.Item in the constructor, so the base constructor must have stored cm
 	        // before this line runs.
 	        tooltip = Telbevex.Base.ViewModels.Dashboard.RecentActivityRules.OpenInSpreadsheetTip(menu.Item.ActivityCount);
@@ -143,7 +142,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
                 await AppWorkflows.OpenSpreadsheet.Go_FromUserDrivenEvents(menu.Item.UdeIds.ToList());
                 }
             catch (System.Exception ex)
-                { Display.Notify("Could not open those activities", ex.Message); }
+                { Display.Notify("Could not open those activities", ex.Message, Display2.Category.Error); }
             }
         }
 
@@ -157,7 +156,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
         public OpenIn(BaseMenu cm) : base(cm)
             {
             caption = "Open in...";
-            Icon = Telbevex.Base.Objects.AppIcon.copy;
+            Icon = Telbevex.Base.Objects.AppIcon.Copy;
             tooltip = Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetSheetRules.MaxPickedCaption;
             }
 
@@ -181,7 +180,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
                 await ((MainWindow_VM)((FrameworkElement)App.Current.MainWindow).DataContext).ScopesAndReports_VM.SwitchedHereFromTree(new_scope);
                 }
             catch (System.Exception ex)
-                { Display.Notify("Could not open those activities", ex.Message); }
+                { Display.Notify("Could not open those activities", ex.Message, Display2.Category.Error); }
             }
         }
 
@@ -195,7 +194,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
         public OpenDetails(BaseMenu cm) : base(cm)
             {
             caption = "Open Activity Details";
-            Icon = Telbevex.Base.Objects.AppIcon.info;
+            Icon = Telbevex.Base.Objects.AppIcon.View;
             }
 
         public override async Task<bool> IsValidAsync()

@@ -114,7 +114,7 @@ public class DashboardFeed_VM : Base_VM
 
         try
         {
-            ActivitySubsetDefinition_VM? subset = parent?.Subset;
+            ActivitySubsetDefinition_VM? subset = parent?.get_Subset();
 
             // With no scope, the refresh returns early and the rows from the last load stay on
             // screen.
@@ -229,7 +229,7 @@ public class DashboardFeed_VM : Base_VM
             foreach (DashboardFeedItem item in unread)
                 item.IsRead = false;
             RecountUnread();
-            Display.Notify("Could not mark those as read.", ex.Message, Display2.Category.ERROR);
+            Display.Notify("Could not mark those as read.", ex.Message, Display2.Category.Error);
         }
     }
 
@@ -259,7 +259,7 @@ public class DashboardFeed_VM : Base_VM
             IReadOnlyList<DashboardFeedItem> loaded = await _feed.LoadAsync(
                  _tempTableRef,
                  _teamAeId,
-                 DashboardFeedFilter.All,
+                 DashboardFeedFilter.Everything,
                  PageSize);
 
             // An older generation only ever loses -- drop its results rather than apply them.
@@ -285,7 +285,7 @@ public class DashboardFeed_VM : Base_VM
             if (generation != _loadGeneration)
                 return;
 
-            Display.Notify("Could not load recent activity.", ex.Message, Display2.Category.ERROR);
+            Display.Notify("Could not load recent activity.", ex.Message, Display2.Category.Error);
             Items.Clear();
             HasItems = false;
 

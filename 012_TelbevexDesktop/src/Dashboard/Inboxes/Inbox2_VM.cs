@@ -6,7 +6,6 @@ using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.GeneralControls.ActivityListView;
 using Telbevex.Desktop.Spreadsheet;
-using Telbevex.Tools;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Icons;
 using System;
@@ -155,14 +154,14 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
             bool forAlert = alert != null && alert.Flags > 0;
             int bucket = forAlert ? (int)alert.Flags : (_sc != null ? _sc.index : -1);
 
-            var inboxResults = await Telbevex.Tools.AE.GetInboxesAsync(
-                limitToTeamAE_id: App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
-                isTeamOwner: App.Proj_or_TeamAE() is Team,
-                isAdminReporter: App.CurrentRole == TelbevexConstants.TelbevexRoles.Admin,
-                visibleActivityStateIds: parentInboxes.visibleActivityStates,
+            var inboxResults = await Tools.AE.GetInboxesAsync(
+                teamAE_id: App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
+                limitToTeam: App.Proj_or_TeamAE() is Team,
+                limitToUser: App.CurrentRole != TelbevexConstants.TelbevexRoles.PCA,
+                visibleActivityStates: parentInboxes.visibleActivityStates,
                 tempTableRef: subset.TempTableRef,
-                forAlert: parentInboxes.Context == Contexts.ByActivityAlert ? 1 : 0,
-                maxItemCount: ItemCount);
+                alertIndex: parentInboxes.Context == Contexts.ByActivityAlert ? 1 : 0,
+                maxCount: ItemCount);
 
             var result = inboxResults.FirstOrDefault(r => r.ActivityStateForAppScopeIndex == bucket);
             // The same activity can appear more than once in a result, so ids are de-duplicated.
@@ -183,7 +182,7 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
                 }
             catch (Exception ex)
                 {
-                Display.Notify("Could not refresh the lists", ex.Message);
+                Display.Notify("Could not refresh the lists", ex.Message, Display2.Category.Error);
                 }
             }
 

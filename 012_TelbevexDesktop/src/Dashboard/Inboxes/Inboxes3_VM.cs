@@ -1,10 +1,8 @@
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.DataResults;
-using Telbevex.Base.Interfaces.AppDependent;
 using Telbevex.Base.Objects;
 using Telbevex.Base.ViewModels.Dashboard;
-using Telbevex.Tools;
 using Telbevex.WpfInterop;
 using System;
 using System.Collections.Generic;
@@ -61,7 +59,7 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
         private async Task Init_ByActivityAlert(List<spGetInboxes_Inbox> inbox_results, int generation)
             {
             // This order fixes the order the alert cards appear in.
-            var alert_dims = new List<ActivityAlert.InfoFlag> { ActivityAlert.InfoFlag.FormsOverdue, ActivityAlert.InfoFlag.StatusChangeOverDue, ActivityAlert.InfoFlag.Overdue, ActivityAlert.InfoFlag.Due };
+            var alert_dims = new List<ActivityAlert.InfoFlag> { ActivityAlert.InfoFlag.Orphaned, ActivityAlert.InfoFlag.OutOfScope, ActivityAlert.InfoFlag.Modified, ActivityAlert.InfoFlag.NameChanged };
             // Each alert flag matches at most one result row; rows with no items get no card, so
             // the card's zero-item flags stay false here.
             foreach (var dim in alert_dims)
@@ -125,13 +123,13 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
             this.subset = subset;
             int alert_dims = 0;
             if (Context == Contexts.ByActivityAlert) alert_dims = 1;
-            var inboxResults = await Telbevex.Tools.AE.GetInboxesAsync(App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
-                  isTeamOwner: App.Proj_or_TeamAE() is Team,
-                  isAdminReporter: App.CurrentRole == TelbevexConstants.TelbevexRoles.Admin,
-                  visibleActivityStateIds: visibleActivityStates,
+            var inboxResults = await Tools.AE.GetInboxesAsync(App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
+                  limitToTeam: App.Proj_or_TeamAE() is Team,
+                  limitToUser: App.CurrentRole != TelbevexConstants.TelbevexRoles.PCA,
+                  visibleActivityStates: visibleActivityStates,
                   tempTableRef: subset.TempTableRef,
-                  forAlert: alert_dims,
-                  maxItemCount: maxCount);
+                  alertIndex: alert_dims,
+                  maxCount: maxCount);
             // A newer Init started during the query, so this result is dropped.
             if (generation != _initGeneration) return;
 

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.Security;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.Base.Business;
-using Telbevex.Base.Objects.Column;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.Objects;
 using Telbevex.Base.ViewModels.Dashboard;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Base.ViewModels.Collapsable;
 using Activities = System.Collections.Generic.Dictionary<int, Telbevex.Base.Objects.ActivityInstance>;
 using Activity = Telbevex.Base.Objects.ActivityInstance;
 using Telbevex.Desktop.Spreadsheet.RowContextFunctions;
@@ -32,7 +29,7 @@ public class OpenIn : BaseFunction
     {
         // The tooltip shows the limit caption for how many activities can be picked.
         caption = "Open in...";
-        Icon = AppIcon.Excel;
+        Icon = AppIcon.ExportExcel;
         tooltip = SpreadsheetSheetRules.MaxPickedCaption;
     }
 
@@ -54,7 +51,7 @@ public class OpenIn : BaseFunction
             // An empty id list means the read failed, because the ItemCount check above already
             // required items.
             if (activityIds.Count == 0)
-            {   Display.Notify("Nothing to open", "This card's activities could not be read. Refresh the dashboard and try again.", Display2.Category.Warning);
+            {   Display.Notify("Nothing to open", "This card's activities could not be read. Refresh the dashboard and try again.", Display2.Category.Error);
                 return;
             }
             // The card header becomes the scope's name in the reports view.

@@ -7,11 +7,9 @@ using System.Windows.Threading;
 
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.UI.Core;
-using Telbevex.UI.Core.Dialogs;
 using Telbevex.Desktop.Dashboard.Insights.PieChart;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.Spreadsheet.Editors;
-using Telbevex.Desktop.Resources;
 
 namespace Telbevex.Desktop.Dashboard.Insights {
 	public class CompositeResult_VM {

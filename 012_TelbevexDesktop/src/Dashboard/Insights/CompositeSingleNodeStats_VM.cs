@@ -1,7 +1,6 @@
 using System.Windows;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using Telbevex.Desktop.Resources;
 
 namespace Telbevex.Desktop.Dashboard.Insights {
 	public class CompositeSingleNodeStats_VM {

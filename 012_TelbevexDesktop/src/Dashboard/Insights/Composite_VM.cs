@@ -6,9 +6,7 @@ using System.Windows.Threading;
 
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.UI.Core;
-using Telbevex.UI.Core.Dialogs;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using Telbevex.Desktop.Resources;
 
 namespace Telbevex.Desktop.Dashboard.Insights {
 	public class Composite_VM {

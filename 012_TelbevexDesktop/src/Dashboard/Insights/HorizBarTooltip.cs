@@ -53,7 +53,7 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 	/// <summary>
 	/// Custom tooltip for horizontal bar charts that shows total and percentage.
 	/// </summary>
-	public partial class HorizBarTooltip : UserControl, IChartTooltip<SkiaSharpDrawingContext> {
+	public partial class HorizBarTooltip : UserControl, IChartTooltip {
 		
 		private HorizBarTooltipViewModel _viewModel;
 
@@ -68,7 +68,7 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 		/// <summary>
 		/// Shows the tooltip at the specified point location.
 		/// </summary>
-		public void Show(IEnumerable<ChartPoint> foundPoints, Chart<SkiaSharpDrawingContext> chart) {
+		public void Show(IEnumerable<ChartPoint> foundPoints, Chart chart) {
 
 			var points = foundPoints.ToArray();
 			if (!points.Any()) {
@@ -79,7 +79,7 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 			var firstPoint = points[0];
 
 				string category = "Unknown";
-				if (chart is CartesianChart<SkiaSharpDrawingContext> cartesianChart) {
+				if (chart is CartesianChartEngine cartesianChart) {
 					var yAxis = cartesianChart.YAxes.FirstOrDefault();
 					// It IS a horizontal chart, so we must pull the Y value and truncate it
 					var indexValue = firstPoint.Coordinate.SecondaryValue;
@@ -141,11 +141,11 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 			Visibility = Visibility.Visible;
 		}
 
-		public void Hide(Chart<SkiaSharpDrawingContext> chart) {
+		public void Hide(Chart chart) {
 			Visibility = Visibility.Collapsed;
 		}
 
-		private LiveChartsCore.Drawing.LvcSize Measure(Chart<SkiaSharpDrawingContext> chart) {
+		private LiveChartsCore.Drawing.LvcSize Measure(Chart chart) {
 			// Measuring with infinite space yields the tooltip's natural size, which positions it
 			// relative to the found points.
 			Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
@@ -159,7 +159,7 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 		private System.Windows.Media.Brush GetSeriesColor(ChartPoint point) {
 			try {
 				// We pull the raw fill color straight from the series data!
-				if (point.Context.Series is IStrokedAndFilled<SkiaSharpDrawingContext> strokedSeries) {
+				if (point.Context.Series is IStrokedAndFilled strokedSeries) {
 					if (strokedSeries.Fill is LiveChartsCore.SkiaSharpView.Painting.SolidColorPaint solidPaint) {
 						var sKColor = solidPaint.Color;
 						return new System.Windows.Media.SolidColorBrush(

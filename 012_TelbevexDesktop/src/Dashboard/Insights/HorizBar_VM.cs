@@ -19,7 +19,7 @@ using System.Windows.Threading;
 
 namespace Telbevex.Desktop.Dashboard.Insights
 {
-    public class HorizBar_VM : Base_VM
+    public class HorizBar_VM : Telbevex.WpfInterop.Base_VM
     {
         public ObservableCollection<ISeries> HorizBarSeriesCollection { get => _HorizBarSeriesCollection; set { _HorizBarSeriesCollection = value; RaisePropertyChanged("HorizBarSeriesCollection"); } }
         public ObservableCollection<string> Labels { get; set; }
@@ -38,7 +38,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
         double _MinHeight;
 
         public int Number_of_nodes { get; private set; }
-        public IChartTooltip<SkiaSharpDrawingContext> Tooltip { get; set; }
+        public IChartTooltip Tooltip { get; set; }
         string? _Header;
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
             tempFilter.includeAttValue = 1;
             tempFilter.includeRulesetInfo = 1;
 
-            this.TempTableRef = await Telbevex.Tools.AE.BuildPivotTableAsync(tempFilter);
+            this.TempTableRef = await Tools.AE.BuildPivotTableAsync(tempFilter);
 
             // Handing the reference to core lets later export steps reuse this table instead of
             // building another.
@@ -173,7 +173,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
             App.CurrentScopeContainer.CurrentPivotTreeFilter.includeAttValue = 1;
             App.CurrentScopeContainer.CurrentPivotTreeFilter.includeRulesetInfo = 1;
 
-            TempTableRef = await Telbevex.Tools.AE.BuildPivotTableAsync(App.CurrentScopeContainer.CurrentPivotTreeFilter);
+            TempTableRef = await Tools.AE.BuildPivotTableAsync(App.CurrentScopeContainer.CurrentPivotTreeFilter);
         }
         /// <summary>
         /// Calling this again after a drop does nothing, because the reference is null by then.
@@ -182,7 +182,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
         {
             if (this.TempTableRef == null)
                 return;
-            await Telbevex.Tools.AE.DropTempTableAsync(TempTableRef);
+            await Tools.AE.DropTempTableAsync(TempTableRef);
             this.TempTableRef = null;
 
             return;

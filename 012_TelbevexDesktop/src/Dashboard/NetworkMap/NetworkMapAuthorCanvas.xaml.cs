@@ -492,10 +492,10 @@ public partial class NetworkMapAuthorCanvas : UserControl
 
     private static string EdgeShort(EdgeKind k) => k switch
     {
-        EdgeKind.FinishToStart  => "Finish→Start",
-        EdgeKind.StartToStart   => "Start→Start",
-        EdgeKind.FinishToFinish => "Finish→Finish",
-        EdgeKind.StartToFinish  => "Start→Finish",
+        EdgeKind.FS  => "Finish→Start",
+        EdgeKind.SS   => "Start→Start",
+        EdgeKind.FF => "Finish→Finish",
+        EdgeKind.SF  => "Start→Finish",
         _ => k.ToString()
     };
 

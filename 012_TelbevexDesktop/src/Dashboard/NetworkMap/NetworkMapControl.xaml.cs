@@ -103,7 +103,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				// A modal name prompt, used when saving a map under a name.
 				_vm.SaveNamePrompt = map =>
 				{
-					var dlg = new NetworkMapNameDialog("Save network map", map.Name, allowChoice: false);
+					var dlg = new NetworkMapNameDialog("Save network map", map.Name, showTypeChoice: false);
 					// Null means the prompt was cancelled.
 					return CustomChromeLibrary.ModalDialog.Show(dlg) == true ? dlg.MapName : null;
 				};
@@ -140,12 +140,12 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			// nothing is renamed.
 			if (node.IsLeaf && node.Map is not null)
 			{
-				var dlg = new NetworkMapNameDialog("Rename map", node.Map.Name, allowChoice: false);
+				var dlg = new NetworkMapNameDialog("Rename map", node.Map.Name, showTypeChoice: false);
 				if (CustomChromeLibrary.ModalDialog.Show(dlg) == true) { _ = _vm.RenameMapAsync(node.Map, dlg.MapName); }
 			}
 			else if (node.IsPersistedFolder)
 			{
-				var dlg = new NetworkMapNameDialog("Rename folder", node.Name, allowChoice: false);
+				var dlg = new NetworkMapNameDialog("Rename folder", node.Name, showTypeChoice: false);
 				if (CustomChromeLibrary.ModalDialog.Show(dlg) == true) { _ = _vm.RenameFolderAsync(node, dlg.MapName); }
 			}
 		}
@@ -181,7 +181,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		private void OnAddFolder(object sender, RoutedEventArgs e)
 		{
 			if (_vm is null || NodeFromSender(sender) is not { } node) { return; }
-			var dlg = new NetworkMapNameDialog("New folder", "New folder", allowChoice: false);
+			var dlg = new NetworkMapNameDialog("New folder", "New folder", showTypeChoice: false);
 			if (CustomChromeLibrary.ModalDialog.Show(dlg) == true) { _ = _vm.AddFolderAsync(node, dlg.MapName); }
 		}
 
@@ -202,7 +202,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				if (dlg.ShowDialog() != true) { return; }
 				File.WriteAllText(dlg.FileName, NetworkMapJson.ToJson(map));
 				// The counts are read after hydration, so they match what was written to the file.
-				Display.Notify("Dependency Map", $"Exported “{map.Name}” ({map.Nodes.Count} nodes · {map.Linkers.Count} linkers) to\n{dlg.FileName}");
+				Display.Notify("Dependency Map", $"Exported “{map.Name}” ({map.Nodes.Count} nodes · {map.Linkers.Count} linkers) to\n{dlg.FileName}", Display2.Category.Success);
 			}
 			catch (Exception ex)
 			{
@@ -234,7 +234,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			if (imported > 0)
 			{
 				const string header = "Dependency Map";
-				Display.Notify(header, $"Imported {imported} map{(imported == 1 ? "" : "s")} under “My maps” — unsaved until you Save.");
+				Display.Notify(header, $"Imported {imported} map{(imported == 1 ? "" : "s")} under “My maps” — unsaved until you Save.", Display2.Category.Success);
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		private async void OnNewMapClick(object sender, RoutedEventArgs e)
 		{
 			if (_vm is null) { return; }
-			var dlg = new NetworkMapNameDialog("New network map", _vm.SuggestedNewMapName, allowChoice: true);
+			var dlg = new NetworkMapNameDialog("New network map", _vm.SuggestedNewMapName, showTypeChoice: true);
 			if (ModalDialog.Show(dlg) != true) { return; }
 			// The dialog was opened with allowChoice: true, so it can return a request to build
 			// from Activity Types instead of a plain name.

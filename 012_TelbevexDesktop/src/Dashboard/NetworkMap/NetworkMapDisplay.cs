@@ -19,7 +19,7 @@ public static class NetworkMapDisplay
         LinkPattern.SetToSet      => "Set → Set (all before all)",
         LinkPattern.Gate          => "Gate (aggregate milestone)",
         LinkPattern.ProgressThreshold => "Progress threshold",
-        LinkPattern.SpatialPrecedence => "Spatial precedence",
+        LinkPattern.Spatial => "Spatial precedence",
         _ => p.ToString(),
     };
 

@@ -103,7 +103,7 @@ public static class NetworkMapJson
                                  Pattern = l.Pattern.ToString(),
                                  Edge    = l.Edge.ToString(),
                                  LagDays = l.LagDays,
-                                 MatchKey = l.Pattern is LinkPattern.MatchByKey or LinkPattern.SpatialPrecedence ? l.MatchKeyName : null,
+                                 MatchKey = l.Pattern is LinkPattern.MatchByKey or LinkPattern.Spatial ? l.MatchKeyName : null,
                              };
                              return d;
                          })

@@ -9,7 +9,6 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Session.Params;
 using Telbevex.UI.Core.Toolsets;
 using Microsoft.Win32;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
@@ -46,15 +45,15 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (mapObj == null || mapObj.id <= 0)
                 return SaveMapResult.None;
             map.PersistId = mapObj.id;
-            await Tools.AE.SetSystemAttBoolAsync(mapObj.id, MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.aIsActive), map.IsActive);
+            await Tools.AE.SetSystemAttBoolAsync(mapObj.id, MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), map.IsActive);
 
             int writeFailures = 0;
-            var projRel = await Tools.AE.CreateRelAsync(ownerId, mapObj.id, Telbevex.Base.Rel.RelTypes.tCompany_network_map,0,0,0);
+            var projRel = await Tools.AE.CreateRelAsync(ownerId, mapObj.id, Telbevex.Base.Rel.RelTypes.Project_NetworkMap,0,0,0);
             var projRelId = projRel?.id ?? 0;
             if (projRelId <= 0) writeFailures++;
             // The result of the folder rel is not checked, so its failure is not counted in
             // writeFailures.
-            await Tools.AE.CreateRelAsync(ownerId, mapObj.id, Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map,0,0,0);
+            await Tools.AE.CreateRelAsync(ownerId, mapObj.id, Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders,0,0,0);
             var persistIdByNode = new Dictionary<SelectorRef_VM, int>();
             int nodeRelsOk = 0;
             int seq = 0;
@@ -85,7 +84,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     !persistIdByNode.TryGetValue(t, out var tPersist))
                     continue;
 
-                var edge = await Tools.AE.CreateRelAsync(sPersist, tPersist, Telbevex.Base.Rel.RelTypes.tLink_node_link_node,
+                var edge = await Tools.AE.CreateRelAsync(sPersist, tPersist, Telbevex.Base.Rel.RelTypes.LinkNode_LinkNode,
                     EdgeKindToSchema(link.Edge), link.LagDays, 0);
                 if (edge?.id > 0) edgeRelsOk++;
                 else writeFailures++;
@@ -114,7 +113,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 new List<CreateManyObjItem>
                 {
                     new CreateManyObjItem(650, 1, 0, map.Name ?? "Untitled map", 0,
-                        new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.aIsActive), DataAtt.DataTypes.BOOLEAN, map.IsActive) }),
+                        new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), DataAtt.DataTypes.Boolean, map.IsActive) }),
                 },
                 chunk: 1, ct);
             if (mapIds.Count == 0 || mapIds[0] <= 0)
@@ -124,8 +123,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var ownerRelIds = await CreateManyRelsChunkedAsync(
                 new List<CreateManyRelItem>
                 {
-                    new CreateManyRelItem(ownerId, map.PersistId, (int)Telbevex.Base.Rel.RelTypes.tCompany_network_map, 0, 0, 0),
-                    new CreateManyRelItem(ownerId, map.PersistId, (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, 0),
+                    new CreateManyRelItem(ownerId, map.PersistId, (int)Telbevex.Base.Rel.RelTypes.Project_NetworkMap, 0, 0, 0),
+                    new CreateManyRelItem(ownerId, map.PersistId, (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, 0),
                 },
                 10, ct);
             // Results are read by position: index 0 is the company rel and index 1 is the folder
@@ -145,10 +144,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                         648, (int)PatternForNode(map, n), 0, n.Title ?? "", 0,
                         new[]
                         {
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aIsGate), DataAtt.DataTypes.BOOLEAN, n.IsGate),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aCanvasX), DataAtt.DataTypes.DOUBLE, n.CanvasX),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aCanvasY), DataAtt.DataTypes.DOUBLE, n.CanvasY),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aWeightFactor), DataAtt.DataTypes.DOUBLE, n.WeightFactor),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.IsGate), DataAtt.DataTypes.Boolean, n.IsGate),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.CanvasX), DataAtt.DataTypes.Numeric, n.CanvasX),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.CanvasY), DataAtt.DataTypes.Numeric, n.CanvasY),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.WeightFactor), DataAtt.DataTypes.Numeric, n.WeightFactor),
                         })).ToList(),
                     chunk: 80, ct);
                 // Ids are matched to nodes by position, so a short or long result would attach ids
@@ -167,7 +166,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (saved.Count > 0)
             {
                 var nodeRelItems = saved
-                    .Select((n, i) => new CreateManyRelItem(map.PersistId, n.PersistId, (int)Telbevex.Base.Rel.RelTypes.tCustom_network_map_node, 0, 0, i))
+                    .Select((n, i) => new CreateManyRelItem(map.PersistId, n.PersistId, (int)Telbevex.Base.Rel.RelTypes.NetworkMap_LinkNode, 0, 0, i))
                     .ToList();
                 var ids = await CreateManyRelsChunkedAsync(nodeRelItems, 250, ct);
                 nodeRelsOk = ids.Count(id => id > 0);
@@ -180,7 +179,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 .Where(l => l.Source is { PersistId: > 0 } && l.Target is { PersistId: > 0 })
                 .Select(l => new CreateManyRelItem(
                     l.Source.PersistId, l.Target.PersistId,
-                    (int)Telbevex.Base.Rel.RelTypes.tLink_node_link_node,
+                    (int)Telbevex.Base.Rel.RelTypes.LinkNode_LinkNode,
                     EdgeKindToSchema(l.Edge), l.LagDays, 0))
                 .ToList();
             int edgeRelsOk = 0;
@@ -198,7 +197,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var actItems = saved
                 .Where(IsActivityBound)
                 .SelectMany(n => n.AddedActivityIds.Where(id => id > 0).Distinct()
-                    .Select((aid, i) => new CreateManyRelItem(n.PersistId, aid, (int)Telbevex.Base.Rel.RelTypes.tLink_node_activity, 0, 0, i)))
+                    .Select((aid, i) => new CreateManyRelItem(n.PersistId, aid, (int)Telbevex.Base.Rel.RelTypes.LinkNode_ActivityInstance, 0, 0, i)))
                 .ToList();
             if (actItems.Count > 0)
             {
@@ -216,10 +215,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         private static Telbevex.Base.Objects.LinkNodePattern PatternForNode(MapItem_VM map, SelectorRef_VM node)
         {
             // Only the first outgoing linker counts, in Linkers list order; a node with no
-            // outgoing link is stored as Unspecified.
+            // outgoing link is stored as None.
             var outgoing = map.Linkers.FirstOrDefault(l => ReferenceEquals(l.Source, node));
             return outgoing is null
-                ? Telbevex.Base.Objects.LinkNodePattern.Unspecified
+                ? Telbevex.Base.Objects.LinkNodePattern.None
                 : ToSchemaPattern(outgoing.Pattern);
         }
 
@@ -234,12 +233,12 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             int writeFailures = 0;
             progress?.Report(new NetworkMapBuildProgress("Saving map…", map.Name ?? ""));
           await Tools.AE.UpdateObjDAsync(mapId, "", map.Name ?? "Untitled map");
-            await Tools.AE.SetSystemAttBoolAsync(mapId, MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.aIsActive), map.IsActive);
+            await Tools.AE.SetSystemAttBoolAsync(mapId, MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), map.IsActive);
 
             // Reconcile node rows against what's already saved under this map.
             progress?.Report(new NetworkMapBuildProgress("Reading current map…", ""));
             var nodeTier1 = await Tools.AE.GetTier1ForApiAsync(
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_network_map_node, 0, mapId, 0,
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMap_LinkNode, 0, mapId, 0,
                 new List<int> { 648 }, null, null, null, null);
             var existingObjs = nodeTier1.Where(t => t.o1 != null).Select(t => t.o1!).ToList();
             await LoadSystemAttsBatchAsync(existingObjs, progress, ct);
@@ -254,14 +253,14 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 .Select(n => n.PersistId).Distinct().ToList();
             var scopeRelsByNode = survivorIds.Count == 0
                 ? new List<Rel>()
-                : await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.tLink_node_pivot_tree_node, survivorIds);
+                : await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.LinkNode_SavedScope, survivorIds);
             var scopeRelsByNode2 = scopeRelsByNode
                 .Where(r => r.idC > 0)
                 .GroupBy(r => r.idP)
                 .ToDictionary(g => g.Key, g => g.ToList());
             var actRels = survivorIds.Count == 0
                 ? new List<Rel>()
-                : await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.tLink_node_activity, survivorIds);
+                : await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.LinkNode_ActivityInstance, survivorIds);
             var actRelsByNode = actRels
                 .Where(r => r.idC > 0)
                 .GroupBy(r => r.idP)
@@ -296,28 +295,28 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                         changed = true;
                     }
 
-                    if (BoolAtt(obj, NodeAtt(LinkNode.SysAttIdx.aIsGate)) != node.IsGate)
+                    if (BoolAtt(obj, NodeAtt(LinkNode.SysAttIdx.IsGate)) != node.IsGate)
                     {
-                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.aIsGate),
-                            DataAtt.DataTypes.BOOLEAN, node.IsGate));
+                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.IsGate),
+                            DataAtt.DataTypes.Boolean, node.IsGate));
                         changed = true;
                     }
-                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.aCanvasX)), node.CanvasX))
+                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.CanvasX)), node.CanvasX))
                     {
-                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.aCanvasX),
-                            DataAtt.DataTypes.DOUBLE, node.CanvasX));
+                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.CanvasX),
+                            DataAtt.DataTypes.Numeric, node.CanvasX));
                         changed = true;
                     }
-                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.aCanvasY)), node.CanvasY))
+                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.CanvasY)), node.CanvasY))
                     {
-                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.aCanvasY),
-                            DataAtt.DataTypes.DOUBLE, node.CanvasY));
+                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.CanvasY),
+                            DataAtt.DataTypes.Numeric, node.CanvasY));
                         changed = true;
                     }
-                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.aWeightFactor)), node.WeightFactor))
+                    if (!NearlyEqual(DoubleAtt(obj, NodeAtt(LinkNode.SysAttIdx.WeightFactor)), node.WeightFactor))
                     {
-                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.aWeightFactor),
-                            DataAtt.DataTypes.DOUBLE, node.WeightFactor));
+                        attWrites.Add(new DataValueWrite(node.PersistId, NodeAtt(LinkNode.SysAttIdx.WeightFactor),
+                            DataAtt.DataTypes.Numeric, node.WeightFactor));
                         changed = true;
                     }
 
@@ -326,10 +325,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     // SavedScopeIds; running the diff first would queue their rels for delete.
                     changed |= DiffRelChildren(node.PersistId,
                         node.SavedScopeIds.Where(s => s > 0), scopeRelsByNode2,
-                        RelTypes.tLink_node_pivot_tree_node, relCreates, relDeletes, protectWhenEmpty: true);
+                        RelTypes.LinkNode_SavedScope, relCreates, relDeletes, protectWhenEmpty: true);
                     changed |= DiffRelChildren(node.PersistId,
                         node.AddedActivityIds.Where(a => a > 0), actRelsByNode,
-                        RelTypes.tLink_node_activity, relCreates, relDeletes, protectWhenEmpty: true);
+                        RelTypes.LinkNode_ActivityInstance, relCreates, relDeletes, protectWhenEmpty: true);
 
                     if (changed) updated++;
                 }
@@ -360,11 +359,11 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // both directions, then its obj, so no rel is left pointing at a deleted obj.
             foreach (var deadId in existingNodeIds.Where(id => !survivorSet.Contains(id)))
             {
-                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tCustom_network_map_node, 0, 0, mapId, deadId);
-                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tLink_node_pivot_tree_node, 0, 0, deadId, 0);
-                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tLink_node_activity, 0, 0, deadId, 0);
-                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tLink_node_link_node, 0, 0, deadId, 0);
-                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tLink_node_link_node, 0, 0, 0, deadId);
+                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.NetworkMap_LinkNode, 0, 0, mapId, deadId);
+                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.LinkNode_SavedScope, 0, 0, deadId, 0);
+                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.LinkNode_ActivityInstance, 0, 0, deadId, 0);
+                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.LinkNode_LinkNode, 0, 0, deadId, 0);
+                await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.LinkNode_LinkNode, 0, 0, 0, deadId);
                 await Tools.AE.DeleteObjAsync(deadId);
                 removed++;
             }
@@ -393,7 +392,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // node outside this map also comes back, and the delete pass below removes it because
             // it is not desired.
             var existingEdges = nodePersistIds.Count > 0
-                ? await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.tLink_node_link_node, nodePersistIds)
+                ? await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.LinkNode_LinkNode, nodePersistIds)
                 : new List<Rel>();
             // Duplicate stored rels for one pair collapse to the first for the compare; the delete
             // pass still works on the full list, so the extra copies of a desired pair stay.
@@ -413,14 +412,14 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     // edges that match are left alone and are not counted.
                     if (existing.rtB != type || existing.rtC != lag)
                     {
-                        if ((await Tools.AE.CreateOrUpdateRelAsync(s, t, (int)RelTypes.tLink_node_link_node, type, lag, 0))?.id > 0)
+                        if ((await Tools.AE.CreateOrUpdateRelAsync(s, t, (int)RelTypes.LinkNode_LinkNode, type, lag, 0))?.id > 0)
                             edgesUpserted++;
                         else writeFailures++;
                     }
                 }
                 else
                 {
-                    newEdges.Add(new CreateManyRelItem(s, t, (int)RelTypes.tLink_node_link_node, type, lag, 0));
+                    newEdges.Add(new CreateManyRelItem(s, t, (int)RelTypes.LinkNode_LinkNode, type, lag, 0));
                 }
             }
             if (newEdges.Count > 0)
@@ -506,7 +505,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var mapObjs = await CreateManyObjsChunkedAsync(
                 toSave.Select(m => new CreateManyObjItem(
                     650, 1, 0, m.Name ?? "Untitled map", 0,
-                    new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.aIsActive), DataAtt.DataTypes.BOOLEAN, m.IsActive) })).ToList(),
+                    new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), DataAtt.DataTypes.Boolean, m.IsActive) })).ToList(),
                 chunk: 150, ct);
             // Map ids are matched by position, so a count mismatch stops the save before any id is
             // attached to the wrong map.
@@ -515,7 +514,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             for (int i = 0; i < toSave.Count; i++) toSave[i].PersistId = mapObjs[i];
 
             // 2. Create project rels in one batch.
-            var projRelItems = toSave.Select((m, i) => new CreateManyRelItem(ownerId, m.PersistId, (int)Telbevex.Base.Rel.RelTypes.tCompany_network_map, 0, 0, i)).ToList();
+            var projRelItems = toSave.Select((m, i) => new CreateManyRelItem(ownerId, m.PersistId, (int)Telbevex.Base.Rel.RelTypes.Project_NetworkMap, 0, 0, i)).ToList();
             var projRelIds = await CreateManyRelsChunkedAsync(projRelItems, 250, ct);
             failures += projRelItems.Count - projRelIds.Count(id => id > 0);
 
@@ -536,10 +535,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                         648, (int)PatternForNode(fn.Map, fn.Node), 0, fn.Node.Title ?? "", 0,
                         new[]
                         {
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aIsGate), DataAtt.DataTypes.BOOLEAN, fn.Node.IsGate),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aCanvasX), DataAtt.DataTypes.DOUBLE, fn.Node.CanvasX),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aCanvasY), DataAtt.DataTypes.DOUBLE, fn.Node.CanvasY),
-                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.aWeightFactor), DataAtt.DataTypes.DOUBLE, fn.Node.WeightFactor),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.IsGate), DataAtt.DataTypes.Boolean, fn.Node.IsGate),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.CanvasX), DataAtt.DataTypes.Numeric, fn.Node.CanvasX),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.CanvasY), DataAtt.DataTypes.Numeric, fn.Node.CanvasY),
+                            new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.WeightFactor), DataAtt.DataTypes.Numeric, fn.Node.WeightFactor),
                         })).ToList(),
                     chunk: 80, ct);
                 if (nodeObjs.Count != flatNodes.Count)
@@ -555,7 +554,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             {
                 int seq = 0;
                 foreach (var n in m.Nodes)
-                    nodeRelItems.Add(new CreateManyRelItem(m.PersistId, n.PersistId, (int)Telbevex.Base.Rel.RelTypes.tCustom_network_map_node, 0, 0, seq++));
+                    nodeRelItems.Add(new CreateManyRelItem(m.PersistId, n.PersistId, (int)Telbevex.Base.Rel.RelTypes.NetworkMap_LinkNode, 0, 0, seq++));
             }
             if (nodeRelItems.Count > 0)
             {
@@ -573,7 +572,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     {
                         edgeRelItems.Add(new CreateManyRelItem(
                             link.Source.PersistId, link.Target.PersistId,
-                            (int)Telbevex.Base.Rel.RelTypes.tLink_node_link_node,
+                            (int)Telbevex.Base.Rel.RelTypes.LinkNode_LinkNode,
                             EdgeKindToSchema(link.Edge), link.LagDays, 0));
                     }
                 }
@@ -615,7 +614,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 
             int topFolderId = topFolderIds[0];
             await Tools.AE.CreateRelAsync(ownerId, topFolderId,
-                Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, 0);
+                Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, 0);
 
             await PersistFolderChildrenAsync(topFolderId, treeRoot, ct);
         }
@@ -652,12 +651,12 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     int childFolderId = folderIds[fi++];
                     if (childFolderId > 0)
                         relItems.Add(new CreateManyRelItem(parentFolderId, childFolderId,
-                            (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, seq++));
+                            (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, seq++));
                 }
                 else if (child.Map is { PersistId: > 0 })
                 {
                     relItems.Add(new CreateManyRelItem(parentFolderId, child.Map.PersistId,
-                        (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, seq++));
+                        (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, seq++));
                 }
             }
             if (relItems.Count > 0)
@@ -693,7 +692,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 ct.ThrowIfCancellationRequested();
                 int parent = queue.Dequeue();
                 var rels = await Tools.AE.GetRelChildMatchesAsync(
-                    (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map,
+                    (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders,
                     new List<int> { parent });
                 if (rels.Count == 0) continue;
 
@@ -713,7 +712,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 // Every folder rel out of this parent is deleted, including rels to maps; map
                 // objects are not deleted.
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, parent, 0);
+                    (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, parent, 0);
             }
 
             // Folder objects are deleted only after the whole walk, so the walk never reads a
@@ -764,27 +763,27 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 
             // Remove all incident rels + objects for nodes contained in this map.
             var tier1 = await Tools.AE.GetTier1ForApiAsync(
-                (int)RelTypes.tCustom_network_map_node, 0, mapId, 0,
+                (int)RelTypes.NetworkMap_LinkNode, 0, mapId, 0,
                 new List<int> { 648 }, null, null, null, null);
             // Node rels and edges in both directions are removed before each node obj, and the
             // map's owner and folder rels before the map obj.
             foreach (var nodeId in tier1.Where(t => t.o1 != null).Select(t => t.o1!.id))
             {
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)RelTypes.tCustom_network_map_node, 0, 0, mapId, nodeId);
+                    (int)RelTypes.NetworkMap_LinkNode, 0, 0, mapId, nodeId);
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)RelTypes.tLink_node_pivot_tree_node, 0, 0, nodeId, 0);
+                    (int)RelTypes.LinkNode_SavedScope, 0, 0, nodeId, 0);
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)RelTypes.tLink_node_link_node, 0, 0, nodeId, 0);
+                    (int)RelTypes.LinkNode_LinkNode, 0, 0, nodeId, 0);
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)RelTypes.tLink_node_link_node, 0, 0, 0, nodeId);
+                    (int)RelTypes.LinkNode_LinkNode, 0, 0, 0, nodeId);
                 await Tools.AE.DeleteRelMatchesAsync(
-                    (int)RelTypes.tLink_node_activity, 0, 0, nodeId, 0);
+                    (int)RelTypes.LinkNode_ActivityInstance, 0, 0, nodeId, 0);
                 await Tools.AE.DeleteObjAsync(nodeId);
             }
 
-            await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tCompany_network_map, 0, 0, 0, mapId);
-            await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.tCustom_folder_network_map, 0, 0, 0, mapId);
+            await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.Project_NetworkMap, 0, 0, 0, mapId);
+            await Tools.AE.DeleteRelMatchesAsync((int)RelTypes.NetworkMapViewFolders, 0, 0, 0, mapId);
             await Tools.AE.DeleteObjAsync(mapId);
             // Resets PersistId so the same view model saves as a new map next time.
             map.PersistId = 0;
@@ -799,7 +798,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (folder == null || folder.id <= 0)
                 return 0;
             await Tools.AE.CreateRelAsync(parentId, folder.id,
-                Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, 0);
+                Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, 0);
             return folder.id;
         }
 
@@ -812,8 +811,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var ids = objIds.Where(id => id > 0).Distinct().ToList();
             if (ids.Count == 0) return;
             await Tools.AE.ReparentObjAsync(newParentId, ids,
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map,
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map);
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders,
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders);
         }
 
         /// <summary>Deletes a folder obj together with its folder rels to parent and children.</summary>
@@ -823,9 +822,9 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // Rels from the parent into the folder and from the folder to its children are removed
             // first; the children themselves stay, but no longer sit under this folder.
             await Tools.AE.DeleteRelMatchesAsync(
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, 0, folderId);
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, 0, folderId);
             await Tools.AE.DeleteRelMatchesAsync(
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, 0, 0, folderId, 0);
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, 0, 0, folderId, 0);
             await Tools.AE.DeleteObjAsync(folderId);
         }
 
@@ -834,7 +833,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         {
             if (parentId <= 0) return new List<int>();
             var rels = await Tools.AE.GetRelChildMatchesAsync(
-                (int)Telbevex.Base.Rel.RelTypes.tCustom_folder_network_map, new List<int> { parentId });
+                (int)Telbevex.Base.Rel.RelTypes.NetworkMapViewFolders, new List<int> { parentId });
             // Ordered by Seq, with ties broken by child id so the order is stable; rels with a
             // child id of 0 or below are dropped.
             return rels
@@ -862,21 +861,21 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // fail still counts as saved.
             node.PersistId = nodeObj.id;
 
-            await Tools.AE.SetSystemAttBoolAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.aIsGate), node.IsGate);
-            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.aCanvasX), node.CanvasX);
-            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.aCanvasY), node.CanvasY);
-            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.aWeightFactor), node.WeightFactor);
+            await Tools.AE.SetSystemAttBoolAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.IsGate), node.IsGate);
+            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.CanvasX), node.CanvasX);
+            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.CanvasY), node.CanvasY);
+            await Tools.AE.SetSystemAttNumericAsync(nodeObj.id, NodeAtt(LinkNode.SysAttIdx.WeightFactor), node.WeightFactor);
 
             // Parent the node into the owning map.
             var nodeRel = await Tools.AE.CreateRelAsync(mapId, nodeObj.id,
-                Telbevex.Base.Rel.RelTypes.tCustom_network_map_node, 0, 0, seq);
+                Telbevex.Base.Rel.RelTypes.NetworkMap_LinkNode, 0, 0, seq);
 
             // Materialize any pending scope state and link every scope this node carries.
             await EnsurePendingScopePersistedAsync(node);
             int scopeSeq = 0;
             foreach (var sid in node.SavedScopeIds.Where(s => s > 0))
                 await Tools.AE.CreateRelAsync(nodeObj.id, sid,
-                    Telbevex.Base.Rel.RelTypes.tLink_node_pivot_tree_node, 0, 0, scopeSeq++);
+                    Telbevex.Base.Rel.RelTypes.LinkNode_SavedScope, 0, 0, scopeSeq++);
 
             // Bound activities.
             if (IsActivityBound(node))
@@ -886,7 +885,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 foreach (var aid in activityIds)
                     await Tools.AE.CreateRelAsync(
                         nodeObj.id, aid,
-                        Telbevex.Base.Rel.RelTypes.tLink_node_activity, 0, 0, actSeq++);
+                        Telbevex.Base.Rel.RelTypes.LinkNode_ActivityInstance, 0, 0, actSeq++);
             }
 
             // Failures of the attribute, scope and activity writes do not show in the result; only
@@ -900,10 +899,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             await Tools.AE.UpdateObjDAsync(id, "", node.Title ?? "");
 
             await Tools.AE.UpdateObjXAsync("b", id, (int)PatternForNode(map, node));
-            await Tools.AE.SetSystemAttBoolAsync(id, NodeAtt(LinkNode.SysAttIdx.aIsGate), node.IsGate);
-            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.aCanvasX), node.CanvasX);
-            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.aCanvasY), node.CanvasY);
-            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.aWeightFactor), node.WeightFactor);
+            await Tools.AE.SetSystemAttBoolAsync(id, NodeAtt(LinkNode.SysAttIdx.IsGate), node.IsGate);
+            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.CanvasX), node.CanvasX);
+            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.CanvasY), node.CanvasY);
+            await Tools.AE.SetSystemAttNumericAsync(id, NodeAtt(LinkNode.SysAttIdx.WeightFactor), node.WeightFactor);
 
             await EnsurePendingScopePersistedAsync(node);
             await ReconcileScopeLinksAsync(node);
@@ -938,10 +937,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                         // data types are not written.
                         switch (src.DataRec.dt)
                         {
-                            case DataAtt.DataTypes.STRING:
+                            case DataAtt.DataTypes.String:
                                 await Tools.AE.SetSystemAttStringAsync(scopeObj.id, src.id, src.DataRec.vString());
                                 break;
-                            case DataAtt.DataTypes.DOUBLE:
+                            case DataAtt.DataTypes.Numeric:
                                 await Tools.AE.SetSystemAttNumericAsync(scopeObj.id, src.id, src.DataRec.vDouble());
                                 break;
                         }
@@ -959,7 +958,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         private static async Task ReconcileScopeLinksAsync(SelectorRef_VM node)
         {
             var desired = node.SavedScopeIds.Where(s => s > 0).Distinct().ToList();
-            var existing = await Tools.AE.GetRelChildMatchesAsync((int)Telbevex.Base.Rel.RelTypes.tLink_node_pivot_tree_node,
+            var existing = await Tools.AE.GetRelChildMatchesAsync((int)Telbevex.Base.Rel.RelTypes.LinkNode_SavedScope,
                 new List<int> { node.PersistId });
             var existingIds = existing.Where(r => r.idC > 0).Select(r => r.idC).ToHashSet();
 
@@ -967,7 +966,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // what is left.
             int seq = existingIds.Count;
             foreach (var s in desired.Where(s => !existingIds.Contains(s)))
-                await Tools.AE.CreateRelAsync(node.PersistId, s, Telbevex.Base.Rel.RelTypes.tLink_node_pivot_tree_node, 0, 0, seq++);
+                await Tools.AE.CreateRelAsync(node.PersistId, s, Telbevex.Base.Rel.RelTypes.LinkNode_SavedScope, 0, 0, seq++);
 
             foreach (var r in existing.Where(r => r.idC > 0 && !desired.Contains(r.idC)))
                 await Tools.AE.DeleteRelAsync(0, r.id);
@@ -983,7 +982,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         {
             var desired = node.AddedActivityIds.Where(id => id > 0).Distinct().ToList();
             var existing = await Tools.AE.GetRelChildMatchesAsync(
-                (int)RelTypes.tLink_node_activity,
+                (int)RelTypes.LinkNode_ActivityInstance,
                 new List<int> { node.PersistId });
             var existingIds = existing.Where(r => r.idC > 0).Select(r => r.idC).ToHashSet();
 
@@ -992,7 +991,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             foreach (var a in desired.Where(a => !existingIds.Contains(a)))
             {
                 if ((await Tools.AE.CreateRelAsync(
-                        node.PersistId, a, RelTypes.tLink_node_activity, 0, 0, seq++))?.id > 0)
+                        node.PersistId, a, RelTypes.LinkNode_ActivityInstance, 0, 0, seq++))?.id > 0)
                     created++;
             }
 
@@ -1034,7 +1033,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         private static async Task<List<Obj>> LoadOwnerMapObjsAsync(int ownerId)
         {
             var tier1 = await Tools.AE.GetTier1ForApiAsync(
-                (int)RelTypes.tCompany_network_map, 0, ownerId, 0,
+                (int)RelTypes.Project_NetworkMap, 0, ownerId, 0,
                 new List<int> { 650 }, null, null, null, null);
             return tier1.Where(t => t.o1 != null).Select(t => t.o1!).ToList();
         }
@@ -1046,7 +1045,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var map = new MapItem_VM { Name = mapObj.D ?? "(map)", PersistId = mapObj.id };
             map.SetActiveQuiet(false);
             var nodeTier1 = await Tools.AE.GetTier1ForApiAsync(
-                (int)RelTypes.tCustom_network_map_node, 0, mapObj.id, 0,
+                (int)RelTypes.NetworkMap_LinkNode, 0, mapObj.id, 0,
                 new List<int> { 648 }, null, null, null, null);
             var nodeByPersistId = new Dictionary<int, SelectorRef_VM>();
             var patternByPersistId = new Dictionary<int, int>();
@@ -1064,10 +1063,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                     Title = nodeObj.D ?? "",
                     PersistId = nodeObj.id,
                     Grain = NodeGrain.Set,
-                    IsGate = loadNodeAtts && BoolAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.aIsGate)),
-                    CanvasX = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.aCanvasX)) : 0.0,
-                    CanvasY = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.aCanvasY)) : 0.0,
-                    WeightFactor = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.aWeightFactor)) : 0.0,
+                    IsGate = loadNodeAtts && BoolAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.IsGate)),
+                    CanvasX = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.CanvasX)) : 0.0,
+                    CanvasY = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.CanvasY)) : 0.0,
+                    WeightFactor = loadNodeAtts ? DoubleAtt(nodeObj, NodeAtt(LinkNode.SysAttIdx.WeightFactor)) : 0.0,
                 };
                 map.Nodes.Add(node);
                 nodeByPersistId[nodeObj.id] = node;
@@ -1077,7 +1076,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (nodeByPersistId.Count > 0)
             {
                 var scopeRels = await Tools.AE.GetRelChildMatchesAsync(
-                    (int)Telbevex.Base.Rel.RelTypes.tLink_node_pivot_tree_node,
+                    (int)Telbevex.Base.Rel.RelTypes.LinkNode_SavedScope,
                     new List<int>(nodeByPersistId.Keys));
                 // Scope rels load in both modes; only activity links depend on loadNodeAtts.
                 foreach (var rel in scopeRels.Where(r => r.idC > 0))
@@ -1090,7 +1089,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (loadNodeAtts && nodeByPersistId.Count > 0)
             {
                 var actRels = await Tools.AE.GetRelChildMatchesAsync(
-                    (int)RelTypes.tLink_node_activity,
+                    (int)RelTypes.LinkNode_ActivityInstance,
                     new List<int>(nodeByPersistId.Keys));
                 foreach (var rel in actRels.Where(r => r.idC > 0))
                 {
@@ -1106,7 +1105,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (nodeByPersistId.Count > 0)
             {
                 var edgeRels = await Tools.AE.GetRelChildMatchesAsync(
-                    (int)Telbevex.Base.Rel.RelTypes.tLink_node_link_node,
+                    (int)Telbevex.Base.Rel.RelTypes.LinkNode_LinkNode,
                     new List<int>(nodeByPersistId.Keys));
                 // Only edges whose two ends are both nodes of this map are kept.
                 foreach (var rel in edgeRels)
@@ -1208,10 +1207,10 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var nodeIds = new List<int>();
             foreach (var (node, linkNode) in pairs)
             {
-                node.IsGate     = BoolAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.aIsGate));
-                node.CanvasX    = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.aCanvasX));
-                node.CanvasY    = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.aCanvasY));
-                node.WeightFactor = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.aWeightFactor));
+                node.IsGate     = BoolAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.IsGate));
+                node.CanvasX    = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.CanvasX));
+                node.CanvasY    = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.CanvasY));
+                node.WeightFactor = DoubleAtt(linkNode, NodeAtt(LinkNode.SysAttIdx.WeightFactor));
                 nodeIds.Add(node.PersistId);
             }
 
@@ -1219,7 +1218,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             {
                 var bindByNodeId = pairs.ToDictionary(p => p.Node.PersistId, p => p.Node);
                 var actRels = await Tools.AE.GetRelChildMatchesAsync(
-                    (int)RelTypes.tLink_node_activity, nodeIds);
+                    (int)RelTypes.LinkNode_ActivityInstance, nodeIds);
                 foreach (var rel in actRels)
                 {
                     if (rel.idC <= 0) continue;
@@ -1255,51 +1254,51 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 
         private static Telbevex.Base.Objects.LinkNodePattern ToSchemaPattern(LinkPattern p) => p switch
         {
-            LinkPattern.Stick => Telbevex.Base.Objects.LinkNodePattern.lStick,
-            LinkPattern.TrendBull => Telbevex.Base.Objects.LinkNodePattern.lTrendBull,
-            LinkPattern.TrendBear => Telbevex.Base.Objects.LinkNodePattern.lTrendBear,
-            LinkPattern.CycleA => Telbevex.Base.Objects.LinkNodePattern.lCycleA,
-            LinkPattern.CycleB => Telbevex.Base.Objects.LinkNodePattern.lCycleB,
-            LinkPattern.Rhombus => Telbevex.Base.Objects.LinkNodePattern.lRhombus,
-            _ => Telbevex.Base.Objects.LinkNodePattern.Unspecified,
+            LinkPattern.MatchByKey => Telbevex.Base.Objects.LinkNodePattern.MatchByKey,
+            LinkPattern.ChainByOrder => Telbevex.Base.Objects.LinkNodePattern.ChainByOrder,
+            LinkPattern.SetToSet => Telbevex.Base.Objects.LinkNodePattern.SetToSet,
+            LinkPattern.Gate => Telbevex.Base.Objects.LinkNodePattern.Gate,
+            LinkPattern.ProgressThreshold => Telbevex.Base.Objects.LinkNodePattern.ProgressThreshold,
+            LinkPattern.Spatial => Telbevex.Base.Objects.LinkNodePattern.Spatial,
+            _ => Telbevex.Base.Objects.LinkNodePattern.None,
         };
 
         /// <summary>
-        /// Unknown stored pattern values, including Unspecified, load as Stick, so a node saved
-        /// without an outgoing link comes back as Stick on its links.
+        /// Unknown stored pattern values, including None, load as MatchByKey, so a node saved
+        /// without an outgoing link comes back as MatchByKey on its links.
         /// </summary>
         private static LinkPattern FromSchemaPattern(int b) =>
             ((Telbevex.Base.Objects.LinkNodePattern)b) switch
             {
-                Telbevex.Base.Objects.LinkNodePattern.lStick => LinkPattern.Stick,
-                Telbevex.Base.Objects.LinkNodePattern.lTrendBull => LinkPattern.TrendBull,
-                Telbevex.Base.Objects.LinkNodePattern.lTrendBear => LinkPattern.TrendBear,
-                Telbevex.Base.Objects.LinkNodePattern.lCycleA => LinkPattern.CycleA,
-                Telbevex.Base.Objects.LinkNodePattern.lCycleB => LinkPattern.CycleB,
-                Telbevex.Base.Objects.LinkNodePattern.lRhombus => LinkPattern.Rhombus,
-                _ => LinkPattern.Stick,
+                Telbevex.Base.Objects.LinkNodePattern.MatchByKey => LinkPattern.MatchByKey,
+                Telbevex.Base.Objects.LinkNodePattern.ChainByOrder => LinkPattern.ChainByOrder,
+                Telbevex.Base.Objects.LinkNodePattern.SetToSet => LinkPattern.SetToSet,
+                Telbevex.Base.Objects.LinkNodePattern.Gate => LinkPattern.Gate,
+                Telbevex.Base.Objects.LinkNodePattern.ProgressThreshold => LinkPattern.ProgressThreshold,
+                Telbevex.Base.Objects.LinkNodePattern.Spatial => LinkPattern.Spatial,
+                _ => LinkPattern.MatchByKey,
             };
 
         /// <summary>
         /// Stored edge type values run from 1 to 4; an unmapped kind is stored as 1, and on load an
-        /// unknown value reads back as ModularExplosion.
+        /// unknown value reads back as FS.
         /// </summary>
         private static int EdgeKindToSchema(EdgeKind e) => e switch
         {
-            EdgeKind.ModularExplosion => 1,
-            EdgeKind.DirectContribution => 2,
-            EdgeKind.StructuralSubtree => 3,
-            EdgeKind.Differential => 4,
+            EdgeKind.FS => 1,
+            EdgeKind.SS => 2,
+            EdgeKind.FF => 3,
+            EdgeKind.SF => 4,
             _ => 1,
         };
 
         private static EdgeKind FromSchemaEdgeType(int rtB) => rtB switch
         {
-            1 => EdgeKind.ModularExplosion,
-            2 => EdgeKind.DirectContribution,
-            3 => EdgeKind.StructuralSubtree,
-            4 => EdgeKind.Differential,
-            _ => EdgeKind.ModularExplosion,
+            1 => EdgeKind.FS,
+            2 => EdgeKind.SS,
+            3 => EdgeKind.FF,
+            4 => EdgeKind.SF,
+            _ => EdgeKind.FS,
         };
 
         // ---- Att-read helpers ----------------------------------------------

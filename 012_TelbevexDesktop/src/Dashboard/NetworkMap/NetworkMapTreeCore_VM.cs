@@ -5,10 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Pres;
 using Telbevex.Base.Rel;
-using Telbevex.Desktop.DomainShims.ObjSupport;
-using Telbevex.Api.ActivityExchange.Client.Tools;
 using Telbevex.UI.Core;
 
 using Telbevex.WpfInterop.Tree;
@@ -151,11 +148,11 @@ public sealed class NetworkMapTreeCore_VM : WpfCore_VM
                 if (!objById.TryGetValue(rel.idC, out var child)) continue;
                 try
                 {
-                    if (child.A == ObjType.Node)
+                    if (child.A == ObjTypes.Folder)
                     {
                         result.Add(MapTreeNode_VM.FolderNode(child.D, child.id, FolderMapCount(child.id)));
                     }
-                    else if (child.A == ObjType.Map)
+                    else if (child.A == ObjTypes.NetworkMap)
                     {
                         result.Add(await LeafForAsync(child));
                     }
@@ -180,7 +177,7 @@ public sealed class NetworkMapTreeCore_VM : WpfCore_VM
             {
                 var looseObjs = await Tools.AE.GetObjsAsync(loose);
                 // Ordered by id so the appended loose maps keep a stable order across loads.
-                foreach (var mapObj in looseObjs.Where(o => o != null && o!.A == ObjType.Map).OrderBy(o => o!.id))
+                foreach (var mapObj in looseObjs.Where(o => o != null && o!.A == ObjTypes.NetworkMap).OrderBy(o => o!.id))
                 {
                     try
                     {
@@ -248,7 +245,7 @@ public sealed class NetworkMapTreeCore_VM : WpfCore_VM
         if (projectId <= 0) return;
 
         var mapIndex = await NetworkMapStore.LoadOwnerMapIndexAsync(projectId);
-        var mapIds = mapIndex.Select(t => t.mapId).ToHashSet();
+        var mapIds = mapIndex.Select(t => t.Id).ToHashSet();
         ProjectMapCount = mapIds.Count;
         // The project id is set only after the map index loads. If that load throws, the loose
         // maps stay tied to the previous project.

@@ -10,23 +10,17 @@ using System.Windows.Threading;
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.Base.Objects.Selector;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Desktop.Dashboard.NetworkMap.Export;
-using Telbevex.Desktop.Dashboard.NetworkMap.Layout;
-using Telbevex.Desktop.Dashboard.NetworkMap.Metrics;
-using Telbevex.Desktop.Dashboard.NetworkMap.Runs;
 using Telbevex.UI.Core;
-using Telbevex.UI.Core.AE;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
 using Prism.Commands;
 
 namespace Telbevex.Desktop.Dashboard.NetworkMap
 {
-    public sealed partial class NetworkMap_VM : Base_VM
+    public sealed partial class NetworkMap_VM : Telbevex.WpfInterop.Base_VM
     {
         /// <summary>Async parity with desktop ScopeSelectorControl.CreateSelectorRefAsync: re-reads saved-scope
         /// membership + live node-state grouping.</summary>
@@ -489,7 +483,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 foreach (var n in coll.ToList())
                 {
                     if (n is MapTreeNode_VM t && t.Map == map) coll.Remove(n);
-                    else if (n.IsGroup) Remove(n.Children);
+                    else if (n is MapTreeNode_VM { IsGroup: true }) Remove(n.Children);
                 }
             }
             Remove(MapTreeCore.SuperRoot.Children);
@@ -566,7 +560,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             try
             {
                 // A false result, from cancel or a permission refusal, leaves the tree untouched.
-                if (!await Desktop.AppWorkflows.Resequence.Go(parentObj, objs, RelTypes.NetworkMapFolder)) return;   // user permission gate + cancel parity
+                if (!await Desktop.AppWorkflows.Resequence.Go(parentObj, objs, RelTypes.NetworkMapViewFolders)) return;   // user permission gate + cancel parity
                 // Read back the new order from rel-119 (the object lists don't expose rel seqs).
                 var order = await NetworkMapStore.GetChildOrderAsync(parentId);
                 ReorderChildren(container, order);

@@ -23,16 +23,16 @@ public sealed partial class NetworkMap_VM : Base_VM{
         }
         // The id is set only so the system data can be fetched for the saved selection. It is
         // cleared again afterwards, so the subset is built from the fetched records.
-        ss = new SavedScope{ id = sid, C = SavedScope.ScopeSource.Set };
+        ss = new SavedScope{ id = sid, C = SavedScope.ScopeSource.PivotTree };
         ss.SystemAtts = await Tools.AE.GetSystemDataRecsAsync( ss );
         ss.id = 0;
       }
       Status = $"Opening spreadsheet for '{node.Title}'…";
       var subset = new ActivitySubsetDefinition_VM( ss );
-      await subset.InitAsync( System.Windows.Application.Current.MainWindow.Dispatcher );
+      await subset.InitAsync( System.Windows.Application.Current.MainWindow.Dispatcher, false, null );
       // The spreadsheet is opened with the subset kept loaded. Any failure here or above is
       // reported as a notification.
-      await Telbevex.Desktop.AppWorkflows.OpenSpreadsheet.Go( subset, keepLoaded: true );
+      await Telbevex.Desktop.AppWorkflows.OpenSpreadsheet.Go( subset );
       Status = $"Opened spreadsheet for '{node.Title}'.";
     }catch( Exception ex ){
       Display.Notify( "Dependency Map", "Could not open spreadsheet: " + ex.Message, Display2.Category.Error );
@@ -181,17 +181,11 @@ public sealed partial class NetworkMap_VM : Base_VM{
   /// already holds.
   /// </summary>
   private async void AfterNodeContentsChanged( SelectorRef_VM node ){
-    try{ await ResolveNodeMembersAsync( node ); }catch{ }
+    try{ await ResolveNodeMembersAsync( node, default ); }catch{ }
     RefreshContentsRows();
     AuthoringChanged?.Invoke();
     Recompute();
   }
-
-  public sealed record DeriveRow( SelectorRef_VM Node, string Title, int Activities, int ObjectId,
-                                  string WorkPackage, DateTime? Start, DateTime? Finish,
-                                  double DurationDays, double FloatDays, bool OnCritical, string? Skip );
-
-  public sealed record DerivePlan( IReadOnlyList<DeriveRow> Rows, bool HasCycle, string? Error );
 
   public async Task<DerivePlan> BuildDeriveSchedulePlanAsync( DateTime anchor, double daysPerActivity,
       IReadOnlyDictionary<SelectorRef_VM, double>? durationOverrides = null,
@@ -258,10 +252,10 @@ public sealed partial class NetworkMap_VM : Base_VM{
       .Where( l => l.Source != null && l.Target != null )
       .Select( l => new ScheduleDerivation.EdgeInput(
           keyByNode[l.Source!], keyByNode[l.Target!],
-          l.Edge switch{ EdgeKind.StartToStart  => CriticalPath.DependencyType.StartToStart,
-                         EdgeKind.FinishToStart => CriticalPath.DependencyType.FinishToStart,
-                         EdgeKind.FinishToFinish=> CriticalPath.DependencyType.FinishToFinish,
-                         _                      => CriticalPath.DependencyType.Shared }, l.LagDays ) )
+          l.Edge switch{ EdgeKind.SS  => CriticalPath.DependencyType.StartToStart,
+                         EdgeKind.FS => CriticalPath.DependencyType.FinishToStart,
+                         EdgeKind.FF=> CriticalPath.DependencyType.FinishToFinish,
+                         _                      => CriticalPath.DependencyType.StartToFinish }, l.LagDays ) )
       .ToList();
 
     var res = ScheduleDerivation.Derive( anchor, daysPerActivity, nodes, edges );
@@ -304,8 +298,8 @@ public sealed partial class NetworkMap_VM : Base_VM{
     var linker = new Linker_VM{
       Source  = source,
       Target  = target,
-      Pattern = LinkPattern.Union,
-      Edge    = EdgeKind.FinishToStart
+      Pattern = LinkPattern.SetToSet,
+      Edge    = EdgeKind.FS
     };
     ActiveEditMap.Linkers.Add( linker );
     SelectLinker( linker );
@@ -375,7 +369,7 @@ public sealed partial class NetworkMap_VM : Base_VM{
                     .Where( l => l.Source is not null && l.Target is not null )
                     .Select( l => new NetworkLayout.EdgeInput( l.Source!.Id, l.Target!.Id ) )
                     .ToList();
-    var opts   = new NetworkLayout.LayoutOptions( NodeWidth: 172, NodeHeight: 56, ColumnGap: 200, RowGap: 26, MarginX: 28 );
+    var opts   = new NetworkLayout.LayoutOptions( NodeWidth: 172, NodeHeight: 56, ColumnGap: 200, RowGap: 26, LaneGap: 28 );
     var pos    = NetworkLayout.Compute( inputs, edges, opts ).Nodes
                               .ToDictionary( p => p.Id, p => p );
     foreach( var n in map.Nodes )

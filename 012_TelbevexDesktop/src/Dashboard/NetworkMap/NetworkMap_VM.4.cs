@@ -3,13 +3,9 @@ using System.Windows.Media;
 using Telbevex.Base.Business;
 using Telbevex.Base.Business.Evms;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.DataLake;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Serialization;
 using Telbevex.DataLakeInterfaces;
-using Telbevex.Desktop.Dashboard.Demo;
 using Telbevex.Desktop.WBS.Network;
-using Telbevex.Desktop.WBS.Supervision;
 using Telbevex.UI.Core;
 using Telbevex.WpfInterop;
 using Microsoft.Win32;
@@ -112,7 +108,7 @@ public sealed partial class NetworkMap_VM : Base_VM
     /// </summary>
     private bool IsCompleteState(int state) => _liveStateLook == null
         ? state == 7
-        : EvmsEarnedValue.IsComplete((ActivityInstance.State)state);
+        : (ActivityInstance.State)state == ActivityInstance.State.PC_Accepted;
 
     private static string DisciplineCode(string lane)
     {
@@ -401,17 +397,4 @@ public sealed partial class NetworkMap_VM : Base_VM
                 $"{MapsBuilt} map{(MapsBuilt == 1 ? "" : "s")} built · {FoldersRead} folder{(FoldersRead == 1 ? "" : "s")} read"));
         }
     }
-
-    public sealed partial record DeriveRow(
-        SelectorRef_VM Node,
-        string NodeTitle,
-        int ActivityCount,
-        int WpId,
-        string WpName,
-        DateTime Start,
-        DateTime Finish,
-        double DurationDays,
-        double FloatDays,
-        bool IsCritical,
-        string Skip);
 }

@@ -72,7 +72,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				// through DateAttTicks, while the duration is stored as a plain double in working
 				// days.
 				writes.Add(new DataValueWrite(row.WpId, 1061, DataAtt.DataTypes.Date, ScheduleDerivation.DateAttTicks(row.Start)));
-				writes.Add(new DataValueWrite(row.WpId, 1063, DataAtt.DataTypes.Double, row.DurationDays));
+				writes.Add(new DataValueWrite(row.WpId, 1063, DataAtt.DataTypes.Numeric, row.DurationDays));
 				writes.Add(new DataValueWrite(row.WpId, 1065, DataAtt.DataTypes.Date, ScheduleDerivation.DateAttTicks(row.Finish)));
 			}
 

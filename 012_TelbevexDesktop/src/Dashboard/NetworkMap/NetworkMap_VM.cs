@@ -1,11 +1,9 @@
-using Telbevex.Base.DataLakeWrappers;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.MSALInterop;
-using Telbevex.UI.Core.ExtraToolSets;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
 using System;
@@ -73,7 +71,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				var objById = objs.Where(o => o != null).ToDictionary(o => o.id, o => o);
 
 				// Weight reads are batched for all Ruleset objects of this level.
-				var rulesets = objById.Values.Where(o => o.A == Eo.AppObjType.catalogRuleset).ToList();
+				var rulesets = objById.Values.Where(o => o.A == ObjTypes.ActivityRuleset).ToList();
 				// Loading the data records here, once per level, is what lets ReadRwf later find
 				// the RWF attribute without its own read.
 				if (rulesets.Count > 0)
@@ -90,14 +88,14 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 					// share a Seq value.
 					var children = grp.OrderBy(r => r.Seq).ThenBy(r => r.idC)
 						.Select(r => objById.TryGetValue(r.idC, out var o) ? o : null)
-						.Where(o => o != null && (o.A == Eo.AppObjType.catalogDocument
-												   || o.A == Eo.AppObjType.catalogRuleset))
+						.Where(o => o != null && (o.A == ObjTypes.Folder
+												   || o.A == ObjTypes.ActivityRuleset))
 						.ToList();
 					// Every parent that has relations gets an entry, even if it is empty after
 					// filtering. Children of other object types are discarded here.
 					childrenByParent[grp.Key] = children;
 					foreach (var c in children)
-						if (c.A == Eo.AppObjType.catalogDocument && visited.Add(c.id))
+						if (c.A == ObjTypes.Folder && visited.Add(c.id))
 							nextFrontier.Add(c.id);
 				}
 				frontier = nextFrontier;
@@ -117,8 +115,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			ctx.Ct.ThrowIfCancellationRequested();
 			// A folder absent from the preloaded tree is treated as empty rather than read again.
 			List<Obj> children = tree.TryGetValue(folder.id, out var lst) ? lst : new List<Obj>();
-			var rsHere = children.Where(o => o.A == Eo.AppObjType.catalogRuleset).ToList();
-			var folderKids = children.Where(o => o.A == Eo.AppObjType.catalogDocument).ToList();
+			var rsHere = children.Where(o => o.A == ObjTypes.ActivityRuleset).ToList();
+			var folderKids = children.Where(o => o.A == ObjTypes.Folder).ToList();
 
 			// A folder holding only Rulesets collapses straight into one leaf map with no folder
 			// wrapper around it.
@@ -181,8 +179,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 					{
 						Source = previous,
 						Target = node,
-						Pattern = LinkPattern.NToN,
-						Edge = EdgeKind.Natural,
+						Pattern = LinkPattern.SetToSet,
+						Edge = EdgeKind.FS,
 						MatchKeyName = "object",
 					});
 				previous = node;
@@ -201,7 +199,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		public async Task ResolveActiveMapAsync(IProgress<NetworkMapBuildProgress> progress = null, CancellationToken ct = default)
 		{
 			void Report(string status, ref (IProgress<NetworkMapBuildProgress> p, int totalBoxes, int doneBoxes, int activities) c)
-				=> c.p?.Report(new NetworkMapBuildProgress(status, c.totalBoxes, c.doneBoxes, c.activities));
+				=> c.p?.Report(new NetworkMapBuildProgress(status, $"{c.doneBoxes}/{c.totalBoxes} box{(c.totalBoxes == 1 ? "" : "es")} · {c.activities} activit{(c.activities == 1 ? "y" : "ies")}"));
 			var state = (progress, totalBoxes: 0, doneBoxes: 0, activities: 0);
 			var map = ActiveEditMap;
 			// The _resolving flag stops a second resolve from starting while one is running. It is
@@ -325,7 +323,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			// over relation list 611.
 			var tier1 = await Tools.AE.GetTier1ForApiAsync(
 				36, 0, node.SourceObjId, 0,
-				new List<int> { 611 });
+				new List<int> { 611 }, null, null);
 			int cnt = 0;
 			foreach (var pair in tier1 ?? new List<Tier1>())
 			{
@@ -336,7 +334,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				if (cnt >= 25) break;   // safety cap
 				int id = act.id;
 				// Objects that are not ActivityInstance get state 0.
-				int state = (act as ActivityInstance)?.C ?? 0;
+				int state = (int?)(act as ActivityInstance)?.C ?? 0;
 				_population[id] = new SampleActivity
 				{
 					Id = id,
@@ -373,7 +371,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				foreach (int id in node.MemberIds.Where(id => id > 0))
 				{
 					// A member that was not returned, or is not an ActivityInstance, gets state 0.
-					int curState = byId.TryGetValue(id, out var o) && o is ActivityInstance a ? a.C : 0;
+					int curState = byId.TryGetValue(id, out var o) && o is ActivityInstance a ? (int)a.C : 0;
 					// Only the first member's state sets the node's style, even when later members
 					// differ.
 					if (best < 0) best = curState;

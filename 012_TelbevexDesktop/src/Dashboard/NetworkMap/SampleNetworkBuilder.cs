@@ -21,7 +21,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
     {
       // Any scenario other than Cable falls through to the mixed sample, so a new enum value
       // silently gets the mixed data.
-      return scenario == SampleScenario.Cable ? BuildCable() : BuildMixed();
+      return scenario == SampleScenario.CableTypeSequence ? BuildCable() : BuildMixed();
     }
 
     /// <summary>
@@ -125,8 +125,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       {
         Source = sourceRefs["Dig"],
         Target = sourceRefs["Lay"],
-        Pattern = LinkPattern.Prior,
-        Edge = EdgeKind.FinishToStart,
+        Pattern = LinkPattern.MatchByKey,
+        Edge = EdgeKind.FS,
         MatchKeyName = "cable",
       });
 
@@ -136,8 +136,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       {
         Source = sourceRefs["Lay"],
         Target = sourceRefs["Test"],
-        Pattern = LinkPattern.Prior,
-        Edge = EdgeKind.FinishToStart,
+        Pattern = LinkPattern.MatchByKey,
+        Edge = EdgeKind.FS,
         MatchKeyName = "cable",
       });
 
@@ -145,8 +145,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       {
         Source = sourceRefs["Test"],
         Target = sourceRefs["Backfill"],
-        Pattern = LinkPattern.Prior,
-        Edge = EdgeKind.FinishToStart,
+        Pattern = LinkPattern.MatchByKey,
+        Edge = EdgeKind.FS,
         MatchKeyName = "cable",
       });
 
@@ -164,8 +164,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       {
         Source = siteReady,
         Target = digSelector,
-        Pattern = LinkPattern.After,
-        Edge = EdgeKind.FinishToStart,
+        Pattern = LinkPattern.SetToSet,
+        Edge = EdgeKind.FS,
       });
       bundle.Maps.Add(siteMap);
 
@@ -181,8 +181,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       {
         Source = fitOutSources,
         Target = gateRef,
-        Pattern = LinkPattern.Asterisk,
-        Edge = EdgeKind.FinishToStart,
+        Pattern = LinkPattern.Gate,
+        Edge = EdgeKind.FS,
       });
       bundle.Maps.Add(gateMap);
 
@@ -227,9 +227,9 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       var cableRef1 = Single(map1, bundle.Population[cableId], bundle);
       var energised = Gate(map1, "Ready for energisation", energisedGateId, bundle);
 
-      map1.Linkers.Add(new Linker_VM { Source = pour1, Target = anchor1, Pattern = LinkPattern.After, Edge = EdgeKind.FinishToStart });
+      map1.Linkers.Add(new Linker_VM { Source = pour1, Target = anchor1, Pattern = LinkPattern.SetToSet, Edge = EdgeKind.FS });
       // And cable's own tie into the gate.
-      map1.Linkers.Add(new Linker_VM { Source = cableRef1, Target = energised, Pattern = LinkPattern.Asterisk, Edge = EdgeKind.FinishToStart });
+      map1.Linkers.Add(new Linker_VM { Source = cableRef1, Target = energised, Pattern = LinkPattern.Gate, Edge = EdgeKind.FS });
       bundle.Maps.Add(map1);
 
       var map2 = new MapItem_VM { Name = "Civil", AccentHex = "#00838F" };
@@ -239,7 +239,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
       var handover = Gate(map2, "Practical completion", handoverGateId, bundle);
 
       // On the civil map the link runs anchor→pour, the opposite way from the electrical map.
-      map2.Linkers.Add(new Linker_VM { Source = anchor2, Target = pour2, Pattern = LinkPattern.After, Edge = EdgeKind.FinishToStart });
+      map2.Linkers.Add(new Linker_VM { Source = anchor2, Target = pour2, Pattern = LinkPattern.SetToSet, Edge = EdgeKind.FS });
 
       bundle.Maps.Add(map2);
 

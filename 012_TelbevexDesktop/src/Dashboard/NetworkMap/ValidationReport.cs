@@ -18,7 +18,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
     /// </summary>
     public string Glyph => Severity switch
     {
-      FindingSeverity.Blocker => "⛔",
+      FindingSeverity.Error => "⛔",
       FindingSeverity.Warning => "⚠",
       _ => "ℹ",
     };
@@ -26,7 +26,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
     /// <summary>Accent drawn on the row's left border.</summary>
     public string AccentHex => Severity switch
     {
-      FindingSeverity.Blocker => "#C0392B",
+      FindingSeverity.Error => "#C0392B",
       FindingSeverity.Warning => "#D98A2B",
       _ => "#0E7C86",
     };
@@ -74,7 +74,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         Findings.Add(finding);
         // Info-level findings are listed but counted in neither tally, so a list of only info
         // findings still reports clean.
-        if (finding.Severity == FindingSeverity.Blocker)
+        if (finding.Severity == FindingSeverity.Error)
         {
           blockers++;
         }

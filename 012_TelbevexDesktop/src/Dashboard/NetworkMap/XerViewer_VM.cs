@@ -357,7 +357,7 @@ public sealed class XerViewer_VM : Base_VM
 
     static string TypeText(XerActivityType t) => t switch
     {
-        XerActivityType.TaskDependent => "Task",
+        XerActivityType.Task => "Task",
         XerActivityType.StartMilestone => "Milestone (start)",
         XerActivityType.FinishMilestone => "Milestone (finish)",
         XerActivityType.LevelOfEffort => "Level of effort",

@@ -126,7 +126,7 @@ public class OperationsDashboard_VM : Base_VM
         if (string.IsNullOrEmpty(contextKey)) return;
         if (subset == null)
         {
-            Display.Notify("Open Spreadsheet unavailable", "The Operations dashboard has not finished loading.", Telbevex.WpfInterop.Display2.Category.Warning);
+            Display.Notify("Open Spreadsheet unavailable", "The Operations dashboard has not finished loading.", Telbevex.WpfInterop.Display2.Category.Error);
             return;
         }
 
@@ -146,22 +146,22 @@ public class OperationsDashboard_VM : Base_VM
             switch (contextKey)
             {
                 case "Total":
-                    f.Category = PivotTreeFilter.Categories.ValuesHave;
+                    f.Category = PivotTreeFilter.Categories.All;
                     break;
                 case "Overdue":
-                    f.Category = PivotTreeFilter.Categories.OpsWorkflowForecast;
+                    f.Category = PivotTreeFilter.Categories.OverdueByDays;
                     // For Overdue and AtRisk param2 is cleared so a range left on a reused filter
                     // cannot narrow the result.
                     f.param1 = "1";
                     f.param2 = "";
                     break;
                 case "AtRisk":
-                    f.Category = PivotTreeFilter.Categories.OpsAtRisk;
+                    f.Category = PivotTreeFilter.Categories.DueInDays;
                     f.param1 = "-7";
                     f.param2 = "";
                     break;
                 case "Flagged":
-                    f.Category = PivotTreeFilter.Categories.ValuesHave;
+                    f.Category = PivotTreeFilter.Categories.All;
                     // Only this case replaces the visible states; the others keep what the scope's
                     // filter already had.
                     f.VisibleActivityStates = new List<int> { 4, 5, 8, 15 };
@@ -169,21 +169,21 @@ public class OperationsDashboard_VM : Base_VM
                     f.param2 = "";
                     break;
                 case "Aging_1_7":
-                    f.Category = PivotTreeFilter.Categories.OpsWorkflowForecast;
+                    f.Category = PivotTreeFilter.Categories.OverdueByDays;
                     // Bucket bounds are inclusive and adjoining: 1-7, 8-30, 31-90, then 91 with an
                     // empty upper bound for open-ended.
                     f.param1 = "1"; f.param2 = "7";
                     break;
                 case "Aging_8_30":
-                    f.Category = PivotTreeFilter.Categories.OpsWorkflowForecast;
+                    f.Category = PivotTreeFilter.Categories.OverdueByDays;
                     f.param1 = "8"; f.param2 = "30";
                     break;
                 case "Aging_31_90":
-                    f.Category = PivotTreeFilter.Categories.OpsWorkflowForecast;
+                    f.Category = PivotTreeFilter.Categories.OverdueByDays;
                     f.param1 = "31"; f.param2 = "90";
                     break;
                 case "Aging_90Plus":
-                    f.Category = PivotTreeFilter.Categories.OpsWorkflowForecast;
+                    f.Category = PivotTreeFilter.Categories.OverdueByDays;
                     f.param1 = "91"; f.param2 = "";
                     break;
                 default:
@@ -192,7 +192,7 @@ public class OperationsDashboard_VM : Base_VM
             }
 
             s.ApplyCustomFilter(f);
-            await OpenSpreadsheet.Go(s, continuing: true);
+            await OpenSpreadsheet.Go(s, SwitchMainTab: true);
         }
         catch (Exception e)
         {

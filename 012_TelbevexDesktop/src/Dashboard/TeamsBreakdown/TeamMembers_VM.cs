@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telbevex.Api.Rest.Query;
 using Telbevex.Base.Business;
 using Telbevex.WpfInterop;
 
@@ -25,7 +24,7 @@ public sealed class TeamMembers_VM : Base_VM
             // The busy status is cleared in finally, so a failed read cannot leave the window
             // stuck busy.
             Update_Busy_Status(true, "Reading the teams...");
-            var rows = await Tools.Telbevex.GetProjectUserReportAsync(QueryPAD.UserListFilter.Project);
+            var rows = await Tools.Telbevex.GetProjectUserReportAsync(1);
             // Groups is set before CountLine because the count line is built from the new groups.
             Groups = TeamMembersRules.Groups(rows);
             CountLine = TeamMembersRules.CountLine(Groups);

@@ -85,8 +85,8 @@ public sealed class TeamRow_VM : Base_VM
         {
             var parts = new List<string>();
             // Queue names come from the parent, with the text given here as the fallback wording.
-            if (this.AwaitingFinal > 0) parts.Add($"{this.AwaitingFinal:N0} {this._parent.NameOf(ActivityStateForAppScope.PC_Index.Released, "awaiting final approval")}");
-            if (this.Escalated > 0) parts.Add($"{this.Escalated:N0} {this._parent.NameOf(ActivityStateForAppScope.PC_Index.Escalated, "escalated")}");
+            if (this.AwaitingFinal > 0) parts.Add($"{this.AwaitingFinal:N0} {this._parent.NameOf(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval, "awaiting final approval")}");
+            if (this.Escalated > 0) parts.Add($"{this.Escalated:N0} {this._parent.NameOf(ActivityStateForAppScope.PC_Index.Flagged, "escalated")}");
             return string.Join(" · ", parts);
         }
     }
@@ -146,12 +146,12 @@ public sealed class TeamRow_VM : Base_VM
             List<int> state_ids(ActivityStateForAppScope.PC_Index idx) => buckets.FirstOrDefault(b => b.index == (int)idx)?.included_states ?? [];
             static int count_of(ActivityStateForAppScope.PC_Index idx, ref List<ActivityStateForAppScope> grouped) => grouped.FirstOrDefault(g => g.index == (int)idx)?.itemCount ?? 0;
             Approved = count_of(ActivityStateForAppScope.PC_Index.Approved, ref grouped);
-            AwaitingFinal = count_of(ActivityStateForAppScope.PC_Index.Released, ref grouped);
-            Escalated = count_of(ActivityStateForAppScope.PC_Index.Escalated, ref grouped);
-            InChecking = count_of(ActivityStateForAppScope.PC_Index.Checking, ref grouped);
+            AwaitingFinal = count_of(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval, ref grouped);
+            Escalated = count_of(ActivityStateForAppScope.PC_Index.Flagged, ref grouped);
+            InChecking = count_of(ActivityStateForAppScope.PC_Index.AwaitingSignOff, ref grouped);
             // The waiting list joins released and escalated states, to match WaitingOnYou.
-            _waitingStates = [.. state_ids(ActivityStateForAppScope.PC_Index.Released).Concat(state_ids(ActivityStateForAppScope.PC_Index.Escalated))];
-            _checkingStates = state_ids(ActivityStateForAppScope.PC_Index.Checking);
+            _waitingStates = [.. state_ids(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval).Concat(state_ids(ActivityStateForAppScope.PC_Index.Flagged))];
+            _checkingStates = state_ids(ActivityStateForAppScope.PC_Index.AwaitingSignOff);
         }
         else
         {

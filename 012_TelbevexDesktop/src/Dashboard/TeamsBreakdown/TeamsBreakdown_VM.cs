@@ -1,5 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.Objects.Fields;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
@@ -21,7 +20,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
     /// This is the manager dashboard. A manager never assigns work here; they scan it to see
     /// which execution team is carrying what, and what is waiting on them.
     /// </summary>
-    public class TeamsBreakdown_VM : Base_VM
+    public class TeamsBreakdown_VM : Telbevex.WpfInterop.Base_VM
     {
         #region state
 
@@ -72,12 +71,12 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
         public string ApprovedHeader => NameOf(ActivityStateForAppScope.PC_Index.Approved, "Approved").ToUpperInvariant();
 
         /// <summary>Header of the Escalated column.</summary>
-        public string EscalatedHeader => NameOf(ActivityStateForAppScope.PC_Index.Escalated, "Escalated").ToUpperInvariant();
+        public string EscalatedHeader => NameOf(ActivityStateForAppScope.PC_Index.Flagged, "Escalated").ToUpperInvariant();
 
         /// <summary>Subtitle under "Waiting on you".</summary>
         public string WaitingOnYouSubtitle =>
             NameOf(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval, "Awaiting Final Approval") + " · " +
-            NameOf(ActivityStateForAppScope.PC_Index.Escalated, "Escalated");
+            NameOf(ActivityStateForAppScope.PC_Index.Flagged, "Escalated");
 
         /// <summary>Subtitle under "In checking".</summary>
         public string InCheckingSubtitle =>
@@ -247,11 +246,11 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             {
                 case ActivityStateForAppScope.PC_Index.Planned: key = "Status.Planned"; break;
                 case ActivityStateForAppScope.PC_Index.InProgress: key = "Status.InProgress"; break;
-                case ActivityStateForAppScope.PC_Index.Escalated: key = "Status.Exception"; break;
+                case ActivityStateForAppScope.PC_Index.Flagged: key = "Status.Exception"; break;
                 case ActivityStateForAppScope.PC_Index.AwaitingSignOff: key = "Status.AwaitingSignOff"; break;
                 case ActivityStateForAppScope.PC_Index.AwaitingFinalApproval: key = "Status.AwaitingFinal"; break;
                 case ActivityStateForAppScope.PC_Index.Approved: key = "Status.Approved"; break;
-                case ActivityStateForAppScope.PC_Index.Deletion: key = "Status.Deletion"; break;
+                case ActivityStateForAppScope.PC_Index.ToBeDeleted: key = "Status.Deletion"; break;
                 default: return fallback;
             }
             // The theme brush is looked up by key, with the bucket color passed as the fallback.
@@ -266,16 +265,15 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             this.ss = ss;
             // A fresh report is made on every refresh, so the exporting condition never carries
             // over from an earlier scope.
-            sso = new SavedReport { C = SavedReport.SpecialConditions.E_ExportXLSX_Clones };
+            sso = new SavedReport { C = SavedReport.SpecialConditions.TeamBreakdown };
 
             var role = App.CurrentRole;
-            IsProjectControlView = role == TelbevexConstants.TelbevexRoles.Admin
-                                   || role == TelbevexConstants.TelbevexRoles.ProjectControl
-                                   || role == TelbevexConstants.TelbevexRoles.ProjectControlViewer
-                                   || role == TelbevexConstants.TelbevexRoles.Auditor;
+            IsProjectControlView = role == TelbevexConstants.TelbevexRoles.PCA
+                                   || role == TelbevexConstants.TelbevexRoles.PC
+                                   || role == TelbevexConstants.TelbevexRoles.PV;
             RaisePropertyChanged("IsProjectControlView");
-            CanSeeTeamMembers = role == TelbevexConstants.TelbevexRoles.Admin
-                                || role == TelbevexConstants.TelbevexRoles.ProjectControl;
+            CanSeeTeamMembers = role == TelbevexConstants.TelbevexRoles.PCA
+                                || role == TelbevexConstants.TelbevexRoles.PC;
             RaisePropertyChanged("CanSeeTeamMembers");
 
             // Buckets are sorted by index here. Row segments and the legend both follow this
@@ -418,7 +416,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             {
                 string approvedName = NameOf(ActivityStateForAppScope.PC_Index.Approved, "Approved");
                 string awaitingFinalName = NameOf(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval, "Awaiting Final Approval");
-                string escalatedName = NameOf(ActivityStateForAppScope.PC_Index.Escalated, "Escalated");
+                string escalatedName = NameOf(ActivityStateForAppScope.PC_Index.Flagged, "Escalated");
                 string inCheckingName = NameOf(ActivityStateForAppScope.PC_Index.AwaitingSignOff, "Awaiting Sign-Off");
 
                 // The approved tile has no action, so it is never clickable. Its meter is guarded
@@ -444,7 +442,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
                     Swatch = BrushForBucketIndex(ActivityStateForAppScope.PC_Index.AwaitingFinalApproval)
                 });
                 Tiles.Add(new KpiTile_VM(this,
-                                         () => OpenScopeSpreadsheetAsync(StatesOf(ActivityStateForAppScope.PC_Index.Escalated)),
+                                         () => OpenScopeSpreadsheetAsync(StatesOf(ActivityStateForAppScope.PC_Index.Flagged)),
                                          escalated > 0 && escalated < SpreadsheetRowLimit)
                 {
                     Label = escalatedName,
@@ -452,7 +450,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
                     Sub = escalated == 0 ? "nothing escalated to you"
                         : escalatingTeams == 1 ? "escalated to you by 1 team"
                         : $"escalated to you by {escalatingTeams} teams",
-                    Swatch = BrushForBucketIndex(ActivityStateForAppScope.PC_Index.Escalated),
+                    Swatch = BrushForBucketIndex(ActivityStateForAppScope.PC_Index.Flagged),
                     Accent = escalated > 0 ? KpiTile_VM.Stripe.Danger : KpiTile_VM.Stripe.None
                 });
                 Tiles.Add(new KpiTile_VM(this,
@@ -549,7 +547,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             {
                 // Any error from the open is shown as a notification rather than rethrown, so a
                 // tile's command never faults.
-                Display.Notify("Error opening spreadsheet", ex.Message, Display2.Category.Exclamation);
+                Display.Notify("Error opening spreadsheet", ex.Message, Display2.Category.Error);
             }
             finally
             {
@@ -569,7 +567,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             if (subset == null)
             {
                 Display.Notify("Open Spreadsheet unavailable",
-                               "The dashboard has not finished loading.", Display2.Category.Warning);
+                               "The dashboard has not finished loading.", Display2.Category.Error);
                 return;
             }
 
@@ -582,7 +580,7 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             {
                 // Setting a state list replaces the category and clears both params, so any
                 // category-specific filter does not narrow the chosen states further.
-                f.Category = PivotTreeFilter.Categories.None;
+                f.Category = PivotTreeFilter.Categories.All;
                 f.VisibleActivityStates = visibleStates;
                 f.param1 = "";
                 f.param2 = "";
@@ -606,14 +604,14 @@ namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
             {
                 scope = new SavedScope();
                 Telbevex.Desktop.AppWorkflows.SavedScopeChanges.Populate_PivotTree_FromCurrentApp(scope);
-                scope.SystemAtts[(int)SavedScope.D.Activity_States].DataRec.v =
+                scope.SystemAtts[(int)SavedScope.SysAttIdx.Activity_States].DataRec.v =
                     string.Join(",", visibleStates);
             }
-            var sso = new SavedReport { C = SavedReport.SpecialConditions.E_ExportXLSX_Clones };
+            var sso = new SavedReport { C = SavedReport.SpecialConditions.TeamBreakdown };
             sso.AddEmptyDataRecs();
             // The team is passed as the node's raw attribute value, so the export is narrowed to
             // that team's rows.
-            sso.SystemAtts[(int)SavedReport.D.Team_OR_CSV_PairedActivity].DataRec.v = row.Node.RawAttribValue;
+            sso.SystemAtts[(int)SavedReport.SysAttIdx.Param1].DataRec.v = row.Node.RawAttribValue;
             // The temp table is kept at init so the spreadsheet export can use it.
             sso.KeepTempTableWhenWeInit = true;
             await Telbevex.Desktop.AppWorkflows.OpenSpreadsheet.Go_FromSavedScope(scope, sso, true);

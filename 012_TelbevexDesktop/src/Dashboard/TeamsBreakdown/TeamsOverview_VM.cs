@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Media;
-using Telbevex.Base.Objects.Attribs;
-using Telbevex.Base.Xml;
 using Telbevex.WpfInterop;
-using AppMyBrushes = Telbevex.Desktop.AppResources.AppMyBrushes;
 
 namespace Telbevex.Desktop.Dashboard.TeamsBreakdown
 {

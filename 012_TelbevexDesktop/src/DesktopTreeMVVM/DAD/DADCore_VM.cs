@@ -33,12 +33,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.DAD
       this.view_id = view_id;
       switch (context)
       {
-        case Contexts.instance:
-          // The instance context is limited to a single type id, and the schema context adds one
+        case Contexts.FoldersOnlyForView:
+          // The folders-only context is limited to a single type id, and the folders-and-components context adds one
           // more.
           allowed_types = new List<int> { 14 };
           break;
-        case Contexts.schema:
+        case Contexts.FoldersAndComponentsForView:
           allowed_types = new List<int> { 9, 14 };
           break;
         // Every other context leaves allowed_types null, meaning no allow-list.

@@ -1,16 +1,11 @@
 using Telbevex.Base.DataResults;
 using Telbevex.Base.DataResults.DAD;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Links;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Schema.DAD;
 using Telbevex.Base.ViewModels;
 using Telbevex.L4.Toolbox.Dad.Tools.Objects;
-using Telbevex.L4.Toolbox.Dad.Tools.Roots;
-using Telbevex.L4.Toolbox.Dad.Tools.Tools;
 using Telbevex.L4.Toolbox.Dad.Tools.Tree;
 using Telbevex.Desktop.Exporting.Exporters;
-using Telbevex.Desktop.Exporting.Views;
 using Telbevex.UI.Core;
 using Telbevex.WpfInterop.Icons;
 using Material.Icons;
@@ -59,7 +54,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.DAD
 
                     // Icon comes from the Dad category plus the child's B and C values.
                     var style = Telbevex.WpfInterop.Icons.IconCatalog.ForXObj(
-    Telbevex.Base.Objects.DbConnInfo.Category.Dad,
+    Telbevex.Base.Objects.DbConnInfo.Category.DAD_v14,
     cn.Obj.B,
     cn.Obj.C);
                     cn.IconKind = style.Kind;

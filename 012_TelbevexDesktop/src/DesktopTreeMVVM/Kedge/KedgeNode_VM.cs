@@ -68,7 +68,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Kedge
       {
         // The root's top-level entries are the folders that are not nested inside another folder.
         AEToolResult<List<Obj>> folders = await GeneralContext.Tools.Execute(new QueryObjsTool(), new QueryObjsInput(
-          (int)ObjTypes.Folder, null, "d", false, null, ToolDbTarget.ConfiguredMap));
+          (int)ObjTypes.Folder, null, "d", false, null, ToolDbTarget.Kedge));
         if (!folders.Success || folders.Value == null)
           return;
 
@@ -80,7 +80,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Kedge
         {
           List<int> ids = folderList.Skip(i).Take(200).Select(f => f.id).ToList();
           AEToolResult<List<Rel>> rels = await GeneralContext.Tools.Execute(new ChildrenByParentTool(),
-            new ChildrenByParentInput(ids, 1, ToolDbTarget.ConfiguredMap));
+            new ChildrenByParentInput(ids, 1, ToolDbTarget.Kedge));
           if (rels.Success && rels.Value != null)
             foreach (Rel r in rels.Value)
               if (r.rtB == 0 && r.rtC == 0)  // the generic containment relation only
@@ -93,7 +93,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Kedge
       else
       {
         AEToolResult<List<Rel>> kids = await GeneralContext.Tools.Execute(new ChildrenByParentTool(),
-          new ChildrenByParentInput(new[] { Obj.id }, 1, ToolDbTarget.ConfiguredMap));
+          new ChildrenByParentInput(new[] { Obj.id }, 1, ToolDbTarget.Kedge));
         if (!kids.Success || kids.Value == null)
           return;
 
@@ -110,13 +110,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Kedge
         for (int i = 0; i < ids.Count; i += 500)
         {
           AEToolResult<List<Obj>> kr = await GeneralContext.Tools.Execute(new BatchObjTool(),
-            new BatchObjInput(ids.Skip(i).Take(500).ToList(), ToolDbTarget.ConfiguredMap));
+            new BatchObjInput(ids.Skip(i).Take(500).ToList(), ToolDbTarget.Kedge));
           if (kr.Success && kr.Value != null)
             members.AddRange(kr.Value);
         }
 
-        // Notice rows are not shown; folders first, then by type rank and name.
-        members.RemoveAll(m => m.A == ObjTypes.Notice);
+        // Folders first, then by type rank and name.
         // OrderBy is stable, so equal folder flag, rank and name keep the Seq order.
         members = members
           .OrderBy(m => m.A == ObjTypes.Folder ? 0 : 1)

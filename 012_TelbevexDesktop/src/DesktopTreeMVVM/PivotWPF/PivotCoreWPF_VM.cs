@@ -1,7 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.ActivitySubsetDefinition;
-using Telbevex.Base.Cls.ActivitySubsetDefinition;
-using Telbevex.Base.Enums;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels;
@@ -20,7 +17,6 @@ using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Runtime.Caching;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
@@ -29,9 +25,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using WbsMvvm.NetworkMap.Graph;
-using Telbevex.Base.Tree.ActivitySubsetDefinition;
-using Telbevex.Desktop.Map.Selectors;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.TreeMVVM;
 using InteropVM = Telbevex.WpfInterop.TreeMVVM;
@@ -79,7 +72,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             CustomNodeTemplateSelector = new Telbevex.Desktop.Tree.TreeNodeTemplateSelector();
 
             // With SelectDescendants, choosing a folder can also select the nodes below it.
-            AllowMultiSelect = InteropVM.Tree.MultiSelectOptions.SelectDescendants;
+            AllowMultiSelect = InteropVM.Tree.MultiSelectOptions.AllowMulti_SiblingsOnly;
 
             /*
              *  ************** CRITICAL ***********
@@ -400,7 +393,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             foreach (var node in sel)
             {
                 if (node is PivotNodeWPF_VM pn
-                    && pn.Obj?.ObjType == ObjType.Activity
+                    && pn.Obj?.A == ObjTypes.ActivityInstance
                     && pn.Obj.id > 0)
                     wbsActivityIds.Add(pn.Obj.id);
             }

@@ -2,14 +2,11 @@ using Telbevex.Base;
 using Telbevex.Base.DataResults;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.ActivityInstance;
+using static Telbevex.Base.Objects.ActivityInstance;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels;
-using Telbevex.Base.ViewModels.GenericTree;
 using Telbevex.Base.ViewModels.Pivot;
-using Telbevex.Desktop.ExternalControls;
 using Telbevex.Desktop.GeneralControls.ConfigurePivotTree;
-using Telbevex.Desktop.GeneralViewModels;
 using Telbevex.WpfInterop.Icons;
 using Material.Icons;
 using Material.Icons.WPF;
@@ -167,7 +164,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             // none flagged: hide the badge and clear its brush and tooltip
             if (alertFlags <= 0) { AlertIconVisible = false; AlertIconBrush = null; AlertToolTip = null; return; }
             ActivityAlert aa = new ActivityAlert((ActivityAlert.InfoFlag)alertFlags);
-            AlertIconKind = IconCatalog.KindFor(AppIcon.AlertEdit);
+            AlertIconKind = IconCatalog.KindFor(AppIcon.Flag);
             SolidColorBrush sb = new SolidColorBrush(Color.FromRgb(aa.colorR, aa.colorG, aa.colorB));
             // The frozen brush can be shared across threads and is not tracked for changes.
             sb.Freeze();
@@ -219,11 +216,11 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             PivotLevelName level;
             // An attribute level with an empty scope takes the general path, and its tooltip has
             // no attribute texts.
-            if (lvl.B == PivotTreeLevel.Category.LevelAttribute && scopeIds.Count > 0)
+            if (lvl.B == PivotTreeLevel.Category.AE_AttributeValue && scopeIds.Count > 0)
             {
                 // A null result is treated as no attributes and does not throw.
                 var objs = await Tools.AE.GetObjsIncludingSystemDataSlowAsync(scopeIds) ?? new List<Obj>();
-                foreach (var o in objs) atts.Add(new PivotFolderToolTipRules.AttributeText(o.D, o.GetSystemDataRec((int)ObjSystemData.ContextType.pivot_attribute)?.vString()));
+                foreach (var o in objs) atts.Add(new PivotFolderToolTipRules.AttributeText(o.D, o.GetSystemDataRec((int)DataAtt.SysAttIdx.LongDescription)?.vString()));
                 level = PivotLevelNames.Of(lvl, objs.Select(o => o.D).ToList());
             }
             else level = await PivotLevelNames.GetLevelAsync(lvl, false);
@@ -244,7 +241,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             string Description = base.Description;
             switch (Core.pt.Levels[Level - 1].B)
             {
-                case PivotTreeLevel.Category.LevelActivityState:
+                case PivotTreeLevel.Category.AE_ActivityStatus:
                     int.TryParse(RawAttribValue, out int activityState);
                     var activityStateForAppScope = App.CurrentScopeContainer.GetActivityStateForAppScope((State)activityState);
                     // An empty or non-numeric RawAttribValue parses as 0. That value is then used
@@ -255,11 +252,11 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                     IconBrushKey = stylePivotActivityState.BrushKey;
                     IconColour = stylePivotActivityState.Colour;
                     break;
-                case PivotTreeLevel.Category.LevelAttribute:
+                case PivotTreeLevel.Category.AE_AttributeValue:
                     base.Obj = new DataAtt() { D = Description };
                     var pivotTreeLevel = Core.pt.Levels[Level - 1];
                     if (pivotTreeLevel != null
-                        && pivotTreeLevel.B == PivotTreeLevel.Category.LevelAttribute
+                        && pivotTreeLevel.B == PivotTreeLevel.Category.AE_AttributeValue
                         && pivotTreeLevel.Scopes != null
                         && pivotTreeLevel.Scopes.Count == 1)
                     {
@@ -281,21 +278,21 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                     IconBrushKey = "Accent";
                     IconColour = null;
                     break;
-                case PivotTreeLevel.Category.LevelActivityAttribute:
+                case PivotTreeLevel.Category.World_AttributeValue:
                     base.Obj = new Folder() { D = Description };
                     IconKind = MaterialIconKind.CardTextOutline;
                     IconBrushKey = "Accent";
                     IconColour = null;
                     break;
 
-                case PivotTreeLevel.Category.LevelTeams:
-                case PivotTreeLevel.Category.LevelTeamClusters:
+                case PivotTreeLevel.Category.AE_AssignedTeam:
+                case PivotTreeLevel.Category.AE_CurrentlySittingWith:
                     base.Obj = new Team() { D = Description };
                     IconKind = MaterialIconKind.AccountGroup;
                     IconBrushKey = "Accent";
                     IconColour = null;
                     break;
-                case PivotTreeLevel.Category.LevelWorkpackageList:
+                case PivotTreeLevel.Category.AE_WorkPackage:
                     base.Obj = new WorkPackage() { D = Description };
                     IconKind = MaterialIconKind.PackageVariantClosed;
                     IconBrushKey = null;
@@ -303,19 +300,19 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                     // that ColorConverter can read.
                     IconColour = (Color)ColorConverter.ConvertFromString(WBSSettings.WorkPackageColour);
                     break;
-                case PivotTreeLevel.Category.LevelDataroom:
+                case PivotTreeLevel.Category.World_ViewHierarchy:
                     base.Obj = new Folder() { D = Description };
-                    IconKind = IconCatalog.KindFor(AppIcon.Dataroom);
+                    IconKind = IconCatalog.KindFor(AppIcon.Database);
                     IconBrushKey = "Accent";
                     IconColour = null;
                     break;
-                case PivotTreeLevel.Category.LevelUserRoles:
+                case PivotTreeLevel.Category.AE_AssignedTeamMembers:
                     base.Obj = new Team() { D = Description };
                     IconKind = MaterialIconKind.AccountTie;
                     IconBrushKey = "Accent";
                     IconColour = null;
                     break;
-                case PivotTreeLevel.Category.LevelActivityGroups:
+                case PivotTreeLevel.Category.AE_Ruleset:
                     // Any depth other than "-3" gives a plain group folder. "-3" builds a ruleset
                     // object and requires both Ruleset_id and Ruleset_b, because .Value throws on
                     // null.
@@ -334,14 +331,6 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                         IconColour = null;
                     }
 
-                    break;
-                case PivotTreeLevel.Category.LevelActivityTypes:
-                case PivotTreeLevel.Category.LevelIADTypes:
-                case PivotTreeLevel.Category.LevelRoleIADTypes:
-                    base.Obj = new Telbevex.Base.External.XObj() { D = Description };
-                    IconKind = MaterialIconKind.FormatListChecks;
-                    IconBrushKey = "Accent";
-                    IconColour = null;
                     break;
             }
             // This line runs after every branch. It needs Obj to be non-null, so a category with
@@ -377,6 +366,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
         {
             await Tools.AE.DropTempTableAsync(tempTableRef);
         }
+
+        /// <summary>
+        /// The API offers no call that narrows a built temp table to one user's activities, and nothing on the desktop asks for it.
+        /// </summary>
+        public override Task RestrictTableToJustUserAssigned(PivotCore_VM core, string tempTableRef, int user_id)
+            => throw new NotSupportedException("Restricting a pivot temp table to one user is not offered by the API.");
 
 
         /// <summary>

@@ -4,19 +4,12 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.Base.ViewModels.ActivityPicker;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.Dashboard;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.SearchAndDisplayCapability;
-using Telbevex.Desktop.Mappings;
 using Telbevex.Desktop.MainInterface;
-using Telbevex.Desktop.ReportFormats;
-using Telbevex.Desktop.ReportFormats.FormatsWPF;
 using Telbevex.UI.Core;
-using Telbevex.UI.Core.Binders;
-using Telbevex.UI.Core.Core;
 using Telbevex.WpfInterop;
 using Prism.Commands;
 using System;
@@ -67,9 +60,9 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             }
             else if (TelbevexConstants.HasTeamAccess(App.CurrentRole))
             {
-                if (App.CurrentRole == TelbevexConstants.TelbevexRoles.TeamManager)
+                if (App.CurrentRole == TelbevexConstants.TelbevexRoles.TM)
                 {
-                    // A TeamManager is limited to both its team and its own user id. Other
+                    // A team member is limited to both its team and its own user id. Other
                     // team-access roles are limited to the team only (user 0).
                     await Init_ComboAsync(GeneralContext.teamAE.id, GeneralContext.userAE.id, true);
                 }
@@ -214,7 +207,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                 // The scope container is pointed at the new tree before its core is built, so code
                 // running during GetNewPivotTreeCore sees the new tree.
                 App.CurrentScopeContainer.gcw.ScopedToPivotTree = pt;
-                PivotCoreWPF_VM vmCore = await App.CurrentScopeContainer.GetNewPivotTreeCore(pt, MakeThisStaticTempTable);
+                PivotCoreWPF_VM vmCore = await App.CurrentScopeContainer.GetNewPivotTreeCore(pt, MakeThisStaticTempTable, true);
                 App.CurrentScopeContainer.CurrentPivotCore = vmCore;
                 if (vmCore == null)
                 {

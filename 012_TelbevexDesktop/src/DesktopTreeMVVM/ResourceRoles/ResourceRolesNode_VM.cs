@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.ResourceRoles
     /// </summary>
     public class ResourceRolesNode_VM : ObjNode_VM
     {
-        public const RelTypes rtA = RelTypes.ResourceRoleCategory;
+        public const RelTypes rtA = RelTypes.ResourceRoleViewFolders;
         public ResourceRolesNode_VM()
         {
         }
@@ -39,7 +39,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.ResourceRoles
         {
             int pid = this.Obj.id;
 
-            List<Tier1> explorerData = await Tools.AE.GetTier1ForApiAsync((int)rtA, 0, pid, 0, new List<int> { (int)Types.AttributesGrid, (int)Types.AttributeResourceRole });
+            List<Tier1> explorerData = await Tools.AE.GetTier1ForApiAsync((int)rtA, 0, pid, 0, new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.ResourceRole }, null, null);
             //Enque this o the treeview.
             ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(() => { Children.Clear(); });
 
@@ -49,7 +49,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.ResourceRoles
                 foreach (Tier1 t1 in explorerData)
                 {
                     var child = (ResourceRolesNode_VM)NewChildNode(core);
-                    child.InitObjAndChildren(core, t1.o1, t1.hasChildren, t1.rel0);
+                    child.InitObjAndChildren((WpfCore_VM)core, t1.o1, t1.hasChildren, t1.rel0);
 
                     ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(() => { Children.Add(child); });
                 }

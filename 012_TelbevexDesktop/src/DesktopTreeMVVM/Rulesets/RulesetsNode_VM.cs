@@ -24,7 +24,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
     /// </summary>
     public class RulesetsNode_VM : ObjNode_VM
     {
-        public const RelTypes rtA = RelTypes.ProjectRuleset;
+        public const RelTypes rtA = RelTypes.RulesetViewFolders;
         private string _NodeToolTip;
 
         public string NodeToolTip
@@ -33,7 +33,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
             set
             {
                 _NodeToolTip = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(nameof(NodeToolTip));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
 
             // Only folder and rule page objects are fetched under the project ruleset relation for
             // this node's object.
-            List<Tier1> explorerData = await Tools.AE.GetTier1ForApiAsync((int)rtA, 0, pid, 0, new List<int> { (int)Types.AttributesGrid, (int)Types.AttributeCode });
+            List<Tier1> explorerData = await Tools.AE.GetTier1ForApiAsync((int)rtA, 0, pid, 0, new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.ActivityRuleset }, null, null);
             //Enque this o the treeview.
             ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(() => { Children.Clear();  });
 
@@ -67,11 +67,11 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
                     // Children are built off the UI thread; only the Children collection changes
                     // go through the dispatcher.
                     var child = (RulesetsNode_VM)NewChildNode(core);
-                    child.InitObjAndChildren(core, t1.o1, t1.hasChildren, t1.rel0);
+                    child.InitObjAndChildren((WpfCore_VM)core, t1.o1, t1.hasChildren, t1.rel0);
 
-                    if (t1.o1?.A == Types.AttributesGrid)
+                    if (t1.o1?.A == ObjTypes.Folder)
                         folders.Add(child);
-                    else if (t1.o1?.A == Types.AttributeCode)
+                    else if (t1.o1?.A == ObjTypes.ActivityRuleset)
                         rulePages.Add(child);
 
                     ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(() => { Children.Add(child);  });
@@ -88,7 +88,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
                 // Only rule pages are checked; folders get no badges.
                 await ConfigProblemBadges.BadgeNodesAsync(
                     rulePages,
-                    onMainThread: a => ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(a));
+                    onUi: a => ((System.Windows.Threading.Dispatcher)dispatcher).Invoke(a));
             }
             catch
             {

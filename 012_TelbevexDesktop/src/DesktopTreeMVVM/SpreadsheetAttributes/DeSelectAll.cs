@@ -13,7 +13,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes
         public DeSelectAll(BaseMenu cm) : base(cm)
         {
             caption = "Deselect All";
-            Icon = AppIcon.UncheckAll;
+            Icon = AppIcon.CheckboxBlank;
         }
 
         /// <summary>

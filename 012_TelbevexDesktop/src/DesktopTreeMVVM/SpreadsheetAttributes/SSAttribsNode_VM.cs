@@ -4,12 +4,10 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Telbevex.Base.Annotations;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Base.UiCore;
 using Telbevex.Base.ViewModels;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.UI.Core.Toolsets;
@@ -263,7 +261,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
         SelfAndDescendants()
             .Where(x => x.IsCheckableAttribute())
             .SelectMany(x => x.ColumnsToAdd())
-            .Where(q => q.colType == QueryColumn.ColTypes.DataAtt)
+            .Where(q => q.colType == QueryColumn.ColTypes.TemplateAttributeData)
             .Select(q => q.UniqueId)
             .Distinct()
             .ToList();
@@ -284,7 +282,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
             }
 
             bool linked = node.ColumnsToAdd().Any(q =>
-                q.colType == QueryColumn.ColTypes.DataAtt && linkedIds.Contains(q.UniqueId));
+                q.colType == QueryColumn.ColTypes.TemplateAttributeData && linkedIds.Contains(q.UniqueId));
             if (linked)
             {
                 // A node that is already checked is not set again, but it still counts, so the
@@ -321,7 +319,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
             string tip = null;
             foreach (var q in node.ColumnsToAdd())
             {
-                if (q.colType == QueryColumn.ColTypes.DataAtt && toolTips.TryGetValue(q.UniqueId, out tip))
+                if (q.colType == QueryColumn.ColTypes.TemplateAttributeData && toolTips.TryGetValue(q.UniqueId, out tip))
                 {
                     break;
                 }
@@ -465,10 +463,10 @@ public class SSAttribsNode_VM : MaterialNode_VM
 
         switch (qab.colType)
         {
-            case QueryColumn.ColTypes.DataAtt:
-            case QueryColumn.ColTypes.General:
-            case QueryColumn.ColTypes.Xobj:
-            case QueryColumn.ColTypes.PlannedType:
+            case QueryColumn.ColTypes.TemplateAttributeData:
+            case QueryColumn.ColTypes.GeneralData:
+            case QueryColumn.ColTypes.WorldDataSource:
+            case QueryColumn.ColTypes.PlannedRuleset:
                 return true;
             default:
                 return false;
@@ -599,7 +597,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
 
             // Project delivery status: one entry per ruleset the planned types offer
             SSAttribsNode_VM projectStatusRoot = n(ssCore, this, "Project Delivery Status");
-            projectStatusRoot.FontIconContent = MaterialIconKind.SvgCirclePlay;
+            projectStatusRoot.FontIconContent = MaterialIconKind.PlayCircle;
             projectStatusRoot.FontIconColor = AccentBrush;
             projectStatusRoot.IsFontIconVisible = true;
             foreach (ActivityRuleset ruleset in ssCore.Qr.AvailablePlannedTypes.ToList())

@@ -13,7 +13,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes
         public SelectAll(BaseMenu cm) : base(cm)
         {
             caption = "Select All";
-            Icon = AppIcon.CheckAll;
+            Icon = AppIcon.CheckboxChecked;
         }
 
         /// <summary>

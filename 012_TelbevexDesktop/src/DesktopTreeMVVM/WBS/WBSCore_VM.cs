@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.Constants;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels;
@@ -82,7 +81,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         /// <summary>
         /// Called when a drag operation begins on the tree - no special action needed for WBS.
         /// </summary>
-        public Task DragStart(Tree tree)
+        public Task DragStart(WpfInterop.TreeMVVM.Tree tree)
         {
             return Task.CompletedTask;
         }
@@ -92,7 +91,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         /// any drop outside a Work Package, and record the node so Drop can resolve it from the
         /// event args.
         /// </summary>
-        public async Task PreviewDragOver(object sender, DragEventArgs e, Tree tree)
+        public async Task PreviewDragOver(object sender, DragEventArgs e, WpfInterop.TreeMVVM.Tree tree)
         {
             // Only drags carrying activity ids are handled; anything else is refused and marked
             // handled so no other handler acts on it.
@@ -107,7 +106,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             TreeViewItem item = tree.GetTreeViewItemFromPoint(screenPoint);
             // Only a work package node accepts the drop; folders and empty space show no drop
             // effect.
-            if (item?.DataContext is WBSNode_VM targetNode && targetNode.Obj?.A == ObjTypes.WORK_PACKAGE)
+            if (item?.DataContext is WBSNode_VM targetNode && targetNode.Obj?.A == ObjTypes.WorkPackage)
             {
                 e.Effects = DragDropEffects.Move;
                 SetDropNode(targetNode);
@@ -121,14 +120,14 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             e.Handled = true;
         }
 
-        public Task<bool> IsValidDragDropTarget(object sender, DragEventArgs e, Tree tree)
+        public Task<bool> IsValidDragDropTarget(object sender, DragEventArgs e, WpfInterop.TreeMVVM.Tree tree)
         {
             if (!e.Data.GetDataPresent(DragFormat_ActivityIds))
                 return Task.FromResult(false);
 
             Point screenPoint = e.GetPosition(tree);
             TreeViewItem item = tree.GetTreeViewItemFromPoint(screenPoint);
-            if (item?.DataContext is WBSNode_VM targetNode && targetNode.Obj?.A == ObjTypes.WORK_PACKAGE)
+            if (item?.DataContext is WBSNode_VM targetNode && targetNode.Obj?.A == ObjTypes.WorkPackage)
                 return Task.FromResult(true);
 
             return Task.FromResult(false);
@@ -138,7 +137,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         /// Drop handler for Activity instances dragged onto a Work Package node. Assigns each activity
         /// to the target work package (replacing any prior WP assignment) and refreshes the target node.
         /// </summary>
-        public async Task Drop(object sender, DragEventArgs e, Tree tree)
+        public async Task Drop(object sender, DragEventArgs e, WpfInterop.TreeMVVM.Tree tree)
         {
             if (!e.Data.GetDataPresent(DragFormat_ActivityIds))
                 return;
@@ -149,7 +148,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             // than the last drag-over node.
             if (!(item?.DataContext is WBSNode_VM targetNode))
                 return;
-            if (targetNode.Obj?.A != ObjTypes.WORK_PACKAGE)
+            if (targetNode.Obj?.A != ObjTypes.WorkPackage)
                 return;
 
             string idString = e.Data.GetData(DragFormat_ActivityIds) as string;
@@ -178,7 +177,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             await targetNode.LoadChildren(this, Application.Current.Dispatcher);
             targetNode.IsExpanded = true;
 
-            Display.Notify("Activities Assigned", $"{activityIds.Count} activity(s) assigned to {targetNode.Obj.D}.");
+            Display.Notify("Activities Assigned", $"{activityIds.Count} activity(s) assigned to {targetNode.Obj.D}.", Display2.Category.Success);
         }
 
         /// <summary>
@@ -196,7 +195,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             {
                 // An activity has at most one work package parent of this relation type, so this
                 // lookup finds the link to replace.
-                Tier1 existing = await Tools.AE.GetRelParentAsync((int)RelTypes.WORK_PACKAGE_TO_ACTIVITY, 0, 0, activityId);
+                Tier1 existing = await Tools.AE.GetRelParentAsync((int)RelTypes.WorkPackage_ActivityInstance, 0, 0, activityId);
                 if (existing?.rel0 != null)
                 {
                     // An activity already in this work package keeps its existing link and is not
@@ -209,7 +208,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
                     await Tools.AE.DeleteRelAsync(GeneralContext.userAE.id, existing.rel0.id);
                 }
 
-                await Tools.AE.CreateRelAsync(wpId, activityId, RelTypes.WORK_PACKAGE_TO_ACTIVITY, projOrTeamId, 0, 0);
+                await Tools.AE.CreateRelAsync(wpId, activityId, RelTypes.WorkPackage_ActivityInstance, projOrTeamId, 0, 0);
             }
 
             // Due dates are derived once, after all links are in place, and only for the target

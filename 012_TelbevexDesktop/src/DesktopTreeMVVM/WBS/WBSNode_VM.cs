@@ -138,8 +138,7 @@ public class WBSNode_VM : ObjNode_VM
         switch (Obj.A)
         {
             case ObjTypes.Project:
-            case ObjTypes.WorkPackageFolder:
-            case ObjTypes.ActivityFolder:
+            case ObjTypes.Folder:
 
                 // The scope table is read at call time, so each expansion uses the scope that is
                 // current then.
@@ -217,7 +216,7 @@ public class WBSNode_VM : ObjNode_VM
             // Proof-of-principle preview leaf: one synthetic child node.
             // Rendering is routed by IsProofCard.
             // -------------------------------------------------------------
-            case ObjTypes.WBS_ProofCard:
+            case ObjTypes.WorkPackage:
             {
                 WBSNode_VM cardNode = (WBSNode_VM)NewChildNode(core);
                 cardNode.IsProofCard = true;

@@ -1,5 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.Constants;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels;
@@ -42,14 +41,14 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
             switch (menu.selected.A)
             {
-                case ObjTypes.WBS_VIEW:
+                case ObjTypes.Project:
                     return true;
-                case ObjTypes.WBS_FOLDER:
+                case ObjTypes.Folder:
                     // Levels run from 1 up to levelCount - 1, so a folder already at the last
                     // level cannot take a child folder. With levelCount 4, folders at levels 1 and
                     // 2 qualify and level 3 does not.
                     return menu.GetSelectedFolderLevel() < menu.levelCount - 1;
-                case ObjTypes.TEAM:
+                case ObjTypes.Team:
                     return true;
             }
 
@@ -68,12 +67,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             int newLevel;
             switch (menu.selected.A)
             {
-                case ObjTypes.WBS_VIEW:
-                case ObjTypes.TEAM:
+                case ObjTypes.Project:
+                case ObjTypes.Team:
                     // A folder created directly under the view or a team always sits at level 1.
                     newLevel = 1;
                     break;
-                case ObjTypes.WBS_FOLDER:
+                case ObjTypes.Folder:
                     // The new folder is one level below the selected folder, so the menu's level
                     // check keeps it within levelCount - 1.
                     newLevel = menu.GetSelectedFolderLevel() + 1;
@@ -82,10 +81,10 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
                     return;
             }
 
-            const int query = 15;
             string levelLabel = GetLevelLabel(newLevel);
             CreateNewObj d = new CreateNewObj();
-            d.Init(ObjTypes.WBS_FOLDER, query);
+            // The folder is linked below, so the dialog makes no relation itself.
+            d.Init(ObjTypes.Folder, (int)Folder.Category.WBS, null);
             // The selected node's display name is shown as the place the new folder goes under.
             d.PlaceName = menu.selected.D;
             d.Title = "Add " + levelLabel;
@@ -111,7 +110,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
                 await Tools.AE.CreateRelAsync(l);
             }
 
-            Display.Notify("Success", $"{d.result_ids.Count} folder(s) added.");
+            Display.Notify("Success", $"{d.result_ids.Count} folder(s) added.", Display2.Category.Success);
             menu.vm.RefreshClicked();
         }
 
@@ -137,7 +136,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public AddWorkPackage(WBSMenu cm) : base(cm)
         {
             caption = "Add Work Package...";
-            Icon = AppIcon.WorkPackage;
+            Icon = AppIcon.PackageAdd;
         }
 
         /// <summary>
@@ -146,7 +145,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         /// </summary>
         public override async Task<bool> IsValidAsync()
         {
-            if (menu.selected == null || menu.selected.A != ObjTypes.WBS_FOLDER)
+            if (menu.selected == null || menu.selected.A != ObjTypes.Folder)
                 return false;
 
             return menu.GetSelectedFolderLevel() == menu.levelCount - 1;
@@ -154,18 +153,18 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
         public override async Task GoAsync()
         {
-            if (menu.selected == null || menu.selected.A != ObjTypes.WBS_FOLDER)
+            if (menu.selected == null || menu.selected.A != ObjTypes.Folder)
                 return;
 
             // The dialog query follows the owner: 2 when the tree belongs to a team, 1 otherwise.
             int query = 1;
-            if (menu.vm.proj_or_team.A == ObjTypes.TEAM)
+            if (menu.vm.proj_or_team.A == ObjTypes.Team)
                 query = 2;
 
             int projOrTeamId = menu.vm.proj_or_team.id;
 
             CreateNewObj d = new CreateNewObj();
-            d.Init(ObjTypes.WORK_PACKAGE, query);
+            d.Init(ObjTypes.WorkPackage, query, null);
             d.PlaceName = menu.selected.D;
             d.Title = "Add Work Package";
 
@@ -188,7 +187,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
                 await Tools.AE.CreateRelAsync(l);
             }
 
-            Display.Notify("Success", $"{d.result_ids.Count} work package(s) added.");
+            Display.Notify("Success", $"{d.result_ids.Count} work package(s) added.", Display2.Category.Success);
             menu.vm.RefreshClicked();
         }
     }
@@ -203,7 +202,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public Rename(WBSMenu cm) : base(cm)
         {
             caption = "Rename";
-            Icon = AppIcon.Pencil;
+            Icon = AppIcon.Rename;
         }
 
         /// <summary>
@@ -217,8 +216,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
             switch (menu.vm._selected.A)
             {
-                case ObjTypes.WBS_FOLDER:
-                case ObjTypes.WORK_PACKAGE:
+                case ObjTypes.Folder:
+                case ObjTypes.WorkPackage:
                     return true;
             }
 
@@ -246,7 +245,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public Delete(WBSMenu cm) : base(cm)
         {
             caption = "Delete";
-            Icon = AppIcon.Trash;
+            Icon = AppIcon.Delete;
         }
 
         /// <summary>
@@ -265,8 +264,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
                 switch (sel.A)
                 {
-                    case ObjTypes.WBS_FOLDER:
-                    case ObjTypes.WORK_PACKAGE:
+                    case ObjTypes.Folder:
+                    case ObjTypes.WorkPackage:
                         break;
                     default:
                         return false;
@@ -303,7 +302,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public AssignActivities(WBSMenu cm) : base(cm)
         {
             caption = "Assign Activities from Pivot Tree";
-            Icon = AppIcon.Checklist;
+            Icon = AppIcon.Linked;
         }
 
         /// <summary>
@@ -312,7 +311,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         /// </summary>
         public override async Task<bool> IsValidAsync()
         {
-            if (menu.selected == null || menu.selected.A != ObjTypes.WORK_PACKAGE)
+            if (menu.selected == null || menu.selected.A != ObjTypes.WorkPackage)
                 return false;
 
             PivotCoreWPF_VM pivotCore = App.CurrentScopeContainer?.CurrentPivotCore;
@@ -321,7 +320,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
             foreach (GenericNode_VM gn in pivotCore.SelectedNodes)
             {
-                if (gn is PivotNodeWPF_VM pivotNode && pivotNode.Obj?.A == ObjTypes.ACTIVITY_INSTANCE && pivotNode.Obj.id > 0)
+                if (gn is PivotNodeWPF_VM pivotNode && pivotNode.Obj?.A == ObjTypes.ActivityInstance && pivotNode.Obj.id > 0)
                     return true;
             }
 
@@ -330,7 +329,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
         public override async Task GoAsync()
         {
-            if (menu.selected == null || menu.selected.A != ObjTypes.WORK_PACKAGE)
+            if (menu.selected == null || menu.selected.A != ObjTypes.WorkPackage)
                 return;
 
             PivotCoreWPF_VM pivotCore = App.CurrentScopeContainer?.CurrentPivotCore;
@@ -342,7 +341,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             // have changed since the menu opened.
             foreach (GenericNode_VM gn in pivotCore.SelectedNodes)
             {
-                if (gn is PivotNodeWPF_VM pivotNode && pivotNode.Obj?.A == ObjTypes.ACTIVITY_INSTANCE && pivotNode.Obj.id > 0)
+                if (gn is PivotNodeWPF_VM pivotNode && pivotNode.Obj?.A == ObjTypes.ActivityInstance && pivotNode.Obj.id > 0)
                 {
                     activityIds.Add(pivotNode.Obj.id);
                 }
@@ -351,7 +350,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
             // Reached when the pivot selection was emptied or changed after the menu opened.
             if (activityIds.Count == 0)
             {
-                Display.Notify("No Activities", "No activity instances are selected in the Pivot Tree.", Display2.Category.Warning);
+                Display.Notify("No Activities", "No activity instances are selected in the Pivot Tree.", Display2.Category.Error);
                 return;
             }
 
@@ -362,7 +361,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
 
             await WBSCore_VM.AssignActivitiesToWorkPackage(activityIds, wpId, projOrTeamId);
 
-            Display.Notify("Activities Assigned", $"{activityIds.Count} activity(s) assigned to {menu.selected.D}.");
+            Display.Notify("Activities Assigned", $"{activityIds.Count} activity(s) assigned to {menu.selected.D}.", Display2.Category.Success);
             menu.vm.RefreshClicked();
         }
     }
@@ -378,19 +377,19 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public ViewDependencies(WBSMenu cm) : base(cm)
         {
             caption = "Dependencies...";
-            Icon = AppIcon.ArrowTransfer;
+            Icon = AppIcon.VectorLink;
         }
 
         public override async Task<bool> IsValidAsync()
         {
             if (menu.selected == null) return false;
-            if (FeatureGate.IsDisabled(AppFeature.Wbs)) return false;
-            return menu.selected.A == ObjTypes.WORK_PACKAGE;
+            if (FeatureGate.IsDisabled(AppFeature.WbsScheduling)) return false;
+            return menu.selected.A == ObjTypes.WorkPackage;
         }
 
         public override async Task GoAsync()
         {
-            if (menu.selected == null || menu.selected.A != ObjTypes.WORK_PACKAGE)
+            if (menu.selected == null || menu.selected.A != ObjTypes.WorkPackage)
                 return;
 
             DependencyListWindow d = new DependencyListWindow();

@@ -190,10 +190,9 @@ public class WBS_VM : BaseWithTree_VM
 
     public async Task LoadWBSSettingsAsync()
     {
-        int idPipe_AEbase = GeneralContext.pipeAENew;
         // A null or empty result leaves wbsSettings unchanged, so settings from an earlier load
         // are kept.
-        var wbsSettingsTier1s = await Tools.AE.GetTier1ForApiAsync(96, 0, proj_or_team.id, 0, new List<int>() { 642 });
+        var wbsSettingsTier1s = await Tools.AE.GetTier1ForApiAsync(96, 0, proj_or_team.id, 0, new List<int>() { 642 }, null, null);
 
         if (wbsSettingsTier1s != null && wbsSettingsTier1s.Count > 0)
         {
@@ -276,9 +275,8 @@ public class WBS_VM : BaseWithTree_VM
     /// <summary>Returns true if the project currently has any WBS tier-1s.</summary>
     public async Task<bool> HasExistingWBSAsync()
     {
-        int idPipe_AEbase = GeneralContext.pipeAENew;
         int storyId = proj_or_team.id;
-        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0);
+        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0, null, null, null);
         return existing != null && existing.Count > 0;
     }
 
@@ -286,9 +284,8 @@ public class WBS_VM : BaseWithTree_VM
     /// tier-1 objects for deletion.</summary>
     public async Task ClearWBSAsync()
     {
-        int idPipe_AEbase = GeneralContext.pipeAENew;
         int storyId = proj_or_team.id;
-        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0);
+        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0, null, null, null);
         if (existing != null)
         {
             // Each tier-1 is prepared for deletion one at a time, in order. An exception stops the
@@ -323,7 +320,6 @@ public class WBS_VM : BaseWithTree_VM
     /// <summary>Returns sorted activity type hierarchy labels (e.g. "Archaeology/Pre-Mobilisation").</summary>
     public async Task<List<string>> GetActivityTypeHierarchiesAsync()
     {
-        int idPipe_AEbase = GeneralContext.pipeAENew;
         int projId = proj_or_team.id;
         List<Tuple3_StringActivityRulesetActivityTemplate> rows = await Tools.AE.GetActivityRulesetsForExportAsync(projId);
 
@@ -404,9 +400,8 @@ public class WBS_VM : BaseWithTree_VM
 
         // Work packages get their counts in LoadChildren, so only folder-like nodes are updated
         // here.
-        if (node.Obj.A != ObjTypes.WorkPackageFolder
-            && node.Obj.A != ObjTypes.Project
-            && node.Obj.A != ObjTypes.ActivityFolder)
+        if (node.Obj.A != ObjTypes.Folder
+            && node.Obj.A != ObjTypes.Project)
         {
             return;
         }

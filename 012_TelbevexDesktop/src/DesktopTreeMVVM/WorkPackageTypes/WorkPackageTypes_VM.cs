@@ -1,5 +1,4 @@
 using Telbevex.Base.Objects;
-using Telbevex.Api.ActivityExchange.Client.QueryIds;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.ProjectControl.WorkPackageTypeListView.ContextFunctions;
@@ -18,7 +17,7 @@ using System.Windows.Threading;
 namespace Telbevex.Desktop.DesktopTreeMVVM.WorkPackageTypes;
     public class WorkPackageTypesNode_VM : ObjNode_VM
     {
-        public const Telbevex.Base.Rel.RelTypes rtA = Telbevex.Base.Rel.RelTypes.rt_WorkPackage_of_WorkPackageType;
+        public const Telbevex.Base.Rel.RelTypes rtA = Telbevex.Base.Rel.RelTypes.WorkPackage_WorkPackageType;
 
 
 
@@ -42,7 +41,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WorkPackageTypes;
             
             int targetTypeID = 0;       // 0 : Means dont filter by type - just return all types.
             
-            List<int> parentRels = new List<int>() { (int)RelTypes.rt_L4_Obj_Had_L2_Team, (int)RelTypes.rt_L2_Team_Had_Projct} ;   // Only supports being directly connected to a a team or project.
+            List<int> parentRels = new List<int>() { (int)ObjTypes.Folder, (int)ObjTypes.WorkPackageType } ;   // Only folders and work package types are returned.
 
             List<int> childRelTypes = null;  // No filter
             List<int> parentTypes  = null;  // No filter
@@ -92,7 +91,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WorkPackageTypes;
 
             this.Core = new WpfCore_VM();
             this.Core.CachedImages = new CachedImages();
-            this.Core.CustomNodeTemplateSelector = new TreeNodeTemplateSelector();
+            this.Core.CustomNodeTemplateSelector = new Telbevex.Desktop.Tree.TreeNodeTemplateSelector();
             // SelectionChanged is subscribed again further down, so the handler runs twice for
             // each selection change.
             this.Core.SelectionChanged += this.Core_SelectionChanged;

@@ -1,5 +1,3 @@
-using Telbevex.Desktop.Controls;
-using Telbevex.Desktop.Exporting.Pdf;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -233,8 +233,8 @@ namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions {
 		/// The sign-off strip reserve is taken off the height only, never the width.
 		/// </summary>
 		public double Page_scaled_content_area_height_in_dip
-			=> SpreadsheetQuery.SpreadsheetPdfRules.ScaledContentAreaDip(PageHeight_in_mm, Margins_in_mm, Scale_of_dip_to_mm) - SignOffStrip_scaled_height_in_dip;
-		public double Page_scaled_content_area_width_in_dip => SpreadsheetQuery.SpreadsheetPdfRules.ScaledContentAreaDip(PageWidth_in_mm, Margins_in_mm, Scale_of_dip_to_mm);
+			=> Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetPdfRules.ScaledContentAreaDip(PageHeight_in_mm, Margins_in_mm, Scale_of_dip_to_mm) - SignOffStrip_scaled_height_in_dip;
+		public double Page_scaled_content_area_width_in_dip => Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetPdfRules.ScaledContentAreaDip(PageWidth_in_mm, Margins_in_mm, Scale_of_dip_to_mm);
 		public double ScaleMin { get; set; } = 1;
 		public double ScaleMax { get; set; } = 10;
 

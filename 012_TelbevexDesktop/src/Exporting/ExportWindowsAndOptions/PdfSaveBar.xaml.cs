@@ -2,8 +2,6 @@ using Telbevex.Desktop.AppWorkflows;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;
-using Button = System.Windows.Controls.Button;
 
 namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
 
@@ -22,14 +20,14 @@ public partial class PdfSaveBar : System.Windows.Controls.UserControl
 	{
 		var vm = Vm;
 		if (vm is null) return;
-		using var dialog = new FolderBrowserDialog { ShowNewFolderButton = true };
+		var dialog = new Microsoft.Win32.OpenFolderDialog();
 		// Preselects the current folder only if it still exists, so the dialog does not start on a
 		// missing path.
 		if (!string.IsNullOrEmpty(vm.OutputDirectory) && Directory.Exists(vm.OutputDirectory))
-			dialog.SelectedPath = vm.OutputDirectory;
+			dialog.InitialDirectory = vm.OutputDirectory;
 		// Cancelling keeps the existing folder.
-		if (dialog.ShowDialog() == DialogResult.OK)
-			vm.OutputDirectory = dialog.SelectedPath;
+		if (dialog.ShowDialog() == true)
+			vm.OutputDirectory = dialog.FolderName;
 	}
 
 	private void OpenFolder_Click(object sender, RoutedEventArgs e)

@@ -13,7 +13,6 @@ using System.Windows;
 using PdfSharp.Pdf;
 using Telbevex.Base.DataResults;
 using System.Windows.Media.Imaging;
-using Telbevex.UI.Core.Workspace.Tabs;
 
 namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions
     {
@@ -248,23 +247,23 @@ namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions
                     if (sheetVM.subset?.sso != null)
                         {
                         var kpw = sheetVM.subset.sso;
-                        var ph = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C21_pdfPageHeight_in_mm].DataRec;
+                        var ph = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.PageHeightMM].DataRec;
                         if (ph != null)
                             {
                             PageHeight_in_mm = ph.vDouble();
                             }
-                        var pw = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C20_pdfPageWidth_in_mm].DataRec;
+                        var pw = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.PageWidthMM].DataRec;
                         if (pw != null)
                             {
                             PageWidth_in_mm = pw.vDouble();
                             }
-                        var sc = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C22_pdfScale].DataRec;
+                        var sc = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.PageScale].DataRec;
                         if (sc != null)
                             {
                             // carry the persisted scale into the export.
                             Scale_of_dip_to_mm = sc.vDouble();
                             }
-                        var mg = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C23_pdfMargins_in_mm].DataRec;
+                        var mg = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.PageMarginsMM].DataRec;
                         if (mg != null)
                             {
                             Margins_in_mm = mg.vDouble();
@@ -273,12 +272,12 @@ namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions
                         // back per title; the order is Title1 to Title4.
                         pdfTitlesFromSaved = new string[]
                             {
-                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C16_pdfTitle1].DataRec?.vString(),
-                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C17_pdfTitle2].DataRec?.vString(),
-                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C18_pdfTitle3].DataRec?.vString(),
-                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C19_pdfTitle4].DataRec?.vString(),
+                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.Title1].DataRec?.vString(),
+                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.Title2].DataRec?.vString(),
+                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.Title3].DataRec?.vString(),
+                            kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.Title4].DataRec?.vString(),
                             };
-                        var pdfOptionValue = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.AttId.C15_pdfOptions].DataRec;
+                        var pdfOptionValue = kpw.SystemAtts[(int)Telbevex.Base.Objects.PivotTree.SavedReport.SysAttIdx.IntegerOptions].DataRec;
                         if (pdfOptionValue != null)
                             {
                             // The options were stored as a double and are truncated to int before

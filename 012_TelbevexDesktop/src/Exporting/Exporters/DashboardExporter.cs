@@ -32,7 +32,7 @@ public static class DashboardExporter
     /// </summary>
     public static async Task ExportToExcel(AllDashboards_VM dash)
     {
-        var subset = dash.Subset;
+        var subset = dash.get_Subset();
         // No scoped nodes means nothing to count, so no workbook is created.
         if (subset?.scopedNodes == null || subset.scopedNodes.Count == 0)
             return;
@@ -66,8 +66,7 @@ public static class DashboardExporter
 
         var table = ExcelLayoutRules.ProgressBreakdown(
             folders,
-            buckets.Select(b => b.short_name).ToList(),
-            includeActivityCount: true);
+            buckets.Select(b => b.short_name).ToList());
 
         using var wb = new XlsxWorkbook();
         var sheet = wb.AddSheet(Title);
@@ -75,8 +74,8 @@ public static class DashboardExporter
         Write(sheet.Ws, table, dash);
 
         // The timestamp down to seconds keeps repeated exports from reusing one file name.
-        string fileName = Helpers.GetValidFileName($"{Title} {DateTime.Now:yyyy-MM-dd HHmmss}") + ".xlsx";
-        wb.Save(fileName, openAfterSave: true);
+        string fileName = Telbevex.Base.Helpers.GetValidFileName($"{Title} {DateTime.Now:yyyy-MM-dd HHmmss}") + ".xlsx";
+        wb.Save(fileName, openFile: true);
     }
 
     /// <summary>
@@ -261,7 +260,7 @@ public static class DashboardExporter
                     lc.Style.Alignment.Indent = 2;
                     break;
 
-                case BreakdownRowKind.StubTotal:
+                case BreakdownRowKind.Total:
                     childRows.Add(lastRow);
                     break;
             }
@@ -272,8 +271,7 @@ public static class DashboardExporter
         if (lastRow > next)
             XlsxStyle.CountCells(ws.Range(next + 1, 2, lastRow, cols));
 
-        XlsxStyle.Finish(ws, headerRow: next, firstCol: 1, lastCol: cols, lastRow: lastRow,
-                         spanWidth: true);
+        XlsxStyle.Finish(ws, headerRow: next, firstCol: 1, lastCol: cols, lastRow: lastRow);
 
         // The stub total rows are styled as totals once the sheet is finished.
         foreach (int r in childRows)

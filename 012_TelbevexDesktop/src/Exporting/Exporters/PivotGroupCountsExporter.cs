@@ -32,7 +32,7 @@ namespace Telbevex.Desktop.Exporting.Exporters
             try
             {
                 subset = new ActivitySubsetDefinition_VM(savedScope);
-                await subset.InitAsync(dispatcher);
+                await subset.InitAsync(dispatcher, false);
 
                 PivotCore_VM? core = subset.core;
                 // Only pivot-tree scopes with a filter and at least one scoped node can be

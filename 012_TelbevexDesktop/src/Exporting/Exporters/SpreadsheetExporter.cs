@@ -16,7 +16,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.Objects;
-using Telbevex.Base.JsonMapping.Reports;
 using Telbevex.Desktop.Dashboard.Insights;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.ViewModels.Data;
@@ -26,14 +25,9 @@ using Telbevex.Base.JsonMapping.PdfMerge;
 using System.IO;
 using System.Diagnostics;
 using System.Data;
-using Telbevex.WpfConverters;
 using System.ComponentModel;
-using Telbevex.WpfControls.WindowDialogs;
 using System.Windows.Automation;
-using Telbevex.WpfControls.ScrollAdornerDecorator;
 using Telbevex.UI.Core;
-using Telbevex.Base.Toolboxes;
-using Telbevex.WpfControls;
 
 namespace Telbevex.Desktop.Exporting.Exporters
 {
@@ -575,7 +569,7 @@ namespace Telbevex.Desktop.Exporting.Exporters
                     toRead[qda.UniqueId] = new DataAtt
                     {
                         id = qda.da.id, B = qda.da.B, C = qda.da.C, D = qda.da.D,
-                        E = DataAtt.Category.Desc_long
+                        E = DataAtt.Category.ActivityTemplate
                     };
             }
 
@@ -849,7 +843,7 @@ namespace Telbevex.Desktop.Exporting.Exporters
                     Display.Notify(
                         "Chart left out",
                         $"The pie chart page could not be drawn, so the PDF has the rows only. {existlik.Message}",
-                        Telbevex.WpfInterop.Display2.Category.Warning);
+                        Telbevex.WpfInterop.Display2.Category.Error);
                 }
             }
             finally

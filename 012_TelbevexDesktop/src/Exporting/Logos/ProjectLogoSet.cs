@@ -162,7 +162,7 @@ public sealed class ProjectLogoSet
             var obj = await Tools.AE.GetObjAsync(rel.idC);
             if (obj is not BlobFile bf) continue;
 
-            await FileOperations.LoadFileContents_AE_TryCache(bf, fire_events: false);
+            await FileOperations.LoadFileContents_AE_TryCache(bf, openFile: false);
 
             string name = bf.GetOriginalName();
             if (string.IsNullOrWhiteSpace(name)) name = bf.D;

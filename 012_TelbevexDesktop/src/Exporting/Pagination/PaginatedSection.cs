@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using PdfSharp.Xps;
+using PaginatedDataSection_VM = Telbevex.UI.Core.ActivityDetails.Data.PaginatedDataSection_VM;
 using SpreadsheetPdfRules = Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetPdfRules;
 
 namespace Telbevex.Desktop.Exporting.Pagination;

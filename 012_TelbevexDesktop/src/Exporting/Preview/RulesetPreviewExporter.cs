@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using ActivityExportPreview = Telbevex.Desktop.Exporting.Exporters.ActivityExporter;
 using Category = Telbevex.Base.Objects.ActivityRuleset.Category;
-using FriendlyLabelViewModel = Telbevex.UI.Core.ActivityDetails.Data.FriendlyLabelViewModel;
 using PaginatedDataSections_VM = Telbevex.UI.Core.ActivityDetails.Data.PaginatedDataSections_VM;
 using StatusViewModel = Telbevex.UI.Core.ActivityDetails.StatusViewModel;
 using TeamAssignmentViewModel = Telbevex.UI.Core.ActivityDetails.TeamAssignmentViewModel;
@@ -58,7 +57,7 @@ public class RulesetPreviewExporter
 
         // Id 0 and the "(Preview) " prefix mark the instance as unsaved; the same objects are
         // handed to the sections view model and the status view model.
-        ActivityInstance firstInstance   = new() { id = 0, D = "(Preview) " + _rulesetName, B = _category, C = ActivityInstance.State.active };
+        ActivityInstance firstInstance   = new() { id = 0, D = "(Preview) " + _rulesetName, B = _category, C = ActivityInstance.State.PC_Created };
         ActivityRuleset  rulesetForCheck = new() { id = 0, D = _rulesetName, B = _category };
 
         // The title page's logo for this ruleset.
@@ -90,7 +89,7 @@ public class RulesetPreviewExporter
 
         // Sections are set up unpaginated and without preload; pagination happens later during
         // export.
-        await sectionsVm.Init_Step1_Set_UnPaginated_Sections(preload: false);
+        await sectionsVm.Init_Step1_Set_UnPaginated_Sections(initCellsInBackground: false);
 
         new ActivityExportPreview(exportOptions).ExportPreviewToPDF(afe, fakeStatusVm, sectionsVm);
     }

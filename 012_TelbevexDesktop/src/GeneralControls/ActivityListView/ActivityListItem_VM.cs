@@ -1,14 +1,8 @@
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Enums;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Services;
-using Telbevex.Base.Services.Session;
-using Telbevex.Base.Services.Session.v2;
 using Telbevex.Base.ViewModels.Dashboard;
 using Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions;
-using Telbevex.Desktop.Helpers;
-using Telbevex.Desktop.ViewModels;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Icons;
 using Material.Icons;
@@ -47,7 +41,7 @@ public class ActivityListItem_VM
         if (ai.E > 0)
         {
             var alert = new ActivityAlert((ActivityAlert.InfoFlag)ai.E);
-            this.AlertIconKind = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(Telbevex.Base.Objects.AppIcon.AlertCircleOutline);
+            this.AlertIconKind = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(Telbevex.Base.Objects.AppIcon.ReportAlerts);
 
             var brush = new SolidColorBrush(Color.FromRgb(alert.colorR, alert.colorG, alert.colorB));
             // Brushes are frozen so they can be shared and not changed after creation.

@@ -1,9 +1,5 @@
-using Telbevex.Base.Enums;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Services.Session;
 using Telbevex.Base.ViewModels;
-using Telbevex.Desktop.Helpers;
-using Telbevex.Desktop.ViewModels;
 using Telbevex.WpfInterop;
 using System.Windows;
 using System.Windows.Controls;

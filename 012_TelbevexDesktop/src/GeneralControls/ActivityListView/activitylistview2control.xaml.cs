@@ -1,7 +1,6 @@
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions;
-using Telbevex.UI.Core.Gateway;
 using System;
 using System.Collections.Generic;
 using System.Windows;

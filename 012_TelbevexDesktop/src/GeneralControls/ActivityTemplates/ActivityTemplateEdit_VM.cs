@@ -57,7 +57,7 @@ public class ActivityTemplateEdit_VM : Base_VM
     {
         template.SystemAtts = await Tools.AE.GetSystemDataRecsAsync(template);
 
-        var (daLoaded, loadError) = await Tools.AE.TryGetObjDataAttsAsync(template.id, (int)RelTypes.rtATTEMPLATEHASATT, 3);
+        var (daLoaded, loadError) = await Tools.AE.TryGetObjDataAttsAsync(template.id, (int)RelTypes.ActivityTemplate_Attribute, 3);
         if (daLoaded is null)
         {
             // Failed template load: don't Init() tables that would wipe the persisted design on save.
@@ -81,14 +81,14 @@ public class ActivityTemplateEdit_VM : Base_VM
         template.TemplateAtts = daLoaded;
 
         // Only rows that already exist (id > 0) have stored system records to fetch.
-        List<Obj> linkedAtts = template.TemplateAtts.Where(da => da.C is DataTypes.Attribute_SectionHeader or DataTypes.Attribute_Set && da.id > 0).Cast<Obj>().ToList();
+        List<Obj> linkedAtts = template.TemplateAtts.Where(da => da.C is DataTypes.SectionHeader or DataTypes.SetHeader && da.id > 0).Cast<Obj>().ToList();
         await Tools.AE.GetSystemDataRecsManyAsync(linkedAtts);
 
         await AttributeSets.FillAsync(GeneralContext.projAE.id, template.TemplateAtts);
 
         // Resolve each set reference's definition once, cached for the dialog.
         Dictionary<int, AttributeSetDef> setDefs = await AttributeSets.LoadDefsAsync(GeneralContext.projAE.id,
-            template.TemplateAtts.Where(da => da.C == DataTypes.Attribute_Set && da.SetId is > 0).Select(da => da.SetId!.Value));
+            template.TemplateAtts.Where(da => da.C == DataTypes.SetHeader && da.SetId is > 0).Select(da => da.SetId!.Value));
         SetDefs = setDefs;
 
         _savedSectionHeaders.Clear();
@@ -98,7 +98,7 @@ public class ActivityTemplateEdit_VM : Base_VM
         _savedSetComments.Clear();
         foreach (DataAtt da in template.TemplateAtts)
         {
-            if (da.C == DataTypes.Attribute_Set && da.id > 0)
+            if (da.C == DataTypes.SetHeader && da.id > 0)
             {
                 _savedSectionHeaders[da.id] = da.D ?? "";
                 // A slot of zero or less is stored as 1, for example Slot 0 becomes 1. This
@@ -107,7 +107,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                 _savedPlacementSlots[da.id] = da.Slot <= 0 ? 1 : da.Slot;
                 _savedSetComments[da.id] = da.HasComments();
             }
-            else if (da.C == DataTypes.Attribute_SectionHeader && da.id > 0)
+            else if (da.C == DataTypes.SectionHeader && da.id > 0)
             {
                 _savedSectionHeaders[da.id] = da.D ?? "";
                 _savedSectionExcludeFromPdf[da.id] = da.IsExcludedFromPdf();
@@ -128,12 +128,12 @@ public class ActivityTemplateEdit_VM : Base_VM
         {
             if (da.id > 0)
                 _savedRows[da.id] = da;
-            if (da.C == DataTypes.Attribute_Set && da.id > 0)
+            if (da.C == DataTypes.SetHeader && da.id > 0)
             {
                 (containerId, setId) = (da.id, da.SetId ?? 0);
                 _savedPlacementMembers[containerId] = [];
             }
-            else if (containerId > 0 && setId > 0 && da.SetId == setId && da.C != DataTypes.Attribute_SectionHeader && da.id > 0)
+            else if (containerId > 0 && setId > 0 && da.SetId == setId && da.C != DataTypes.SectionHeader && da.id > 0)
                 _savedPlacementMembers[containerId].Add(da.id);
             else
                 (containerId, setId) = (0, 0);
@@ -153,7 +153,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                 keptIds.Add(da.id);
         }
 
-        List<Rel> currentRels = await Tools.AE.GetRelMatchesAsync((int)RelTypes.rtATTEMPLATEHASATT, p: 0, c: template.id, p2: 0);
+        List<Rel> currentRels = await Tools.AE.GetRelMatchesAsync((int)RelTypes.ActivityTemplate_Attribute, rtB: 0, idP: template.id, idC: 0);
         // Only rows that were linked and saved, and are absent from the current design, are
         // reported. This uses the same rule the save applies, so the estimate matches what
         // UpdateTemplate will unlink.
@@ -182,7 +182,7 @@ public class ActivityTemplateEdit_VM : Base_VM
             DataAtt row = _savedRows.GetValueOrDefault(id);
             // Section headers, actions, queries, files and images are skipped here as rows that
             // hold no captured values. A row missing from the saved snapshot is still reported.
-            if (row is null || (row.C != DataTypes.Attribute_SectionHeader && row.C != DataTypes.Action && row.C != DataTypes.Query && row.C != DataTypes.File && row.C != DataTypes.Image))
+            if (row is null || (row.C != DataTypes.SectionHeader && row.C != DataTypes.TextBlock && row.C != DataTypes.HyperlinkBlock && row.C != DataTypes.AttachmentBlock && row.C != DataTypes.ImageBlock))
                 groups.Add((id, [id], 0, row?.D));
         }
 
@@ -229,7 +229,7 @@ public class ActivityTemplateEdit_VM : Base_VM
     {
         if (!DesignLoaded)
         {
-            Display.Notify("Design not saved", "The design was not loaded, so nothing on the Design tab was saved. Close and try again.", Display2.Category.ERROR);
+            Display.Notify("Design not saved", "The design was not loaded, so nothing on the Design tab was saved. Close and try again.", Display2.Category.Error);
             return;
         }
         await UpdateExistingTemplateAsync();
@@ -240,7 +240,7 @@ public class ActivityTemplateEdit_VM : Base_VM
 
     // Saved set rows whose comments flag was on and is now off.
     private List<DataAtt> CommentsSwitchedOffHeaders() =>
-        template.TemplateAtts.Where(da => da.C == DataTypes.Attribute_Set && da.id > 0
+        template.TemplateAtts.Where(da => da.C == DataTypes.SetHeader && da.id > 0
                 && _savedSetComments.TryGetValue(da.id, out bool was) && was && !da.HasComments()).ToList();
 
     // Counts the captured values per attribute (value count, distinct objects) across the template's activities.
@@ -254,11 +254,11 @@ public class ActivityTemplateEdit_VM : Base_VM
                 return byAtt;
 
             List<int> objIds = [];
-            foreach (Rel r in await Tools.AE.GetRelMatchesAsync((int)RelTypes.rtACTIVITYHASVIRTUALOBJECT, p: 0, c: 0, p2: template.id))
+            foreach (Rel r in await Tools.AE.GetRelMatchesAsync((int)RelTypes.ActivityRuleset_ActivityTemplate, rtB: 0, idP: 0, idC: template.id))
                 objIds.Add(r.idP);
             List<int> childObjIds = [];
             foreach (int objId in objIds.Distinct())
-                foreach (Rel r in await Tools.AE.GetRelMatchesAsync((int)RelTypes.rtOBJECTHASCHILDOBJECT, p: 0, c: objId, p2: 0))
+                foreach (Rel r in await Tools.AE.GetRelMatchesAsync((int)RelTypes.ActivityRuleset_ActivityInstance, rtB: 0, idP: objId, idC: 0))
                     childObjIds.Add(r.idC);
 
             List<int> scanIds = objIds.Concat(childObjIds).Distinct().ToList();
@@ -270,7 +270,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                 List<int> batch = scanIds.Skip(offset).Take(scanBatch).ToList();
                 AEToolResult<List<ObjRawValuesResult>> scan = await GeneralContext.Tools.Execute(
                     new GetObjRawValuesManyTool(),
-                    new GetObjRawValuesManyInput(batch, attIds, ToolDbTarget.Project));
+                    new GetObjRawValuesManyInput(batch, attIds, ToolDbTarget.AE));
                 // One failed batch discards the whole count rather than returning partial numbers.
                 if (!scan.Success)
                     return null;
@@ -315,14 +315,14 @@ public class ActivityTemplateEdit_VM : Base_VM
                 // The new link's sequence is the row's 1-based position in the layout.
                 await Tools.AE.CreateRelAsync(templatetemplatetrib.idP, loaded_da.id, templatetemplatetrib.rtA, 0, 0, row);
                 da.id = loaded_da.id;
-                if (da.C == DataTypes.Attribute_SectionHeader)
+                if (da.C == DataTypes.SectionHeader)
                 {
                     _savedSectionHeaders[da.id] = da.D ?? "";
                 }
-                if (da.C == DataTypes.Attribute_Set)
+                if (da.C == DataTypes.SetHeader)
                 {
                     if (da.SetId is > 0)
-                        await Tools.AE.CreateRelAsync(da.id, da.SetId.Value, RelTypes.rtTEMPLATEVARIANT, 0, 0, da.Slot <= 0 ? 1 : da.Slot);
+                        await Tools.AE.CreateRelAsync(da.id, da.SetId.Value, RelTypes.SetHeader_AttributeSet, 0, 0, da.Slot <= 0 ? 1 : da.Slot);
                     _savedSectionHeaders[da.id] = da.D ?? "";
                     _savedPlacementSlots[da.id] = da.Slot <= 0 ? 1 : da.Slot;
                     bool comments = da.HasComments();
@@ -332,8 +332,8 @@ public class ActivityTemplateEdit_VM : Base_VM
                 }
                 switch (da.C)
                 {
-                    case DataTypes.File:
-                    case DataTypes.Image:
+                    case DataTypes.AttachmentBlock:
+                    case DataTypes.ImageBlock:
                         FileAddition fileAddition;
                         if (da.DataRec.v is FileAddition addition)
                             fileAddition = addition;
@@ -343,9 +343,9 @@ public class ActivityTemplateEdit_VM : Base_VM
                         Rel_Attribute_BlobFile temprel_attr_blob = new() { idP = loaded_da.id, idC = newBlobId };
                         await Tools.AE.CreateRelAsync(temprel_attr_blob);
                         break;
-                    case DataTypes.Action:
-                    case DataTypes.Query:
-                    case DataTypes.Attribute_SectionHeader:
+                    case DataTypes.TextBlock:
+                    case DataTypes.HyperlinkBlock:
+                    case DataTypes.SectionHeader:
                         if (da.SystemAtts[0].DataRec != null)
                         {
                             DataRec dr = da.SystemAtts[0].DataRec;
@@ -364,7 +364,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                         break;
                 }
                 // Section defaults (exclude / columns) are written for new section headers.
-                if (da.C == DataTypes.Attribute_SectionHeader)
+                if (da.C == DataTypes.SectionHeader)
                 {
                     bool excluded = da.IsExcludedFromPdf();
                     if (excluded)
@@ -382,7 +382,7 @@ public class ActivityTemplateEdit_VM : Base_VM
             {
                 if (da.id > 0)
                 {
-                    bool textBox = da.C is DataTypes.Action or DataTypes.Query;
+                    bool textBox = da.C is DataTypes.TextBlock or DataTypes.HyperlinkBlock;
                     if (textBox)
                     {
                         await Tools.AE.UpdateObjDAsync(da.id, "", da.D);
@@ -395,7 +395,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                     }
                     // A header or set name is written only when it differs from the saved text,
                     // with a null name treated as empty.
-                    if (da.C is DataTypes.Attribute_SectionHeader or DataTypes.Attribute_Set && (!_savedSectionHeaders.TryGetValue(da.id, out var savedHeader) || savedHeader != (da.D ?? "")))
+                    if (da.C is DataTypes.SectionHeader or DataTypes.SetHeader && (!_savedSectionHeaders.TryGetValue(da.id, out var savedHeader) || savedHeader != (da.D ?? "")))
                     {
                         await Tools.AE.UpdateObjDAsync(da.id, "", da.D);
                         _savedSectionHeaders[da.id] = da.D ?? "";
@@ -403,17 +403,17 @@ public class ActivityTemplateEdit_VM : Base_VM
                 }
                 // The slot is compared only for sets that have a saved slot. New sets got theirs
                 // when they were created above.
-                if (da.id > 0 && da.C == DataTypes.Attribute_Set
+                if (da.id > 0 && da.C == DataTypes.SetHeader
                     && da.SetId is > 0 && _savedPlacementSlots.TryGetValue(da.id, out int savedSlot))
                 {
                     int slot = da.Slot <= 0 ? 1 : da.Slot;
                     if (slot != savedSlot)
                     {
-                        await Tools.AE.UpdateRelSeqAsync((int)RelTypes.rtTEMPLATEVARIANT, da.id, da.SetId.Value, da.Slot <= 0 ? 1 : da.Slot);
+                        await Tools.AE.UpdateRelSeqAsync((int)RelTypes.SetHeader_AttributeSet, da.id, da.SetId.Value, da.Slot <= 0 ? 1 : da.Slot);
                         _savedPlacementSlots[da.id] = slot;
                     }
                 }
-                if (da.id > 0 && da.C == DataTypes.Attribute_SectionHeader)
+                if (da.id > 0 && da.C == DataTypes.SectionHeader)
                 {
                     bool excluded = da.IsExcludedFromPdf();
                     // A missing entry reads as false and 0, so for such a row only a true flag or
@@ -432,7 +432,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                         _savedSectionColumns[da.id] = columns;
                     }
                 }
-                if (da.id > 0 && da.C == DataTypes.Attribute_Set)
+                if (da.id > 0 && da.C == DataTypes.SetHeader)
                 {
                     bool comments = da.HasComments();
                     _savedSetComments.TryGetValue(da.id, out bool savedComments);
@@ -455,9 +455,9 @@ public class ActivityTemplateEdit_VM : Base_VM
                     }
                 }
                 if (foundrel)
-                    await Tools.AE.UpdateRelSeqAsync((int)RelTypes.rtATTEMPLATEHASATT, template.id, da.id, row);
+                    await Tools.AE.UpdateRelSeqAsync((int)RelTypes.ActivityTemplate_Attribute, template.id, da.id, row);
                 else
-                    await Tools.AE.CreateRelAsync(template.id, da.id, RelTypes.rtATTEMPLATEHASATT, 0, 0, row);
+                    await Tools.AE.CreateRelAsync(template.id, da.id, RelTypes.ActivityTemplate_Attribute, 0, 0, row);
             }
             // Both created and updated ids are collected here, so newly created rows are not
             // unlinked below.
@@ -492,7 +492,7 @@ public class ActivityTemplateEdit_VM : Base_VM
         {
             // Template-variant links pointing at the dropped row are removed before the object
             // itself is deleted.
-            List<Rel> headerCarriers = await Tools.AE.GetRelMatchesAsync((int)RelTypes.rtTEMPLATEVARIANT, p: 0, c: headerId, p2: 0);
+            List<Rel> headerCarriers = await Tools.AE.GetRelMatchesAsync((int)RelTypes.SetHeader_AttributeSet, rtB: 0, idP: headerId, idC: 0);
             foreach (Rel carrier in headerCarriers ?? [])
                 await Tools.AE.DeleteRelAsync(GeneralContext.userTelbevex.id, carrier.id);
             await Tools.AE.DeleteObjAsync(headerId);

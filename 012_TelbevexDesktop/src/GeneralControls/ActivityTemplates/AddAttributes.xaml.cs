@@ -64,7 +64,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             btnCreate.Content = "Create";
 
             spRows.Children.Clear();
-            await AddRowAsync(new AddAttributesRow_VM(DataAtt.Category.Self, 1, parent));
+            await AddRowAsync(new AddAttributesRow_VM(DataAtt.Category.Project, 1, parent));
         }
 
         public async Task Init_EditAsync(Obj parent, DataAtt.Category category, List<DataAtt> atts)
@@ -122,7 +122,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             string text = null;
             // Clipboard failures are swallowed, so the parser may receive null and must cope with
             // it.
-            try { text = Clipboard.GetText(TextDataFormat.Text); } catch { }
+            try { text = System.Windows.Clipboard.GetText(TextDataFormat.Text); } catch { }
 
             var parsed = AttributePasteParser.Parse(text);
 
@@ -237,7 +237,7 @@ return;
             catch (Exception ex)
             {
                 Display.Notify(_mode == Mode.Edit ? "The field could not be saved" : "The fields could not be created",
-                    ex.Message, Display2.Category.Failure);
+                    ex.Message, Display2.Category.Error);
             }
             finally
             {

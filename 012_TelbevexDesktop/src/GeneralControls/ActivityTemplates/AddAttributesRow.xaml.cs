@@ -1,7 +1,6 @@
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Desktop.ControlsAndWindows;
 using Telbevex.Desktop.ProjectControl.Attributes;
 using Telbevex.Desktop.WorldUiInterop;
 using Telbevex.UI.Core.Toolsets;
@@ -53,7 +52,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             {
                 // Clipboard access can throw when another process holds it; the key then falls
                 // back to normal handling.
-                text = Clipboard.GetText(TextDataFormat.Text);
+                text = System.Windows.Clipboard.GetText(TextDataFormat.Text);
             }
             catch (Exception)
             {
@@ -282,13 +281,13 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 await Tools.AE.UpdateObjXAsync("c", vm.da.id, (int)vm.da.C);
             }
 
-            await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.LongName);
-            await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.Units);
+            await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.LongDescription);
+            await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.Required);
 
             // List-of-string specifics
-            if (vm.da.C == DataAtt.DataTypes.ListOfString)
+            if (vm.da.C == DataAtt.DataTypes.PickList)
             {
-                await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.ListInfo);
+                await SaveSystemAttAsync(vm.da, DataAtt.SysAttIdx.PickListValues);
 
                 if (vm.PickListLinkChanged)
                 {
@@ -345,12 +344,12 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 // 0 and no link is created.
                 if (vm.Source == AddAttributesRow_VM.ValueSource.Spatial)
                 {
-                    if (vm.da.C == DataAtt.DataTypes.Spatial)
+                    if (vm.da.C == DataAtt.DataTypes.GeoCoords)
                         newSvID = 2809;
                 }
                 else if (vm.Source == AddAttributesRow_VM.ValueSource.ObjectProperty)
                 {
-                    if (vm.SelectedSpecialAttributeValue < 0 && vm.da.C == DataAtt.DataTypes.String255)
+                    if (vm.SelectedSpecialAttributeValue < 0 && vm.da.C == DataAtt.DataTypes.String)
                         newSvID = vm.SelectedSpecialAttributeValue;
                 }
                 else if (vm.Source == AddAttributesRow_VM.ValueSource.DadAttribute)
@@ -358,7 +357,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                     ObservableCollection<Obj>? items = lvwSimTargetAttribute._currentItems;
                     // Only the first picked DAD attribute is used; the list is cleared before each
                     // pick so it holds one item.
-                    if (items != null && items.Count > 0 && vm.da.C != DataAtt.DataTypes.Spatial)
+                    if (items != null && items.Count > 0 && vm.da.C != DataAtt.DataTypes.GeoCoords)
                         newSvID = items[0].id;
                 }
                 else if (vm.Source == AddAttributesRow_VM.ValueSource.None)

@@ -4,7 +4,6 @@ using Telbevex.Base.Business;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
-using Telbevex.Desktop.DomainClasses;
 using Telbevex.Desktop.ProjectControl.Attributes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Objects;
@@ -33,7 +32,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
         /// A new field starts from DataTypes.none, so any other original kind marks this row as an
         /// edit.
         /// </summary>
-        public bool IsEdit => OriginalKind != DataAtt.DataTypes.none;
+        public bool IsEdit => OriginalKind != DataAtt.DataTypes.None;
 
         /// <summary>
         /// This is only true in edit mode. A new field can change kind freely, with no preview and
@@ -53,7 +52,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 DataAtt att = da.SystemAtts[2];
                 // The datarec is created on first write, so setting choices on a field that has no
                 // slot record still works.
-                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.picklist, v = "" };
+                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.PickList, v = "" };
                 att.DataRec.v = value;
                 RaisePropertyChanged(nameof(PickListValues));
                 RaisePropertyChanged(nameof(KindPreview));
@@ -66,7 +65,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
 
         public Visibility PickList_Visibility {
             get {
-                return da != null && da.C == DataAtt.DataTypes.picklist
+                return da != null && da.C == DataAtt.DataTypes.PickList
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -111,14 +110,14 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
 
         public Visibility DadAttributeOption_Visibility {
             get {
-                return da.C == DataAtt.DataTypes.spatial
+                return da.C == DataAtt.DataTypes.GeoCoords
                     ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 
         public Visibility ObjectPropertyOption_Visibility {
             get {
-                return da.C != DataAtt.DataTypes.longstring
+                return da.C != DataAtt.DataTypes.String
                     ? Visibility.Collapsed : Visibility.Visible;
             }
         }
@@ -126,7 +125,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
         // The spatial option is only for a spatial kind field.
         public Visibility SpatialOption_Visibility {
             get {
-                return da.C != DataAtt.DataTypes.spatial
+                return da.C != DataAtt.DataTypes.GeoCoords
                     ? Visibility.Collapsed : Visibility.Visible;
             }
         }
@@ -135,11 +134,11 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
         private bool SourceOffered(ValueSource s) {
             switch (s) {
                 case ValueSource.DadAttribute:
-                    return da.C != DataAtt.DataTypes.spatial;
+                    return da.C != DataAtt.DataTypes.GeoCoords;
                 case ValueSource.ObjectProperty:
-                    return da.C == DataAtt.DataTypes.longstring;
+                    return da.C == DataAtt.DataTypes.String;
                 case ValueSource.Spatial:
-                    return da.C == DataAtt.DataTypes.spatial;
+                    return da.C == DataAtt.DataTypes.GeoCoords;
                 default:
                     return true;
             }
@@ -194,7 +193,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             get { return AttributeKindRules.TickDefault(da.SystemAtts[4].DataRec?.vString()); }
             set {
                 DataAtt att = da.SystemAtts[4];
-                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.longstring, v = "" };
+                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.String, v = "" };
                 att.DataRec.v = AttributeKindRules.TickValue(value);
                 RaisePropertyChanged("DefaultTicked");
             }
@@ -225,7 +224,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             get { return da.SystemAtts[1].DataRec?.vBoolean() ?? false; }
             set {
                 DataAtt att = da.SystemAtts[1];
-                att.DataRec ??= new DataRec{dt = DataAtt.DataTypes.logic, v = ""};
+                att.DataRec ??= new DataRec{dt = DataAtt.DataTypes.Boolean, v = ""};
                 // The flag is stored as "1" or "0". A missing record reads as not required.
                 att.DataRec.v = value ? "1" : "0";
                 RaisePropertyChanged("IsRequired");
@@ -243,7 +242,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 // and this keeps the stored default.
                 if (value == null) return;
                 DataAtt att = da.SystemAtts[4];
-                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.longstring, v = "" };
+                att.DataRec ??= new DataRec { dt = DataAtt.DataTypes.String, v = "" };
                 att.DataRec.v = value;
                 RaisePropertyChanged("DefaultValue");
                 ValidityTest();
@@ -267,7 +266,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
         }
 
         public Visibility DefaultValue_Visibility {
-            get { return DefaultEditorKind == AttributeKindRules.DefaultEditor.PickList
+            get { return DefaultEditorKind == AttributeKindRules.DefaultEditor.Choice
                 ? Visibility.Visible : Visibility.Collapsed; }
         }
         public Visibility Headers_Visibility { get; set; }
@@ -330,7 +329,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             if (!App.CurrentScopeContainer.cap.project.IsDadEnabled()) return false;
             if (GeneralContext.proj == null) return false;
             Project.SpecialProjectFlags flags = (Project.SpecialProjectFlags)App.CurrentScopeContainer.cap.project.C;
-            return flags.HasFlag(Project.SpecialProjectFlags.DadAttributeSources);
+            return flags.HasFlag(Project.SpecialProjectFlags.IsExportToDADEnabled);
         }
 
         public bool ExportToSim_Ok() {
@@ -474,7 +473,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             if (ExportToSim_Ok())
             {
                 await Init_LinkExportToSIM();
-                if (da.C == DataAtt.DataTypes.picklist)
+                if (da.C == DataAtt.DataTypes.PickList)
                     await Init_Picklist();
             }
         }
@@ -499,7 +498,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                     int expected_id = rel.idE;
                     // A spatial field always takes its value from Spatial, whatever id the link
                     // holds.
-                    if (da.C == DataAtt.DataTypes.spatial)
+                    if (da.C == DataAtt.DataTypes.GeoCoords)
                     {
                         Source = ValueSource.Spatial;
                     }
@@ -664,15 +663,15 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
 
             // A new field starts as long string with an empty name, in the category given and with
             // its parent's id.
-            da = new DataAtt() { B = (int)parent?.id, C = DataAtt.DataTypes.longstring, D = "" , E = category };
+            da = new DataAtt() { B = (int)parent?.id, C = DataAtt.DataTypes.String, D = "" , E = category };
 
             // Slots in order: 0 long description, 1 required flag, 2 pick list choices, 3 long
             // string, 4 default value.
-            da.SystemAtts[0].DataRec = new DataRec { dt = DataAtt.DataTypes.longstring, v = "" };
-            da.SystemAtts[1].DataRec = new DataRec { dt = DataAtt.DataTypes.logic, v = "0" };
-            da.SystemAtts[2].DataRec = new DataRec { dt = DataAtt.DataTypes.picklist, v = "" };
-            da.SystemAtts[3].DataRec = new DataRec { dt = DataAtt.DataTypes.longstring, v = "" };
-            da.SystemAtts[4].DataRec = new DataRec { dt = DataAtt.DataTypes.longstring, v = "" };
+            da.SystemAtts[0].DataRec = new DataRec { dt = DataAtt.DataTypes.String, v = "" };
+            da.SystemAtts[1].DataRec = new DataRec { dt = DataAtt.DataTypes.Boolean, v = "0" };
+            da.SystemAtts[2].DataRec = new DataRec { dt = DataAtt.DataTypes.PickList, v = "" };
+            da.SystemAtts[3].DataRec = new DataRec { dt = DataAtt.DataTypes.String, v = "" };
+            da.SystemAtts[4].DataRec = new DataRec { dt = DataAtt.DataTypes.String, v = "" };
             RebuildDefaultChoices();
         }
 
@@ -720,7 +719,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 Error_Vis = Visibility.Visible;
                 return false;
             }
-            if (da.C == DataAtt.DataTypes.picklist)
+            if (da.C == DataAtt.DataTypes.PickList)
             {
                 DataRec recFrom = da.SystemAtts[2].DataRec;
                 // Storage that is missing, null or empty all count as having no choices.

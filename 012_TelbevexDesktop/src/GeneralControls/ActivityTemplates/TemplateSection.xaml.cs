@@ -9,6 +9,7 @@ using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions;
 using Telbevex.Desktop.ProjectControl;
+using Telbevex.Desktop.ProjectControl.Attributes;
 using Telbevex.Desktop.ProjectControl.ActivityRulesetDesign;
 using Telbevex.WpfInterop;
 using Menu = Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions.Menu;
@@ -60,7 +61,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             // The section menu is created once and reused when Init is called again.
             _menu           ??= new Menu(this);
             _vm             = new TemplateSection_VM(sectionName, template_id, atts,
-                isExcludedFromPdf: headerAtt?.IsExcludedFromPdf() ?? false,
+                excludeFromPdf: headerAtt?.IsExcludedFromPdf() ?? false,
                 columns: headerAtt?.SectionColumns() ?? 0,
                 setDefs: setDefs);
             // Only these two settings raise a design change from the view model. Header changes
@@ -79,7 +80,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             var atts = new List<DataAtt>();
 
             // Header always first
-            _headerAtt ??= new DataAtt { C = DataAtt.DataTypes.Header, E = DataAtt.Category.ActivityExchange };
+            _headerAtt ??= new DataAtt { C = DataAtt.DataTypes.SectionHeader, E = DataAtt.Category.ActivityTemplate };
             // The header row is rewritten from the view model on every call. If none was given,
             // one is created, so the result always starts with a header.
             _headerAtt.D = _vm.Header;
@@ -310,7 +311,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             if (td == null || GeneralContext.projAE == null) return;
             try
             {
-                var (choices, checks) = await Telbevex.Desktop.ProjectControl.Attributes.AttributeSets.StepSetsAsync(GeneralContext.projAE.id);
+                (var choices, List<(SetChoice set, DataAtt att)> checks) = await Telbevex.Desktop.ProjectControl.Attributes.AttributeSets.StepSetsAsync(GeneralContext.projAE.id);
 
                 var placed     = td.spSections.Children.OfType<TemplateSection>().SelectMany(s => s._vm.Placements).ToList();
                 // This counts how many times each set is already placed across all sections. It
@@ -390,11 +391,11 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 var master = new DataAtt
                 {
                     id = 0, B = GeneralContext.projAE.id, C = ns.Kind, D = "Result",
-                    E = DataAtt.Category.ActivityExchange, SetId = id, SetName = ns.Name
+                    E = DataAtt.Category.ActivityTemplate, SetId = id, SetName = ns.Name
                 };
                 // A checkbox set carries its choice list.
-                if (ns.Kind == Telbevex.Base.Objects.DataAtt.DataTypes.CheckBoxSet)
-                    master.SystemAtts[2].DataRec = new DataRec { dt = Telbevex.Base.Objects.DataAtt.DataTypes.CheckBoxSet, v = ns.Choices };
+                if (ns.Kind == Telbevex.Base.Objects.DataAtt.DataTypes.PickList)
+                    master.SystemAtts[2].DataRec = new DataRec { dt = Telbevex.Base.Objects.DataAtt.DataTypes.PickList, v = ns.Choices };
                 // The plan refers to a new set by its TempId, so the entry stays keyed by that
                 // value. The stored record has its TempId swapped for the assigned negative id, so
                 // later placements and PendingNewSet carry the form-wide id.
@@ -450,7 +451,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             new()
             {
                 id = 0, B = master.B, C = master.C, D = master.D,
-                E = Telbevex.Base.Objects.DataAtt.Category.ActivityExchange,
+                E = Telbevex.Base.Objects.DataAtt.Category.ActivityTemplate,
                 SetId = master.SetId, SetName = master.SetName,
                 ShadowOfId = master.id > 0 ? master.id : null, Slot = slot
             };

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Automation;
-using System.Windows.Forms;
 using System.Windows.Controls;
 
 
@@ -19,10 +18,6 @@ using Telbevex.Desktop.ProjectControl.ActivityRulesetDesign;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.APIs;
-using Telbevex.Base.Objects.APIs.Session;
-using Telbevex.Base.Objects.Data;
-using Telbevex.Base.Objects.Resources;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.ViewModels.Data;
 
@@ -32,8 +27,6 @@ using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad;
 using Telbevex.L4.Toolbox.Shims;
 
-using Telbevex.UI.Core.Library;
-using Telbevex.UI.Core.ViewModels;
 
 namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
 {

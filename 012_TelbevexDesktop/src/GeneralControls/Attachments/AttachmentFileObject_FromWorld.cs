@@ -88,7 +88,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             catch(Exception ex)
             {
                 this.FailMessage = "File is already open. " + Environment.NewLine + ex.Message;
-                Display.Notify("Error", FailMessage, Display2.Category.error);
+                Display.Notify("Error", FailMessage, Display2.Category.Error);
                 return false;
             }
 

@@ -135,7 +135,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             }
             catch(Exception ex)
             {
-                Display.Notify("Error",ex.Message,Display2.Category.error);
+                Display.Notify("Error",ex.Message,Display2.Category.Error);
             }
 
         }
@@ -243,7 +243,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             }
             else
             {
-                Display.Notify("Invalid dropped object", "Unable to determine what was dropped.", Display2.Category.error);
+                Display.Notify("Invalid dropped object", "Unable to determine what was dropped.", Display2.Category.Error);
                 return;
             }
         }

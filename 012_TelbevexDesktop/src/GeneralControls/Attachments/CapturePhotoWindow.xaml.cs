@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Telbevex.Base.Entities;
 using Telbevex.Base.External;
 
 namespace Telbevex.Desktop.GeneralControls.Attachments

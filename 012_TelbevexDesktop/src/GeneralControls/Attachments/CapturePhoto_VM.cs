@@ -1,4 +1,3 @@
-using Telbevex.Base.Entities;
 using Telbevex.Base.External;
 using Telbevex.WpfInterop;
 using System;

@@ -1,6 +1,5 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Services;
 using Telbevex.Desktop;
 using Telbevex.WpfInterop;
 using FlashCap;

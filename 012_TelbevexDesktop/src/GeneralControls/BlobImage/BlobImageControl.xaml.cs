@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telbevex.UI.Core.Dialogs;
 using Telbevex.WpfInterop;
 
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.XMLParts;
 using Telbevex.WpfInterop;
 using CommunityToolkit.Mvvm.ComponentModel;
 using MetadataExtractor;

@@ -45,7 +45,7 @@ namespace Telbevex.Desktop.GeneralControls.BrowseByHierarchy
                             .LoadDefaultContext(LayerAndViewContext.Core);
 
                         //Construct the options to describe the tree
-                        Core = new DesktopTreeMVVM.DAD.DADCore_VM(Telbevex.Base.DataResults.DAD.Contexts.Object, p1, p2);
+                        Core = new DesktopTreeMVVM.DAD.DADCore_VM(Telbevex.Base.DataResults.DAD.Contexts.FoldersAndComponentsForView, p1, p2);
                         // The DAD handlers share ShowMenu, which acts only while the context type
                         // is dad.
                         Core.NodeRightClicked += Core_NodeRightClicked;
@@ -65,7 +65,7 @@ namespace Telbevex.Desktop.GeneralControls.BrowseByHierarchy
                         Core.TreeRoot_DataNode = root;
                         root.LoadChildren(Core, System.Windows.Application.Current.Dispatcher);
 
-                        Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.Default;
+                        Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.None;
                         RaisePropertyChanged(nameof(Core));
                         break;
                     }
@@ -94,7 +94,7 @@ namespace Telbevex.Desktop.GeneralControls.BrowseByHierarchy
                         Core.TreeRoot_DataNode = root;
                         root.LoadChildren(Core, System.Windows.Application.Current.Dispatcher);
 
-                        Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.Default;
+                        Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.None;
                         RaisePropertyChanged(nameof(Core));
                         break;
                     }

@@ -1,7 +1,5 @@
 using Telbevex.Base.Objects.PivotTree;
-using Telbevex.L4.Toolbox.AE.UI;
 using Telbevex.WpfInterop.ResequenceItems;
-using ClosedXML.Excel;
 using CustomChromeLibrary;
 using System.Windows;
 using System.Windows.Controls;
@@ -39,10 +37,10 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
             // A new level starts as a pivot field whose first system attribute holds an empty
             // Char20 value.
-            var plvl = new PivotTreeLevel() { B = PivotTreeLevel.Category.PivotField };
+            var plvl = new PivotTreeLevel() { B = PivotTreeLevel.Category.None };
             plvl.SystemAtts[0].DataRec = new Base.Objects.DataRec()
             {
-                dt = Telbevex.Base.Objects.DataAtt.DataTypes.Char20,
+                dt = Telbevex.Base.Objects.DataAtt.DataTypes.String,
                 v = ""
             };
             await vm.AddLevel(this, new Level_VM(plvl));

@@ -3,7 +3,6 @@ using CustomChromeLibrary;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.TextFormatting;
-using Telbevex.Desktop.GeneralControls.Pickers;
 using LiveChartsCore.Drawing;
 
 namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree

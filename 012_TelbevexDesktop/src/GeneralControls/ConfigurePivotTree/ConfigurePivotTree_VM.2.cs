@@ -111,16 +111,16 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
 			switch (_level.B)
 			{
-				case CT.PivotTreeLevel.Category.ActivityTypeLevel:
-				case CT.PivotTreeLevel.Category.FolderLevel:
+				case CT.PivotTreeLevel.Category.World_AttributeValue:
+				case CT.PivotTreeLevel.Category.World_ViewHierarchy:
 					// With Kedge support, type and folder levels take their names from the Kedge
 					// catalog and folder query rather than from XObj lookups.
-					if (GeneralContext.SupportsKedgeOperations && _level.B == CT.PivotTreeLevel.Category.ActivityTypeLevel)
+					if (GeneralContext.SupportsKedgeOperations && _level.B == CT.PivotTreeLevel.Category.World_AttributeValue)
 					{
 						await InitKedgeScopeDisplay();
 						break;
 					}
-					if (GeneralContext.SupportsKedgeOperations && _level.B == CT.PivotTreeLevel.Category.FolderLevel)
+					if (GeneralContext.SupportsKedgeOperations && _level.B == CT.PivotTreeLevel.Category.World_ViewHierarchy)
 					{
 						await InitKedgeFolderScopeDisplay();
 						break;
@@ -163,22 +163,22 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 							var categ = _level.B;
 							switch (categ)
 							{
-								case CT.PivotTreeLevel.Category.ActivityTypeLevel:
+								case CT.PivotTreeLevel.Category.World_AttributeValue:
 									var r_hi = await GeneralContext.Tools.Execute(
 										new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetHierarchyTool(),
-										new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetHierarchyInput(param.id));
+										new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetHierarchyInput(param.id, null, false));
 									var hi = r_hi.Success ? r_hi.Value : null;
 									var hiStr = hi?.HierarchyString;
 									ParamItems.Add(new ScopeParam_VM(_layer.D, param.D, hiStr));
 									break;
-								case CT.PivotTreeLevel.Category.FolderLevel:
+								case CT.PivotTreeLevel.Category.World_ViewHierarchy:
 									ParamItems.Add(new ScopeParam_VM(_layer.D, param.D));
 									break;
 							}
 						}
 					}
 					break;
-				case CT.PivotTreeLevel.Category.ActivityAttributesLevel:
+				case CT.PivotTreeLevel.Category.AE_AttributeValue:
 					if (_scope.Params != null && _scope.Params.Count > 0)
 					{
 						var objs = await Tools.AE.GetObjsIncludingSystemDataSlowAsync(_scope.Params);

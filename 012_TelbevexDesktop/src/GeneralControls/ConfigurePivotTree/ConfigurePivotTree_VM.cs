@@ -259,11 +259,11 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 _pt.SystemAtts[0].DataRec = new DataRec() { dt = DataAtt.DataTypes.Date, v = "0" };
 
                 _pt.Levels = [];
-                var defaultLevel = new PivotTreeLevel() { B = PivotTreeLevel.Category.PivotTreeAnalysis_byActivityCategory };
+                var defaultLevel = new PivotTreeLevel() { B = PivotTreeLevel.Category.AE_Ruleset };
                 // The default first level groups by activity category with its first system
                 // attribute set to -3. The by-activity-category mapping below names that value
                 // "Activity Type".
-                defaultLevel.SystemAtts[0].DataRec = new DataRec() { dt = DataAtt.DataTypes.Integer, v = "-3" };
+                defaultLevel.SystemAtts[0].DataRec = new DataRec() { dt = DataAtt.DataTypes.Numeric, v = "-3" };
                 _pt.Levels.Add(defaultLevel);
                 _pt.Levels[0].Scopes = [];
 
@@ -463,7 +463,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
             switch (category)
             {
-                case PivotTreeLevel.Category.PivotTreeAnalysis_byDate:
+                case PivotTreeLevel.Category.AE_Date:
                     foreach (var depth in depthValues)
                     {
                         switch (depth)
@@ -484,7 +484,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     }
                     break;
 
-                case PivotTreeLevel.Category.PivotTreeAnalysis_byActivityCategory:
+                case PivotTreeLevel.Category.AE_Ruleset:
                     foreach (var depth in depthValues)
                     {
                         switch (depth)
@@ -501,7 +501,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     }
                     break;
 
-                case PivotTreeLevel.Category.PivotTreeAnalysis_byScope:
+                case PivotTreeLevel.Category.World_ViewHierarchy:
                     foreach (var depth in depthValues)
                     {
                         switch (depth)
@@ -798,8 +798,8 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             // Determine the event category based on whether this is a new or existing pivot tree
             bool isNewTree = (_pt.id == 0);
             UserDrivenEvent.Category eventCategory = isNewTree
-                ? UserDrivenEvent.Category.TreeManagement_create
-                : UserDrivenEvent.Category.TreeManagement_update;
+                ? UserDrivenEvent.Category.PivotTreeCreated
+                : UserDrivenEvent.Category.PivotTreeEdited;
 
             var ccw = new ChangeConfigWindow();
             ccw.Init();
@@ -908,8 +908,8 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 systemComment,
                 userComments);
 
-            var ude = result.userDrivenEvent;
-            string notice = result.notice;
+            var ude = result.Event;
+            string notice = result.Notice;
 
             if (ude != null && ude.id > 0)
             {

@@ -2,8 +2,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.MainInterface;
 using Telbevex.Desktop.MainInterface.CurrentContext;
-using Telbevex.Ext.ADO.Extensions;
-using Telbevex.TrafficRouter.DesktopTelbevex;
 using System.Windows;
 using System.Windows.Controls;
 

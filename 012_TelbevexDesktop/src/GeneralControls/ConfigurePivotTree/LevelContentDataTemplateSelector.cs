@@ -19,16 +19,16 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             // A non-null item that is not a Level_VM throws here.
             var model = (Level_VM)item;
 
-            switch (model.Level.Level)
+            switch (model.Level.B)
             {
-                case PivotTreeLevel.Category.ActivityTypes: //Activity Types
+                case PivotTreeLevel.Category.AE_Ruleset: //Activity Types
                     // FindResource throws if the key is absent.
                     return (DataTemplate)element.FindResource("ActivityTypesLevel");
-                case PivotTreeLevel.Category.Dates: //Dates
+                case PivotTreeLevel.Category.AE_Date: //Dates
                     return (DataTemplate)element.FindResource("DatesLevel");
-                case PivotTreeLevel.Category.AetAttributes:
+                case PivotTreeLevel.Category.World_AttributeValue:
                     return (DataTemplate)element.FindResource("World_AttributeValue");
-                case PivotTreeLevel.Category.ProgressTypes: //Progress Types
+                case PivotTreeLevel.Category.World_ViewHierarchy: //Progress Types
                     // The progress-types level has two hierarchy templates, chosen by whether the
                     // connected system supports Kedge operations; the flag is read each time a
                     // template is selected.
@@ -36,9 +36,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         return (DataTemplate)element.FindResource("SIM_Hierarchy");
                     else
                         return (DataTemplate)element.FindResource("Kedge_Hierarchy");
-                case PivotTreeLevel.Category.TeamMembers: //Team Members
+                case PivotTreeLevel.Category.AE_AssignedTeamMembers: //Team Members
                     return (DataTemplate)element.FindResource("AssignedTeamMembersLevel");
-                case PivotTreeLevel.Category.EbomAttributes:
+                case PivotTreeLevel.Category.AE_AttributeValue:
                     return (DataTemplate)element.FindResource("AE_Attribute");
                 default:
                     return (DataTemplate)element.FindResource("DefaultLevel");

@@ -1,13 +1,10 @@
 using Telbevex.Base;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Data;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.Rel;
 using Telbevex.UI.Core;
 using Telbevex.WpfInterop;
-using Telbevex.Desktop.GeneralControls.Attributes;
-using Telbevex.Desktop.GeneralControls.ObjBrowser;
 using Telbevex.Desktop.ProjectControl.Attributes;
 using System;
 using System.Collections.Generic;
@@ -19,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 {
-    public class Level_VM : Base_VM
+    public partial class Level_VM : Base_VM
     {
         private readonly Telbevex.Base.Objects.PivotTree.PivotTreeLevel.Category _originalCategory;
         #region Presentation state
@@ -53,7 +50,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 if (d == null) return "";
                 switch (Level.B)
                 {
-                    case PivotTreeLevel.Category.ActivityDates:
+                    case PivotTreeLevel.Category.AE_Date:
                         // Date levels keep one negative date-type token (-1 to -5) beside positive
                         // part tokens; this reports the first date type found in the order -1 to
                         // -5.
@@ -65,7 +62,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         if (d_ad.Contains("-4")) return "Approved (by Team Leader)";
                         if (d_ad.Contains("-5")) return "Accepted (by Project Controller)";
                         return "Unknown";
-                    case PivotTreeLevel.Category.ActivityTypes:
+                    case PivotTreeLevel.Category.AE_Ruleset:
                         //acts are strictly speaking nested into their types so we cannot depth-check them but I'm lazy
                         if (DepthsHasValue("-3")) return "Activity Type name";
                         if (DepthsHasValue("-4")) return "Pivot Tag";
@@ -76,7 +73,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                             if (DepthsHasValue(i.ToString())) d_aat.Add(i.ToString());
                         if (d_aat.Count <= 0) return "";
                         return "Folder depths " + string.Join(", ", d_aat);
-                    case PivotTreeLevel.Category.ViewHierarchies:
+                    case PivotTreeLevel.Category.World_ViewHierarchy:
                         // With Kedge operations the Kedge depth is described instead.
                         if (GeneralContext.SupportsKedgeOperations)
                             return KedgeDepthText;
@@ -104,7 +101,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             {
                 switch (Level.B)
                 {
-                    case PivotTreeLevel.Category.ActivityDates:
+                    case PivotTreeLevel.Category.AE_Date:
                         // Positive tokens 1 to 7 name the date parts; they are listed in that
                         // fixed order whatever order they are stored in.
                         var d_adsub = new List<string>(Level.HierarchyDepths.Split(','));
@@ -129,7 +126,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             PivotTreeLevelScope scope = null;
             switch (Level.B)
             {
-                case PivotTreeLevel.Category.DocuLinks:
+                case PivotTreeLevel.Category.World_AttributeValue:
                     if (GeneralContext.SupportsKedgeOperations)
                     {
                         // On a Kedge database pick one or more Kedge attributes and file them by their layer.
@@ -163,7 +160,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         Params = WpfInterop.Extensions.Obj_ids(win.Results),
                     };
                     break;
-                case PivotTreeLevel.Category.ViewHierarchies:
+                case PivotTreeLevel.Category.World_ViewHierarchy:
                     if (GeneralContext.SupportsKedgeOperations)
                     {
                         await SelectKedgeHierarchyAsync();
@@ -183,7 +180,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     // chosen in the dialog.
                     scope.Params.Add(vm.selectedLayerView.Item2.id);
                     break;
-                case PivotTreeLevel.Category.ActivityAtts:
+                case PivotTreeLevel.Category.AE_AttributeValue:
                     // Tick any number of attributes; ticking a folder or a set ticks everything
                     // inside it. Picking one that is already on the level does nothing.
                     var picked = AttributeChooser.Pick("Tick the attributes to add. Ticking a folder or a set ticks everything inside it.");
@@ -220,7 +217,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
         /// scope params.
         /// </summary>
         public bool IsKedgeHierarchyLevel
-            => GeneralContext.SupportsKedgeOperations && Level.B == PivotTreeLevel.Category.ViewHierarchies;
+            => GeneralContext.SupportsKedgeOperations && Level.B == PivotTreeLevel.Category.World_ViewHierarchy;
 
         public string KedgeHierarchyName
             => string.Join(" · ", ScopeItems?.SelectMany(s => s.ParamItems ?? new ObservableCollection<ScopeParam_VM>()).Select(p => p.ParamText).Where(t => !string.IsNullOrWhiteSpace(t) && t != "(none)") ?? Enumerable.Empty<string>());
@@ -303,7 +300,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             // the first time one is needed.
             var att = Level.SystemAtts[0];
             if (att.DataRec == null)
-                att.DataRec = new DataRec(att.id, Level.id, DataAtt.DataTypes.Text, value);
+                att.DataRec = new DataRec(att.id, Level.id, DataAtt.DataTypes.String, value);
             else
                 att.DataRec.v = value;
         }
@@ -476,7 +473,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             Level.ResetB(GroupByItems[groupBySelectedIndex].Item2);
 
             // Kedge hierarchy levels start at depth 1.
-            if (GeneralContext.SupportsKedgeOperations && Level.B == PivotTreeLevel.Category.ViewHierarchies)
+            if (GeneralContext.SupportsKedgeOperations && Level.B == PivotTreeLevel.Category.World_ViewHierarchy)
                 Level.SystemAtts[0].DataRec.v = "1";
 
             ScopeItems.Clear();
@@ -501,31 +498,31 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     _GroupByItems = new List<Tuple<string, PivotTreeLevel.Category>>();
 
                     //first show activity properties
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Date", PivotTreeLevel.Category.ActivityDates));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Type", PivotTreeLevel.Category.ActivityTypes));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Attribute Value", PivotTreeLevel.Category.ActivityAtts));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity ID", PivotTreeLevel.Category.ActivityIDs));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Status", PivotTreeLevel.Category.ActivityStatus));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Assigned Execution Team", PivotTreeLevel.Category.ActivityAssignedExecutionTeam));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Date", PivotTreeLevel.Category.AE_Date));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Type", PivotTreeLevel.Category.AE_Ruleset));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Attribute Value", PivotTreeLevel.Category.AE_AttributeValue));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity ID", PivotTreeLevel.Category.AE_ActivityIds));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Activity Status", PivotTreeLevel.Category.AE_ActivityStatus));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Assigned Execution Team", PivotTreeLevel.Category.AE_AssignedTeam));
 
                     //then team properties
                     //Note1: the rule is for team leaders and admin team to see names of the team members, otherwise just show team names
                     var role = App.CurrentRole;
-                    if (role == TelbevexConstants.TelbevexRoles.TeamLeadership || role == TelbevexConstants.TelbevexRoles.Admin)
-                        GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Assigned Team Members", PivotTreeLevel.Category.ActivityAssignedTeamMembers));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Currently Sitting With Team", PivotTreeLevel.Category.ActivityTeamWhoHasIt));
-                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Work Package", PivotTreeLevel.Category.ActivityWorkPackage));
+                    if (role == TelbevexConstants.TelbevexRoles.TL || role == TelbevexConstants.TelbevexRoles.TLA)
+                        GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Assigned Team Members", PivotTreeLevel.Category.AE_AssignedTeamMembers));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Currently Sitting With Team", PivotTreeLevel.Category.AE_CurrentlySittingWith));
+                    _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Work Package", PivotTreeLevel.Category.AE_WorkPackage));
 
                     //then offer ways to group by attributes from the external source
                     if (GeneralContext.SupportsKedgeOperations)
                     {
-                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Kedge Attribute Value", PivotTreeLevel.Category.DocuLinks));
-                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Kedge Hierarchy", PivotTreeLevel.Category.ViewHierarchies));
+                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Kedge Attribute Value", PivotTreeLevel.Category.World_AttributeValue));
+                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("Kedge Hierarchy", PivotTreeLevel.Category.World_ViewHierarchy));
                     }
                     else
                     {
-                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("dad Attribute Value", PivotTreeLevel.Category.DocuLinks));
-                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("dad Hierarchy", PivotTreeLevel.Category.ViewHierarchies));
+                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("dad Attribute Value", PivotTreeLevel.Category.World_AttributeValue));
+                        _GroupByItems.Add(new Tuple<string, PivotTreeLevel.Category>("dad Hierarchy", PivotTreeLevel.Category.World_ViewHierarchy));
                     }
                 }
                 return _GroupByItems;
@@ -545,7 +542,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
         {
             get
             {
-                if (Level.B != PivotTreeLevel.Category.ViewHierarchies)
+                if (Level.B != PivotTreeLevel.Category.World_ViewHierarchy)
                     return false;
 
                 if (HierarchySelectedIndex == (int)DAD_Hierarchy_Combo_Indexes.FolderName)
@@ -798,7 +795,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
         public async Task Init()
         {
-            if (Level.B == PivotTreeLevel.Category.NotSet)
+            if (Level.B == PivotTreeLevel.Category.None)
                 return;
 
             foreach (var scope in ScopeItems)
@@ -838,7 +835,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 await Tools.AE.UpdateStringByRowIdAsync(attTimeline.DataRec.idD, depths);
             else if (!string.IsNullOrEmpty(depths))
             {//create new
-                attTimeline.DataRec = new DataRec() { dt = DataAtt.DataTypes.Text, v = depths };
+                attTimeline.DataRec = new DataRec() { dt = DataAtt.DataTypes.String, v = depths };
                 await Tools.AE.UpdateStringByRowIdAsync(attTimeline.id, depths);
             }
 
@@ -898,9 +895,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
             switch (this.Level.B)
             {
-                case PivotTreeLevel.Category.NotSet:
+                case PivotTreeLevel.Category.None:
                     break;
-                case PivotTreeLevel.Category.DocuLinks:
+                case PivotTreeLevel.Category.World_AttributeValue:
                     foreach (var id in scope.Params)
                     {
                         // Attribute ids for the external source go in the rtB slot, with child id
@@ -909,7 +906,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         await Tools.AE.CreateOrUpdateRelAsync(rel);
                     }
                     break;
-                case PivotTreeLevel.Category.ViewHierarchies:
+                case PivotTreeLevel.Category.World_ViewHierarchy:
                     // only the first parameter is stored, in the rtB slot with the child left blank
                     if (scope.Params.Count > 0)
                     {
@@ -917,7 +914,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         await Tools.AE.CreateOrUpdateRelAsync(rel);
                     }
                     break;
-                case PivotTreeLevel.Category.ActivityAtts:
+                case PivotTreeLevel.Category.AE_AttributeValue:
                     foreach (var pid in scope.Params)
                     {
                         // Activity attribute ids go in as the relation child, unlike the
@@ -945,7 +942,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 var target = EffectiveValidationTarget;
                 switch (target.Level.B)
                 {
-                    case PivotTreeLevel.Category.ViewHierarchies:
+                    case PivotTreeLevel.Category.World_ViewHierarchy:
                         // Kedge hierarchy levels need only a chosen scope, whereas dad hierarchy
                         // levels in folder mode also need at least one numbered depth.
                         if (GeneralContext.SupportsKedgeOperations)
@@ -955,17 +952,17 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         return target.HierarchySelectedIndex != (int)DAD_Hierarchy_Combo_Indexes.FolderName ||
                             target.Depths_1 || target.Depths_2 || target.Depths_3 || target.Depths_4 ||
                             target.Depths_5 || target.Depths_6 || target.Depths_7;
-                    case PivotTreeLevel.Category.DocuLinks:
+                    case PivotTreeLevel.Category.World_AttributeValue:
                         return target.ScopeItems.Count > 0;
-                    case PivotTreeLevel.Category.ActivityDates:
+                    case PivotTreeLevel.Category.AE_Date:
                         return target.Depths_1 || target.Depths_2 || target.Depths_3 || target.Depths_4 || target.Depths_5 || target.Depths_6 || target.Depths_7;
-                    case PivotTreeLevel.Category.ActivityTypes:
+                    case PivotTreeLevel.Category.AE_Ruleset:
                         // Activity-type levels are complete with object or tag alone; otherwise
                         // they need a numbered depth from 1 to 6.
                         if (target.Depths_Object || target.Depths_Tag)
                             return true;
                         return target.Depths_1 || target.Depths_2 || target.Depths_3 || target.Depths_4 || target.Depths_5 || target.Depths_6;
-                    case PivotTreeLevel.Category.ActivityAtts:
+                    case PivotTreeLevel.Category.AE_AttributeValue:
                         // needs at least one activity attribute picked
                         return target.ScopeItems.Count > 0;
                     default:
@@ -983,7 +980,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 var target = EffectiveValidationTarget;
                 switch (target.Level.B)
                 {
-                    case PivotTreeLevel.Category.ViewHierarchies:
+                    case PivotTreeLevel.Category.World_ViewHierarchy:
                         if (target.ScopeItems.Count == 0)
                             return GeneralContext.SupportsKedgeOperations
                                 ? "Please select a hierarchy and a depth."
@@ -991,13 +988,13 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                         if (target.HierarchySelectedIndex == (int)DAD_Hierarchy_Combo_Indexes.FolderName)
                             return "Please select at least one folder depth level.";
                         return string.Empty;
-                    case PivotTreeLevel.Category.DocuLinks:
+                    case PivotTreeLevel.Category.World_AttributeValue:
                         return "Please add at least one " + ExternalSourceProperName + " attribute.";
-                    case PivotTreeLevel.Category.ActivityDates:
+                    case PivotTreeLevel.Category.AE_Date:
                         return "Please select at least one date grouping option (Year, Quarter, Month, Week, or Day).";
-                    case PivotTreeLevel.Category.ActivityTypes:
+                    case PivotTreeLevel.Category.AE_Ruleset:
                         return "Please select a grouping option: folder depths, activity type name, or pivot tag.";
-                    case PivotTreeLevel.Category.ActivityAtts:
+                    case PivotTreeLevel.Category.AE_AttributeValue:
                         return "Please add at least one activity attribute.";
                     default:
                         return string.Empty;

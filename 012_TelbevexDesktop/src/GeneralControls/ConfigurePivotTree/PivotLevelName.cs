@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       {
         // The guarded Kedge cases must stay above the plain Folder and Color cases, because the
         // first matching case wins.
-        case PivotTreeLevel.Category.Folder
+        case PivotTreeLevel.Category.World_ViewHierarchy
           when GeneralContext.SupportsKedgeOperations:
           {
             var folders = await FolderNamesAsync();
@@ -85,19 +85,19 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             return ids.Select(id => folders.TryGetValue(id, out var f) ? f : null).ToList();
           }
 
-        case PivotTreeLevel.Category.Color
+        case PivotTreeLevel.Category.World_AttributeValue
           when GeneralContext.SupportsKedgeOperations:
           return null;
 
-        case PivotTreeLevel.Category.Folder:
-        case PivotTreeLevel.Category.Color:
+        case PivotTreeLevel.Category.World_ViewHierarchy:
+        case PivotTreeLevel.Category.World_AttributeValue:
           {
             var qr = await GeneralContext.Tools.Execute(new GetXObjsTool(), new GetXObjsInput(ids));
             // A failed query gives null names rather than an empty list.
             return qr.Success ? qr.Value?.Select(x => (string?)((Obj)x).D).ToList() : null;
           }
 
-        case PivotTreeLevel.Category.Drive:
+        case PivotTreeLevel.Category.AE_AttributeValue:
         {
           var objs = await Tools.AE.GetObjsIncludingSystemDataSlowAsync(ids);
           return objs?.Select(o => (string?)o.D).ToList();
@@ -113,7 +113,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
     /// child until a childless or unnamed folder, then picks the example at the level's depth.</summary>
     private static async Task<string?> ExampleAsync(PivotTreeLevel level)
     {
-      if (level.B != PivotTreeLevel.Category.Folder || !GeneralContext.SupportsKedgeOperations)
+      if (level.B != PivotTreeLevel.Category.World_ViewHierarchy || !GeneralContext.SupportsKedgeOperations)
         return null;
       List<int> ids = ScopeParams(level);
       if (ids.Count == 0) return null;
@@ -182,7 +182,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       var names = new System.Collections.Generic.Dictionary<int, string>();
       var rg = new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsInput(
         1,
-        selectList: "d");
+        OrderBy: "d");
       var qr = await GeneralContext.Tools.Execute(new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsTool(), rg);
       // On failure the empty dictionary is returned and kept in the cache.
       if (qr.Success)

@@ -50,7 +50,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       // would throw here.
       switch (_level.B)
       {
-        case PivotTreeLevel.Category.Drive:
+        case PivotTreeLevel.Category.AE_AttributeValue:
           var objs = _scope.Params != null && _scope.Params.Count > 0
             ? await ((DomainTools)Tools.AE).GetObjsAsync(_scope.Params)
             : new List<Obj>();
@@ -60,16 +60,16 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
         // These guarded cases must precede the plain Color and Folder labels below, or Kedge
         // levels would take the non-Kedge path.
-        case PivotTreeLevel.Category.Color when GeneralContext.SupportsKedgeOperations:
+        case PivotTreeLevel.Category.World_AttributeValue when GeneralContext.SupportsKedgeOperations:
           await InitKedgeScopeDisplay();
           break;
 
-        case PivotTreeLevel.Category.Folder when GeneralContext.SupportsKedgeOperations:
+        case PivotTreeLevel.Category.World_ViewHierarchy when GeneralContext.SupportsKedgeOperations:
           await InitKedgeFolderScopeDisplay();
           break;
 
-        case PivotTreeLevel.Category.Color:
-        case PivotTreeLevel.Category.Folder:
+        case PivotTreeLevel.Category.World_AttributeValue:
+        case PivotTreeLevel.Category.World_ViewHierarchy:
           // The layer is fetched only when none is held yet and the scope names a positive layer
           // id.
           if (_scope != null && _layer == null && _scope.ScopeLayerId > 0)
@@ -85,7 +85,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
               return;
             }
             // Only the first param is looked up as the view; any further params are ignored here.
-            if (_level.B == PivotTreeLevel.Category.Folder && _scope.Params != null && _scope.Params.Count > 0)
+            if (_level.B == PivotTreeLevel.Category.World_ViewHierarchy && _scope.Params != null && _scope.Params.Count > 0)
             {
               var viewQr = await GeneralContext.Tools.Execute(
                 new GetXObjTool(), new GetXObjInput(_scope.Params[0]));
@@ -98,7 +98,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             }
           }
 
-          if (_level.B == PivotTreeLevel.Category.Color)
+          if (_level.B == PivotTreeLevel.Category.World_AttributeValue)
           {
             List<XObj> xos;
             if (_scope.Params != null && _scope.Params.Count > 0)
@@ -118,7 +118,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                 ParamItems.Add(new ScopeParam_VM(((Obj)_layer!).D + ": ", ((Obj)xo).D));
           }
 
-          if (_level.B == PivotTreeLevel.Category.Folder)
+          if (_level.B == PivotTreeLevel.Category.World_ViewHierarchy)
             ParamItems.Add(new ScopeParam_VM(((Obj)_layer!).D + ": ", (_view as Obj)?.D));
           break;
       }
@@ -154,7 +154,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       }
       var names = new Dictionary<int, string>();
       var nameQr = await GeneralContext.Tools.Execute(new QueryObjsTool(),
-        new QueryObjsInput(1, selectList: "d"));
+        new QueryObjsInput(1, OrderBy: "d"));
       if (nameQr.Success)
         foreach (Obj o in nameQr.Value!) names[o.id] = o.D ?? $"Folder #{o.id}"; // one query, full set
       foreach (var id in _scope.Params)

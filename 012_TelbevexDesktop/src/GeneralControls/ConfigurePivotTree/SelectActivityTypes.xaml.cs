@@ -38,7 +38,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 		private Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker _picker = new Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker(
 			System.Array.Empty<Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.Node>(), null);
 		private readonly System.Collections.Generic.Dictionary<int, TypeNode_VM> _nodes = new System.Collections.Generic.Dictionary<int, TypeNode_VM>();
-		private Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes _mode = Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Specific;
+		private Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes _mode = Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Only;
 		private string _searchText = string.Empty;
 		private string _loadError = string.Empty;
 
@@ -46,17 +46,17 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 		{
 			// Any mode other than Except counts as "only", so None and Specific both show this
 			// option as selected.
-			get => _mode != Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except;
+			get => _mode != Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept;
 			// Only a true value acts; the radio button being cleared never changes the mode.
-			set { if (value) SetMode(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Specific); }
+			set { if (value) SetMode(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Only); }
 		}
 		public bool IsAllExcept
 		{
-			get => _mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except;
-			set { if (value) SetMode(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except); }
+			get => _mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept;
+			set { if (value) SetMode(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept); }
 		}
-		public string OnlyLabel => Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.ModeLabel(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Specific);
-		public string AllExceptLabel => Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.ModeLabel(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except);
+		public string OnlyLabel => Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.ModeLabel(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Only);
+		public string AllExceptLabel => Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.ModeLabel(Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept);
 		public string ModeExplanation => Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.ModeExplanation(_mode);
 
 		public string SearchText
@@ -84,7 +84,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 				// With nothing ticked, the saved Result has mode None and no filter.
 				if (!HasChoice) return "Nothing ticked. The pivot tree shows all activity types.";
 				int total = _picker.TotalTypeCount, withActivities = _picker.ResolvedTypeCount;
-				string head = _mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except
+				string head = _mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept
 					? $"{total - withActivities} of {total} activity types are shown."
 					: $"{withActivities} of {total} activity types are shown.";
 				bool anyFolder = System.Linq.Enumerable.Any(Choice, c => c.IsFolder);
@@ -106,9 +106,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 		{
 			// Every mode other than Except is read as Specific, so a stored None opens with "only"
 			// selected.
-			_mode = current.Mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except
-				? Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Except
-				: Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Specific;
+			_mode = current.Mode == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept
+				? Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.AllExcept
+				: Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.Only;
 			RaiseModeChanged();
 
 			// A null tree still leads to an empty picker, so the dialog opens empty with LoadError
@@ -144,7 +144,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 		/// </summary>
 		public Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter Result =>
 			new Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter(
-				_picker.Picks.Count > 0 ? _mode : Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.None,
+				_picker.Picks.Count > 0 ? _mode : Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilter.Modes.All,
 				_picker.Picks);
 
 		/// <summary>
@@ -260,7 +260,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 			get => _state switch
 			{
 				Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Picked => true,
-				Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Inherited => true,
+				Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Implied => true,
 				Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Partial => null,
 				_ => false,
 			};
@@ -269,9 +269,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 			set => _owner.Toggle(this);
 		}
 
-		public bool CanChange => _state != Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Inherited;
+		public bool CanChange => _state != Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Implied;
 
-		public string ToolTipText => _state == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Inherited
+		public string ToolTipText => _state == Telbevex.Base.Objects.PivotTree.PivotTreeTypeFilterPicker.States.Implied
 			? "Included with the folder above. Untick that folder to choose inside it."
 			: IsFolder ? "Tick to take every activity type in this folder, including ones added later."
 			           : "Tick to take this activity type.";

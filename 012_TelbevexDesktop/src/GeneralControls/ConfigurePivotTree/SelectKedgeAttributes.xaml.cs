@@ -113,7 +113,7 @@ public partial class SelectKedgeAttributes : CustomChromeWindow
          // Definitions are keyed by OWNING object type — a domain-object owner is matched at sub-type 0;
          // any other owner is looked up under type 2 with the owner's own identity (owning_b, owning_c).
          var thing = KedgeAnchors.IsDomainObjType(r.OwningB)
-            ? schema.FindThing(r.OwningB, r.OwningC)
+            ? schema.FindThing(r.OwningB, r.OwningC, 0)
             : schema.FindThing(2, r.OwningB, r.OwningC);
          // Matches on the definition's own Id, not AttId; when no owner or attribute resolves, the
          // row still shows using its raw label and "B.C" type label.
@@ -121,8 +121,8 @@ public partial class SelectKedgeAttributes : CustomChromeWindow
          var attId = attr?.AttId ?? r.Label;
          var typeId = thing?.TypeId ?? r.TypeLabel;
          // Unresolved attributes fall back to Text so an icon style can always be looked up.
-         var dataType = attr?.DataType ?? Telbevex.Base.Objects.DataAtt.DataTypes.Text;
-         var iconStyle = cachedImgs.GetIconStyleFromObj(Telbevex.Base.Objects.ObjTypes.Attribute, 0, (int)dataType);
+         var dataType = attr?.DataType ?? Telbevex.Base.Objects.DataAtt.DataTypes.String;
+         var iconStyle = cachedImgs.GetIconStyleFromObj(Telbevex.Base.Objects.ObjTypes.DataAtt, 0, (int)dataType);
 
          return new WorldAttRow_VM(r, iconStyle.Kind, IconBrushKeys.ResolveBrush(iconStyle), attId, typeId, dataType);
     }
@@ -137,7 +137,7 @@ public partial class SelectKedgeAttributes : CustomChromeWindow
 
       var result = await GeneralContext.Tools.Execute(
          new QueryObjsTool(),
-         new QueryObjsInput(AttributeDefinitionObjTypeId, null, "b", false, null, Telbevex.L4.Toolbox.Core.ToolDbTarget.World));
+         new QueryObjsInput(AttributeDefinitionObjTypeId, null, "b", false, null, Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge));
 
          if (!result.Success)
             return (rows, result.UserMessage ?? "no detail");

@@ -76,8 +76,8 @@ public sealed class SelectKedgeHierarchy_VM : Telbevex.WpfInterop.Base_VM
             var objsResult = await GeneralContext.Tools.Execute(
                 new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsTool(),
                 new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsInput(
-                    1, ExtraFilters: null, classification: "d", isPartA: false, collect: null,
-                    DbTarget: Telbevex.L4.Toolbox.Core.ToolDbTarget.ExternalAsOfMinDate));
+                    1, Match: null, OrderBy: "d", Descending: false, Top: null,
+                    Target: Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge));
             if (!objsResult.Success)
             {
                 StatusText = "Load failed: " + (objsResult.UserMessage ?? "no detail");
@@ -102,7 +102,7 @@ public sealed class SelectKedgeHierarchy_VM : Telbevex.WpfInterop.Base_VM
                 var parentsResult = await GeneralContext.Tools.Execute(
                     new Telbevex.L4.Toolbox.AE.Tools.Primitives.ParentsByChildTool(),
                     new Telbevex.L4.Toolbox.AE.Tools.Primitives.ParentsByChildInput(
-                        parIdsC, RelA: 1, DbTarget: Telbevex.L4.Toolbox.Core.ToolDbTarget.ExternalAsOfMinDate));
+                        parIdsC, RelTypeId: 1, Target: Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge));
                 if (!parentsResult.Success)
                 {
                     StatusText = "Load failed reading folder containment: " + (parentsResult.UserMessage ?? "no detail");

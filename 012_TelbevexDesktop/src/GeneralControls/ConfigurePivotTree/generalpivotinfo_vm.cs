@@ -1,5 +1,4 @@
 using System.Windows;
-using Telbevex.Base.AttributeMatching;
 
 namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 {

@@ -72,7 +72,7 @@ namespace Telbevex.Desktop.GeneralControls.Deletions
                 var probe = await GeneralContext.Tools.Execute<CascadeDeleteInput, CascadeDeletePlanResult>(
                     new CascadeDeletePreviewTool(),
                     new CascadeDeleteInput(t.ObjId, t.Role),
-                    busyHost: null, false, true, false);
+                    busy: null, false, true, false);
                 // One failed preview aborts the whole batch before the window opens, so nothing is
                 // deleted, not even targets whose previews succeeded.
                 if (!probe.Success || probe.Value is null)
@@ -105,7 +105,7 @@ namespace Telbevex.Desktop.GeneralControls.Deletions
                 var result = await GeneralContext.Tools.Execute<CascadeDeleteInput, CascadeDeletePlanResult>(
                     new CascadeDeleteTool(),
                     new CascadeDeleteInput(p.ObjId, p.Role), // the target's own stored role
-                    busyHost: null, true, false, true);
+                    busy: null, true, false, true);
                 // The result is true if any single delete succeeded, so a partly failed batch
                 // still tells the caller that something changed.
                 anyDeleted |= result.Success;

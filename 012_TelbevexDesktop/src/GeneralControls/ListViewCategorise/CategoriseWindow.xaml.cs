@@ -56,8 +56,8 @@ namespace Telbevex.Desktop.GeneralControls.ListViewCategorise
 
 
     /// <summary>
-    /// Categorises the selected users: the chosen category is written to a system attribute of the
-    /// extended object of each user's relation.
+    /// Categorises the selected users (the chosen category is written to a system attribute of the
+    /// extended object of each user's relation) or the selected attributes (their CategoryTag).
     /// </summary>
     public class Categorise_VM : BaseCategoriseListItems_VM
     {
@@ -74,8 +74,7 @@ namespace Telbevex.Desktop.GeneralControls.ListViewCategorise
 
         public async Task Init_ForUsers(List<Obj> selected_users, Desktop.GeneralControls.UserList.UserList_VM vm)
         {
-            // The context chosen here decides which branch DoActualSaving takes; Users is the only
-            // context handled.
+            // The context chosen here decides which branch DoActualSaving takes.
             context = Contexts.Users;
             source_vm = vm;
 
@@ -115,8 +114,44 @@ namespace Telbevex.Desktop.GeneralControls.ListViewCategorise
         }
 
 
+        /// <summary>
+        /// Categorises the selected attributes: the category is their CategoryTag system attribute,
+        /// and the choices offered are the categories they already carry.
+        /// </summary>
+        public void Init_ForAttributes(List<Obj> selected_attributes)
+        {
+            context = Contexts.Attributes;
+            _Selected_Objs = selected_attributes;
+            Title = _Selected_Objs.Count == 1
+                ? "Categorise Selected Attribute '" + _Selected_Objs[0].D + "'"
+                : "Categorise " + _Selected_Objs.Count + " Selected Attributes";
+
+            ExistingItems.Clear();
+            foreach (string cat in _Selected_Objs.OfType<DataAtt>()
+                         .Select(a => a.SystemAtts[(int)DataAtt.SysAttIdx.CategoryTag].DataRec?.vString())
+                         .Where(c => !string.IsNullOrEmpty(c)).Distinct())
+            {
+                ExistingItems.Add(cat);
+            }
+        }
+
         protected override async Task DoActualSaving(string newCategory)
         {
+            if (context == Contexts.Attributes)
+            {
+                foreach (DataAtt da in base._Selected_Objs.OfType<DataAtt>())
+                {
+                    // An existing value row is updated in place; otherwise the attribute is set,
+                    // which creates its value.
+                    DataAtt tag = da.SystemAtts[(int)DataAtt.SysAttIdx.CategoryTag];
+                    if (tag.DataRec != null && tag.DataRec.idD > 0)
+                        await Tools.AE.UpdateStringByRowIdAsync(tag.DataRec.idD, newCategory ?? "");
+                    else
+                        await Tools.AE.SetSystemAttStringAsync(da.id, tag.id, newCategory ?? "");
+                }
+                return;
+            }
+
             if (context == Contexts.Users)
             {
                 var extendeds_to_load = new List<Tuple3_IntIntInt>();
@@ -177,7 +212,8 @@ namespace Telbevex.Desktop.GeneralControls.ListViewCategorise
 
         public enum Contexts
         {
-            Users
+            Users,
+            Attributes
         }
     }
 }

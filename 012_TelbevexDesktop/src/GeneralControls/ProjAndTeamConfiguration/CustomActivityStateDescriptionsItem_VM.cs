@@ -1,7 +1,6 @@
 using Material.Icons;
 
 using Telbevex.Base.Business;
-using Telbevex.Core;
 
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using Telbevex.Core;
 using Telbevex.Base.Objects;
 using Telbevex.Base;
 using System.Collections.ObjectModel;

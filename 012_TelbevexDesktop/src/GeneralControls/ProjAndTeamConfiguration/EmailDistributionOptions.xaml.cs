@@ -21,7 +21,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
             // Projects flagged for email sync show the on-premises panel instead of the cloud
             // settings.
             var flags = (Base.Objects.Project.SpecialProjectFlags)App.CurrentScopeContainer.cap.project!.C;
-            if (flags.HasFlag(Base.Objects.Project.SpecialProjectFlags.SyncWithEmailNotification))
+            if (flags.HasFlag(Base.Objects.Project.SpecialProjectFlags.IsOnPremises))
             {
                 this.grdCloud.Visibility = Visibility.Collapsed;
                 this.grdOnPrem.Visibility = Visibility.Visible;
@@ -37,7 +37,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
         {
             var flags = (Base.Objects.Project.SpecialProjectFlags)App.CurrentScopeContainer.cap.project!.C;
             // The on-premises case loads none of the cloud settings below.
-            if (flags.HasFlag(Base.Objects.Project.SpecialProjectFlags.SyncWithEmailNotification)) { return; }
+            if (flags.HasFlag(Base.Objects.Project.SpecialProjectFlags.IsOnPremises)) { return; }
 
             try
             {
@@ -48,11 +48,11 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
                 int idAE = App.CurrentScopeContainer.GetProj_or_teamAE().id;
 
                 // Two subscription lists share the same ids and differ only in alert type.
-                var vm = new EmailSubscriptions_VM(Base.Rel.Rel_Email_Parent_User.enAlertType.Add, idTelbevex, idAE);
+                var vm = new EmailSubscriptions_VM(Base.Rel.Rel_Email_Parent_User.enAlertType.RaisingAnActivity, idTelbevex, idAE);
                 this.raising.DataContext = vm;
                 await vm.Refresh();
 
-                var vm_status = new EmailSubscriptions_VM(Base.Rel.Rel_Email_Parent_User.enAlertType.StatusChanged, idTelbevex, idAE);
+                var vm_status = new EmailSubscriptions_VM(Base.Rel.Rel_Email_Parent_User.enAlertType.UpdatingActivities, idTelbevex, idAE);
                 this.statuschanged.DataContext = vm_status;
                 await vm_status.Refresh();
 

@@ -3,13 +3,9 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.ChangeActivityStatus2;
-using Telbevex.Desktop.Messaging;
-using Telbevex.Interfaces;
 using Telbevex.L4.Toolbox.Dad;
-using Telbevex.L4.Toolbox.RelDB;
 using Telbevex.MSALInterop;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.General.MsgBox;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -61,7 +57,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
                 // Items untouched.
                 subs = subs.OrderBy(e => e.telbevexUser.D).ToList();
 
-                var parentAE = isProject ? App.CurrentScopeContainer.projAE : App.CurrentScopeContainer.teamAE;
+                Obj parentAE = isProject ? App.CurrentScopeContainer.projAE : App.CurrentScopeContainer.teamAE;
                 foreach (var sub in subs)
                 {
                     Items.Add(new EmailUserRow_VM(parentAE, sub));
@@ -170,13 +166,13 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
             {
                 switch (sub.email_parent_user.rtC)
                 {
-                    case Rel_Email_Parent_User.enSubscriptionType.AsIt:
+                    case Rel_Email_Parent_User.enSubscriptionType.Always:
                         Sub3 = true;
                         break;
-                    case Rel_Email_Parent_User.enSubscriptionType.DailySummary:
+                    case Rel_Email_Parent_User.enSubscriptionType.Optional:
                         Sub1 = true;
                         break;
-                    case Rel_Email_Parent_User.enSubscriptionType.No:
+                    case Rel_Email_Parent_User.enSubscriptionType.Disabled:
                         Sub2 = true;
                         break;
                     default:
@@ -199,19 +195,19 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
 
             // Stays NotSet if no flag is true; when more than one is true the first in the order
             // below wins.
-            Rel_Email_Parent_User.enSubscriptionType subscriptionType = Rel_Email_Parent_User.enSubscriptionType.NotSet;
+            Rel_Email_Parent_User.enSubscriptionType subscriptionType = Rel_Email_Parent_User.enSubscriptionType.None;
 
             if (Sub1 == true) //daily summary
             {
-                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.DailySummary; 
+                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.Optional; 
             }
             else if (Sub2 == true)//no
             {
-                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.No; 
+                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.Disabled; 
             }
             else if (Sub3 == true)//as it happens
             {
-                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.AsIt;
+                subscriptionType = Rel_Email_Parent_User.enSubscriptionType.Always;
             }
             
             if (sub.email_parent_user == null)

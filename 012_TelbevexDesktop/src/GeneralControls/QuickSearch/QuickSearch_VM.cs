@@ -9,7 +9,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels.Dashboard;
 using Telbevex.Base.ViewModels.Search;
-using Telbevex.Controls;
 using Telbevex.Desktop.GeneralControls.ActivityListView;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.Core;
@@ -365,11 +364,11 @@ public class QuickSearch_VM : Base_VM
             // The time is read once so the three status lines show the same elapsed value.
             var elapsedMs = stopWatch.ElapsedMilliseconds;
 
-            // TakeGroup sets the take through ref while the loop enumerates. StatusLine gets both
+            // TakeGroup sets the take through out while the loop enumerates. StatusLine gets both
             // the shown count and that take.
             var componentTake = 0;
             foreach (XObj q in QuickSearchCapRules.TakeGroup(
-                output.Value.Where(q => q.B == 9).OrderBy(x => x.D), ref componentTake))
+                output.Value.Where(q => q.B == 9).OrderBy(x => x.D), out componentTake))
             {
                 ExternalComponentResults.Add(q);
             }
@@ -380,7 +379,7 @@ public class QuickSearch_VM : Base_VM
             // ------------- Show Connector results ----------------
             var connectorTake = 0;
             foreach (XObj q in QuickSearchCapRules.TakeGroup(
-                output.Value.Where(q => q.B == 10).OrderBy(x => x.D), ref connectorTake))
+                output.Value.Where(q => q.B == 10).OrderBy(x => x.D), out connectorTake))
             {
                 ExternalConnectorResults.Add(q);
             }
@@ -391,7 +390,7 @@ public class QuickSearch_VM : Base_VM
             // ------------- Show Saved Layout results ----------------
             var layoutTake = 0;
             foreach (XObj q in QuickSearchCapRules.TakeGroup(
-                output.Value.Where(q => q.C == 1819).OrderBy(x => x.D), ref layoutTake))
+                output.Value.Where(q => q.C == 1819).OrderBy(x => x.D), out layoutTake))
             {
                 SavedLayoutItems.Add(q);
             }

@@ -163,11 +163,11 @@ namespace Telbevex.Desktop.GeneralControls.UserList
 
         public async Task InitAsync()
         {
-            var categories  = await Tools.AE.GetDistinctUserCategoryValuesAsync(Base.Rel.RelTypes.rtTeam_User, _teamTelbevex.id);
+            var categories  = await Tools.AE.GetDistinctUserCategoryValuesAsync(Base.Rel.RelTypes.Team_User, _teamTelbevex.id);
             // A null category result becomes an empty list.
             Categories      = new ObservableCollection<string>(categories ?? new List<string>());
 
-            UserListVM = new UserList_VM(_listView, _teamTelbevex, filter_TeamUsers: true, showToolBar: false);
+            UserListVM = new UserList_VM(_listView, _teamTelbevex, approvedOnly: true, showMenuButton: false);
             await UserListVM.Init();
 
             // Categories and UserListVM were replaced through private setters that raise nothing,

@@ -36,7 +36,7 @@ namespace Telbevex.Desktop.GeneralControls.UserList
         /// </summary>
         public async Task Init()
         {
-            UserList_VM vm = new UserList_VM(usersControl.GetListView(), GeneralContext.teamTelbevex , filter_TeamUsers: true, showToolBar:false);
+            UserList_VM vm = new UserList_VM(usersControl.GetListView(), GeneralContext.teamTelbevex , approvedOnly: true, showMenuButton: false);
             this.DataContext = vm;
             await vm.Init();
         }

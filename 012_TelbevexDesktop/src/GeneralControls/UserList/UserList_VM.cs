@@ -32,13 +32,13 @@ namespace Telbevex.Desktop.GeneralControls.UserList
 			switch (_parent.A)
 			{
 				case ObjTypes.Project:
-					source_rtA = RelTypes.Project_MemberUser;
+					source_rtA = RelTypes.Project_User;
 					break;
-				case ObjTypes.Service:
-					source_rtA = RelTypes.Service_UserMember;
+				case ObjTypes.Team:
+					source_rtA = RelTypes.Team_User;
 					break;
-				case ObjTypes.Library:
-					source_rtA = RelTypes.Library_UserMember;
+				case ObjTypes.Root:
+					source_rtA = RelTypes.Root_User;
 					break;
 				default:
 					break;
@@ -59,13 +59,13 @@ namespace Telbevex.Desktop.GeneralControls.UserList
 			switch (_parent.A)
 			{
 				case ObjTypes.Project:
-					source_rtA = RelTypes.Project_MemberUser;
+					source_rtA = RelTypes.Project_User;
 					break;
-				case ObjTypes.Service:
-					source_rtA = RelTypes.Service_UserMember;
+				case ObjTypes.Team:
+					source_rtA = RelTypes.Team_User;
 					break;
-				case ObjTypes.Library:
-					source_rtA = RelTypes.Library_UserMember;
+				case ObjTypes.Root:
+					source_rtA = RelTypes.Root_User;
 					break;
 				default:
 					return items;
@@ -132,7 +132,7 @@ namespace Telbevex.Desktop.GeneralControls.UserList
 			return null;
 		}
 
-		protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, CachedImages ci)
+		protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, Telbevex.WpfInterop.CachedImages ci)
 		{
 			RelParentUserExtended parent_relationship_details = (RelParentUserExtended)t.Item2;
 			// Rebuilds the relation from the stored ids and enums so the item can show and edit

@@ -1,14 +1,9 @@
 using System;
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Business.Config;
-using Telbevex.Base.Business.Enums;
-using Telbevex.Base.Dad;
-using Telbevex.Base.Msg;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Images;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -95,7 +90,7 @@ namespace Telbevex.Desktop.GeneralControls.Users
             if (vm.Rel == null)
             {
                 // new rel. Skip if no status
-                if (new_state != Rel_Parent_User.enStatus.DELETED)
+                if (new_state != Rel_Parent_User.enStatus.NoStatus)
                 {
                     // create new Rel of correct type and
                     // save to db

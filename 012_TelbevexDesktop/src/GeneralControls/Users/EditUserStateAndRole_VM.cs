@@ -23,7 +23,7 @@ namespace Telbevex.Desktop.GeneralControls.Users
         private bool _isNewEnabled      = true;
         private bool _isPendingEnabled  = true;
 
-        private Base.Rel.Rel_Parent_User.enStatus _selectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstNone;
+        private Base.Rel.Rel_Parent_User.enStatus _selectedStatus = Base.Rel.Rel_Parent_User.enStatus.NoStatus;
         /// <summary>
         /// Role read from the existing relation. UpdateRoleDefaults restores it when the status
         /// returns to approved, so switching away and back does not lose it.
@@ -73,12 +73,12 @@ namespace Telbevex.Desktop.GeneralControls.Users
 
         public string ParentJoinText
         {
-            get => _parentObjType == Base.Objects.ObjTypes.otProject ? "on the project" : "with";
+            get => _parentObjType == Base.Objects.ObjTypes.Project ? "on the project" : "with";
         }
 
         public Material.Icons.MaterialIconKind ParentIconKind
         {
-            get => _parentObjType == Base.Objects.ObjTypes.otProject ? MaterialIconKind.Folder : MaterialIconKind.Account;
+            get => _parentObjType == Base.Objects.ObjTypes.Project ? MaterialIconKind.Folder : MaterialIconKind.Account;
         }
 
         public Visibility NoStatusVisibility
@@ -149,42 +149,42 @@ namespace Telbevex.Desktop.GeneralControls.Users
 
         public bool IsNoStatusChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstNone;
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.NoStatus;
             // A false value is ignored. Unchecking the old radio button must not change the
             // status; only the newly checked one sets it.
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstNone; }
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.NoStatus; }
         }
         public bool IsNewChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstNew;
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstNew; }
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.New;
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.New; }
         }
         public bool IsPendingChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstPending;
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstPending; }
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.RequestPending;
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.RequestPending; }
         }
 
         public bool IsApprovedChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstApproved;
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstApproved; }
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.Approved;
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.Approved; }
         }
         public bool IsDeniedChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstDenied;
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstDenied; }
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.Denied;
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.Denied; }
         }
         public bool IsBlockedChecked
         {
-            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstBlocked;
-            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstBlocked; }
+            get           => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.DeniedAndBlocked;
+            set           { if (value) SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.DeniedAndBlocked; }
         }
 
         /// <summary>
         /// Only an approved member can hold a role. Any other status forces the role to rloNONE.
         /// </summary>
-        public bool RolesEnabled => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstApproved;
+        public bool RolesEnabled => _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.Approved;
 
         private Base.Rel.Rel_Parent_User.enRole  _selectedRole;
         public Base.Rel.Rel_Parent_User.enRole SelectedRole
@@ -208,40 +208,40 @@ namespace Telbevex.Desktop.GeneralControls.Users
 
         public bool IsRoleNoneChecked
         {
-            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.rloNONE;
-            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloNONE; }
+            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.None;
+            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.None; }
         }
 
         public bool IsRoleViewOnlyChecked
         {
-            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.rloVIEW_ONLY;
-            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloVIEW_ONLY; }
+            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.ViewOnly;
+            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.ViewOnly; }
         }
         public bool IsRoleEditChecked
         {
-            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.rloEDIT;
-            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloEDIT; }
+            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.Edit;
+            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.Edit; }
         }
 
         public bool IsRoleEditAndApproveChecked
         {
-            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.rloEDIT_AND_APPROVE;
-            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloEDIT_AND_APPROVE; }
+            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.EditAndApprove;
+            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.EditAndApprove; }
         }
         public bool IsRoleEditAndApproveAndConfigureChecked
         {
-            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.rloEDIT_AND_APPROVE_AND_CONFIGURE;
-            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloEDIT_AND_APPROVE_AND_CONFIGURE; }
+            get           => _selectedRole == Base.Rel.Rel_Parent_User.enRole.EditAndApproveAndConfigure;
+            set           { if (value) SelectedRole = Base.Rel.Rel_Parent_User.enRole.EditAndApproveAndConfigure; }
         }
 
         public Visibility TeamRolesVisibility
         {
-            get => _parentObjType == Base.Objects.ObjTypes.otTeam ? Visibility.Visible : Visibility.Collapsed;
+            get => _parentObjType == Base.Objects.ObjTypes.Team ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public Visibility ProjectRolesVisibility
         {
-            get => _parentObjType == Base.Objects.ObjTypes.otProject ? Visibility.Visible : Visibility.Collapsed;
+            get => _parentObjType == Base.Objects.ObjTypes.Project ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private string _statusDescription = "";
@@ -264,7 +264,7 @@ namespace Telbevex.Desktop.GeneralControls.Users
         /// </summary>
         private void UpdateDescriptions()
         {
-            Base.Rel.Rel_Parent_User r = _parentObjType == Base.Objects.ObjTypes.otTeam
+            Base.Rel.Rel_Parent_User r = _parentObjType == Base.Objects.ObjTypes.Team
                 ? new Base.Rel.Rel_Team_User() : (Base.Rel.Rel_Parent_User)new Base.Rel.Rel_Project_User();
             r.rtB = _selectedStatus;
             r.rtC = _selectedRole;
@@ -282,13 +282,13 @@ namespace Telbevex.Desktop.GeneralControls.Users
         {
             if (RolesEnabled)
             {
-                if (_selectedRole == Base.Rel.Rel_Parent_User.enRole.rloNONE)
-                    SelectedRole = _storedRole != Base.Rel.Rel_Parent_User.enRole.rloNONE
+                if (_selectedRole == Base.Rel.Rel_Parent_User.enRole.None)
+                    SelectedRole = _storedRole != Base.Rel.Rel_Parent_User.enRole.None
                         ? _storedRole
-                        : Base.Rel.Rel_Parent_User.enRole.rloVIEW_ONLY;
+                        : Base.Rel.Rel_Parent_User.enRole.ViewOnly;
             }
             else
-                SelectedRole = Base.Rel.Rel_Parent_User.enRole.rloNONE;
+                SelectedRole = Base.Rel.Rel_Parent_User.enRole.None;
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace Telbevex.Desktop.GeneralControls.Users
             Rel               = await Tools.Telbevex.GetUserRelWithParentAsync(parent.A, parent.id, user.id);
 
             if (Rel == null)
-                SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.rstNone;
+                SelectedStatus = Base.Rel.Rel_Parent_User.enStatus.NoStatus;
             else
             {
                 // This must come before SelectedStatus, because the status change calls
@@ -318,9 +318,9 @@ namespace Telbevex.Desktop.GeneralControls.Users
 
             // The no-status, new and pending options are shown only when they are the member's
             // current status, so that state stays visible.
-            NoStatusVisibility = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstNone    ? Visibility.Visible : Visibility.Collapsed;
-            NewVisibility      = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstNew     ? Visibility.Visible : Visibility.Collapsed;
-            PendingVisibility  = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.rstPending ? Visibility.Visible : Visibility.Collapsed;
+            NoStatusVisibility = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.NoStatus    ? Visibility.Visible : Visibility.Collapsed;
+            NewVisibility      = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.New     ? Visibility.Visible : Visibility.Collapsed;
+            PendingVisibility  = _selectedStatus == Base.Rel.Rel_Parent_User.enStatus.RequestPending ? Visibility.Visible : Visibility.Collapsed;
 
             // These options can be shown but never chosen. A manager can move away from them but
             // not back.

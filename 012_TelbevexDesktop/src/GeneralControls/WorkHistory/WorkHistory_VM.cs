@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.Base.UI.ActivityList;
 using Telbevex.UI.Core.ActivityDetails;
 using Telbevex.WpfInterop;
 

@@ -1,6 +1,4 @@
 using Telbevex.Desktop.Dashboard;
-using Telbevex.Desktop.Dashboard.Projects;
-using Telbevex.Base.Objects.DataLake;
 using Telbevex.Base.ViewModels.Dashboard;
 using LiveChartsCore.SkiaSharpView.WPF;
 using System.Text.Json;

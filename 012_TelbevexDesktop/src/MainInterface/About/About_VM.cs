@@ -40,7 +40,7 @@ public class About_VM : Base_VM
         else
         {
             C1 = GeneralContext.pipeTelbevexNew.ConnMethod.ToString();
-            if (GeneralContext.pipeTelbevexNew.ConnMethod == PipelineBase.ConnMethods.WebAPI)
+            if (GeneralContext.pipeTelbevexNew.ConnMethod == PipelineBase.ConnMethods.API)
                 C1 += ": " + GeneralContext.pipeTelbevexNew.AuthApiCaption;
         }
 

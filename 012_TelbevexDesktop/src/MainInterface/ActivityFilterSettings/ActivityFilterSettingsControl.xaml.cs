@@ -161,7 +161,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                 if (App.CurrentScopeContainer?.ScopesTree_VM is { } tree)
                 {
                     await tree.RefreshSomething(Application.Current.Dispatcher,
-                        Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.Everything, true);
+                        Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot, true);
                 }
             }
         }
@@ -228,7 +228,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                     found.Add(new SavedScopeChoice(scope,
                         path.Length == 0 ? scope.D! : $"{path} / {scope.D}"));
                 }
-                else if (child.o1 != null && child.o1.A == Atts.A_BFOLDER && child.hasChildren)
+                else if (child.o1 != null && child.o1.A == ObjTypes.Folder && child.hasChildren)
                 {
                     // Only folders reporting children are descended into; the path joins names
                     // with " / ", e.g. "A / B".

@@ -137,8 +137,8 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                 _applyingPeriod = true;
                 try
                 {
-                    ActionWithinDate_Date1 = r.Start;
-                    ActionWithinDate_Date2 = r.End;
+                    ActionWithinDate_Date1 = r.from;
+                    ActionWithinDate_Date2 = r.to;
                 }
                 finally { _applyingPeriod = false; }
             }
@@ -172,7 +172,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
         /// SyncSelectedPeriod looks up.
         /// </summary>
         public IReadOnlyList<PeriodChoice> Periods { get; } = ScopePeriodRules.All
-            .Select(p => new PeriodChoice(p.Period, p.Label)).ToList();
+            .Select(p => new PeriodChoice(p.Id, p.Label)).ToList();
 
         public sealed record PeriodChoice(ScopePeriodRules.Period Period, string Label)
         {
@@ -461,11 +461,11 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
             }
             else if (ShowAlerts)
             {
-                filter.Category = PivotTreeFilter.Categories.Alert;
+                filter.Category = PivotTreeFilter.Categories.HasAlerts;
             }
             else if (ShowDueInDays)
             {
-                filter.Category = PivotTreeFilter.Categories.ShowDueInScopedDays;
+                filter.Category = PivotTreeFilter.Categories.DueInDays;
 
                 // The filter tells "due within" from "overdue by" by the sign, so 7 is stored as
                 // "-7". Zero stores "0" either way.
@@ -473,7 +473,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
             }
             else if (ShowOverdueByDays)
             {
-                filter.Category = PivotTreeFilter.Categories.ShowOverdueByScopedDays;
+                filter.Category = PivotTreeFilter.Categories.OverdueByDays;
 
                 filter.param1 = CheckedParamNumber.ToString();
             }
@@ -485,15 +485,15 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                 // index outside that range throws here rather than writing a partial filter.
                 switch (ActionWithinDate_SelectedIndex)
                 {
-                    case 0: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowModifiedDateFrom; break;
-                    case 1: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowStartDateFrom; break;
-                    case 2: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowPlannedFinishDateFrom; break;
-                    case 3: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowPromiseDateFrom; break;
-                    case 4: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowActualStartDate; break;
-                    case 5: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowActualFinishDate; break;
-                    case 6: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowForecastStartDate; break;
-                    case 7: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowForecastFinishDate; break;
-                    case 8: selectedOption = PivotTreeFilter.ShowActionInDateCategories.ShowLastWorkingDate; break;
+                    case 0: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Modified; break;
+                    case 1: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Start_Date; break;
+                    case 2: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Planned_Finish_Date; break;
+                    case 3: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Promise_Date; break;
+                    case 4: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Actual_Start_Date; break;
+                    case 5: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Actual_Finish_Date; break;
+                    case 6: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Forecast_Start_Date; break;
+                    case 7: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Forecast_Finish_Date; break;
+                    case 8: selectedOption = PivotTreeFilter.ShowActionInDateCategories.Last_Working_Date; break;
                     default: throw new ArgumentOutOfRangeException();
                 }
 
@@ -507,7 +507,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
             }
             else
             {
-                filter.Category = PivotTreeFilter.Categories.ShowAll;
+                filter.Category = PivotTreeFilter.Categories.All;
             }
 
             TotalShowDescription = filter.GetCaption();
@@ -530,7 +530,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
             // update gui
             switch (filter.Category)
             {
-                case PivotTreeFilter.Categories.ShowAll:
+                case PivotTreeFilter.Categories.All:
                     break;
 
                 case PivotTreeFilter.Categories.NotInWBS:
@@ -538,12 +538,12 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                     ShowNotInWBS = true;
                     break;
 
-                case PivotTreeFilter.Categories.Alert:
+                case PivotTreeFilter.Categories.HasAlerts:
                     ShowAllActivities = false;
                     ShowAlerts = true;
                     break;
 
-                case PivotTreeFilter.Categories.ShowDueInScopedDays:
+                case PivotTreeFilter.Categories.DueInDays:
                     {
                         // The filter stores the number negative, which is how it tells "due within" apart from
                         // "overdue by". Absolute value shows it the way it is read, and saves the user having to
@@ -556,7 +556,7 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                     }
                     break;
 
-                case PivotTreeFilter.Categories.ShowOverdueByScopedDays:
+                case PivotTreeFilter.Categories.OverdueByDays:
                     {
                         // Unlike "due within", the overdue count is stored positive, so it is
                         // shown as it is.
@@ -577,15 +577,15 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
                         var index = 0;
                         switch (selectedOption)
                         {
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowModifiedDateFrom: index = 0; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowStartDateFrom: index = 1; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowPlannedFinishDateFrom: index = 2; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowPromiseDateFrom: index = 3; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowActualStartDate:       index = 4; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowActualFinishDate:      index = 5; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowForecastStartDate:     index = 6; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowForecastFinishDate:    index = 7; break;
-                            case PivotTreeFilter.ShowActionInDateCategories.ShowLastWorkingDate:       index = 8; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Modified: index = 0; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Start_Date: index = 1; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Planned_Finish_Date: index = 2; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Promise_Date: index = 3; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Actual_Start_Date:       index = 4; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Actual_Finish_Date:      index = 5; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Forecast_Start_Date:     index = 6; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Forecast_Finish_Date:    index = 7; break;
+                            case PivotTreeFilter.ShowActionInDateCategories.Last_Working_Date:       index = 8; break;
                         }
 
                         ActionWithinDate_SelectedIndex = index;

@@ -1,7 +1,4 @@
-using Telbevex.Desktop.Mind;
-using Telbevex.Base.Bricks;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Utility;
 using Telbevex.Base.ViewModels;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.UI.Core.Toolsets;

@@ -282,7 +282,7 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
             if (core?.SelectedNodes == null) return new List<PivotNode_VM>();
             // Root nodes are dropped (ParentNode null), along with nodes whose Obj.A is 611.
             return core.SelectedNodes.OfType<PivotNode_VM>()
-                .Where(n => n.ParentNode != null && n.Obj?.A != 611)
+                .Where(n => n.ParentNode != null && n.Obj?.A != ObjTypes.ActivityInstance)
                 .ToList();
         }
 
@@ -500,15 +500,15 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
             SourceDescription = "";
             switch ((SavedScope.ScopeSource)scope.C)
             {
-                case SavedScope.ScopeSource.PivotTreeView:
+                case SavedScope.ScopeSource.PivotTree:
                     SourceDescription += "Pivot Tree"; break;
-                case SavedScope.ScopeSource.QueryView:
+                case SavedScope.ScopeSource.SavedSearch:
                     SourceDescription += "Search Query"; break;
-                case SavedScope.ScopeSource.CustomSelectionCriteria:
+                case SavedScope.ScopeSource.CurrentFilter:
                     SourceDescription += "Custom Selection"; break;
-                case SavedScope.ScopeSource.HistoricalEvents:
+                case SavedScope.ScopeSource.UserDrivenEvents:
                     SourceDescription += "Event History"; break;
-                case SavedScope.ScopeSource.Activities_LegacyDeprecated:
+                case SavedScope.ScopeSource.ActivityIds:
                     SourceDescription += "Activities"; break;
                 default:
                     SourceDescription += "Other"; break;

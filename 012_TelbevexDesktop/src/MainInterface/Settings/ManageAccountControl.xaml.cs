@@ -26,7 +26,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                 var auth = ((PipelineAPI?)GeneralContext.pipeTelbevexNew)?.auth;
                 if (auth is null)
                 {
-                    Display.Notify("Manage My Account", "Please sign in first.", Display2.Category.Warning);
+                    Display.Notify("Manage My Account", "Please sign in first.", Display2.Category.Error);
                     return;
                 }
 

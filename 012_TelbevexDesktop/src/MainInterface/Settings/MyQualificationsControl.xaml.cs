@@ -3,7 +3,6 @@ using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Desktop.Controls.Infrastructure;
 using Telbevex.Desktop.GeneralControls.Attachments;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
@@ -16,7 +15,7 @@ using System.Windows.Controls;
 using Button = System.Windows.Controls.Button;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
-using static Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFunctions;
+using Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFunctions;
 using Label = System.Windows.Controls.Label;
 
 namespace Telbevex.Desktop.MainInterface.Settings
@@ -154,7 +153,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
             {
                 if (attachment.BlobFile.Contents == null)
                 {
-                    await FileOperations.LoadFileContents_Telbevex_TryCache(attachment.BlobFile);
+                    await FileOperations.LoadFileContents_Telbevex_TryCache(attachment.BlobFile, false);
                 }
 
                 if (attachment.BlobFile.Contents != null)
@@ -203,7 +202,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                 {
                     var resultQual = editWindow.ResultQualification;
                     // A missing description is sent as "Unknown".
-                    var newQualObj = await Tools.Telbevex.CreateAndGetSystemAttsAsync((int)ObjTypes.UserQualification, resultQual.B, 0, resultQual.D ?? "Unknown");
+                    var newQualObj = await Tools.Telbevex.CreateAndGetSystemAttsAsync((int)ObjTypes.UserQualification, resultQual.B, 0, resultQual.D ?? "Unknown", 0);
                     
                     if (newQualObj is UserQualification createdQual)
                     {
@@ -211,7 +210,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                         // The user link is created only after the description is written; if
                         // either step throws, the object may exist without being linked to the
                         // user.
-                        await Tools.Telbevex.CreateAsync(GeneralContext.userTelbevex.id, createdQual.id, RelTypes.User_UserQualification);
+                        await Tools.Telbevex.CreateAsync(GeneralContext.userTelbevex.id, createdQual.id, RelTypes.User_UserQualification, 0, 0, 0);
 
                         if (editWindow.AttachmentsToAdd != null)
                         {
@@ -225,7 +224,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                     // Reloads from the server rather than inserting locally, so the list shows
                     // what was stored.
                     await LoadQualificationsAsync();
-                    Display.Notify("Success", "Qualification added successfully.", Telbevex.WpfInterop.Display2.Category.Good);
+                    Display.Notify("Success", "Qualification added successfully.", Telbevex.WpfInterop.Display2.Category.Success);
                 }
                 catch (Exception ex)
                 {
@@ -248,7 +247,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
             {
                 if (att.BlobFile != null && att.BlobFile.Contents == null)
                 {
-                    await FileOperations.LoadFileContents_Telbevex_TryCache(att.BlobFile);
+                    await FileOperations.LoadFileContents_Telbevex_TryCache(att.BlobFile, false);
                 }
             }
 
@@ -288,7 +287,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                     }
 
                     await LoadQualificationsAsync();
-                    Display.Notify("Success", "Qualification updated successfully.", Telbevex.WpfInterop.Display2.Category.Good);
+                    Display.Notify("Success", "Qualification updated successfully.", Telbevex.WpfInterop.Display2.Category.Success);
                 }
                 catch (Exception ex)
                 {
@@ -332,7 +331,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
 
             // The blob is written first because its id is needed to link it to the qualification.
             int blobId = await Tools.Telbevex.WriteBlobAsync(addition);
-            await Tools.Telbevex.CreateAsync(qualificationId, blobId, RelTypes.UserQualification_BlobFile);
+            await Tools.Telbevex.CreateAsync(qualificationId, blobId, RelTypes.UserQualification_BlobFile, 0, 0, 0);
         }
 
         /// <summary>
@@ -377,7 +376,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
             {
                 await DeleteQualificationAttachmentAsync(parentQual.Id, attachment.BlobFile.id);
                 await LoadQualificationsAsync();
-                Display.Notify("Success", "Attachment removed successfully.", Telbevex.WpfInterop.Display2.Category.Good);
+                Display.Notify("Success", "Attachment removed successfully.", Telbevex.WpfInterop.Display2.Category.Success);
             }
             catch (Exception ex)
             {
@@ -429,7 +428,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                 // Reloads even when only some deletions ran before an error, because the catch
                 // comes after.
                 await LoadQualificationsAsync();
-                Display.Notify("Success", $"{selected.Count} qualification(s) deleted successfully.", Telbevex.WpfInterop.Display2.Category.Good);
+                Display.Notify("Success", $"{selected.Count} qualification(s) deleted successfully.", Telbevex.WpfInterop.Display2.Category.Success);
             }
             catch (Exception ex)
             {

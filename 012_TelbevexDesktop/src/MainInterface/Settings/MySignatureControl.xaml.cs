@@ -83,7 +83,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
             var bf = (BlobFile)loadedObj;
 
             if (bf != null)
-                await FileOperations.LoadFileContents_Telbevex_TryCache(bf);
+                await FileOperations.LoadFileContents_Telbevex_TryCache(bf, false);
 
             return bf;
         }

@@ -5,7 +5,6 @@ using Telbevex.L4.Toolbox.Core;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base.Notifications;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Utility;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
 
@@ -32,8 +31,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
             _pipeline = pipeline;
             Preferences.Clear();
 
-            var currentFlags = NotificationType.UI_Badges | NotificationType.Email
-                             | NotificationType.Windows  | NotificationType.Mobile;
+            var currentFlags = NotificationType.All;
 
             if (_pipeline?.currentUser is not null)
             {

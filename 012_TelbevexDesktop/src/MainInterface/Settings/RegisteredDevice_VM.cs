@@ -24,7 +24,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
         /// is set.
         /// </summary>
         public ICommand DeleteCommand => _deleteCommand ??= new CommandHandler(
-            execute: () => OnDeleteRequested?.Invoke(this),
+            action: () => OnDeleteRequested?.Invoke(this),
             canExecute: () => true
         );
 
@@ -39,7 +39,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
                 return Platform switch
                 {
                     DeviceRegistration.PlatformType.Android => "Android device",
-                    DeviceRegistration.PlatformType.Ios => "iOS device",
+                    DeviceRegistration.PlatformType.iOS => "iOS device",
                     _ => "Unknown device"
                 };
             }
@@ -48,7 +48,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
         public string PlatformDisplay => Platform switch
         {
             DeviceRegistration.PlatformType.Android => "Android",
-            DeviceRegistration.PlatformType.Ios => "iOS",
+            DeviceRegistration.PlatformType.iOS => "iOS",
             _ => "Unknown"
         };
 
@@ -58,7 +58,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
         public string PlatformIcon => Platform switch
         {
             DeviceRegistration.PlatformType.Android => "Android",
-            DeviceRegistration.PlatformType.Ios => "AppleIos",
+            DeviceRegistration.PlatformType.iOS => "AppleIos",
             _ => "CellPhone"
         };
 

@@ -67,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         int HeaderId = 0, int Slot = 1, int Copy = 1);
 
     internal class EvmsSnapshot {
-        public Telbevex.Base.Business.Evms.EvTechnique Technique { get; set; } = Telbevex.Base.Business.Evms.EvTechnique.Planning;
+        public Telbevex.Base.Business.Evms.EvTechnique Technique { get; set; } = Telbevex.Base.Business.Evms.EvTechnique.Unset;
         public List<EvmsRowSnapshot> Rows { get; set; } = new();
 
         /// <summary>Display label for a technique, drawn from the authorable-technique list.</summary>

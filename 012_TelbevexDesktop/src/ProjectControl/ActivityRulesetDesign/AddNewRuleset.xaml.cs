@@ -1,14 +1,11 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.L4.Toolbox.AE.Rel;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.UI.Core;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Base;
-using Telbevex.WpfInterop.Graphics;
 using Telbevex.WpfInterop.Tree;
 using CustomChromeLibrary;
 using System.ComponentModel;
@@ -63,7 +60,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             _proj_or_team = proj_or_team;
             _parent = parent;
             _workFlowVM = new Workflow_VM();
-            _workFlowVM.Init( ActivityRuleset.Category.Unknown );
+            _workFlowVM.Init( ActivityRuleset.Category.None );
             workFlow.Init( _workFlowVM );
 
             // Null means the fields start empty, as for a new entry.
@@ -89,7 +86,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
             // Finish is enabled only when a category other than Unknown is chosen and both name
             // and verb are filled in.
-            if ( workflow == ActivityRuleset.Category.Unknown )
+            if ( workflow == ActivityRuleset.Category.None )
             {
                 btnFinish.IsEnabled = false;
                 return;
@@ -153,7 +150,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                 UserDrivenEvent proposal = await Tools.AE.CreateUserDrivenEventInstanceAsync(
                     1101,
                     0, 0, 0,
-                    $"Activity Type '{ruleset.name}' was created.",
+                    $"Activity Type '{ruleset.D}' was created.",
                     "" );
 
                 Rel_ActivityRuleset_UserDrivenEvent rel =
@@ -182,19 +179,19 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
             ActivityRuleset rs = new ActivityRuleset
             {
-                cat = cat,
-                name = "New",
+                B = cat,
+                D = "New",
             };
 
             Obj tmp;
 
             // add the new ruleset
             tmp = await Tools.AE.CreateObjAndGetSystemAttsAsync(
-                (int)rs.ot,
-                (int)rs.cat,
-                rs.xname,
-                rs.name,
-                rs.desc );
+                (int)rs.A,
+                (int)rs.B,
+                rs.C,
+                rs.D,
+                rs.E );
             // The system attributes are kept because BasicProperties updates values by their row
             // ids.
             rs.id = tmp.id;
@@ -209,7 +206,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                 };
 
             // The next free sequence under the parent places the new entry at the end of the list.
-            seq = await Tools.AE.GetRelNextSequenceAsync( (int)proj_ruleset.rt, proj_ruleset.idP );
+            seq = await Tools.AE.GetRelNextSequenceAsync( (int)proj_ruleset.rtA, proj_ruleset.idP );
             proj_ruleset.Seq = seq;
             await Tools.AE.CreateRelAsync( proj_ruleset );
 
@@ -221,18 +218,18 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                     idC = rs.id
                 };
 
-            seq = await Tools.AE.GetRelNextSequenceAsync( (int)view_ruleset.rt, view_ruleset.idP );
+            seq = await Tools.AE.GetRelNextSequenceAsync( (int)view_ruleset.rtA, view_ruleset.idP );
             view_ruleset.Seq = seq;
             await Tools.AE.CreateRelAsync( view_ruleset );
 
             // add the template
             var template = new ActivityTemplate();
             tmp = await Tools.AE.CreateObjAndGetSystemAttsAsync(
-                (int)template.ot,
-                (int)template.cat,
-                template.xname,
-                template.name,
-                template.desc );
+                (int)template.A,
+                (int)template.B,
+                template.C,
+                template.D,
+                template.E );
             template.id = tmp.id;
             template.SystemAtts = tmp.SystemAtts;
 

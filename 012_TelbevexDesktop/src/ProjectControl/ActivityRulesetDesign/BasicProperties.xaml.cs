@@ -1,16 +1,13 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.L4.Toolbox.AE.Rel;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.UI.Core;
 using Telbevex.UI.Core.Features;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Base;
-using Telbevex.WpfInterop.Extensions;
-using Telbevex.WpfInterop.Graphics;
+using static Telbevex.WpfInterop.Extensions;
 using Telbevex.WpfInterop.Tree;
 using System;
 using System.ComponentModel;
@@ -32,7 +29,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             InitializeComponent();
 
             // The requirements-workflow row is shown only while its feature is enabled.
-            Visibility rwfVisibility = FeatureGate.IsEnabled( AppFeature.RequirementsWorkFlow )
+            Visibility rwfVisibility = FeatureGate.IsEnabled( AppFeature.RequirementsWorkflow )
                 ? Visibility.Visible : Visibility.Collapsed;
             lblRulesetRWF.Visibility = rwfVisibility;
             txtRulesetRWF.Visibility = rwfVisibility;
@@ -63,7 +60,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         {
             if ( ruleset is not null )
             {
-                txtRulesetName.Text = ruleset.name;
+                txtRulesetName.Text = ruleset.D;
                 txtRulesetVerb.Text = ruleset.SystemAtts[0].DataRec.vString();
                 txtRulesetAtt1.Text = ruleset.SystemAtts[4].DataRec.vString();
                 txtRulesetScopeDescription.Text = ruleset.SystemAtts[8].DataRec.vString();
@@ -82,21 +79,21 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             // Unknown and any other category leave the example labels as they were.
             switch ( workflow )
             {
-                case ActivityRuleset.Category.ReportToClient:
+                case ActivityRuleset.Category.Planned:
                     lblRulesetNameExample.Content = "e.g. Security Camera Installations";
                     lblRulesetVerbExample.Content = "e.g. Install, Terminate, Test, Final Inspection";
                     break;
-                case ActivityRuleset.Category.MaintainToClient:
+                case ActivityRuleset.Category.Recurring:
                     lblRulesetNameExample.Content = "e.g. Quarterly Service of Motors";
                     lblRulesetVerbExample.Content = "e.g. Maintain, Service, Inspect, Test";
                     break;
 
-                case ActivityRuleset.Category.ReportToCompany:
+                case ActivityRuleset.Category.AdHoc:
                     lblRulesetNameExample.Content = "e.g. Emergency Repair Report";
                     lblRulesetVerbExample.Content = "e.g. Repair";
                     break;
 
-                case ActivityRuleset.Category.ReviewToCompany:
+                case ActivityRuleset.Category.DesignReview:
                     lblRulesetNameExample.Content = "e.g. Review Design For Construction";
                     lblRulesetVerbExample.Content = "e.g. Review";
                     break;
@@ -114,7 +111,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                 rs.id,
                 "",
                 txtRulesetName.Text );
-            rs.name = txtRulesetName.Text;
+            rs.D = txtRulesetName.Text;
 
             var dr = rs.SystemAtts[0].DataRec;
             var newValue = txtRulesetVerb.Text;

@@ -23,7 +23,7 @@ public partial class CombinedProperties : UserControl
     {
         InitializeComponent();
 
-        var rwfVis = FeatureGate.IsEnabled(AppFeature.CheckListRwf) ? Visibility.Visible : Visibility.Collapsed;
+        var rwfVis = FeatureGate.IsEnabled(AppFeature.RequirementsWorkflow) ? Visibility.Visible : Visibility.Collapsed;
         lblRulesetRWF.Visibility        = rwfVis;
         txtRulesetRWF.Visibility        = rwfVis;
         lblRulesetRWFCaption.Visibility = rwfVis;
@@ -53,14 +53,14 @@ public partial class CombinedProperties : UserControl
         txtRulesetName.Text               = _ruleset.D;
         // System attributes
         txtRulesetVerb.Text               = SysAttText(ActivityRuleset.SysAttIdx.Verb);
-        txtRulesetAtt1.Text               = SysAttText(ActivityRuleset.SysAttIdx.Att1);
+        txtRulesetAtt1.Text               = SysAttText(ActivityRuleset.SysAttIdx.UserCategoryA);
         txtRulesetScopeDescription.Text   = SysAttText(ActivityRuleset.SysAttIdx.ScopeDescription);
-        txtRulesetRWF.Text                = SysAttText(ActivityRuleset.SysAttIdx.Rwf);
+        txtRulesetRWF.Text                = SysAttText(ActivityRuleset.SysAttIdx.RWF);
 
         if (_ruleset.B == Category.Recurring)
         {
             int recInt = 0;
-            var sa    = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.RecurringAtt1].DataRec;
+            var sa    = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.RecurringInterval].DataRec;
             if (sa != null) recInt = (int)sa.vDouble();
             // A missing or non-positive stored interval falls back to 4, which selects the
             // Quarterly item by its Tag.
@@ -116,7 +116,7 @@ public partial class CombinedProperties : UserControl
     {
         switch (workflow)
         {
-            case Category.WorkAssignment:
+            case Category.Planned:
                 lblRulesetNameExample.Content = "e.g. Security Camera Installations";
                 lblRulesetVerbExample.Content = "e.g. Install, Terminate, Test, Final Inspection";
                 break;
@@ -126,7 +126,7 @@ public partial class CombinedProperties : UserControl
                 lblRulesetVerbExample.Content = "e.g. Maintain, Service, Inspect, Test";
                 break;
 
-            case Category.Investigation:
+            case Category.AdHoc:
                 lblRulesetNameExample.Content = "e.g. Emergency Repair Report";
                 lblRulesetVerbExample.Content = "e.g. Repair";
                 break;
@@ -214,7 +214,7 @@ public partial class CombinedProperties : UserControl
         if (await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.Verb, txtRulesetVerb.Text))
             rulesetNameUpdated = true;
 
-        var att1Changed = await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.Att1,
+        var att1Changed = await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.UserCategoryA,
                                                  txtRulesetAtt1.Text);
         if (att1Changed)
         {
@@ -234,15 +234,15 @@ public partial class CombinedProperties : UserControl
         else if (int.TryParse(rwfTrim, out var rwfInt) && rwfInt >= 0)
             rwfOut = rwfInt.ToString();
         else
-            rwfOut = rs.SystemAtts[(int)ActivityRuleset.SysAttIdx.Rwf].DataRec?.vString() ?? "";
-        await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.Rwf, rwfOut);
+            rwfOut = rs.SystemAtts[(int)ActivityRuleset.SysAttIdx.RWF].DataRec?.vString() ?? "";
+        await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.RWF, rwfOut);
 
         if (rs.B == Category.Recurring)
         {
             // Throws if no interval item is selected; InitAsync always selects one for recurring
             // rulesets.
             RecurringIntervals sel = (RecurringIntervals)int.Parse((string)((ComboBoxItem)cboRecurringInterval.SelectedItem).Tag);
-            await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.RecurringAtt1, ((int)sel).ToString());
+            await WriteSysAttAsync(rs, ActivityRuleset.SysAttIdx.RecurringInterval, ((int)sel).ToString());
 
             // Index + 1 turns the 0-based selection back into the 1-based stored enum value. An
             // empty selection (-1) gives 0.

@@ -207,7 +207,7 @@ public class EditRuleset_VM : Base_VM
             // A ruleset with no positive id has nothing to show in history yet, so the history
             // panel is not loaded for it.
             if (ruleset != null && ruleset.id > 0 && HistoryListView != null)
-                await HistoryListView.InitAsync(ruleset, forceRefresh: false);
+                await HistoryListView.InitAsync(ruleset, showImagePreview: false);
 
             // Initialize change tracker with original values to detect changes
             _changeTracker = new RulesetChangeTracker(this);
@@ -239,9 +239,9 @@ public class EditRuleset_VM : Base_VM
         var category = WorkflowVM.SelectedCategory;
         PropertiesControl?.RefreshUI(category); 
         WorldObjectOptionsControl?.RefreshUI(category); 
-        TeamsControl?.RefreshUI(category == ActivityRuleset.Category.AIP);
+        TeamsControl?.RefreshUI(category == ActivityRuleset.Category.AdHoc);
 
-        AppliesToTabVisibility = category == ActivityRuleset.Category.AIP 
+        AppliesToTabVisibility = category == ActivityRuleset.Category.AdHoc 
             ? Visibility.Collapsed 
             : Visibility.Visible;
 
@@ -296,17 +296,17 @@ public class EditRuleset_VM : Base_VM
         // proposed event is recorded.
         if (!(JustCreated) && changeDescription == "No changes detected")
         {
-            Display.Notify("Activity Type", "No changes to save.", Display2.Category.Warning);
+            Display.Notify("Activity Type", "No changes to save.", Display2.Category.Error);
             return false;
         }
 
-        UserDrivenEvent.Category eventCategory = JustCreated ? UserDrivenEvent.Category.ActivityRulesetProposed : UserDrivenEvent.Category.ActivityRulesetChanged;
+        UserDrivenEvent.Category eventCategory = JustCreated ? UserDrivenEvent.Category.ActivityRulesetCreated : UserDrivenEvent.Category.ActivityRulesetEdited;
 
         var changes = _changeTracker.CollectChangeList();
         // An empty change list still gives the summary one line, taken from the change
         // description.
         if (changes.Count == 0)
-            changes.Add(new SaveChange(changeDescription, SaveChangeKind.Setting));
+            changes.Add(new SaveChange(changeDescription, SaveChangeKind.Changed));
 
         // Stays empty when there is no template designer, so the summary then lists no losses.
         IReadOnlyDictionary<int, CapturedLoss> losses = new Dictionary<int, CapturedLoss>();
@@ -342,8 +342,7 @@ public class EditRuleset_VM : Base_VM
                 var saved = await PerformSaveAsync(comments, fileAdditions);
                 SaveConfirmed = saved;
                 return SaveConfirmed;
-            },
-            isNewlyCreatedCategory: true);
+            });
         confirmVM.UseSummary(summary, Ruleset.D);
 
         changeConfigWindow.csc.DataContext = confirmVM;
@@ -389,7 +388,7 @@ public class EditRuleset_VM : Base_VM
                 await EvmsControl.UpdateRulesetAsync(Ruleset!);
 
             if (Ruleset != null && Ruleset.id > 0 && HistoryListView != null)
-                await HistoryListView.InitAsync(Ruleset, forceRefresh: false);
+                await HistoryListView.InitAsync(Ruleset, showImagePreview: false);
 
             // Re-capturing after a successful save makes the next comparison start from the saved
             // values, so a second save with no edits reports no changes.

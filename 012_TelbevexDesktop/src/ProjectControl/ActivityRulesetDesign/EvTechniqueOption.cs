@@ -19,7 +19,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                 "Earns half the budget as soon as the work starts (the activity moves out of its initial state), and the remaining half once it is accepted. A middle ground that recognises work-in-progress without crediting it in full — choose it where 'started' is a meaningful, verifiable point and the activity is short enough that two steps are enough."),
             new EvTechniqueOption(EvTechnique.PercentComplete, "% Complete — audited sign-off progress",
                 "Earns the audited %-complete of the budget, where the percentage is driven by the activity's sign-off state — team-member done → in checking → awaiting final approval → accepted — not a self-reported guess. This is the moat: progress is evidenced by the workflow itself, so earned value can't be inflated. Choose it for substantial activities where graduated, audit-backed credit matters."),
-            new EvTechniqueOption(EvTechnique.LevelOfEffort, "Level of Effort — earns to plan",
+            new EvTechniqueOption(EvTechnique.LOE, "Level of Effort — earns to plan",
                 "Earns exactly the planned value at every point in time, regardless of progress, so the technique itself never produces a schedule or cost variance. Choose it for support, supervision and management work whose value accrues steadily with time rather than through discrete deliverables (note: LOE can mask real performance, so keep it off measurable work)."),
         };
     }

@@ -31,11 +31,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         }
 
         /// <summary>
-        /// EVMS authoring sits behind <see cref="AppFeature.EvmsAuthoring"/>. When the
+        /// EVMS authoring sits behind <see cref="AppFeature.Evms"/>. When the
         /// feature is not granted every method below is a no-op: no technique is
         /// written, no assignment is created, the snapshot stays empty.
         /// </summary>
-        private static bool IsEnabled => FeatureGate.IsEnabled(AppFeature.EvmsAuthoring);
+        private static bool IsEnabled => FeatureGate.IsEnabled(AppFeature.Evms);
 
         public async Task InitAsync(ActivityRuleset? ruleset)
         {
@@ -46,11 +46,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             _vm = new Evms_VM();
             var projectId = GeneralContext.projAE?.id ?? 0;
             _vm.AvailableRoles = await Tools.AE.GetProjectResourceRolesAsync(projectId);
-            var technique = ruleset?.EvmsTechnique ?? EvTechnique.None;
+            var technique = ruleset?.EvmsTechnique ?? EvTechnique.Unset;
             // A ruleset with no technique (or no ruleset) opens on EvpMultipliers, so the selector
             // always shows an authorable choice.
-            _vm.SelectedTechnique = technique == EvTechnique.None
-                ? EvTechnique.EvpMultipliers : technique;
+            _vm.SelectedTechnique = technique == EvTechnique.Unset
+                ? EvTechnique.PercentComplete : technique;
 
             // Only a persisted ruleset (id above zero) has assignments to load; a new one starts
             // with no rows. This list is what UpdateRulesetAsync later deletes.
@@ -226,7 +226,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             {
                 Display.Notify("Not available",
                     "Binding World columns is currently supported for DAD-sourced projects only.",
-                    Telbevex.WpfInterop.Display2.Category.Warning);
+                    Telbevex.WpfInterop.Display2.Category.Error);
                 return;
             }
             try
@@ -282,7 +282,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             get
             {
                 var scope = App.CurrentScopeContainer;
-                return scope != null && scope.captu?.project?.dbInfoWorld?.B == Telbevex.Base.Objects.DbConnInfo.Category.SchemaBased;
+                return scope != null && scope.captu?.project?.dbInfoWorld?.B == Telbevex.Base.Objects.DbConnInfo.Category.Kedge;
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         /// <summary>The project's labor roles.</summary>
         public List<ResourceRole> AvailableRoles { get; set; } = new List<ResourceRole>();
 
-        private EvTechnique _selectedTechnique = EvTechnique.EvpMultipliers;
+        private EvTechnique _selectedTechnique = EvTechnique.PercentComplete;
         public EvTechnique SelectedTechnique
         {
             get => _selectedTechnique;

@@ -33,10 +33,10 @@ internal class RulesetChangeTracker
         // The same expression is used in CollectChanges, so the workflow comparison always reads
         // both sides the same way. The workflow control's selection wins, and the ruleset's stored
         // category is used only when that control is absent.
-        ActivityRuleset.Category workflow = _vm.WorkflowVM?.SelectedCategory ?? _vm.Ruleset.SelectedCategory;
+        ActivityRuleset.Category workflow = _vm.WorkflowVM?.SelectedCategory ?? _vm.Ruleset.B;
         _originalSnapshot = new RulesetSnapshot
         {
-            Name = _vm.Ruleset.Name ?? "",
+            Name = _vm.Ruleset.D ?? "",
             Category = workflow,
             Verb = _vm.Ruleset.SystemAtts[0].DataRec?.vString() ?? "",
             PivotTag = _vm.Ruleset.SystemAtts[4].DataRec?.vString() ?? "",
@@ -57,13 +57,13 @@ internal class RulesetChangeTracker
             DataRec recurringTrigger = _vm.Ruleset.SystemAtts[7].DataRec;
             int trigger = (int)(recurringTrigger?.vDouble() ?? 0);
             // A missing or non-positive stored trigger becomes TeamLeaderFirstApprove.
-            if (trigger <= 0) trigger = (int)ActivityRuleset.RecurringTrigger.TeamLeaderFirstApprove;
+            if (trigger <= 0) trigger = (int)ActivityRuleset.RecurringTrigger.TL_FirstApprove;
             _originalSnapshot.RecurringTrigger = trigger;
 
             DataRec recurringDateSpawn = _vm.Ruleset.SystemAtts[6].DataRec;
             int dateSpawn = (int)(recurringDateSpawn?.vDouble() ?? 0);
             // A missing or non-positive stored date rule becomes TriggeredDateInterval.
-            if (dateSpawn <= 0) dateSpawn = (int)ActivityRuleset.RecurringDateSpawn.TriggeredDateInterval;
+            if (dateSpawn <= 0) dateSpawn = (int)ActivityRuleset.RecurringDateSpawn.TriggeredDate_plus_RecurringInterval;
             _originalSnapshot.RecurringDateSpawn = dateSpawn;
 
             // When the stored value is missing, carrying assignees counts as off.
@@ -76,12 +76,12 @@ internal class RulesetChangeTracker
         if (_vm.TeamsControl != null)
         {
             _originalSnapshot.ExecutionTeams =
-                _vm.TeamsControl.vm_execTeam?.items?.Select(t => t.Name ?? "").ToList() ?? new List<string>();
+                _vm.TeamsControl.vm_execTeam?.items?.Select(t => t.D ?? "").ToList() ?? new List<string>();
             _originalSnapshot.SignoffTeams =
-                _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.Name ?? "").ToList() ?? new List<string>();
+                _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.D ?? "").ToList() ?? new List<string>();
             _originalSnapshot.AdditionalSignoffs = _vm.TeamsControl.vm_signoffTeams?.AdditionalSignoffs ?? false;
             _originalSnapshot.RequiredQualifications =
-                _vm.TeamsControl.vm_requiredQualifications?.items?.Select(q => q.Name ?? "").ToList() ?? new List<string>();
+                _vm.TeamsControl.vm_requiredQualifications?.items?.Select(q => q.D ?? "").ToList() ?? new List<string>();
         }
 
         // This follows the same rule as teams: Applies To is captured only when its control
@@ -89,7 +89,7 @@ internal class RulesetChangeTracker
         if (_vm.WorldObjectOptionsControl != null)
         {
             _originalSnapshot.AppliesTo =
-                _vm.WorldObjectOptionsControl.lvwAppliesTo._currentItems?.Select(o => o.Name ?? "").ToList() ??
+                _vm.WorldObjectOptionsControl.lvwAppliesTo._currentItems?.Select(o => o.D ?? "").ToList() ??
                 new List<string>();
         }
 
@@ -123,7 +123,7 @@ internal class RulesetChangeTracker
     public bool SignoffTeamsChanged()
     {
         if (_originalSnapshot == null || _vm.TeamsControl == null) return false;
-        List<string> currentTeams = _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.Name ?? "").ToList()
+        List<string> currentTeams = _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.D ?? "").ToList()
                                     ?? new List<string>();
         // Whether this counts as a change is decided by TypeTeamsText, not by a plain list
         // comparison.
@@ -139,14 +139,14 @@ internal class RulesetChangeTracker
         // With no snapshot, a generic line naming the activity type is returned instead of a
         // change list.
         if (_originalSnapshot == null)
-            return $"Configuration changes to Activity Type '{_vm.Ruleset.Name}'";
+            return $"Configuration changes to Activity Type '{_vm.Ruleset.D}'";
 
         ChangeList changes = CollectChanges();
 
         // A ruleset that was just created and has no edits since capture is described as created,
         // not as unchanged.
         if (changes.Count == 0)
-            return _vm.JustCreated ? $"Created Activity Type '{_vm.Ruleset.Name}'" : "No changes detected";
+            return _vm.JustCreated ? $"Created Activity Type '{_vm.Ruleset.D}'" : "No changes detected";
 
         return string.Join(Environment.NewLine, changes.Select(c => c.Text));
     }
@@ -168,7 +168,7 @@ internal class RulesetChangeTracker
 
         // This must match the workflow expression in CaptureOriginalState, or a change of source
         // would be reported as a workflow change.
-        ActivityRuleset.Category workflow = _vm.WorkflowVM?.SelectedCategory ?? _vm.Ruleset.SelectedCategory;
+        ActivityRuleset.Category workflow = _vm.WorkflowVM?.SelectedCategory ?? _vm.Ruleset.B;
 
         // Track field changes
         if (workflow != _originalSnapshot.Category)
@@ -265,11 +265,11 @@ internal class RulesetChangeTracker
         {
             BuildListChanges(
                 changes, "Execution Team", _originalSnapshot.ExecutionTeams,
-                _vm.TeamsControl.vm_execTeam?.items?.Select(t => t.Name ?? "").ToList() ?? new List<string>());
+                _vm.TeamsControl.vm_execTeam?.items?.Select(t => t.D ?? "").ToList() ?? new List<string>());
 
             BuildListChanges(
                 changes, "Approval Team", _originalSnapshot.SignoffTeams,
-                _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.Name ?? "").ToList() ?? new List<string>());
+                _vm.TeamsControl.vm_signoffTeams?.items?.Select(t => t.D ?? "").ToList() ?? new List<string>());
 
             // A missing signoff team model counts as off, matching how the snapshot was taken.
             bool currentAdditionalSignoffs = _vm.TeamsControl.vm_signoffTeams?.AdditionalSignoffs ?? false;
@@ -282,7 +282,7 @@ internal class RulesetChangeTracker
 
             BuildListChanges(
                 changes, "Required Qualification", _originalSnapshot.RequiredQualifications,
-                _vm.TeamsControl.vm_requiredQualifications?.items?.Select(q => q.Name ?? "").ToList() ?? new List<string>());
+                _vm.TeamsControl.vm_requiredQualifications?.items?.Select(q => q.D ?? "").ToList() ?? new List<string>());
         }
 
         // Track Applies To (world objects) changes: added/removed plus resequencing as one
@@ -291,7 +291,7 @@ internal class RulesetChangeTracker
         {
             BuildListChanges(
                 changes, "Applies To", _originalSnapshot.AppliesTo,
-                _vm.WorldObjectOptionsControl.lvwAppliesTo._currentItems?.Select(o => o.Name ?? "").ToList() ??
+                _vm.WorldObjectOptionsControl.lvwAppliesTo._currentItems?.Select(o => o.D ?? "").ToList() ??
                 new List<string>());
         }
 
@@ -343,11 +343,11 @@ internal class RulesetChangeTracker
         foreach (DataAtt att in atts)
         {
             // A section header starts a new section snapshot
-            if (att.DataType == DataAtt.DataTypes.TemplateSectionHeader)
+            if (att.C == DataAtt.DataTypes.SectionHeader)
             {
                 currentSection = new TemplateSectionSnapshot
                 {
-                    Name = att.Name ?? "",
+                    Name = att.D ?? "",
                     ExcludeFromPdf = att.IsExcludedFromPdf(),
                     Columns = att.SectionColumns()
                 };
@@ -360,7 +360,7 @@ internal class RulesetChangeTracker
 
             // A placement header. A repeated set shares the same set id, so count the copies
             // to give each placement its copy index
-            if (currentSection != null && att.DataType == DataAtt.DataTypes.TemplateSetHeader)
+            if (currentSection != null && att.C == DataAtt.DataTypes.SetHeader)
             {
                 // A missing set id becomes 0. Zero never suppresses the following attributes,
                 // because of the currentSetId != 0 check below.
@@ -369,7 +369,7 @@ internal class RulesetChangeTracker
                 copyCounter[currentSetId] = copy;
 
                 currentSection.Placements.Add(new PlacementSnapshot(
-                    currentSetId, att.SetName ?? "", att.Name ?? "", att.HasComments(), att.id,
+                    currentSetId, att.SetName ?? "", att.D ?? "", att.HasComments(), att.id,
                     att.Slot <= 0 ? 1 : att.Slot, copy));
                 continue;
             }
@@ -384,7 +384,7 @@ internal class RulesetChangeTracker
                 // A plain attribute closes the open placement. Later attributes with that set id
                 // are then counted as plain fields.
                 currentSetId = 0;
-                currentSection.Attributes.Add(att.Name ?? "");
+                currentSection.Attributes.Add(att.D ?? "");
                 // AttributeIds is kept parallel to Attributes, index for index. Removal lookups
                 // rely on this.
                 currentSection.AttributeIds.Add(att.id);
@@ -584,7 +584,7 @@ internal class RulesetChangeTracker
         // record instances in their two orders.
         var commonCurr = curr.Where(c => pairs.ContainsKey(c)).Select(c => pairs[c]).ToList();
         if (commonOrig.Count > 1 && !commonOrig.SequenceEqual(commonCurr))
-            changes.Add(new SaveChange(TypeDesignerText.SetsReorderedLine(sectionName), SaveChangeKind.Reordered, null));
+            changes.Add(new SaveChange(TypeDesignerText.SetsReorderedLine(sectionName), SaveChangeKind.Moved, null));
     }
 
     /// <summary>
@@ -689,9 +689,9 @@ internal class RulesetChangeTracker
     private static string GetRecurringTriggerDisplayName(int trigger) =>
         (ActivityRuleset.RecurringTrigger)trigger switch
         {
-            ActivityRuleset.RecurringTrigger.TeamMemberFirstComplete => "Team Member First Complete",
-            ActivityRuleset.RecurringTrigger.TeamLeaderFirstApprove => "Team Leader First Approve",
-            ActivityRuleset.RecurringTrigger.ProjectControllerFirstApprove => "Project Controller First Approve",
+            ActivityRuleset.RecurringTrigger.TM_FirstComplete => "Team Member First Complete",
+            ActivityRuleset.RecurringTrigger.TL_FirstApprove => "Team Leader First Approve",
+            ActivityRuleset.RecurringTrigger.PC_FirstApprove => "Project Controller First Approve",
             _ => trigger.ToString()
         };
 
@@ -701,8 +701,8 @@ internal class RulesetChangeTracker
     private static string GetRecurringDateSpawnDisplayName(int dateSpawn) =>
         (ActivityRuleset.RecurringDateSpawn)dateSpawn switch
         {
-            ActivityRuleset.RecurringDateSpawn.TriggeredDateInterval => "Triggered Date + Interval",
-            ActivityRuleset.RecurringDateSpawn.PlannedDateInterval => "Planned Date + Interval",
+            ActivityRuleset.RecurringDateSpawn.TriggeredDate_plus_RecurringInterval => "Triggered Date + Interval",
+            ActivityRuleset.RecurringDateSpawn.PlannedDate_plus_RecurringInterval => "Planned Date + Interval",
             _ => dateSpawn.ToString()
         };
 

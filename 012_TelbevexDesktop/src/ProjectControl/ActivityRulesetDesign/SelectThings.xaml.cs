@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign {
                 foreach (var (objTypeId, typeName) in types) {
                     var q = await GeneralContext.Tools.Execute(
                         new QueryObjsTool(),
-                        new QueryObjsInput(objTypeId, null, "d", false, null, Telbevex.L4.Toolbox.Core.ToolDbTarget.World));
+                        new QueryObjsInput(objTypeId, null, "d", false, null, Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge));
                     if (!q.Success) {
                         txtStatus.Text = "Load failed for " + typeName + ": " + (q.UserMessage ?? "no detail");
                         return;

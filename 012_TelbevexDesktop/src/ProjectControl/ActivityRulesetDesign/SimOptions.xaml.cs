@@ -1,7 +1,6 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.TrafficRouter.DesktopAE;
-using Telbevex.TrafficRouter.Base;
 using Telbevex.WpfInterop;
 using System;
 using System.Collections.Generic;

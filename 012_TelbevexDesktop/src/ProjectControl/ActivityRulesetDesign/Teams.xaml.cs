@@ -6,7 +6,6 @@ using Telbevex.Desktop.AppWorkflows;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
 using CustomChromeLibrary;
-using ActivityExchange.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using static Telbevex.Base.Runner.AttLists;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 {
@@ -116,7 +114,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 			}
 			catch (Exception ex)
 			{
-				Display.Notify("Teams", ex.Message, Display2.Category.acWarning);
+				Display.Notify("Teams", ex.Message, Display2.Category.Error);
 			}
 		}
 
@@ -161,7 +159,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				var listQual = App.CurrentScopeContainer.validQualifications;
 				if(listQual == null || listQual.Count==0)
 				{
-					Display.Notify("Qualifications", "No qualification types have been configured.", Display2.Category.acInformation);
+					Display.Notify("Qualifications", "No qualification types have been configured.", Display2.Category.Info);
 					return;
 				}
 
@@ -179,7 +177,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 			}
 			catch (Exception ex)
 			{
-				Display.Notify("Error", ex.Message, Display2.Category.acWarning);
+				Display.Notify("Error", ex.Message, Display2.Category.Error);
 			}
 		}
 
@@ -189,8 +187,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 		/// </summary>
 		public async Task InitAsync(ActivityRuleset ruleset_forEdit, bool justCreated)
 		{
-			this.vm_execTeam = new Teams_VM(ruleset_forEdit, Rel_ActivityRuleset_Teams.enRequiredActions.Execute);
-			this.vm_signoffTeams = new Teams_VM(ruleset_forEdit, Rel_ActivityRuleset_Teams.enRequiredActions.SignOff);
+			this.vm_execTeam = new Teams_VM(ruleset_forEdit, Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion);
+			this.vm_signoffTeams = new Teams_VM(ruleset_forEdit, Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking);
 			this.vm_requiredQualifications = new RequiredQualifications_VM(ruleset_forEdit);
 
 			vm_execTeam.Changed += (_, _) => EnableDisableShowHideTabs?.Invoke(this, EventArgs.Empty);
@@ -218,12 +216,12 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 		/// </summary>
 		public async Task UpdateRulesetAsync(ActivityRuleset rs)
 		{
-			await UpdateTeamAsync(rs, Rel_ActivityRuleset_Teams.enRequiredActions.Execute, vm_execTeam, 1);
-			await UpdateTeamAsync(rs, Rel_ActivityRuleset_Teams.enRequiredActions.SignOff, vm_signoffTeams, 2);
+			await UpdateTeamAsync(rs, Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion, vm_execTeam, 1);
+			await UpdateTeamAsync(rs, Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking, vm_signoffTeams, 2);
 			await UpdateRequiredQualificationsAsync(rs);
 
 			// Additional signoffs is held in a system attribute.
-			var bAtt = rs.SystemAtts[(int)enSysAttsActivityRuleset.AdditionalSignoffs].DataRec;
+			var bAtt = rs.SystemAtts[(int)ActivityRuleset.SysAttIdx.DataSignoffs].DataRec;
 
 			// If the activity type has no record for the attribute, the flag is not saved.
 			if (bAtt is not null)
@@ -259,8 +257,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				Team teamAE = (Team)item;
 				// A null id from CreateRelAsync stops the save with the team's name in the
 				// message; teams after it are not saved.
-				int idRel = (await Tools.AE.CreateRelAsync(rs.id, teamAE.id, relTeams.rtA, (int)b, 0, Seq))
-					?? throw new InvalidOperationException($"Could not save team '{teamAE.D}' on this activity type.");
+				int idRel = ((await Tools.AE.CreateRelAsync(rs.id, teamAE.id, relTeams.rtA, (int)b, 0, Seq))
+					?? throw new InvalidOperationException($"Could not save team '{teamAE.D}' on this activity type.")).id;
 				Seq++;
 			}
 		}
@@ -317,7 +315,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 		}
 
 		public Rel_ActivityRuleset_Teams.enRequiredActions RequiredAction => _requiredAction;
-		public bool IsSignOff => _requiredAction == Rel_ActivityRuleset_Teams.enRequiredActions.SignOff;
+		public bool IsSignOff => _requiredAction == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking;
 
 		/// <summary>
 		/// Whether the activity is ad hoc. The execution wording depends on it.
@@ -436,9 +434,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				}
 
 				// Additional signoffs is held in a system attribute.
-				if (_requiredAction == Rel_ActivityRuleset_Teams.enRequiredActions.SignOff)
+				if (_requiredAction == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking)
 				{
-					var bDataRecAttAdditionalSignoffs = _ruleset.SystemAtts[(int)enSysAttsActivityRuleset.AdditionalSignoffs].DataRec;
+					var bDataRecAttAdditionalSignoffs = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.DataSignoffs].DataRec;
 
 					// The flag is only turned on when the attribute record is present and true;
 					// otherwise it stays false from the reset above.
@@ -562,7 +560,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 			}
 			catch (Exception ex)
 			{
-				Display.Notify("Sign-off teams", ex.Message, Display2.Category.acWarning);
+				Display.Notify("Sign-off teams", ex.Message, Display2.Category.Error);
 			}
 			finally
 			{

@@ -3,7 +3,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.GeneralControls.ActivityTemplates;
 using Telbevex.Desktop.ProjectControl.Attributes;
-using Telbevex.UI.Core.Framework;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.ResequenceItems;
 using System;
@@ -129,7 +128,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 			// is marked.
 			if (!designLoaded)
 			{
-				await attribs.InitAsync(addSystemAtts: false, addCheckTeam: false);
+				await attribs.InitAsync(isAttributeList: false);
 				return;
 			}
 
@@ -141,7 +140,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				spSections.Children.Add(ts);
 			}
 
-			await attribs.InitAsync(addSystemAtts: false, addCheckTeam: false);
+			await attribs.InitAsync(isAttributeList: false);
 
 			// Badges need the palette loaded, so this follows attribs.InitAsync.
 			UpdatePaletteOnThisForm();
@@ -171,7 +170,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				// Distinct ids keep the query small when one attribute shows in several places;
 				// every row still gets its flag.
 				var ids = rows.Select(i => i.da.id).Distinct().ToList();
-				var matches = await Tools.AE.GetRelChildMatchesAsync(Rel.Kind.DataTypeDad_DataAtt, ids);
+				var matches = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.Attribute_WorldAttribute, ids);
 				var dadNames = DadLinkedAttributeRules.ToolTips(matches);
 				foreach (var i in rows)
 					i.SetDadLink(dadNames.TryGetValue(i.da.id, out var dad) ? dad : null);
@@ -262,7 +261,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 				return "(empty)";
 			int count = 0;
 			foreach (var att in vm_template.template.TemplateAtts)
-				if (att.id > 0 && att.C != DataAtt.DataTypes.NoInput) count++;
+				if (att.id > 0 && att.C != DataAtt.DataTypes.SectionHeader) count++;
 			return $"({count} attributes)";
 		}
 
@@ -321,7 +320,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 		private void OnBtnAddNewSection_Click(object sender, RoutedEventArgs e)
 		{
 			var ts = new TemplateSection();
-			ts.Init(this, new List<DataAtt>(), GenerateUniqueSectionName(), isHeaderEditable: true, templateId: 0);
+			ts.Init(this, new List<DataAtt>(), GenerateUniqueSectionName(), isTemplateEdit: true, template_id: 0);
 			ts.RemoveThisSection += OnTemplateSection_RemoveThisSection;
 			spSections.Children.Add(ts);
 			UpdateButtonVisibilities();

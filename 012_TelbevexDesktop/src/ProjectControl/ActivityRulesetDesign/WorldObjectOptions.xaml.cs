@@ -53,7 +53,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             get
             {
                 AppScopeContainer asc = App.CurrentScopeContainer;
-                return asc?.captu?.project?.dbInfoWorld?.B == Telbevex.Base.Objects.DbConnInfo.Category.DomainModel;
+                return asc?.captu?.project?.dbInfoWorld?.B == Telbevex.Base.Objects.DbConnInfo.Category.Kedge;
             }
         }
 
@@ -107,7 +107,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                                     Obj row = (await GeneralContext.Tools.Execute(
                                         new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjTool(),
                                         new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjInput(
-                                            rowId, L4.Toolbox.Core.ToolDbTarget.World))).Value;
+                                            rowId, L4.Toolbox.Core.ToolDbTarget.Kedge))).Value;
                                     if (row != null)
                                     {
                                         items.Add(new XObj()
@@ -122,7 +122,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                             {
                                 Display.Notify("Things load",
                                     "Could not load existing Things selections: " + ex.Message,
-                                    Telbevex.WpfInterop.Display2.Category.Critical);
+                                    Telbevex.WpfInterop.Display2.Category.Error);
                             }
                         }
                     }
@@ -146,7 +146,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
                                 var hierResult = await GeneralContext.Tools.Execute(
                                     new GetHierarchyTool(),
-                                    new GetHierarchyInput(match.rtB, new List<int> { viewid }, includeInvisible: true));
+                                    new GetHierarchyInput(match.rtB, new List<int> { viewid }, IncludeSelf: true));
                                 var hier = hierResult.Success ? hierResult.Value : null;
                                 // If the hierarchy lookup fails, the folder is still listed under
                                 // its own name.
@@ -211,7 +211,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             }
 
             // The attribute-data checkbox and its separator show only for the Dad category.
-            if (category == Category.Dad)
+            if (category == Category.Planned)
             {
                 chkAttributeData.Visibility = Visibility.Visible;
                 sepAttributeData.Visibility = Visibility.Visible;
@@ -305,7 +305,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                 await Tools.AE.SetSystemAttsManyAsync(new[]
                 {
                     new L4.Toolbox.AE.Tools.Primitives.DataValueWrite(
-                        rs.id, attAttributeData.id, DataAtt.DataTypes.Bool, true)
+                        rs.id, attAttributeData.id, DataAtt.DataTypes.Boolean, true)
                 });
                 // Mirrors the stored value in memory, so a later save within the same session
                 // updates this record rather than creating another.
@@ -348,7 +348,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.Critical);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
             // Raised after the dialog even if it was cancelled or failed, so listeners can
             // re-evaluate tab state from the current list.

@@ -95,15 +95,15 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                {
                   // Execute teams are read but never collected; only sign-off teams found in the
                   // current scope make up the ruleset list, in the order returned.
-                  if(match.rtB == (int)Rel_ActivityRuleset_Teams.enRequiredActions.Execute || match.rtB == (int)Rel_ActivityRuleset_Teams.enRequiredActions.Signoff)
+                  if(match.rtB == (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion || match.rtB == (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking)
                   {
                      Team teamAE = App.CurrentScopeContainer.allTeamAEs.FirstOrDefault(q => q.id == match.idC);
 
                      switch(match.rtB)
                      {
-                        case (int)Rel_ActivityRuleset_Teams.enRequiredActions.Execute:
+                        case (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion:
                            break;
-                        case (int)Rel_ActivityRuleset_Teams.enRequiredActions.Signoff:
+                        case (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking:
                            if(teamAE != null)
                            {
                               rs_signoff_teamAEs.Add(teamAE);
@@ -119,7 +119,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             // the one high-level sentence every row shares, built once for the whole type
             this.Explanation = Base.Business.SignoffSyncText.Explanation(rs_signoff_teamAEs.Select(t => t.D));
 
-            spTeamsValidity_Row[] rows = await Tools.AE.CheckSignoffTeamsValidityAsync(this.rs_id);
+            spTeamsValidity_Row[] rows = (await Tools.AE.CheckSignoffTeamsValidityAsync(this.rs_id))?.ToArray();
             // One row view model per activity; each group holds all the team rows of that
             // activity.
             foreach(var grp in rows.GroupBy(x => x.Activity_id).ToList())

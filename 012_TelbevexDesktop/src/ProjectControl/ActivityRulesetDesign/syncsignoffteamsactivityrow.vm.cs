@@ -35,7 +35,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
       {
          get
          {
-            return DetermineNewActivityState() == ActivityInstance.State.HasTeamsNeedToSignoff && CurrState != ActivityInstance.State.HasTeamsNeedToSignoff;
+            return DetermineNewActivityState() == ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams && CurrState != ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams;
          }
       }
 
@@ -83,8 +83,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             ExecPassed = rows[0].ExecPassed;
             // Rows whose team_ai is null match neither filter and are dropped; the first row
             // supplies Activity_D, CurrState and ExecPassed for the whole activity.
-            this.ExecRow = rows.FirstOrDefault(e => e.team_ai?.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.Execute);
-            this.SignoffRows = rows.Where(e => e.team_ai?.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.Signoff).ToList();
+            this.ExecRow = rows.FirstOrDefault(e => e.team_ai?.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForCompletion);
+            this.SignoffRows = rows.Where(e => e.team_ai?.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking).ToList();
          }
 
          Communication = new CommunicateProgressItem_VM("");
@@ -155,17 +155,17 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
       private int CreateNewSignoff(int teamAEId, int seq, ref bool needsActiveSignoff)
       {
-         Rel_Team_ActivityInstance new_team_ai = new Rel_Team_ActivityInstance() { idP = teamAEId, idC = this.Activity_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.Signoff, Seq = seq };
+         Rel_Team_ActivityInstance new_team_ai = new Rel_Team_ActivityInstance() { idP = teamAEId, idC = this.Activity_id, rtB = Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking, Seq = seq };
 
          // A bypassed activity gets its new sign-off as already bypassed, and it does not take the
          // active slot.
-         if(CurrState == ActivityInstance.State.Bypassed)
+         if(CurrState == ActivityInstance.State.PC_Accepted)
          {
-            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.SignoffBypassed;
+            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_bypassed_by_PC;
          }
          else if(needsActiveSignoff)
          {
-            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.NeedsAction;
+            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team;
             RequiresSignoffStateChangeToNeedsAction.Add(new_team_ai);
             // Only one new sign-off takes the active slot; later teams are created as future
             // sign-offs.
@@ -173,7 +173,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          }
          else
          {
-            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.NeedsToBeDoneInFuture;
+            new_team_ai.rtC = Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team;
          }
 
          RequiresSignoffCreation.Add(new_team_ai);
@@ -193,7 +193,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             changes++;
          }
 
-         if(CurrState == ActivityInstance.State.Bypassed)
+         if(CurrState == ActivityInstance.State.PC_Accepted)
          {
             changes += EnsureBypassedByPC(existing);
          }
@@ -215,9 +215,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          // completed sign-off, is left alone.
          switch(existing.team_ai.rtC)
          {
-            case Rel_Team_ActivityInstance.enStatus.NoPlan:
-            case Rel_Team_ActivityInstance.enStatus.NeedsToBeDoneInFuture:
-            case Rel_Team_ActivityInstance.enStatus.NeedsAction:
+            case Rel_Team_ActivityInstance.enStatus.None:
+            case Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team:
+            case Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team:
                RequiresSignoffStateChangeToBypassedByPC.Add(existing.team_ai);
                return 1;
          }
@@ -229,11 +229,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
       {
          switch(existing.team_ai.rtC)
          {
-            case Rel_Team_ActivityInstance.enStatus.AwaitingOtherBypasses:
-            case Rel_Team_ActivityInstance.enStatus.NeedsAction:
+            case Rel_Team_ActivityInstance.enStatus.ProjectControl:
+            case Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team:
                // Under controller approval, a team that already needs to act sends the activity
                // back to the teams, and the flag stays true.
-               if(CurrState == ActivityInstance.State.NeedsProjectControllerApproval)
+               if(CurrState == ActivityInstance.State.PC_NeedsFinalApproval)
                {
                   RequiresStateChangeTo_TeamsNeedToSignoff = true;
                   return 1;
@@ -241,7 +241,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                else
                {
                   // this is the first one needing sign-off
-                  if(existing.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.NeedsAction)
+                  if(existing.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team)
                   {
                      needsActiveSignoff = false;
                   }
@@ -260,7 +260,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
       private int EnsureFutureStatus(spTeamsValidity_Row existing)
       {
-         if(existing.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.NeedsToBeDoneInFuture)
+         if(existing.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team)
          {
             return 0;
          }
@@ -282,7 +282,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          {
             // Only deletions of rows in AwaitingOtherBypasses add to the action count, but every
             // obsolete row is still queued for deletion.
-            if(obsolete.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.AwaitingOtherBypasses)
+            if(obsolete.team_ai.rtC == Rel_Team_ActivityInstance.enStatus.ProjectControl)
             {
                actionCount++;
             }
@@ -297,7 +297,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
       {
          // The activity only moves on from HasTeamsNeedToSignoff, when no team claimed the active
          // slot.
-         if(needsActiveSignoff && CurrState == ActivityInstance.State.HasTeamsNeedToSignoff)
+         if(needsActiveSignoff && CurrState == ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams)
          {
             RequiresStateChangeTo_PCNeedsToApprove = true;
             return 1;
@@ -421,9 +421,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             await Tools.AE.UpdateRelSeqAsync((int)rel.rtA, rel.idP, rel.idC, rel.Seq);
          }
 
-         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToBypassedByPC, Rel_Team_ActivityInstance.enStatus.SignoffBypassed);
-         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToNeedsAction, Rel_Team_ActivityInstance.enStatus.NeedsAction);
-         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToNeedsToBeDoneInFuture, Rel_Team_ActivityInstance.enStatus.NeedsToBeDoneInFuture);
+         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToBypassedByPC, Rel_Team_ActivityInstance.enStatus.Inactive_bypassed_by_PC);
+         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToNeedsAction, Rel_Team_ActivityInstance.enStatus.Active_needs_action_from_this_team);
+         someAction |= await SaveStatusChanges(RequiresSignoffStateChangeToNeedsToBeDoneInFuture, Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team);
 
          return someAction;
       }
@@ -448,18 +448,18 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
       private ActivityInstance.State DetermineNewActivityState()
       {
          // Going back to the teams is checked first, so it wins over moving on to the controller.
-         if(CurrState == ActivityInstance.State.NeedsProjectControllerApproval)
+         if(CurrState == ActivityInstance.State.PC_NeedsFinalApproval)
          {
             if(RequiresSignoffStateChangeToNeedsAction.Count > 0 || RequiresStateChangeTo_TeamsNeedToSignoff)
             {
-               return ActivityInstance.State.HasTeamsNeedToSignoff;
+               return ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams;
             }
          }
 
          // move on to project control
          if(RequiresStateChangeTo_PCNeedsToApprove)
          {
-            return ActivityInstance.State.NeedsProjectControllerApproval;
+            return ActivityInstance.State.PC_NeedsFinalApproval;
          }
 
          return CurrState;

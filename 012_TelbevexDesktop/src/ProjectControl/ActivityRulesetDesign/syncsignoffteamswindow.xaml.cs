@@ -45,7 +45,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             return;
          }
 
-         if(!AttributeSetMessageWindow.Confirm("Are you sure?", Base.Business.SignoffSyncText.ConfirmMessage(vm.ChangingCount), "Apply", MaterialIconKind.CommitAlt, true, null))
+         if(!AttributeSetMessageWindow.Confirm("Are you sure?", Base.Business.SignoffSyncText.ConfirmMessage(vm.ChangingCount), "Apply", MaterialIconKind.Check, true, null))
          {
             return;
          }

@@ -7,11 +7,9 @@ using Telbevex.Base.Rel;
 using Telbevex.Desktop.ProjectControl.Attributes;
 
 using Telbevex.Desktop.Spreadsheet;
-using Telbevex.Desktop.UI.Core;
 using Telbevex.UI.Core;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Database;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,7 +68,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                   if (t.Item3.TemplateAtts == null || t.Item3.TemplateAtts.Count == 0)
                   {
                      ActivityTemplate activityTemplate = t.Item3;
-                     List<DataAtt> dataAtts = await Tools.AE.GetObjDataAttsAsync(t.Item3.id, (int)Obj.ObjTypes.ActivityTemplate, (int)Obj.AttCategories.Template);
+                     List<DataAtt> dataAtts = await Tools.AE.GetObjDataAttsAsync(t.Item3.id, (int)ObjTypes.ActivityTemplate, (int)DataAtt.Category.ActivityTemplate);
                      activityTemplate.TemplateAtts = dataAtts;
                   }
 
@@ -176,7 +174,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                      sa.PickListItems = ta.SystemAtts[2].DataRec?.vString() ?? string.Empty;
                      break;
 
-                  case DataAtt.DataTypes.Section:
+                  case DataAtt.DataTypes.SectionHeader:
                      if (ta.IsExcludedFromPdf())
                         sa.ExcludeFromPdf = true;
 
@@ -186,7 +184,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                         sa.Columns = columns;
                      break;
 
-                  case DataAtt.DataTypes.CheckList:
+                  case DataAtt.DataTypes.SetHeader:
                      // Slot is written only above 1, so a slot of 0 or 1 is omitted from the JSON.
                      if (ta.Slot > 1)
                         sa.Slot = ta.Slot;
@@ -195,22 +193,22 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                         sa.Comments = true;
                      break;
 
-                  case DataAtt.DataTypes.Attachment:
-                  case DataAtt.DataTypes.Image:
-                     List<Rel>? Rels = await Tools.AE.GetRelChildMatchesAsync((int)Obj.ObjTypes.Data, new List<int> { ta.id });
+                  case DataAtt.DataTypes.AttachmentBlock:
+                  case DataAtt.DataTypes.ImageBlock:
+                     List<Rel>? Rels = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.Attribute_BlobFile, new List<int> { ta.id });
                      // A file is embedded only when exactly one child relation exists; zero or
                      // several matches leave LocalFilename unset.
                      if (Rels != null && Rels.Count == 1 && Rels[0] != null)
                      {
                         BlobFile tempTags = (BlobFile)await Tools.AE.GetObjAsync(Rels[0].idC);
-                        sa.LocalFilename = await Telbevex.Desktop.AppWorkflows.FileOperations.LoadFileContents_AE_TryCache(tempTags);
+                        sa.LocalFilename = await Telbevex.Desktop.AppWorkflows.FileOperations.LoadFileContents_AE_TryCache(tempTags, false);
                      }
 
                      break;
                }
 
                // Attribute set + placement apply to non-structural attributes.
-               if (ta.C != DataAtt.DataTypes.Section && (ta.C < DataAtt.DataTypes.Note || ta.C > DataAtt.DataTypes.Signature))
+               if (ta.C != DataAtt.DataTypes.SectionHeader && (ta.C < DataAtt.DataTypes.TextBlock || ta.C > DataAtt.DataTypes.HyperlinkBlock))
                {
                   if (!string.IsNullOrWhiteSpace(ta.SetName))
                      sa.AttributeSet = ta.SetName;
@@ -218,7 +216,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                   // Per-set (sticky) placement wins over the per-attribute folder path.
                   if (ta.SetId != null && ta.SetId > 0)
                      sa.SetFolderPath = folders.PathOf((int)ta.SetId);
-                  else if (ta.C != DataAtt.DataTypes.CheckList)
+                  else if (ta.C != DataAtt.DataTypes.SetHeader)
                      sa.FolderPath = folders.PathOf(ta.id);
                }
 
@@ -233,7 +231,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
             {
                // Rulesets whose names clean to the same file name overwrite each other's file in
                // the temp directory.
-               string cleanedFilename = Helpers.GetValidFileName(rs.D)!;
+               string cleanedFilename = Telbevex.Base.Helpers.GetValidFileName(rs.D)!;
                sats.SerializeToPath(GeneralContext.dbAE_tempDir + @"\" + cleanedFilename + ".json");
                sats.Clear();
             }
@@ -245,7 +243,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
          // back.
          if (toClipboard)
          {
-            Clipboard.SetText(sats.SerializeToJson());
+            System.Windows.Clipboard.SetText(sats.SerializeToJson());
             Display.Notify("Copied", $"{sats.Count} activity type(s) copied to the clipboard as JSON. Paste them into another project with \"Paste From Clipboard (Json)\".", Display2.Category.Success);
          }
          else

@@ -1,6 +1,5 @@
 using Telbevex.Base.JsonMapping;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Database;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -22,9 +21,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
          {
             // Text is read as Unicode; clipboards without text leave rawJson null and lead to the
             // "Nothing to import" dialog.
-            if (Clipboard.ContainsText())
+            if (System.Windows.Clipboard.ContainsText())
             {
-               rawJson = Clipboard.GetText(TextDataFormat.UnicodeText);
+               rawJson = System.Windows.Clipboard.GetText(TextDataFormat.UnicodeText);
             }
          }
          catch (Exception)

@@ -8,7 +8,6 @@ using Telbevex.Desktop.DesktopTreeMVVM.Rulesets;
 using Telbevex.Desktop.ProjectControl.ActivityRulesetDesign;
 using Telbevex.Desktop.ProjectControl.Attributes;
 using Telbevex.WpfInterop;
-using static Telbevex.Desktop.ProjectControl.Measurements.MeasurementFamilies;
 
 using Telbevex.Base.JsonMapping;
 using Telbevex.UI.Core.Toolsets;
@@ -100,7 +99,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
             int count = 0;
             foreach (SimpleActivityType sat in sats)
             {
-                parent_vm.Update_Busy_Status(true, $"Importing {count+1} of {sats.Count}: '{sat.FullPath}'...", current_progress_value: count, max_value: sats.Count);
+                parent_vm.Update_Busy_Status(true, $"Importing {count+1} of {sats.Count}: '{sat.FullPath}'...", value: count, max: sats.Count);
 
                 // The last path segment names the ruleset and the segments give its container; a
                 // path without backslashes yields a single segment used for both.
@@ -238,12 +237,10 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
         // Types that arrive without their own object: reused from the project's library, or created as
         // a lookup list. They share one import path rather than a switch arm apiece.
         private static bool IsLibraryType(DataAtt.DataTypes t) =>
-            t != DataAtt.DataTypes.RepeatCollection &&
-            t != DataAtt.DataTypes.Percentage &&
-            t != DataAtt.DataTypes.Measurement &&
-            t != DataAtt.DataTypes.Image &&
-            t != DataAtt.DataTypes.PickList &&
-            t != DataAtt.DataTypes.ItemSetOnly;
+            t != DataAtt.DataTypes.SectionHeader &&
+            t != DataAtt.DataTypes.AttachmentBlock &&
+            t != DataAtt.DataTypes.ImageBlock &&
+            t != DataAtt.DataTypes.SetHeader;
 
         /// <summary>
         /// Links each attribute to the template in JSON order. row counts links, so after_slot is 0
@@ -270,7 +267,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                 string? a_verbose = attrib.Verbose?.ToLower();
 
                 // A new repeat collection or item set ends the current shadow run.
-                if (a_dataType is DataAtt.DataTypes.RepeatCollection or DataAtt.DataTypes.ItemSetOnly)
+                if (a_dataType is DataAtt.DataTypes.SectionHeader or DataAtt.DataTypes.SetHeader)
                     repeatSlot = 0;
                 // Every library attribute after a repeated item set joins that instance's shadow.
                 else if (repeatSlot > 1 && IsLibraryType(a_dataType))
@@ -281,26 +278,26 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
 
                     added_attributes.Add(shadow.id);
                     await ((DomainTools)Tools.AE).CreateRelAsync(template.id, shadow.id,
-                            RelTypes.TemplateToActivityAttribute, after_slot: ++row - 1);
+                            RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);
                     continue;
                 }
                 
                 switch(a_dataType)
                 {
-                    case DataAtt.DataTypes.Text:
-                    case DataAtt.DataTypes.Integer:
-                    case DataAtt.DataTypes.Float:
+                    case DataAtt.DataTypes.String:
+                    case DataAtt.DataTypes.Numeric:
+                    case DataAtt.DataTypes.Currency:
                     case DataAtt.DataTypes.Date:
                     case DataAtt.DataTypes.Time:
-                    case DataAtt.DataTypes.Timestamp:
-                    case DataAtt.DataTypes.TrueFalse:
-                    case DataAtt.DataTypes.SingleSelection:
-                    case DataAtt.DataTypes.MultipleSelection:
-                    case DataAtt.DataTypes.Template:
+                    case DataAtt.DataTypes.Boolean:
+                    case DataAtt.DataTypes.PickList:
+                    case DataAtt.DataTypes.Hyperlink:
+                    case DataAtt.DataTypes.Barcode:
+                    case DataAtt.DataTypes.GeoCoords:
 
                         // Look for candidate match first.
                         DataAtt da_loaded = LoadedSimpleAttributes!.FirstOrDefault(a => a.D == a_desc && a.C == a_dataType &&
-                            SafeSysAtt(a, DataAtt.SysAttIdx.Verbose).ToLower() == a_verbose);
+                            SafeSysAtt(a, DataAtt.SysAttIdx.LongDescription).ToLower() == a_verbose);
 
                         if (da_loaded != null)
                         {
@@ -311,7 +308,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 added_attributes.Add(da_loaded.id); 
                                 
                                 // Link the attribute to the template.
-                                await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, da_loaded.id, RelTypes.TemplateToActivityAttribute, after_slot: ++row - 1);                            
+                                await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, da_loaded.id, RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);                            
                             }
                         }
                         else
@@ -321,7 +318,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                             {
                                 #pragma warning disable
                                 var name_and_datatype_match = existing_att_list?.FirstOrDefault(a => a.C == a_dataType &&
-                                    SafeSysAtt(a, DataAtt.SysAttIdx.Verbose).ToLower() == a_verbose);
+                                    SafeSysAtt(a, DataAtt.SysAttIdx.LongDescription).ToLower() == a_verbose);
                                 #pragma warning restore
 
                                 if (name_and_datatype_match != null)
@@ -333,13 +330,13 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                     { 
                                         added_attributes.Add(name_and_datatype_match.id); 
 
-                                        await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, name_and_datatype_match.id, RelTypes.TemplateToActivityAttribute, after_slot: ++row - 1);                   
+                                        await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, name_and_datatype_match.id, RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);                   
                                     }
                                 }
                                 else if (Telbevex.Base.Business.AttributeKindRules.CanCreate(a_dataType))
                                 {
                                     // The new attribute carries the JSON's own data type.
-                                    DataAtt att = new() { B = 501, C = a_dataType, D = a_desc, E = DataAtt.Category.Activity };
+                                    DataAtt att = new() { B = 501, C = a_dataType, D = a_desc, E = DataAtt.Category.ActivityTemplate };
 
                                     // Create the object itself but don't pre-create system atts
                                     att = (DataAtt)await ((DomainTools)Tools.AE).CreateObjAndGetSystemAttsAsync((int)att.A,att.B, (int)att.C, att.D, (int)att.E);
@@ -351,7 +348,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                         idP = GeneralContext.projAE!.id  // Project
                                     };
                                     await ((DomainTools)Tools.AE).CreateRelAsync(r);
-                                    await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, att.id, RelTypes.TemplateToActivityAttribute, after_slot: ++row - 1);
+                                    await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, att.id, RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);
 
                                     added_attributes.Add(att.id);
                                     // Cached so a later workflow in the same file reuses this
@@ -365,14 +362,14 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                     // Now add the verbose name.
                                     if (attrib.Verbose != null && attrib.Verbose.Length > 0)
                                     {
-                                        var dr_verbose = att.SystemAtts[(int)DataAtt.SysAttIdx.Verbose].DataRec;
+                                        var dr_verbose = att.SystemAtts[(int)DataAtt.SysAttIdx.LongDescription].DataRec;
                                         if (dr_verbose != null)
                                         {
                                             await ((DomainTools)Tools.AE).UpdateStringByRowIdAsync(dr_verbose.idD, attrib.Verbose);
                                         }
                                     }
 
-                                    if (a_dataType == DataAtt.DataTypes.SingleSelection && attrib.PickListItems != null && attrib.PickListItems.Length > 0)
+                                    if (a_dataType == DataAtt.DataTypes.PickList && attrib.PickListItems != null && attrib.PickListItems.Length > 0)
                                     {
                                         // System att 2 holds the pick list items, which are
                                         // written only for single selection.
@@ -388,32 +385,30 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                         }
                         break;
 
-                    case DataAtt.DataTypes.RepeatCollection:
-                    case DataAtt.DataTypes.Percentage:
-                    case DataAtt.DataTypes.Measurement:
-                    case DataAtt.DataTypes.Image:
-                    case DataAtt.DataTypes.PickList:
-                    case DataAtt.DataTypes.ItemSetOnly:
+                    case DataAtt.DataTypes.SectionHeader:
+                    case DataAtt.DataTypes.AttachmentBlock:
+                    case DataAtt.DataTypes.ImageBlock:
+                    case DataAtt.DataTypes.SetHeader:
 
                         // An item set needs its set before its object exists; without a set nothing is created.
                         int placedSetId = 0;
                         // Placement is resolved before creation, so an item set with no usable set
                         // leaves no orphan object behind.
-                        if (a_dataType == DataAtt.DataTypes.ItemSetOnly)
+                        if (a_dataType == DataAtt.DataTypes.SetHeader)
                         {
                             placedSetId = await FindOrCreateSetAsync(attrib.AttributeSet!, attrib.SetFolderPath!, setIds, folders);
                             if (placedSetId <= 0) break;
                         }
                         
                         // These types always get a fresh object and are never reused.
-                        var da_new = (DataAtt)await ((DomainTools)Tools.AE).CreateObjAndGetSystemAttsAsync(501,(int)DataAtt.Category.Activity,(int)a_dataType, a_desc, (int)DataAtt.Category.Activity);
+                        var da_new = (DataAtt)await ((DomainTools)Tools.AE).CreateObjAndGetSystemAttsAsync(501,(int)DataAtt.Category.ActivityTemplate,(int)a_dataType, a_desc, (int)DataAtt.Category.ActivityTemplate);
 
                         // Rel to Template
-                        await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, da_new.id, RelTypes.TemplateToActivityAttribute, after_slot: ++row - 1);
+                        await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, da_new.id, RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);
                         switch (attrib.DataType)
                         {
-                            case (int)DataAtt.DataTypes.Measurement:
-                            case (int)DataAtt.DataTypes.Image:
+                            case (int)DataAtt.DataTypes.AttachmentBlock:
+                            case (int)DataAtt.DataTypes.ImageBlock:
                                 var ref_file = new FileAddition();
                                 ref_file.LoadFromFilename(attrib.LocalFilename);
                                 int file_id = await Tools.AE.WriteBlobAsync(ref_file);
@@ -424,12 +419,12 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 };
                                 await ((DomainTools)Tools.AE).CreateRelAsync(rel);
                                 break;
-                            case (int)DataAtt.DataTypes.ItemSetOnly:
+                            case (int)DataAtt.DataTypes.SetHeader:
                                 // A missing slot, or a slot of 1 or less, becomes 1.
                                 int slot = attrib.Slot is not null && attrib.Slot.GetValueOrDefault() > 1 ? attrib.Slot.Value : 1;
 
                                 // Placed and slot-carrying set membership.
-                                await ((DomainTools)Tools.AE).CreateRelAsync(da_new.id, placedSetId, RelTypes.AttributeSetMembership, after_slot: slot);
+                                await ((DomainTools)Tools.AE).CreateRelAsync(da_new.id, placedSetId, RelTypes.SetHeader_AttributeSet, 0, 0, slot);
 
                                 if (attrib.Comments == true)
                                 {
@@ -448,7 +443,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 }
                                 break;
 
-                            case (int)DataAtt.DataTypes.RepeatCollection:
+                            case (int)DataAtt.DataTypes.SectionHeader:
                                 if (attrib.ExcludeFromPdf == true)
                                 {
                                     // 1006: exclude from activity PDF
@@ -463,14 +458,13 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 }
                                 break;
 
-                            case (int)DataAtt.DataTypes.Percentage:
                             case (int)DataAtt.DataTypes.PickList:
 
                                 // The guard checks index 0 but writes the Verbose index; these are
                                 // the same record only if Verbose is 0.
                                 if(da_new.SystemAtts[0].DataRec != null) 
                                 {
-                                    var dr_verbose = da_new.SystemAtts[(int)DataAtt.SysAttIdx.Verbose].DataRec!;
+                                    var dr_verbose = da_new.SystemAtts[(int)DataAtt.SysAttIdx.LongDescription].DataRec!;
                                     await ((DomainTools)Tools.AE).UpdateStringByRowIdAsync(dr_verbose.idD, attrib.Verbose);
                                 }
                                 break;

@@ -59,7 +59,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
 
             txtHeader.Text = $"PDF logo for folder \"{folder.D}\"";
             var inherited = set.Inherited(folder.id);
-            txtInherited.Text = ProjectLogoRules.InheritedLine(inherited.logo, inherited.folderName);
+            txtInherited.Text = ProjectLogoRules.InheritedLine(inherited.LogoName, inherited.SourceFolderName);
 
             // First option: no folder pick, so the folder falls back to the project default.
             ProjectLogo defaultLogo = set.Default;
@@ -69,9 +69,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                 {
                     BlobFileId = null,
                     Label = "Project default",
-                    Detail = inherited.logo == null
+                    Detail = inherited.LogoName == null
                         ? "No logo"
-                        : (inherited.folderName == null ? inherited.logo : $"{inherited.logo}, from folder {inherited.folderName}"),
+                        : (inherited.SourceFolderName == null ? inherited.LogoName : $"{inherited.LogoName}, from folder {inherited.SourceFolderName}"),
                     Thumbnail = LogoImages.TryGet(set.Blob(set.InheritedBlobId(folder.id))),
                     IsChecked = _currentPick == null,
                 },

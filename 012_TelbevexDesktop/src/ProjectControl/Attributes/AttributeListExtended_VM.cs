@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// <summary>
         /// Makes each row the extended item type so rows can be told apart by type.
         /// </summary>
-        protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, CachedImages ci)
+        protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, Telbevex.WpfInterop.CachedImages ci)
         {
             return new AttributeListItemExtended_VM(t, ci);
         }

@@ -11,7 +11,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// <summary>
         /// Adds nothing to the base item; it exists only as a separate type.
         /// </summary>
-        public AttributeListItemExtended_VM(Tuple5_ObjObjIntIntInt t, CachedImages ci) 
+        public AttributeListItemExtended_VM(Tuple5_ObjObjIntIntInt t, Telbevex.WpfInterop.CachedImages ci) 
             : base(t, ci)
         {
         }

@@ -10,7 +10,6 @@ using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Icons;
 using Telbevex.WpfInterop.List;
-using Telbevex.WpfInterop.Searching;
 using CommunityToolkit.Mvvm.Messaging;
 using GongSolutions.Wpf.DragDrop;
 using ColorPicker.Models;
@@ -180,7 +179,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// Item1 must be a DataAtt; Item3 supplies the usage count and a positive Item4 shows the
         /// external marker.
         /// </summary>
-        public AttributeListItem_VM(Tuple5_ObjObjIntIntInt t, CachedImages ci)
+        public AttributeListItem_VM(Tuple5_ObjObjIntIntInt t, Telbevex.WpfInterop.CachedImages ci)
             : this((DataAtt)t.Item1, ci)
         {
             UsageCount = AttributeTreeRules.UsageText(t.Item3);
@@ -194,9 +193,9 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
         public int UniqueRandomId { get; private set; }
         
-        public AttributeListItem_VM(DataAtt da, CachedImages ci)
+        public AttributeListItem_VM(DataAtt da, Telbevex.WpfInterop.CachedImages ci)
         {
-            UniqueRandomId = Helpers.GetRandomNumber();
+            UniqueRandomId = Telbevex.Base.Helpers.GetRandomNumber();
 
             this.da = da;
             CategoryVisibility = Visibility.Collapsed;
@@ -311,7 +310,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             if (longDescription != null && longDescription.v != null)
                 LongDescription = (string)longDescription.v;
 
-            if (da.C == DataAtt.DataTypes.Notes || da.C == DataAtt.DataTypes.RichNotes)      // no short description for Notes attributes
+            if (da.C == DataAtt.DataTypes.TextBlock)      // no short description for text blocks
                 ShortDescriptionVisibility = Visibility.Collapsed;
             else
                 ShortDescriptionVisibility = Visibility.Visible;

@@ -116,7 +116,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
                 List<int> externalAttIDs = [..from t in items where t.Item4 > 0 && t.Item1 != null select t.Item1.id];
                 if (externalAttIDs.Count > 0)
                 {
-                    List<Rel> dadLinks = await ((Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE).GetRelChildMatchesAsync((int)RelTypes.Data_Att_ConstantFrom_DataProp, externalAttIDs);
+                    List<Rel> dadLinks = await ((Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE).GetRelChildMatchesAsync((int)RelTypes.Attribute_WorldAttribute, externalAttIDs);
 
                     _dadLinkTips = DadLinkedAttributeRules.ToolTips(dadLinks);
 
@@ -208,7 +208,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
 
         _containerRows = [];
         foreach (KeyValuePair<int, string> folder in _folderTree.Folders)
-            _containerRows.Add(new AttributeFolderListItem_VM(new Folder { id = folder.Key, D = folder.Value, B = Folder.Category.Folder_Other }));
+            _containerRows.Add(new AttributeFolderListItem_VM(new Folder { id = folder.Key, D = folder.Value, B = Folder.Category.ProjectControl_Attribute }));
 
         foreach (SetChoice set in _sets)
         {
@@ -232,7 +232,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
 
     protected override IEnumerable<GenericListItem_VM> ExtraItemsFirst() => _containerRows;
 
-    protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, CachedImages ci)
+    protected override GenericListItem_VM GetNewListItem(Tuple5_ObjObjIntIntInt t, Telbevex.WpfInterop.CachedImages ci)
     {
         AttributeListItem_VM item = new(t, ci);
 
@@ -637,7 +637,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
     public async Task EditSetAsync(int setId)
     {
         if (await AttributeSetsWindow.EditAsync(setId))
-            parentControl.Refresh();
+            parentControl.Refresh(false);
     }
 
     public async Task AddSetAsync()
@@ -648,7 +648,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
             return;
         if (folder > 0)
             OpenFolderAfterRefresh(folder);
-        parentControl.Refresh();
+        parentControl.Refresh(false);
     }
 
     public void MarkOnThisForm(IReadOnlyDictionary<int, int> setCopies, IReadOnlySet<int> attIds)
@@ -685,8 +685,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
 
     async Task OpenNewMenu(bool fromMenuButton)
     {
-        AttributeListContextFunctions.Menu menu = new(parentControl);
-        menu.NewFolderAtRoot = fromMenuButton;
+        AttributeListContextFunctions.Menu menu = new(parentControl) { NewFolderAtRoot = fromMenuButton };
 
         Obj parent = _selected is AttributeListItem_VM a ? a.da : _selected is AttributeFolderListItem_VM f ? f.Folder : null;
         List<Obj> objs = _selecteds?.Select(x => x is AttributeListItem_VM i ? (Obj)i.da : x is AttributeFolderListItem_VM j ? j.Folder : null).Where(x => x is not null).ToList();
@@ -867,7 +866,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
         // under the project.
         int parentId = parent.Kind == AttributeTreeNode.Kinds.Root ? projectId : parent.Id;
 
-        int rt = (int)RelTypes.Project_Hierarchy;
+        int rt = (int)RelTypes.AttributeViewFolders;
         HashSet<AttributeTreeNode> movingSet = [.. moving];
         // Only nodes already filed or moving now get a sequence, unfiled ones stay outside the
         // stored order.
@@ -898,7 +897,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
 
                 seq++;
                 if (!_folderTree.IsFiled(n.Id))
-                    await Tools.AE.CreateRelAsync(parentId, n.Id, RelTypes.Project_Hierarchy, 0, 0, seq);
+                    await Tools.AE.CreateRelAsync(parentId, n.Id, RelTypes.AttributeViewFolders, 0, 0, seq);
                 else if (reparent.Contains(n.Id) || _folderTree.Placements[n.Id].Seq != seq)
                     await Tools.AE.UpdateRelSeqAsync(rt, parentId, n.Id, seq);
 
@@ -932,7 +931,7 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
             Display.Notify("Move", "The move could not be saved. " + ex.Message, Display2.Category.Error);
             // After a failed save the whole list is reloaded, so the tree shows what was actually
             // stored.
-            await Refresh();
+            await Refresh(false);
         }
         finally
         {
@@ -968,10 +967,10 @@ public class AttributeList_VM : GenericList_VM, IDropTarget
             }
 
             DataAtt.DataTypes sensing = it.da.C;
-            if (sensing == DataAtt.DataTypes.Project_Sensings_Measure ||
-                sensing == DataAtt.DataTypes.Project_Sensings_CPG ||
-                sensing == DataAtt.DataTypes.Project_Sensings_Note_AudioPhotoHandwritingVideo ||
-                sensing == DataAtt.DataTypes.Project_Sensings_Checkbox_Options)
+            if (sensing == DataAtt.DataTypes.TextBlock ||
+                sensing == DataAtt.DataTypes.ImageBlock ||
+                sensing == DataAtt.DataTypes.AttachmentBlock ||
+                sensing == DataAtt.DataTypes.HyperlinkBlock)
             {
                 // Only sensing attributes that are already stored are prepared for deletion when
                 // taken off the form.

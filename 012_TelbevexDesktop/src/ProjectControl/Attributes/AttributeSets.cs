@@ -202,7 +202,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         public static Task<Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeResult> DeleteAsync(int setId, bool dryRun = false)
         {
             return ChangeAsync(new Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeInput(setId,
-                Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeOp.DeleteSet, null, 0, null, dryRun));
+                Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeModes.DeleteSet, null, 0, null, dryRun));
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             IReadOnlyList<int> attributeIdsInOrder)
         {
             return ChangeAsync(new Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeInput(setId,
-                Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeOp.Resequence, null, 0, attributeIdsInOrder));
+                Telbevex.L4.Toolbox.AE.Tools.Attributes.AttributeSetChangeModes.Reorder, null, 0, attributeIdsInOrder));
         }
 
         // ============================================================ Shadows ==========
@@ -366,7 +366,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             var sets = await ListAsync(projectId);
             var nameOf = sets.ToDictionary(s => s.Id, s => s.Name);
 
-            var headers = list.Where(a => a.C == DataAtt.DataTypes.Header).ToList();
+            var headers = list.Where(a => a.C == DataAtt.DataTypes.SetHeader).ToList();
 
             if (headers.Count > 0)
             {
@@ -409,7 +409,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
             var rest = new List<DataAtt>();
 
-            foreach (var att in list.Where(a => a.C != DataAtt.DataTypes.Header))
+            foreach (var att in list.Where(a => a.C != DataAtt.DataTypes.SetHeader))
             {
                 if (setOfAtt.TryGetValue(att.id, out int setId) && nameOf.TryGetValue(setId, out var setName))
                 {
@@ -538,10 +538,10 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
         private static async Task<DataAtt> CreateShadowAsync(DataAtt master, int slot)
         {
-            // The shadow copies the master's B, data type and name but always has the Check
+            // The shadow copies the master's B, data type and name but always has the Project
             // category, whatever the master's category is.
             var shadow = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, master.B, (int)master.C, master.D,
-                                                                       (int)DataAtt.Category.Check) as DataAtt;
+                                                                       (int)DataAtt.Category.Project) as DataAtt;
 
             if (shadow is null) return null;
 
@@ -738,7 +738,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             if (setId <= 0) throw new InvalidOperationException("The set '" + name + "' could not be made.");
 
             var created = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, projectId, (int)kind, "Result",
-                                                                        (int)DataAtt.Category.Check);
+                                                                        (int)DataAtt.Category.Project);
             var attribute = created as DataAtt;
 
             // A created object that is not a DataAtt is wrapped in one, taking the data type and
@@ -751,7 +751,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                     B = created.B,
                     C = kind,
                     D = created.D,
-                    E = DataAtt.Category.Check
+                    E = DataAtt.Category.Project
                 };
             }
 
@@ -766,9 +766,9 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
             // Choices are stored only for Char answers that have a non-empty choices string. For
             // any other kind of answer the choices are ignored.
-            if (kind == DataAtt.DataTypes.Char && !string.IsNullOrEmpty(choices))
+            if (kind == DataAtt.DataTypes.PickList && !string.IsNullOrEmpty(choices))
             {
-                StoreSys(DataAtt.SysAttIdx.Choices, choices);
+                StoreSys(DataAtt.SysAttIdx.PickListValues, choices);
             }
 
             if (writes.Count > 0) await Tools.AE.SetSystemAttsManyAsync(writes);

@@ -17,7 +17,6 @@ using Material.Icons;
 using GongSolutions.Wpf.DragDrop;
 using Material.Icons.WPF;
 using DataAtt = Telbevex.Base.Objects.DataAtt;
-using Tools = Telbevex.Desktop.Bootstrap.Tools;
 
 namespace Telbevex.Desktop.ProjectControl.Attributes
 {
@@ -374,16 +373,15 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         }
 
         /// <summary>
-        /// Label, annotation and linked-checkbox kinds are never offered as members.
+        /// Template blocks and section headers are never offered as members.
         /// </summary>
         private static bool IsPlainAttribute(DataAtt a) => a.C switch
         {
-            DataAtt.DataTypes.Annotation or
-            DataAtt.DataTypes.CheckBoxLinked or
-            DataAtt.DataTypes.Label or
-            DataAtt.DataTypes.Label2 or
-            DataAtt.DataTypes.Label_static or
-            DataAtt.DataTypes.Label_static_light => false,
+            DataAtt.DataTypes.TextBlock or
+            DataAtt.DataTypes.ImageBlock or
+            DataAtt.DataTypes.AttachmentBlock or
+            DataAtt.DataTypes.HyperlinkBlock or
+            DataAtt.DataTypes.SectionHeader => false,
             _ => true
         };
 
@@ -548,7 +546,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                 try
                 {
                     var result = await AttributeSets.ChangeAsync(new AttributeSetChangeInput(
-                        id, AttributeSetChange.Add, _members.Select(m => m.id).ToList(), 0, null, false));
+                        id, AttributeSetChangeModes.Add, _members.Select(m => m.id).ToList(), 0, null, false));
                     if (result.Refusal != null)
                     {
                         problems.Add(result.Refusal);
@@ -585,7 +583,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             var removals = new List<(DataAtt Att, AttributeSetChangeInput Input)>();
             foreach (var da in removed)
             {
-                var req = new AttributeSetChangeInput(set.Id, AttributeSetChange.Remove, new List<int> { da.id }, 0, null, false);
+                var req = new AttributeSetChangeInput(set.Id, AttributeSetChangeModes.Remove, new List<int> { da.id }, 0, null, false);
                 var check = await AttributeSets.ChangeAsync(req with { DryRun = true });
                 if (check.Refusal != null)
                 {
@@ -609,7 +607,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                 // is applied first, so the count that counts for the add is the members as
                 // the database will see them.
                 addition = new AttributeSetChangeInput(
-                    set.Id, AttributeSetChange.Add, added.Select(a => a.id).ToList(),
+                    set.Id, AttributeSetChangeModes.Add, added.Select(a => a.id).ToList(),
                     _savedMembers.Count - removed.Count, null, false);
                 var check = await AttributeSets.ChangeAsync(addition with { DryRun = true });
                 if (check.Refusal != null)
@@ -707,7 +705,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             try
             {
                 var rel = await Tools.AE.GetRelMatchesAsync(
-                    (int)Telbevex.Base.Rel.RelTypes.Folder, 0, 0, setId);
+                    (int)Telbevex.Base.Rel.RelTypes.AttributeViewFolders, 0, 0, setId);
                 var folderId = rel?.FirstOrDefault()?.idP ?? 0;
 
                 // Nothing to do when the set is in no folder, or sits at the project root.
@@ -715,8 +713,8 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
                 await AttributeFolders.UnfileAsync(attributeId);
                 await Tools.AE.CreateRelAsync(
-                    folderId, attributeId, Telbevex.Base.Rel.RelTypes.Folder,
-                    0, 0, await Tools.AE.GetRelNextSequenceAsync((int)Telbevex.Base.Rel.RelTypes.Folder, folderId));
+                    folderId, attributeId, Telbevex.Base.Rel.RelTypes.AttributeViewFolders,
+                    0, 0, await Tools.AE.GetRelNextSequenceAsync((int)Telbevex.Base.Rel.RelTypes.AttributeViewFolders, folderId));
             }
             catch (Exception) { }
         }

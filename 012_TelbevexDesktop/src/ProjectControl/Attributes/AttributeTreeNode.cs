@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using Telbevex.Base.Model;
 using Telbevex.WpfInterop.List;
 using Material.Icons;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Telbevex.Base.Model;
 using Telbevex.Base.Objects;
-using Telbevex.Desktop.ProjectControl.Properties;
 using Telbevex.WpfInterop.List;
 using System.Linq;
 using Material.Icons;
@@ -83,7 +81,7 @@ public sealed class SetPlacement_VM : AttributeListItem_VM
 		id = 0,
 		C = DataAtt.DataTypes.SetHeader,
 		D = slot > 1 ? $"{setName} {slot}" : setName,
-		E = DataAtt.Category.Set,
+		E = DataAtt.Category.ActivityTemplate,
 		SetId = setId,
 		SetName = setName,
 		Slot = slot < 1 ? 1 : slot
@@ -231,7 +229,7 @@ public sealed class SetPlacement_VM : AttributeListItem_VM
 			// The header's own run: its fields, up to the next header or a row of another set.
 			var fields = new List<DataAtt>();
 			// A run ends at the next set header, a group header, or a row whose set id differs.
-			while (r + 1 < rows.Count && rows[r + 1].C != DataAtt.DataTypes.SetHeader && rows[r + 1].C != DataAtt.DataTypes.GroupHeader && rows[r + 1].SetId == id)
+			while (r + 1 < rows.Count && rows[r + 1].C != DataAtt.DataTypes.SetHeader && rows[r + 1].C != DataAtt.DataTypes.SectionHeader && rows[r + 1].SetId == id)
 			{
 				// Moves the outer index past each field taken, so those rows are not added again
 				// as plain items.

@@ -33,7 +33,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// </summary>
         public AttributeChooser(IEnumerable<(DataAtt att, int code)> looseAttributes,
             string prompt) : this(prompt, "Add",
-            looseAttributes.Select(a => new Tuple5_ObjObjIntIntInt(a.att, null, a.code)).ToList())
+            looseAttributes.Select(a => new Tuple5_ObjObjIntIntInt(a.att, null, a.code, 0, 0)).ToList())
         {
             Title = "Add attributes";
         }
@@ -67,18 +67,13 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
         async void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Reference data must finish loading before candidates are loaded, as the rows are
-            // built against it.
-            attribs.LoadingReferenceData = true;
-            await attribs.LoadTypeListsAsync();
-            attribs.LoadingReferenceData = false;
-            if (_candidates != null) await attribs.LoadAsync(_candidates);
-            attribs.TranslateValues = false;
+            // The list loads as a picker: the candidates when handed over, else the whole library.
+            await attribs.InitAsync(isAttributeList: true, isPicker: true, candidates: _candidates);
             // Subscribed only after loading, so the OK button and count are set once by ShowChosen
             // rather than once per row loaded.
             attribs._vm.PropertyChanged += OnTreeChanged;
             ShowChosen();
-            attribs.FocusList();
+            attribs.lvw.Focus();
         }
 
         private void OnTreeChanged(object sender, PropertyChangedEventArgs e)

@@ -33,7 +33,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
     /// <summary>
     /// Reads and writes the attribute folder tree: a rel of type
-    /// Attribute_Folder from parent to child, and the rel's seq for an item's
+    /// AttributeViewFolders from parent to child, and the rel's seq for an item's
     /// place.
     /// </summary>
     public static class AttributeFolders
@@ -41,7 +41,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// <summary>
         /// The parent is the folder, the child the attribute.
         /// </summary>
-        public const RelTypes RelType = RelTypes.Attribute_Folder;
+        public const RelTypes RelType = RelTypes.AttributeViewFolders;
 
         /// <summary>
         /// The rel type as the integer the queries take.
@@ -75,7 +75,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                     // Skips a link back to the project, so the root is never placed as its own
                     // child.
                     if (rel.idC <= 0 || rel.idC == projectId) continue;
-                    tree.Place(rel.idC, rel.idP, rel.Seq, rel.id, wasUnfiled: false);
+                    tree.Place(rel.idC, rel.idP, rel.Seq, rel.id, replace: false);
                     // An attribute is a DataAtt and already in the rows the
                     // caller asked for: only the unknown ids cost a query.
                     if (knownItemIds == null || !knownItemIds.Contains(rel.idC)) others.Add(rel.idC);
@@ -91,7 +91,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                 {
                     // Only folders join the next level; the other objects are placed but not
                     // descended into.
-                    if (obj == null || (ObjTypes)obj.A != ObjTypes.ATTRIBUTE_FOLDER) continue;
+                    if (obj == null || (ObjTypes)obj.A != ObjTypes.Folder) continue;
                     tree.AddFolder(obj.id, obj.D ?? "");
                     frontier.Add(obj.id);
                 }
@@ -126,7 +126,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                 await Tools.AE.CreateRelAsync(parentId, childId, RelType, 0, 0, seq);
             }
             // Rel id 0 is recorded, as the new rel's id is not returned here.
-            tree.Place(childId, parentId, seq, 0, wasUnfiled: true);
+            tree.Place(childId, parentId, seq, 0, replace: true);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             if (childId <= 0) return;
             // Deletes every folder rel with this child, whatever the parent, so an item filed
             // twice is cleared too.
-            await Tools.AE.DeleteRelMatchesAsync(Rt, 0, 0, idC: childId);
+            await Tools.AE.DeleteRelMatchesAsync(Rt, 0, 0, 0, childId);
             tree?.Unfile(childId);
         }
 
@@ -152,7 +152,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             name = string.IsNullOrWhiteSpace(name) ? "New folder" : name.Trim();
 
             Obj obj = await Tools.AE.CreateObjAndGetSystemAttsAsync(
-                (int)ObjTypes.ATTRIBUTE_FOLDER, (int)GenericTypes.BINARY_ANY, 0, name, 0);
+                (int)ObjTypes.Folder, (int)Folder.Category.ProjectControl_Attribute, 0, name, 0);
             // Throws before any rel is made, so a failed create leaves the tree unchanged.
             if (obj == null || obj.id <= 0)
                 throw new System.InvalidOperationException("The folder '" + name + "' could not be made.");
@@ -162,7 +162,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             int seq = tree.NextSeq(parentId);
             await Tools.AE.CreateRelAsync(parentId, obj.id, RelType, 0, 0, seq);
             tree.AddFolder(obj.id, name);
-            tree.Place(obj.id, parentId, seq, 0, wasUnfiled: true);
+            tree.Place(obj.id, parentId, seq, 0, replace: true);
             return obj.id;
         }
 

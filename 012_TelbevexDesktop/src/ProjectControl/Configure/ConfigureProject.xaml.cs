@@ -46,11 +46,11 @@ namespace Telbevex.Desktop.ProjectControl.Configure
         {
             switch (row.ObjType)
             {
-                case (int)ObjTypes.ActivityType:
+                case (int)ObjTypes.ActivityRuleset:
                     return ShowActivityTypeAsync(row);
                 case (int)ObjTypes.PivotTree:
                     return ShowPivotTreeAsync(row);
-                case (int)ObjTypes.TeamMembersSavedScope:
+                case (int)ObjTypes.PivotTreeSavedScope:
                     return ShowSavedScopeAsync(row);
             }
             return Task.CompletedTask;
@@ -75,7 +75,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
             // folder path.
             if (!path.IsFiled)
             {
-                Display.Notify("Activity Type", "It is not in the Activity Types tree, so there is nowhere to show it.", Display2.Category.Warning);
+                Display.Notify("Activity Type", "It is not in the Activity Types tree, so there is nowhere to show it.", Display2.Category.Error);
                 return;
             }
 
@@ -90,7 +90,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
             List<ObjNode_VM>? types = await TreeReveal.FindByPathAsync(vm.Core, path.FolderIds.Append(row.ObjId).ToList(), Dispatcher);
             if (types == null)
             {
-                Display.Notify("Activity Type", "It could not be found in the Types of Activities tree. Refresh the tree and try again.", Display2.Category.Warning);
+                Display.Notify("Activity Type", "It could not be found in the Types of Activities tree. Refresh the tree and try again.", Display2.Category.Error);
                 return;
             }
             await TreeReveal.RevealAsync(vm.Core, types, rulesets, Dispatcher);
@@ -100,7 +100,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
         {
             tabs.SelectedItem = tiPivotTrees;
             if (!await pivotTreeConfig.ShowPivotTreeAsync(row.ObjId))
-                Display.Notify("Pivot tree", "It could not be found in the Pivot Trees list. Refresh the list and try again.", Display2.Category.Warning);
+                Display.Notify("Pivot tree", "It could not be found in the Pivot Trees list. Refresh the list and try again.", Display2.Category.Error);
         }
 
         private async Task ShowSavedScopeAsync(ConfigProblemRow_VM row)
@@ -112,11 +112,11 @@ namespace Telbevex.Desktop.ProjectControl.Configure
             // With no scopes tree or no main context window the search is skipped and the user is
             // warned.
             List<ObjNode_VM>? path = core != null && container?.gcw != null
-                ? await TreeReveal.FindAnywhereAsync(core, n => n.Obj.A == ObjTypes.TeamMembersSavedScope && n.Obj.id == row.ObjId, Application.Current.Dispatcher)
+                ? await TreeReveal.FindAnywhereAsync(core, n => n.Obj.A == ObjTypes.PivotTreeSavedScope && n.Obj.id == row.ObjId, Application.Current.Dispatcher)
                 : null;
             if (path == null)
             {
-                Display.Notify("Saved scope", "This saved scope belongs to a team you are not signed in as, so it is not in your Scopes tree.", Display2.Category.Warning);
+                Display.Notify("Saved scope", "This saved scope belongs to a team you are not signed in as, so it is not in your Scopes tree.", Display2.Category.Error);
                 return;
             }
             GenericContextWindow gcw = container!.gcw;

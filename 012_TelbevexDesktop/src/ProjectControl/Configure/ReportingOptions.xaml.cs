@@ -12,8 +12,6 @@ using Telbevex.Desktop.Spreadsheet;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
 using Telbevex.L4.Toolbox.AE.Tools.Projects;
-using Telbevex.L4.Toolbox.AE.Tools.Projects.Users;
-using Telbevex.L4.Toolbox.AE.Tools.Projects.Users.Creation;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.UI.Core.Toolsets;
@@ -81,7 +79,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
             // The project's C value holds the special-option bit flags, and each box shows one of
             // them.
             SpecialProjectFlags projectFlags = (SpecialProjectFlags)App.CurrentScopeContainer.cap.project.C;
-            chkSIMApiImport.IsChecked = projectFlags.HasFlag(SpecialProjectFlags.SIMApiImport);
+            chkSIMApiImport.IsChecked = projectFlags.HasFlag(SpecialProjectFlags.IsExportToDADEnabled);
             chkTeamsMayPullBackApproved.IsChecked = projectFlags.HasFlag(SpecialProjectFlags.TeamsMayPullBackApproved);
             // The SIM API option is shown only for projects where IsDadEnabled is true.
             if (!App.CurrentScopeContainer.cap.project.IsDadEnabled())
@@ -149,7 +147,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 // yet, so there is nothing to undo.
                 if (blobId <= 0)
                 {
-                    Display.Notify("Not added", $"The logo {file.Name} could not be saved. Please try again.", Display2.Category.E);
+                    Display.Notify("Not added", $"The logo {file.Name} could not be saved. Please try again.", Display2.Category.Error);
                     return;
                 }
 
@@ -179,7 +177,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                     // The logo could not be linked to the project. Take away
                     // the file that was just saved, so none is left over.
                     await DeleteBlobQuietlyAsync(blobId);
-                    Display.Notify("Not added", $"The logo {file.Name} could not be added to the project. Please try again.", Display2.Category.E);
+                    Display.Notify("Not added", $"The logo {file.Name} could not be added to the project. Please try again.", Display2.Category.Error);
                     await RefreshLogosAsync();
                     return;
                 }
@@ -248,7 +246,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 await RefreshLogosAsync();
                 if (!allSaved)
                     Display.Notify("Not saved", $"{row.Name} could not be made the default logo. "
-                        + "The list shows the order that was saved. Please try again.", Display2.Category.E);
+                        + "The list shows the order that was saved. Please try again.", Display2.Category.Error);
             }
             finally
             {
@@ -312,7 +310,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 AEToolResult<int> result = await GeneralContext.Tools.Execute(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput(false), vm, false, false, false);
                 // On failure no message is shown here; only a success is announced.
                 if (result.Success)
-                    Display.Notify("Success", "Successfully deleted activities that were marked for deletion.", Display2.Category.S);
+                    Display.Notify("Success", "Successfully deleted activities that were marked for deletion.", Display2.Category.Success);
             }
             finally
             {
@@ -326,7 +324,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
         }
         private async void OnChkSIMApiImport_Checked(object sender, RoutedEventArgs e)
         {
-            await SetProjectFlagAsync(chkSIMApiImport, SpecialProjectFlags.SIMApiImport);
+            await SetProjectFlagAsync(chkSIMApiImport, SpecialProjectFlags.IsExportToDADEnabled);
         }
 
         private async void OnChkTeamsMayPullBackApproved_Checked(object sender, RoutedEventArgs e)
@@ -362,7 +360,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 // Putting the box back raises Checked/Unchecked again. That call returns at once
                 // because the box now matches the stored flags.
                 box.IsChecked = !wanted;
-                Display.Notify("Not saved", $"The option \"{box.Content}\" could not be saved. Please try again.", Display2.Category.E);
+                Display.Notify("Not saved", $"The option \"{box.Content}\" could not be saved. Please try again.", Display2.Category.Error);
             }
         }
 
@@ -395,11 +393,11 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 // Any failure, whether while finding the activities or while clearing them, is
                 // reported with the exception message instead of being thrown.
                 await ClearActivityAlert.ClearForActivities(this, aisWithAlerts, "");
-                Display.Notify("Success", "Successfully cleared all activity alerts.", Display2.Category.S);
+                Display.Notify("Success", "Successfully cleared all activity alerts.", Display2.Category.Success);
             }
             catch(Exception ex)
             {
-                Display.Notify("Error", "Error clearing activity alerts. " + ex.Message, Display2.Category.E);
+                Display.Notify("Error", "Error clearing activity alerts. " + ex.Message, Display2.Category.Error);
             }
         }
     }

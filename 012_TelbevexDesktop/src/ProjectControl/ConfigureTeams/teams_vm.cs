@@ -10,9 +10,8 @@ using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.List;
-using Telbevex.WpfInterop.Tabulation;
 using Telbevex.WpfInterop.Icons;
-using Telbevex.WpfInterop.Display2;
+using static Telbevex.WpfInterop.Display2;
 using CustomChromeLibrary;
 
 namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
@@ -79,7 +78,7 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
             try
             {
                 // A null result is read as no rows, giving the empty summary instead of an error.
-                var rows = (await Tools.Telbevex.GetTeamsForClientProjectAsync(_client.id, _proj.id))
+                var rows = (await Tools.Telbevex.GetTeamsForClientProjectAsync(_client.id, _proj.id, false))
                     ?? new List<Tuple3_TeamRel_Client_TeamRel_Project_Team>();
 
                 // Only rows whose project link has rtB equal to 1 are listed, sorted by name
@@ -100,7 +99,7 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
             }
             catch (Exception ex)
             {
-                Display.Notify("Teams could not be loaded", ex.Message, Display2.Category.ERROR);
+                Display.Notify("Teams could not be loaded", ex.Message, Display2.Category.Error);
             }
             finally
             {
@@ -137,7 +136,7 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
             {
                 Display.Notify("This team has no record on the project yet.",
                     "Ask your ActivityExchange Administrators to attach it; its colour is stored there.",
-                    Display2.Category.INFO);
+                    Display2.Category.Info);
                 return;
             }
             var window = new SetTeamColorWindow();

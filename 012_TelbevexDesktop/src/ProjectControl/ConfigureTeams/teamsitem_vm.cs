@@ -91,7 +91,7 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
             // first shown.
             ResolveTeamAE();
 
-            IconStyle IconStyle = ci.GetIconStyleFromObj(ObjTypes.TEAM);
+            IconStyle IconStyle = ci.GetIconStyleFromObj(ObjTypes.Team, 0, 0);
             IconKind = IconStyle.Kind;
             IconBrush = IconBrushKeys.ResolveBrush(IconStyle);
             Description = teamTelbevex.D;

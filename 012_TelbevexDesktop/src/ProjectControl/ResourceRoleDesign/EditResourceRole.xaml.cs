@@ -67,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleDesign
             string name = (txtName.Text ?? string.Empty).Trim();
             if (name.Length == 0)
             {
-                Display.Notify("Name required", "Please enter a name for the resource role.", Display2.Category.Warning);
+                Display.Notify("Name required", "Please enter a name for the resource role.", Display2.Category.Error);
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleDesign
                 // and a half.
                 if (!double.TryParse(rateText, NumberStyles.Any, CultureInfo.InvariantCulture, out double parsed))
                 {
-                    Display.Notify("Invalid rate", "Rate must be a number.", Display2.Category.Warning);
+                    Display.Notify("Invalid rate", "Rate must be a number.", Display2.Category.Error);
                     return;
                 }
                 rate = parsed;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
+using Telbevex.Base.Rel;
 using Telbevex.WpfInterop;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -24,7 +25,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
             var dlg = new SaveFileDialog
             {
                Filter = "Json Files (*.json)|*.json|All Files (*.*)|*.*",
-               FileName = Helpers.GetValidFileName($"ResourceRoles_{rootDisplayName}") + ".json",
+               FileName = Telbevex.Base.Helpers.GetValidFileName($"ResourceRoles_{rootDisplayName}") + ".json",
             };
             // Cancelling the save dialog skips the busy status, although the finally block still
             // clears it.
@@ -46,11 +47,11 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
             var json = JsonConvert.SerializeObject(bundle, Formatting.Indented);
             File.WriteAllText(dlg.FileName, json);
 
-            Display.Notify("Success", $"Exported {bundle.items.Count} resource role(s) to '{dlg.FileName}'.", Telbevex.WpfInterop.Display2.Category.success);
+            Display.Notify("Success", $"Exported {bundle.items.Count} resource role(s) to '{dlg.FileName}'.", Telbevex.WpfInterop.Display2.Category.Success);
          }
          catch (Exception ex)
          {
-            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.failure);
+            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
          }
          finally
          {
@@ -65,9 +66,10 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
       private static async Task WalkAsync(int parentId, string path, List<ResourceRoleJsonItem> items, Base_VM parent_vm)
       {
          var childTiers = await Tools.AE.GetTier1ForApiAsync(
-               (int)RelTypes._ResourceRoleViewFolders_Resource_Roles,
+               (int)RelTypes.ResourceRoleViewFolders,
                0, parentId, 0,
-               new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.ResourceRole });
+               new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.ResourceRole },
+               null, null, null, null);
 
          // A null result is treated as an empty level.
          if (childTiers == null)

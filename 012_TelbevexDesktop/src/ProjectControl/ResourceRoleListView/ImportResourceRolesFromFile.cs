@@ -39,7 +39,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
             }
             catch (Exception ex)
             {
-               Display.Notify("Invalid file", $"Could not read the JSON: {ex.Message}", Telbevex.WpfInterop.Display2.Category.failure);
+               Display.Notify("Invalid file", $"Could not read the JSON: {ex.Message}", Telbevex.WpfInterop.Display2.Category.Error);
                return;
             }
 
@@ -82,7 +82,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
          }
          catch (Exception ex)
          {
-            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.failure);
+            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
          }
          finally
          {
@@ -124,7 +124,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
             {
                var createdFolder = await Tools.AE.CreateObjAndGetSystemAttsAsync(
                   (int)ObjTypes.Folder,
-                  (int)RelTypes._WorkPackageTypeViewFolders_WorkPackageTypesViews,
+                  (int)RelTypes.WorkPackageTypeViewFolders,
                   0,
                   seg,
                   0);
@@ -146,9 +146,10 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
       private static async Task<int> FindChildFolderByNameAsync(int parentId, string name)
       {
          var childTiers = await Tools.AE.GetTier1ForApiAsync(
-            (int)RelTypes._ResourceRoleViewFolders_Resource_Roles,
+            (int)RelTypes.ResourceRoleViewFolders,
             0, parentId, 0,
-            new List<int> { (int)ObjTypes.Folder });
+            new List<int> { (int)ObjTypes.Folder },
+            null, null, null, null);
 
          // When several child folders share a name ignoring case, the first one returned is
          // reused.

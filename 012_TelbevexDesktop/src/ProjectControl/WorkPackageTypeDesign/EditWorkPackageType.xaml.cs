@@ -74,7 +74,7 @@ namespace Telbevex.Desktop.ProjectControl.WorkPackageTypeDesign
          var name = (txtName.Text ?? string.Empty).Trim();
          if (name.Length == 0)
          {
-            Display.Notify("Name required", "Please enter a name for the work package type.", Telbevex.WpfInterop.Display2.Category.warning);
+            Display.Notify("Name required", "Please enter a name for the work package type.", Telbevex.WpfInterop.Display2.Category.Error);
             return;
          }
 
@@ -89,7 +89,7 @@ namespace Telbevex.Desktop.ProjectControl.WorkPackageTypeDesign
             {
                // A null project or parent is sent as id 0.
                await Tools.AE.CreateWorkPackageTypeAsync(name, txtDescription.Text, _project?.id ?? 0, _parentNode?.id ?? 0);
-               Display.Notify("Created", $"Work package type '{name}' created.", Telbevex.WpfInterop.Display2.Category.success);
+               Display.Notify("Created", $"Work package type '{name}' created.", Telbevex.WpfInterop.Display2.Category.Success);
             }
             else
             {
@@ -105,7 +105,7 @@ namespace Telbevex.Desktop.ProjectControl.WorkPackageTypeDesign
                // SystemAtts unloaded.
                var attDesc = _wpt.SystemAtts[0];
                await Tools.AE.SetSystemAttStringAsync(_wpt.id, attDesc.id, txtDescription.Text ?? string.Empty);
-               Display.Notify("Saved", $"Work package type '{name}' updated.", Telbevex.WpfInterop.Display2.Category.success);
+               Display.Notify("Saved", $"Work package type '{name}' updated.", Telbevex.WpfInterop.Display2.Category.Success);
             }
 
             // DialogResult is set only on success, so the caller refreshes only after a real
@@ -116,7 +116,7 @@ namespace Telbevex.Desktop.ProjectControl.WorkPackageTypeDesign
          catch (Exception ex)
          {
             IsEnabled = true;
-            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.failure);
+            Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
          }
       }
    }

@@ -32,7 +32,7 @@ public static class ExportWorkPackageTypesToFile
             var dlg = new SaveFileDialog
             {
                 Filter   = "Json Files (*.json)|*.json|All Files (*.*)|*.*",
-                FileName = Helpers.GetValidFileName("WorkPackageTypes_" + rootDisplayName) + ".json"
+                FileName = Telbevex.Base.Helpers.GetValidFileName("WorkPackageTypes_" + rootDisplayName) + ".json"
             };
             // ShowDialog returns bool?, so a cancelled or closed dialog (false or null) ends the
             // export before anything is written.
@@ -55,13 +55,13 @@ public static class ExportWorkPackageTypesToFile
             var json = JsonConvert.SerializeObject(bundle, Formatting.Indented);
             File.WriteAllText(dlg.FileName, json);
 
-            Display.Notify("Success", $"Exported {bundle.items.Count} work package type(s) to '{dlg.FileName}'.", Display.Category.Success);
+            Display.Notify("Success", $"Exported {bundle.items.Count} work package type(s) to '{dlg.FileName}'.", Display2.Category.Success);
         }
         catch (Exception ex)
         {
             // Any failure, from the walk, serialisation or the file write, ends up as a single
             // notification, and bundle items gathered so far are discarded.
-            Display.Notify("Error", ex.Message, Display.Category.Error);
+            Display.Notify("Error", ex.Message, Display2.Category.Error);
         }
         finally
         {
@@ -76,9 +76,9 @@ public static class ExportWorkPackageTypesToFile
     private static async Task WalkAsync(int parentId, string path, List<WorkPackageTypeJsonItem> items, Base_VM parent_vm)
     {
         var rows = await Tools.AE.GetTier1ForApiAsync(
-            RelTypes.WorkPackageTypeViewHierarchy, 0,
+            (int)RelTypes.WorkPackageTypeViewFolders, 0,
             parentId, 0,
-            new List<int> { (int)ObjTypes.WorkPackageTypeViewFolder, (int)ObjTypes.WorkPackageType },
+            new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.WorkPackageType },
             null, null, null, null);
         if (rows == null) return;
 
@@ -97,7 +97,7 @@ public static class ExportWorkPackageTypesToFile
         {
             if (t1.o1 == null) continue;
 
-            if (t1.o1.A == ObjTypes.WorkPackageTypeViewFolder)
+            if (t1.o1.A == ObjTypes.Folder)
             {
                 // Paths are built with a backslash, for example "A" then "A\B"; the import splits
                 // on the same character, so a folder name that contains a backslash comes back as

@@ -42,7 +42,7 @@ public static class ImportWorkPackageTypesFromFile
             }
             catch (Exception ex)
             {
-                Display.Notify("Invalid file", "Could not read the JSON: " + ex.Message, Display.Category.Error);
+                Display.Notify("Invalid file", "Could not read the JSON: " + ex.Message, Display2.Category.Error);
                 return;
             }
 
@@ -50,7 +50,7 @@ public static class ImportWorkPackageTypesFromFile
             // nothing created.
             if (bundle?.items == null || bundle.items.Count == 0)
             {
-                Display.MessageDialog("Nothing", "No work package types found in the file.");
+                Display2.MessageDialog("Nothing", "No work package types found in the file.");
                 return;
             }
 
@@ -82,11 +82,11 @@ public static class ImportWorkPackageTypesFromFile
                 created++;
             }
 
-            Display.MessageDialog("Complete", $"Imported {created} work package type(s).");
+            Display2.MessageDialog("Complete", $"Imported {created} work package type(s).");
         }
         catch (Exception ex)
         {
-            Display.Notify("Error", ex.Message, Display.Category.Error);
+            Display.Notify("Error", ex.Message, Display2.Category.Error);
         }
         finally
         {
@@ -120,7 +120,7 @@ public static class ImportWorkPackageTypesFromFile
             if (folderId == 0)
             {
                 var f = await Tools.AE.CreateObjAndGetSystemAttsAsync(
-                            ObjTypes.WorkPackageTypeViewFolder, 16, 0, seg, 0);
+                            (int)ObjTypes.Folder, 16, 0, seg, 0);
                 folderId = f?.id ?? 0;
                 if (folderId > 0)
                 {
@@ -143,14 +143,14 @@ public static class ImportWorkPackageTypesFromFile
     /// </summary>
     private static async Task<int> FindChildFolderByNameAsync(int parentId, string name)
     {
-        const RelTypes relType = RelTypes.WorkPackageTypeViewHierarchy;
+        const RelTypes relType = RelTypes.WorkPackageTypeViewFolders;
         var rows = await Tools.AE.GetTier1ForApiAsync(
-            relType, 0,
+            (int)relType, 0,
             parentId, 0,
-            new List<int> { (int)ObjTypes.WorkPackageTypeViewFolder },
+            new List<int> { (int)ObjTypes.Folder },
             null, null, null, null);
         if (rows == null) return 0;
-        var match = rows.FirstOrDefault(t => t.o1 != null && t.o1.A == ObjTypes.WorkPackageTypeViewFolder
+        var match = rows.FirstOrDefault(t => t.o1 != null && t.o1.A == ObjTypes.Folder
                                           && string.Equals(t.o1.D, name, StringComparison.OrdinalIgnoreCase));
         return match?.o1?.id ?? 0;
     }

@@ -15,7 +15,6 @@ using Telbevex.Desktop;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.UserControls;
 using Microsoft.Win32;
 namespace Telbevex.Desktop.RaiseActivityTab.Import;
 /// <summary>
@@ -224,7 +223,7 @@ public class ImportActivities_VM : Base_VM
 		{
 			// Reading the clipboard can throw when another program holds it, so that becomes a
 			// status rather than a crash.
-			text = Clipboard.ContainsText() ? Clipboard.GetText() : "";
+			text = System.Windows.Clipboard.ContainsText() ? System.Windows.Clipboard.GetText() : "";
 		}
 		catch (Exception ex)
 		{
@@ -320,7 +319,7 @@ public class ImportActivities_VM : Base_VM
 					? $"Required. The activity's description, {50} characters at most."
 					: TemplateHint(_atts[column - 1]) + ". Leave blank to set nothing.");
 			}
-			workbook.SaveTo(dialog.FileName);
+			workbook.SaveTo(dialog.FileName, false);
 			ShowStatus("Template saved: " + Path.GetFileName(dialog.FileName) + ". Fill the rows under the headings, "
 					 + "then Open it here or copy the block and Paste.", false);
 		}
@@ -459,7 +458,7 @@ public class ImportActivities_VM : Base_VM
 			List<int> notRaised = pending.Where(r => !r.Raised).Select(r => r.SheetRow).ToList();
 			string text = StoppedText(raisedThisTime, notRaised);
 			ShowStatus(text, true);
-			Display.Notify("Not every activity was raised", text, Display2.Category.Normal);
+			Display.Notify("Not every activity was raised", text, Display2.Category.Info);
 			RefreshCounts();
 			return;
 		}
@@ -478,7 +477,7 @@ public class ImportActivities_VM : Base_VM
 	{
 		try
 		{
-			Clipboard.SetText(Telbevex.Base.Business.SpreadsheetImportRules.ResultTsv(RaisedRows));
+			System.Windows.Clipboard.SetText(Telbevex.Base.Business.SpreadsheetImportRules.ResultTsv(RaisedRows));
 			ShowStatus($"{RaisedRows.Count} {(RaisedRows.Count == 1 ? "line" : "lines")} copied: "
 					 + "row, activity and name, ready to paste into Excel.", false);
 		}

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Telbevex.Base.Business.SpreadsheetImportRules;
+using static Telbevex.Base.Business.SpreadsheetImportRules;
 using Telbevex.WpfInterop;
 
 namespace Telbevex.Desktop.RaiseActivityTab.Import {
@@ -16,7 +16,7 @@ namespace Telbevex.Desktop.RaiseActivityTab.Import {
 			_onTick = onTick;
 			// A cell is editable only when its column maps to a metadata kind; cells past the
 			// row's own data start empty with no problem.
-			for (var c = 0; c < columns.Count; c++) Cells.Add(new ImportCell_VM(this, c, CellText(row, c), CellProblem(row, c), columns[c].Kind != MetadataColumnKind.none, onEdit));
+			for (var c = 0; c < columns.Count; c++) Cells.Add(new ImportCell_VM(this, c, CellText(row, c), CellProblem(row, c), columns[c].Kind != ColumnKind.Ignored, onEdit));
 		}
 		public RowResult Row { get; private set; }
 		public ObservableCollection<ImportCell_VM> Cells { get; } = new ObservableCollection<ImportCell_VM>();
@@ -49,7 +49,7 @@ namespace Telbevex.Desktop.RaiseActivityTab.Import {
 			Row = row;
 			// The cell count stays fixed from construction; a cell whose column index is beyond
 			// the new column list becomes read-only.
-			for (var c = 0; c < Cells.Count; c++) Cells[c].Update(CellText(row, c), CellProblem(row, c), c < columns.Count && columns[c].Kind != MetadataColumnKind.none);
+			for (var c = 0; c < Cells.Count; c++) Cells[c].Update(CellText(row, c), CellProblem(row, c), c < columns.Count && columns[c].Kind != ColumnKind.Ignored);
 			RaisePropertyChanged(nameof(IsReady));
 			RaisePropertyChanged(nameof(HasProblems));
 			RaisePropertyChanged(nameof(ProblemText));

@@ -1,3 +1,4 @@
+using System.Windows.Threading;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
 using Telbevex.Base.Objects.PivotTree;

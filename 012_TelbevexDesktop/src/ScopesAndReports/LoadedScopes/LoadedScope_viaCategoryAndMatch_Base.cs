@@ -1,5 +1,7 @@
+using System.Windows.Threading;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
+using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.GeneralControls.QuickSearch;
 using Telbevex.Desktop.MainInterface.CurrentContext;
@@ -17,7 +19,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
     {
         public LoadedScope_viaManuallySelectedIds(Contexts destinationContext, SavedScope ss) : base(destinationContext, ss)
         {
-            Category = PivotTreeLevel.Category.ManuallyFromSelectionOrWorkflow;
+            Category = PivotTreeLevel.Category.AE_ActivityIds;
             MatchOn = Telbevex.Desktop.ScopesAndReports.LoadedScopes.MatchOn.AttribValue;
         }
     }
@@ -26,7 +28,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
     {
         public LoadedScope_viaUserDrivenEvents(Contexts destinationContext, SavedScope ss) : base(destinationContext, ss)
         {
-            Category = PivotTreeLevel.Category.OutputsOrEvents;
+            Category = PivotTreeLevel.Category.AE_UserDrivenEvent;
             MatchOn = Telbevex.Desktop.ScopesAndReports.LoadedScopes.MatchOn.AttribValue;
         }
     }
@@ -38,7 +40,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
     {
         public LoadedScope_viaWorkHistory(Contexts destinationContext, SavedScope ss) : base(destinationContext, ss)
         {
-            Category = PivotTreeLevel.Category.ByObjectInOrSequenceOn;
+            Category = PivotTreeLevel.Category.AE_UserDrivenEvent;
             MatchOn = Telbevex.Desktop.ScopesAndReports.LoadedScopes.MatchOn.E_id;
         }
     }
@@ -101,7 +103,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
 
             var _filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
 
-            var _where = $" Attrib_a = {(int)PivotTreeLevel.Category.ManuallyFromSelectionOrWorkflow} and Attrib_Value in ({string.Join(",", _ids)}) ";
+            var _where = $" Attrib_a = {(int)PivotTreeLevel.Category.AE_ActivityIds} and Attrib_Value in ({string.Join(",", _ids)}) ";
             _filter.parentWhere = _where;
 
             filter = _filter;
@@ -118,7 +120,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
             var _projId = 0;
             // The project id is passed only when the current context is a project; otherwise 0 is
             // sent.
-            if (App.Proj_or_TeamAE().A == AppClass.Project)
+            if (App.Proj_or_TeamAE().A == ObjTypes.Project)
             {
                 _projId = App.Proj_or_TeamAE().id;
             }

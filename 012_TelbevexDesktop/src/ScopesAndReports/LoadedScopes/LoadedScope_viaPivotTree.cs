@@ -1,9 +1,9 @@
+using System.Windows.Threading;
 using Telbevex.Base;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using A2 = Telbevex.Api.ActivityExchange.Session;
 
 namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
 {
@@ -65,17 +65,17 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
         {
             await BuildTheTempTable();
 
-            A2.GeneralContext.pipeAENew?.WriteToLog("Getting parent node from core/scoped nodes.");
+            Telbevex.Desktop.GeneralContext.pipeAENew?.WriteToLog("Getting parent node from core/scoped nodes.");
             var parentNode = SavedScopeChanges.GetParentNode(core, scopedNodes);
             // Children have to be loaded before counts can be fetched for the node and its
             // children.
             if (!parentNode.ChildrenLoaded)
             {
-                A2.GeneralContext.pipeAENew?.WriteToLog("Parent node does not have children loaded, they will now be loaded.");
+                Telbevex.Desktop.GeneralContext.pipeAENew?.WriteToLog("Parent node does not have children loaded, they will now be loaded.");
                 await parentNode.LoadChildren(core, dispatcher);
             }
 
-            A2.GeneralContext.pipeAENew?.WriteToLog($"Parent node '{parentNode.Description}' has {parentNode.Children.Count} children, now LoadStateCountsForNodeAndChildren");
+            Telbevex.Desktop.GeneralContext.pipeAENew?.WriteToLog($"Parent node '{parentNode.Description}' has {parentNode.Children.Count} children, now LoadStateCountsForNodeAndChildren");
             await parentNode.FetchStateCountsForNodeAndChildren(core, TempTableRef, filter.VisibleActivityStates, App.CurrentScopeContainer.GroupedActivityStates);
 
             var _stateCount = await PivotNode_VM.GetStateCountSummaryForScopedNodes(parentNode, scopedNodes, App.CurrentScopeContainer.GroupedActivityStates);

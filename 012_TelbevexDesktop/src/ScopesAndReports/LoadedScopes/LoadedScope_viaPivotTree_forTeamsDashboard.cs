@@ -1,6 +1,5 @@
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
-using Telbevex.Ext.ADO.Extensions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -41,13 +40,13 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
             PivotSelection selection = new PivotSelection(core, scopedNodes);
 
             // Add this to the end of the Pivot Tree
-            if (selection.selectionType == PivotSelection.SelectionType.SingleProd || selection.selectionType == PivotSelection.SelectionType.SingleProd_ManyRq)
+            if (selection.selectionType == PivotSelection.SelectionType.SingleNode || selection.selectionType == PivotSelection.SelectionType.MultipleNodes)
             {
                 // Levels are added only for a single-product selection; in any other case the tree
                 // is left as trimmed.
-                core.pt.Levels.Add(new Base.Objects.PivotTree.PivotTreeLevel() { B = Base.Objects.PivotTree.PivotTreeLevel.Category.ExecOverview });
-                core.pt.Levels.Add(new Base.Objects.PivotTree.PivotTreeLevel() { B = Base.Objects.PivotTree.PivotTreeLevel.Category.StatNode });
-                string[] selectedRecords = Desktop.MainInterface.CurrentContext.HelperClasses.GetScopedToNodesStringArray(scopedNodes);
+                core.pt.Levels.Add(new Base.Objects.PivotTree.PivotTreeLevel() { B = Base.Objects.PivotTree.PivotTreeLevel.Category.AE_AssignedTeam });
+                core.pt.Levels.Add(new Base.Objects.PivotTree.PivotTreeLevel() { B = Base.Objects.PivotTree.PivotTreeLevel.Category.AE_ActivityStatus });
+                var selectedRecords = Desktop.MainInterface.CurrentContext.HelperClasses.GetScopedToNodesStringArray(scopedNodes);
             }
         }
     }

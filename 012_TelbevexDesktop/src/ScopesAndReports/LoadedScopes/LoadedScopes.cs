@@ -1,3 +1,4 @@
+using System.Windows.Threading;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
 using Telbevex.Base.Objects.PivotTree;
@@ -31,8 +32,8 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
             switch (ss.C)
             {
                 case SavedScope.ScopeSource.PivotTree: _loadedScope = new LoadedScope_viaPivotTree(destinationContext, ss); break;
-                case SavedScope.ScopeSource.Search: _loadedScope = new LoadedScope_viaSearch(destinationContext, ss); break;
-                case SavedScope.ScopeSource.ManuallySelectedIds: _loadedScope = new LoadedScope_viaManuallySelectedIds(destinationContext, ss); break;
+                case SavedScope.ScopeSource.SavedSearch: _loadedScope = new LoadedScope_viaSearch(destinationContext, ss); break;
+                case SavedScope.ScopeSource.ActivityIds: _loadedScope = new LoadedScope_viaManuallySelectedIds(destinationContext, ss); break;
                 case SavedScope.ScopeSource.UserDrivenEvents: _loadedScope = new LoadedScope_viaUserDrivenEvents(destinationContext, ss); break;
                 case SavedScope.ScopeSource.WorkHistory: _loadedScope = new LoadedScope_viaWorkHistory(destinationContext, ss); break;
                 default: return null;

@@ -1,6 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.DataResults.ActivityReports;
-using Telbevex.Base.DataResults.RelatedActivityReports;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
@@ -8,15 +6,10 @@ using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.BindableMVVMGrid;
 using Telbevex.Desktop.Dashboard;
-using Telbevex.Desktop.Dashboard.PieChart;
-using Telbevex.Desktop.Dashboard.StackBarChart;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
-using Telbevex.Desktop.Exporting.PowerPointForSpreadsheet;
 using Telbevex.Desktop.MainInterface.CurrentContext;
-using Telbevex.Desktop.ScopesAndReports.Reports.SpreadsheetReport;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.Desktop.Spreadsheet.Editors;
-using Telbevex.Desktop.StackBarChart;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.AE.Tools.Reports;
 using Telbevex.L4.Toolbox.AE.Tools.Scopes;
@@ -124,7 +117,7 @@ public SaveAndEdit_VM(Obj existing)
             ContextFontIcon = existing is SavedReport existingReport
                 ? Telbevex.WpfInterop.Icons.IconCatalog.KindFor(existingReport.GetWindowIcon())
                 : existing is SavedScope existingScope
-                    ? Telbevex.WpfInterop.Icons.IconCatalog.KindFor(existingScope.GetWindowIcon())
+                    ? Telbevex.WpfInterop.Icons.IconCatalog.KindFor(existingScope.GetIcon())
                     : MaterialIconKind.Settings;
 
 
@@ -134,7 +127,7 @@ public SaveAndEdit_VM(Obj existing)
 
                 ContextString = "Edit Existing Report";
 
-                DetailedDescription = (existing as SavedReport).SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Description].DataRec.vString();
+                DetailedDescription = (existing as SavedReport).SystemAtts[(int)SavedReport.SysAttIdx.LongDescription].DataRec.vString();
                
             } else if(existing is SavedScope) {
 
@@ -142,7 +135,7 @@ public SaveAndEdit_VM(Obj existing)
 
                 ContextString = "Edit Existing Scope";
 
-                DetailedDescription = (existing as SavedScope).SystemAtts[(int)PivotTreeSystemAtts.Scope.Description].DataRec.vString();
+                DetailedDescription = (existing as SavedScope).SystemAtts[(int)SavedScope.SysAttIdx.Description].DataRec.vString();
 
                 var cachedImages = new CachedImages();
 
@@ -174,7 +167,7 @@ public SaveAndEdit_VM(Obj existing)
 
             Name = "New Unnamed Scope";
 
-            ContextFontIcon = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(new SavedScope().GetWindowIcon());
+            ContextFontIcon = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(new SavedScope().GetIcon());
 
 
             // The preview is taken from the live dashboard's current context, so this constructor
@@ -233,7 +226,7 @@ public SaveAndEdit_VM(Obj existing)
             // instead and reported once by DoTheSave.
             var result = await GeneralContext.Tools.Execute<SetDataByRowIdInput, bool>(
                 new SetDataByRowIdTool(), new SetDataByRowIdInput(recId, DataAtt.DataTypes.String, value ?? string.Empty),
-                busy: null, suppressToast: true);
+                busy: null, silent: true);
             if (!result.Success)
                 throw new SaveFailedException(result.UserMessage);
         }
@@ -242,7 +235,7 @@ public SaveAndEdit_VM(Obj existing)
         {
             var result = await GeneralContext.Tools.Execute<UpdateObjFieldInput, bool>(
                 new UpdateObjFieldTool(), new UpdateObjFieldInput(objId, new[] { new FieldUpdate("d", name) }),
-                busy: null, suppressToast: true);
+                busy: null, silent: true);
             if (!result.Success)
                 throw new SaveFailedException(result.UserMessage);
         }
@@ -281,44 +274,44 @@ public SaveAndEdit_VM(Obj existing)
 
                 DataAtt att;
 
-                att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.SelectedParams];
+                att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.SSAttribs];
                 await WriteStringAsync(att.DataRec.idD, json_attribs);
 
-                att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.ColWidths];
+                att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.SSWidths];
                 await WriteStringAsync(att.DataRec.idD, string.Join(TelbevexConstants.Delim1, dbl_widths));
 
                 if (PageOptions != null)
                 {
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Report.ProportionOfA4Page];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.PageHeightMM];
                     // Page attributes without a data row are skipped rather than treated as
                     // failures.
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, PageOptions.PageHeight_in_mm.ToString());
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Report.Margins_in_mm];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.PageMarginsMM];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, PageOptions.Margins_in_mm.ToString());
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Report.SerialisedPageOptions];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.PageWidthMM];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, PageOptions.PageWidth_in_mm.ToString());
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Report.Scale_of_dip_to_mm];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.PageScale];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, PageOptions.Scale_of_dip_to_mm.ToString());
                 }
 
                 if (SpreadsheetExportOptions != null)
                 {
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Title1];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.Title1];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, SpreadsheetExportOptions.Title1);
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Title2];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.Title2];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, SpreadsheetExportOptions.Title2);
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Title3];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.Title3];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, SpreadsheetExportOptions.Title3);
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Title4];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.Title4];
                     if (att.DataRec != null) await WriteStringAsync(att.DataRec.idD, SpreadsheetExportOptions.Title4);
 
-                    att = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.SerialisedExportOptions];
+                    att = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.IntegerOptions];
                     if (att.DataRec != null)
                         await WriteStringAsync(att.DataRec.idD, SpreadsheetExportOptions.SerialiseOptions().ToString());
                 }
@@ -343,7 +336,7 @@ public SaveAndEdit_VM(Obj existing)
 
             // Both the new and the edit path end by writing the description, so an edited report
             // keeps its description in step with the name.
-            DataAtt attDescription = existingReport.SystemAtts[(int)PivotTreeSystemAtts.Spreadsheet.Description];
+            DataAtt attDescription = existingReport.SystemAtts[(int)SavedReport.SysAttIdx.LongDescription];
             await WriteStringAsync(attDescription.DataRec.idD, DetailedDescription);
 
             return existingReport;
@@ -357,8 +350,8 @@ public SaveAndEdit_VM(Obj existing)
             {
                 var created = await GeneralContext.Tools.Execute<CreateSavedScopeInput, SavedScope>(
                     new CreateSavedScopeTool(),
-                    new CreateSavedScopeInput(ReportFolder.id, OverwriteCurrentContext: true),
-                    busy: null, suppressToast: true
+                    new CreateSavedScopeInput(ReportFolder.id, WriteToDatabase: true),
+                    busy: null, silent: true
                 );
 
                 if (!created.Success || created.Value is null)
@@ -378,7 +371,7 @@ public SaveAndEdit_VM(Obj existing)
             // name.
             await WriteNameAsync(ss.id, Name);
 
-            DataAtt attDescription = ss.SystemAtts[(int)PivotTreeSystemAtts.Scope.Description];
+            DataAtt attDescription = ss.SystemAtts[(int)SavedScope.SysAttIdx.Description];
             await WriteStringAsync(attDescription.DataRec.idD, DetailedDescription);
 
             SavedScopeLastUsed.Touch(ss.id);
@@ -428,7 +421,7 @@ public SaveAndEdit_VM(Obj existing)
                 // Server messages pass through as given; any other exception gets a generic lead
                 // and only its first line is shown.
                 string message = ex is SaveFailedException s ? s.Message : "Something went wrong while saving: " + ex.Message;
-                Display.Notify("Not saved", $"The {ThingWord} was not saved. " + FirstLine(message), Display2.Category.Warning);
+                Display.Notify("Not saved", $"The {ThingWord} was not saved. " + FirstLine(message), Display2.Category.Error);
                 return false;
             }
             finally
@@ -446,8 +439,8 @@ public SaveAndEdit_VM(Obj existing)
         {
             var children = await Tools.AE.GetRelChildMatchesAsTier1Async(
                 folderId,
-                attValueIds: new[] { (int)PivotTreeSystemAtts.ObjId.Scope },
-                relIds: new[] { (int)PivotTreeSystemAtts.RelId.ReportsView_Folders });
+                rtAs: new[] { (int)RelTypes.ScopesViewFolders },
+                childAs: new[] { (int)ObjTypes.PivotTreeSavedScope });
 
             // When saving a new scope selfId is 0, so no existing scope is excluded from the
             // comparison.

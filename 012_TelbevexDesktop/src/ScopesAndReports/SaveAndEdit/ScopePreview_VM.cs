@@ -4,8 +4,8 @@ using Material.Icons;
 using Telbevex.Desktop.MainInterface.CurrentContext;
 using Telbevex.Desktop.MainInterface.ActivityFilterSettings;
 using Telbevex.Base;
+using Telbevex.WpfInterop;
 using Telbevex.Desktop.Dashboard;
-using Telbevex.Base.Icons;
 
 namespace Telbevex.Desktop.ScopesAndReports.SaveAndEdit;
 

@@ -21,7 +21,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
         public Delete(BaseMenu cm) : base(cm)
         {
             caption = "Delete";
-            Icon = AppIcon.Bin;
+            Icon = AppIcon.Delete;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -37,13 +37,11 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
                 return false;
 
             // Only the primary selection's type gates the command; GoAsync filters the rest of the
-            // multi-selection by the same four types.
+            // multi-selection by the same two types.
             switch (menu.selected.A)
             {
-                case ObjTypes.SavedScope:
-                case ObjTypes.Scope:
-                case ObjTypes.SavedCustomDashboard:
-                case ObjTypes.SavedSpreadsheet:
+                case ObjTypes.PivotTreeSavedScope:
+                case ObjTypes.PivotTreeSavedReport:
                     break;
                 default: return false;
             }
@@ -54,10 +52,8 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
         public override async Task GoAsync()
         {
             var targets = menu.selecteds
-                .Where(o => o.A == ObjTypes.SavedScope
-                         || o.A == ObjTypes.Scope
-                         || o.A == ObjTypes.SavedCustomDashboard
-                         || o.A == ObjTypes.SavedSpreadsheet)
+                .Where(o => o.A == ObjTypes.PivotTreeSavedScope
+                         || o.A == ObjTypes.PivotTreeSavedReport)
                 .Select(o => new CascadeDeletePreview.Target(
                     o.id,
                     (int)App.CurrentRole,
@@ -74,7 +70,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
             // survives the refresh.
             await menu.vm.RefreshSomething(
                 Application.Current.Dispatcher,
-                BaseWithTree_VM.RefreshType.retainChildren,
+                BaseWithTree_VM.RefreshType.RefreshRoot,
                 true);
         }
     }

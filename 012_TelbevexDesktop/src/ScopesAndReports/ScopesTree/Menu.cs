@@ -14,10 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static Telbevex.Base.Base_Static;
-using static Telbevex.WpfInterop.ExceptionHandling;
-using static Telbevex.WpfInterop.General_Static;
-using String = Telbevex.Base.String;
 
 namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 {
@@ -54,7 +50,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		/// </summary>
 		public static bool IsBuiltInLeaf(Obj o)
 			=> o != null && o.id <= 0
-			&& (o.A == ObjTypes.SavedScope || o.A == ObjTypes.SavedReport);
+			&& (o.A == ObjTypes.PivotTreeSavedScope || o.A == ObjTypes.PivotTreeSavedReport);
 
 		/// <summary>
 		/// Stores the clicked item and the selection, then prepares the menu for popup.
@@ -77,17 +73,16 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public AddFolder(BaseMenu cm) : base(cm)
 		{
 			caption = "Add New Folder(s)...";
-			Icon = AppIcon.New_Folder;
+			Icon = AppIcon.NewFolder;
 		}
 
 		public override async Task<bool> IsValidAsync()
 		{
-			// Folders can only be added under a space, a folder or a project.
+			// Folders can only be added under a folder or a project.
 			if (this.menu.selected == null) return false;
 			if (!App.CurrentScopeContainer.AllowEditReports) return false;
 
 			if (
-				this.menu.selected.A == ObjTypes.SavedSpace ||
 				this.menu.selected.A == ObjTypes.Folder ||
 				this.menu.selected.A == ObjTypes.Project
 			)
@@ -142,11 +137,11 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 				await Tools.AE.CreateRelAsync(rel);
 			}
 
-			Display.Notify("Success", $"{window.result_ids.Count} added successfully.", Display2.Category.Primary);
+			Display.Notify("Success", $"{window.result_ids.Count} added successfully.", Display2.Category.Success);
 
 			await this.menu.vm.RefreshSomething(
 				Application.Current.Dispatcher,
-				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.Default,
+				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot,
 				true
 			);
 		}
@@ -158,7 +153,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public AddScope(BaseMenu cm) : base(cm)
 		{
 			caption = "Save Current Scope...";
-			Icon = AppIcon.Scout;
+			Icon = AppIcon.SavedScope;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -189,7 +184,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			{
 				await menu.vm.RefreshSomething(
 					Application.Current.Dispatcher,
-					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.Default,
+					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot,
 					true
 				);
 			}
@@ -202,7 +197,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public EditDashboard(BaseMenu cm) : base(cm)
 		{
 			caption = "Refresh";
-			Icon = AppIcon.Reports;
+			Icon = AppIcon.Refresh;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -223,14 +218,14 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public OpenScope(BaseMenu cm) : base(cm)
 		{
 			caption = "Scope To This";
-			Icon = AppIcon.Url;
+			Icon = AppIcon.Filter;
 		}
 
 		public override async Task<bool> IsValidAsync()
 		{
 			// Reads the tree's own selection, not the item stored by the menu.
 			if (menu.vm._selected is null) return false;
-			return menu.vm._selected.A == ObjTypes.SavedScope
+			return menu.vm._selected.A == ObjTypes.PivotTreeSavedScope
 				&& !Menu.IsBuiltInLeaf(menu.vm._selected);
 		}
 
@@ -246,7 +241,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public OpenSpreadsheet(BaseMenu cm) : base(cm)
 		{
 			caption = "Open Spreadsheet";
-			Icon = AppIcon.Excel;
+			Icon = AppIcon.Grid;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -254,7 +249,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			if (menu.vm._selected is null) return false;
 			// Built-ins are refused except id -1, which opens a spreadsheet from the current
 			// selections rather than a stored scope.
-			return menu.vm._selected.A == ObjTypes.SavedScope
+			return menu.vm._selected.A == ObjTypes.PivotTreeSavedScope
 				&& (!Menu.IsBuiltInLeaf(menu.vm._selected) || menu.vm._selected.id == -1);
 		}
 
@@ -275,7 +270,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		public Refresh(BaseMenu cm) : base(cm)
 		{
 			caption = "Refresh";
-			Icon = AppIcon.Reports;
+			Icon = AppIcon.Refresh;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -287,7 +282,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 		{
 			await menu.vm.RefreshSomething(
 				Application.Current.Dispatcher,
-				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.Default,
+				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot,
 				true
 			);
 		}
@@ -315,13 +310,13 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			int oType = menu.vm._selecteds.AllOfA();
 
 			if (oType == (int)ObjTypes.Folder
-				|| oType == (int)ObjTypes.SavedScope
+				|| oType == (int)ObjTypes.PivotTreeSavedScope
 			)
 				return true;
-			if (oType == (int)ObjTypes.SavedReport)
+			if (oType == (int)ObjTypes.PivotTreeSavedReport)
 			{
-				// only allow non-Files cuts
-				if (((SavedReport)menu.selected).B != SavedReport.OutputDestination.File)
+				// only allow cuts of formats with a destination
+				if (((SavedReport)menu.selected).B != SavedReport.OutputDestination.Undefined)
 					return true;
 			}
 			return false;
@@ -395,18 +390,17 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 
 			if (cut.parentNode.Context != menu.vm.Context)
 				return false;
-			// Targets follow the same rule as AddFolder: a space, a folder or a project.
-			if (menu.selected.A == ObjTypes.SavedSpace
-				|| menu.selected.A == ObjTypes.Folder
+			// Targets follow the same rule as AddFolder: a folder or a project.
+			if (menu.selected.A == ObjTypes.Folder
 				|| menu.selected.A == ObjTypes.Project)
 			{
 				switch (GeneralContext.Clipboard.Objects.AllOfA())
 				{
 					case (int)ObjTypes.Folder:
 						return true;
-					case (int)ObjTypes.SavedReport:
+					case (int)ObjTypes.PivotTreeSavedReport:
 						return true;
-					case (int)ObjTypes.SavedScope:
+					case (int)ObjTypes.PivotTreeSavedScope:
 						return true;
 				}
 			}
@@ -449,7 +443,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			string refusal = Refusal();
 			if (refusal != null)
 			{
-				Display.Notify("Cannot paste here", refusal, Display2.Category.Notification);
+				Display.Notify("Cannot paste here", refusal, Display2.Category.Info);
 				return;
 			}
 			// The clipboard may have changed since the menu opened, so validity is checked again
@@ -459,7 +453,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 				Display.Notify(
 					"Invalid Paste",
 					"Paste operation is no longer valid.",
-					Display2.Category.Notification
+					Display2.Category.Info
 				);
 				return;
 			}
@@ -480,12 +474,12 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			}
 			catch (Exception e)
 			{
-				Display.Notify("Paste Error",e.Message, Display2.Category.Danger);
+				Display.Notify("Paste Error",e.Message, Display2.Category.Error);
 			}
 			// Full refresh
 			await this.menu.vm.RefreshSomething(
 				Application.Current.Dispatcher,
-				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.ExpandAll,
+				Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot,
 				true
 			);
 		}
@@ -506,12 +500,12 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			if (menu.selected is null || Menu.IsBuiltInLeaf(menu.selected)) return false;
 			if (!App.CurrentScopeContainer.AllowEditReports) return false;
 
-			if (menu.selected.A == ObjTypes.SavedScope)
+			if (menu.selected.A == ObjTypes.PivotTreeSavedScope)
 				return true;
-			else if (menu.selected.A == ObjTypes.SavedReport)
+			else if (menu.selected.A == ObjTypes.PivotTreeSavedReport)
 			{
-				// Report formats with a File destination are left out, matching the Cut rule.
-				if (((SavedReport)menu.selected).B != SavedReport.OutputDestination.File)
+				// Report formats with no destination are left out, matching the Cut rule.
+				if (((SavedReport)menu.selected).B != SavedReport.OutputDestination.Undefined)
 					return true;
 			}
 			return false;
@@ -531,7 +525,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 				// Only the edited node is reloaded, not the whole tree.
 				await menu.vm.RefreshSomething(
 					Application.Current.Dispatcher,
-					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.ReloadSelected,
+					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshSelectedNodes,
 					true
 				);
 			}
@@ -565,7 +559,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			{
 				await menu.vm.RefreshSomething(
 					Application.Current.Dispatcher,
-					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.ReloadSelected,
+					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshSelectedNodes,
 					true
 				);
 			}
@@ -589,7 +583,6 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 
 			switch (this.menu.selected.A)
 			{
-				case ObjTypes.SavedSpace:
 				case ObjTypes.Folder:
 				case ObjTypes.Project:
 					return true;
@@ -606,10 +599,10 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			switch (menu.vm.Context)
 			{
 				case Contexts.Scopes:
-					relType = RelTypes.ProjectHasScopes;
+					relType = RelTypes.ScopesViewFolders;
 					break;
 				case Contexts.Reports:
-					relType = RelTypes.ProjectHasReports;
+					relType = RelTypes.ReportsViewFolders;
 					break;
 				default:
 					return;
@@ -624,7 +617,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 			{
 				await menu.vm.RefreshSomething(
 					Application.Current.Dispatcher,
-					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.Default,
+					Telbevex.WpfInterop.Tree.BaseWithTree_VM.RefreshType.RefreshRoot,
 					true
 				);
 			}

@@ -1,13 +1,10 @@
 using Telbevex.Base;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.AE;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.Rel;
-using Telbevex.Base.Reports;
 using Telbevex.Base.ViewModels;
 using Telbevex.Desktop.ConfigProblems;
-using Telbevex.UI.Core.Toolbox.Wpf;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
 using Material.Icons;
@@ -77,7 +74,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
             {
                 if (_IsAvailable == value) return;
                 _IsAvailable = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(nameof(IsAvailable));
             }
         }
 
@@ -89,7 +86,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
             {
                 if (_HelpText == value) return;
                 _HelpText = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(nameof(HelpText));
             }
         }
         public bool IncludeCounts { get; set; } = true;
@@ -115,9 +112,9 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
             string description,
             string subDescription)[] DashboardLeaves =
         {
-            (SavedReport.SpecialConditions.AllAtts, "Status Overview",   "Opens the scope on the Status Overview dashboard"),
-            (SavedReport.SpecialConditions.BasicDetails, "Teams Overview",          "Opens the scope on the Teams Overview dashboard"),
-            (SavedReport.SpecialConditions.AlertsAtts,   "Alerts",                  "Opens the scope on the Alerts dashboard"),
+            (SavedReport.SpecialConditions.StatusOverview, "Status Overview",   "Opens the scope on the Status Overview dashboard"),
+            (SavedReport.SpecialConditions.TeamBreakdown, "Teams Overview",          "Opens the scope on the Teams Overview dashboard"),
+            (SavedReport.SpecialConditions.Alerts,   "Alerts",                  "Opens the scope on the Alerts dashboard"),
         };
 
         /// <summary>
@@ -133,7 +130,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
                     core,
                     new SavedReport
                     {
-                        B = SavedReport.OutputDestination.DashboardOnScreenNow,
+                        B = SavedReport.OutputDestination.Dashboard,
                         C = cond,
                         D = description,
                     },
@@ -231,7 +228,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
                     if( Description == NODE_CHARTS ) 
                     {
                         var node = (ScopeNode_VM)NewChildNode(core);
-                        node.InitObjAndChildren((WpfCore_VM)core, new SavedReport { B = SavedReport.OutputDestination.ChartOnScreenToday, C = SavedReport.SpecialConditions.ActivityStateTimeline, D = "Activity State Timeline" }, hasChildren: false);
+                        node.InitObjAndChildren((WpfCore_VM)core, new SavedReport { B = SavedReport.OutputDestination.Timeline, C = SavedReport.SpecialConditions.ActivityStateTimeline, D = "Activity State Timeline" }, hasChildren: false);
                         Children.Add(node);
                         ChildrenLoaded = true;
                         return;
@@ -292,10 +289,10 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
                         
                         // DataRec may be null, giving an empty sub-description; only saved scopes
                         // and custom dashboards carry a DESCRIPTION.
-                        if (result.o1.A == ObjTypes.SavedScope)
-                            cur.SubDescription = result.o1.SystemAtts[(int)ScopeKey_Atts.DESCRIPTION].DataRec?.vString();
-                        if (result.o1.A == ObjTypes.SavedCustomDashboard)
-                            cur.SubDescription = result.o1.SystemAtts[(int)Report_Atts.DESCRIPTION].DataRec?.vString();
+                        if (result.o1.A == ObjTypes.PivotTreeSavedScope)
+                            cur.SubDescription = result.o1.SystemAtts[(int)SavedScope.SysAttIdx.Description].DataRec?.vString();
+                        if (result.o1.A == ObjTypes.PivotTreeSavedReport)
+                            cur.SubDescription = result.o1.SystemAtts[(int)SavedReport.SysAttIdx.LongDescription].DataRec?.vString();
 
                         Children.Add(cur);
                     }
@@ -317,7 +314,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
                 {
                     scopes = Children
                         .OfType<ScopeNode_VM>()
-                        .Where(c => c.Obj?.A == ObjTypes.SavedScope && c.Obj.id > 0)
+                        .Where(c => c.Obj?.A == ObjTypes.PivotTreeSavedScope && c.Obj.id > 0)
                         .Cast<ObjNode_VM>()
                         .ToList();
                 });
@@ -340,8 +337,8 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
         {
             return Context switch
             {
-                Contexts.Scopes => RelTypes.ChildScopeOf,
-                Contexts.Reports => RelTypes.ChildCustomDashboardOf,
+                Contexts.Scopes => RelTypes.ScopesViewFolders,
+                Contexts.Reports => RelTypes.ReportsViewFolders,
                 _ => default,
             };
         }

@@ -1,5 +1,4 @@
 using Telbevex.Base.CompositeObjects;
-using Telbevex.UI.Core.Toolbox.Wpf;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
 using Telbevex.WpfInterop.TreeMVVM;

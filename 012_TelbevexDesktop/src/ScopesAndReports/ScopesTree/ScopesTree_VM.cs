@@ -1,9 +1,7 @@
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.AE;
 using Telbevex.Desktop.Tree;
 using Telbevex.UI.Core;
-using Telbevex.UI.Core.Toolbox;
 using Telbevex.Base.ViewModels;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
@@ -11,7 +9,6 @@ using Telbevex.WpfInterop.TreeMVVM;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Telbevex.Base.Reports;
 using static Telbevex.WpfInterop.Tree.BaseWithTree_VM;
 
 namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
@@ -28,9 +25,9 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 
             Core = new WpfCore_VM
             {
-                AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.ByCTRL,
+                AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.AllowMulti_All,
                 CachedImages = new CachedImages(),
-                CustomNodeTemplateSelector = new TreeNodeTemplateSelector(),
+                CustomNodeTemplateSelector = new Telbevex.Desktop.Tree.TreeNodeTemplateSelector(),
                 LoadAllChildren = true
             };
             // Left-clicking a node is not wired here; selection arrives through SelectionChanged.
@@ -98,7 +95,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 
         public override async void RefreshClicked()
         {
-            await RefreshSomething(Application.Current.MainWindow.Dispatcher, RefreshType.forceReload, true);
+            await RefreshSomething(Application.Current.MainWindow.Dispatcher, RefreshType.RefreshRoot, true);
         }
 
         //the root is the current project or team

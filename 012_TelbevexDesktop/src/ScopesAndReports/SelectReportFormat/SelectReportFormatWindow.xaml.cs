@@ -6,7 +6,6 @@ using Material.Icons;
 using System.Windows;
 using System.Windows.Controls;
 using static Telbevex.Base.Objects.ObjTypes;
-using static Telbevex.WpfInterop.General_Static;
 
 namespace Telbevex.Desktop.ScopesAndReports.SelectReportFormat
 {

@@ -6,8 +6,6 @@ using Telbevex.WpfInterop.Icons;
 using Material.Icons;
 using System;
 using System.Windows.Input;
-using static Telbevex.Base.Base_Static;
-using static Telbevex.WpfInterop.General_Static;
 
 namespace Telbevex.Desktop.ScopesAndReports.SelectReportFormat
 {
@@ -34,7 +32,7 @@ namespace Telbevex.Desktop.ScopesAndReports.SelectReportFormat
         /// <summary>Initializes a new instance and prepares the embedded report formats tree.</summary>
         public SelectReportFormat_VM()
         {
-            ContextFontIcon = IconCatalog.KindFor(AppIcon.Report_Format);
+            ContextFontIcon = IconCatalog.KindFor(AppIcon.SavedReport);
             ContextString = "Select Report Format";
             // Counts are switched off because the picker only needs the format names.
             ReportsTree_VM = new ScopesTree_VM(Contexts.Reports) { IncludeCounts = false };
@@ -50,10 +48,10 @@ namespace Telbevex.Desktop.ScopesAndReports.SelectReportFormat
             {
                 // A missing tree, core or empty selection disables Apply instead of throwing.
                 if (ReportsTree_VM == null || ReportsTree_VM.Core == null || ReportsTree_VM._selecteds == null || ReportsTree_VM._selecteds.Count == 0) return false;
-                if (!ReportsTree_VM._selecteds.TrueForAll(x => x.A == ObjTypes.SavedReport)) return false;
+                if (!ReportsTree_VM._selecteds.TrueForAll(x => x.A == ObjTypes.PivotTreeSavedReport)) return false;
                 // Apply needs every selected item to be a persisted report format (id above zero)
                 // whose destination is Scope, so built-in and File formats cannot be picked.
-                if (!ReportsTree_VM._selecteds.TrueForAll(x => x is SavedReport && x.id > 0 && ((SavedReport)x).B == SavedReport.OutputDestination.Scope)) return false;
+                if (!ReportsTree_VM._selecteds.TrueForAll(x => x is SavedReport && x.id > 0 && ((SavedReport)x).B == SavedReport.OutputDestination.Spreadsheet)) return false;
                 return true;
             }
         }
@@ -79,7 +77,7 @@ namespace Telbevex.Desktop.ScopesAndReports.SelectReportFormat
             }
             catch (Exception e)
             {
-                Display.Notify("Error Applying Report Format", e.Message, Display2.Category.Danger);
+                Display.Notify("Error Applying Report Format", e.Message, Display2.Category.Error);
             }
             finally
             {

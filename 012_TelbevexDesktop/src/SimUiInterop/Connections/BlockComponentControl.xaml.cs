@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telbevex.Base.External;
-using Telbevex.Base.ViewModels.SimConnections;
 
 namespace Telbevex.Desktop.SimUiInterop.Connections
 {

@@ -9,7 +9,6 @@ using Telbevex.Base;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.ViewModels.SimConnections;
 
 namespace Telbevex.Desktop.SimUiInterop.Connections
 {

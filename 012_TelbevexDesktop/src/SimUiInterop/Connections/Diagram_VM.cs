@@ -1,7 +1,6 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Base.External;
-using Telbevex.Base.ViewModels.SimConnections;
 
 namespace Telbevex.Desktop.SimUiInterop.Connections
 {

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Telbevex.Base.Objects;
 using Telbevex.Base.CompositeObjects;
-using Telbevex.Base.ViewModels.SimConnections;
 using Telbevex.Base;
 
 namespace Telbevex.Desktop.SimUiInterop.Connections

@@ -1,6 +1,5 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.External;
-using Telbevex.Base.ViewModels.SimConnections;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Base;
 

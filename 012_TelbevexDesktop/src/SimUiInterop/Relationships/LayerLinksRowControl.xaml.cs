@@ -1,6 +1,4 @@
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Sim;
-using Telbevex.WpfInterop.Graph.QuadTree;
 using Telbevex.Desktop.BindableMVVMGrid;
 using Telbevex.Desktop.SimUiInterop.ContextFunctions;
 using System.Windows;

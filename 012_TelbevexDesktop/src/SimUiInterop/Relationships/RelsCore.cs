@@ -1,9 +1,7 @@
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Sim;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels;
-using Telbevex.WpfInterop.Graph.QuadTree;
 using Telbevex.WpfInterop.Tree;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Rel;
 using Telbevex.WpfInterop.Tree;
 using Telbevex.Desktop.Tree;
-using Telbevex.WpfInterop.Graph.QuadTree;
 using System;
 using Telbevex.Base.External;
 using System.Windows;
@@ -10,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Telbevex.Desktop.SimUiInterop.ContextFunctions;
 using System.Threading.Tasks;
-using Telbevex.Base.Objects.Sim;
 
 namespace Telbevex.Desktop.SimUiInterop.Relationships
 {

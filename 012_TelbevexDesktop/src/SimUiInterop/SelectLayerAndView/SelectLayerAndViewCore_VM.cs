@@ -1,4 +1,3 @@
-using Telbevex.Base.Misc;
 using Telbevex.Base.ViewModels;
 using Material.Icons;
 

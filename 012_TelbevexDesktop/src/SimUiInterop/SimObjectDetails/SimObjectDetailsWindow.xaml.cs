@@ -1,4 +1,3 @@
-using Telbevex.DesktopAEModule;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -19,20 +18,16 @@ using Telbevex.Base.Objects;
 using Telbevex.Base;
 using System.Linq;
 using static Telbevex.Desktop.SimUiInterop.SimObjectDetails.SimObjectDetailsWindow;
-using Telbevex.Desktop.SimUiInterop.Inspector;
 using System.Reflection.Emit;
 using static Telbevex.Desktop.GeneralControls.SchemaControl.SchemaControlContext;
 using System.Xml.Schema;
-using Telbevex.TrafficRouter.Base;
 using Telbevex.WpfInterop;
 using Telbevex.Desktop.SimUiInterop.Connections;
 using CustomChromeLibrary;
 using Telbevex.Desktop.SimUiInterop.Relationships;
 using Telbevex.Desktop.SimUiInterop.Relationships.ContainerChildren;
 using Telbevex.Desktop.GeneralControls.WorkHistory;
-using Telbevex.Desktop.SimUiInterop.Inspector.Details;
 using System.Runtime.CompilerServices;
-using Telbevex.Base.Misc;
 
 namespace Telbevex.Desktop.SimUiInterop.SimObjectDetails
 {

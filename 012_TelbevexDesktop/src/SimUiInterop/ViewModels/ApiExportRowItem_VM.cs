@@ -1,5 +1,4 @@
 using Telbevex.Base;
-using Telbevex.Base.Enums;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.DataLakeInterfaces;

@@ -1,16 +1,12 @@
 using Telbevex.Base;
-using Telbevex.Base.TelbevexConstants.TelbevexEvents;
 using Telbevex.Base.CompositeObjects.Tuples;
-using Telbevex.Base.Const;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Pdf;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
 using Telbevex.Ext.ADO.DataInterfaces;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Interaction;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

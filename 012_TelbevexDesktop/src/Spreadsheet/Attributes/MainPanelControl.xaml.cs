@@ -27,7 +27,7 @@ namespace Telbevex.Desktop.Spreadsheet.Attributes
 
 			List<QueryAttributeBase> atts = new List<QueryAttributeBase>();
 			List<QueryAttributeBase> reports = new List<QueryAttributeBase>();
-			SSAttribsNode_VM tree_root_vm = (SSAttribsNode_VM) ( (Spreadsheet_VM) this.DataContext ).Core.TreeRoot_DataNode;
+			SSAttribsNode_VM tree_root_vm = (SSAttribsNode_VM) ( (SSAttribsCore_VM) this.DataContext ).TreeRoot_DataNode;
 			List<SSAttribsNode_VM> checkedNodes = new List<SSAttribsNode_VM>();
 			tree_root_vm.GetCheckedNodes( ref checkedNodes );
 
@@ -43,7 +43,7 @@ namespace Telbevex.Desktop.Spreadsheet.Attributes
 					// several ticked nodes is added once, in its first position.
 					if ( !seen.Add( att.ColumnKey ) ) continue; //already collected
 					// Report columns go to a separate list; every other column type goes to atts.
-					if ( att.colType == QueryColumn.ColTypes.Report )
+					if ( att.colType == QueryColumn.ColTypes.WorldDataSource )
 						reports.Add( att );
 					else
 						atts.Add( att );

@@ -44,7 +44,7 @@ namespace Telbevex.Desktop.Spreadsheet.CellContextFunctions
 			public CopyToExcel( BaseMenu cm ) : base(cm)
 			{
 				this.caption = "Copy to clipboard";
-				this.Icon = AppIcon.Send;
+				this.Icon = AppIcon.Mail;
 				this.tooltip = "Copy selected rows (or all if none selected) as TSV — paste into Excel";
 			}
 
@@ -60,7 +60,7 @@ namespace Telbevex.Desktop.Spreadsheet.CellContextFunctions
 				if ( Telbevex.Desktop.Spreadsheet.CopyToExcel.Go( this.menu.grid_vm.spreadsheet.ediGrid ) == 0 )
 				{
 					Display.Notify( "Copy", "Nothing to copy.",
-						Telbevex.WpfInterop.Display2.Category.Diagnostic2 );
+						Telbevex.WpfInterop.Display2.Category.Info );
 				}//fi
 			}//eom
 
@@ -79,7 +79,7 @@ namespace Telbevex.Desktop.Spreadsheet.CellContextFunctions
 			public PasteFromExcel( BaseMenu cm ) : base(cm)
 			{
 				this.caption = "Paste from Excel";
-				this.Icon = AppIcon.OpenFolder;
+				this.Icon = AppIcon.FolderOpen;
 			}
 
 			public override Task<bool> IsValidAsync()

@@ -52,7 +52,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 
 				switch (dataRecCell.da.C)
 				{
-					case DataAtt.DataTypes.DateTime:
+					case DataAtt.DataTypes.String:
 						result = (DataTemplate)element.FindResource("EditableStringCellWithWrap");
 						break;
 
@@ -69,7 +69,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 						}
 						break;
 
-					case DataAtt.DataTypes.Number:
+					case DataAtt.DataTypes.Numeric:
 						if (!dataRecCell.isEditable)
 						{
 							result = (DataTemplate)element.FindResource("Editor_String");
@@ -84,11 +84,11 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 						result = (DataTemplate)element.FindResource("Editor_Boolean");
 						break;
 
-					case DataAtt.DataTypes.Picklist:
+					case DataAtt.DataTypes.PickList:
 						result = (DataTemplate)element.FindResource("Editor_Picklist");
 						break;
 
-					case DataAtt.DataTypes.WorkflowState:
+					case DataAtt.DataTypes.Barcode:
 
 						// Editable workflow states use Editor_String, read-only ones
 						// ReadOnlyStringCell.
@@ -99,20 +99,20 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 
 						break;
 
-					case DataAtt.DataTypes.TextArea:
+					case DataAtt.DataTypes.TextBlock:
 						result = (DataTemplate)element.FindResource("ReadOnlyStringCell");
 						break;
 
-					case DataAtt.DataTypes.Strings:
+					case DataAtt.DataTypes.Hyperlink:
 						result = (DataTemplate)element.FindResource("ReadOnly_Hyperlink");
 						break;
 
-					case DataAtt.DataTypes.Measure:
-					case DataAtt.DataTypes.StringWithClickOption:
+					case DataAtt.DataTypes.Currency:
+					case DataAtt.DataTypes.HyperlinkBlock:
 					case DataAtt.DataTypes.Time:
-					case DataAtt.DataTypes.Flag:
-					case DataAtt.DataTypes.OrgRegUsr:
-					case DataAtt.DataTypes.Contains:
+					case DataAtt.DataTypes.SectionHeader:
+					case DataAtt.DataTypes.SimGroupAttribute:
+					case DataAtt.DataTypes.GeoCoords:
 					default:
 						result = (DataTemplate)element.FindResource("NotApplicableCell");
 						break;

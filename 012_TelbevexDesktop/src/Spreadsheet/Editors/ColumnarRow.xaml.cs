@@ -141,7 +141,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 
             if (!e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                Display.Notify("Invalid dropped object", "Only files can be dropped onto activities.", Display2.Category.Warning);
+                Display.Notify("Invalid dropped object", "Only files can be dropped onto activities.", Display2.Category.Error);
                 return;
             }
 
@@ -448,7 +448,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
             {
                 ActivityAlert aa = new ActivityAlert((ActivityAlert.InfoFlag)ai.E);
 
-                AlertIconKind = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(Telbevex.Base.Objects.AppIcon.Warn002);
+                AlertIconKind = Telbevex.WpfInterop.Icons.IconCatalog.KindFor(Telbevex.Base.Objects.AppIcon.Flag);
                 var frozen = new System.Windows.Media.SolidColorBrush(
                     System.Windows.Media.Color.FromRgb(aa.colorR, aa.colorG, aa.colorB));
                 frozen.Freeze();
@@ -539,7 +539,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
                     DataRec_VM dr = (DataRec_VM)bc;
                     // Only cells marked changed go into the set, so an unedited row yields an
                     // empty DataChanges list, not null.
-                    if (dr.isChanged)
+                    if (dr.IsUnsavedChange())
                         cs.DataChanges.Add(dr.GetDataChange());
                 }
             }

@@ -1,13 +1,11 @@
 using System;
 using System.Windows;
-using Telbevex.Desktop.Common;
 using Material.Icons.WPF;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Telbevex.Base.Client;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using ZXing.Common;
 using System.Collections.Generic;
@@ -18,17 +16,14 @@ using ClosedXML.Excel;
 using System.Printing;
 using Key = System.Windows.Input.Key;
 using MediaColor = System.Windows.Media.Color;
-using MouseButtons = System.Windows.Forms.MouseButtons;
-using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using Keyboard = System.Windows.Input.Keyboard;
 using ModifierKeys = System.Windows.Input.ModifierKeys;
 using Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions;
-using Telbevex.Desktop.Transparency;
 using Telbevex.WpfInterop;
 using Telbevex.Api.ActivityExchange;
 using Telbevex.Desktop.Exporting.ExportWindowsAndOptions;
-using Telbevex.UI.Core.Builders.FormTemplateMap;
 using Telbevex.UI.Core.Cells;
+using BaseCell_VM = Telbevex.UI.Core.Cells.BaseCell_VM;
 
 
 namespace Telbevex.Desktop.Spreadsheet.Editors
@@ -229,19 +224,19 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
             // Each panel can initialize before or after the DataContext arrives. Both paths call
             // this method, and a panel not yet initialized is skipped and picked up later.
             if (null != _headerPanel)
-                eg_vm.AddColumnsToGrid(_headerPanel, hasAutoSize: true);
+                eg_vm.AddColumnsToGrid(_headerPanel, includeFirstCol: true);
 
             if (null != _dividerPanel)
-                eg_vm.AddColumnsToGrid(_dividerPanel, hasAutoSize: true);
+                eg_vm.AddColumnsToGrid(_dividerPanel, includeFirstCol: true);
 
             if (null != _bandPanel)
-                eg_vm.AddColumnsToGrid(_bandPanel, hasAutoSize: true);
+                eg_vm.AddColumnsToGrid(_bandPanel, includeFirstCol: true);
 
             if (null != _sectionHeaderPanel)
-                eg_vm.AddColumnsToGrid(_sectionHeaderPanel, hasAutoSize: true);
+                eg_vm.AddColumnsToGrid(_sectionHeaderPanel, includeFirstCol: true);
 
             if (null != _sectionCellsPanel)
-                eg_vm.AddColumnsToGrid(_sectionCellsPanel, hasAutoSize: true);
+                eg_vm.AddColumnsToGrid(_sectionCellsPanel, includeFirstCol: true);
         }
 
         private void EditorGrid_Loaded(object sender, RoutedEventArgs e)
@@ -287,7 +282,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
                 {
                     // Keyword columns are skipped, so userCols lines up only with the non-keyword
                     // columns.
-                    if (qc.qab.colType != QueryColumn.ColTypes.Kw)
+                    if (qc.qab.colType != QueryColumn.ColTypes.None)
                         userCols.Add(qc.qab.Width);
                 }
             }

@@ -314,11 +314,11 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 						var drc = bcell as DataRec_VM;
 						if(drc != null){
 							if(drc.da != null && drc.dr != null){
-								if(drc.da.C == DataAtt.DataTypes.Text || drc.da.C == DataAtt.DataTypes.DateTime){
+								if(drc.da.C == DataAtt.DataTypes.String || drc.da.C == DataAtt.DataTypes.String){
 									// text is little affected by the added padding of a drop down box.
 									return true; 
 								}
-								if(drc.da.C == DataAtt.DataTypes.Integer && drc.isEditable == false){
+								if(drc.da.C == DataAtt.DataTypes.Numeric && drc.isEditable == false){
 									// narrow cell for raw number not flipping to textual cell with indicator and tooltip.
 									return true; 
 								}
@@ -447,7 +447,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 			// that count is above zero.
 			int skipped = await PasteFromExcel.Go(g, row, col);
 			if (skipped > 0)
-				Display.Notify("Paste from Excel", $"{skipped} cell(s) were skipped due to invalid format.", Display2.Category.Low);
+				Display.Notify("Paste from Excel", $"{skipped} cell(s) were skipped due to invalid format.", Display2.Category.Info);
 		}
 
 		public async Task SortAsync(int sortDir)
@@ -460,7 +460,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 			{
 				// Sort failures are shown to the user rather than rethrown, because this is the
 				// end of the async chain.
-				Display.Notify("Sort Error", ex.Message, Display2.Category.High);
+				Display.Notify("Sort Error", ex.Message, Display2.Category.Error);
 			}
 		}
 

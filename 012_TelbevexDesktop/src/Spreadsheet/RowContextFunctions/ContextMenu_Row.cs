@@ -2,14 +2,11 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;
 using Telbevex.Base.Objects;
 using Telbevex.Base.ViewModels;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.DesktopTreeMVVM.Nodes;
 using Telbevex.Desktop.MainInterface;
-using Telbevex.Desktop.Spreadsheet.ColumnContextFunctions;
 using Telbevex.Desktop.Spreadsheet.Editors;
 
 #pragma warning disable 1591
@@ -54,7 +51,7 @@ namespace Telbevex.Desktop.Spreadsheet.RowContextFunctions
 		public OpenActivityDetails( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Open Activity Details";
-			this.Icon = AppIcon.LetterA;
+			this.Icon = AppIcon.Activity;
 		}
 
 		public override async System.Threading.Tasks.Task<bool> IsValidAsync()
@@ -79,7 +76,7 @@ namespace Telbevex.Desktop.Spreadsheet.RowContextFunctions
 		public OpenIn( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Open in...";
-			this.Icon = AppIcon.OpenInNew;
+			this.Icon = AppIcon.View;
 			// The tooltip shows the selection limit up front, so the refusal below does not come
 			// as a surprise.
 			this.tooltip = Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetSheetRules.MaxPickedCaption;
@@ -122,7 +119,7 @@ namespace Telbevex.Desktop.Spreadsheet.RowContextFunctions
 			} catch ( Exception ex )
 			{
 				Display.Notify( "Could not open the selection", ex.Message,
-					Telbevex.WpfInterop.Display2.Category.Diagnostic3 );
+					Telbevex.WpfInterop.Display2.Category.Info );
 			}
 
 			return;
@@ -143,7 +140,7 @@ namespace Telbevex.Desktop.Spreadsheet.RowContextFunctions
 		public OpenSelectedInNewSpreadsheet( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Open in new Spreadsheet"; 
-			this.Icon = AppIcon.NewTab;
+			this.Icon = AppIcon.ReportSpreadsheet;
 			this.tooltip = Telbevex.Base.DataResults.SpreadsheetQuery.SpreadsheetSheetRules.MaxPickedCaption;
 		}
 
@@ -175,7 +172,7 @@ namespace Telbevex.Desktop.Spreadsheet.RowContextFunctions
 			if ( tooMany == null ) return false;
 
 			Display.Notify( "Too many activities", tooMany,
-				Telbevex.WpfInterop.Display2.Category.Diagnostic2 );
+				Telbevex.WpfInterop.Display2.Category.Info );
 			return true;
 		}//eom
 

@@ -4,8 +4,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.Api.ActivityExchange.Client.Helpers;
-using Telbevex.Api.ActivityExchange.Client.Models;
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
@@ -45,7 +43,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ExportCoordinates( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Export Coordinates";
-			this.Icon = AppIcon.Globe;
+			this.Icon = AppIcon.Gps;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -68,7 +66,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ImportRowsFromExcel( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Import rows from Excel…";
-			this.Icon = AppIcon.GreenGrid;
+			this.Icon = AppIcon.ExportExcel;
 		}
 
 		public override Task<bool> IsValidAsync()
@@ -123,7 +121,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ExportToExcel( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Export spreadsheet to Excel";
-			this.Icon = AppIcon.GreenGrid;
+			this.Icon = AppIcon.ExportExcel;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -146,7 +144,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ExportSelectedToExcel( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Export selected to Excel";
-			this.Icon = AppIcon.GreenGrid;
+			this.Icon = AppIcon.ExportExcel;
 		}
 
 		public override Task<bool> IsValidAsync()
@@ -171,7 +169,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ExportToPdf( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Generate PDF Report";
-			this.Icon = AppIcon.Certificate;
+			this.Icon = AppIcon.ExportPdf;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -195,7 +193,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public ExportToIndividualPdfs( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Generate Individual PDF Reports";
-			this.Icon = AppIcon.Certificate;
+			this.Icon = AppIcon.ExportPdf;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -231,10 +229,10 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 			// gets false.
 			switch ( App.CurrentRole )
 			{
-				case TelbevexConstants.TelbevexRoles.ProjectAdministrator:
-				case TelbevexConstants.TelbevexRoles.ProjectManager:
+				case TelbevexConstants.TelbevexRoles.PCA:
+				case TelbevexConstants.TelbevexRoles.PC:
 				{
-					// IsDadEnabled alone is not enough: the DadEnabled bit in the project's C
+					// IsDadEnabled alone is not enough: the IsExportToDADEnabled bit in the project's C
 					// flags must also be set.
 					if ( !App.CurrentScopeContainer.cap.project.IsDadEnabled() )
 					{
@@ -243,7 +241,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 
 					var f = (Project.SpecialProjectFlags) App.CurrentScopeContainer.cap.project.C;
 					// This is a mask test, so other bits set in C do not affect the result.
-					return ( f & Project.SpecialProjectFlags.DadEnabled ) == Project.SpecialProjectFlags.DadEnabled;
+					return ( f & Project.SpecialProjectFlags.IsExportToDADEnabled ) == Project.SpecialProjectFlags.IsExportToDADEnabled;
 				}
 				default:
 				{
@@ -291,7 +289,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public CreateNewReportFormat( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Save Report Format...";
-			this.Icon = AppIcon.FileSettings;
+			this.Icon = AppIcon.Cog;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -315,7 +313,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
 		public OpenReportFormat( BaseMenu cm ) : base(cm)
 		{
 			this.caption = "Apply Report Format...";
-			this.Icon = AppIcon.Reload;
+			this.Icon = AppIcon.Refresh;
 		}
 
 		public override async Task<bool> IsValidAsync()

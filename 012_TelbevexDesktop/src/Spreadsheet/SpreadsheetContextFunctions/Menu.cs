@@ -105,7 +105,7 @@ namespace Telbevex.Desktop.Spreadsheet.SpreadsheetContextFunctions
             : base(cm)
         {
             caption = "Close";
-            Icon = Telbevex.Base.Objects.AppIcon.DashboardQuestion;
+            Icon = Telbevex.Base.Objects.AppIcon.Dashboard;
         }
 
         public override async Task<bool> IsValidAsync()

@@ -184,7 +184,7 @@ public class GanttCanvas : FrameworkElement
         }
 
         // ── Weekend shading ────────────────────────────────────────
-        if (_timeScale.CurrentZoom == GanttZoomLevel.Day)
+        if (_timeScale.CurrentZoom == ZoomLevel.Day)
         {
             // At other zoom levels a day may be a pixel or less, so weekend columns are drawn only
             // at day zoom.

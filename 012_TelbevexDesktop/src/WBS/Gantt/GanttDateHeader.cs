@@ -107,7 +107,7 @@ namespace Telbevex.Desktop.WBS.Gantt
                 dc.DrawLine(_headerBorderPen, new Point(x, topH), new Point(x, h));
 
                 // Weekend shading
-                if (_timeScale.CurrentZoom == GanttZoomLevel.Day)
+                if (_timeScale.CurrentZoom == ZoomLevel.Day)
                 {
                     // Shading only applies at day zoom, where each bottom tick is one day; at
                     // coarser zooms a tick covers several days and a per-tick weekday check would

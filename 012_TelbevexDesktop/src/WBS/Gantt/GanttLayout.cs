@@ -157,7 +157,7 @@ namespace Telbevex.Desktop.WBS.Gantt
                 {
                     row.Bar = ComputeWorkPackageBar(row, timeScale);
                 }
-                else if (row.ObjType == ObjTypes.WorkPackageFolder)
+                else if (row.ObjType == ObjTypes.Folder)
                 {
                     // Folder rows derive their bar from the descendant rollup.
                     row.Bar = ComputeFolderSummaryBar(row, timeScale, folderRollupById_);
@@ -171,7 +171,7 @@ namespace Telbevex.Desktop.WBS.Gantt
             var childrenByParent = new Dictionary<int, List<GanttRow>>();
             foreach (var row in layout.Rows)
             {
-                if (row.ObjType == ObjTypes.Activity && row.ParentNodeId.HasValue)
+                if (row.ObjType == ObjTypes.ActivityInstance && row.ParentNodeId.HasValue)
                 {
                     if (!childrenByParent.TryGetValue(row.ParentNodeId.Value, out var kids))
                         childrenByParent[row.ParentNodeId.Value] = kids = new List<GanttRow>();
@@ -222,7 +222,7 @@ namespace Telbevex.Desktop.WBS.Gantt
 
             int barsComputed = layout.Rows.Count(r => r.Bar != null);
             int wpBars = layout.Rows.Count(r => r.ObjType == ObjTypes.WorkPackage && r.Bar != null);
-            int fBars = layout.Rows.Count(r => r.ObjType == ObjTypes.WorkPackageFolder && r.Bar != null);
+            int fBars = layout.Rows.Count(r => r.ObjType == ObjTypes.Folder && r.Bar != null);
             int actualOverlays = layout.Rows.Count(r => r.Bar?.HasActual == true);
             WBSDiagnostics.Log(fn, $"DONE rows={layout.Rows.Count}, bars={barsComputed} (WP={wpBars} F={fBars}, withActualOverlay={actualOverlays}), finalScale={timeScale.ProjectStart:yyyy-MM-dd}→{timeScale.ProjectEnd:yyyy-MM-dd}");
             return layout;

@@ -327,7 +327,7 @@ public sealed class WorkPackageProofCard_VM : Base_VM
       // ladder was built.
       if (ids.Count == 0)
       {
-        Display.Notify("No activities", $"No activities remain at \"{rung.Label}\".", WpfInterop.Display2.Category.Warning);
+        Display.Notify("No activities", $"No activities remain at \"{rung.Label}\".", WpfInterop.Display2.Category.Error);
         return;
       }
       await OpenSpreadsheet.Go_FromSelectedActivities(ids);

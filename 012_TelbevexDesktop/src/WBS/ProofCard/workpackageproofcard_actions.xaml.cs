@@ -4,8 +4,7 @@ using System.Windows.Controls;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.DesktopTreeMVVM.WBS;
-using Telbevex.UI.Core.Toolbar;
-using Telbevex.WpfInterop.Display2;
+using static Telbevex.WpfInterop.Display2;
 
 namespace Telbevex.Desktop.WBS.ProofCard
 {
@@ -40,7 +39,7 @@ namespace Telbevex.Desktop.WBS.ProofCard
 				var ids = await Tools.AE.GetWbsWorkPackageActivityIdsAsync(vm.WorkPackageId);
 				if (ids.Count == 0)
 				{
-					Display.Notify("No activities", "This work package has no field activities.", Category.Warning);
+					Display.Notify("No activities", "This work package has no field activities.", Category.Error);
 					return;
 				}
 				await OpenSpreadsheet.Go_FromSelectedActivities(ids);

@@ -32,7 +32,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Connections
                 if (bvm.xo is XObj)
                 {
                     menu = new Menu(bvm);
-                    await menu.PrepForPopupAsync(new() { (XObj)bvm.xo });
+                    await menu.PrepForPopupAsync(new List<XObj> { (XObj)bvm.xo });
                     menu.IsOpen = true;
                 }
                 else if (bvm.xo is XHighLevelConn)
@@ -42,7 +42,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Connections
                     // B = 9 marks the item as a component here, where CableSheathControl uses 10
                     // for a connector.
                     XObj comp = new() { id = ll.Component_id, B = 9, C = ll.Component_idSubType, D = ll.Component_Description };
-                    await menu.PrepForPopupAsync(new() { comp });
+                    await menu.PrepForPopupAsync(new List<XObj> { comp });
                     menu.IsOpen = true;
                 }
             }

@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Connections
             switch (vm.context)
             {
                 case Diagram_VM.Contexts.ComponentBlock: Init_ComponentBlock(); break;
-                case Diagram_VM.Contexts.CdFACables: Init_ConnectorWiring(); break;
+                case Diagram_VM.Contexts.ConnectorWiring: Init_ConnectorWiring(); break;
                 case Diagram_VM.Contexts.ComponentTerminalWiring: Init_ComponentTerminalWiring(); break;
                 case Diagram_VM.Contexts.ConnectorBlock: Init_ConnectorBlock(); break;
             }

@@ -2,9 +2,6 @@ using Telbevex.Desktop.ContextFunctions;
 
 
 
-using Telbevex.UI.Core.ActivityDetails.Components;
-using Telbevex.UI.Core.ActivityDetails.Connectors;
-using Telbevex.UI.Core.ActivityDetails.WorldSets;
 using Telbevex.Base.ViewModels.DadConnections;
 
 namespace Telbevex.Desktop.WorldUiInterop.Connections

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.DbConnInfo;
+using static Telbevex.Base.Objects.DbConnInfo;
 using Telbevex.Base.Objects.Dad;
 using Telbevex.UI.Core.Cells;
 // ReSharper disable AsyncVoidMethod

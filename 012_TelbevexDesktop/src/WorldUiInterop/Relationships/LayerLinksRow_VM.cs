@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.DbConnInfo;
+using static Telbevex.Base.Objects.DbConnInfo;
 using Telbevex.Base.Objects.Dad;
 using Telbevex.UI.Core.Cells;
 using Telbevex.WpfInterop.Icons;
@@ -29,7 +29,7 @@ public class LayerLinksRow_VM
   public LayerLinksRow_VM(Relationships_Item source_item, CachedImages ci)
   {
     this.item = source_item;
-    IconStyle style = IconCatalog.ForXObj(Category.eNone, item.xobj.B, item.xobj.C);
+    IconStyle style = IconCatalog.ForXObj(Category.Unknown, item.xobj.B, item.xobj.C);
     IconKind = style.Kind;
     IconBrush = IconBrushKeys.ResolveBrush(style);
     D = item.D;

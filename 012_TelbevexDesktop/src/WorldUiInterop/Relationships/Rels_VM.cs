@@ -3,22 +3,14 @@ using Telbevex.Base;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Icons;
 using Telbevex.Base.Rel;
-using Telbevex.Base.AE;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.Dad;
-using Telbevex.Base.Objects.Job;
-using Telbevex.Base.Objects.Transform;
-using Telbevex.Base.Proc;
 using Telbevex.Base.ViewModels;
-using Telbevex.Base.WpfCols;
 using Telbevex.Desktop.Tree;
 using Telbevex.Desktop.WorldUiInterop.ContextFunctions;
 using Telbevex.L4.Toolbox.Dad;
-using Telbevex.Desktop.WorldUiInterop.Processes;
 using Telbevex.WpfInterop.Tree;
-using Telbevex.UI.Core.ActivityDetails.Processes;
-using ExcelToString.Helpers;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -32,7 +24,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static System.Resources.ResXFileRef;
 
 namespace Telbevex.Desktop.WorldUiInterop.Relationships
 {
@@ -59,10 +50,10 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
             // node keeps whatever children it already has.
             switch (GeneralContext.proj?.dbInfoWorld?.B)
             {
-                case DbConnInfo.Category.L4:
+                case DbConnInfo.Category.DAD_v13:
                     await LoadChildren_v13(c, dispatcher);
                     break;
-                case DbConnInfo.Category.L5:
+                case DbConnInfo.Category.DAD_v14:
                     await LoadChildren_v14(c, dispatcher);
                     break;
             }
@@ -77,7 +68,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
 
             // On L4, a category node reads the core's full list, while every other node reads the
             // rels handed down by its parent.
-            if (Obj.A == DadObjType.BahTypeCategory)
+            if (Obj.A == ObjTypes.Root)
             {
                 if (core.rels != null)
                 {
@@ -85,7 +76,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
                     {
                         var child = (RelsNode_VM)NewChildNode(core);
                         uiDispatcher.Invoke(new Action(delegate { child.InitObjAndChildren(core, item.xobj, item.HasChildren, null); }));
-                        var icon = IconCatalog.ForXObj(DbConnInfo.Category.L4, item.xobj.B, item.xobj.C);
+                        var icon = IconCatalog.ForXObj(DbConnInfo.Category.DAD_v13, item.xobj.B, item.xobj.C);
                         child.IconKind = icon.Kind;
                         child.IconBrushKey = icon.BrushKey;
                         child.IconColour = icon.Colour;
@@ -111,7 +102,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
                     {
                         var child = (RelsNode_VM)NewChildNode(core);
                         uiDispatcher.Invoke(new Action(delegate { child.InitObjAndChildren(core, item.xobj, item.HasChildren, null); }));
-                        var icon = IconCatalog.ForXObj(DbConnInfo.Category.L4, item.xobj.B, item.xobj.C);
+                        var icon = IconCatalog.ForXObj(DbConnInfo.Category.DAD_v13, item.xobj.B, item.xobj.C);
                         child.IconKind = icon.Kind;
                         child.IconBrushKey = icon.BrushKey;
                         child.IconColour = icon.Colour;
@@ -153,7 +144,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
                 var child = (RelsNode_VM)NewChildNode(core);
                 uiDispatcher.Invoke(new Action(delegate { child.InitObjAndChildren(core, item.xobj as Obj, item.HasChildren, null); }));
 
-                var icon = IconCatalog.ForXObj(DbConnInfo.Category.L5, item.xobj.B, item.xobj.C);
+                var icon = IconCatalog.ForXObj(DbConnInfo.Category.DAD_v14, item.xobj.B, item.xobj.C);
                 child.IconKind = icon.Kind;
                 child.IconBrushKey = icon.BrushKey;
                 child.IconColour = icon.Colour;
@@ -200,7 +191,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
             if (sow.Relationships != null)
             {
                 Core = new RelsCore(sow.Relationships.TreeNodes.ToList());
-                Core.CustomNodeTemplateSelector = new TreeNodeTemplateSelector();
+                Core.CustomNodeTemplateSelector = new Telbevex.Desktop.Tree.TreeNodeTemplateSelector();
                 Core.NodeRightClicked += Core_NodeRightClicked;
                 Core.RootRightClicked += Core_RootRightClicked;
                 Core.SelectionChanged += Core_SelectionChanged;
@@ -209,7 +200,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
                 // idParent to find the top-level items.
                 root.InitObjAndChildren(Core, new Root() { id = sow.Obj.id }, true);
                 Core.TreeRoot_DataNode = root;
-                Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.Ctrl;
+                Core.AllowMultiSelect = Telbevex.WpfInterop.TreeMVVM.Tree.MultiSelectOptions.AllowMulti_All;
             }
             if (sow.Relationships != null && sow.Relationships.LayerLinks != null)
             {

@@ -1,3 +1,8 @@
+using System.Globalization;
+using System.Windows;
+using System.Windows.Controls;
+using Telbevex.Base.Objects;
+using Telbevex.Desktop.Interop;
 using Telbevex.Base.Kedge;
 using Telbevex.Base.ViewModels.Data;
 using Telbevex.Desktop.ActivityDetails.ActivityData;
@@ -68,7 +73,7 @@ public sealed partial class KedgeAttRow
 		string raw = att.RawValue ?? att.Value ?? "";
 		// An unknown type name or NullType falls back to String; for example "integer" parses
 		// case-insensitively to the Integer type.
-		DataAtt.DataTypes typed = Enum.TryParse ( att.Type, true, out DataAtt.DataTypes t ) && t != DataAtt.DataTypes.NullType
+		DataAtt.DataTypes typed = Enum.TryParse ( att.Type, true, out DataAtt.DataTypes t ) && t != DataAtt.DataTypes.None
 			? t : DataAtt.DataTypes.String;
 		// A value that fails to parse as its declared type is downgraded to String rather than
 		// shown as a broken typed cell.
@@ -80,7 +85,7 @@ public sealed partial class KedgeAttRow
 			D = att.Label,
 			// Numeric/bool/path display types render their own handled branches (alignment,
 			// toggle, attachment glyph); everything else is plain text — same as the importer.
-			E = DataAtt.Category.PlainText
+			E = DataAtt.Category.ExternalSystem
 			};
 		dataAtt.DataRec = new DataRec ( dataAtt.id, 0, typed, raw );
 
@@ -94,7 +99,29 @@ public sealed partial class KedgeAttRow
 		// Read-only by design: the world store is an archive, authored here; the
 		// activity-side media preview / browse buttons are gated on IsEditable too.
 		return new Telbevex.UI.Core.ActivityDetails.Data.DataPanelRow_VM (
-			new DataAttRow_VM ( dataAtt ) { isEditable = false }
+			new DataAttRow_VM ( dataAtt ) { isEditable = false },
+			false, CoreServices.Session
 			);
+		}
+
+	/// <summary>
+	/// True when the raw text reads as a value of the type: numbers and money parse as numbers,
+	/// booleans as true/false or 1/0, dates as dates; every other type and an empty value read.
+	/// </summary>
+	private static bool ReadsAs ( DataAtt.DataTypes type, string raw )
+		{
+		if ( string.IsNullOrEmpty ( raw ) ) return true;
+		switch ( type )
+			{
+			case DataAtt.DataTypes.Numeric:
+			case DataAtt.DataTypes.Currency:
+				return double.TryParse ( raw, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _ );
+			case DataAtt.DataTypes.Boolean:
+				return bool.TryParse ( raw, out _ ) || raw == "0" || raw == "1";
+			case DataAtt.DataTypes.Date:
+				return DateTime.TryParse ( raw, CultureInfo.InvariantCulture, DateTimeStyles.None, out _ );
+			default:
+				return true;
+			}
 		}
 	}

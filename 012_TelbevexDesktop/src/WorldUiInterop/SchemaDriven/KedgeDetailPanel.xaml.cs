@@ -1,5 +1,9 @@
 using System.Diagnostics;
 using System.Windows.Documents;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Telbevex.Base.Objects;
 using Telbevex.Base.Kedge;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.L4.Toolbox.AE.Schema;
@@ -124,7 +128,7 @@ public partial class KedgeDetailPanel: UserControl
 			// Fail visibly inside the panel rather than throwing into the async-void
 			// Window_Loaded host and crashing the desktop shell.
 			attList.ItemsSource = new [] { new KedgeAttRow ( new KedgeAttDisplay (
-				"Could not load", x.Message, "String", false, false, null ) ) };
+				"Could not load", x.Message, "String", false, false, null, 0 ) ) };
 			}
 		}
 

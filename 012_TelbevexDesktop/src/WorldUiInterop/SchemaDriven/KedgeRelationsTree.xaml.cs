@@ -164,13 +164,13 @@ public partial class KedgeRelationsTree : UserControl
   void OnCopyId_Click(object sender, RoutedEventArgs e)
   {
     var node = NodeOf(sender);
-    if (node != null && node.IsObject && node.ObjId > 0) Clipboard.SetText(node.ObjId.ToString());
+    if (node != null && node.IsObject && node.ObjId > 0) System.Windows.Clipboard.SetText(node.ObjId.ToString());
   }
   void OnCopyName_Click(object sender, RoutedEventArgs e)
   {
     var node = NodeOf(sender);
     // Copies the shown header, so for objects this includes the "(type)" suffix.
-    if (node != null) Clipboard.SetText(node.Header);
+    if (node != null) System.Windows.Clipboard.SetText(node.Header);
   }
   static RelTreeNode_VM? NodeOf(object sender)
   {

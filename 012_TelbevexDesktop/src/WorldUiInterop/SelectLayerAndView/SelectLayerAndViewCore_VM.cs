@@ -1,5 +1,4 @@
 using Telbevex.Base.ViewModels;
-using Telbevex.Base.ViewModels.MapData;
 using Telbevex.WpfInterop.Tree;
 
 

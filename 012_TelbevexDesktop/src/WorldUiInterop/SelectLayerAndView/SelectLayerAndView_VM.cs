@@ -1,8 +1,12 @@
 using Telbevex.Desktop.GeneralControls.BrowseByHierarchy;
 using Telbevex.WpfInterop;
 using Telbevex.WpfInterop.Tree;
+using Telbevex.Base.External;
+using GenericCore_VM = Telbevex.Base.ViewModels.GenericCore_VM;
+using Material.Icons;
+using System.Windows.Media;
+using System.Windows.Threading;
 
-using static Telbevex.Base.ViewModels.Find.GenericFind_VM;
 
 namespace Telbevex.Desktop.WorldUiInterop.SelectLayerAndView;
 

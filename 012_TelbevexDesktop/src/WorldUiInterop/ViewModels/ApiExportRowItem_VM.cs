@@ -12,7 +12,7 @@ using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Writes;
 using Telbevex.UI.Core;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Globals;
+using static Telbevex.WpfInterop.Globals;
 using Telbevex.WpfInterop.Icons;
 using Material.Icons;
 using MaterialIconKind = Material.Icons.MaterialIconKind;
@@ -392,7 +392,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                 // activity when descriptions repeat.
                 string msg = $"Error exporting PDF for activity {dataLakeRow.activity.D} {dataLakeRow.activity.id}. {e.Message}";
                 dataLakeRow.Errors = dataLakeRow.Errors == null ? msg : dataLakeRow.Errors + Environment.NewLine + msg;
-                Display.Notify_Error(msg, e);
+                Display.Notify("Error", msg, Display2.Category.Error);
                 Pdf.UpdateStatus(StatusItem_VM.OptionStatus.Fail);
             }
         }

@@ -1,5 +1,4 @@
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.L4.Toolbox.Telbevex.Tools.TelbevexToolMessages;
 using Telbevex.WpfInterop;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
@@ -20,19 +19,15 @@ using System.Xml;
 using System.Xml.Serialization;
 using Material.Icons.WPF;
 using Telbevex.L4.Toolbox.Telbevex;
-using Telbevex.L4.Toolbox.Core.UniqueId;
 using Telbevex.Base;
 using Telbevex.Base.DataResults.SpreadsheetQuery;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.UI.Core;
 using System.Windows.Media.Animation;
-using ClosedXML.Excel;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.Desktop.Exporting;
-using Telbevex.L4.Toolbox.LoadSettingsResults;
 using Newtonsoft.Json.Linq;
-using Telbevex.WpfInterop.ImageWindows;
 using System.Security.Policy;
 using Telbevex.Desktop.WorldUiInterop.Connections;
 using sis = System.IO;
@@ -437,7 +432,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
             List<int> uids = new List<int>();
             foreach (var item in qq.Columns)
             {
-                if (item.colType == QueryColumn.ColTypes.Attribute) { uids.Add(item.qab.UniqueId); }
+                if (item.colType == QueryColumn.ColTypes.TemplateAttributeData) { uids.Add(item.qab.UniqueId); }
             }
 
             // Reset first so a second Init cannot reuse links from an earlier query.
@@ -661,7 +656,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                 // link.
                 foreach (QueryColumn qc in qq.Columns)
                 {
-                    if (qc.colType == QueryColumn.ColTypes.Attribute && qc.qab.UniqueId == idP)
+                    if (qc.colType == QueryColumn.ColTypes.TemplateAttributeData && qc.qab.UniqueId == idP)
                     {
                         qc_match = qc;
                         break;
@@ -697,19 +692,18 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
             {
                 foreach (var qc in qq.Columns)
                 {
-                    // LSEs and review-mechanism columns carry no
+                    // Icon columns carry no
                     // underlying AE data — value cannot be obtained.
-                    if (qc.colType == QueryColumn.ColTypes.LinkBooleans) { continue; }
-                    if (qc.colType == QueryColumn.ColTypes.ReviewMechanism) { continue; }
+                    if (qc.colType == QueryColumn.ColTypes.Icon) { continue; }
 
-                    if (qc.colType == QueryColumn.ColTypes.ActivityId)
+                    if (qc.colType == QueryColumn.ColTypes.Description)
                     {
                         if (qc == qc_match) { return qrr.ai.D; }
                     }
                     else
                     {
                         bool go = true;
-                        if (qc.colType == QueryColumn.ColTypes.Generic && qc.qab is QueryAttributeGeneral)
+                        if (qc.colType == QueryColumn.ColTypes.GeneralData && qc.qab is QueryAttributeGeneral)
                         {
                             QueryAttributeGeneral qatt = (QueryAttributeGeneral)qc.qab;
                             // client side generic columns have no entry in the data array
@@ -718,7 +712,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
 
                         if (go)                                                                                 // if it has a corresponding query record in the 2nd list
                         {
-                            if (qc.colType == QueryColumn.ColTypes.Attribute || qc.colType == QueryColumn.ColTypes.Generic)
+                            if (qc.colType == QueryColumn.ColTypes.TemplateAttributeData || qc.colType == QueryColumn.ColTypes.GeneralData)
                             {
                                 if (qc == qc_match)
                                 {
@@ -727,7 +721,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                                     // yields null, which leaves the pair out.
                                     if (dr != null && dr.idD > 0)
                                     {
-                                        if (dr.dt == DataAtt.DataTypes.LatLonAlt)
+                                        if (dr.dt == DataAtt.DataTypes.GeoCoords)
                                         {
                                             // The labels are stripped so that only the numbers are
                                             // sent.
@@ -744,7 +738,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                                 }
                                 iData += 1;
                             }
-                            else if (qc.colType == QueryColumn.ColTypes.PickList)
+                            else if (qc.colType == QueryColumn.ColTypes.WorldDataSource)
                             {
                                 if (qc == qc_match)
                                 {

@@ -1,5 +1,4 @@
 using Telbevex.Desktop.Dashboard.Insights.PieChart;
-using Telbevex.L4.Toolbox.Trace.Perf;
 using Telbevex.Desktop.Dashboard.Inboxes;
 using System.Windows;
 using System.Windows.Controls;

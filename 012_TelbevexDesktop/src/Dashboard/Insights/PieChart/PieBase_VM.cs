@@ -48,7 +48,7 @@ namespace Telbevex.Desktop.Dashboard.Insights.PieChart
 
         public List<PieItemBase_VM> Items { get; private set; }
 
-        public IChartTooltip<SkiaSharpDrawingContext> Tooltip { get; set; }
+        public IChartTooltip Tooltip { get; set; }
 
         public LegendPosition LegendPosition { get; set; } = LegendPosition.Bottom;
 

@@ -13,7 +13,7 @@ using LiveChartsCore.SkiaSharpView.Drawing;
 namespace Telbevex.Desktop.Dashboard.Insights.PieChart;
 
 // ******************************************************************************** PieChartTooltip
-public partial class PieChartTooltip : System.Windows.Controls.UserControl, IChartTooltip<SkiaSharpDrawingContext>
+public partial class PieChartTooltip : System.Windows.Controls.UserControl, IChartTooltip
 {
 	/// <summary>
 	/// The view model is created once per tooltip and reused, so each Show only updates its
@@ -37,7 +37,7 @@ public partial class PieChartTooltip : System.Windows.Controls.UserControl, ICha
 	}
 
 	// ******************************************************************** Show
-	public void Show(IEnumerable<ChartPoint> foundPoints, Chart<SkiaSharpDrawingContext> chart)
+	public void Show(IEnumerable<ChartPoint> foundPoints, Chart chart)
 	{
 		var points = foundPoints.ToArray();
 		
@@ -66,7 +66,7 @@ public partial class PieChartTooltip : System.Windows.Controls.UserControl, ICha
 		double totalSum = 0;
 		
 		// Attempt to get the total value across all series in the pie chart
-		if (chart is PieChart<SkiaSharpDrawingContext> pieChart)
+		if (chart is PieChartEngine pieChart)
 		{
 			// Try to sum values from all series in the pie chart
 			foreach (var s in pieChart.Series)
@@ -140,14 +140,14 @@ public partial class PieChartTooltip : System.Windows.Controls.UserControl, ICha
 	}
 
 	// ******************************************************************** Hide
-	public void Hide(Chart<SkiaSharpDrawingContext> chart)
+	public void Hide(Chart chart)
 	{
 		// Hide the tooltip
 		Visibility = Visibility.Collapsed;
 	}
 
 	// ******************************************************************** Measure
-	private LvcSize Measure(Chart<SkiaSharpDrawingContext> chart)
+	private LvcSize Measure(Chart chart)
 	{
 		// WPF sizes are doubles, we need to cast them to float since LiveCharts uses floats
 		Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
@@ -164,7 +164,7 @@ public partial class PieChartTooltip : System.Windows.Controls.UserControl, ICha
 		try
 		{
 			// Attempt to get the color directly from the series
-			if (point.Context.Series is IStrokedAndFilled<SkiaSharpDrawingContext> series)
+			if (point.Context.Series is IStrokedAndFilled series)
 			{
 				// Try to get color from the fill
 				if (series.Fill is LiveChartsCore.SkiaSharpView.Painting.SolidColorPaint paint)

@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public OpenActivities(BaseMenu cm) : base(cm)
         {
             this.caption = "Open Activity Details";
-            this.Icon = AppIcon.Table;
+            this.Icon = AppIcon.View;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -87,7 +87,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public OpenIn(BaseMenu cm) : base(cm)
         {
             this.caption = "Open in...";
-            this.Icon = AppIcon.ReportFormat;
+            this.Icon = AppIcon.OpenReport;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -145,7 +145,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public OpenSelectedInNewSpreadsheet(BaseMenu cm) : base(cm)
         {
             this.caption = "Open in new Spreadsheet";
-            this.Icon = AppIcon.Spreadsheet;
+            this.Icon = AppIcon.Grid;
             this.tooltip = SpreadsheetSheetRules.MaxPickedCaption;
         }
 
@@ -168,7 +168,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public OpenSpreadsheet(BaseMenu cm) : base(cm)
         {
             this.caption = "Open in Spreadsheet";
-            this.Icon = AppIcon.Spreadsheet;
+            this.Icon = AppIcon.Grid;
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public RaiseAdhoc(BaseMenu cm) : base(cm)
         {
             this.caption = "Raise...";
-            this.Icon = AppIcon.HpBlackPlusInBox;
+            this.Icon = AppIcon.Raise;
         }
 
         /// <summary>
@@ -236,8 +236,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             try
             {
                 ((MainDesktopWindow)Application.Current.MainWindow).grdOverlay.Visibility = Visibility.Visible;
-                Input input = await Tools.AE.GetActivityTemplateAsync(ruleset.id);
-                RaiseNewActivity.Go(input);
+                ActivityTemplate input = await Tools.AE.GetActivityTemplateAsync(ruleset.id);
+                AppWorkflows.RaiseNewActivity.Go(input);
             }
             catch (Exception ex)
             {
@@ -257,12 +257,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public EditActivityRuleset(BaseMenu cm) : base(cm)
         {
             this.caption = "Edit...";
-            this.Icon = AppIcon.Convert;
+            this.Icon = AppIcon.Edit;
         }
 
         public override async Task<bool> IsValidAsync()
         {
-            if (App.CurrentRole != TelbevexRoles.ApplicationAdministrator)
+            if (App.CurrentRole != TelbevexRoles.PCA)
             {
                 return false;
             }
@@ -305,12 +305,12 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public ExecuteRuleset(BaseMenu cm) : base(cm)
         {
             this.caption = "Run...";
-            this.Icon = AppIcon.Gear;
+            this.Icon = AppIcon.Execute;
         }
 
         public override async Task<bool> IsValidAsync()
         {
-            if (App.CurrentRole != TelbevexRoles.ApplicationAdministrator)
+            if (App.CurrentRole != TelbevexRoles.PCA)
             {
                 return false;
             }
@@ -368,7 +368,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public Refresh(BaseMenu cm) : base(cm)
         {
             this.caption = "Refresh";
-            this.Icon = AppIcon.Loop;
+            this.Icon = AppIcon.Refresh;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -388,7 +388,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public FocusSet(BaseMenu cm) : base(cm)
         {
             this.caption = "Scope to this selection";
-            this.Icon = AppIcon.Target;
+            this.Icon = AppIcon.Filter;
         }
 
         /// <summary>
@@ -424,7 +424,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             // The caption is fixed when the menu is built, based on whether the current saved
             // scope is a team tree.
             this.caption = MainInterface.CurrentContext.SavedScope_VM.IsTeamTree() ? "Scope to the whole team" : "Scope to the whole project";
-            this.Icon = AppIcon.Target;
+            this.Icon = AppIcon.Filter;
         }
 
         private static AllDashboards_VM Dash() =>
@@ -462,7 +462,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public ClearSelection(BaseMenu cm) : base(cm)
         {
             this.caption = "Deselect All";
-            this.Icon = AppIcon.BindChecked;
+            this.Icon = AppIcon.SelectNone;
         }
 
         public override Task<bool> IsValidAsync()
@@ -485,7 +485,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public FocusSetAllButThis(BaseMenu cm) : base(cm)
         {
             this.caption = "Scope to all but this selection";
-            this.Icon = AppIcon.TargetVariant;
+            this.Icon = AppIcon.Filter;
             this.tooltip = "Scope to the other folders at this level, leaving the selected ones out";
         }
 

@@ -1,5 +1,5 @@
 using Telbevex.Base;
-using Telbevex.Base.TelbevexConstants;
+using static Telbevex.Base.TelbevexConstants;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.DataResults;
@@ -108,8 +108,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
       // The cap notice, object-less nodes and the root level (Level 0) are not folders.
       if (nodes[0] is not PivotNodeWPF_VM n || n.IsCapNotice || n.Obj == null || n.Level < 1)
         return null;
-      // Activity rows and relation-based jobscope nodes are not folders either.
-      if (n.Obj is spPivot_Activities2_Row || n.Obj.A == ObjTypes.RelActivityBasedJobscope)
+      // Activity rows are not folders either.
+      if (n.Obj is spPivot_Activities2_Row)
         return null;
       // The read clones Filter and scopes through pt, so both must be present.
       if (menu.ptsd.pt == null || menu.ptsd.Filter == null)
@@ -145,7 +145,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         if (problem != null)
         {
           // Returning here still runs the finally, which hides the overlay.
-          Display.Notify(msg1: "Could not read the folder", msg2: problem, Telbevex.WpfInterop.Display2.Category.error);
+          Display.Notify("Could not read the folder", problem, Telbevex.WpfInterop.Display2.Category.Error);
           return;
         }
 
@@ -157,7 +157,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
           // after the notice closes.
           overlay.Visibility = Visibility.Collapsed;
           AttributeSetMessageWindow.Notice(title, PivotFolderActionRules.OverCapMessage(total),
-            AutomationId: FolderActionItems.NoticeAutomationId);
+            automationId: FolderActionItems.NoticeAutomationId);
           return;
         }
 
@@ -179,7 +179,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
       {
         // This also catches failures inside Evaluate. Every path through the catch returns, so
         // summary is assigned whenever the code below runs.
-        Display.Notify(msg1: "Could not read the folder", msg2: ex.Message, Telbevex.WpfInterop.Display2.Category.error);
+        Display.Notify("Could not read the folder", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
         return;
       }
       finally
@@ -191,13 +191,13 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
       if (summary.Eligible.Count == 0)
       {
         AttributeSetMessageWindow.Notice(title, PivotFolderActionRules.NoneMessage(_verb, summary.Total),
-          AutomationId: FolderActionItems.NoticeAutomationId);
+          automationId: FolderActionItems.NoticeAutomationId);
         return;
       }
 
       if (!AttributeSetMessageWindow.Confirm(title,
             PivotFolderActionRules.Question(_verb, summary), _verb.h1,
-            AutomationId: FolderActionItems.ConfirmAutomationId))
+            automationId: FolderActionItems.ConfirmAutomationId))
         return;
 
       // The eligible members go through the common status-change path.
@@ -217,7 +217,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
       PivotCoreWPF_VM core, Telbevex.Base.ViewModels.Pivot.PivotNode_VM folder)
     {
       // The clone keeps the scope changes below off the tree's own filter.
-      PivotTree.PivotTreeFilter filter = core.Filter.Clone();
+      Telbevex.Base.Objects.PivotTree.PivotTreeFilter filter = core.Filter.Clone();
 
       // The folder's own scope plus the filters the user set on the tree.
       SavedScopeChanges.UpdateFilterWhereClauseToNewScopedNodes(core, new List<Telbevex.Base.ViewModels.Pivot.PivotNode_VM>() { folder }, filter);
@@ -277,8 +277,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
 
       switch (App.CurrentRole)
       {
-        case TelbevexRoles.Techdir:
-        case TelbevexRoles.Admin:
+        case TelbevexRoles.PCA:
+        case TelbevexRoles.PC:
 
           foreach (Tier1 rp in await Tools.AE.GetRelParentMatchesAsync(ids, 34) ?? new List<Tier1>())
           {

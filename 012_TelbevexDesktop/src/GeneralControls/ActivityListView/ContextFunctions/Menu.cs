@@ -10,25 +10,17 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions
 {
     /// <summary>
     /// Context menu for activity lists. Whichever constructor is used decides what
-    /// RefreshParentWindow refreshes: the first list view, the second list view, or a callback.
+    /// RefreshParentWindow refreshes: the list view or a callback.
     /// </summary>
     public class Menu : BaseMenu
     {
         private Action _onRefresh;
-
-        public ActivityListView alvw { get; private set; }
 
         public ActivityListView2Control alvw2 { get; private set; }
 
         public Menu(ActivityListView2Control alvw)
         {
             alvw2 = alvw;
-            AddItems();
-        }
-
-        public Menu(ActivityListView alvw)
-        {
-            this.alvw = alvw;
             AddItems();
         }
 
@@ -57,10 +49,6 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions
         /// </summary>
         public void RefreshParentWindow()
         {
-            if (alvw != null)
-            {
-                alvw.Refresh();
-            }
             if (alvw2 != null)
             {
                 alvw2.Refresh();
@@ -79,7 +67,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions
         public OpenActivities(BaseMenu cm) : base(cm)
         {
             caption = "Open Activity Details";
-            Icon = AppIcon.OpenInNew;
+            Icon = AppIcon.View;
         }
 
         /// <summary>
@@ -96,7 +84,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions
                 return;
 
             // Only the first selected activity is opened, even when several are selected.
-            OpenActivityDetails.Go(menu.Selected_Activity_ids()[0]);
+            AppWorkflows.OpenActivityDetails.Go(menu.Selected_Activity_ids()[0]);
         }
     }
 
@@ -134,7 +122,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView.ContextFunctions
         public Export(BaseMenu cm) : base(cm)
         {
             caption = "Generate PDF Report";
-            Icon = AppIcon.FilePdf;
+            Icon = AppIcon.ExportPdf;
         }
 
         public override async Task<bool> IsValidAsync()

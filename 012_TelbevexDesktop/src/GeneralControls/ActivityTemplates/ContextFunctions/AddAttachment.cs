@@ -7,7 +7,6 @@ using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Dao.Common_Db;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.GeneralControls.Attachments;
@@ -32,7 +31,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
         public AddAttachment(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
             {
             caption = "Add Attachment";
-            this.Icon = Telbevex.Base.Objects.AppIcon.attachment;
+            this.Icon = Telbevex.Base.Objects.AppIcon.FieldAttach;
             }
 
         //----------------------------------------------------------------
@@ -65,9 +64,9 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
                 DataAtt da = new DataAtt()
                     {
                     id = 0,
-                    C = DataAtt.DataTypes.file,
+                    C = DataAtt.DataTypes.AttachmentBlock,
                     D = fo.DisplayName,
-                    E = DataAtt.Category.ops,
+                    E = DataAtt.Category.ActivityTemplate,
                     DataRec = new DataRec() { v = fa }
                     };
 

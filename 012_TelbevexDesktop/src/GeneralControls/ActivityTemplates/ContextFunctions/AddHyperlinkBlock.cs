@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             : base(cm)
         {
             this.caption = "Add Hyperlink Block";
-            this.Icon = AppIcon.SVG_Hyperlink;
+            this.Icon = AppIcon.Hyperlink;
         }
 
         public async override Task<bool> IsValidAsync() { return true; }
@@ -36,7 +36,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             da.C = DataAtt.DataTypes.Hyperlink;
             da.D = "This is a new Hyperlink Block";
 
-            da.E = DataAtt.Category.WorkPackages;
+            da.E = DataAtt.Category.ActivityTemplate;
 
             EditHyperlinkBlockWindow ehbw = new EditHyperlinkBlockWindow();
             ehbw.Init(da);

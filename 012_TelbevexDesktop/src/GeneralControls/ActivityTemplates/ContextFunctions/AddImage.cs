@@ -7,7 +7,6 @@ using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.Dao.Common_Db;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.GeneralControls.Attachments;
@@ -32,7 +31,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
         public AddImage(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
             {
             caption = "Add Image";
-            this.Icon = Telbevex.Base.Objects.AppIcon.icoImage;
+            this.Icon = Telbevex.Base.Objects.AppIcon.Upload;
             }
 
         //----------------------------------------------------------------
@@ -66,9 +65,9 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
                 DataAtt da = new DataAtt()
                     {
                     id = 0,
-                    C = DataAtt.DataTypes.img,
+                    C = DataAtt.DataTypes.ImageBlock,
                     D = fo.DisplayName,
-                    E = DataAtt.Category.ops,
+                    E = DataAtt.Category.ActivityTemplate,
                     DataRec = new DataRec() { v = fa }
                     };
 

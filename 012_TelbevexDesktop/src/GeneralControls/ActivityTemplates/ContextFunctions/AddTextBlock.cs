@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             : base(cm)
         {
             this.caption = "Add Text Block";
-            this.Icon = AppIcon.SVG_Text;
+            this.Icon = AppIcon.FieldText;
         }
 
         public async override Task<bool> IsValidAsync() { return true; }
@@ -33,10 +33,10 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             // than by id.
             DataAtt da = new DataAtt();
             da.id = 0;
-            da.C = DataAtt.DataTypes.LongString;
+            da.C = DataAtt.DataTypes.TextBlock;
             da.D = "This is a new Text Block";
 
-            da.E = DataAtt.Category.WorkPackages;
+            da.E = DataAtt.Category.ActivityTemplate;
 
             EditTextBlockWindow etbw = new EditTextBlockWindow();
             etbw.Init(da);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base;
-using Telbevex.Base.Dao.Common_Db;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
@@ -29,7 +28,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
         public EditHyperlinkBlock(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
             {
             caption = "Edit Hyperlink Block";
-            this.Icon = Telbevex.Base.Objects.AppIcon.ed;
+            this.Icon = Telbevex.Base.Objects.AppIcon.Edit;
             }
 
         //----------------------------------------------------------------
@@ -41,7 +40,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             // read ListItems[0].
             if (menu.ListItems != null && menu.ListItems.Count == 1)
                 {
-                if (menu.ListItems[0].da.C == DataAtt.DataTypes.hyp)
+                if (menu.ListItems[0].da.C == DataAtt.DataTypes.HyperlinkBlock)
                     {
                     return Task.FromResult(true);
                     }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base;
-using Telbevex.Base.Dao.Common_Db;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
@@ -29,7 +28,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
         public EditTextBlock(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
             {
             caption = "Edit Text Block";
-            this.Icon = Telbevex.Base.Objects.AppIcon.ed;
+            this.Icon = Telbevex.Base.Objects.AppIcon.Edit;
             }
 
         //----------------------------------------------------------------
@@ -40,7 +39,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             // A null list or any count other than one hides this action, so GoAsync can index [0].
             if (menu.ListItems == null || menu.ListItems.Count != 1) return false;
 
-            if (menu.ListItems[0].da.C == DataAtt.DataTypes.str)
+            if (menu.ListItems[0].da.C == DataAtt.DataTypes.TextBlock)
                 {
                 return true;
                 }

@@ -28,7 +28,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             : base(cm)
             {
             caption = "Remove";
-            this.Icon = Telbevex.Base.Objects.AppIcon.remove;
+            this.Icon = Telbevex.Base.Objects.AppIcon.Delete;
             }
 
         //----------------------------------------------------------------

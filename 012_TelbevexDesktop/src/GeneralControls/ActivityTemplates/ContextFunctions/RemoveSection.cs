@@ -64,7 +64,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
 
         public async override Task GoAsync()
         {
-            menu.ts.SetExcludeFromPdf(true);
+            menu.ts._vm.ExcludeFromPdf = true;
         }
     }
 
@@ -93,7 +93,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
 
         public async override Task GoAsync()
         {
-            menu.ts.SetExcludeFromPdf(false);
+            menu.ts._vm.ExcludeFromPdf = false;
         }
     }
 

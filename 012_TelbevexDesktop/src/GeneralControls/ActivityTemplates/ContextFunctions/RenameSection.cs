@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Api.ActivityExchange.Client;
 using Telbevex.Base;
-using Telbevex.Base.Dao.Common_Db;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
@@ -28,7 +27,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
         public RenameSection(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
             {
             caption = "Rename Section";
-            this.Icon = Telbevex.Base.Objects.AppIcon.ico2text;
+            this.Icon = Telbevex.Base.Objects.AppIcon.Rename;
             }
 
         //----------------------------------------------------------------

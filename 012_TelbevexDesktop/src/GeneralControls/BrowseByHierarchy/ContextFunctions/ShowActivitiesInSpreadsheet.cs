@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.XPath;
-using Telbevex.Base.Objects.XMLParts;
 using System.Windows;
 using Telbevex.Base.External;
 using Telbevex.Base.ViewModels;
@@ -21,7 +20,7 @@ namespace Telbevex.Desktop.GeneralControls.BrowseByHierarchy.ContextFunctions
         public ShowActivitiesInSpreadsheet(BaseMenu cm):base(cm)
         {
             caption = "Show activities in a spreadsheet";
-            this.Icon=Telbevex.Base.Objects.AppIcon.cil_spreadsheet;
+            this.Icon=Telbevex.Base.Objects.AppIcon.ReportSpreadsheet;
 
         }
 

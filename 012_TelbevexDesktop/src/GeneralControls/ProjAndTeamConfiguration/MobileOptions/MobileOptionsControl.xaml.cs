@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telbevex.Api.ActivityExchange.Client.V1_0.Configurations;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.GeneralControls;
-using Telbevex.Desktop.GeneralControls.TeamList;
-using Telbevex.L4.Toolbox.AE.Tools.Configurations;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.WpfInterop;
 

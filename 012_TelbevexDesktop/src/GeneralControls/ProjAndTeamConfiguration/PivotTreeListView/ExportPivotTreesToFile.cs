@@ -95,14 +95,14 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
                 {
                     Filter = "Json Files (*.json)|*.json|All Files (*.*)|*.*",
                     FileName = selectedPivotTrees.Count == 1
-                        ? Helpers.GetValidFileName(selectedPivotTrees[0].D) + ".json"
+                        ? Base.Helpers.GetValidFileName(selectedPivotTrees[0].D) + ".json"
                         : "PivotTrees.json"
                 };
 
                 if (saveDlg.ShowDialog() == true)
                 {
                     simplePivotTrees.SerializeToPath(saveDlg.FileName);
-                    Display.Notify("Success", $"Export to '{saveDlg.FileName}' was successful.");
+                    Display.Notify("Success", $"Export to '{saveDlg.FileName}' was successful.", Display2.Category.Success);
                 }
                 
             }
@@ -110,7 +110,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             {
                 // Any failure, load or write, ends the export with one notification and writes no
                 // partial file.
-                Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.failure);
+                Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
             }
             finally
             {

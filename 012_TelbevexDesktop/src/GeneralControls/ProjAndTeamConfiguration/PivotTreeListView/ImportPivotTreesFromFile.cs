@@ -85,7 +85,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.failure);
+                Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
             }
             finally
             {
@@ -208,7 +208,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
 
             var notice = await ConfigurePivotTree_VM.CreatePivotTreeUserDrivenEventAsync(
                 pt,
-                UserDrivenEvent.Category.PivotTreeWasCreated,
+                UserDrivenEvent.Category.PivotTreeCreated,
                 description,
                 "Imported from JSON file");
 
@@ -300,13 +300,13 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
                     // the id in idC.
                     switch (level.B)
                     {
-                        case PivotTreeLevel.Category.Company:
-                        case PivotTreeLevel.Category.SpatialMapLayer:
+                        case PivotTreeLevel.Category.World_AttributeValue:
+                        case PivotTreeLevel.Category.World_ViewHierarchy:
                             paramRel.idC = 0;
                             paramRel.rtB = worldObjId;
                             break;
 
-                        case PivotTreeLevel.Category.Activity:
+                        case PivotTreeLevel.Category.AE_AttributeValue:
                             paramRel.idC = worldObjId;
                             break;
 

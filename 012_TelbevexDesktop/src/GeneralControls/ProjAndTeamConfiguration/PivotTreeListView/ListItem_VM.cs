@@ -2,12 +2,9 @@
 
 using Telbevex.Base;
 using Telbevex.Base.Business;
-using Telbevex.Base.ByBoardJson;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.Rel;
-using Telbevex.Desktop.Messaging;
-using Telbevex.L4.Toolbox.RelDB;
 using Telbevex.WpfInterop;
 using System.Windows;
 using System.Windows.Media;
@@ -54,14 +51,14 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
 
             // Only the severity bits choose the colour, while the tooltip is built from the full
             // flags.
-            ConfigAlert ca = new ConfigAlert(ConfigAlert.FromE(flags) & ConfigAlert.Flag.severityMask);
+            ConfigAlert ca = new ConfigAlert(ConfigAlert.FromE(flags) & ConfigAlert.ComputedMask);
             var b = new SolidColorBrush(Color.FromRgb(ca.colorR, ca.colorG, ca.colorB));
             // A frozen brush cannot be changed and can be used from threads other than the one
             // that made it.
             b.Freeze();  // safe to freeze it, my friend 
             AlertBrush = b;
 
-            AlertToolTip = ConfigAlert.ToolTip(Base.TelbevexLabel.MISC_UNCONFIGPT_FLAGS, flags, findings);
+            AlertToolTip = ConfigAlert.ToolTip((int)Base.Objects.ObjTypes.PivotTree, flags, findings);
 
             AlertVisibility = Visibility.Visible;
         }

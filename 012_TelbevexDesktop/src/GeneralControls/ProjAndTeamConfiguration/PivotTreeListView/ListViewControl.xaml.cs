@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Menu = Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView.ContextFunctions.Menu;
 using Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView.ContextFunctions;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Desktop.ConfigProblems;
@@ -128,13 +132,13 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         {
             switch (App.CurrentRole)
             {
-                case Telbevex.Base.TelbevexConstants.TelbevexRoles.Project:
+                case var r when Telbevex.Base.TelbevexConstants.HasProjectAccess(r):
                     _proj_or_team = GeneralContext.projAE;
-                    _relType = Telbevex.Base.Rel.RelTypes.Project2PivotTrees;
+                    _relType = Telbevex.Base.Rel.RelTypes.Project_PivotTree;
                     break;
-                case Telbevex.Base.TelbevexConstants.TelbevexRoles.Team:
+                case var r when Telbevex.Base.TelbevexConstants.HasTeamAccess(r):
                     _proj_or_team = GeneralContext.teamAE;
-                    _relType = Telbevex.Base.Rel.RelTypes.Team2PivotTrees;
+                    _relType = Telbevex.Base.Rel.RelTypes.Team_PivotTree;
                     break;
             }
         }
@@ -171,7 +175,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
                     var flagged = _pivotTrees.Where(i => ConfigAlert.HasProblem(i._pivot.E)).ToList();
                     if (flagged.Count > 0)
                     {
-                        var findings = await ConfigProblemBadges.ReadFindingsAsync(flagged.Select(i => i._pivot.id).ToList(), (int)Telbevex.Base.TelbevexConstants.TelbevexAuthorTables.PivotTree);
+                        var findings = await ConfigProblemBadges.ReadFindingsAsync(flagged.Select(i => i._pivot.id).ToList(), (int)Telbevex.Base.Objects.ObjTypes.PivotTree);
                         foreach (var i in flagged)
                         {
                             // A tree with no entry in findings gets the default value, which

@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Menu = Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView.ContextFunctions.Menu;
 using Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeListView.ContextFunctions;
 using Telbevex.Desktop.GeneralControls.Deletions;
 using System.Threading.Tasks;
@@ -84,7 +88,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             {
                 // Errors are reported here and not rethrown, so an awaited _loading always
                 // completes normally.
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
             finally
             {
@@ -229,7 +233,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         public AddPivotTree(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
         {
             this.caption = "Add New Pivot Tree";
-            this.Icon = Telbevex.Base.Objects.AppIcon.PublicDoc;
+            this.Icon = Telbevex.Base.Objects.AppIcon.PivotTree;
         }
         
         public override async Task<bool> IsValidAsync()
@@ -255,7 +259,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
 
             // The list reloads only when the dialog returns true. Cancelling, or an exception
@@ -282,7 +286,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         public override async Task<bool> IsValidAsync()
         {
             if (menu.lvw._selected == null) { return false; }
-            if (menu.lvw._selected.A != Base.TelbevexConstants.TelbevexAuthorTables.PivotTree) { return false; }
+            if (menu.lvw._selected.A != Base.Objects.ObjTypes.PivotTree) { return false; }
             return true;
         }
 
@@ -302,7 +306,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
 
             if (wasDLG_OK != true) { return; }
@@ -351,7 +355,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         public override async Task<bool> IsValidAsync()
         {
             if (menu.lvw._selected == null) { return false; }
-            if (menu.lvw._selected.A != Base.TelbevexConstants.TelbevexAuthorTables.PivotTree) { return false; }
+            if (menu.lvw._selected.A != Base.Objects.ObjTypes.PivotTree) { return false; }
             return true;
         }
 
@@ -377,7 +381,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         public Resequence(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
         {
             this.caption = "Resequence";
-            this.Icon = Base.Objects.AppIcon.Menu;
+            this.Icon = Base.Objects.AppIcon.Resequence;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -394,11 +398,11 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             Telbevex.Base.Rel.RelTypes relType;
             switch (App.CurrentScopeContainer.role)
             {
-                case Telbevex.Base.TelbevexConstants.TelbevexRoles.Project:
-                    relType = Telbevex.Base.Rel.RelTypes.Project2PivotTrees;
+                case var r when Telbevex.Base.TelbevexConstants.HasProjectAccess(r):
+                    relType = Telbevex.Base.Rel.RelTypes.Project_PivotTree;
                     break;
-                case Telbevex.Base.TelbevexConstants.TelbevexRoles.Team:
-                    relType = Telbevex.Base.Rel.RelTypes.Team2PivotTrees;
+                case var r when Telbevex.Base.TelbevexConstants.HasTeamAccess(r):
+                    relType = Telbevex.Base.Rel.RelTypes.Team_PivotTree;
                     break;
                 default:
                     return;
@@ -430,7 +434,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             if (menu.lvw._selected == null) { return false; }
             // An id of 0 is treated as not yet saved, so it cannot be deleted.
             if (menu.lvw._selected.id == 0) { return false; }
-            if (menu.lvw._selected.A != Base.TelbevexConstants.TelbevexAuthorTables.PivotTree) { return false; }
+            if (menu.lvw._selected.A != Base.Objects.ObjTypes.PivotTree) { return false; }
             return true;
         }
 
@@ -468,7 +472,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
 
         public override async Task<bool> IsValidAsync()
         {
-            if (menu.lvw._selected != null && menu.lvw._selected.A == Base.TelbevexConstants.TelbevexAuthorTables.PivotTree)
+            if (menu.lvw._selected != null && menu.lvw._selected.A == Base.Objects.ObjTypes.PivotTree)
             {
                 return true;
             }
@@ -483,14 +487,14 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
                 // selected.
                 var selectedTrees = new List<Base.Objects.PivotTree.PivotTree>();
 
-                if (menu.lvw._selected != null && menu.lvw._selected.A == Base.TelbevexConstants.TelbevexAuthorTables.PivotTree)
+                if (menu.lvw._selected != null && menu.lvw._selected.A == Base.Objects.ObjTypes.PivotTree)
                 {
                     selectedTrees.Add(menu.lvw._selected);
                 }
 
                 if (selectedTrees.Count == 0)
                 {
-                    Display.Notify("No Selection", "Please select at least one pivot tree to export.", Display2.Category.ATTENTION);
+                    Display.Notify("No Selection", "Please select at least one pivot tree to export.", Display2.Category.Info);
                     return;
                 }
 
@@ -498,7 +502,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
         }
     }
@@ -513,13 +517,13 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         public ImportFromJson(Telbevex.Desktop.ContextFunctions.BaseMenu cm) : base(cm)
         {
             this.caption = "Import from JSON";
-            this.Icon = Base.Objects.AppIcon.Open;
+            this.Icon = Base.Objects.AppIcon.FolderOpen;
         }
 
         public override async Task<bool> IsValidAsync()
         {
             // Only Project and Team roles have pivot trees
-            if (App.CurrentRole == Base.TelbevexConstants.TelbevexRoles.Project || App.CurrentRole == Base.TelbevexConstants.TelbevexRoles.Team)
+            if (Base.TelbevexConstants.HasProjectAccess(App.CurrentRole) || Base.TelbevexConstants.HasTeamAccess(App.CurrentRole))
             {
                 return true;
             }
@@ -536,7 +540,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
         }
     }
@@ -556,7 +560,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
 
         public override async Task<bool> IsValidAsync()
         {
-            if (App.CurrentRole == Base.TelbevexConstants.TelbevexRoles.Project || App.CurrentRole == Base.TelbevexConstants.TelbevexRoles.Team)
+            if (Base.TelbevexConstants.HasProjectAccess(App.CurrentRole) || Base.TelbevexConstants.HasTeamAccess(App.CurrentRole))
             {
                 return true;
             }
@@ -581,11 +585,11 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
 
                 await Tools.AE.RebuildProjectPivotCacheAsync();
 
-                Display.Notify("Success", "Pivot trees have been rebuilt successfully.", Display2.Category.OK);
+                Display.Notify("Success", "Pivot trees have been rebuilt successfully.", Display2.Category.Success);
             }
             catch (Exception ex)
             {
-                Display.Notify("Error", ex.Message, Display2.Category.CRITICAL);
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
             finally
             {

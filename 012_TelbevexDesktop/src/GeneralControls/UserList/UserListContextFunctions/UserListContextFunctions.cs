@@ -123,7 +123,7 @@ namespace Telbevex.Desktop.GeneralControls.UserList.UserListContextFunctions
 		public Refresh(BaseMenu cm) : base(cm)
 		{
 			caption = "Refresh";
-			Icon = AppIcon.Warning;
+			Icon = AppIcon.Refresh;
 		}
 
 		public override async Task<bool> IsValidAsync()
@@ -148,7 +148,7 @@ namespace Telbevex.Desktop.GeneralControls.UserList.UserListContextFunctions
 		public Tag(BaseMenu cm) : base(cm)
 		{
 			caption = "Categorise...";
-			Icon = AppIcon.Tag;
+			Icon = AppIcon.Flag;
 		}
 
 		public override async Task<bool> IsValidAsync()

@@ -46,7 +46,7 @@ namespace Telbevex.Desktop.GeneralControls.Users.ContextFunctions
         public Edit(BaseMenu cm) : base(cm)
         {
             caption = "Edit";
-            Icon    = AppIcon.appiUserEditRole;
+            Icon    = AppIcon.Edit;
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.GeneralControls.Users.ContextFunctions
         {
             if (menu.selected != null)
             {
-                if (menu.selected.A == Base.Objects.ObjTypes.otUser)
+                if (menu.selected.A == Base.Objects.ObjTypes.User)
                     return true;
                 else
                     return false;
@@ -88,7 +88,7 @@ namespace Telbevex.Desktop.GeneralControls.Users.ContextFunctions
         public Refresh(BaseMenu cm) : base(cm)
         {
             caption = "Refresh";
-            Icon    = AppIcon.appiRefresh;
+            Icon    = AppIcon.Refresh;
         }
 
         public override async Task<bool> IsValidAsync()

@@ -1,13 +1,9 @@
-using Telbevex.WpfInterop.BaseContextFunctions;
 using Telbevex.Base.Objects;
-using Telbevex.Desktop.CommonControls;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Base.Bricks;
 using Telbevex.UI.Core.Toolsets;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Telbevex.Desktop.CommunityDashboard;
 
 namespace Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFunctions
 {

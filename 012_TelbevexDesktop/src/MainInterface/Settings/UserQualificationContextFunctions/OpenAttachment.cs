@@ -5,7 +5,6 @@ using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.BaseContextFunctions;
 using System.Threading.Tasks;
 
 namespace Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFunctions
@@ -17,7 +16,7 @@ namespace Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFuncti
         public OpenAttachment(BaseMenu cm) : base(cm)
         {
             caption = "Open";
-            Icon = AppIcon.file;
+            Icon = AppIcon.FieldAttach;
         }
 
         public override async Task<bool> IsValidAsync()

@@ -3,7 +3,6 @@ using System.Windows;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
-using Telbevex.WpfInterop.BaseContextFunctions;
 using System.Threading.Tasks;
 
 namespace Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFunctions
@@ -15,7 +14,7 @@ namespace Telbevex.Desktop.MainInterface.Settings.UserQualificationContextFuncti
         public RemoveAttachment(BaseMenu cm) : base(cm)
         {
             caption = "Remove";
-            Icon = AppIcon.minus;
+            Icon = AppIcon.Minus;
         }
 
         public override async Task<bool> IsValidAsync()

@@ -25,8 +25,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         {
             if (menu.selected is null) return false;
             // Folders can be added only under a folder, a team view or the activity types root.
-            if (menu.selected.A== ObjTypes.RulesetView_Folder || menu.selected.A == ObjTypes.TeamView) return true;
-            if (menu.selected.A == ObjTypes.Rulesets_Root) return true;
+            if (menu.selected.A== ObjTypes.Folder || menu.selected.A == ObjTypes.Team) return true;
+            if (menu.selected.A == ObjTypes.Project) return true;
             return false;
         }
 
@@ -45,11 +45,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         {
             if (menu.selected is null) return false;
             List<Tuple<ObjTypes, int>> filters = new List<Tuple<ObjTypes, int>>();
-            // Only Admin and Designer get the folder type filter. Other roles pass an empty filter
+            // Only project control admins and project engineers get the folder type filter. Other roles pass an empty filter
             // list.
-            if (App.CurrentRole == TelbevexConstants.TelbevexRoles.Admin || App.CurrentRole == TelbevexConstants.TelbevexRoles.Designer)
+            if (App.CurrentRole == TelbevexConstants.TelbevexRoles.PCA || App.CurrentRole == TelbevexConstants.TelbevexRoles.PE)
             {
-                filters.Add(new Tuple<ObjTypes, int>(ObjTypes.RulesetView_Folder, 9));
+                filters.Add(new Tuple<ObjTypes, int>(ObjTypes.Folder, 9));
             }
 
             CreateNewObj diag = new();
@@ -67,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
                 rel.idC = idC;
                 await Tools.AE.CreateRelAsync(rel);
             }
-            Display.Notify("Success", $"{diag.result_ids.Count} added successfully.");
+            Display.Notify("Success", $"{diag.result_ids.Count} added successfully.", Display2.Category.Success);
             return true;
         }
     }

@@ -18,15 +18,15 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public AddRuleset(BaseMenu cm) : base(cm)
         {
             caption = "Add New Activity Type...";
-            Icon = AppIcon.BlueDocument;
+            Icon = AppIcon.ActivityTemplate;
         }
 
         public override async Task<bool> IsValidAsync()
         {
             if (menu.selected is null) return false;
             // New activity types can be placed only under a folder, a team view or the root.
-            if (menu.selected.A == ObjTypes.RulesetView_Folder || menu.selected.A == ObjTypes.TeamView) return true;
-            if (menu.selected.A == ObjTypes.Rulesets_Root) return true;
+            if (menu.selected.A == ObjTypes.Folder || menu.selected.A == ObjTypes.Team) return true;
+            if (menu.selected.A == ObjTypes.Project) return true;
             return false;
         }
 
@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
                 Display.Notify("Error", ex.Message, Display2.Category.Error);
             }
 
-            bool success = await AddOrEditRuleset.GoAsync(ruleset);
+            bool success = await AddOrEditRuleset.GoAsync(ruleset, true);
             dlgResult = success;
             // The list refreshes whatever the workflow returned.
             menu.vm.RefreshClicked();

@@ -5,13 +5,10 @@ using System.Threading.Tasks;
 using Telbevex.Base;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.L4.Toolbox.AE.Json.ActivityRuleset;
-using Telbevex.L4.Toolbox.AE.Rel;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using Material.Icons;
 using Material.Icons.WPF;
 using Newtonsoft.Json;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctions
 {
@@ -33,7 +30,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             if ( menu.vm._selected == null ) return false;
 
             // Only a project or team activity-type node can be copied.
-            if ( menu.vm._selected.ot != Base.Objects.ObjTypes.Project_ActivityTypes && menu.vm._selected.ot != Base.Objects.ObjTypes.Team_ActivityTypes ) return false;
+            if ( menu.vm._selected.A != Base.Objects.ObjTypes.Project && menu.vm._selected.A != Base.Objects.ObjTypes.Team ) return false;
 
             return true;
         }

@@ -17,7 +17,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public Cut(BaseMenu cm) : base(cm)
         {
             caption = "Cut";
-            Icon = AppIcon.Blue_Cut;
+            Icon = AppIcon.Cut;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -28,8 +28,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
 
             switch (menu.selecteds.AllOfA())
             {
-                case (int)ObjTypes.RulesetView_Folder:
-                case (int)ObjTypes.RulesetView:
+                case (int)ObjTypes.Folder:
+                case (int)ObjTypes.ActivityRuleset:
                     return true;
             }
 

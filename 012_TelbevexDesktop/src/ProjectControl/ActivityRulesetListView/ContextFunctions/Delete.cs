@@ -3,16 +3,12 @@ using Telbevex.Base.Rel;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.GeneralControls.Deletions;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.L4.Toolbox.AE.Rel;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.L4.Toolbox.Dad.Rel;
-using Telbevex.L4.Toolbox.Dad.Version;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using System.Linq;
 using System.Threading.Tasks;
 using static Telbevex.Desktop.GeneralControls.Deletions.CascadeDeletePreview;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
 using ObjType = Telbevex.Base.Objects.ObjTypes;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctions
@@ -28,7 +24,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public Delete ( BaseMenu cm ): base( cm )
         {
             caption = "Delete";
-            Icon = Base.Objects.AppIcon.Trash;
+            Icon = Base.Objects.AppIcon.Delete;
         }
 
         public override async Task<bool> IsValidAsync ()
@@ -40,10 +36,10 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
                 // Ids of zero or below are rejected, so one unsaved item hides the entry for the
                 // whole selection.
                 if ( selected.id <= 0 ) return false;
-                switch ( selected.ot )
+                switch ( selected.A )
                 {
-                    case ObjType.Project_ActivityTypes:
-                    case ObjType.Ruleset_Report:
+                    case ObjType.ActivityRuleset:
+                    case ObjType.Folder:
                         continue;
                     default:
                         return false;
@@ -58,7 +54,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // Nothing is refreshed when the user declines the preview or the delete does not go
             // through.
             if ( !await CascadeDeletePreview.ConfirmAndDeleteAsync(
-                menu.selecteds.Select( o => new CascadeDeletePreview.Target( o.id, (int)App.CurrentRole, o.ot.ToString(), o.name ) ).ToList() ) ) return;
+                menu.selecteds.Select( o => new CascadeDeletePreview.Target( o.id, (int)App.CurrentRole, o.A.ToString(), o.D ) ).ToList() ) ) return;
             // The pivot table is rebuilt after the delete so that removed activity types drop out
             // of it before the list reloads.
             _ = await GeneralContext.Tools.Execute<RefreshPivotTableInput, bool>( new RefreshPivotTableTool(), new RefreshPivotTableInput(), null, false, true, false );

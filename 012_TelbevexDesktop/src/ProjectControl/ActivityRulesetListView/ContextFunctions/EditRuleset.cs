@@ -14,7 +14,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public EditRuleset(BaseMenu cm) : base(cm)
         {
             caption = "Edit";
-            Icon = AppIcon.Blue_EditCategory;
+            Icon = AppIcon.Edit;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -23,7 +23,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // excluded.
             if (menu.vm._selected is not null)
             {
-                if (menu.vm._selected.A == ObjTypes.RulesetView) 
+                if (menu.vm._selected.A == ObjTypes.ActivityRuleset) 
                 { 
                     return true; 
                 }

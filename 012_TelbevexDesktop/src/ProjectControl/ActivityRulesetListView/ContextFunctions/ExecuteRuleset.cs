@@ -19,23 +19,22 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public ExecuteRuleset(BaseMenu cm) : base(cm)
         {
             caption = "Run...";
-            Icon = AppIcon.Blue_Run;
+            Icon = AppIcon.Execute;
         }
 
         public override async Task<bool> IsValidAsync()
         {
-            // A folder is always runnable. An activity type is runnable only in the four send
+            // A folder is always runnable. An activity type is runnable only in the planned and recurring
             // categories.
             if (menu.vm._selected is not null)
             {
                 switch (menu.vm._selected.A)
                 {
-                    case ObjTypes.RulesetView_Folder:
+                    case ObjTypes.Folder:
                         return true;
-                    case ObjTypes.RulesetView:
+                    case ObjTypes.ActivityRuleset:
                         ActivityRuleset.Category cat = ((ActivityRuleset)menu.vm._selected).B;
-                        if (cat == ActivityRuleset.Category.Send || cat == ActivityRuleset.Category.SendReceive
-                            || cat == ActivityRuleset.Category.ScheduledSend || cat == ActivityRuleset.Category.ScheduledSendReceive) return true;
+                        if (cat == ActivityRuleset.Category.Planned || cat == ActivityRuleset.Category.Recurring) return true;
                         return false;
                     default: 
                         return false;
@@ -51,7 +50,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             try
             {
                 menu.vm.Update_Busy_Status(true, "Running");
-                if (menu.vm._selected.A == ObjTypes.RulesetView)
+                if (menu.vm._selected.A == ObjTypes.ActivityRuleset)
                 {
                     (TrafficRouterCallInfo? info, string summary) = await RunRuleset.GoWithSummary(menu.vm._selected.id, menu.vm._selected.D);
                     // The busy state is cleared before any dialog, so the message is not shown
@@ -74,7 +73,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
 
                 // For a folder, activity types are collected from all nested folders and run one
                 // after another.
-                if (menu.vm._selected.A == ObjTypes.RulesetView_Folder)
+                if (menu.vm._selected.A == ObjTypes.Folder)
                 {
                     List<Obj> rulesets = new();
                     menu.vm.Update_Busy_Status(true, $"Searching folder '{menu.vm._selected.D}'...");
@@ -126,7 +125,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
                     }
                     else
                     {
-                        Display.Notify("Completed With Errors", $"{succeeded} of {total} succeeded. Failures:{Environment.NewLine}{string.Join(Environment.NewLine, failures)}", Display2.Category.Warning);
+                        Display.Notify("Completed With Errors", $"{succeeded} of {total} succeeded. Failures:{Environment.NewLine}{string.Join(Environment.NewLine, failures)}", Display2.Category.Error);
                     }
                 }
             }
@@ -156,18 +155,17 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
 
                 // Activity types that are ActivityRuleset are filtered by send category. Other
                 // RulesetView objects are added unchecked.
-                if (r.o1.A == ObjTypes.RulesetView)
+                if (r.o1.A == ObjTypes.ActivityRuleset)
                 {
                     if (r.o1 is ActivityRuleset ar)
                     {
                         ActivityRuleset.Category cat = ar.B;
-                        if (cat == ActivityRuleset.Category.Send || cat == ActivityRuleset.Category.SendReceive
-                            || cat == ActivityRuleset.Category.ScheduledSend || cat == ActivityRuleset.Category.ScheduledSendReceive)
+                        if (cat == ActivityRuleset.Category.Planned || cat == ActivityRuleset.Category.Recurring)
                             rulesets.Add(r.o1);
                     }
                     else rulesets.Add(r.o1);
                 }
-                else if (r.o1.A == ObjTypes.RulesetView_Folder)
+                else if (r.o1.A == ObjTypes.Folder)
                 {
                     menu.vm.Update_Busy_Status(true, $"Searching folder '{r.o1.D}'...");
                     // Subfolders are searched recursively, and the status shows which folder is

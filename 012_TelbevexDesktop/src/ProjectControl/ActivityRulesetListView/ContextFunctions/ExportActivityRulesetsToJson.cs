@@ -1,13 +1,10 @@
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.L4.Shims.Microsoft.WindowsAPICodePack.Dialogs;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.L4.Toolbox.AE.Json.ActivityRuleset;
-using Telbevex.L4.Toolbox.AE.Rel;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using Material.Icons;
 using Material.Icons.WPF;
 using Newtonsoft.Json;
@@ -16,8 +13,6 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
-using static Telbevex.Desktop.WorkPackages.Gantt.Designers.Tools.Execute;
 using System.Windows;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
@@ -42,7 +37,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // Only a project or team activity-type node can be exported.
             if ( menu.vm._selected == null ) return false;
 
-            if ( menu.vm._selected.ot != Base.Objects.ObjTypes.Project_ActivityTypes && menu.vm._selected.ot != Base.Objects.ObjTypes.Team_ActivityTypes ) return false;
+            if ( menu.vm._selected.A != Base.Objects.ObjTypes.Project && menu.vm._selected.A != Base.Objects.ObjTypes.Team ) return false;
 
             return true;
         }

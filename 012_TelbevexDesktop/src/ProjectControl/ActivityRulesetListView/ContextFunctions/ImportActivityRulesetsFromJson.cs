@@ -1,16 +1,13 @@
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.L4.Shims.Microsoft.WindowsAPICodePack.Dialogs;
 using Telbevex.L4.Toolbox.AE;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using Material.Icons;
 using Material.Icons.WPF;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
-using static Telbevex.Desktop.WorkPackages.Gantt.Designers.Tools.Execute;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctions
 {
@@ -24,7 +21,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public ImportActivityRulesetsFromJson( Telbevex.Desktop.ContextFunctions.BaseMenu cm ): base( cm )
         {
             caption = "Import From Json";
-            Icon = Base.Objects.AppIcon.Attach;
+            Icon = Base.Objects.AppIcon.FieldAttach;
         }
 
         public override async Task<bool> IsValidAsync ()

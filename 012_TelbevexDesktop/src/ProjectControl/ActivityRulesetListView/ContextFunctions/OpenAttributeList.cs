@@ -15,7 +15,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public OpenAttributeList(BaseMenu cm) : base(cm)
         {
             caption = "Open Attribute List...";
-            Icon = Telbevex.Base.Objects.AppIcon.OpenAttibuteList;
+            Icon = Telbevex.Base.Objects.AppIcon.FieldAttribute;
         }
 
         public override async Task<bool> IsValidAsync()

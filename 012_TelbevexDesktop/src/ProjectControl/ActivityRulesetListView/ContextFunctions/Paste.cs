@@ -17,7 +17,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public Paste(BaseMenu cm) : base(cm)
         {
             caption = "Paste";
-            Icon = AppIcon.Blue_Paste;
+            Icon = AppIcon.Paste;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -35,23 +35,23 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // only as a set that AllOfA resolves to one of those two types.
             switch (menu.selected.A)
             {
-                case ObjTypes.TeamView:
-                case ObjTypes.Rulesets_Root:
+                case ObjTypes.Team:
+                case ObjTypes.Project:
                     switch (GeneralContext.Clipboard.Objects.AllOfA())
                     {
-                        case (int)ObjTypes.RulesetView_Folder:
+                        case (int)ObjTypes.Folder:
                             return true;
-                        case (int)ObjTypes.RulesetView:
+                        case (int)ObjTypes.ActivityRuleset:
                             return true;
                     }
                     return false;
 
-                case ObjTypes.RulesetView_Folder:
+                case ObjTypes.Folder:
                     switch (GeneralContext.Clipboard.Objects.AllOfA())
                     {
-                        case (int)ObjTypes.RulesetView_Folder:
+                        case (int)ObjTypes.Folder:
                             return true;
-                        case (int)ObjTypes.RulesetView:
+                        case (int)ObjTypes.ActivityRuleset:
                             return true;
                     }
                     return false;
@@ -67,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // since the menu opened.
             if (!await IsValidAsync())
             {
-                Display.Notify("Invalid Paste", "Paste operation is no longer valid.", Display2.Category.Warning);
+                Display.Notify("Invalid Paste", "Paste operation is no longer valid.", Display2.Category.Error);
                 return;
             }
 

@@ -1,10 +1,9 @@
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.L4.Toolbox.AE;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using System.Threading.Tasks;
 using System.Windows;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctions
 {
@@ -18,7 +17,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public PasteActivityRulesetsFromClipboard( Telbevex.Desktop.ContextFunctions.BaseMenu cm ): base( cm )
         {
             caption = "Paste From Clipboard (Json)";
-            Icon = Base.Objects.AppIcon.Attach;
+            Icon = Base.Objects.AppIcon.FieldAttach;
         }
 
         public override async Task<bool> IsValidAsync ()

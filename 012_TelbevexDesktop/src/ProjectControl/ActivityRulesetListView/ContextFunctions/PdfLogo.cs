@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public PdfLogo(BaseMenu cm) : base(cm)
         {
             caption = "PDF logo...";
-            Icon = AppIcon.PDFLogo;
+            Icon = AppIcon.ExportPdf;
         }
 
         #endregion
@@ -31,7 +31,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // Needs one saved folder (id above zero). A multi-selection hides the item.
             return menu.selected is not null
                 && menu.selected.id > 0
-                && menu.selected.A == ObjTypes.RulesetView_Folder
+                && menu.selected.A == ObjTypes.Folder
                 && !(menu.selecteds is not null && menu.selecteds.Count > 1);
         }
 
@@ -39,7 +39,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         {
             Obj folder = menu.selected;
             // The selection is checked again because it may have changed after the menu was built.
-            if (folder is null || folder.A != ObjTypes.RulesetView_Folder)
+            if (folder is null || folder.A != ObjTypes.Folder)
             {
                 return;
             }

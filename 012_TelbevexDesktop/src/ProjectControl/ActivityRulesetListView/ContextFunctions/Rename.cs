@@ -13,7 +13,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public Rename(BaseMenu cm) : base(cm)
         {
             caption = "Rename";
-            Icon = Telbevex.Base.Objects.AppIcon.Blue_EditCategory;
+            Icon = Telbevex.Base.Objects.AppIcon.Edit;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -21,8 +21,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             // Only folders and activity types can be renamed.
             if (menu.vm._selected == null) return false;
 
-            if (menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.RulesetView_Folder ||
-                menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.RulesetView) return true;
+            if (menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.Folder ||
+                menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.ActivityRuleset) return true;
             
             return false;
         }
@@ -35,7 +35,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
             if (result == true)
             {
                 // The pivot table is resynced only when a folder is renamed.
-                if (menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.RulesetView_Folder)
+                if (menu.vm._selected.A == Telbevex.Base.Objects.ObjTypes.Folder)
                 {
                     await Tools.AE.ResyncRulesetsPivotTableAsync();
                 }

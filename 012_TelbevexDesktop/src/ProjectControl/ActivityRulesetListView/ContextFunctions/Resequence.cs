@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.L4.Toolbox.AE.Rel;
 using Telbevex.L4.Toolbox.Core;
-using Telbevex.WpfInterop.Extensions;
+using static Telbevex.WpfInterop.Extensions;
 using Telbevex.WpfInterop.Tree;
-using static Telbevex.Desktop.ProjectControl.ActivityExchangeListView.ContextFunctions.ProjectControlListViewContext;
 
 namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctions
 {
@@ -20,17 +18,17 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         public Resequence ( BaseMenu cm ): base( cm )
         {
             caption = "Resequence";
-            Icon = Base.Objects.AppIcon.Hierarchy;
+            Icon = Base.Objects.AppIcon.Resequence;
         }
 
         public override async Task<bool> IsValidAsync ()
         {
             if ( menu.selected is null ) return false;
-            switch ( menu.selected.ot )
+            switch ( menu.selected.A )
             {
-                case Base.Objects.ObjTypes.Team_ActivityTypes:
-                case Base.Objects.ObjTypes.Project_ActivityTypes:
-                case Base.Objects.ObjTypes.Ruleset_Requirement:
+                case Base.Objects.ObjTypes.Team:
+                case Base.Objects.ObjTypes.Project:
+                case Base.Objects.ObjTypes.Folder:
                     return true;
                 default:
                     return false;
@@ -41,7 +39,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
         {
             // The reorder runs against the ruleset view-folder relation, so entries are
             // resequenced within their folder link.
-            var success = await AppWorkflows.Resequence.Go( menu.vm, cm.Dispatcher, Base.Rel.RelTypes.rRuleset_View_Folders );
+            var success = await AppWorkflows.Resequence.Go( menu.vm, cm.Dispatcher, Base.Rel.RelTypes.RulesetViewFolders );
             // A cancelled or failed reorder leaves the pivot table and the list untouched.
             if ( !success ) return;
 

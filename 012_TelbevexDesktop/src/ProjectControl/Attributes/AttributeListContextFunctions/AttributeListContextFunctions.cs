@@ -5,20 +5,13 @@ using Material.Icons;
 using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
-using Telbevex.Base.Objects.Features;
 using Telbevex.Base.Rel;
 using Telbevex.L4.Toolbox.AE.Tools;
 using Telbevex.L4.Toolbox.AE.Tools.Attributes;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Objects;
 using Telbevex.UI.Core;
-using Telbevex.Desktop.Core.Domains;
-using Telbevex.Desktop.Core.APIConsumers;
-using Telbevex.Desktop.Core.APIConsumers.Providers;
-using Telbevex.Desktop.Core.Workflows;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.ContextMenus;
-using Telbevex.Desktop.ContextMenus.Views;
 using Telbevex.Desktop.ProjectControl.Attributes;
 using Telbevex.Desktop.GeneralControls.ActivityTemplates;
 using Telbevex.Desktop.GeneralControls.Deletions;
@@ -45,7 +38,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public Add(BaseMenu cm) : base(cm)
         {
             caption = "Add attribute...";
-            Icon = AppIcon.Attribute;
+            Icon = AppIcon.FieldAttribute;
         }
 
         async public override Task<bool> IsValidAsync()
@@ -74,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             // The last argument is the next position after every item now in the list, so with 12
             // items the first new attribute gets 13.
             await win.Init_AddAsync(menu.attList._vm._parent,
-                                DataAtt.Category.HyperCube,
+                                DataAtt.Category.Project,
                                 menu.attList._vm.AllItems.Count + 1);
             var grdChild = menu.ParentWindows_GridOverlay();
             grdChild.Visibility = Visibility.Visible;
@@ -145,7 +138,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             {
                 // Shown only when every selected object is an attribute, which the cast to DataAtt
                 // in GoAsync depends on.
-                if (menu.Selected_Objs.AllOfA() == ObjectTypes.DAT)
+                if (menu.Selected_Objs.AllOfA() == (int)ObjTypes.DataAtt)
                     return true;
                 else
                     return false;
@@ -167,7 +160,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             win.CancelClicked += OnAa_CancelClicked;
             win.OkClicked += OnAa_OkClicked;
             await win.Init_EditAsync(menu.attList._vm._parent,
-                                DataAtt.Category.HyperCube,
+                                DataAtt.Category.Project,
                                 dataAtts);
             var grdChild = menu.ParentWindows_GridOverlay();
             grdChild.Visibility = Visibility.Visible;
@@ -240,7 +233,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         {
             // Shown only when everything selected is an attribute, because GoAsync casts each one
             // to DataAtt.
-            if (menu.Selected_Objs == null || menu.Selected_Objs.AllOfA() != ObjectTypes.DAT)
+            if (menu.Selected_Objs == null || menu.Selected_Objs.AllOfA() != (int)ObjTypes.DataAtt)
             {
                 return false;
             }
@@ -269,7 +262,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             // The success message appears only when the user confirms and the delete completes;
             // the list is refreshed either way.
             if (await CascadeDeletePreview.ConfirmAndDeleteAsync(targets))
-                Display.Notify("Success", "Attribute(s) deleted successfully.", Display2.Category.Busy);
+                Display.Notify("Success", "Attribute(s) deleted successfully.", Display2.Category.Success);
             menu.attList.Refresh(false);
             }
         }
@@ -288,7 +281,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public ConsolidateAttributes(BaseMenu cm) : base(cm)
         {
             caption = "Consolidate attributes";
-            Icon = AppIcon.QueryPlan;
+            Icon = AppIcon.Search;
         }
 
         /// <summary>
@@ -318,7 +311,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public ExportToExcel(BaseMenu cm) : base(cm)
         {
             caption = "Export to Excel";
-            Icon = AppIcon.QueryPlan;
+            Icon = AppIcon.Search;
         }
 
         async public override Task<bool> IsValidAsync()
@@ -345,7 +338,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public RequeryPicklistAttributes(BaseMenu cm) : base(cm)
         {
             caption = "Requery picklist attributes";
-            Icon = AppIcon.Accept;
+            Icon = AppIcon.CheckboxChecked;
         }
 
         async public override Task<bool> IsValidAsync()
@@ -418,7 +411,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public ShowActivitiesUsing(BaseMenu cm) : base(cm)
         {
             caption = Caption;
-            Icon = AppIcon.OutlineInfo;
+            Icon = AppIcon.View;
         }
 
         async public override Task<bool> IsValidAsync()
@@ -429,8 +422,8 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             // AttributeListWindow.
             return objs != null
                    && objs.Count == 1
-                   && menu.Selected_Objs.AllOfA() == ObjectTypes.DAT
-                   && menu.attList.GetParentWindow() is AttributeListWindow;
+                   && menu.Selected_Objs.AllOfA() == (int)ObjTypes.DataAtt
+                   && Telbevex.WpfInterop.Extensions.GetParentWindow(menu.attList) is AttributeListWindow;
         }
 
         async public override Task GoAsync()
@@ -465,7 +458,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             }
 
             // The list's window closes before the spreadsheet opens.
-            var parent = menu.attList.GetParentWindow();
+            var parent = Telbevex.WpfInterop.Extensions.GetParentWindow(menu.attList);
             // The list window is closed first; the search below does not use it.
             parent?.Close();
 
@@ -494,7 +487,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
         public AddAttributeSet(BaseMenu cm) : base(cm)
         {
             caption = "Add attribute set...";
-            Icon = AppIcon.Attribute;
+            Icon = AppIcon.FieldAttribute;
         }
 
         async public override Task<bool> IsValidAsync()

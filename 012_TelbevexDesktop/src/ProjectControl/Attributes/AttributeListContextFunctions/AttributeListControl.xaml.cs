@@ -1,7 +1,5 @@
-using Telbevex.Base.Model;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Desktop.ProjectControl.Properties;
 using Telbevex.UI.Core.Toolsets;
 using Telbevex.WpfInterop.List;
 using System;
@@ -106,7 +104,7 @@ public class NewFolder : BaseFunction
 	public NewFolder(BaseMenu cm) : base(cm)
 	{
 		caption = "New folder";
-		Icon = AppIcon.FolderAdd;
+		Icon = AppIcon.NewFolder;
 	}
 
 	public override async Task<bool> IsValidAsync() => menu.vm?.CanEditTree == true;
@@ -120,7 +118,7 @@ public class NewFolder : BaseFunction
 		var parentId = folderId > 0 ? folderId : GeneralContext.projAE.id;
 
 		var dlg = new CreateNewObj();
-		dlg.Init(new List<Tuple<ObjTypes, int>> { new(ObjTypes.KMFolder, (int)KMObjsSubTypes.AttributeFolders) });
+		dlg.Init(new List<Tuple<ObjTypes, int>> { new(ObjTypes.Folder, (int)Folder.Category.ProjectControl_Attribute) });
 
 		if (CustomChromeLibrary.ModalDialog.Show(dlg) != true || dlg.result_ids == null || dlg.result_ids.Count == 0) return;
 
@@ -131,7 +129,7 @@ public class NewFolder : BaseFunction
 			var seq = vm.FolderTree.NextSeq(parentId);
 			foreach (var id in dlg.result_ids)
 			{
-				await Tools.AE.CreateRelAsync(parentId, id, Telbevex.Base.Rel.RelTypes.KMmember, seq: seq);
+				await Tools.AE.CreateRelAsync(parentId, id, Telbevex.Base.Rel.RelTypes.AttributeViewFolders, 0, 0, seq);
 				seq++;
 			}
 		}
@@ -139,12 +137,12 @@ public class NewFolder : BaseFunction
 		{
 			// The folder exists but its place in the tree did not take. Say that
 			// rather than leaving it quietly at the root.
-			Display.Notify("New folder", "The folder was made but could not be put in the tree. " + ex.Message);
+			Display.Notify("New folder", "The folder was made but could not be put in the tree. " + ex.Message, Display2.Category.Error);
 		}
 
 		// Asked for before the refresh, so the target folder stays open once the tree reloads.
 		if (folderId > 0) vm.OpenFolderAfterRefresh(folderId);
-		menu.attList.Refresh();
+		menu.attList.Refresh(false);
 	}
 }
 
@@ -173,7 +171,7 @@ public class RenameFolder : BaseFunction
 
 		var dlg = new RenameObject();
 		dlg.Init(item.Folder);
-		if (CustomChromeLibrary.ModalDialog.Show(dlg) == true) attList.Refresh();
+		if (CustomChromeLibrary.ModalDialog.Show(dlg) == true) attList.Refresh(false);
 	}
 }
 
@@ -185,7 +183,7 @@ public class DeleteFolder : BaseFunction
 	{
 		caption = "Delete";
 		tooltip = "empty folders only";
-		Icon = AppIcon.FolderDelete;
+		Icon = AppIcon.Delete;
 	}
 
 	public override async Task<bool> IsValidAsync() => menu.vm?.CanEditTree == true && menu.SelectedFolder != null;
@@ -210,6 +208,6 @@ public class DeleteFolder : BaseFunction
 		// Keep the parent folder open once the tree reloads.
 		if (folder.Parent?.Kind == AttributeTreeNode.Kinds.Folder) menu.vm.OpenFolderAfterRefresh(folder.Parent.Id);
 
-		menu.attList.Refresh();
+		menu.attList.Refresh(false);
 	}
 }

@@ -34,7 +34,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
                 return false;
 
             Telbevex.Base.Objects.ObjTypes atype = menu.selected.A;
-            if (atype == ObjTypes.Att_NonData || atype == ObjTypes.Att_Data)
+            if (atype == ObjTypes.DataAtt)
                 return true;
 
             return false;

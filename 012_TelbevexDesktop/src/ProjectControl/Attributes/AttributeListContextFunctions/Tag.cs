@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Telbevex.Desktop.ContextFunctions;
-using Telbevex.Ext.ADO.Extensions;
+using Telbevex.WpfInterop;
 
 namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctions
 {
@@ -36,7 +36,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
 
             // AllOfA must match Att_Data, so a selection that mixes in any other type disables the
             // entry.
-            if (srcObjs.AllOfA() != (int)Base.Objects.ObjTypes.Att_Data)
+            if (srcObjs.AllOfA() != (int)Base.Objects.ObjTypes.DataAtt)
                 return false;
 
             return true;

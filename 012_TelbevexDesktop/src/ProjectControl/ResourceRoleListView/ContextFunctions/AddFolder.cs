@@ -17,7 +17,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public AddFolder(BaseMenu cm) : base(cm)
       {
          caption = "Add New Folder(s)...";
-         this.Icon = Telbevex.Base.Objects.AppIcon.tree_Open_Folder;
+         this.Icon = Telbevex.Base.Objects.AppIcon.FolderOpen;
       }
 
       public override async Task<bool> IsValidAsync()
@@ -38,7 +38,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          // the selected node with a resource role folder relation below.
          var coa = new List<System.Tuple<ObjTypes, int>>
          {
-            new System.Tuple<ObjTypes, int>(ObjTypes.Folder, (int)RelTypes._WorkPackageTypeViewFolders_WorkPackageTypesViews)
+            new System.Tuple<ObjTypes, int>(ObjTypes.Folder, (int)RelTypes.WorkPackageTypeViewFolders)
          };
 
          var dlg = new CreateNewObj();
@@ -57,7 +57,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          }
 
          // The count shows how many folders the dialog returned.
-         Display.Notify("Success", $"{dlg.result_ids.Count.ToString()} added successfully.", Telbevex.WpfInterop.Display2.Category.success);
+         Display.Notify("Success", $"{dlg.result_ids.Count.ToString()} added successfully.", Telbevex.WpfInterop.Display2.Category.Success);
          menu.vm.RefreshClicked();
       }
    }

@@ -14,7 +14,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public AddRole(BaseMenu cm) : base(cm)
       {
          caption = "Add New Resource Role...";
-         this.Icon = Telbevex.Base.Objects.AppIcon.new_resource_role;
+         this.Icon = Telbevex.Base.Objects.AppIcon.Add;
       }
 
       public override async Task<bool> IsValidAsync()

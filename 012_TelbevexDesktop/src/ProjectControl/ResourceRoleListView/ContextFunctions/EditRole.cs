@@ -14,7 +14,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public EditRole(BaseMenu cm) : base(cm)
       {
          caption = "Edit";
-         this.Icon = Telbevex.Base.Objects.AppIcon.edit;
+         this.Icon = Telbevex.Base.Objects.AppIcon.Edit;
       }
 
       public override async Task<bool> IsValidAsync()

@@ -13,7 +13,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public ExportToJson(BaseMenu cm) : base(cm)
       {
          caption = "Export To Json";
-         this.Icon = Telbevex.Base.Objects.AppIcon.xls_file;
+         this.Icon = Telbevex.Base.Objects.AppIcon.ExportExcel;
       }
 
       public override async Task<bool> IsValidAsync()

@@ -10,7 +10,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
     public class ImportFromJson : BaseFunction
     {
         private Menu menu => (Menu)cm;
-        public ImportFromJson(BaseMenu cm) : base(cm) { caption = "Import From Json"; Icon = AppIcon.Import; }
+        public ImportFromJson(BaseMenu cm) : base(cm) { caption = "Import From Json"; Icon = AppIcon.Upload; }
 
         public override async Task<bool> IsValidAsync()
         {

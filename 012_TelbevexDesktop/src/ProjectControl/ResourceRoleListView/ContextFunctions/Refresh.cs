@@ -8,7 +8,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
     public class Refresh : BaseFunction
     {
         private Menu menu => (Menu)cm;
-        public Refresh(BaseMenu cm) : base(cm) { caption = "Refresh"; Icon = AppIcon.Refresh; }
+        public Refresh(BaseMenu cm) : base(cm) { caption = "Refresh"; Icon = Telbevex.Base.Objects.AppIcon.Refresh; }
 
         public override async Task<bool> IsValidAsync()
         {

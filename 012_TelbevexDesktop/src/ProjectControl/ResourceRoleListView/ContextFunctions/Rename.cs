@@ -14,7 +14,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public Rename(BaseMenu cm) : base(cm)
       {
          caption = "Rename";
-         this.Icon = Telbevex.Base.Objects.AppIcon.edit;
+         this.Icon = Telbevex.Base.Objects.AppIcon.Edit;
       }
 
       public override async Task<bool> IsValidAsync()

@@ -15,7 +15,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       public Resequence(BaseMenu cm) : base(cm)
       {
          caption = "Resequence";
-         this.Icon = Telbevex.Base.Objects.AppIcon.sort;
+         this.Icon = Telbevex.Base.Objects.AppIcon.Resequence;
       }
 
       public override async Task<bool> IsValidAsync()
@@ -35,7 +35,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
       {
          // Reorders children over the resource role folder relation; the view refreshes only when
          // the workflow reports a change.
-         if (await Telbevex.Desktop.AppWorkflows.Resequence.Go((BaseWithTree_VM)menu.vm, cm.Dispatcher, Telbevex.Base.Rel.RelTypes._ResourceRoleViewFolders_Resource_Roles))
+         if (await Telbevex.Desktop.AppWorkflows.Resequence.Go((BaseWithTree_VM)menu.vm, cm.Dispatcher, Telbevex.Base.Rel.RelTypes.ResourceRoleViewFolders))
             menu.vm.RefreshClicked();
       }
    }

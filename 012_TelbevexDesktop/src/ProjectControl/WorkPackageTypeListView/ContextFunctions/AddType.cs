@@ -1,5 +1,4 @@
 using Telbevex.Base.Objects;
-using Telbevex.Base.Proto;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.ProjectControl.WorkPackageTypeDesign;
 using Telbevex.UI.Core;
@@ -18,7 +17,7 @@ public class AddType : BaseFunction
     public AddType(BaseMenu cm) : base(cm)
     {
         caption = "Add New Work Package Type...";
-        Icon = AppIcon.UploadFile;
+        Icon = AppIcon.Upload;
     }
     public override async Task<bool> IsValidAsync()
     {
@@ -26,7 +25,7 @@ public class AddType : BaseFunction
         var gtype = menu.selected.A;
         // Valid on the library node, on a folder, and on the ObjTypes value directly after
         // WorkPackageTypeViewFolder.
-        if (gtype==ObjTypes.WorkPackageTypeViewLibrary || gtype == ObjTypes.WorkPackageTypeViewFolder || gtype == ObjTypes.WorkPackageTypeViewFolder + 1) return true;
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
         return false;
     }
     public override async Task GoAsync()
@@ -51,13 +50,13 @@ public class AddFolder : BaseFunction
     public AddFolder(BaseMenu cm) : base(cm)
     {
         caption = "Add New Folder(s)...";
-        Icon = AppIcon.CreateNewFolder;
+        Icon = AppIcon.NewFolder;
     }
     public override async Task<bool> IsValidAsync()
     {
         if (menu.selected == null) return false;
         var gtype = menu.selected.A;
-        if (gtype==ObjTypes.WorkPackageTypeViewLibrary || gtype == ObjTypes.WorkPackageTypeViewFolder || gtype == ObjTypes.WorkPackageTypeViewFolder + 1) return true;
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
         return false;
     }
     public override async Task GoAsync()
@@ -66,7 +65,7 @@ public class AddFolder : BaseFunction
 
         var x = new List<System.Tuple<ObjTypes, int>>
         {
-            new System.Tuple<ObjTypes, int>(ObjTypes.WorkPackageTypeViewFolder, 16)
+            new System.Tuple<ObjTypes, int>(ObjTypes.Folder, 16)
         };
         var y = new CreateNewObj();
         y.Init(x);
@@ -82,7 +81,7 @@ public class AddFolder : BaseFunction
             await Tools.AE.CreateRelAsync(rel);
         }
         // The count is of ids the dialog returned, which can be zero.
-        Display.Notify("Success", y.result_ids.Count.ToString() + " added successfully.", Display.Category.Success);
+        Display.Notify("Success", y.result_ids.Count.ToString() + " added successfully.", Display2.Category.Success);
         menu.vm.RefreshClicked();
     }
 }
@@ -130,7 +129,7 @@ public class Rename : BaseFunction
     {
         if (menu.vm._selected == null) return false;
         var gtype = menu.vm._selected.A;
-        if (gtype == ObjTypes.WorkPackageTypeViewFolder || gtype == ObjTypes.WorkPackageType) return true;
+        if (gtype == ObjTypes.Folder || gtype == ObjTypes.WorkPackageType) return true;
         return false;
     }
     public override async Task GoAsync()
@@ -153,18 +152,18 @@ public class Resequence : BaseFunction
     public Resequence(BaseMenu cm) : base(cm)
     {
         caption = "Resequence";
-        Icon = AppIcon.SwapVert;
+        Icon = AppIcon.Resequence;
     }
     public override async Task<bool> IsValidAsync()
     {
         if (menu.selected == null) return false;
         var gtype = menu.selected.A;
-        if (gtype==ObjTypes.WorkPackageTypeViewLibrary || gtype == ObjTypes.WorkPackageTypeViewFolder || gtype == ObjTypes.WorkPackageTypeViewFolder + 1) return true;
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
         return false;
     }
     public override async Task GoAsync()
     {
-        if (await AppWorkflows.Resequence.Go(menu.vm, cm.Dispatcher, Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewHierarchy))
+        if (await AppWorkflows.Resequence.Go(menu.vm, cm.Dispatcher, Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewFolders))
         {
             menu.vm.RefreshClicked();
         }
@@ -201,13 +200,13 @@ public class ExportToJson : BaseFunction
     public ExportToJson(BaseMenu cm) : base(cm)
     {
         caption = "Export To Json";
-        Icon = AppIcon.FileDownload;
+        Icon = AppIcon.Download;
     }
     public override async Task<bool> IsValidAsync()
     {
         var sel = menu.vm._selected;
         return sel != null
-            && (sel.A == ObjTypes.WorkPackageTypeViewLibrary || sel.A == ObjTypes.WorkPackageTypeViewFolder);
+            && (sel.A == ObjTypes.Project || sel.A == ObjTypes.Folder);
     }
     public override async Task GoAsync()
     {
@@ -228,13 +227,13 @@ public class ImportFromJson : BaseFunction
     public ImportFromJson(BaseMenu cm) : base(cm)
     {
         caption = "Import From Json";
-        Icon = AppIcon.FileUpload;
+        Icon = AppIcon.Upload;
     }
     public override async Task<bool> IsValidAsync()
     {
         var sel = menu.vm._selected;
         return sel != null
-            && (sel.A == ObjTypes.WorkPackageTypeViewLibrary || sel.A == ObjTypes.WorkPackageTypeViewFolder);
+            && (sel.A == ObjTypes.Project || sel.A == ObjTypes.Folder);
     }
     public override async Task GoAsync()
     {
@@ -256,7 +255,7 @@ public class Delete : BaseFunction
     public Delete(BaseMenu cm) : base(cm)
     {
         caption = "Delete";
-        Icon = AppIcon.DeleteSweep;
+        Icon = AppIcon.Delete;
     }
     public override async Task<bool> IsValidAsync()
     {
@@ -266,13 +265,13 @@ public class Delete : BaseFunction
         foreach (var o in menu.selecteds)
         {
             if (o.id <= 0) return false;
-            if (o.A != ObjTypes.WorkPackageTypeViewFolder && o.A != ObjTypes.WorkPackageType) return false;
+            if (o.A != ObjTypes.Folder && o.A != ObjTypes.WorkPackageType) return false;
         }
         return true;
     }
     public override async Task GoAsync()
     {
-        var r = Display.QuestionDialog("Delete?", "Are you sure you wish to delete?");
+        var r = Display2.QuestionDialog("Delete?", "Are you sure you wish to delete?");
         if (r != System.Windows.MessageBoxResult.Yes) return;
         // Nested deletes can reach a child that is also selected; its second delete then runs on
         // an id that is already removed.
@@ -288,11 +287,11 @@ public class Delete : BaseFunction
         if (o == null || o.id <= 0) return;
 
         // Folders: recurse into their children first so Obj rows don't dangle.
-        if (o.A == ObjTypes.WorkPackageTypeViewFolder)
+        if (o.A == ObjTypes.Folder)
         {
-            var children = await Telbevex.UI.Core.Tools.AE.GetTier1ForApiAsync(
-                Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewHierarchy, 0, o.id, 0,
-                new List<int> { (int)ObjTypes.WorkPackageTypeViewFolder, (int)ObjTypes.WorkPackageType },
+            var children = await Tools.AE.GetTier1ForApiAsync(
+                (int)Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewFolders, 0, o.id, 0,
+                new List<int> { (int)ObjTypes.Folder, (int)ObjTypes.WorkPackageType },
                 null, null, null, null);
             if (children != null)
             {
@@ -306,14 +305,14 @@ public class Delete : BaseFunction
         }
 
         // Strip every rel that references this id.
-        await Telbevex.UI.Core.Tools.AE.DeleteRelMatchesAsync(
-            Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewHierarchy,
+        await Tools.AE.DeleteRelMatchesAsync(
+            (int)Telbevex.Base.Rel.RelTypes.WorkPackageTypeViewFolders,
             0, 0, 0, o.id);
-        await Telbevex.UI.Core.Tools.AE.DeleteRelMatchesAsync(
-            Telbevex.Base.Rel.RelTypes.WorkPackageTypes,
+        await Tools.AE.DeleteRelMatchesAsync(
+            (int)Telbevex.Base.Rel.RelTypes.Project_WorkPackageType,
             0, 0, 0, o.id);
 
         // The object is deleted last, after both rel types referencing its id are removed.
-        await Telbevex.UI.Core.Tools.AE.DeleteObjAsync(o.id);
+        await Tools.AE.DeleteObjAsync(o.id);
     }
 }

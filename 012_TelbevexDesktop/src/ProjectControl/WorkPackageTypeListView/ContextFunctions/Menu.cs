@@ -1,5 +1,4 @@
 using Telbevex.Base.Objects;
-using Telbevex.Base.Proto;
 using Telbevex.Desktop.ContextFunctions;
 using Telbevex.Desktop.DesktopTreeMVVM.WorkPackageTypes;
 using System.Collections.Generic;

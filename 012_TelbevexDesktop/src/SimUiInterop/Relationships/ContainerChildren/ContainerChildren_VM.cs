@@ -1,10 +1,7 @@
-using Telbevex.Base.Objects.Sim;
 using Telbevex.Desktop.Spreadsheet;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Base;
 using System.Collections.ObjectModel;
 using unvell.ReoGrid;
-using unvell.ReoGrid.Graphics;
 using Telbevex.Base.External;
 using System.Windows;
 using System.Windows.Markup;

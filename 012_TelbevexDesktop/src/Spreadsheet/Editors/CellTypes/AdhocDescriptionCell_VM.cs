@@ -1,3 +1,4 @@
+using Telbevex.UI.Core.Cells;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
 
@@ -11,7 +12,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
         /// <summary>
         /// A free-text cell built on a DataAtt made here rather than taken from a query column.
         /// </summary>
-        public AdhocDescriptionCell_VM(DataRec dr, int col) : base(new DataAtt() { C = DataAtt.DataTypes.Text, D = "Adhoc Custom Description" },
+        public AdhocDescriptionCell_VM(DataRec dr, int col) : base(new DataAtt() { C = DataAtt.DataTypes.String, D = "Adhoc Custom Description" },
             dr, true, col) { }
     }
 }

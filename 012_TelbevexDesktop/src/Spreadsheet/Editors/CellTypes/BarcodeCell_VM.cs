@@ -1,7 +1,6 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop;
-using Telbevex.WpfInterop.Dialogs.BarcodeInputDialog;
 using System;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -6,7 +6,6 @@ using CustomChromeLibrary;
 using static Telbevex.Base.Objects.DataAtt;
 using Telbevex.WpfInterop.PrismEventAggregator;
 using Prism.Events;
-using Telbevex.Base.Comparative;
 using Telbevex.Desktop.AppWorkflows;
 using System.Windows.Input;
 

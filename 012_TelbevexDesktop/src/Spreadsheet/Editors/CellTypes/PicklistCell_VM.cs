@@ -2,7 +2,6 @@ using Telbevex.Base.Objects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telbevex.Base.Comparative;
 using static Telbevex.Base.Objects.DataAtt;
 
 namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes

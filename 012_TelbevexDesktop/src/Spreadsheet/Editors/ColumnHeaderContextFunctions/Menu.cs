@@ -141,7 +141,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
             : base(cm)
         {
             caption = "Fill Down";
-            Icon = Base.Objects.AppIcon.RowDown;
+            Icon = Base.Objects.AppIcon.ArrowDown;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -158,14 +158,9 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
             if (colIndex <= 0 || colIndex > tg.spreadsheet._qq.Columns.Count)
                 return false;
 
-            // Only editable or effective date columns can be filled
+            // Only editable columns can be filled (no effective-date attribute exists any more)
             Base.DataResults.SpreadsheetQuery.QueryColumn prevColumn = tg.spreadsheet._qq.Columns[colIndex + 1];
-            if (prevColumn.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.Editable)
-                return true;
-
-            if (prevColumn.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.XObjDad &&
-                prevColumn.qab is Base.DataResults.SpreadsheetQuery.QueryAttributeGeneral generalAttribute &&
-                generalAttribute.gd == Base.DataResults.SpreadsheetQuery.QueryColumn.GeneralDataAttributes.EffectiveDate)
+            if (prevColumn.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.TemplateAttributeData)
                 return true;
 
             return false;
@@ -193,7 +188,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
         {
             caption = "Fill Down All Columns";
             tooltip = "Copy every value of the first ticked row into the other ticked rows";
-            Icon = Base.Objects.AppIcon.RowDown;
+            Icon = Base.Objects.AppIcon.ArrowDown;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -201,7 +196,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
             EditorGrid_VM tg = (EditorGrid_VM)menu.gridControl.DataContext;
             // Columns without a qab never count, because the null-conditional gives null, which is
             // not Editable.
-            return tg.ColDefs.Any(c => c.qab?.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.Editable);
+            return tg.ColDefs.Any(c => c.qab?.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.TemplateAttributeData);
         }
 
         public override async Task GoAsync()
@@ -215,7 +210,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
             {
                 Display.Notify("Fill Down All Columns",
                     "Tick two or more rows first. The first ticked row is copied into the others.",
-                    Telbevex.WpfInterop.Display2.Category.Warning);
+                    Telbevex.WpfInterop.Display2.Category.Error);
                 return;
             }
 
@@ -229,7 +224,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
             {
                 Display.Notify("Fill Down All Columns",
                     "Nothing to fill. The first ticked row has no values that can be edited in the other ticked rows.",
-                    Telbevex.WpfInterop.Display2.Category.Warning);
+                    Telbevex.WpfInterop.Display2.Category.Error);
             }
         }
     }
@@ -261,7 +256,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
 
             // Say something rather than nothing if the column held no values to copy.
             if (CopyToExcel.GoColumn(menu.gridControl, idx) == 0)
-                Display.Notify("Copy Column", "Nothing to copy.", Telbevex.WpfInterop.Display2.Category.Warning);
+                Display.Notify("Copy Column", "Nothing to copy.", Telbevex.WpfInterop.Display2.Category.Error);
         }
     }
 
@@ -274,7 +269,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
         {
             caption = "Sort Ascending";
             tooltip = "(A-Z)";
-            Icon = Base.Objects.AppIcon.SortAZ;
+            Icon = Base.Objects.AppIcon.ArrowUp;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -298,7 +293,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
         {
             caption = "Sort Descending";
             tooltip = "(Z-A)";
-            Icon = Base.Objects.AppIcon.SortZA;
+            Icon = Base.Objects.AppIcon.ArrowDown;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -323,7 +318,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
         {
             caption = "Auto-fit Column Width";
             tooltip = "Fit this column to its heading and values";
-            Icon = Base.Objects.AppIcon.DesignMode;
+            Icon = Base.Objects.AppIcon.Edit;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -350,7 +345,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
         {
             caption = "Reset All Column Widths";
             tooltip = "Fit every column to its heading and values";
-            Icon = Base.Objects.AppIcon.UserDetails;
+            Icon = Base.Objects.AppIcon.User;
         }
 
         public override async Task<bool> IsValidAsync()

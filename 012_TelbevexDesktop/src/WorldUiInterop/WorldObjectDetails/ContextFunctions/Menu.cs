@@ -31,7 +31,7 @@ namespace Telbevex.Desktop.WorldUiInterop.WorldObjectDetails.ContextFunctions
             caption = "Show On Map";
             tooltip = " (via browser)";
 
-            this.Icon = Base.Objects.AppIcon.LocationTarget;
+            this.Icon = Base.Objects.AppIcon.Gps;
         }
 
         public override async Task<bool> IsValidAsync()
@@ -54,7 +54,7 @@ namespace Telbevex.Desktop.WorldUiInterop.WorldObjectDetails.ContextFunctions
             var parts = menu.sw.GeoCoords.Split(',');
             if (parts.Length < 2)
             {
-                Display.Notify("Error", "Invalid lat/long format.", WpfInterop.Display2.Category.ERROR);
+                Display.Notify("Error", "Invalid lat/long format.", WpfInterop.Display2.Category.Error);
                 return;
             }
             

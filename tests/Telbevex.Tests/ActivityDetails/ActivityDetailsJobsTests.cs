@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Telbevex.Base;
+using Telbevex.Base.Objects;
+using Telbevex.Base.Rel;
+using Telbevex.Base.ViewModels.ActivityDetails;
+using Telbevex.Base.ViewModels.ActivityDetails.Drafts;
+using Telbevex.UI.Core.ActivityDetails.Drafts;
+using Xunit;
+
+namespace Telbevex.Tests.ActivityDetails;
+
+/// <summary>The rules the activity details window runs on: drafts, the unsaved-changes prompt, its Save entry and its size.</summary>
+public class ActivityDetailsJobsTests
+{
+    static readonly ActivityDraftKey Key = new(7, 3, 42);
+
+    static DraftFormField Field(string saved, string current) =>
+        new(101, DataAtt.DataTypes.String, "Reading", "Checks", 1, 1, saved, current);
+
+    [Fact]
+    public async Task Draft_is_stored_then_offered_back_and_dropped_once_saved()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "desk15_drafts_" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var store = new JsonFileActivityDraftStore(root);
+            var now = DateTime.UtcNow;
+            var draft = ActivityDraftRules.BuildDraft(Key, 5, "Inspect: Pump A", now, 100, null, new[] { Field("1", "2") });
+            Assert.NotNull(draft);
+            await store.SaveAsync(draft!);
+
+            var loaded = await store.LoadAsync(Key);
+            Assert.Equal("2", Assert.Single(loaded!.Fields).DraftValue);
+
+            var form = new[] { Field("1", "1") };
+            var open = new DraftOpenContext(now, true, true, 100, form);
+            Assert.Equal(DraftOpenAction.Ask, ActivityDraftRules.Decide(loaded, open));
+            Assert.Single(ActivityDraftRules.FieldsToRestore(loaded, form));
+
+            // somebody saved the same value since: nothing is left to put back
+            var savedForm = new[] { Field("2", "2") };
+            Assert.Equal(DraftOpenAction.DeleteNothingToRestore, ActivityDraftRules.Decide(loaded, open with { Form = savedForm }));
+            Assert.Equal(DraftOpenAction.DeleteCannotEdit, ActivityDraftRules.Decide(loaded, open with { CanEdit = false }));
+            Assert.Equal(DraftOpenAction.DeleteExpired, ActivityDraftRules.Decide(loaded, open with { NowUtc = now + ActivityDraftRules.KeepFor }));
+
+            await store.DeleteAsync(Key);
+            Assert.Null(await store.LoadAsync(Key));
+        }
+        finally
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
+    public void Nothing_unsaved_builds_no_draft()
+    {
+        Assert.Null(ActivityDraftRules.BuildDraft(Key, 5, "x", DateTime.UtcNow, null, null, new[] { Field("1", "1") }));
+        Assert.Null(ActivityDraftRules.BuildDraft(new ActivityDraftKey(0, 3, 42), 5, "x", DateTime.UtcNow, null, null, new[] { Field("1", "2") }));
+    }
+
+    [Fact]
+    public void Unsaved_changes_are_asked_about_once()
+    {
+        Assert.False(UnsavedChangesRules.MustAsk(0, false));
+        Assert.True(UnsavedChangesRules.MustAsk(2, false));
+        Assert.False(UnsavedChangesRules.MustAsk(2, true));
+        var q = UnsavedChangesRules.Question(2, UnsavedChangesRules.Leaving.Refresh);
+        Assert.Contains("2 fields", q);
+        Assert.Contains("before you refresh", q);
+    }
+
+    [Fact]
+    public void Team_lead_save_entry_is_offered_only_on_open_team_work()
+    {
+        var save = new DestinationStatuses_Base().GetForTL().Single(d => d.context == DestinationStatus_Base.enContext.TLAddAdditionalInfo);
+        Assert.Equal(ActivityInstance.State.None, save.destState);
+
+        List<Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>>> On(ActivityInstance.State s) =>
+            new() { new(new ActivityInstance { C = s }, new List<Rel_Team_ActivityInstance>()) };
+        Assert.True(save.IsValid(On(ActivityInstance.State.TL_AssignedTo_TM), TelbevexConstants.TelbevexRoles.TL, 1));
+        Assert.False(save.IsValid(On(ActivityInstance.State.PC_Accepted), TelbevexConstants.TelbevexRoles.TL, 1));
+    }
+
+    [Fact]
+    public void Details_window_opens_at_four_fifths_of_the_screen_within_its_margins()
+    {
+        Assert.Equal((1536d, 1040d), DetailsWindowSizeRules.OpenSize(null, 1920, 1080, 800, 500));
+        Assert.Equal((900d, 600d), DetailsWindowSizeRules.OpenSize("900,600", 1920, 1080, 800, 500));
+    }
+}
