@@ -95,6 +95,25 @@ public class AeToolJobsTests
     }
 
     [Fact]
+    public async Task Wbs_folder_rollups_send_root_and_scope_and_show_the_scoped_counts()
+    {
+        using var h = new AeHarness();
+        h.Answer("Wbs/FolderRollups", "{\"folders\":[{\"folderId\":3,\"parentId\":2,\"level\":1,\"hasChildren\":true,\"wpCount\":4," +
+            "\"activityCount\":10,\"minPlannedStartTicks\":100,\"stateCounts\":[{\"state\":3,\"count\":6}]," +
+            "\"scopeStateCounts\":[{\"state\":3,\"count\":2},{\"state\":4,\"count\":1}]}]}");
+
+        var r = await h.Run(new GetWbsFolderRollupsTool(), new GetWbsFolderRollupsInput(2, "#scope"));
+
+        var f = Assert.Single(r.Value!);
+        Assert.Equal((3, 2, "", 4, 100L), (f.FolderId, f.ParentId, f.Name, f.WpCount, f.MinPlannedStartTicks));
+        Assert.Equal((6, 2, 3), (f.StateCounts[3], f.ShownStateCounts[3], f.ShownActivityCount));
+        var sent = h.Only("Wbs/FolderRollups");
+        Assert.Contains("rootId=2", sent.Query);
+        Assert.Contains("scopeTable=%23scope", sent.Query);
+        Assert.Equal("V6", sent.DbTarget);
+    }
+
+    [Fact]
     public async Task P6_import_preview_sends_the_plan_as_a_dry_run()
     {
         using var h = new AeHarness();
@@ -151,6 +170,21 @@ public class AeToolJobsTests
 
         Assert.Equal((12, 40.5), (r.Value!.Kpis.TotalActivities, r.Value.Kpis.BacHours));
         Assert.Empty(r.Value.Rows);
+    }
+
+    [Fact]
+    public async Task Saved_scope_refresh_posts_the_scope_and_user_and_returns_the_state_counts()
+    {
+        using var h = new AeHarness();
+        h.Answer("Pivot/RefreshSavedScopeStateCount", "{\"stateCount\":[2,0,5]}");
+
+        var r = await h.Run(new RefreshSavedScopeStateCountTool(), new RefreshSavedScopeStateCountInput(17));
+
+        Assert.Equal(new List<int> { 2, 0, 5 }, r.Value);
+        var sent = h.Only("Pivot/RefreshSavedScopeStateCount");
+        Assert.Contains("\"savedScopeId\":17", sent.Body);
+        Assert.Contains("\"userTelbevexId\":5", sent.Body);
+        Assert.Equal("POST", sent.Method);
     }
 
     [Fact]
