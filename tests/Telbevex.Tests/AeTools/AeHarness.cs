@@ -1,7 +1,3 @@
-using System.Collections.Concurrent;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.Base;
@@ -10,23 +6,20 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.PivotTree;
 using Telbevex.Base.ViewModels.Pivot;
 using Telbevex.L4.Toolbox.Core;
+using Telbevex.Tests.TelbevexTools;
 using Xunit;
 
 namespace Telbevex.Tests.AeTools;
 
 /// <summary>
 /// The 014 tools as the desktop joins them: a ToolDispatcher (011) over ToolServices holding 017
-/// pipelines (simulator-key scheme, as in Session/PipelineChainTests) whose client calls an
-/// HttpListener on 127.0.0.1. The listener answers each path with the JSON set for it and records
-/// every request.
+/// pipelines (simulator-key scheme, as in Session/PipelineChainTests) whose client calls the
+/// ToolApiHost listener on 127.0.0.1.
 /// </summary>
 public sealed class AeHarness : IDisposable, INotificationSink, IToolDiagnostics, IDestructiveActionConfirm, IPostInvalidationHandler
 {
-    public sealed record Seen(string Method, string Path, string Query, string? DbTarget, string Body);
-
-    private readonly HttpListener listener = new();
-    public readonly ConcurrentDictionary<string, string> Answers = new();
-    public readonly ConcurrentQueue<Seen> Requests = new();
+    public readonly ToolApiHost Api = new();
+    public List<ToolApiHost.Sent> Requests => Api.Requests;
     public readonly List<string> Log = new();
     public bool ConfirmAnswer = true;
     public readonly ToolServices Services = new();
@@ -36,19 +29,9 @@ public sealed class AeHarness : IDisposable, INotificationSink, IToolDiagnostics
 
     public AeHarness(bool withPipelines = true)
     {
-        AppPaths.AppRootDirectory_set(Path.Combine(Path.GetTempPath(), "telbevex-tests"));
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        string baseUrl = $"http://127.0.0.1:{port}/";
-        listener.Prefixes.Add(baseUrl);
-        listener.Start();
-        _ = Serve();
-
-        Ae = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, baseUrl);
-        Master = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, baseUrl);
-        World = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6Dad, baseUrl);
+        Ae = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, Api.BaseUrl);
+        Master = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, Api.BaseUrl);
+        World = Pipe(Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6Dad, Api.BaseUrl);
         if (withPipelines)
         {
             Services.Register(new AeApiPipeline(Ae));
@@ -67,33 +50,15 @@ public sealed class AeHarness : IDisposable, INotificationSink, IToolDiagnostics
         return pipe;
     }
 
-    private async Task Serve()
-    {
-        while (listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = await listener.GetContextAsync(); } catch { return; }
-            using var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8);
-            string path = ctx.Request.Url!.AbsolutePath;
-            Requests.Enqueue(new Seen(ctx.Request.HttpMethod, path, ctx.Request.Url.Query, ctx.Request.Headers["X-DB-Target"], await reader.ReadToEndAsync()));
-            bool known = Answers.TryGetValue(path, out var json);
-            ctx.Response.StatusCode = known ? 200 : 404;
-            ctx.Response.ContentType = "application/json";
-            var bytes = Encoding.UTF8.GetBytes(json ?? "{}");
-            await ctx.Response.OutputStream.WriteAsync(bytes);
-            ctx.Response.Close();
-        }
-    }
-
     /// <summary>Answer for <c>/api/{route}</c>: <c>{"item1":{},"item2":payload}</c>.</summary>
     public void Answer(string route, string payloadJson, string callinfoJson = "{}") =>
-        Answers["/api/" + route] = $"{{\"item1\":{callinfoJson},\"item2\":{payloadJson}}}";
+        Api.Reply("api/" + route, 200, $"{{\"item1\":{callinfoJson},\"item2\":{payloadJson}}}");
 
-    public Seen Only(string route) => Assert.Single(Requests, r => r.Path == "/api/" + route);
+    public ToolApiHost.Sent Only(string route) => Api.Only("api/" + route);
 
     public Task<AEToolResult<TOut?>> Run<TIn, TOut>(IAETool<TIn, TOut> tool, TIn input) => Dispatcher.Execute(tool, input);
 
-    public void Dispose() => listener.Close();
+    public void Dispose() => Api.Dispose();
 
     public void Notify(string caption, string content, NotificationCategory category) => Log.Add($"toast {category} {content}");
     public void LogStart(string toolId, string correlationId) { }

@@ -25,8 +25,8 @@ public class AeToolJobsTests
         Assert.True(r.Success, r.UserMessage);
         Assert.Equal((42, "Pour slab", 123456L), (r.Value!.Activity.id, r.Value.Activity.D, r.Value.LastModifiedTicks!.Value));
         var loaded = h.Only("Activity/Loaded");
-        Assert.Contains("activityId=42", loaded.Query);
-        Assert.Contains("teamId=31", loaded.Query);
+        Assert.Contains("activityId=42", loaded.RawQuery);
+        Assert.Contains("teamId=31", loaded.RawQuery);
         Assert.Equal("V6", loaded.DbTarget);
     }
 
@@ -42,7 +42,7 @@ public class AeToolJobsTests
         var sent = h.Requests.Where(q => q.Path == "/api/Activity/SetDueDate").ToList();
         Assert.Equal(2, sent.Count);
         Assert.Contains(sent, q => q.Body == "[501]");
-        Assert.All(sent, q => Assert.Contains("yy=2025&mm=6&dd=30", q.Query));
+        Assert.All(sent, q => Assert.Contains("yy=2025&mm=6&dd=30", q.RawQuery));
     }
 
     [Fact]
@@ -91,7 +91,7 @@ public class AeToolJobsTests
         Assert.True(r.Value.FolderHasChildrenById[3]);
         Assert.Equal(8, Assert.Single(r.Value.WorkPackages).id);
         Assert.Equal((5, 2), (r.Value.RollupByWorkPackageId[8].ActivityCount, r.Value.RollupByWorkPackageId[8].StateCounts[3]));
-        Assert.Contains("folderId=2", h.Only("Wbs/FolderChildren").Query);
+        Assert.Contains("folderId=2", h.Only("Wbs/FolderChildren").RawQuery);
     }
 
     [Fact]
@@ -108,8 +108,8 @@ public class AeToolJobsTests
         Assert.Equal((3, 2, "", 4, 100L), (f.FolderId, f.ParentId, f.Name, f.WpCount, f.MinPlannedStartTicks));
         Assert.Equal((6, 2, 3), (f.StateCounts[3], f.ShownStateCounts[3], f.ShownActivityCount));
         var sent = h.Only("Wbs/FolderRollups");
-        Assert.Contains("rootId=2", sent.Query);
-        Assert.Contains("scopeTable=%23scope", sent.Query);
+        Assert.Contains("rootId=2", sent.RawQuery);
+        Assert.Contains("scopeTable=%23scope", sent.RawQuery);
         Assert.Equal("V6", sent.DbTarget);
     }
 
@@ -126,7 +126,7 @@ public class AeToolJobsTests
         Assert.True(r.Value!.DryRun);
         Assert.Equal(1, r.Value.WorkPackagesCreated);
         var sent = h.Only("Wbs/ImportP6Schedule");
-        Assert.Contains("dryRun=true", sent.Query, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("dryRun=true", sent.RawQuery, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("\"start\":\"2025-03-01\"", sent.Body);
         Assert.Contains("\"taskCode\":\"T100\"", sent.Body);
     }
@@ -157,7 +157,7 @@ public class AeToolJobsTests
         Assert.Equal((20, 4), (r.Value!.Kpis.TotalActivities, r.Value.Kpis.OverdueCount));
         Assert.Equal(("1-7 days", 3), (Assert.Single(r.Value.Aging).BucketLabel, r.Value.Aging[0].ActivityCount));
         Assert.Null(r.Value.ForecastDiagnostics);
-        Assert.Contains("teamAe=31", h.Only("Operations/Dashboard").Query);
+        Assert.Contains("teamAe=31", h.Only("Operations/Dashboard").RawQuery);
     }
 
     [Fact]
@@ -211,6 +211,6 @@ public class AeToolJobsTests
         Assert.True(r.Value!.Allowed);
         Assert.Equal(("delete", 8), (Assert.Single(r.Value.Actions).Verb, r.Value.Actions[0].TargetId));
         Assert.DoesNotContain(h.Log, l => l.StartsWith("ask"));
-        Assert.Contains("role=1", h.Only("Obj/CascadeDeletePreview").Query);
+        Assert.Contains("role=1", h.Only("Obj/CascadeDeletePreview").RawQuery);
     }
 }

@@ -23,7 +23,7 @@ public class AeToolRulesTests
         Assert.Empty(h.Requests);
 
         h.ConfirmAnswer = true;
-        h.Answers["/api/Activity/DeleteMarked"] = "{\"item1\":{},\"item2\":3}";
+        h.Answer("Activity/DeleteMarked", "3");
         var confirmed = await h.Run(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput());
         Assert.Equal(3, confirmed.Value);
         Assert.Equal("DELETE", h.Only("Activity/DeleteMarked").Method);

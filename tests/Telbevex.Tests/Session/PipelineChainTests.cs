@@ -1,10 +1,9 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Identity.Client;
 using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session;
 using Telbevex.MSALInterop;
+using Telbevex.Tests.TelbevexTools;
 using Xunit;
 using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget;
 
@@ -17,36 +16,13 @@ namespace Telbevex.Tests.Session;
 [Collection("MSAL token cache")]
 public class PipelineChainTests : IDisposable
 {
-    private readonly HttpListener listener = new();
-    private readonly string baseUrl;
+    private const string Route = "api/Wbs/WorkPackageActivityIds";
+    private readonly ToolApiHost api = new();
 
-    public PipelineChainTests()
-    {
-        Telbevex.Base.AppPaths.AppRootDirectory_set(Path.Combine(Path.GetTempPath(), "telbevex-tests"));
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        baseUrl = $"http://127.0.0.1:{port}/";
-        listener.Prefixes.Add(baseUrl);
-        listener.Start();
-    }
-
-    public void Dispose() => listener.Close();
-
-    private async Task<HttpListenerRequest> AnswerOnce(int status, string contentType, string body)
-    {
-        var ctx = await listener.GetContextAsync();
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = contentType;
-        var bytes = System.Text.Encoding.UTF8.GetBytes(body);
-        await ctx.Response.OutputStream.WriteAsync(bytes);
-        ctx.Response.Close();
-        return ctx.Request;
-    }
+    public void Dispose() => api.Dispose();
 
     private PipelineActivityExchange Pipe(DbTarget target) =>
-        new(target, PipelineBase.AuthMethods.AzureB2CWithMSAL, PipelineBase.ConnMethods.API, false, null, null, 7, 9) { AuthApi = baseUrl };
+        new(target, PipelineBase.AuthMethods.AzureB2CWithMSAL, PipelineBase.ConnMethods.API, false, null, null, 7, 9) { AuthApi = api.BaseUrl };
 
     [Fact]
     public async Task Simulator_pipeline_sends_key_and_target_and_reads_the_answer()
@@ -59,17 +35,16 @@ public class PipelineChainTests : IDisposable
         await pipe.InitialiseForSimulatorKeyAsync();
         Assert.True(pipe.IsSignedIn);
 
-        var served = AnswerOnce(200, "application/json", "{\"item1\":{},\"item2\":[4,5]}");
+        api.Reply(Route, 200, "{\"item1\":{},\"item2\":[4,5]}");
         var result = await (await pipe.ApiAsync()).Wbs_WorkPackageActivityIds_GETAsync(1, pipe.proj_id, pipe.teamTelbevex_id, 3, "a");
-        var req = await served;
+        var req = api.Only(Route);
 
         Assert.Equal(new[] { 4, 5 }, result.Item2);
         Assert.Equal("sim-key", req.Headers["X-Simulator-Key"]);
         Assert.Equal("V6", req.Headers["X-DB-Target"]);
         Assert.Null(req.Headers["Authorization"]);
-        Assert.False(string.IsNullOrEmpty(req.UserAgent));
-        Assert.Equal("/api/Wbs/WorkPackageActivityIds", req.Url!.AbsolutePath);
-        Assert.Contains("proj_id=7", req.Url.Query);
+        Assert.False(string.IsNullOrEmpty(req.Headers["User-Agent"]));
+        Assert.Contains("proj_id=7", req.RawQuery);
     }
 
     [Fact]
@@ -82,9 +57,9 @@ public class PipelineChainTests : IDisposable
         var pipe = Pipe(DbTarget.V3Dad);
         pipe.auth = auth;
 
-        var served = AnswerOnce(200, "application/json", "{\"item2\":[]}");
+        api.Reply(Route, 200, "{\"item2\":[]}");
         await (await pipe.ApiAsync()).Wbs_WorkPackageActivityIds_GETAsync(1, 7, 9, 3, null);
-        var req = await served;
+        var req = api.Only(Route);
 
         Assert.Equal("Bearer " + token, req.Headers["Authorization"]);
         Assert.Equal("V3Dad", req.Headers["X-DB-Target"]);
@@ -103,15 +78,14 @@ public class PipelineChainTests : IDisposable
             pipe.SimulatorApiKey = "k";
             await pipe.InitialiseForSimulatorKeyAsync();
 
-            var served = AnswerOnce(500, "application/problem+json", "{\"title\":\"boom\",\"detail\":\"db down\",\"status\":500}");
+            api.Reply(Route, 500, "{\"title\":\"boom\",\"detail\":\"db down\",\"status\":500}", "application/problem+json");
             var ex = await Assert.ThrowsAsync<ApiException<ProblemDetails>>(async () =>
                 await (await pipe.ApiAsync()).Wbs_WorkPackageActivityIds_GETAsync(1, 7, 9, 3, null));
-            await served;
 
             Assert.Equal(500, ex.StatusCode);
             Assert.Equal("db down", ex.Result.Detail);
             trace.Flush();
-            Assert.Contains($"[ApiDiag] GET {baseUrl}api/Wbs/WorkPackageActivityIds", log.ToString());
+            Assert.Contains($"[ApiDiag] GET {api.BaseUrl}api/Wbs/WorkPackageActivityIds", log.ToString());
             Assert.Contains("db down", log.ToString());
         }
         finally

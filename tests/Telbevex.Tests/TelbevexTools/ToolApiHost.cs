@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json;
@@ -11,17 +12,21 @@ using DbTarget = Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_Act
 namespace Telbevex.Tests.TelbevexTools;
 
 /// <summary>
-/// The API on 127.0.0.1 for the tool tests (006, 007): answers each request with the JSON queued for its
-/// path, keeps what was sent, and joins a simulator-key pipeline pointed at it to a ToolDispatcher,
-/// registered as the desktop's DesktopToolServices hands it out.
+/// The API on 127.0.0.1 for the HTTP tests: answers each request with the reply set for its path
+/// (404 "{}" for any other), keeps what was sent, and joins a simulator-key pipeline pointed at it to a
+/// ToolDispatcher, registered as the desktop's DesktopToolServices hands it out.
 /// </summary>
 public sealed class ToolApiHost : IDisposable, INotificationSink, IToolDiagnostics
 {
-    public sealed record Sent(string Method, string Path, System.Collections.Specialized.NameValueCollection Query,
-        string? DbTarget, string? SimulatorKey, string ContentType, string Body);
+    public sealed record Sent(string Method, string Path, string RawQuery, NameValueCollection Query,
+        NameValueCollection Headers, string ContentType, string Body)
+    {
+        public string? DbTarget => Headers["X-DB-Target"];
+        public string? SimulatorKey => Headers["X-Simulator-Key"];
+    }
 
     private readonly HttpListener listener = new();
-    private readonly Dictionary<string, (int Status, string Json)> answers = new();
+    private readonly Dictionary<string, (int Status, string ContentType, byte[] Body, (string Name, string Value)[] Headers)> answers = new();
     public readonly List<Sent> Requests = new();
     public readonly List<string> Toasts = new();
     public string BaseUrl { get; }
@@ -41,7 +46,13 @@ public sealed class ToolApiHost : IDisposable, INotificationSink, IToolDiagnosti
 
     /// <summary>Queues the answer <c>{item1: callinfo, item2}</c> for a path such as "api/Users/Load".</summary>
     public void Answer(string path, object? item2, object? callinfo = null, int status = 200) =>
-        answers[path] = (status, JsonConvert.SerializeObject(new { item1 = callinfo ?? new { }, item2 }));
+        Reply(path, status, JsonConvert.SerializeObject(new { item1 = callinfo ?? new { }, item2 }));
+
+    public void Reply(string path, int status, string body, string contentType = "application/json") =>
+        Reply(path, status, System.Text.Encoding.UTF8.GetBytes(body), contentType);
+
+    public void Reply(string path, int status, byte[] body, string contentType, params (string Name, string Value)[] headers) =>
+        answers[path] = (status, contentType, body, headers);
 
     public Sent Only(string path) => Assert.Single(Requests, r => r.Path == "/" + path);
 
@@ -56,12 +67,12 @@ public sealed class ToolApiHost : IDisposable, INotificationSink, IToolDiagnosti
             var body = await new StreamReader(req.InputStream).ReadToEndAsync();
             var path = req.Url!.AbsolutePath;
             lock (Requests)
-                Requests.Add(new Sent(req.HttpMethod, path, req.QueryString, req.Headers["X-DB-Target"],
-                    req.Headers["X-Simulator-Key"], req.ContentType ?? "", body));
-            var (status, json) = answers.TryGetValue(path.TrimStart('/'), out var a) ? a : (404, "");
+                Requests.Add(new Sent(req.HttpMethod, path, req.Url.Query, req.QueryString, req.Headers, req.ContentType ?? "", body));
+            var (status, contentType, bytes, headers) = answers.TryGetValue(path.TrimStart('/'), out var a) ? a : (404, "application/json", "{}"u8.ToArray(), []);
             ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = "application/json";
-            var bytes = System.Text.Encoding.UTF8.GetBytes(json);
+            ctx.Response.ContentType = contentType;
+            foreach (var (name, value) in headers)
+                ctx.Response.AddHeader(name, value);
             await ctx.Response.OutputStream.WriteAsync(bytes);
             ctx.Response.Close();
         }

@@ -17,7 +17,7 @@ public class DataLakeTests
     public async Task Ae_file_is_downloaded_once_into_the_cache_and_found_again_by_its_id()
     {
         using var h = new AeHarness();
-        h.Answers["/api/AEFile/Get"] = "PDF-BYTES";
+        h.Api.Reply("api/AEFile/Get", 200, "PDF-BYTES");
         string dir = Directory.CreateTempSubdirectory("datalake").FullName;
         var ops = new FileOperations(7, dir);
 
@@ -44,7 +44,7 @@ public class DataLakeTests
         await export.DoApiExport_InsertIntoApiTableAsync(h.Dispatcher, true, new XObj { D = "Pumps" }, "Site/A", "Pump");
 
         Assert.Equal((88, "Activity successfully linked to DAD object."), (export.xo_id, export.Results));
-        Assert.Contains("501", h.Only("Write/ProcessImport").Query);
+        Assert.Contains("501", h.Only("Write/ProcessImport").RawQuery);
         var link = h.Only("PrimitivesRel/Create").Body;
         Assert.Contains("\"parentId\":42", link);
         Assert.Contains("\"childId\":88", link);

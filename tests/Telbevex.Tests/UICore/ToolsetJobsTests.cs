@@ -34,7 +34,7 @@ public class ToolsetJobsTests
         Assert.Equal("Pour slab", obj.D);
         Assert.Equal(("Ada", "ok"), (Assert.Single(udes).User, udes[0].UserComment));
         Assert.Contains("\"childId\":77", h.Only("PrimitivesRel/Create").Body);
-        Assert.Contains("teamAEId=31", h.Only("Activity/UdeTimeline").Query);
+        Assert.Contains("teamAEId=31", h.Only("Activity/UdeTimeline").RawQuery);
         Assert.All(h.Requests, r => Assert.Equal("V6", r.DbTarget));
     }
 
@@ -51,7 +51,7 @@ public class ToolsetJobsTests
 
         Assert.Equal(3, Assert.Single(rels!).id);
         Assert.Equal("Ada", user!.D);
-        Assert.Contains("idC=77", h.Only("Rel/Matches").Query);
+        Assert.Contains("idC=77", h.Only("Rel/Matches").RawQuery);
         Assert.All(h.Requests, r => Assert.Equal("ActivityExchange", r.DbTarget));
     }
 
