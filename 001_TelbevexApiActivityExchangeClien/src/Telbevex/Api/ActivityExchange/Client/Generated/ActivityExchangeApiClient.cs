@@ -69,11 +69,8 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
                     // The caller owns the stream now; disposing the FileResponse releases the response.
                     var stream_ = response_.Content == null ? System.IO.Stream.Null : await response_.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
                     disposeResponse_ = false;
-                    return (T)(object)new FileResponse(status_, headers_, stream_, null, response_);
+                    return (T)(object)new FileResponse(status_, headers_, stream_, response_);
                 }
-                if (typeof(T) == typeof(NoContent))
-                    return default(T);
-
                 var text_ = response_.Content == null ? null : await response_.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
                 T result_;
                 try
@@ -96,14 +93,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
                     request_.Dispose();
                 }
             }
-        }
-
-        /// <summary>Sends one operation whose answer carries nothing the caller reads.</summary>
-        private System.Threading.Tasks.Task SendAsync(string method, string path, scg.KeyValuePair<string, object>[] query, DbTarget? target, object content, System.Threading.CancellationToken cancellationToken)
-            => SendAsync<NoContent>(method, path, query, target, content, cancellationToken);
-
-        private sealed class NoContent
-        {
         }
 
         private System.Net.Http.HttpRequestMessage BuildRequest(string method, string path, scg.KeyValuePair<string, object>[] query, DbTarget? target, object content, out string url)

@@ -8,7 +8,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
     /// </summary>
     public partial class FileResponse : System.IDisposable
     {
-        private System.IDisposable _client;
         private System.IDisposable _response;
 
         public int StatusCode { get; private set; }
@@ -23,12 +22,11 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
             get { return StatusCode == 206; }
         }
 
-        public FileResponse(int statusCode, System.Collections.Generic.IReadOnlyDictionary<string, System.Collections.Generic.IEnumerable<string>> headers, System.IO.Stream stream, System.IDisposable client, System.IDisposable response)
+        public FileResponse(int statusCode, System.Collections.Generic.IReadOnlyDictionary<string, System.Collections.Generic.IEnumerable<string>> headers, System.IO.Stream stream, System.IDisposable response)
         {
             StatusCode = statusCode;
             Headers = headers;
             Stream = stream;
-            _client = client;
             _response = response;
         }
 
@@ -37,8 +35,6 @@ namespace Telbevex.Api.ActivityExchange.Client.Generated
             Stream.Dispose();
             if (_response != null)
                 _response.Dispose();
-            if (_client != null)
-                _client.Dispose();
         }
     }
 }
