@@ -20,20 +20,10 @@ namespace Telbevex.WpfInterop.ResequenceItems
         public static int GetOrder(DependencyObject obj) => (int)obj.GetValue(OrderProperty);
         public static void SetOrder(DependencyObject obj, int value) => obj.SetValue(OrderProperty, value);
 
-        public static readonly DependencyProperty LayoutModeProperty =
-            DependencyProperty.Register("LayoutMode", typeof(ArrangeLayoutMode), typeof(ArrangePanel),
-                new FrameworkPropertyMetadata(ArrangeLayoutMode.Rows, FrameworkPropertyMetadataOptions.AffectsMeasure));
-
-        public ArrangeLayoutMode LayoutMode
-        {
-            get { return (ArrangeLayoutMode)GetValue(LayoutModeProperty); }
-            set { SetValue(LayoutModeProperty, value); }
-        }
-
         /// <summary>Raised when a drag has moved a child to another place.</summary>
         public event EventHandler OrderChanged;
 
-        private ILayoutStrategy _strategy;
+        private readonly ILayoutStrategy _strategy = new RowsLayoutStrategy();
         private UIElement _dragged;
         private Point _dragStart;
         private bool _isDragging;
@@ -51,7 +41,6 @@ namespace Telbevex.WpfInterop.ResequenceItems
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            _strategy = LayoutMode == ArrangeLayoutMode.Table ? new TableLayoutStrategy() : new RowsLayoutStrategy();
             var ordered = Ordered();
             var childAvailable = new Size(availableSize.Width, double.PositiveInfinity);
             foreach (var child in ordered)
