@@ -66,12 +66,12 @@ public static class ActivitySummaryRules
 
     /// <summary>The stored custom title; "" when there is none.</summary>
     public static string StoredCustomDescription(ActivityInstance ai) =>
-        SystemRec(ai, ActivityInstance.SysAttIdx.CustomDescription)?.vString() ?? string.Empty;
+        ai?.GetSystemDataRec((int)ActivityInstance.SysAttIdx.CustomDescription)?.vString() ?? string.Empty;
 
     /// <summary>The record holds "exclude tag"; a missing record or value counts as including it.</summary>
     public static bool StoredIncludeTag(ActivityInstance ai)
     {
-        var rec = SystemRec(ai, ActivityInstance.SysAttIdx.CustomExcludeTag);
+        var rec = ai?.GetSystemDataRec((int)ActivityInstance.SysAttIdx.CustomExcludeTag);
         return rec?.v == null || !rec.vBoolean();
     }
 
@@ -81,8 +81,7 @@ public static class ActivitySummaryRules
     /// "Check: Pump 4 east side".
     /// </summary>
     public static string AdhocNamePreview(string verb, bool includeTag, string tagName, string customDescription) =>
-        ActivityInstance.GetAdhocName(verb, includeTag ? tagName : null,
-            string.IsNullOrEmpty(customDescription) ? null : customDescription);
+        ActivityInstance.GetAdhocName(verb, includeTag ? tagName : null, customDescription);
 
     /// <summary>The name to store from the preview: without surrounding blanks, never null.</summary>
     public static string ResolveAdhocName(string preview) => (preview ?? string.Empty).Trim();
@@ -130,10 +129,10 @@ public static class ActivitySummaryRules
         };
 
         string description;
-        if (SystemRec(ai, ActivityInstance.SysAttIdx.IsRecurring)?.vBoolean() == true)
+        if (ai.GetSystemDataRec((int)ActivityInstance.SysAttIdx.IsRecurring)?.vBoolean() == true)
         {
             description = "This is a recurring activity that recurs '" + intervalName + "'.";
-            if (SystemRec(ai, ActivityInstance.SysAttIdx.RecurringDueDate)?.vDate() == null)
+            if (ai.GetSystemDataRec((int)ActivityInstance.SysAttIdx.RecurringDueDate)?.vDate() == null)
                 description += Environment.NewLine + "There has been a problem determining when this activity is next scheduled to occur";
         }
         else
@@ -141,12 +140,6 @@ public static class ActivitySummaryRules
             description = "This is a '" + intervalName + "' recurring activity that has been completed.";
         }
 
-        return new RecurrenceSummary(description, SystemRec(ai, ActivityInstance.SysAttIdx.RecurringInstance)?.vString() ?? string.Empty);
-    }
-
-    private static DataRec SystemRec(ActivityInstance ai, ActivityInstance.SysAttIdx idx)
-    {
-        var atts = ai?.SystemAtts;
-        return atts != null && atts.Count > (int)idx ? atts[(int)idx].DataRec : null;
+        return new RecurrenceSummary(description, ai.GetSystemDataRec((int)ActivityInstance.SysAttIdx.RecurringInstance)?.vString() ?? string.Empty);
     }
 }
