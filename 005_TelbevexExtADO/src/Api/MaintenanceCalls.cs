@@ -18,6 +18,18 @@ using Microsoft.Azure.NotificationHubs;
 namespace Telbevex.Ext.ADO.Api
 {
     /// <summary>
+    /// The negative rtB values of a rel-62 link, naming which property of the linked dad object fills the
+    /// attribute (the values that the populator's comments give).
+    /// </summary>
+    public enum SingleCoreTerminalProperty
+    {
+        ObjectId = -1,
+        Description = -2,
+        ConnectorComponentHead = -7,
+        ConnectorComponentTail = -8,
+    }
+
+    /// <summary>
     /// Pre-population of dad-object-property attributes. Walks a template's linked special
     /// attributes (tblRel rtA = 62 with a negative rtB) and writes the resolved value onto every
     /// activity instance of that template, but only where the value is still empty, the activity
@@ -30,18 +42,6 @@ namespace Telbevex.Ext.ADO.Api
     /// A failure here must never fail the surrounding call (run-ruleset etc.), so Populate
     /// swallows any exception and just logs it.
     /// </summary>
-    /// <summary>
-    /// The negative rtB values of a rel-62 link, naming which property of the linked dad object fills the
-    /// attribute (the values that the populator's comments give).
-    /// </summary>
-    public enum SingleCoreTerminalProperty
-    {
-        ObjectId = -1,
-        Description = -2,
-        ConnectorComponentHead = -7,
-        ConnectorComponentTail = -8,
-    }
-
     public static class ExternalSpecialAttributePopulator
     {
         /// <summary>
