@@ -220,7 +220,6 @@ namespace Telbevex.Desktop.ActivityDetails
 
         void OnClosing(object sender, CancelEventArgs e)
         {
-            if (_leaveConfirmed) return;
             if (!UnsavedChangesRules.MustAsk(ActivityDraftForm.UnsavedCount(sections), _leaveConfirmed)) return;
 
             // Asked after the close is called off; a yes closes again.
