@@ -1,4 +1,5 @@
 using Telbevex.Base;
+using Telbevex.Base.Business;
 using Telbevex.Base.Objects.PivotTree;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,9 +45,7 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
                 var names = statuses.Where(g => (g.included_states ?? new List<int>()).Any(visible.Contains))
                                     .Select(g => g.short_name?.ToLowerInvariant())
                                     .Where(n => !string.IsNullOrEmpty(n)).ToList();
-                states = names.Count == 0 ? "no states"
-                       : names.Count == 1 ? names[0]
-                       : string.Join(", ", names.Take(names.Count - 1)) + " and " + names[names.Count - 1];
+                states = names.Count == 0 ? "no states" : SignoffSyncText.JoinNames(names);
             }
 
             bool whereNarrowed = folders != null && folders.Count > 0;
