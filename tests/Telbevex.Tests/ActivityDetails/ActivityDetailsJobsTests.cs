@@ -90,6 +90,9 @@ public class ActivityDetailsJobsTests
     public void Details_window_opens_at_four_fifths_of_the_screen_within_its_margins()
     {
         Assert.Equal((1536d, 1040d), DetailsWindowSizeRules.OpenSize(null, 1920, 1080, 800, 500));
-        Assert.Equal((900d, 600d), DetailsWindowSizeRules.OpenSize("900,600", 1920, 1080, 800, 500));
+        Assert.Equal((900d, 600d), DetailsWindowSizeRules.OpenSize(DetailsWindowSizeRules.Format(899.6, 600.2), 1920, 1080, 800, 500));
+        // A hand-edited or stale size opens as if none were saved.
+        foreach (var bad in new[] { "800", "0,600", "800,Infinity" })
+            Assert.Equal((1536d, 1040d), DetailsWindowSizeRules.OpenSize(bad, 1920, 1080, 800, 500));
     }
 }

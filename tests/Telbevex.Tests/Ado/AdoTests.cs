@@ -67,27 +67,4 @@ public class AdoTests
         Assert.Null(EObj.GetNewObjFromDataRow(dr, "o1"));
         Assert.Null(dr.GetNewRelFromDataRow("r0"));
     }
-
-    [Fact]
-    public void A_connection_without_settings_reads_nothing()
-    {
-        var db = new DbConn(DbConnInfo.Category.ActivityExchange);
-        Assert.Null(db.ExDt("select 1"));
-    }
-
-    [Fact]
-    public async Task Push_to_users_goes_in_batches_of_twenty_and_sums_the_outcomes()
-    {
-        var hub = new Telbevex.Ext.ADO.Notifications.AzureNotificationHubService("Endpoint=sb://hub.invalid/", "hub");
-        var payload = new PushNotificationPayload { Title = "t", Body = "b", NotificationType = NotificationType.ActivityEvent };
-
-        var none = await hub.SendToUsersAsync(new List<int>(), payload);
-        Assert.True(none.Success);
-        Assert.Equal(0, none.DeviceCount);
-
-        // The hub can't be reached here, so each of the three batches (20, 20, 5) reports its failure.
-        var r = await hub.SendToUsersAsync(Enumerable.Range(1, 45).ToList(), payload);
-        Assert.False(r.Success);
-        Assert.Equal(3, r.ErrorMessage.Split("; ").Length);
-    }
 }

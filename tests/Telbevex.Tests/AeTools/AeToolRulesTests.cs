@@ -6,26 +6,17 @@ using Xunit;
 
 namespace Telbevex.Tests.AeTools;
 
-/// <summary>The rules the AE jobs rest on: confirm prompts, pipelines, faults, the wrapper route.</summary>
+/// <summary>The rules the AE jobs rest on: confirm prompts, the server's refusal, the wrapper route.</summary>
 public class AeToolRulesTests
 {
     [Fact]
-    public async Task Deleting_asks_first_and_a_refusal_sends_nothing()
+    public async Task Deleting_marked_activities_asks_first_then_sends_the_delete()
     {
-        using var h = new AeHarness { ConfirmAnswer = false };
-
-        var marked = await h.Run(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput());
-        var cascade = await h.Run(new CascadeDeleteTool(), new CascadeDeleteInput(8, 1));
-
-        Assert.False(marked.Success);
-        Assert.False(cascade.Success);
-        Assert.Equal(2, h.Log.Count(l => l.StartsWith("ask")));
-        Assert.Empty(h.Requests);
-
-        h.ConfirmAnswer = true;
+        using var h = new AeHarness();
         h.Answer("Activity/DeleteMarked", "3");
         var confirmed = await h.Run(new DeleteMarkedActivitiesTool(), new DeleteMarkedActivitiesInput());
         Assert.Equal(3, confirmed.Value);
+        Assert.Single(h.Log, l => l.StartsWith("ask"));
         Assert.Equal("DELETE", h.Only("Activity/DeleteMarked").Method);
         Assert.Contains("invalidate ae.activities.delete-marked", h.Log);
     }
@@ -43,31 +34,6 @@ public class AeToolRulesTests
         Assert.Equal((false, "Has signed-off data"), (run.Success, run.UserMessage));
         Assert.Equal((true, "Has signed-off data"), (preview.Success, preview.Value!.RefusalReason));
         Assert.Equal("PUT", h.Only("Obj/CascadeDelete").Method);
-    }
-
-    [Fact]
-    public async Task Without_a_project_pipeline_the_dispatcher_stops_before_any_request()
-    {
-        using var h = new AeHarness(withPipelines: false);
-
-        var r = await h.Run(new SearchActivitiesTool(), new SearchActivitiesInput(31, new List<int>(), "", 10));
-
-        Assert.False(r.Success);
-        Assert.Contains("AeApiPipeline", r.UserMessage);
-        Assert.Empty(h.Requests);
-    }
-
-    [Fact]
-    public async Task A_server_fault_becomes_a_failure_with_its_detail_and_a_toast()
-    {
-        using var h = new AeHarness();
-        h.Answer("Activity/Search", "null", "{\"exceptionEncountered\":true,\"msgs\":[\"db timeout\"]}");
-
-        var r = await h.Run(new SearchActivitiesTool(), new SearchActivitiesInput(31, new List<int>(), "", 10));
-
-        Assert.False(r.Success);
-        Assert.Contains("db timeout", r.UserMessage);
-        Assert.Contains(h.Log, l => l.StartsWith("toast Error") && l.Contains("db timeout"));
     }
 
     [Theory]

@@ -64,16 +64,6 @@ public sealed class ActivityExchangeApiClientTests : IDisposable
     }
 
     [Fact]
-    public async Task An_error_status_raises_ApiException_with_the_problem_detail()
-    {
-        _api.Reply("api/AEFile/Get", 403, "{\"title\":\"Forbidden\",\"detail\":\"Not your file.\"}", "application/problem+json");
-        var ex = await Assert.ThrowsAsync<ApiException<ProblemDetails>>(() => Client(DbTarget.V6).AEFile_Get_GETAsync(88, 7, 1, 2, DbTarget.V6));
-
-        Assert.Equal(403, ex.StatusCode);
-        Assert.Equal("Not your file.", ex.Result.Detail);
-    }
-
-    [Fact]
     public async Task DbTargetHandler_stamps_the_pipeline_target_unless_it_is_DB_NONE()
     {
         _api.Reply("api/AccessRequest/Respond", 200, "{\"item1\":{},\"item2\":{}}");

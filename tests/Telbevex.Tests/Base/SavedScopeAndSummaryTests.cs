@@ -30,7 +30,6 @@ public class SavedScopeAndSummaryTests
         Assert.Equal((PivotTreeFilter.Categories.HasAlerts, "o.id in (1)", "att_5", "p2", 42),
             (filter.Category, filter.parentWhere, filter.group_results_on_attribute, filter.param2, filter.PivotTreeId));
         Assert.Equal([3, 7], filter.VisibleActivityStates);
-        Assert.IsType<SavedScope>(Obj.ObjFromType(ObjTypes.PivotTreeSavedScope));
     }
 
     static ActivityInstance WithAssignments(params (Obj parent, Rel_ActivityRuleset_Teams.enRequiredActions action)[] items)

@@ -21,19 +21,13 @@ public class SettingsHelpersTests
     }
 
     [Fact]
-    public void Last_selection_and_window_size_round_trip()
+    public void Last_selection_round_trips()
     {
         var last = new LastSelection(12, 3, 7);
         Assert.Equal("12|3|7", last.Format());
         Assert.Equal(last, LastSelection.Parse(last.Format()));
         Assert.Equal(new LastSelection(12, 0, 0), LastSelection.Parse("12|x"));
         Assert.Equal(LastSelection.None, LastSelection.Parse(" "));
-
-        Assert.Equal("801,600", DetailsWindowSizeRules.Format(800.6, 600.2));
-        Assert.Equal((801d, 600d), DetailsWindowSizeRules.TryParse(DetailsWindowSizeRules.Format(800.6, 600.2)));
-        Assert.Null(DetailsWindowSizeRules.TryParse("800"));
-        Assert.Null(DetailsWindowSizeRules.TryParse("0,600"));
-        Assert.Null(DetailsWindowSizeRules.TryParse("800,Infinity"));
     }
 
     [Fact]

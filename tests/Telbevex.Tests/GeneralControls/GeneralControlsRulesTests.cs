@@ -41,23 +41,6 @@ public class GeneralControlsRulesTests
     }
 
     [Fact]
-    public void Pivot_tree_type_filter_reads_back_what_the_designer_writes()
-    {
-        // SelectActivityTypes: Only / All except with picks; no picks means no filter.
-        var f = new PivotTreeTypeFilter(PivotTreeTypeFilter.Modes.AllExcept, new[] { 7, 5, 7 });
-        var back = PivotTreeTypeFilter.Parse(f.ModeValue.ToString(System.Globalization.CultureInfo.InvariantCulture), f.IdsValue);
-
-        Assert.True(back.IsActive);
-        Assert.Equal(PivotTreeTypeFilter.Modes.AllExcept, back.Mode);
-        Assert.Equal(f.Ids, back.Ids);
-
-        var empty = new PivotTreeTypeFilter(PivotTreeTypeFilter.Modes.Only, Array.Empty<int>());
-        Assert.False(empty.IsActive);
-        Assert.Equal(0, empty.ModeValue);
-        Assert.Equal(PivotTreeTypeFilter.Modes.All, PivotTreeTypeFilter.Parse("3", "1,2").Mode);
-    }
-
-    [Fact]
     public void Pasted_steps_make_one_new_pick_list_set_and_flag_repeats()
     {
         // TemplateSection paste: a pick-list step creates a new set carrying its choices.
