@@ -173,7 +173,7 @@ namespace Telbevex.Desktop
                     if (versionCheck is { IsUpdateRequired: true })
                     {
                         grdSignInMenu.Visibility = Visibility.Hidden;
-                        await OpenVersionOutOfDate();
+                        await OpenVersionOutOfDate(versionCheck);
                         // The dialog is shown before logging, so a slow or failing log call cannot
                         // delay the block.
                         await LogBlockedSignIn(versionCheck);
@@ -286,7 +286,7 @@ namespace Telbevex.Desktop
                 (Action)(() => { RefreshAsync(); }));
         }
 
-        public async Task OpenVersionOutOfDate()
+        public async Task OpenVersionOutOfDate(VersionCheck versionCheck)
         {
             try
             {
@@ -296,6 +296,7 @@ namespace Telbevex.Desktop
                     VerticalAlignment = VerticalAlignment.Center,
                     MaxHeight = 500
                 };
+                u.txtTitle.Text = versionCheck.ResultMessage;
 
                 grdOverlay.Children.Add(u);
                 grdOverlay.Visibility = Visibility.Visible;
