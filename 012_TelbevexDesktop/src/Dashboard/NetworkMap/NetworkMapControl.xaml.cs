@@ -1,3 +1,4 @@
+using Telbevex.Base.Business;
 using Telbevex.Base.Business.Xer;
 using Telbevex.Desktop.WBS.Network;
 using Telbevex.WpfInterop;
@@ -39,6 +40,14 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		{
 			InitializeComponent();
 
+			// The tree sets its own item style, which hides an implicit one, so the map menu joins
+			// that style here, as the WBS tree's row style does.
+			var mapItemStyle = new Style(typeof(TreeViewItem), mapTree.dtvw.ItemContainerStyle);
+			mapItemStyle.Setters.Add(new Setter(ContextMenuProperty, FindResource("MapItemMenu")));
+			mapTree.dtvw.ItemContainerStyle = mapItemStyle;
+			cboEdge.ItemsSource = Enum.GetValues<EdgeKind>();
+			cboPattern.ItemsSource = Enum.GetValues<LinkPattern>();
+
 			btnFit.Click += (_, _) => netPanel.FitToWindow();
 			netPanel.NodeActivated += OnSetNodeActivated;
 			btnBackToSets.Click += (_, _) => _vm?.BackToSets();
@@ -75,8 +84,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			btnImportXer.Click += OnImportXerClick;
 			btnDeleteNode.Click += (_, _) => _vm?.RemoveSelectedNode();
 			txtNodeTitle.TextChanged += OnNodeKnobChanged;
-			chkGate.Checked += OnNodeKnobChanged;
-			chkGate.Unchecked += OnNodeKnobChanged;
+			// Click comes after the binding has written IsGate, so the recompute sees the new value.
+			chkGate.Click += OnNodeKnobChanged;
 			txtNodeWeight.TextChanged += (_, _) => { if (_vm?.SelectedNode is not null) _vm.OnNodeWeightEdited(); };
 			btnDeleteLinker.Click += (_, _) => _vm?.RemoveSelectedLinker();
 			cboPattern.SelectionChanged += OnLinkerKnobChanged;
