@@ -141,8 +141,8 @@ namespace Telbevex.Desktop.Spreadsheet
             EditorGrid_VM gvm = new EditorGrid_VM(pgan, spreadsheet);
             ci = new CachedImages();
 
-            // The count excludes one column, the UqID column that gets no cell, so it is the
-            // number of data columns per row.
+            // The count excludes one column, the Icon column that gets no cell (the row's activity
+            // cell draws the icon), so it is the activity column plus the data columns per row.
             max_da_cols = qq.ColumnCount - 1;
 
             // The columns are cleared here because the binding context will rebuild them fully.
@@ -150,9 +150,9 @@ namespace Telbevex.Desktop.Spreadsheet
             int cCol = 0;
             foreach (QueryColumn cc in qq.Columns)
             {
-                // The UqID column is skipped and gets no ColDef, so `Col` numbers only the visible
-                // columns, starting at 0.
-                if (cc.colType != QueryColumn.ColTypes.None) gvm.ColDefs.Add(new RowCol_VM(cc.header) { qab = cc.qab, Col = cCol++ });
+                // The Icon column is skipped and gets no ColDef, so `Col` numbers only the visible
+                // columns, starting at 0 with the activity column.
+                if (cc.colType != QueryColumn.ColTypes.Icon) gvm.ColDefs.Add(new RowCol_VM(cc.header) { qab = cc.qab, Col = cCol++ });
             }
             gvm.RaiseColDefsPropertyChanged();
 
@@ -176,8 +176,8 @@ namespace Telbevex.Desktop.Spreadsheet
                 int drs = 0;
                 int ah = 0;
 
-                // Each result row gets exactly one cell per column, and `col` counts only the
-                // non-UqID columns, so it matches the ColDefs index built above. `drs` walks
+                // Each result row gets exactly one cell per data column, and `col` counts only the
+                // data columns, so cell `col` sits under ColDefs[col + 1]. `drs` walks
                 // `result.dataRecs` and `ah` walks `result.pe.data` in column order, so each
                 // counter advances only for the column types that consume an entry.
                 foreach (QueryColumn cc in qq.Columns)
@@ -193,7 +193,7 @@ namespace Telbevex.Desktop.Spreadsheet
                                     row_vm.Cells.Add(new HyperlinkCell_VM(null, url, col));
                                     break;
                                 case QueryColumn.GeneralDataAttributes.ExecutionTeamStatus:
-                                case QueryColumn.GeneralDataAttributes.ProjectControlStatus:
+                                case QueryColumn.GeneralDataAttributes.ActivityStatus:
                                     // When no status views are assigned, `smap` is null and the
                                     // cell is left blank.
                                     row_vm.Cells.Add(new ReadOnlyStringCell_VM(col, (smap?.NameFor(qag.gd, result.ai.C)) ?? ""));
@@ -564,7 +564,7 @@ namespace Telbevex.Desktop.Spreadsheet
         {
             if (qr == null || qq == null) return;
             EditorGrid_VM vm = (EditorGrid_VM)grid.DataContext;
-            // `SelectedColumn` indexes ColDefs, which leave out the UqID column. The +1 below
+            // `SelectedColumn` indexes ColDefs, which leave out the Icon column. The +1 below
             // assumes that column comes first in `qq.Columns`, so the ColDef index maps to the
             // query column after it.
             int di = vm.ColDefs.IndexOf(vm.SelectedColumn);

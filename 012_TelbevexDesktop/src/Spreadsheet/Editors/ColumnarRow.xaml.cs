@@ -191,6 +191,17 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
             e.Handled = true;
         }
 
+        // A right-click on a data cell runs its RightClickCommand, which opens the cell menu. It is
+        // taken on the preview, as the cell's TextBox marks the right button down handled.
+        private void Cell_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (((ContentPresenter)sender).Content is DataRec_VM cell && cell.da != null && cell.dr != null)
+            {
+                cell.RightClickCommand.Execute(null);
+                e.Handled = true;
+            }
+        }
+
         private void ClearPendingFiles_Click(object sender, RoutedEventArgs e)
         {
             if (DataContext is ColumnarRow_VM vm)

@@ -273,16 +273,16 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
                 r++;
             }
 
-            // Pass the user's stored widths for non-keyword columns to the
+            // Pass the user's stored widths for the grid's columns to the
             // unified autofit.
             var userCols = new List<double>();
             if (svm.spreadsheet != null && svm.spreadsheet._qq != null)
             {
                 foreach (QueryColumn qc in svm.spreadsheet._qq.Columns)
                 {
-                    // Keyword columns are skipped, so userCols lines up only with the non-keyword
-                    // columns.
-                    if (qc.qab.colType != QueryColumn.ColTypes.None)
+                    // The Icon column is skipped, as it is in ColDefs, so userCols lines up with
+                    // ColDefs.
+                    if (qc.qab.colType != QueryColumn.ColTypes.Icon)
                         userCols.Add(qc.qab.Width);
                 }
             }
