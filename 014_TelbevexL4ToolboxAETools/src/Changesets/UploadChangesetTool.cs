@@ -97,6 +97,7 @@ public sealed class UploadChangesetTool : IAETool<UploadChangesetInput, TrafficR
                 }
                 break;
 
+            case ChangeSetPayload.enSpecialCircumstances.AddTeamMembers:
             case ChangeSetPayload.enSpecialCircumstances.RemovingAssignmentToTeamMembers:
                 if (TelbevexConstants.HasTeamAccess(scope.CurrentRole))
                 {

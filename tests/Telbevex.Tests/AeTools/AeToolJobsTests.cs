@@ -1,6 +1,9 @@
+using Telbevex.Base;
 using Telbevex.Base.Business.Xer;
+using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
+using Telbevex.L4.Toolbox.AE.Tools.Changesets;
 using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
@@ -212,5 +215,19 @@ public class AeToolJobsTests
         Assert.Equal(("delete", 8), (Assert.Single(r.Value.Actions).Verb, r.Value.Actions[0].TargetId));
         Assert.DoesNotContain(h.Log, l => l.StartsWith("ask"));
         Assert.Contains("role=1", h.Only("Obj/CascadeDeletePreview").RawQuery);
+    }
+
+    [Fact]
+    public async Task Assign_to_me_sends_the_team_members_own_id_with_the_changeset()
+    {
+        using var h = new AeHarness();
+        h.Scope.CurrentRole = TelbevexConstants.TelbevexRoles.TM;
+        h.Answer("ChangeSet/Receive", "{}");
+
+        var r = await h.Run(new UploadChangesetTool(), new UploadChangesetInput("Assigned", new List<ChangeSet> { new() { Activity_id = 42 } }, "Assigned themselves", "", null,
+            ChangeSetPayload.enSpecialCircumstances.AddTeamMembers, TargetUserAeIds: new List<int> { 77 }));
+
+        Assert.True(r.Success, r.UserMessage);
+        Assert.Contains("\"SpecialCircumstances_ids\":[77]", h.Only("ChangeSet/Receive").Query["payloadJson"]);
     }
 }
