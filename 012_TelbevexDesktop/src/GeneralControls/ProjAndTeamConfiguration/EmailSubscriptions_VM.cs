@@ -129,6 +129,12 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
         public bool IsEnabled { get; private set; } //then it accept email subscriptions
         public Visibility visibilityUserHasntLoggedIn { get; private set; }        
 
+        /// <summary>
+        /// The radio group of this row's three choices: one per alert type and user, so the lists
+        /// of two alert types in one window keep their own choice for the same user.
+        /// </summary>
+        public string GroupName => $"{sub.alertType}:{User?.id}";
+
         private Obj parentAE;
         private ParentEmailSubscriberRow sub;
         

@@ -23,9 +23,8 @@ public class AddType : BaseFunction
     {
         if (menu.selected == null) return false;
         var gtype = menu.selected.A;
-        // Valid on the library node, on a folder, and on the ObjTypes value directly after
-        // WorkPackageTypeViewFolder.
-        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
+        // Valid on the library node, which is the project or the team, and on a folder.
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Team) return true;
         return false;
     }
     public override async Task GoAsync()
@@ -56,7 +55,7 @@ public class AddFolder : BaseFunction
     {
         if (menu.selected == null) return false;
         var gtype = menu.selected.A;
-        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Team) return true;
         return false;
     }
     public override async Task GoAsync()
@@ -158,7 +157,7 @@ public class Resequence : BaseFunction
     {
         if (menu.selected == null) return false;
         var gtype = menu.selected.A;
-        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Folder + 1) return true;
+        if (gtype==ObjTypes.Project || gtype == ObjTypes.Folder || gtype == ObjTypes.Team) return true;
         return false;
     }
     public override async Task GoAsync()
