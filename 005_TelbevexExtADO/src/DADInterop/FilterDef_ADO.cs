@@ -154,10 +154,10 @@ namespace Telbevex.Ext.ADO.DADInterop
 
             switch (dbDAD.DataSourceCategory)
             {
-                case DbConnInfo.Category.DAD_PG:
+                case DbConnInfo.Category.DAD_v13:
                     sql = "exec spSSObjectsAddAttribute  '" + SqlLiteral(tempTableRef) + "', " + layer + ", " + attrib_id + ", 1, '" + Telbevex.Base.TelbevexConstants.Delim1 + "'";
                     break;
-                case DbConnInfo.Category.DAD_SS:
+                case DbConnInfo.Category.DAD_v14:
                     sql = "exec spSSObjectsAddAttribute  '" + SqlLiteral(tempTableRef) + "', " + layer + ", " + attrib_id + ", 1, '" + Telbevex.Base.TelbevexConstants.Delim1 + "', 0";
                     break;
             }
@@ -215,7 +215,7 @@ namespace Telbevex.Ext.ADO.DADInterop
                 "UPDATE " + SqlIdentifier("##Settings_" + tempTableRef) + " SET ReturnString = (SELECT STRING_AGG(value, ',') FROM Parsed ) ";
 
             this.Cols_Per_Attrib = 1;
-            if (DataSourceCategory == DbConnInfo.Category.DAD_PG)
+            if (DataSourceCategory == DbConnInfo.Category.DAD_v13)
             {
                 this.Cols_Initial = 6;
             }
@@ -350,11 +350,11 @@ namespace Telbevex.Ext.ADO.DADInterop
             PivotE pe;
             switch(filterDef.DataSourceCategory)
             {
-                case DbConnInfo.Category.DAD_PG:
+                case DbConnInfo.Category.DAD_v13:
                     pe = new PivotE() { EObj_id = object_id, b = (int)dr[2], c = (int)dr[3],
                         d = (string)dr[4], Layer_id = (int)dr[5] };
                     break;
-                case DbConnInfo.Category.DAD_SS:
+                case DbConnInfo.Category.DAD_v14:
                     pe = new PivotE()
                     {
                         EObj_id = object_id,

@@ -180,10 +180,10 @@ namespace Telbevex.Ext.ADO.DADInterop
             string? sql = "";
             switch (conn.DataSourceCategory)
             {
-                case DbConnInfo.Category.DAD_PG:
+                case DbConnInfo.Category.DAD_v13:
                     sql = "exec [spObjectBaseManagement] '" + id.ToString() + "', '', 0, 0, '', 1";
                     break;
-                case DbConnInfo.Category.DAD_SS:
+                case DbConnInfo.Category.DAD_v14:
                     sql = "exec [spObjectBaseManagement] '" + id.ToString() + "', 0, 0, '', 1";
                     break;
             }
@@ -204,10 +204,10 @@ namespace Telbevex.Ext.ADO.DADInterop
             string? sql = "";
             switch (conn.DataSourceCategory)
             {
-                case DbConnInfo.Category.DAD_PG:
+                case DbConnInfo.Category.DAD_v13:
                     sql = "exec [spObjectBaseManagement] '" + string.Join(",", ids) + "', '', 0, 0, '', 1";
                     break;
-                case DbConnInfo.Category.DAD_SS:
+                case DbConnInfo.Category.DAD_v14:
                     sql = "exec [spObjectBaseManagement] '" + string.Join(",", ids) + "', 0, 0, '', 1";
                     break;
                 default:
@@ -245,10 +245,10 @@ namespace Telbevex.Ext.ADO.DADInterop
             string? sql = "";
             switch (conn.DataSourceCategory)
             {
-                case DbConnInfo.Category.DAD_PG:
+                case DbConnInfo.Category.DAD_v13:
                     sql = "exec [spObjectBaseManagement] '9500', '', 20, 1415, '1833', 1";
                     break;
-                case DbConnInfo.Category.DAD_SS:
+                case DbConnInfo.Category.DAD_v14:
                     sql = "exec [spObjectBaseManagement] '9500', 20, 1415, '1833', 1";
                     break;
                 default:

@@ -1379,13 +1379,7 @@ namespace Telbevex.Base.Objects
             DAD_v13 = 3,
             TelbevexMaster = 4,
             DAD_v14 = 5,
-            Kedge = 6,
-            /// <summary>
-            /// DAD databases on SQL Server and on PostgreSQL, which Telbevex.Ext.ADO sends object queries
-            /// to in two call forms.
-            /// </summary>
-            DAD_SS = 7,
-            DAD_PG = 8
+            Kedge = 6
         }
 
         /// <summary>

@@ -154,7 +154,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
                         return false;
                     }
 
-                    if( this.menu.adw.Activity.B == ActivityRuleset.Category.Planned && this.menu.adw.afl.WorldMatch != null)
+                    if( this.menu.adw.Activity.B == ActivityRuleset.Category.AdHoc && this.menu.adw.afl.WorldMatch != null)
                     {
                         return true;
                     }

@@ -545,6 +545,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
             {
                 RaisedAndUnlinkedVisibility = Visibility.Visible;
                 RaisedAndUnlinkedCaption1 = $"There are {unlinkedCount} activities that have not been linked to dad objects.";
+                base.RaisePropertyChanged("RaisedAndUnlinkedCaption1");
             }
             // This also re-applies Invalid and ignored states to the rows just added.
             IgnoreTheseActivities = true;
