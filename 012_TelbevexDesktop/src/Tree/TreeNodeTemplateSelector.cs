@@ -26,7 +26,10 @@ namespace Telbevex.Desktop.Tree;
 
             if (item is DADNode_VM) { return (DataTemplate)((FrameworkElement)container).FindResource("DADNodeTemplate"); }
 
-            // FindResource throws when a key is missing, so all four template keys must be
+            // Pivot rows carry their own icon, alert badge and state roll-up.
+            if (item is Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.PivotNodeWPF_VM) { return (DataTemplate)((FrameworkElement)container).FindResource("PivotNodeTemplate"); }
+
+            // FindResource throws when a key is missing, so all five template keys must be
             // reachable from the container.
             return (DataTemplate)((FrameworkElement)container).FindResource("TelbevexNodeTemplate");
         }
