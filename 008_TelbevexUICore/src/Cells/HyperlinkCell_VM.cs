@@ -102,8 +102,9 @@ namespace Telbevex.UI.Core.Cells
 		public void ToggleClicked()
 		{
 			IsEditMode = !IsEditMode;
-			// Refreshes the bound text so the view switching modes shows the current value.
+			// Refreshes the bound texts so the view switching modes shows the current value.
 			OnPropertyChanged(nameof(ValueString));
+			DisplayText = ValueString;
 		}
 
 	}

@@ -463,7 +463,10 @@ namespace Telbevex.Desktop.Dashboard
 
         public async Task ResetAndRefreshPivotTreeCombo()
         {
+            // The bound combo sends -1 back as it empties, which must not start a load.
+            _LoadNewTree_OnChangeOf_PivotTreeComboSelectedIndex = false;
             PivotTreeComboItems.Clear();
+            _LoadNewTree_OnChangeOf_PivotTreeComboSelectedIndex = true;
             RaiseBrowseScopeChanged();
             // Returns the project's or team's pivot trees in both tables.
             List<Tier1>     existing    = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int) Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int) Telbevex.Base.Rel.RelTypes.Team_PivotTree }, [(int) Telbevex.Base.Objects.ObjTypes.PivotTree]);

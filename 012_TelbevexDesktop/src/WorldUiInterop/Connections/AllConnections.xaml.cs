@@ -21,8 +21,8 @@ namespace Telbevex.Desktop.WorldUiInterop.Connections
     public partial class AllConnections : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the markup. The control declares no content and no bindings of
-        /// its own.
+        /// InitializeComponent loads the markup, which lists the diagrams of its Diagrams_VM, each
+        /// drawn by a DiagramControl.
         /// </summary>
         public AllConnections()
         {
