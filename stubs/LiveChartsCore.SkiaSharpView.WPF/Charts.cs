@@ -133,9 +133,9 @@ namespace LiveChartsCore.SkiaSharpView.WPF
                 Series = Series ?? [],
                 LegendPosition = LegendPosition.Hidden,
             };
-            // Unset axes leave the core's default axes in place.
-            if (XAxes != null) chart.XAxes = XAxes;
-            if (YAxes != null) chart.YAxes = YAxes;
+            // Unset or empty axes leave the core's default axes in place (the core needs at least one).
+            if (XAxes?.Any() == true) chart.XAxes = XAxes;
+            if (YAxes?.Any() == true) chart.YAxes = YAxes;
             return chart;
         }
     }
