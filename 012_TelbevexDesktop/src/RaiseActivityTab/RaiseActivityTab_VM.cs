@@ -11,6 +11,7 @@ using Telbevex.Base.CompositeObjects.Tuples;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
+using Telbevex.Desktop.ChangeActivityStatus2;
 using Telbevex.Desktop.EmailDistribution;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.Desktop.RaiseActivityPicker;
@@ -233,11 +234,11 @@ namespace Telbevex.Desktop.RaiseActivityTab
             // of _template below guarded.
             if (!CanRaise || _template == null) return;
 
-            var args = BuildRaisePayloadArgs();
-            if (args == null) return;
-
             try
             {
+                var args = await BuildRaisePayloadArgsAsync();
+                if (args == null) return;
+
                 Update_Busy_Status(true, "Raising…");
                 var dataEntryResult = vm_DataEntry.GetResult();
 
@@ -310,7 +311,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
         }
 
         /// <summary>Pulls together the bits every raised change set carries. Null when the comments and files give no result.</summary>
-        public RaisePayloadArgs BuildRaisePayloadArgs()
+        public async Task<RaisePayloadArgs> BuildRaisePayloadArgsAsync()
         {
             var commentsAndFiles = vm_Comments.GetResults();
             // A null result from the comments part stops the raise before the busy state is set.
@@ -347,7 +348,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
                 // Every selected member is cast to User. A selection item of any other type would
                 // throw here.
                 foreach (var m in vm_SelectTeamMembers.Items) members.Add((User)m);
-                targetUserIds = members.ids();
+                targetUserIds = await ChangeSetFunctions.ResolveAeUserIdsAsync(members);
             }
 
             return new RaisePayloadArgs(vm_Finish.ResultState, special, targetParentAe, targetUserIds,
@@ -504,7 +505,7 @@ namespace Telbevex.Desktop.RaiseActivityTab
             bool teamSelected    = vm_SelectExecTeam.Items != null && vm_SelectExecTeam.Items.Count == 1;
             bool membersSelected = vm_SelectTeamMembers.Items != null && vm_SelectTeamMembers.Items.Count > 0;
 
-            // This mirrors the branches of BuildRaisePayloadArgs, but as the state each row will
+            // This mirrors the branches of BuildRaisePayloadArgsAsync, but as the state each row will
             // end in. For example, PC with one team gives PC_AllocatedTo_TL, and PC with no team gives
             // PC_Created. Other roles use vm_Finish.ResultState as it currently stands.
             var state = vm_Finish.IsPC ? (teamSelected ? ActivityInstance.State.PC_AllocatedTo_TL : ActivityInstance.State.PC_Created)

@@ -3,6 +3,7 @@ using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
+using Telbevex.Desktop.ChangeActivityStatus2;
 using Telbevex.Desktop.EmailDistribution;
 using Telbevex.Desktop.GeneralControls;
 using Telbevex.WpfInterop;
@@ -477,7 +478,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
                     foreach (Obj item in vm_SelectTeamMembers.Items)
                         items.Add((User)item);
 
-                    team_members = items.ids();
+                    team_members = await ChangeSetFunctions.ResolveAeUserIdsAsync(items);
                 }
                 else
                 {

@@ -86,6 +86,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			txtNodeTitle.TextChanged += OnNodeKnobChanged;
 			// Click comes after the binding has written IsGate, so the recompute sees the new value.
 			chkGate.Click += OnNodeKnobChanged;
+			chkShowWeights.Click += (_, _) => _vm?.OnNodeEdited();
 			// The weight is written on leaving the box, so a half-typed "0." is not turned back into "0".
 			txtNodeWeight.LostFocus += (_, _) => { if (_vm?.SelectedNode is not null) _vm.OnNodeWeightEdited(); };
 			btnDeleteLinker.Click += (_, _) => _vm?.RemoveSelectedLinker();

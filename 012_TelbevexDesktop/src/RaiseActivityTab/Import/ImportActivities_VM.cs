@@ -385,7 +385,7 @@ public class ImportActivities_VM : Base_VM
 			return;
 		}
 
-		RaiseActivityTab_VM.RaisePayloadArgs args = _tab.BuildRaisePayloadArgs();
+		RaiseActivityTab_VM.RaisePayloadArgs args = await _tab.BuildRaisePayloadArgsAsync();
 		// A null payload means the Raise window could not build one; nothing starts and IsRaising
 		// stays false.
 		if (args == null)

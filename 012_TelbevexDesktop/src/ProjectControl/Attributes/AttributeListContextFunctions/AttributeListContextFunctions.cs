@@ -67,7 +67,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             // The last argument is the next position after every item now in the list, so with 12
             // items the first new attribute gets 13.
             await win.Init_AddAsync(menu.attList._vm._parent,
-                                DataAtt.Category.Project,
+                                DataAtt.Category.ActivityTemplate,
                                 menu.attList._vm.AllItems.Count + 1);
             var grdChild = menu.ParentWindows_GridOverlay();
             grdChild.Visibility = Visibility.Visible;
@@ -160,7 +160,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes.AttributeListContextFunctio
             win.CancelClicked += OnAa_CancelClicked;
             win.OkClicked += OnAa_OkClicked;
             await win.Init_EditAsync(menu.attList._vm._parent,
-                                DataAtt.Category.Project,
+                                DataAtt.Category.ActivityTemplate,
                                 dataAtts);
             var grdChild = menu.ParentWindows_GridOverlay();
             grdChild.Visibility = Visibility.Visible;
