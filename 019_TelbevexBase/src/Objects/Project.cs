@@ -293,7 +293,7 @@ namespace Telbevex.Base.Objects {
             return dbInfoWorld.B is DbConnInfo.Category.DAD_v13 or DbConnInfo.Category.DAD_v14;
         }
 
-        public override ObjTypes ObjType {
+        public override ObjTypes A {
             get { return ObjTypes.Project; }
         }
 

@@ -9,7 +9,7 @@ namespace Telbevex.Base.Objects
     /// </summary>
     public class Root : Obj
     {
-        public override ObjTypes ObjType
+        public override ObjTypes A
         {
             get { return ObjTypes.Root; }
         }

@@ -87,6 +87,15 @@ public class ActivityDetailsJobsTests
     }
 
     [Fact]
+    public void Workflow_steps_take_the_loaded_project_row_as_the_project_control_step()
+    {
+        // The project's assignment row arrives with a parent built from its type code.
+        var ai = new ActivityInstance { Assignments = new() { new() { Parent = Obj.ObjFromType(ObjTypes.Project) } } };
+        Assert.True(WorkflowSteps.HasProjectRow(ai));
+        Assert.Single(WorkflowSteps.Build(ai, new Project()));
+    }
+
+    [Fact]
     public void Details_window_opens_at_four_fifths_of_the_screen_within_its_margins()
     {
         Assert.Equal((1536d, 1040d), DetailsWindowSizeRules.OpenSize(null, 1920, 1080, 800, 500));

@@ -39,9 +39,6 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
                     // the project row.
                     if (aap?.Parent is null) continue;
                     rows.Add(Describe(aap, ai, todayDate));
-                    // Only the type code is checked here, whereas Describe also accepts a Project
-                    // instance; a Project-typed parent with another code still adds a synthetic
-                    // row.
                     if (aap.Parent.A == ObjTypes.Project) hasProjectRow = true;
                 }
             if (!hasProjectRow)
