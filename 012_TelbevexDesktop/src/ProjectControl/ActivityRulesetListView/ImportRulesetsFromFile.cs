@@ -240,7 +240,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
             t != DataAtt.DataTypes.SectionHeader &&
             t != DataAtt.DataTypes.AttachmentBlock &&
             t != DataAtt.DataTypes.ImageBlock &&
-            t != DataAtt.DataTypes.SetHeader;
+            t != DataAtt.DataTypes.SetHeader &&
+            t != DataAtt.DataTypes.TextBlock &&
+            t != DataAtt.DataTypes.HyperlinkBlock;
 
         /// <summary>
         /// Links each attribute to the template in JSON order. row counts links, so after_slot is 0
@@ -389,6 +391,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                     case DataAtt.DataTypes.AttachmentBlock:
                     case DataAtt.DataTypes.ImageBlock:
                     case DataAtt.DataTypes.SetHeader:
+                    case DataAtt.DataTypes.TextBlock:
+                    case DataAtt.DataTypes.HyperlinkBlock:
 
                         // An item set needs its set before its object exists; without a set nothing is created.
                         int placedSetId = 0;
@@ -458,7 +462,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 }
                                 break;
 
-                            case (int)DataAtt.DataTypes.PickList:
+                            case (int)DataAtt.DataTypes.TextBlock:
+                            case (int)DataAtt.DataTypes.HyperlinkBlock:
 
                                 // The guard checks index 0 but writes the Verbose index; these are
                                 // the same record only if Verbose is 0.

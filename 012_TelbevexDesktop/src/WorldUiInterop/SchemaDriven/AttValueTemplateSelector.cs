@@ -85,7 +85,7 @@ public sealed partial class KedgeAttRow
 			D = att.Label,
 			// Numeric/bool/path display types render their own handled branches (alignment,
 			// toggle, attachment glyph); everything else is plain text — same as the importer.
-			E = DataAtt.Category.ExternalSystem
+			E = DataAtt.Category.ActivityTemplate
 			};
 		dataAtt.DataRec = new DataRec ( dataAtt.id, 0, typed, raw );
 
