@@ -32,11 +32,13 @@ namespace Telbevex.Desktop.ContextFunctions
             switch (role)
             {
                 case Base.TelbevexConstants.TelbevexRoles.PC:
+                case Base.TelbevexConstants.TelbevexRoles.PCA:
                 case Base.TelbevexConstants.TelbevexRoles.PV:
                     return dsWpf.GetForPC();
                 case Base.TelbevexConstants.TelbevexRoles.PE:
                     return dsWpf.GetForPE();
                 case Base.TelbevexConstants.TelbevexRoles.TL:
+                case Base.TelbevexConstants.TelbevexRoles.TLA:
                 case Base.TelbevexConstants.TelbevexRoles.TV:
                     return dsWpf.GetForTL();
                 case Base.TelbevexConstants.TelbevexRoles.TM:
@@ -119,11 +121,12 @@ namespace Telbevex.Desktop.ContextFunctions
             // collect the activities they are assigned to. Other roles get empty relation lists.
             if (ais_ids.Count > 0)
             {
-                // Roles outside TL, TV and TM make no relation call, so every activity gets an
+                // Roles outside TL, TLA, TV and TM make no relation call, so every activity gets an
                 // empty team list.
                 switch (App.CurrentRole)
                 {
                     case Base.TelbevexConstants.TelbevexRoles.TL:
+                    case Base.TelbevexConstants.TelbevexRoles.TLA:
                     case Base.TelbevexConstants.TelbevexRoles.TV:
                         team_relations = await Tools.AE.GetRelParentMatchesAsync(ais_ids, (int)Base.Rel.RelTypes.Team_ActivityInstance);
                         break;

@@ -157,7 +157,7 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
             var inboxResults = await Tools.AE.GetInboxesAsync(
                 teamAE_id: App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
                 limitToTeam: App.Proj_or_TeamAE() is Team,
-                limitToUser: App.CurrentRole != TelbevexConstants.TelbevexRoles.PCA,
+                limitToUser: App.CurrentRole == TelbevexConstants.TelbevexRoles.TM,
                 visibleActivityStates: parentInboxes.visibleActivityStates,
                 tempTableRef: subset.TempTableRef,
                 alertIndex: parentInboxes.Context == Contexts.ByActivityAlert ? 1 : 0,

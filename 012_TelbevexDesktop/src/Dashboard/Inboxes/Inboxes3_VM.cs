@@ -125,7 +125,7 @@ namespace Telbevex.Desktop.Dashboard.Inboxes
             if (Context == Contexts.ByActivityAlert) alert_dims = 1;
             var inboxResults = await Tools.AE.GetInboxesAsync(App.CurrentScopeContainer.CurrentPivotTreeFilter.limitToTeamAE_id,
                   limitToTeam: App.Proj_or_TeamAE() is Team,
-                  limitToUser: App.CurrentRole != TelbevexConstants.TelbevexRoles.PCA,
+                  limitToUser: App.CurrentRole == TelbevexConstants.TelbevexRoles.TM,
                   visibleActivityStates: visibleActivityStates,
                   tempTableRef: subset.TempTableRef,
                   alertIndex: alert_dims,

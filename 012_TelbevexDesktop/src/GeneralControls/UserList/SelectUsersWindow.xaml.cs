@@ -55,6 +55,8 @@ namespace Telbevex.Desktop.GeneralControls.UserList
         {
             _selected   = null;
             _selecteds  = null;
+            // SelectTeamMembers.Go reads the list's own selection, so that is cleared too.
+            ((UserList_VM)this.DataContext)._selecteds = null;
             this.DialogResult = true;
             this.Close();
         }

@@ -277,8 +277,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
 
       switch (App.CurrentRole)
       {
-        case TelbevexRoles.PCA:
-        case TelbevexRoles.PC:
+        case TelbevexRoles.TLA:
+        case TelbevexRoles.TL:
 
           foreach (Tier1 rp in await Tools.AE.GetRelParentMatchesAsync(ids, 34) ?? new List<Tier1>())
           {
