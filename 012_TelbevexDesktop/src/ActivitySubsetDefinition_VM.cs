@@ -138,6 +138,7 @@ namespace Telbevex.Desktop
                         await Init_FromSavedScope_SearchAsync();
                     }
                     break;
+                case SavedScope.ScopeSource.ActivityIds:
                 case SavedScope.ScopeSource.FlaggedActivities:
                     {
                         await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.AE_ActivityIds, MatchOn.AttribValue);
@@ -146,6 +147,11 @@ namespace Telbevex.Desktop
                 case SavedScope.ScopeSource.Assets:
                     {
                         await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.World_ViewHierarchy, MatchOn.AttribValue);
+                    }
+                    break;
+                case SavedScope.ScopeSource.UserDrivenEvents:
+                    {
+                        await Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category.AE_UserDrivenEvent, MatchOn.AttribValue);
                     }
                     break;
                 case SavedScope.ScopeSource.AllTeams:
@@ -450,8 +456,10 @@ namespace Telbevex.Desktop
             switch (this.savedScope.C)
             {
                 case SavedScope.ScopeSource.PivotTree:
+                case SavedScope.ScopeSource.ActivityIds:
                 case SavedScope.ScopeSource.FlaggedActivities:
                 case SavedScope.ScopeSource.Assets:
+                case SavedScope.ScopeSource.UserDrivenEvents:
                 case SavedScope.ScopeSource.AllTeams:
                     var result = await Tools.AE.TryBuildPivotTableAsync(this.filter);
                     TempTableRef = result.Item1;
