@@ -40,7 +40,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
         }
 
         /// <summary>
-        /// Returns a subscriber row for each user of the project's teams or of the team,
+        /// Returns a subscriber row for each approved user of the project or of the team,
         /// with their email subscription for the alert type where one exists.
         /// When availableOnly is true, only subscriptions with an rtC of 0 to 3 are matched.
         /// </summary>
@@ -52,7 +52,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             // positive.
             List<Rel>? telbevex_rels = null;
             if (isProject)
-                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.Project_Team, new List<int> { proj_or_teamTelbevex_id });
+                telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.Project_User, new List<int> { proj_or_teamTelbevex_id });
             else if (proj_or_teamTelbevex_id > 0)
                 telbevex_rels = await Tools.Telbevex.GetChildMatchesAsync(Base.Rel.RelTypes.Team_User, new List<int> { proj_or_teamTelbevex_id });
             if (telbevex_rels == null || telbevex_rels.Count == 0)
@@ -62,9 +62,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             var telbevex_user_ids = new List<int>();
             foreach (var r in telbevex_rels)
             {
-                    // Only rels whose rtB is 1 name users; any other rtB value is skipped.
+                    // Only approved memberships (rtB 1) are kept; any other rtB value is skipped.
                     if (r.rtB != 1)    
-                        continue;                // must be a user (not team)
+                        continue;
                     // Duplicate user ids are kept only once.
                     if (!telbevex_user_ids.Contains(r.idC))
                         telbevex_user_ids.Add(r.idC);

@@ -23,7 +23,9 @@ internal sealed class DesktopFeatureFlags : IFeatureFlags
     /// </summary>
     static readonly Dictionary<AppFeature, SpecialProjectFlags> ProjectDrivenFeatures = new()
     {
+        { AppFeature.ResourceRoles,                SpecialProjectFlags.IsEvmsEnabled },
         { AppFeature.Evms,                         SpecialProjectFlags.IsEvmsEnabled },
+        { AppFeature.ActualHours,                  SpecialProjectFlags.IsEvmsEnabled },
         { AppFeature.EarnedValue,                  SpecialProjectFlags.IsEvmsEnabled },
         { AppFeature.WbsScheduling,                SpecialProjectFlags.IsWbsSchedulingEnabled },
         { AppFeature.Operations,                   SpecialProjectFlags.IsOpsAndMaintenanceProject },
@@ -82,7 +84,7 @@ internal sealed class DesktopFeatureFlags : IFeatureFlags
         // The SpecialProjectFlags bits are stored in the project's C field.
         var flags = (SpecialProjectFlags)((Telbevex.Base.Objects.Obj)project).C;
 
-        // One project bit may turn on more than one feature (IsEvmsEnabled turns on two).
+        // One project bit may turn on more than one feature (IsEvmsEnabled turns on four).
         return flags.HasFlag(projectFlag);
     }
 
