@@ -106,7 +106,7 @@ public sealed partial class KedgeAttRow
 
 	/// <summary>
 	/// True when the raw text reads as a value of the type: numbers and money parse as numbers,
-	/// booleans as true/false or 1/0, dates as dates; every other type and an empty value read.
+	/// booleans as true/false or 1/0, dates as tick counts; every other type and an empty value read.
 	/// </summary>
 	private static bool ReadsAs ( DataAtt.DataTypes type, string raw )
 		{
@@ -119,7 +119,9 @@ public sealed partial class KedgeAttRow
 			case DataAtt.DataTypes.Boolean:
 				return bool.TryParse ( raw, out _ ) || raw == "0" || raw == "1";
 			case DataAtt.DataTypes.Date:
-				return DateTime.TryParse ( raw, CultureInfo.InvariantCulture, DateTimeStyles.None, out _ );
+				// A date value is a tick count (KedgeProjection.FormatValue), as the date cell reads it.
+				return long.TryParse ( raw, NumberStyles.None, CultureInfo.InvariantCulture, out long ticks )
+					&& ticks > DateTime.MinValue.Ticks && ticks < DateTime.MaxValue.Ticks;
 			default:
 				return true;
 			}
