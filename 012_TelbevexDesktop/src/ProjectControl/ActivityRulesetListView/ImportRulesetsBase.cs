@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
          bool found = false;
 
          // Looking down the tree to see if the folder exists already. If exists, we will use it.
-         foreach (Tier1 t1item in await Tools.AE.GetRelChildMatchesAsTier1Async(current_idP, new List<int> { (int)ObjTypes.Folder }, new List<int> { ViewFolderCategoryCode }))
+         foreach (Tier1 t1item in await Tools.AE.GetRelChildMatchesAsTier1Async(current_idP, new List<int> { (int)RelTypes.RulesetViewFolders }, new List<int> { ViewFolderCategoryCode }))
          {
             // Matching is by exact, case-sensitive name; the first child with that name is reused.
             if (t1item.o1.D == path[index])

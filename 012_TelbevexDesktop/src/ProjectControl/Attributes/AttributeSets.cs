@@ -538,10 +538,10 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
 
         private static async Task<DataAtt> CreateShadowAsync(DataAtt master, int slot)
         {
-            // The shadow copies the master's B, data type and name but always has the Project
+            // The shadow copies the master's B, data type and name but always has the ActivityTemplate
             // category, whatever the master's category is.
             var shadow = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, master.B, (int)master.C, master.D,
-                                                                       (int)DataAtt.Category.Project) as DataAtt;
+                                                                       (int)DataAtt.Category.ActivityTemplate) as DataAtt;
 
             if (shadow is null) return null;
 
@@ -738,7 +738,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             if (setId <= 0) throw new InvalidOperationException("The set '" + name + "' could not be made.");
 
             var created = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, projectId, (int)kind, "Result",
-                                                                        (int)DataAtt.Category.Project);
+                                                                        (int)DataAtt.Category.ActivityTemplate);
             var attribute = created as DataAtt;
 
             // A created object that is not a DataAtt is wrapped in one, taking the data type and
@@ -751,7 +751,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                     B = created.B,
                     C = kind,
                     D = created.D,
-                    E = DataAtt.Category.Project
+                    E = DataAtt.Category.ActivityTemplate
                 };
             }
 
