@@ -3,6 +3,7 @@ using Telbevex.Base.Business.Xer;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
+using Telbevex.L4.Toolbox.AE.Tools.Attributes;
 using Telbevex.L4.Toolbox.AE.Tools.Changesets;
 using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
@@ -229,5 +230,19 @@ public class AeToolJobsTests
 
         Assert.True(r.Success, r.UserMessage);
         Assert.Contains("\"SpecialCircumstances_ids\":[77]", h.Only("ChangeSet/Receive").Query["payloadJson"]);
+    }
+
+    [Fact]
+    public async Task Picklist_requery_gets_each_attribute_with_its_world_object_link()
+    {
+        using var h = new AeHarness();
+        h.Answer("Attribute/LinkedPicklist", "{\"rows\":[{\"parentAttribute\":{\"id\":3,\"a\":501,\"c\":7,\"d\":\"Room\",\"e\":3},\"childIds\":[4]}]}");
+        h.Answer("Rel/ChildrenByParent", "[{\"id\":9,\"parentId\":3,\"rtA\":71,\"rtB\":77}]");
+
+        var r = await h.Run(new GetLinkedPicklistAttributesTool(), new GetLinkedPicklistAttributesInput());
+
+        var item = Assert.Single(r.Value!);
+        Assert.Equal(77, ((Telbevex.Base.Rel.Rel_Attribute_WorldObject)item.rel0).idE);
+        Assert.Contains("idP=3", h.Only("Rel/ChildrenByParent").RawQuery);
     }
 }
