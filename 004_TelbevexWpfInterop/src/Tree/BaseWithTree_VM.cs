@@ -76,7 +76,7 @@ namespace Telbevex.WpfInterop.Tree
 
     public virtual async Task RefreshRoot(Dispatcher dispatcher)
     {
-      RefreshClicked();
+      base.RefreshClicked();
 
       GenericNode_VM root = Core.TreeRoot_DataNode;
       if (root == null) return;

@@ -48,11 +48,11 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 
             // Dependency-map catalogue is fetched on load and whenever the compare tab is selected.
             Loaded += async (_, _) => await _vm.LoadCompareMapsAsync();
-            // Fires on every tab switch, and also for selection changes that bubble up from inner
-            // controls. The map catalogue is reloaded only when the compare tab ends up selected.
-            tabs.SelectionChanged += async (_, _) =>
+            // Selection changes of inner controls bubble up here too; only a tab switch reloads the
+            // catalogue, so picking a map does not clear the pick.
+            tabs.SelectionChanged += async (_, e) =>
             {
-                if (tabs.SelectedItem == tiCompare)
+                if (e.OriginalSource == tabs && tabs.SelectedItem == tiCompare)
                     await _vm.LoadCompareMapsAsync();
             };
         }
