@@ -63,7 +63,7 @@ public partial class CombinedProperties : UserControl
             var sa    = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.RecurringInterval].DataRec;
             if (sa != null) recInt = (int)sa.vDouble();
             // A missing or non-positive stored interval falls back to 4, which selects the
-            // Quarterly item by its Tag.
+            // Monthly item by its Tag.
             if (recInt <= 0)  recInt = 4;
 
             foreach (ComboBoxItem item in cboRecurringInterval.Items)
@@ -78,18 +78,18 @@ public partial class CombinedProperties : UserControl
             int recTrigger = 0;
             sa = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.RecurringTrigger].DataRec;
             if (sa != null) recTrigger = (int)sa.vDouble();
-            // A missing or non-positive trigger falls back to 2, so index 1, "On schedule", is
-            // selected.
+            // A missing or non-positive trigger falls back to 2, so index 1, "Team Leader First
+            // Approve", is selected.
             if (recTrigger <= 0)  recTrigger = 2;
 
             // Stored trigger values are 1-based while combo indexes are 0-based; a stored value
-            // above 2 gives an index past the items.
+            // above 3 gives an index past the items.
             cboRecurringTrigger.SelectedIndex = recTrigger - 1;
 
             int recSpawn = 0;
             sa = _ruleset.SystemAtts[(int)ActivityRuleset.SysAttIdx.RecurringDateSpawn].DataRec;
             if (sa != null) recSpawn = (int)sa.vDouble();
-            // A missing date rule falls back to 1, "From due date".
+            // A missing date rule falls back to 1, "Triggered Date + Interval".
             if (recSpawn <= 0)  recSpawn = 1;
 
             cboRecurringDateSpawn.SelectedIndex = recSpawn - 1;

@@ -473,9 +473,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
          UserDrivenEvent ude = await Tools.AE.CreateUserDrivenEventInstanceAsync(
             22,
+            0,
             (int)this.CurrState,
             (int)newState,
-            0,
             summary,
             "");
 
