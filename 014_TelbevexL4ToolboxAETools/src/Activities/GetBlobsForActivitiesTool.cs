@@ -38,7 +38,8 @@ public sealed class GetBlobsForActivitiesTool : IAETool<GetBlobsForActivitiesInp
         }
 
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
-        var gen = await (await pipe.ApiAsync()).Activity_Blobs_POSTAsync(
+        var api = await pipe.ApiAsync();
+        var gen = await api.Activity_Blobs_POSTAsync(
             untrusted_user_id: pipe.currentUser.id,
             proj_id: pipe.proj_id,
             teamTelbevex_id: pipe.teamTelbevex_id,
@@ -59,6 +60,19 @@ public sealed class GetBlobsForActivitiesTool : IAETool<GetBlobsForActivitiesInp
                 // result may hold fewer entries than the service sent.
                 if (legacy is BlobFile bf) result.Add(bf);
             }
+        }
+
+        // The rows carry no system atts, while callers read each file's extension and name
+        // (IsPdf, IsImage, the cache file name), so those come in one batch.
+        if (result.Count > 0)
+        {
+            var atts = await api.Data_GetSystemAttsBatch_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
+                new Telbevex_L3_Operations_DataGetSystemAttsManyInput { ObjIds = result.Select(b => b.id).ToList(), ObjTypeId = (int)ObjTypes.BlobFile });
+            ApiShim.ThrowIfFaulted(atts?.Item1, "Primitives/Data/SystemAttsBatch");
+            foreach (var row in atts?.Item2 ?? [])
+                if (row != null && result.Find(b => b.id == row.ObjId) is BlobFile bf)
+                    ApiShim.PopulateSystemAtts(bf, ApiShim.ToLegacyDataAttsFromSystemAtts(row.SystemAtts, (int)ObjTypes.BlobFile));
         }
 
         return AEToolResult<List<BlobFile>?>.Ok(result, new TrafficRouterCallInfo(ToolId));

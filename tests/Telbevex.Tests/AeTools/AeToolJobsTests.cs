@@ -245,4 +245,17 @@ public class AeToolJobsTests
         Assert.Equal(77, ((Telbevex.Base.Rel.Rel_Attribute_WorldObject)item.rel0).idE);
         Assert.Contains("idP=3", h.Only("Rel/ChildrenByParent").RawQuery);
     }
+
+    [Fact]
+    public async Task Blobs_for_activities_come_with_their_file_extension_for_the_pdf_export()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/Blobs", "{\"blobs\":[{\"id\":70,\"a\":615,\"d\":\"Report\"}]}");
+        h.Answer("Data/GetSystemAttsBatch", "[{\"objId\":70,\"systemAtts\":[{\"definition\":{\"id\":1104,\"dataKind\":1},\"dataRec\":{\"attId\":1104,\"objId\":70,\"rowId\":5,\"value\":{\"kind\":1,\"raw\":\"pdf\"}}}]}]");
+
+        var r = await h.Run(new GetBlobsForActivitiesTool(), new GetBlobsForActivitiesInput(new List<int> { 42 }));
+
+        Assert.True(Assert.Single(r.Value!).IsPdf());
+        Assert.Contains("\"objTypeId\":615", h.Only("Data/GetSystemAttsBatch").Body);
+    }
 }

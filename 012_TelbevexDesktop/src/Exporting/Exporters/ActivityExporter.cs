@@ -231,6 +231,7 @@ namespace Telbevex.Desktop.Exporting.Exporters
             {
                 foreach (var xo in afe.afl.DadWrapper.RefFiles)
                 {
+                    await CoreServices.Files.LoadExternalFileAsync(xo, false);
                     string path = await CoreServices.Attachments.FromExternalFile(xo).GetFilename();
                     var file = new PdfMergeFile(path) { DisplayName = xo.D };
                     if ((file.IsPdf() && content.LinkedPdfs) || (file.IsImage() && content.LinkedImages))
