@@ -385,15 +385,25 @@ public class ImportActivities_VM : Base_VM
 			return;
 		}
 
-		RaiseActivityTab_VM.RaisePayloadArgs args = await _tab.BuildRaisePayloadArgsAsync();
+		// Set before the payload is built, as that may wait on the server and a second click must
+		// not start the same rows again.
+		IsRaising = true;
+		RaiseActivityTab_VM.RaisePayloadArgs args = null;
+		try
+		{
+			args = await _tab.BuildRaisePayloadArgsAsync();
+		}
+		finally
+		{
+			if (args == null) IsRaising = false;
+		}
 		// A null payload means the Raise window could not build one; nothing starts and IsRaising
-		// stays false.
+		// is false again.
 		if (args == null)
 		{
 			return;
 		}
 
-		IsRaising = true;
 		ShowStatus("", false);
 		var clock = Stopwatch.StartNew();
 		int raisedThisTime = 0;
