@@ -42,7 +42,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 			var scope = new SavedScope
 			{
 				B = current.Category,
-				C = SavedScope.ScopeSource.CurrentFilter,
+				C = SavedScope.ScopeSource.PivotTree,
 				D = scopedToTree.D
 			};
 			if (input.WriteToDatabase)

@@ -8,6 +8,7 @@ using Telbevex.L4.Toolbox.AE.Tools.Changesets;
 using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
+using Telbevex.L4.Toolbox.AE.Tools.Scopes;
 using Telbevex.L4.Toolbox.AE.Tools.Search;
 using Telbevex.L4.Toolbox.AE.Tools.Wbs;
 using Xunit;
@@ -257,5 +258,28 @@ public class AeToolJobsTests
 
         Assert.True(Assert.Single(r.Value!).IsPdf());
         Assert.Contains("\"objTypeId\":615", h.Only("Data/GetSystemAttsBatch").Body);
+    }
+
+    [Fact]
+    public async Task Saving_a_scope_creates_it_as_a_pivot_tree_scope()
+    {
+        using var h = new AeHarness();
+        h.Scope.CurrentPivotTreeFilter = new Telbevex.Base.Objects.PivotTree.PivotTreeFilter();
+        h.Scope.ScopedToPivotTree = new Telbevex.Base.Objects.PivotTree.PivotTree { id = 3, D = "By area" };
+        h.Services.Register<Telbevex.L4.Toolbox.Core.ISavedScopePopulator>(new KeepScope());
+        h.Answer("Obj/CreateWithAtts", "{\"id\":17}");
+        h.Answer("Data/GetSystemAtts", "[]");
+        h.Answer("PrimitivesRel/Create", "1");
+
+        var r = await h.Run(new CreateSavedScopeTool(), new CreateSavedScopeInput(4, true));
+
+        Assert.Equal(17, r.Value!.id);
+        // the loaders open a stored scope by its source, and only PivotTree reads the tree slots written here
+        Assert.Contains($"\"c\":{(int)Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.PivotTree}", h.Only("Obj/CreateWithAtts").Body);
+    }
+
+    private sealed class KeepScope : Telbevex.L4.Toolbox.Core.ISavedScopePopulator
+    {
+        public void PopulateFromCurrentState(Telbevex.Base.Objects.PivotTree.SavedScope target) { }
     }
 }

@@ -182,7 +182,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       var names = new System.Collections.Generic.Dictionary<int, string>();
       var rg = new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsInput(
         1,
-        OrderBy: "d");
+        OrderBy: "d", Target: Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge);
       var qr = await GeneralContext.Tools.Execute(new Telbevex.L4.Toolbox.AE.Tools.Primitives.QueryObjsTool(), rg);
       // On failure the empty dictionary is returned and kept in the cache.
       if (qr.Success)
@@ -205,7 +205,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       for (int i = 0; i < ids.Count; i += ChunkSize)
       {
         // For example, 1200 ids are queried as chunks of 500, 500 and 200.
-        var rg = new Telbevex.L4.Toolbox.AE.Tools.Primitives.ParentsByChildInput(ids.GetRange(i, System.Math.Min(ChunkSize, ids.Count - i)), 1);
+        var rg = new Telbevex.L4.Toolbox.AE.Tools.Primitives.ParentsByChildInput(ids.GetRange(i, System.Math.Min(ChunkSize, ids.Count - i)), 1, Telbevex.L4.Toolbox.Core.ToolDbTarget.Kedge);
         var qr = await GeneralContext.Tools.Execute(new Telbevex.L4.Toolbox.AE.Tools.Primitives.ParentsByChildTool(), rg);
         // A failed chunk is skipped, so its folders simply have no children.
         if (!qr.Success) continue;
