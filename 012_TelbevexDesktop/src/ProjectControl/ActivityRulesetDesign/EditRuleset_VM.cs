@@ -342,7 +342,8 @@ public class EditRuleset_VM : Base_VM
                 var saved = await PerformSaveAsync(comments, fileAdditions);
                 SaveConfirmed = saved;
                 return SaveConfirmed;
-            });
+            },
+            logEventOnSave: true);
         confirmVM.UseSummary(summary, Ruleset.D);
 
         changeConfigWindow.csc.DataContext = confirmVM;
