@@ -790,6 +790,12 @@ namespace Telbevex.UI.Core.ActivityDetails
 
             Ruleset_Name = _ar.D;
 
+            // The loaded ruleset carries no requirement list; it is read from the ruleset's
+            // qualification links (their AE copies), as the activity-type editor stores them.
+            _ar.QualificationRequirements ??= (await _ae.GetObjsAsync((await _ae.GetRelMatchesAsync(
+                new Rel_ActivityRuleset_UserQualificationType { idP = _ar.id })).Select(r => r.idC).ToList()))
+                .OfType<UserQualificationType>().ToList();
+
             if (_ar.QualificationRequirements != null && _ar.QualificationRequirements.Count > 0)
             {
                 QualificationRequirements_Description = string.Join(", ", _ar.QualificationRequirements.Select(q => q.DisplayName));

@@ -2,13 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Telbevex.Base;
+using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Base.ViewModels.ActivityDetails;
 using Telbevex.Base.ViewModels.ActivityDetails.Drafts;
+using Telbevex.Tests.AeTools;
+using Telbevex.UI.Core.Abstractions;
+using Telbevex.UI.Core.ActivityDetails;
 using Telbevex.UI.Core.ActivityDetails.Drafts;
+using Telbevex.UI.Core.Toolsets;
 using Xunit;
 
 namespace Telbevex.Tests.ActivityDetails;
@@ -103,5 +109,30 @@ public class ActivityDetailsJobsTests
         // A hand-edited or stale size opens as if none were saved.
         foreach (var bad in new[] { "800", "0,600", "800,Infinity" })
             Assert.Equal((1536d, 1040d), DetailsWindowSizeRules.OpenSize(bad, 1920, 1080, 800, 500));
+    }
+
+    [Fact]
+    public async Task Status_card_reads_the_types_required_qualifications_from_the_links_the_editor_saves()
+    {
+        using var h = new AeHarness();
+        h.Answer("Rel/ChildrenByParent", "[{\"id\":3,\"parentId\":8,\"childId\":12,\"rtA\":79}]");
+        h.Answer("Obj/GetBatch", "[{\"id\":12,\"a\":634,\"c\":40,\"d\":\"Confined space\"}]");
+        var ar = new ActivityRuleset { id = 8 };
+        var afl = new ActivityFullyLoaded { Activity = new ActivityInstance { id = 42, Assignments = new() }, ActivityRuleset = ar };
+        var vm = new StatusViewModel(afl, new AeToolset(() => h.Dispatcher, () => 7), new TelbevexToolset(() => h.Dispatcher),
+            null!, DispatchProxy.Create<ISessionContext, NoSession>(), null!, null!, null!);
+
+        await vm.Refresh();
+
+        Assert.Equal((true, "Confined space"), (vm.AreQualificationRequirementsVisible, vm.QualificationRequirements_Description));
+        Assert.Equal(40, Assert.Single(ar.QualificationRequirements).C);
+        Assert.Contains($"rtA={(int)RelTypes.ActivityRuleset_UserQualificationType}", h.Only("Rel/ChildrenByParent").RawQuery);
+    }
+
+    /// <summary>A session with nothing in it: every member answers its type's default.</summary>
+    public class NoSession : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? m, object?[]? args) =>
+            m!.ReturnType.IsValueType && m.ReturnType != typeof(void) ? Activator.CreateInstance(m.ReturnType) : null;
     }
 }
