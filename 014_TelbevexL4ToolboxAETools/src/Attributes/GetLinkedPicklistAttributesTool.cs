@@ -47,20 +47,31 @@ public sealed class GetLinkedPicklistAttributesTool : IAETool<GetLinkedPicklistA
             // System attributes are filled in before the object is added, so every returned o1
             // carries them.
             ApiShim.PopulateSystemAttsFromSimple(parentObj, row.ParentSystemAtts);
-            // rel0 is the attribute's link to its world object (idE = rtB), which the requery reads.
-            var link = await (await pipe.ApiAsync()).Rel_ChildrenByParent_GETAsync(
-                parentObj.id, (int)Telbevex.Base.Rel.RelTypes.Attribute_WorldObject,
-                pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
-                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
-            ApiShim.ThrowIfFaulted(link?.Item1, "Primitives/Rel/ChildrenByParent");
             // hasChildren is true when ChildIds has at least one entry and false for null or
             // empty, and the child ids themselves are dropped.
             result.Add(new Tier1
             {
-                rel0        = ApiShim.ToLegacyRels(link?.Item2).FirstOrDefault(),
                 o1          = parentObj,
                 hasChildren = row.ChildIds is { Count: > 0 }
             });
+        }
+
+        // rel0 is each attribute's link to its world object (idE = rtB), which the requery reads;
+        // the links of all attributes come in one batch.
+        if (result.Count > 0)
+        {
+            var links = await (await pipe.ApiAsync()).Rel_ChildrenByParentBatch_POSTAsync(
+                pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
+                Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
+                new Telbevex_L3_Operations_RelGetChildrenByParentInput
+                {
+                    ParentIds = result.Select(t => t.o1.id).ToList(),
+                    RelTypeId = (int)Telbevex.Base.Rel.RelTypes.Attribute_WorldObject,
+                });
+            ApiShim.ThrowIfFaulted(links?.Item1, "Primitives/Rel/ChildrenByParentBatch");
+            var rels = ApiShim.ToLegacyRels(links?.Item2);
+            foreach (var t in result)
+                t.rel0 = rels.FirstOrDefault(r => r.idP == t.o1.id);
         }
         return AEToolResult<List<Tier1>>.Ok(result, new TrafficRouterCallInfo(ToolId));
     }

@@ -238,13 +238,13 @@ public class AeToolJobsTests
     {
         using var h = new AeHarness();
         h.Answer("Attribute/LinkedPicklist", "{\"rows\":[{\"parentAttribute\":{\"id\":3,\"a\":501,\"c\":7,\"d\":\"Room\",\"e\":3},\"childIds\":[4]}]}");
-        h.Answer("Rel/ChildrenByParent", "[{\"id\":9,\"parentId\":3,\"rtA\":71,\"rtB\":77}]");
+        h.Answer("Rel/ChildrenByParentBatch", "[{\"id\":9,\"parentId\":3,\"rtA\":71,\"rtB\":77}]");
 
         var r = await h.Run(new GetLinkedPicklistAttributesTool(), new GetLinkedPicklistAttributesInput());
 
         var item = Assert.Single(r.Value!);
         Assert.Equal(77, ((Telbevex.Base.Rel.Rel_Attribute_WorldObject)item.rel0).idE);
-        Assert.Contains("idP=3", h.Only("Rel/ChildrenByParent").RawQuery);
+        Assert.Contains("\"parentIds\":[3]", h.Only("Rel/ChildrenByParentBatch").Body);
     }
 
     [Fact]
