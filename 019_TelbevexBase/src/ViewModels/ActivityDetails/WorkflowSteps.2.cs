@@ -71,9 +71,7 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
 
         public static WorkflowStepRow Describe(CompositeObjects.ActivityAssignmentAndPlan aap, ActivityInstance ai, DateTime today)
         {
-            // Either test marks the project row, so the synthetic row built from a bare new
-            // Project() still lands here.
-            bool isProjectRow = aap.Parent?.A == ObjTypes.Project || aap.Parent is Project;
+            bool isProjectRow = aap.Parent?.A == ObjTypes.Project;
             return isProjectRow ? DescribeProject(aap, ai, today) : DescribeTeam(aap, ai);
         }
 
