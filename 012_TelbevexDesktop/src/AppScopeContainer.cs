@@ -12,6 +12,7 @@ using Telbevex.Desktop.ChangeActivityStatus2;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.ScopesAndReports.ScopesTree;
 using Telbevex.L4.Toolbox.AE.Schema;
+using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.AE.Tools.Templates;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Layers;
@@ -50,8 +51,9 @@ namespace Telbevex.Desktop
 		public List<XObj> CachedLayers { get; private set; } = new();
 
 		/// <summary>
-		/// The qualification types an activity type may require (Teams panel). Nothing on the API
-		/// lists them, so it stays empty and the panel says none are configured.
+		/// The qualification types an activity type may require (Teams panel), read from the master
+		/// database in Init_UI_Core; if that read fails it stays empty and the panel says none are
+		/// configured.
 		/// </summary>
 		public List<UserQualificationType> validQualifications { get; } = new();
 
@@ -177,6 +179,12 @@ namespace Telbevex.Desktop
 			}
 
 			CurrentPivotTreeFilter = GetNewPivotTreeFilter();
+
+			var qtypes = await GeneralContext.Tools.Execute(
+				new QueryObjsTool(),
+				new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
+			if (qtypes.Success)
+				validQualifications.AddRange(qtypes.Value.OfType<UserQualificationType>());
 
 			if (TelbevexConstants.HasProjectAccess(role) || TelbevexConstants.HasTeamAccess(role)) {
 				// Layers and DAD version are read only for dad world databases (the v13/v14 kinds a world pipe signs in to);

@@ -119,6 +119,12 @@ namespace Telbevex.Desktop.MainInterface
         public ObservableCollection<UserQualificationType> QualificationTypes { get; set; }
 
         /// <summary>
+        /// The master database's qualification types, loaded by MyQualificationsControl before it
+        /// opens the dialog; each new view model copies them into QualificationTypes.
+        /// </summary>
+        public static List<UserQualificationType> LoadedQualificationTypes { get; set; } = new List<UserQualificationType>();
+
+        /// <summary>
         /// Whether the qualification has at least one attachment.
         /// </summary>
         public bool HasAttachment => Attachments != null && Attachments.Count > 0;
@@ -236,9 +242,8 @@ namespace Telbevex.Desktop.MainInterface
                 }
             }
 
-            // The list starts empty here, so the lookup below finds no type until
-            // QualificationTypes is filled.
-            QualificationTypes = new ObservableCollection<UserQualificationType>();
+            // Filled before the lookup below, so an edited qualification shows its own type picked.
+            QualificationTypes = new ObservableCollection<UserQualificationType>(LoadedQualificationTypes);
 
             // Find the currently selected type
             _selectedQualificationType = QualificationTypes.FirstOrDefault(x => x.id == Qualification.B);

@@ -8,9 +8,11 @@ using Telbevex.L4.Toolbox.AE.Tools.Changesets;
 using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
+using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.AE.Tools.Scopes;
 using Telbevex.L4.Toolbox.AE.Tools.Search;
 using Telbevex.L4.Toolbox.AE.Tools.Wbs;
+using Telbevex.L4.Toolbox.Core;
 using Xunit;
 
 namespace Telbevex.Tests.AeTools;
@@ -276,6 +278,21 @@ public class AeToolJobsTests
         Assert.Equal(17, r.Value!.id);
         // the loaders open a stored scope by its source, and only PivotTree reads the tree slots written here
         Assert.Contains($"\"c\":{(int)Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.PivotTree}", h.Only("Obj/CreateWithAtts").Body);
+    }
+
+    [Fact]
+    public async Task Qualification_types_are_queried_from_the_master_db_as_typed_objects()
+    {
+        using var h = new AeHarness();
+        h.Answer("Obj/Query", "[{\"id\":3,\"a\":634,\"d\":\"Electrician\"},{\"id\":4,\"a\":634,\"d\":\"Welder\"}]");
+
+        var r = await h.Run(new QueryObjsTool(), new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
+
+        Assert.Equal(new[] { "Electrician", "Welder" }, r.Value!.OfType<UserQualificationType>().Select(q => q.DisplayName));
+        var sent = h.Only("Obj/Query");
+        Assert.Equal("ActivityExchange", sent.DbTarget);
+        Assert.Contains("\"orderBy\":\"d\"", sent.Body);
+        Assert.Contains("\"objTypeId\":634", sent.Body);
     }
 
     private sealed class KeepScope : Telbevex.L4.Toolbox.Core.ISavedScopePopulator

@@ -4,6 +4,8 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.GeneralControls.Attachments;
+using Telbevex.L4.Toolbox.AE.Tools.Primitives;
+using Telbevex.L4.Toolbox.Core;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -60,6 +62,8 @@ namespace Telbevex.Desktop.MainInterface.Settings
         public async Task Init(UserProfile_VM vm)
         {
             _vm = vm;
+            var qtypes = await GeneralContext.Tools.Execute(new QueryObjsTool(), new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
+            if (qtypes.Success) EditUserQualification_VM.LoadedQualificationTypes = qtypes.Value.OfType<UserQualificationType>().ToList();
             await LoadQualificationsAsync();
         }
 
@@ -306,8 +310,8 @@ namespace Telbevex.Desktop.MainInterface.Settings
         /// </summary>
         private async Task UpdateQualificationSystemAttsAsync(UserQualification target, UserQualification source)
         {
-            await Tools.Telbevex.GetSystemDataRecsAsync(target);
             var sourceDesc = source.GetDescription() ?? string.Empty;
+            await Tools.Telbevex.GetSystemDataRecsAsync(target);
 
             // Assumes the target has at least one system attribute after loading its data records.
             var targetAtt = target.SystemAtts[0];
