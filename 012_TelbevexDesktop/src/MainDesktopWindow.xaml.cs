@@ -477,6 +477,12 @@ namespace Telbevex.Desktop
             // any valid user gets logged
             if (TelbevexConstants.HasProjectAccess(App.CurrentRole) || TelbevexConstants.HasTeamAccess(App.CurrentRole))
                 appScope.LogAccess();
+
+            // An ae:// link that started this copy goes to this copy's own listener now that the
+            // workspace is current; its handler opens or refuses it and clears it. Sent off the UI
+            // thread, because the handler's dialogs invoke onto it while the sender waits.
+            if (App.startupByThisLink is { } link)
+                await Task.Run(() => Telbevex.Base.NamedPipesComms.BaseLinkSender.Send("net.pipe://localhost/activityexchange", link.ToUrl()));
         }
 
         #endregion
