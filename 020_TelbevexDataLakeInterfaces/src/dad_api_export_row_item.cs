@@ -244,9 +244,9 @@ public class dad_api_export_row_item
 			if (!isError && trustedXoId > 0 && activity != null && activity.id > 0 && xo_id == 0)
 			{
 				xo_id = trustedXoId;
-				// Relation type 37 connects the activity to the DAD object. The literal is passed
-				// as is.
-				var rr = await tools.Execute(new CreateRelTool(), new CreateRelInput(activity.id, xo_id, 37, 0, 0, 0));
+				// Relation type 37 connects the activity to the DAD object, whose id goes in rtB
+				// (idC 0), as every reader of the link expects. The literal is passed as is.
+				var rr = await tools.Execute(new CreateRelTool(), new CreateRelInput(activity.id, 0, 37, xo_id, 0, 0));
 				EnsureOk(rr, "AE/Rel/Create");
 				Results = "Activity successfully linked to DAD object.";
 			}

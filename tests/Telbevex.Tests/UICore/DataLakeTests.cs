@@ -47,7 +47,7 @@ public class DataLakeTests
         Assert.Contains("501", h.Only("Write/ProcessImport").RawQuery);
         var link = h.Only("PrimitivesRel/Create").Body;
         Assert.Contains("\"parentId\":42", link);
-        Assert.Contains("\"childId\":88", link);
+        Assert.Contains("\"relTypeB\":88", link);
         Assert.Contains("\"relTypeId\":37", link);
     }
 
