@@ -33,7 +33,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates.ContextFunctions
             // than by id.
             DataAtt da = new DataAtt();
             da.id = 0;
-            da.C = DataAtt.DataTypes.Hyperlink;
+            da.C = DataAtt.DataTypes.HyperlinkBlock;
             da.D = "This is a new Hyperlink Block";
 
             da.E = DataAtt.Category.ActivityTemplate;
