@@ -51,7 +51,7 @@ namespace Telbevex.Desktop.Spreadsheet
 
       // Whether the picker starts collapsed depends on how the sheet was opened.
       var exportOpenPath = subset.savedScope != null
-                           && subset.savedScope.C == Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.ActivityIds;
+                           && subset.savedScope.C == Telbevex.Base.Objects.PivotTree.SavedScope.ScopeSource.PivotTree;
       if (SpreadsheetSheetRules.PickerStartsCollapsed(subset.sso != null,
                                                       exportOpenPath,
                                                       subset.IsWholeTreeOfCurrentApp))

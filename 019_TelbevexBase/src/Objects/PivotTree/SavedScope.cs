@@ -9,8 +9,8 @@ namespace Telbevex.Base.Objects.PivotTree {
 	public class SavedScope : Obj {
 		/// <summary>
 		/// Stored as an int through C. Callers that use another name for one of these kinds map to
-		/// it: PivotTreeView and Set are PivotTree; Search, SearchQuery and QueryView are
-		/// SavedSearch; ManuallySelectedIds, handPickedList, SelectedLines and
+		/// it: PivotTreeView, Set and SelectedLines are PivotTree; Search, SearchQuery and QueryView are
+		/// SavedSearch; ManuallySelectedIds, handPickedList and
 		/// Activities_LegacyDeprecated are ActivityIds; HistoricalEvents is UserDrivenEvents;
 		/// CustomSelectionCriteria is CurrentFilter.
 		/// </summary>
