@@ -383,7 +383,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.WBS
         public override async Task<bool> IsValidAsync()
         {
             if (menu.selected == null) return false;
-            if (FeatureGate.IsDisabled(AppFeature.WbsScheduling)) return false;
+            if (FeatureGate.IsDisabled(AppFeature.DependencyMaps)) return false;
             return menu.selected.A == ObjTypes.WorkPackage;
         }
 
