@@ -147,7 +147,7 @@ namespace Telbevex.Desktop.ActivityDetails.ContextFunctions
             {
                 case TelbevexConstants.TelbevexRoles.PC:
                 case TelbevexConstants.TelbevexRoles.PCA:
-                case TelbevexConstants.TelbevexRoles.TLA:
+                case TelbevexConstants.TelbevexRoles.PE:
 
                     if (!GeneralContext.proj.IsDadEnabled())
                     {
