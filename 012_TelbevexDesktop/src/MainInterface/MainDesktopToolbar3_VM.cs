@@ -431,6 +431,7 @@ namespace Telbevex.Desktop.MainInterface
             this.LeftComboVisibility = Visibility.Collapsed;
             this.ShowingActivitiesComboVisibility = Visibility.Collapsed;
             this.ClientAssetProjectVisible = Visibility.Collapsed;
+            this.SwitchTeamVisibility = Visibility.Collapsed;
 
             this.IsVisible = Visibility.Collapsed;
             this.RaiseButtonVisibility = Visibility.Collapsed;
@@ -478,6 +479,7 @@ namespace Telbevex.Desktop.MainInterface
                 this.ShowingDeletedVisibility = Visibility.Collapsed;
                 this.ShowingActivitiesComboVisibility = Visibility.Visible;
                 this.ClientAssetProjectVisible = Visibility.Visible;
+                this.SwitchTeamVisibility = SwitchTeamChoices.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
                 // Project access is tested before team access, so a role with both gets the
                 // project layout and tooltip.
