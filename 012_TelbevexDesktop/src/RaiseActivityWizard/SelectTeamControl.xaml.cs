@@ -32,6 +32,9 @@ namespace Telbevex.Desktop.RaiseActivityWizard
                 {
                     lvw.Init(vm.Items, vm.AllowMultiple, vm.NoneSelectedCaption, System.Windows.Controls.Orientation.Vertical);
                 }));
+                // A reset from the raise tab (SetResult on a new activity type) empties the shared
+                // list; Add, disabled once a single team was listed, is enabled again.
+                vm.ControlStatusChanged += (_, _) => lvw.UpdateUI();
             }
             catch (System.Exception)
             {
