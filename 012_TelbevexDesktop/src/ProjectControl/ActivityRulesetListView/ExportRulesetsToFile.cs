@@ -68,7 +68,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                   if (t.Item3.TemplateAtts == null || t.Item3.TemplateAtts.Count == 0)
                   {
                      ActivityTemplate activityTemplate = t.Item3;
-                     List<DataAtt> dataAtts = await Tools.AE.GetObjDataAttsAsync(t.Item3.id, (int)ObjTypes.ActivityTemplate, (int)DataAtt.Category.ActivityTemplate);
+                     List<DataAtt> dataAtts = await Tools.AE.GetObjDataAttsAsync(t.Item3.id, (int)RelTypes.ActivityTemplate_Attribute, (int)DataAtt.Category.ActivityTemplate);
                      activityTemplate.TemplateAtts = dataAtts;
                   }
 
