@@ -844,6 +844,7 @@ namespace Telbevex.UI.Core.ActivityDetails
             OnPropertyChanged(nameof(Status_Description1));
             OnPropertyChanged(nameof(Status_Description2));
 
+            await LoadLastCommentAsync();
             Refresh_DueDateSentence();
 
             OnPropertyChanged(nameof(Ruleset_Name));

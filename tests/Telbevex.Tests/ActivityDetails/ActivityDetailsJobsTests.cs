@@ -129,6 +129,22 @@ public class ActivityDetailsJobsTests
         Assert.Contains($"rtA={(int)RelTypes.ActivityRuleset_UserQualificationType}", h.Only("Rel/ChildrenByParent").RawQuery);
     }
 
+    [Fact]
+    public async Task Status_card_shows_the_latest_comment_of_the_activity_history()
+    {
+        using var h = new AeHarness();
+        h.Answer("Activity/UdeTimeline", "{\"events\":[{\"ude\":{\"id\":8,\"a\":614},\"username\":\"Ada\",\"comment\":\"older\",\"changeTicks\":100}," +
+            "{\"ude\":{\"id\":9,\"a\":614},\"username\":\"Bo\",\"comment\":\"Slab poured\\nsee photos\",\"changeTicks\":200}]}");
+        var afl = new ActivityFullyLoaded { Activity = new ActivityInstance { id = 42, Assignments = new() }, ActivityRuleset = new ActivityRuleset { id = 8 } };
+        var vm = new StatusViewModel(afl, new AeToolset(() => h.Dispatcher, () => 7), new TelbevexToolset(() => h.Dispatcher),
+            null!, DispatchProxy.Create<ISessionContext, NoSession>(), null!, null!, null!);
+
+        await vm.Refresh();
+
+        Assert.Equal((true, true, "Slab poured"), (vm.HasLastComment, vm.HasDetailRows, vm.LastComment_Line));
+        Assert.StartsWith("Bo · ", vm.LastComment_Byline);
+    }
+
     /// <summary>A session with nothing in it: every member answers its type's default.</summary>
     public class NoSession : DispatchProxy
     {
