@@ -273,6 +273,9 @@ namespace Telbevex.Desktop.MainInterface.Settings
                     // Target and source are the same object here; the edited description is
                     // written back onto the result object's own record.
                     await UpdateQualificationSystemAttsAsync(resultQual, editWindow.ResultQualification);
+                    // The type picked in the dialog (B, and its name in D) is written too.
+                    await Tools.Telbevex.UpdateObjXAsync("b", resultQual.id, resultQual.B);
+                    await Tools.Telbevex.UpdateObjDAsync(resultQual.id, "", resultQual.D);
 
                     if (editWindow.AttachmentsToRemove != null)
                     {
