@@ -288,7 +288,7 @@ namespace Telbevex.Desktop.ActivityDetails
             _draftSignature = null;
             _keepStoredDraft = false;
             var key = DraftKey;
-            if (!key.IsValid || !afl.isActivityDataEntryEnabled) return;
+            if (!key.IsValid) return;
 
             try
             {
@@ -322,6 +322,9 @@ namespace Telbevex.Desktop.ActivityDetails
                     default:
                         Trace.TraceInformation($"Activity drafts: {action} for {key}.");
                         await DesktopDrafts.Store.DeleteAsync(key);
+                        // Edits that can't be put back are told of; an expired or already-saved draft goes quietly.
+                        if (action == DraftOpenAction.DeleteCannotEdit || action == DraftOpenAction.DeleteNothingFits)
+                            Display.Notify(ActivityDraftText.Caption, action == DraftOpenAction.DeleteCannotEdit ? ActivityDraftText.CannotEditNotice : ActivityDraftText.NothingFitsNotice, Display2.Category.Info);
                         break;
                 }
             }
