@@ -333,7 +333,7 @@ namespace Telbevex.Desktop.ActivityDetails
                 Trace.TraceWarning("Activity drafts: the check failed - " + ex.Message);
             }
 
-            if (!_closed)
+            if (!_closed && afl.isActivityDataEntryEnabled)
                 _draftTimer.Start();
         }
 
