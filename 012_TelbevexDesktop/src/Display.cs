@@ -20,15 +20,18 @@ namespace Telbevex.Desktop
     public class Display2 : WpfInterop.Display2
     {
         /// <summary>
-        /// Must be called on the UI thread, since it creates a control and adds it to the window's
-        /// notification panel.
+        /// Runs on the UI thread, as the dialogs below do, since it creates a control and adds it to
+        /// the window's notification panel; from any other thread the call waits for it.
         /// </summary>
         public override void Notify(string caption, string content, Category category)
         {
             // Each call adds a new notice, and each notice removes itself on its own timers.
-            var notx = new AppNotification();
-            notx.Init(caption, content, category);
-            ((MainDesktopWindow)System.Windows.Application.Current.MainWindow).spNotifications.Children.Add(notx);
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                var notx = new AppNotification();
+                notx.Init(caption, content, category);
+                ((MainDesktopWindow)System.Windows.Application.Current.MainWindow).spNotifications.Children.Add(notx);
+            });
         }
 
         // -------------------------------------------------------------------

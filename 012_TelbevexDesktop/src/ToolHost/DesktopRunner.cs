@@ -140,7 +140,7 @@ namespace Telbevex.Desktop.ToolHost
     internal sealed class DesktopNotificationSink : INotificationSink
     {
         public void Notify(string caption, string content, NotificationCategory category)
-            => System.Windows.Application.Current.Dispatcher.Invoke(() => Display.Notify(caption, content, Map(category)));
+            => Display.Notify(caption, content, Map(category));
 
         /// <summary>
         /// Categories with no mapping are shown as Information.
