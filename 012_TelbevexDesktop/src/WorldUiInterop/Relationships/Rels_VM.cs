@@ -68,7 +68,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
 
             // On L4, a category node reads the core's full list, while every other node reads the
             // rels handed down by its parent.
-            if (Obj.ObjType == ObjTypes.Root)
+            if (Obj.A == ObjTypes.Root)
             {
                 if (core.rels != null)
                 {
