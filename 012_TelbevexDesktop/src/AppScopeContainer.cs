@@ -12,7 +12,6 @@ using Telbevex.Desktop.ChangeActivityStatus2;
 using Telbevex.Desktop.DesktopTreeMVVM.PivotWPF;
 using Telbevex.Desktop.ScopesAndReports.ScopesTree;
 using Telbevex.L4.Toolbox.AE.Schema;
-using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.AE.Tools.Templates;
 using Telbevex.L4.Toolbox.Core;
 using Telbevex.L4.Toolbox.Dad.Tools.Layers;
@@ -180,11 +179,8 @@ namespace Telbevex.Desktop
 
 			CurrentPivotTreeFilter = GetNewPivotTreeFilter();
 
-			var qtypes = await GeneralContext.Tools.Execute(
-				new QueryObjsTool(),
-				new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
-			if (qtypes.Success)
-				validQualifications.AddRange(qtypes.Value.OfType<UserQualificationType>());
+			if (await MainInterface.EditUserQualification_VM.ReadQualificationTypesAsync() is { } qtypes)
+				validQualifications.AddRange(qtypes);
 
 			if (TelbevexConstants.HasProjectAccess(role) || TelbevexConstants.HasTeamAccess(role)) {
 				// Layers and DAD version are read only for dad world databases (the v13/v14 kinds a world pipe signs in to);

@@ -1,6 +1,8 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.AppWorkflows;
+using Telbevex.L4.Toolbox.AE.Tools.Primitives;
+using Telbevex.L4.Toolbox.Core;
 using Telbevex.WpfInterop;
 using System;
 using System.Collections.Generic;
@@ -123,6 +125,16 @@ namespace Telbevex.Desktop.MainInterface
         /// opens the dialog; each new view model copies them into QualificationTypes.
         /// </summary>
         public static List<UserQualificationType> LoadedQualificationTypes { get; set; } = new List<UserQualificationType>();
+
+        /// <summary>
+        /// Reads the qualification types from the master database, ordered by name; null when the
+        /// read fails.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<List<UserQualificationType>> ReadQualificationTypesAsync()
+        {
+            var r = await GeneralContext.Tools.Execute(new QueryObjsTool(), new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
+            return r.Success ? r.Value.OfType<UserQualificationType>().ToList() : null;
+        }
 
         /// <summary>
         /// Whether the qualification has at least one attachment.

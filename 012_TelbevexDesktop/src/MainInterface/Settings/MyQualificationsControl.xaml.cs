@@ -4,8 +4,6 @@ using Telbevex.Base.Objects;
 using Telbevex.Base.Rel;
 using Telbevex.Desktop.AppWorkflows;
 using Telbevex.Desktop.GeneralControls.Attachments;
-using Telbevex.L4.Toolbox.AE.Tools.Primitives;
-using Telbevex.L4.Toolbox.Core;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -62,8 +60,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
         public async Task Init(UserProfile_VM vm)
         {
             _vm = vm;
-            var qtypes = await GeneralContext.Tools.Execute(new QueryObjsTool(), new QueryObjsInput((int)ObjTypes.UserQualificationType, null, "d", false, null, ToolDbTarget.Telbevex));
-            if (qtypes.Success) EditUserQualification_VM.LoadedQualificationTypes = qtypes.Value.OfType<UserQualificationType>().ToList();
+            if (await EditUserQualification_VM.ReadQualificationTypesAsync() is { } qtypes) EditUserQualification_VM.LoadedQualificationTypes = qtypes;
             await LoadQualificationsAsync();
         }
 
