@@ -150,8 +150,14 @@ public abstract class GenericList_VM : Base_VM
         if (reloadCategoriesFromServer)
         {
             _disableAutoRefreshOnComboChange = true;
-            await ReloadCategories();
-            _disableAutoRefreshOnComboChange = false;
+            try
+            {
+                await ReloadCategories();
+            }
+            finally
+            {
+                _disableAutoRefreshOnComboChange = false;
+            }
         }
 
         await RefreshChildren();
