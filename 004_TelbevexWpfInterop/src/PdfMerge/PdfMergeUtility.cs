@@ -146,8 +146,6 @@ public static class PdfMergeUtility
             page.Width = XUnit.FromMillimeter(pf.ImagePageWidth_mm);
             page.Height = XUnit.FromMillimeter(pf.ImagePageHeight_mm);
 
-            XGraphics gfx = XGraphics.FromPdfPage(page);
-
             // Re-encoding through JPEG lets XImage load any format that System.Drawing can read.
             using (PdfImage img = PdfImage.FromFile(PdfExportRules.ResolveMergePath(pma.WorkingDirectory, pf.Filename)))
             {
@@ -162,10 +160,12 @@ public static class PdfMergeUtility
                 double pixelHeight = xImage.PixelHeight;
 
                 // rotate image to match page landscape.portrait
-                if (!((double)((page.Width - XUnit.FromPoint(100)) / (double)(page.Height - XUnit.FromPoint(100))) > 1) && pma.RotateLandscapeImages)
+                if (!((double)((page.Width - XUnit.FromPoint(100)) / (double)(page.Height - XUnit.FromPoint(100))) > 1) && pma.RotateLandscapeImages && pixelWidth > pixelHeight)
                 {
                     (page.Height, page.Width) = (page.Width, page.Height);
                 }
+
+                XGraphics gfx = XGraphics.FromPdfPage(page);
 
                 // 50 pt margin on each side; the height gives up 200 pt so the caption area and
                 // logo fit below the image.
