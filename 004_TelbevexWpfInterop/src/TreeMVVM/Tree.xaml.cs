@@ -338,18 +338,24 @@ namespace Telbevex.WpfInterop.TreeMVVM
             {
                 if (node_vm != null)
                 {
-                    // Children are loaded here only when refresh-on-expand is on. If the load
-                    // throws, IsEnabled is not restored and the tree stays disabled.
+                    // Children are loaded here only when refresh-on-expand is on. IsEnabled is
+                    // restored even if the load throws.
                     if (core_vm.RefreshChildrenOnEveryExpandNode == true)
                     {
                         await node_vm.LoadChildren(core_vm, this.Dispatcher);
                     }
-                    core_vm.IsEnabled = wasEnabled;
                 }
             }
             catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                if (node_vm != null)
+                {
+                    core_vm.IsEnabled = wasEnabled;
+                }
             }
         }
 
