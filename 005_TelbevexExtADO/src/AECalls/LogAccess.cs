@@ -32,7 +32,7 @@ namespace Telbevex.Ext.ADO.AECalls
         {
             // The timestamp is set by the server in UTC, not taken from the caller.
             var sql = $@"insert into tblAccessLog (proj_id, team_id, user_id, appinfo, deviceinfo, dateAccessed, errorMessage)  values ( 
-            {project_id}, {teamTelbevex_id}, {user_id}, '{Telbevex.Base.Helpers.ReturnSQLString(deviceDetails, true)}', '{Telbevex.Base.Helpers.ReturnSQLString(versionInfo, true)}', getutcdate(), '{Telbevex.Base.Helpers.ReturnSQLString(errorMessage, true)}' )";
+            {project_id}, {teamTelbevex_id}, {user_id}, '{Telbevex.Base.Helpers.ReturnSQLString(versionInfo, true)}', '{Telbevex.Base.Helpers.ReturnSQLString(deviceDetails, true)}', getutcdate(), '{Telbevex.Base.Helpers.ReturnSQLString(errorMessage, true)}' )";
             dbTelbevex.ExNq(sql);
         }
     }
