@@ -95,9 +95,10 @@ namespace Telbevex.Ext.ADO.ChangeSetManagement {
             }
 
             foreach (var effort in efforts) {
-                // InitAsync must have set effort.ai before this line runs. When it has not, the
-                // dereference of effort.ai.C here throws.
+                // An effort that errored in InitAsync may have no loaded activity, so it is skipped
+                // before effort.ai.C is read.
                 await effort.InitAsync(this, payload.SpecialCircumstances);
+                if (effort.errorEncountered) continue;
                 // Collects each distinct source and destination state pair, so Step 2 creates only
                 // one user driven event per pair and every activity making the same move shares
                 // it.
