@@ -583,9 +583,12 @@ namespace Telbevex.Ext.ADO.Connectivity
                 sql = "Update vwFilesData SET [FileData] = [FileData] + @Data WHERE id = @id";
             }
 
-            // This overwrites both earlier statements, so context is ignored and the write always
-            // goes to tblBlob.
-            sql = "UPDATE [tblBlob] SET [BlobContent].WRITE ( @Data, @Offset , @Length) WHERE id = @id";
+            // For tblBlob the earlier statement is replaced by an offset write; context 1 keeps
+            // the vwFilesData statement.
+            if (context != 1)
+            {
+                sql = "UPDATE [tblBlob] SET [BlobContent].WRITE ( @Data, @Offset , @Length) WHERE id = @id";
+            }
 
             try
             {
