@@ -85,8 +85,13 @@ namespace Telbevex.Ext.ADO.DADInterop
                         callinfo?.AddTimestamp("Component Block exception: " + e.Message + ".");
                     }
 
-                    DADInterop.Data.LoadSystemData(retVal.Obj.id, dbDAD);
+                    List<DataAtt>? systemAtts = DADInterop.Data.LoadSystemData(retVal.Obj.id, dbDAD);
                     callinfo?.AddTimestamp("Component System data loaded (for geocoords).");
+                    retVal.Obj.SystemAtts.Clear();
+                    if (systemAtts != null)
+                    {
+                        retVal.Obj.SystemAtts.AddRange(systemAtts);
+                    }
 
                     foreach (DataAtt da in retVal.Obj.SystemAtts)
                     {
