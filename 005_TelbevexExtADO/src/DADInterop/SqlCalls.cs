@@ -159,8 +159,8 @@ namespace Telbevex.Ext.ADO.DADInterop
                 {
                     int externalId = (int)dr["External_id"];
                     int dadId = (int)dr["DAD_id"];
-                    // A null Comment throws on this cast.
-                    string comment = (string)dr["Comment"];
+                    // A null Comment is read as a null string.
+                    string comment = dr["Comment"] as string;
 
                     resultsList.Add(new Tuple3_IntIntString(externalId, dadId, comment));
                 }
