@@ -73,7 +73,8 @@ namespace Telbevex.Ext.ADO.Deletions
             
             this.t1 = new Telbevex.Base.CompositeObjects.Tier1() { o1 = o };
             
-            // Children are gathered before parents; only the root collects its parent links.
+            // Children are gathered before parents; the root and followed children collect their
+            // parent links.
             PrepareForDelete_RelsDown(db);
             PrepareForDelete_RelsUp(db);
         }
@@ -109,6 +110,7 @@ namespace Telbevex.Ext.ADO.Deletions
                 if (FollowChildRelation(helper.t1.rel0))
                 {
                     helper.PrepareForDelete_RelsDown(db);
+                    helper.PrepareForDelete_RelsUp(db);
                 }
             }
         }
@@ -173,8 +175,8 @@ namespace Telbevex.Ext.ADO.Deletions
             {
                 foreach (var parent_helper in parents)
                 {
-                    // Only the root has parents filled in, so recursive child deletes do not
-                    // unlink the child's other parents.
+                    // The root and followed children have parents filled in, so every link to
+                    // an object being deleted is removed before the object itself.
                     ERel.Delete(db, db.User.id, parent_helper.t1.rel0.id);
                 }
             }

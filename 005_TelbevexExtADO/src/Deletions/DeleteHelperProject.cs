@@ -244,7 +244,8 @@ namespace Telbevex.Ext.ADO.Deletions
             }
         }
         /// <summary>
-        /// Only attributes have extra checks, and only against the parents collected for the root.
+        /// Only attributes have extra checks, against the parents collected for the object being
+        /// deleted (the root or a followed child).
         /// </summary>
         protected override void Delete_TestSpecialConditions(DbConn db)
         {
