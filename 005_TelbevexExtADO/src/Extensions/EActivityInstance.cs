@@ -40,20 +40,20 @@ namespace Telbevex.Ext.ADO.Extensions
 				if (first)
                 {
                     first = false;
-                    ai.DueDate_planned = (long?)dr["DueDate_planned"];
-                    ai.FinishDate_planned = (long?)dr["FinishDate_planned"];
-                    ai.FinishDate_actual = (long?)dr["FinishDate_actual"];
-                    ai.StartDate_planned = (long?)dr["StartDate_planned"];
-                    // Only the execution team is null-checked; the date casts assume each date
-                    // column is a nullable bigint in the row.
+                    ai.DueDate_planned = dr["DueDate_planned"] as long?;
+                    ai.FinishDate_planned = dr["FinishDate_planned"] as long?;
+                    ai.FinishDate_actual = dr["FinishDate_actual"] as long?;
+                    ai.StartDate_planned = dr["StartDate_planned"] as long?;
+                    // Empty date columns read as null; each date column is expected to be a
+                    // bigint in the row.
                     ai.Execution_teamTelbevex_id = (dr["Execution_teamTelbevex_id"] == DBNull.Value) ? (int?)null : (int)dr["Execution_teamTelbevex_id"];
                 }
                 else
                 {
-                    long? DueDate_planned = (long?)dr["DueDate_planned"];
-                    long? FinishDate_planned = (long?)dr["FinishDate_planned"];
-                    long? FinishDate_actual = (long?)dr["FinishDate_actual"];
-                    long? StartDate_planned = (long?)dr["StartDate_planned"];
+                    long? DueDate_planned = dr["DueDate_planned"] as long?;
+                    long? FinishDate_planned = dr["FinishDate_planned"] as long?;
+                    long? FinishDate_actual = dr["FinishDate_actual"] as long?;
+                    long? StartDate_planned = dr["StartDate_planned"] as long?;
 
                     // Due date keeps the earliest non-null value across rows, e.g. rows with 500
                     // and 300 leave 300.
