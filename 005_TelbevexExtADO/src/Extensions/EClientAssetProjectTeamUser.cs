@@ -103,7 +103,7 @@ namespace Telbevex.Ext.ADO.Extensions
         /// Only rows for this project are used; if there are several rows of the same category, the
         /// last one wins.
         /// </summary>
-        public static async void LoadDbConnInfosFromDataTable(Telbevex.Base.Objects.Project proj,DataTable dt, bool includeSysAtts)
+        public static void LoadDbConnInfosFromDataTable(Telbevex.Base.Objects.Project proj,DataTable dt, bool includeSysAtts)
         {
             foreach (DataRow row in dt.Rows)
             {
