@@ -181,9 +181,10 @@ namespace Telbevex.Ext.ADO.Extensions
         {
             string sql = $"select id from tblObj where a = {(int)ObjTypes.Project}" ;
 
-            // Only the first row's id is used if several match. No row gives null, and casting
-            // that to int throws rather than returning null.
-            int id = (int)dbAE.ExSc(sql);
+            // Only the first row's id is used if several match. No row gives null, and the
+            // method then returns null.
+            object o = dbAE.ExSc(sql);
+            int id = (o == null || o is DBNull) ? 0 : (int)o;
 
             if (id > 0)
             {
