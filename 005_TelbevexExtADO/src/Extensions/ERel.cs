@@ -391,11 +391,11 @@ namespace Telbevex.Ext.ADO.Extensions
         }
         /// <summary>
         /// The a and b filters apply whenever the lists are non-null. The r1 join does not filter
-        /// rows; it can only repeat them.
+        /// rows, and distinct removes the repeats it would add.
         /// </summary>
         public static DataTable GetTier1(this Rel rel, DbConn conn, int idP, int rtA, List<int> a, List<int> b)
         {
-            string sql = "select o1.id [o1id], o1.a [o1a], o1.b [o1b], o1.c [o1c], o1.d [o1d], o1.e [o1e], " +
+            string sql = "select distinct o1.id [o1id], o1.a [o1a], o1.b [o1b], o1.c [o1c], o1.d [o1d], o1.e [o1e], " +
             "r0.id [r0id], r0.idP [r0idP], r0.idC [r0idC], r0.rtA [r0rtA], r0.rtB [r0rtB], r0.rtC [r0rtC], r0.Seq [r0Seq] " +
             "from tblRel r0 inner join tblObj o1 on o1.id = r0.idC left join tblRel r1 on o1.id = r1.idP and r0.rtA = r1.rtA where ";
             bool cond = false;
