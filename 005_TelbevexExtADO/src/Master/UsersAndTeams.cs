@@ -252,12 +252,12 @@ namespace Telbevex.Ext.ADO.Master
                 // acting user, so the request is recorded as made by that user.
                 int rel_id = dbTelbevex.Add(user_id, team_proj.id, user_id, (int)parent_rt, 0, 0, 0);
                 time2link = (Rel_Parent_User)dbTelbevex.GetNewRel(rel_id);
-                // These calls are not awaited, so the status returned below is read before the
-                // request handling has finished with the relation.
-                time2link.ProcessFirstAccessRequestAsync(dbTelbevex, fromTablet, team_proj, shortMessage);
+                // These calls block until the request handling has finished with the relation, so
+                // the status returned below is read afterwards.
+                time2link.ProcessFirstAccessRequestAsync(dbTelbevex, fromTablet, team_proj, shortMessage).GetAwaiter().GetResult();
             }
             else{
-                time2link.ProcessSubsequentAccessRequestAsync(dbTelbevex, fromTablet, team_proj, shortMessage);
+                time2link.ProcessSubsequentAccessRequestAsync(dbTelbevex, fromTablet, team_proj, shortMessage).GetAwaiter().GetResult();
             }
 
             // The status is the relation's rtB as it stands when this method returns.
