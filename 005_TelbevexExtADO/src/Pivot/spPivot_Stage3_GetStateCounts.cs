@@ -12,7 +12,7 @@ namespace Telbevex.Ext.ADO.Pivot
     {
         public async static Task<List<spPivot_GetStateCounts_Row>> Go(DbConn dbAE, string tempTableRef_noHashes, string VisibleActivityStates)
         {
-            string spCall = $"exec spPivot_Stage3_GetStateCounts '{tempTableRef_noHashes}', '{VisibleActivityStates}'";
+            string spCall = $"exec spPivot_Stage3_GetStateCounts '{tempTableRef_noHashes?.Replace("'", "''")}', '{VisibleActivityStates?.Replace("'", "''")}'";
             var dt = dbAE.ExDt(spCall);
 
             List<spPivot_GetStateCounts_Row> ret_A = new List<spPivot_GetStateCounts_Row>();
