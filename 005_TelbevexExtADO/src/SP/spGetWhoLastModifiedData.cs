@@ -29,12 +29,12 @@ namespace Telbevex.Ext.ADO.SP
 
             foreach (DataRow dr in dt.Rows)
             {
-                // These casts throw if LastModified or UserId comes back as DBNull.
+                // DBNull in LastModified, UserName or UserId comes back as null.
                 resultList.Add(new spGetWhoLastModifiedData_Row(
                    (int)dr["idD"]
-                   , (DateTime?)dr["LastModified"]
-                   , (string)dr["UserName"]
-                   , (int?)dr["UserId"]
+                   , dr.IsNull("LastModified") ? null : (DateTime?)dr["LastModified"]
+                   , dr.IsNull("UserName") ? null : (string)dr["UserName"]
+                   , dr.IsNull("UserId") ? null : (int?)dr["UserId"]
                    ));
             }
 
