@@ -326,8 +326,8 @@ public class ActivityEvmsViewModel : INotifyPropertyChanged
     {
         if (!TryGetNewLine(out var roleId, out var hours)) return;
         // The new line takes the next sequence number, which equals the current row count; while
-        // the sample is shown, that count comes from the sample rows.
-        var seq = Rows.Count;
+        // the sample is shown, there are no real rows yet, so it starts at 0.
+        var seq = IsSample ? 0 : Rows.Count;
         await _ae.CreateInstanceResourceAssignmentAsync(_instanceId, roleId, hours, seq);
         HoursText = "";
         // The bar is reset before reloading, and the null role turns CanAdd off.
