@@ -464,12 +464,15 @@ namespace Telbevex.UI.Core.ActivityDetails
                     };
                     await _ae.CreateRelAsync(rel);
 
-                    // dr is dereferenced here without the null check made above, and so is the
-                    // exclude-tag row on the next line.
-                    await _ae.UpdateStringByRowIdAsync(dr.idD, Custom_Description);
+                    // A missing description or exclude-tag row is skipped, so the rename still
+                    // completes.
+                    if (dr != null)
+                        await _ae.UpdateStringByRowIdAsync(dr.idD, Custom_Description);
                     // The stored flag is the inverse of the checkbox: an included tag stores false
                     // in the exclude row.
-                    await _ae.UpdateBoolByRowIdAsync(Custom_ExcludeTag_DataRec.idD, !Custom_IncludeTag);
+                    DataRec excludeDr = Custom_ExcludeTag_DataRec;
+                    if (excludeDr != null)
+                        await _ae.UpdateBoolByRowIdAsync(excludeDr.idD, !Custom_IncludeTag);
                     await _ae.UpdateObjDAsync(ai.id, "", new_name);
 
                     // The activity's name changed in place; signal the outer shell so the toolbar refreshes.
