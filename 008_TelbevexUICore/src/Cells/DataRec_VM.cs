@@ -101,6 +101,7 @@ namespace Telbevex.UI.Core.Cells
             if (dr == null && da != null)
             {
                 this.dr = new DataRec(da.id, 0, da.C, "");
+                _originalValue = this.dr.v;
             }
             else if (da != null)
             {

@@ -14,6 +14,7 @@ using Telbevex.Tests.AeTools;
 using Telbevex.UI.Core.Abstractions;
 using Telbevex.UI.Core.ActivityDetails;
 using Telbevex.UI.Core.ActivityDetails.Drafts;
+using Telbevex.UI.Core.Cells;
 using Telbevex.UI.Core.Toolsets;
 using Xunit;
 
@@ -78,6 +79,15 @@ public class ActivityDetailsJobsTests
         var q = UnsavedChangesRules.Question(2, UnsavedChangesRules.Leaving.Refresh);
         Assert.Contains("2 fields", q);
         Assert.Contains("before you refresh", q);
+    }
+
+    [Fact]
+    public void A_field_with_no_value_yet_counts_as_changed_only_once_edited()
+    {
+        var cell = new DataRec_VM(new DataAtt { id = 101, C = DataAtt.DataTypes.String }, null, true, 0);
+        Assert.False(cell.get_isChanged());
+        cell.ValueString = "Done";
+        Assert.True(cell.get_isChanged());
     }
 
     [Fact]
