@@ -53,7 +53,7 @@ namespace Telbevex.UI.Core.Cells
 
 		public override void CalcMyWidthUsingVM()
 		{
-			if (dr.vString().Length > 0)
+			if (dr != null && dr.vString().Length > 0)
 			{
 				// Extra 50 of padding over text cells leaves room for the drop-down control; an
 				// empty value gets a fixed 100.
