@@ -27,9 +27,9 @@ namespace Telbevex.RegisterUri
                             // links like ae:... launch the command below.
                             root.SetValue("URL Protocol", string.Empty);
                             root = root.CreateSubKey(@"shell\open\command");
-                            // Windows replaces %1 with the full link; the path is not quoted, so a
-                            // path containing spaces splits.
-                            root.SetValue(string.Empty, $"{path} %1");
+                            // Windows replaces %1 with the full link; the path is quoted so that a
+                            // path containing spaces stays whole.
+                            root.SetValue(string.Empty, $"\"{path}\" %1");
                         }
                         break;
                     }
