@@ -101,8 +101,14 @@ namespace Telbevex.WpfInterop.List
             if (reloadCategoriesFromServer)
             {
                 _disableAutoRefreshOnComboChange = true;
-                await ReloadCategories();
-                _disableAutoRefreshOnComboChange = false;
+                try
+                {
+                    await ReloadCategories();
+                }
+                finally
+                {
+                    _disableAutoRefreshOnComboChange = false;
+                }
             }
 
             await RefreshChildren();
