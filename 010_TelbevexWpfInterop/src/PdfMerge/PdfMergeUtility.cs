@@ -103,7 +103,6 @@ namespace Telbevex.WpfInterop.PdfMerge
                 PdfPage page = new PdfPage(outputDocument);
                 page.Width = XUnit.FromMillimeter(pf.ImagePageWidth_mm);
                 page.Height = XUnit.FromMillimeter(pf.ImagePageHeight_mm);
-                XGraphics gfx = XGraphics.FromPdfPage(page);
 
                 using (System.Drawing.Image img = System.Drawing.Image.FromFile(pma.WorkingDirectory + pf.Filename))
                 {
@@ -121,10 +120,10 @@ namespace Telbevex.WpfInterop.PdfMerge
                     double imgWidth = ximg.PixelWidth;
                     double imgHeight = ximg.PixelHeight;
 
-                    // Swaps dimensions when (width-100)/(height-100) <= 1, so square pages are
-                    // swapped too. A4 is about 595x842 pt: 495/742 is about 0.67, so it becomes
-                    // 842x595.
-                    if (!(((double)(page.Width - 100) / (double)(page.Height - 100)) > 1) && pma.RotateLandscapeImages)
+                    // For a landscape image, swaps dimensions when (width-100)/(height-100) <= 1,
+                    // so square pages are swapped too. A4 is about 595x842 pt: 495/742 is about
+                    // 0.67, so it becomes 842x595.
+                    if (!(((double)(page.Width - 100) / (double)(page.Height - 100)) > 1) && pma.RotateLandscapeImages && imgWidth > imgHeight)
                     {
                         //Turn a portrait page to landscape.
                         XUnit pgWidth = page.Width;
@@ -133,6 +132,8 @@ namespace Telbevex.WpfInterop.PdfMerge
                         page.Height = pgWidth;
                         page.Width = pgHeight;
                     }
+
+                    XGraphics gfx = XGraphics.FromPdfPage(page);
 
                     // Image box: 50 pt margins left, right and top, and 150 pt at the bottom for
                     // captions. Landscape A4 gives 742x395.
