@@ -467,6 +467,8 @@ namespace Telbevex.WpfInterop.Tree
 
 		void OnOk_Click(object sender, RoutedEventArgs e)
 		{
+			_selected = vm._selected;
+			_selecteds = vm._selecteds;
 			DialogResult = true;
 			Close();
 		}
