@@ -227,11 +227,16 @@ namespace Telbevex.WpfInterop.TreeMVVM
                 // Children are only loaded here when RefreshChildrenOnEveryExpandNode is set.
                 if (core_vm.RefreshChildrenOnEveryExpandNode)
                     await node_vm.LoadChildren(core_vm, this.Dispatcher);
-                core_vm.IsEnabled = wasEnabled;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                if (node_vm != null)
+                    core_vm.IsEnabled = wasEnabled;
             }
         }
 
