@@ -106,7 +106,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityData
                             // A full-width hyperlink takes its target from SystemAtts[0] and its
                             // label from D. The Url type instead goes through the editable cell
                             // path below.
-                            HyperlinkCell_VM c = new HyperlinkCell_VM(da, da.SystemAtts[0].DataRec.vString(), row);
+                            HyperlinkCell_VM c = new HyperlinkCell_VM(da, da.SystemAtts[0].DataRec?.vString(), row);
                             c.DisplayText = da.D;
                             this.full_width_cell = c;
                             break;
@@ -170,7 +170,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityData
                     if (GeneralContext.client.id == 12358 ||
                         GeneralContext.client.id == 12789)
                     {
-                        this.cell.header_text = drHeader.vString();
+                        this.cell.header_text = drHeader?.vString() ?? "";
                         if (this.cell.header_text == "")
                             this.cell.header_text = da.D;
                     }
