@@ -313,7 +313,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityHistory
                     var afo = new AttachmentFileObject_FromBlobTable(bf);
                     // SystemAtts index 2 holds the attachment's display name. FileRenameClicked
                     // reads and writes the same slot, so the two must stay in step.
-                    afo.DisplayName = bf.SystemAtts[2].DataRec.vString();
+                    afo.DisplayName = bf.SystemAtts[2].DataRec?.vString() ?? bf.D;
                     // Delete is offered only to an execution team leader or to the user who
                     // created the event.
                     afo.FileDeleteVisible =
