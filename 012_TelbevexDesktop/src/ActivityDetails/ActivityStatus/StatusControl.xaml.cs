@@ -19,6 +19,9 @@ public partial class StatusControl : System.Windows.Controls.UserControl
     /// <summary>Raised when the control's or any card's Visibility changes.</summary>
     public event System.EventHandler? CardsChanged;
 
+    /// <summary>True while the Visibility handlers are attached to the control and its cards.</summary>
+    bool _watchingCards = true;
+
     public StatusControl()
     {
         InitializeComponent();
@@ -26,10 +29,12 @@ public partial class StatusControl : System.Windows.Controls.UserControl
         // the control itself and each card.
         var visDescriptor = System.ComponentModel.DependencyPropertyDescriptor
             .FromProperty(System.Windows.UIElement.VisibilityProperty, typeof(System.Windows.UIElement));
-        // The handlers are never removed; the descriptor holds the control for the lifetime of
-        // these subscriptions.
+        // The handlers are removed on Unloaded and attached again on Loaded, so the descriptor
+        // holds the control only while it is loaded.
         foreach (System.Windows.UIElement card in new System.Windows.UIElement[] { this, grpStatus, grpAdhoc, grpActualHours })
-            visDescriptor.AddValueChanged(card, (s, e) => CardsChanged?.Invoke(this, System.EventArgs.Empty));
+            visDescriptor.AddValueChanged(card, OnCardVisibilityChanged);
+        Loaded += (s, e) => WatchCards(true);
+        Unloaded += (s, e) => WatchCards(false);
         btnApplyCustomDescription.Click += OnBtnApplyCustomDescription_Click;
         btnApplyActualHours.Click += OnBtnApplyActualHours_Click;
         // Both Apply buttons of the Actual Hours card share one handler, so both apply the same
@@ -37,6 +42,24 @@ public partial class StatusControl : System.Windows.Controls.UserControl
         btnApplyActualHoursLines.Click += OnBtnApplyActualHours_Click;
         btnAddActualHoursRole.Click += OnBtnAddActualHoursRole_Click;
         btnRuleset.Click += OnBtnRuleset_Click;
+    }
+
+    void OnCardVisibilityChanged(object? sender, System.EventArgs e) => CardsChanged?.Invoke(this, System.EventArgs.Empty);
+
+    /// <summary>Attach or detach the Visibility handlers of the control and its cards.</summary>
+    void WatchCards(bool watch)
+    {
+        if (watch == _watchingCards) return;
+        _watchingCards = watch;
+        var visDescriptor = System.ComponentModel.DependencyPropertyDescriptor
+            .FromProperty(System.Windows.UIElement.VisibilityProperty, typeof(System.Windows.UIElement));
+        foreach (System.Windows.UIElement card in new System.Windows.UIElement[] { this, grpStatus, grpAdhoc, grpActualHours })
+        {
+            if (watch) visDescriptor.AddValueChanged(card, OnCardVisibilityChanged);
+            else visDescriptor.RemoveValueChanged(card, OnCardVisibilityChanged);
+        }
+        // Changes made while detached were not reported.
+        if (watch) OnCardVisibilityChanged(this, System.EventArgs.Empty);
     }
 
     /// <summary>Add blank role row.</summary>
