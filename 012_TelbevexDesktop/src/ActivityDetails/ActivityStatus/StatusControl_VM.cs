@@ -444,7 +444,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityStatus
                         }
                         break;
                 }//end switch
-                if (Custom_CanEdit == true && Custom_Desc_DataRec != null && Custom_Desc_DataRec.v != null || Custom_Desc_DataRec.vString().Length > 0)
+                if (Custom_Desc_DataRec != null && (Custom_CanEdit == true && Custom_Desc_DataRec.v != null || Custom_Desc_DataRec.vString().Length > 0))
                 {
                     Custom_Description = Custom_Desc_DataRec.vString();
                 }
