@@ -80,6 +80,10 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityStatus
 
                 // Only the first event whose resulting state is Completed supplies the approver,
                 // date and signature; later ones are ignored.
+                if (ai.UserDrivenEvents == null)
+                    ai.UserDrivenEvents = await ActivityCalls.GetUserEventsForActivity(GeneralContext.pipeAE, ai.id, GeneralContext.teamAE_id, false);
+
+                if (ai.UserDrivenEvents != null)
                 foreach (var uevent in ai.UserDrivenEvents)
                 {
                     if (uevent.StateAfter == (int)ActivityInstance.State.Completed)
@@ -227,7 +231,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityStatus
                 // as "Overdue by 3 days"; the cast truncates toward zero.
                 days = (int)diff.TotalDays;
             }
-            else if (aap.Parent.A == TeamAEStatics.enUserType.ProjectControl && ar.B == ActivityRuleset.Category.SupportProject)
+            else if (aap.Parent.A == TeamAEStatics.enUserType.ProjectControl && ar?.B == ActivityRuleset.Category.SupportProject)
             {
                 // Assumes SystemAtts has at least two entries for support-project activities;
                 // fewer throws.
