@@ -59,8 +59,8 @@ namespace Telbevex.Desktop.ActivityDetails
             catch (Exception ex)
             {
                 Display.Notify("Error", $"Error browsing to {destination}. {Environment.NewLine}{ex.Message}", WpfInterop.Display2.Category.Error);
-                // Rethrown after the notice, so the error still reaches the caller's handler.
-                throw;
+                // Handled here after the notice; the error is not passed on from the click handler.
+                return;
             }
         }
 
