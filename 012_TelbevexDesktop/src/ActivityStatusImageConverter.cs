@@ -22,6 +22,8 @@ namespace Telbevex.Desktop
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             ActivityStateForAppScope asTemp = App.CurrentScopeContainer.GetActivityStateForAppScope((Base.Objects.ActivityInstance.State)value);
+            if (asTemp == null)
+                return System.Windows.DependencyProperty.UnsetValue;
             return App.CurrentScopeContainer.CachedImages.GetIcon(Telbevex.WpfInterop.Icons.IconCatalog.ExportPngFor(asTemp.Icon, asTemp.colorR, asTemp.colorG, asTemp.colorB)).ImageSource;
         }
         /// <summary>
