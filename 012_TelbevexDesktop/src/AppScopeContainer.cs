@@ -58,11 +58,11 @@ namespace Telbevex.Desktop
 
 		/// <summary>
 		/// Expands a layer into its views on this container's project DAD database,
-		/// leaving out the excluded view ids. Empty on failure.
+		/// asking for the listed view subtypes. Empty on failure.
 		/// </summary>
 		public async Task<List<XObj>> GetDADViewsForLayer(int layer_id, bool allViews) {
-			// Without allViews these view ids are all left out; with it, only 1843 is still
-			// excluded.
+			// The list holds the view subtypes asked for: all five with allViews, only 1843
+			// without it.
 			var excluded = new List<int>() { 1295, 1342, 1399, 1278, 1843 };
 
 			if (!allViews) {
@@ -78,10 +78,9 @@ namespace Telbevex.Desktop
 		private List<ActivityTemplate> _cachedAdhocRaiseTemplates;
 
 		/// <summary>
-		/// True once the AdminActions page has finished attempting the
-		/// (possibly failed) LoadAdhocRaiseTemplates call for the current
-		/// scope. Lets the page distinguish “still loading” from “load failed
-		/// and cache stayed empty” without consulting BusyDisplay.
+		/// True once LoadAdhocRaiseTemplates has loaded the templates for the
+		/// current scope. A failed load leaves it false, so raise stays offered
+		/// and the picker loads the templates itself.
 		/// </summary>
 		public bool AdhocRaiseTemplatesLoaded { get; private set; }
 
