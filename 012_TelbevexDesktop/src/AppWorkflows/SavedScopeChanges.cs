@@ -79,12 +79,15 @@ public static class SavedScopeChanges
         s.SystemAtts[0].DataRec.v = parent_where;
         s.SystemAtts[1].DataRec.v = group_by;
         s.SystemAtts[2].DataRec.v = work_time_activity_rel_id;
-        // Unlike the guarded line for B above, these reads of filter are not guarded, so a null
-        // filter throws here after slots 0 to 4 are filled.
-        s.SystemAtts[5].DataRec.v = string.Join(",", filter.VisibleActivityStates);
-        s.SystemAtts[6].DataRec.v = filter.param1;
-        s.SystemAtts[7].DataRec.v = filter.param2;
-        s.SystemAtts[8].DataRec.v = filter.param3;
+        // Like the line for B above, these reads of filter are guarded, so a null filter leaves
+        // slots 5 to 8 unset.
+        if (filter != null)
+        {
+            s.SystemAtts[5].DataRec.v = string.Join(",", filter.VisibleActivityStates);
+            s.SystemAtts[6].DataRec.v = filter.param1;
+            s.SystemAtts[7].DataRec.v = filter.param2;
+            s.SystemAtts[8].DataRec.v = filter.param3;
+        }
         // Slot 11 is the tree id that SwitchToSavedScope reads back to choose which tree to load.
         s.SystemAtts[11].DataRec.v = pt?.id; // PivotTree_Id
         if (ScopedToPivotTreeNodes?.Count > 0)
@@ -172,9 +175,9 @@ public static class SavedScopeChanges
             App.CurrentScopeContainer.CurrentPivotTreeFilter.PivotTreeId = core.pt?.id ?? 0;
         }
         App.CurrentScopeContainer.gcw.ScopedToPivotTreeNodes = selectedNodes;
-        // Passing a null CurrentPivotTreeFilter throws inside this call, because the guard above
-        // only protects the PivotTreeId write.
-        UpdateFilterWhereClauseToNewScopedNodes(core, selectedNodes, App.CurrentScopeContainer.CurrentPivotTreeFilter);
+        // The where clause is only updated when there is a current filter.
+        if (App.CurrentScopeContainer.CurrentPivotTreeFilter != null)
+            UpdateFilterWhereClauseToNewScopedNodes(core, selectedNodes, App.CurrentScopeContainer.CurrentPivotTreeFilter);
 
         // The context switch must finish before the dashboard refresh, so the refresh sees the new
         // scope.
