@@ -19,6 +19,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
         private List<User>? _targetUsers = null;
         private List<int>? _targetUsers_ids = null;
         private string? _targetCategory = null;
+        private List<ChangeSet> _finalListOfChanges = new();
 
         /// <summary>
         /// targetCategory may be null or empty; either one counts as no category.
@@ -60,8 +61,8 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 SpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.AssignToTeamMembers;
             }
 
-            // This list gathers the changes that pass the state filter; the payload is still built
-            // from the base class's Changes.
+            // This list gathers the changes that pass the state filter (a state with no case
+            // passes with its existing NewState); the payload is built from it.
             List<ChangeSet> finalListOfChanges = new();
 
             if (!hasUsers && !hasCategory)
@@ -96,6 +97,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                         // would produce.
                         case ActivityInstance.State.PC_AllocatedTo_TL:
                             continue;
+                        default:
+                            finalListOfChanges.Add(cs);
+                            break;
                     }
                 }
             }
@@ -128,10 +132,15 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                             // Closed and on-hold activities are left without a new state so an
                             // assignment cannot reopen them.
                             continue;
+                        default:
+                            finalListOfChanges.Add(cs);
+                            break;
 
                     }
                 }
             }
+
+            _finalListOfChanges = finalListOfChanges;
 
             // email subject/comments are generated automagically, so this consolidates
             SystemComments = EmailSubject;
@@ -150,8 +159,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             }
 
             // The 0 is the execution team id, which this dialog never sets; the category is passed
-            // even when it is null or empty.
-            return new UploadArguments(EmailSubject, Changes, SystemComments, comments, fileAdditions, SpecialCircumstances,
+            // even when it is null or empty. Changes may hold one batch of a spreadsheet save, so
+            // only its rows that passed the state filter go.
+            return new UploadArguments(EmailSubject, Changes.Where(_finalListOfChanges.Contains).ToList(), SystemComments, comments, fileAdditions, SpecialCircumstances,
                 0, _targetUsers_ids, _targetCategory, emails);
         }
     }
@@ -163,6 +173,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
     {
         private List<User>? _targetUsers = null;
         private List<int>? _targetUsers_ids = null;
+        private List<ChangeSet> _finalListOfChanges = new();
 
         public ConfirmAssignTeamMembers_VM(UserDrivenEvent.Category category, List<ChangeSet> changes, DestinationStatus_Base menuAction, List<User>? targetUsers)
             : base(category, changes, menuAction)
@@ -218,6 +229,9 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                         case ActivityInstance.State.ToBeDeleted:
                         case ActivityInstance.State.PC_AllocatedTo_TL:
                             continue;
+                        default:
+                            finalListOfChanges.Add(cs);
+                            break;
 
                     }
                 }
@@ -248,9 +262,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                         case ActivityInstance.State.PC_Accepted:
                         case ActivityInstance.State.ToBeDeleted:
                             continue;
+                        default:
+                            finalListOfChanges.Add(cs);
+                            break;
                     }
                 }
             }
+
+            _finalListOfChanges = finalListOfChanges;
 
             // email subject and comments are generated automagically, so this consolidates
             SystemComments = EmailSubject;
@@ -263,7 +282,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 _targetUsers_ids = await ChangeSetFunctions.ResolveAeUserIdsAsync(_targetUsers);
             }
 
-            return new UploadArguments(EmailSubject, Changes, SystemComments, comments, fileAdditions, SpecialCircumstances,
+            return new UploadArguments(EmailSubject, Changes.Where(_finalListOfChanges.Contains).ToList(), SystemComments, comments, fileAdditions, SpecialCircumstances,
                 0, _targetUsers_ids, null, emails);
         }
     }
@@ -324,6 +343,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
     public class ConfirmAssignUserCategory_VM : ConfirmBase_VM
     {
         private string? _targetCategory = null;
+        private List<ChangeSet> _finalListOfChanges = new();
 
         public ConfirmAssignUserCategory_VM(UserDrivenEvent.Category category, List<ChangeSet> changes, DestinationStatus_Base menuAction, string targetCategory)
             : base(category, changes, menuAction)
@@ -401,13 +421,14 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
                 }
             }
 
+            _finalListOfChanges = finalListOfChanges;
             SystemComments = EmailSubject;
         }
 
         protected override Task<ConfirmBase_VM.UploadArguments> UploadArgumentsAsync(string comments, List<FileAddition> fileAdditions, List<string> emails)
         {
             // Assign to User Category only
-            return Task.FromResult(new UploadArguments(EmailSubject, Changes, SystemComments, comments, fileAdditions, SpecialCircumstances,
+            return Task.FromResult(new UploadArguments(EmailSubject, Changes.Where(_finalListOfChanges.Contains).ToList(), SystemComments, comments, fileAdditions, SpecialCircumstances,
                 0, null, _targetCategory, emails));
         }
     }
