@@ -320,6 +320,7 @@ namespace Telbevex.Desktop.ClientSpecificSpecials.JalnoVik
                         // back with Dispatcher.Invoke, because the grid belongs to the UI thread.
                         await Task.Run(() =>
                         {
+                            bool rowStarted = false;
                             for (int a = 0; a <= attrib_ids.Count - 1; a++)
                             {
                                 attrib_name = attrib_names[a];
@@ -330,12 +331,11 @@ namespace Telbevex.Desktop.ClientSpecificSpecials.JalnoVik
                                     // A new batch starts when a row begins or when the current
                                     // batch reaches 99 values. For example, 250 matched columns
                                     // give batches of 99, 99 and 52, all with the same doc_name
-                                    // and rising chunk numbers. Because the test uses a == 0 and
-                                    // not the first matched column, an unmatched first column
-                                    // leaves docRow as the previous row's batch, or null on the
-                                    // first row.
-                                    if (a == 0 || docRow.dataLakeRow.attribs_id_value.Count >= 99)
+                                    // and rising chunk numbers. A row begins at its first matched
+                                    // column, whatever its position.
+                                    if (!rowStarted || docRow.dataLakeRow.attribs_id_value.Count >= 99)
                                     {
+                                        rowStarted = true;
                                         docRow = new FileImportRow_VM(ci, doc_chunk_count++, doc_name);
                                         docRow.dataLakeRow.attribs_id_value = new List<Telbevex.Base.CompositeObjects.Tuples.Tuple2_IntString>();
                                         Rows.Add(docRow);
@@ -473,8 +473,9 @@ namespace Telbevex.Desktop.ClientSpecificSpecials.JalnoVik
             }
             finally
             {
-                // The busy indicator is cleared on every exit path, including cancel and failure.
+                // The busy indicator and cancel flag are cleared on every exit path, including cancel and failure.
                 Update_Busy_Status(false, "");
+                _cancelInProgress = false;
             }
             
             if (errorsFound)
