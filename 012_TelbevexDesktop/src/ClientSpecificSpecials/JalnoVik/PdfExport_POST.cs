@@ -41,11 +41,18 @@ namespace Telbevex.Desktop.ClientSpecificSpecials.JalnoVik
                 // goes out with no content.
                 if (postJSON != string.Empty)
                 {
-                    request.ContentType = "application/json";
-                    using (var writer = new StreamWriter(request.GetRequestStream()))
+                    try
                     {
-                        writer.Write(postJSON);
-                        writer.Close();
+                        request.ContentType = "application/json";
+                        using (var writer = new StreamWriter(request.GetRequestStream()))
+                        {
+                            writer.Write(postJSON);
+                            writer.Close();
+                        }
+                    }
+                    catch (System.Exception ex)
+                    {
+                        return "{\"errorMessages\":[\"" + ex.Message.ToString() + "\"],\"errors\":{}}";
                     }
                 }
             }
