@@ -75,6 +75,8 @@ namespace Telbevex.Desktop.ContextFunctions
         public async Task<bool> PrepForPopupAsync(List<XObj> selected_xo)
         {
             Selected_XObjs = selected_xo;
+            Selected_Activities_And_TeamRelations = new List<Tuple<ActivityInstance, List<Rel_Team_ActivityInstance>>>();
+            MyAssignedActivityIds = null;
             return await IsAnyMenuItemValidAsync();
         }
 
