@@ -380,27 +380,39 @@ public partial class CreateNewObj : CustomChromeWindow
     {
         // Disabled at once to block a second click while the async creates run.
         btnCreate.IsEnabled = false;
-        result_ids = new List<int>();
+        // Kept from an earlier click that stopped part way, so the items made then are reported too.
+        result_ids ??= new List<int>();
 
-        foreach (string name in _names.Select(n => n.Trim()).Where(n => n.Length > 0))
+        try
         {
-            Obj o = Obj.ObjFromType(result_ab.Item1);
-            o.B = result_ab.Item2;
-            o.D = name;
-            // Items are created one at a time, in list order; a failure part way leaves the
-            // earlier items created, and the dialog stays open.
-            Obj n = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)o.A, o.B, o.C, o.D, o.E);
-            o.id = n.id;
-            o.SystemAtts = n.SystemAtts;
-            result_ids.Add(o.id);
-
-            if (_rel != null)
+            foreach (string name in _names.Select(n => n.Trim()).Where(n => n.Length > 0).ToList())
             {
-                // The same relation object is reused, with idC set to each new item, and is
-                // replaced by the created relation each time round.
-                _rel.idC = o.id;
-                _rel = await Tools.AE.CreateRelAsync(_rel);
+                Obj o = Obj.ObjFromType(result_ab.Item1);
+                o.B = result_ab.Item2;
+                o.D = name;
+                // Items are created one at a time, in list order; a failure part way leaves the
+                // earlier items created and out of the list, and the dialog stays open.
+                Obj n = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)o.A, o.B, o.C, o.D, o.E);
+                o.id = n.id;
+                o.SystemAtts = n.SystemAtts;
+                result_ids.Add(o.id);
+                _names.Remove(_names.First(x => x.Trim() == name));
+
+                if (_rel != null)
+                {
+                    // The same relation object is reused, with idC set to each new item, and is
+                    // replaced by the created relation each time round.
+                    _rel.idC = o.id;
+                    _rel = await Tools.AE.CreateRelAsync(_rel);
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            if (_names.Count == 0) _names.Add("");
+            rebuild_rows(0);
+            show_message($"{result_ids.Count} made before an error stopped the rest: {ex.Message}", sticky: true);
+            return;
         }
 
         DialogResult = true;
