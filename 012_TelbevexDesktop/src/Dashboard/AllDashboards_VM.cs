@@ -72,8 +72,9 @@ namespace Telbevex.Desktop.Dashboard
         {
             // Drops the previous subset's temp table before replacing it, so each new scope does
             // not leave a table behind. An empty or null ref means nothing was built, so nothing
-            // is dropped.
-            if((_subset != null) && (_subset.TempTableRef != null) && (_subset.TempTableRef.Length > 0))
+            // is dropped. The cached root table is kept while rootTempTable still names it.
+            if((_subset != null) && (_subset.TempTableRef != null) && (_subset.TempTableRef.Length > 0)
+               && (_subset.TempTableRef != rootTempTable))
                 await Tools.AE.DropTempTableAsync(_subset.TempTableRef);
 
             this._subset = subset;
@@ -703,7 +704,7 @@ namespace Telbevex.Desktop.Dashboard
             {
                 GeneralContext.pipeAENew?.WriteToLog("Subset re-uses existing temp table " + rootTempTable + " ");
                 // The subset is marked loaded without building anything, so it serves from the
-                // shared root table. set_Subset will drop this table when the subset is replaced,
+                // shared root table. set_Subset keeps this table when the subset is replaced,
                 // while rootTempTable still holds its name.
                 subset.TempTableRef = rootTempTable;
                 subset.IsLoaded = true;
