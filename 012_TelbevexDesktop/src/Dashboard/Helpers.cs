@@ -11,7 +11,9 @@ namespace Telbevex.Desktop.Dashboard
         {
             // Measure/arrange
             visual.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-            visual.Arrange(new Rect(0, 0, visual.ActualWidth, visual.ActualHeight));
+            visual.Arrange(new Rect(0, 0,
+                visual.ActualWidth > 0 ? visual.ActualWidth : visual.DesiredSize.Width,
+                visual.ActualHeight > 0 ? visual.ActualHeight : visual.DesiredSize.Height));
             visual.UpdateLayout();
 
             // Sizes are truncated to whole pixels, so a width of 10.9 renders as 10.
