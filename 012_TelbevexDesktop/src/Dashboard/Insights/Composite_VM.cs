@@ -45,10 +45,11 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 			// A scoped output node, when present, replaces the whole scoped node list as the
 			// single starting point.
 			if ( subset.sso != null && subset.sso.OutputScopedNode != null ) {
-				await ProcessNode(dispatcher,(PivotNodeWPF_VM)subset.sso.OutputScopedNode, "", 1, iteration );
+				await ProcessNode(dispatcher,(PivotNodeWPF_VM)subset.sso.OutputScopedNode, "", 1, 1 );
 			} else {
+				int rootRefIndex = 1;
 				foreach (PivotNodeWPF_VM pivotNode in subset.scopedNodes) {
-					await ProcessNode(dispatcher,pivotNode, "", 1, iteration);
+					await ProcessNode(dispatcher,pivotNode, "", rootRefIndex++, iteration);
 				}
 			}
 		}
