@@ -94,13 +94,9 @@ namespace Telbevex.Desktop.Dashboard.Insights {
 
 					using (var img = surface.Snapshot())
 					using (var data = img.Encode(SKEncodedImageFormat.Png, 100)) {
-						// An IOException leaves the file unwritten without telling the caller.
-						try {
-							using var stream = System.IO.File.Create(fileName);
-							data.SaveTo(stream);
-						} catch (System.IO.IOException) {
-							// Ignore file lock errors - bitmap already in memory
-						}
+						// An IOException leaves the file unwritten and is passed on to the caller.
+						using var stream = System.IO.File.Create(fileName);
+						data.SaveTo(stream);
 					}
 				}
 			}
