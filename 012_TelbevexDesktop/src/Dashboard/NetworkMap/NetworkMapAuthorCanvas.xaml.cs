@@ -659,7 +659,7 @@ public partial class NetworkMapAuthorCanvas : UserControl
     {
         // Space is marked handled so focused controls don't act on it while it is held for
         // panning.
-        if (e.Key == Key.Space)
+        if (e.Key == Key.Space && e.OriginalSource is not TextBox)
         {
             if (!_spaceDown) { _spaceDown = true; if (!_panning) Cursor = Cursors.Hand; }
             e.Handled = true;
