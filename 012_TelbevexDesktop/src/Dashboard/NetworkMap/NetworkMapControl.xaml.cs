@@ -71,6 +71,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 						// window.
 						try { await _vm.EnsureHydratedAsync(node.Map, prog.Progress, prog.Token); }
 						catch (OperationCanceledException) { return; }
+						catch (Exception ex) { Display.Notify("Open map failed", ex.Message, Display2.Category.Error); return; }
 						finally { prog.Close(); }
 					}
 					// Set after hydration so the editor and visuals never see a header-only map.
@@ -384,6 +385,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			var prog = new NetworkMapProgressDialog("Saving map", "Reconciling this map's nodes, attributes and links against what's stored.") { Owner = Window.GetWindow(this) };
 			prog.Show();
 			try { await _vm.SaveActiveMapAsync(prog.Progress, prog.Token); }
+			catch (OperationCanceledException) { }
+			catch (Exception ex) { Display.Notify("Save failed", ex.Message, Display2.Category.Error); }
 			finally { prog.Close(); }
 		}
 
@@ -394,6 +397,8 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			var prog = new NetworkMapProgressDialog("Resolving to live activities", "Reading each group's real activities and composing the status-coloured network.") { Owner = Window.GetWindow(this) };
 			prog.Show();
 			try { await _vm.ResolveActiveMapAsync(prog.Progress, prog.Token); }
+			catch (OperationCanceledException) { }
+			catch (Exception ex) { Display.Notify("Resolve failed", ex.Message, Display2.Category.Error); }
 			finally { prog.Close(); }
 		}
 
