@@ -588,6 +588,25 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 failures += edgeRelItems.Count - edgesSaved;
             }
 
+            // 7. Create scope and activity links for saved nodes in one batch.
+            var linkItems = new List<CreateManyRelItem>();
+            foreach (var (_, n) in flatNodes)
+            {
+                if (n.PersistId <= 0) continue;
+                await EnsurePendingScopePersistedAsync(n);
+                int scopeSeq = 0;
+                foreach (var sid in n.SavedScopeIds.Where(s => s > 0))
+                    linkItems.Add(new CreateManyRelItem(n.PersistId, sid, (int)Telbevex.Base.Rel.RelTypes.LinkNode_SavedScope, 0, 0, scopeSeq++));
+                int actSeq = 0;
+                foreach (var aid in n.AddedActivityIds.Where(id => id > 0).Distinct())
+                    linkItems.Add(new CreateManyRelItem(n.PersistId, aid, (int)Telbevex.Base.Rel.RelTypes.LinkNode_ActivityInstance, 0, 0, actSeq++));
+            }
+            if (linkItems.Count > 0)
+            {
+                var ids = await CreateManyRelsChunkedAsync(linkItems, 250, ct);
+                failures += linkItems.Count - ids.Count(id => id > 0);
+            }
+
             // Every map is marked saved even when some writes failed; the failures show only in
             // the returned count.
             foreach (var m in toSave)
