@@ -413,7 +413,7 @@ namespace Telbevex.Desktop.Dashboard
             
             // Even when nothing changes, the properties are raised again so a toggle the user
             // clicked snaps back to the real state.
-            if (sc == null || !CanToggleBrowse || _browseSwitching || sc.BrowseMine == mine)
+            if (sc == null || !CanToggleBrowse || _browseSwitching || _navigating || sc.BrowseMine == mine)
             { 
                 RaiseBrowseScopeChanged();
                 return;
