@@ -246,8 +246,8 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                     var activityStateForAppScope = App.CurrentScopeContainer.GetActivityStateForAppScope((State)activityState);
                     // An empty or non-numeric RawAttribValue parses as 0. That value is then used
                     // as the state id.
-                    base.Obj = new Telbevex.Base.Objects.Folder() { D = activityStateForAppScope.short_name, id = activityState };
-                    var stylePivotActivityState = activityStateForAppScope.IconStyle();
+                    base.Obj = new Telbevex.Base.Objects.Folder() { D = activityStateForAppScope?.short_name ?? Description, id = activityState };
+                    var stylePivotActivityState = activityStateForAppScope == null ? IconCatalog.For(AppIcon.Activity) : activityStateForAppScope.IconStyle();
                     IconKind = stylePivotActivityState.Kind;
                     IconBrushKey = stylePivotActivityState.BrushKey;
                     IconColour = stylePivotActivityState.Colour;
