@@ -129,21 +129,30 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
 
         /// <summary>
         /// Async void: exceptions here are not observed by any caller. The combo is rebuilt without
-        /// triggering a tree load, and the old index is restored silently. The tree core then
+        /// triggering a tree load, and the kept selection is restored silently. The tree core then
         /// refreshes itself once, instead of being rebuilt through the selection handler.
         /// </summary>
         public async void Refresh()
         {
             _initialised = false;
 
+            try
+            {
+                await RefreshCombo(false);
+            }
+            catch (Exception ex)
+            {
+                _initialised = true;
+                Display.Notify("Error", $"Error loading pivot tree. '{ex.Message}'.", Display2.Category.Error);
+                return;
+            }
             int index = cboPivots.SelectedIndex;
-            await RefreshCombo(false);
 
             // RefreshCombo may already have changed SelectedIndex. The flag is forced off again so
             // that restoring the saved index does not start a second load.
             _initialised = false;
-            // The index is restored by position, not by id, so it can point to a different tree if
-            // the list order changed since the refresh began.
+            // The index is read after the rebuild, which already kept the previous tree by id, so
+            // it points to the same tree even if the list order changed.
             cboPivots.SelectedIndex = index;
             _initialised = true;
 
