@@ -198,9 +198,10 @@ public class SSAttribsNode_VM : MaterialNode_VM
 
     private SSAttribsNode_VM n(SSAttribsCore_VM core, SSAttribsNode_VM parent, QueryAttributeBase qab)
     {
-        // Each child gets this node as ParentNode, not the passed parent, so the badge refresh in
-        // IsChecked reaches a general folder only through the ParentNode its nodes are given here.
+        // Each child gets the passed parent as ParentNode, so the badge refresh in IsChecked
+        // reaches a general folder through the ParentNode its nodes are given here.
         var rs = (SSAttribsNode_VM)NewChildNode(core);
+        rs.ParentNode = parent;
         rs.IsLoaded = true;
         rs.qab = qab;
         // The label comes from the qab here; form items replace it with the item label after this
@@ -215,6 +216,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
     private SSAttribsNode_VM n(SSAttribsCore_VM core, SSAttribsNode_VM parent, string d)
     {
         var rs = (SSAttribsNode_VM)NewChildNode(core);
+        rs.ParentNode = parent;
         rs.Description = d;
         rs.IsLoaded = true;
         parent.Children.Add(rs);
