@@ -76,6 +76,7 @@ namespace Telbevex.Desktop.Exporting.ExportWindowsAndOptions {
 					i++;
 				}
 			} catch(Exception ex) {
+				afes.Clear();
 				Display.Notify("Error", "Error exporting this type of PDF. " + ex.Message, Display2.Category.Error);
 			} finally {
 				vm.Update_Busy_Status(false, "");
