@@ -117,6 +117,13 @@ public class PaginatedSection
                     // before moving on.
                     Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, () => {});
 
+                    height = BaseExporter.DipToMm(dsc.DesiredSize.Height);
+
+                    if (doc_vm.ScaleContents)
+                    {
+                        height /= doc_vm.Scale_of_dip_to_mm;
+                    }
+
                     // The cast throws if the DataContext is not a PaginatedDataSection_VM, which
                     // stops pagination here.
                     _ = (PaginatedDataSection_VM)child.DataContext;
