@@ -41,8 +41,9 @@ namespace Telbevex.Desktop.GeneralControls.ActivityListView
         {
             activities.Clear();
 
-            // Null is treated as zero items here, but the calls after this still enumerate ais.
+            // Null is treated as zero items here, and ais is replaced by an empty sequence.
             HasZeroItems = (ais == null ? true : ais.ToList().Count == 0);
+            ais = ais ?? Enumerable.Empty<ActivityInstance>();
 
             ActivityCount = ais.ToList().Count;
 
