@@ -229,6 +229,8 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 }
 
                 // Take the attribute out of every section, then put it where it was dropped.
+                int oldIndex = Children.IndexOf(sourceItem);
+                if (oldIndex >= 0 && oldIndex < targetIndex) targetIndex--;
                 foreach (TemplateSection s in sectionHost.Children)
                     s._vm.RemoveAttribute(sectionHost, sourceItem.da, sourceItem.UniqueRandomId);
                 if (targetIndex > Children.Count) targetIndex = Children.Count;
