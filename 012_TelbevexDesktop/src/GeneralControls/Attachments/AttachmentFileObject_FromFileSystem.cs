@@ -39,7 +39,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             if(this.filenameLong!=null&&this.filenameLong.Length>5)
             {
                 FileInfo fi = new FileInfo(filenameLong);
-                return fi.Length;
+                return fi.Exists ? fi.Length : 0;
             }
             return 0;
         }
