@@ -514,9 +514,9 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
                     ResultPhotoPath = Path.Combine(App.MyDocumentsTemp(), $"photo_{Base.Helpers.GetRandomNumber()}.png");
 
                     // Encoding runs on the UI thread because PreviewPhotoWritableBitmap is set
-                    // from there. If no frame was ever shown, no file is written but
-                    // ResultPhotoPath and confirmation mode are still set.
-                    await _dispatcher!.InvokeAsync(() =>
+                    // from there. If no frame was ever shown, no file is written and the
+                    // preview is resumed instead of entering confirmation mode.
+                    bool saved = await _dispatcher!.InvokeAsync(() =>
                     {
                         var bitmap = PreviewPhotoWritableBitmap as BitmapSource;
                         if (bitmap != null)
@@ -526,7 +526,17 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
                             encoder.Frames.Add(BitmapFrame.Create(bitmap));
                             encoder.Save(fileStream);
                         }
+                        return bitmap != null;
                     });
+
+                    if (!saved)
+                    {
+                        ResultPhotoPath = null;
+                        LogDiagnostic("No frame available to capture");
+                        _isCapturing = true;
+                        await _captureDevice.StartAsync();
+                        return;
+                    }
 
                     LogDiagnostic($"Photo captured: {ResultPhotoPath}");
 
@@ -579,9 +589,18 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             // shown without a running stream.
             if (_captureDevice != null)
             {
-                _isCapturing = true;
-                await _captureDevice.StartAsync();
-                LogDiagnostic("Camera restarted for retry");
+                try
+                {
+                    _isCapturing = true;
+                    await _captureDevice.StartAsync();
+                    LogDiagnostic("Camera restarted for retry");
+                }
+                catch (Exception ex)
+                {
+                    _isCapturing = false;
+                    LogDiagnostic($"Restart failed: {ex}");
+                    Display.Notify("Camera Error", $"Failed to restart camera: {ex.Message}", Display2.Category.Error);
+                }
             }
             Update_Busy_Status(false, "");
         }
