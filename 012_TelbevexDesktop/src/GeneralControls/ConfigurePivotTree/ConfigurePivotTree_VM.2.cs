@@ -145,8 +145,8 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 						}
 						ScopeText = _layer?.D + " Layer - ";
 					}
-					// _layer can still be null here when ScopeLayerId is 0 or less, and the rows
-					// below read _layer.D.
+					// _layer can still be null here when ScopeLayerId is 0 or less; the rows
+					// below then show no layer text.
 					if (_scope.Params == null || _scope.Params.Count == 0)
 					{
 						ParamItems.Add(new ScopeParam_VM("", "(none)"));
@@ -169,10 +169,10 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 										new Telbevex.L4.Toolbox.Dad.Tools.Objects.GetHierarchyInput(param.id, null, false));
 									var hi = r_hi.Success ? r_hi.Value : null;
 									var hiStr = hi?.HierarchyString;
-									ParamItems.Add(new ScopeParam_VM(_layer.D, param.D, hiStr));
+									ParamItems.Add(new ScopeParam_VM(_layer?.D, param.D, hiStr));
 									break;
 								case CT.PivotTreeLevel.Category.World_ViewHierarchy:
-									ParamItems.Add(new ScopeParam_VM(_layer.D, param.D));
+									ParamItems.Add(new ScopeParam_VM(_layer?.D, param.D));
 									break;
 							}
 						}
