@@ -804,9 +804,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 
         public async Task Save(int parent_pt_id)
         {
-            // The category is taken from the selected combo entry, not from Level.B; a
-            // GroupBySelectedIndex of -1 here is out of range for the list.
-            var cat = this.GroupByItems[this.GroupBySelectedIndex].Item2;
+            // The category is taken from the selected combo entry, not from Level.B; when no
+            // entry is selected (index -1), the level's own category is kept.
+            var cat = this.GroupBySelectedIndex >= 0 ? this.GroupByItems[this.GroupBySelectedIndex].Item2 : this.Level.B;
             var depths = this.Level.HierarchyDepths;
             // A level with id 0 or below is new: it is created first, and its id and system
             // attributes are taken from the backend before the relation to the parent tree is
