@@ -115,11 +115,11 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
               ParamItems.Add(new ScopeParam_VM("", "(none)"));
             else
               foreach (var xo in xos)
-                ParamItems.Add(new ScopeParam_VM(((Obj)_layer!).D + ": ", ((Obj)xo).D));
+                ParamItems.Add(new ScopeParam_VM(_layer != null ? ((Obj)_layer).D + ": " : "", ((Obj)xo).D));
           }
 
           if (_level.B == PivotTreeLevel.Category.World_ViewHierarchy)
-            ParamItems.Add(new ScopeParam_VM(((Obj)_layer!).D + ": ", (_view as Obj)?.D));
+            ParamItems.Add(new ScopeParam_VM(_layer != null ? ((Obj)_layer).D + ": " : "", (_view as Obj)?.D));
           break;
       }
     }
