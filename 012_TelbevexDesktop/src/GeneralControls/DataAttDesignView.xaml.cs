@@ -110,8 +110,8 @@ namespace Telbevex.Desktop.GeneralControls
                         cb.Items.Clear();
                     }
                     this.grdContent.Children.Add(cb);
-                    // This sets SelectedValue with no SelectedValuePath on items that are
-                    // ComboBoxItem objects.
+                    // SelectedValue is matched against the Content of each ComboBoxItem.
+                    cb.SelectedValuePath = "Content";
                     if (this.da.DataRec != null) cb.SelectedValue = this.da.DataRec.vString();
                     break;
 
@@ -164,8 +164,11 @@ namespace Telbevex.Desktop.GeneralControls
                     TextBox tbval = (TextBox)this.grdContent.Children[0];
                     return tbval.Text;
 
-                // Choice values fall through to here, so a change to a choice attribute is
-                // reported with an empty string.
+                case DataAtt.DataTypes.PickList:
+                    ComboBox cb = (ComboBox)this.grdContent.Children[0];
+                    return (cb.SelectedItem as ComboBoxItem)?.Content as string ?? "";
+
+                // Other types fall through to here and are reported with an empty string.
                 default: return "";
             }
         }
