@@ -120,7 +120,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
         private async void OnBtnMenu_Click(object sender, RoutedEventArgs e)
         {
             // waits required
-            if (await _menu.PrepForPopupAsync(_vm?._selecteds))
+            if (_menu != null && await _menu.PrepForPopupAsync(_vm?._selecteds))
             {
                 _menu.IsOpen = true;
             }
@@ -135,7 +135,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration.PivotTreeLis
                 return;
             }
             // waits required
-            if (await _menu.PrepForPopupAsync(_vm?._selecteds))
+            if (_menu != null && await _menu.PrepForPopupAsync(_vm?._selecteds))
             {
                 _menu.IsOpen = true;
             }
