@@ -117,6 +117,7 @@ namespace Telbevex.Desktop.GeneralControls.QuickSearch
 			// Only a right-click in one of the tracked lists opens a menu.
 			if (_currentLvw == null) { return; }
 			ListView lvw = _currentLvw;
+			_currentLvw = null;
 			if (lvw.SelectedItems.Count == 0) { return; }
 
 			_menu = new ContextFunctions.Menu((QuickSearch_VM)DataContext);
