@@ -190,6 +190,13 @@ public class QuickSearch_VM : Base_VM
             SavedLayoutItems.Clear();
             KedgeResults.Clear();
             HasKedgeResults = false;
+            HasComponentResults = false;
+            HasConnectorResults = false;
+            HasSavedLayoutResults = false;
+            ComponentQueryResultString = null;
+            ConnectorQueryResultString = null;
+            SavedLayoutItemResultString = null;
+            KedgeQueryResultString = null;
             await SearchAE();
 
             // An exception from the activity search is caught inside SearchAE, so the external
@@ -293,12 +300,13 @@ public class QuickSearch_VM : Base_VM
         var schema = App.CurrentScopeContainer?.CurrentKedgeSchema
             ?? Telbevex.Base.Kedge.KedgeSchema.Empty;
         var thingLayers = new List<int> { 1, 2 };
-        // Distinct stops a layer from being queried twice, and a > 0 drops unset layer values.
+        // Distinct and skipping layers 1 and 2 stop a layer from being queried twice, and a > 0
+        // drops unset layer values.
         thingLayers.AddRange(schema.Things
             .Where(t => t.IsFirstClass)
             .Select(t => t.A)
             .Distinct()
-            .Where(a => a > 0));
+            .Where(a => a > 0 && a != 1 && a != 2));
 
         // One query per layer — the primitive tool takes a single layer.
         var all = new List<Obj>();
