@@ -74,7 +74,7 @@ namespace Telbevex.Desktop.GeneralControls.Users.ContextFunctions
             await w.InitAsync((Base.Objects.User)menu.selected,menu.parentObj);
             var ret = CustomChromeLibrary.ModalDialog.Show(w, null);
 
-            if (ret == true)
+            if (ret == true && menu.pp != null)
             {
                 await menu.pp.Refresh(false);
             }
