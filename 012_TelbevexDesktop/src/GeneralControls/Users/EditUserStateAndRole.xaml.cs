@@ -120,16 +120,20 @@ namespace Telbevex.Desktop.GeneralControls.Users
             {
                 // Changes are only saved if state or role differ, so an unchanged submit makes no
                 // write.
+                var old_state = vm.Rel.rtB;
+                var old_role = vm.Rel.rtC;
                 try
                 {
-                    // Values are set before the save, so after a failure the in-memory relation
-                    // keeps the new values.
+                    // Values are set before the save, so after a failure the old values
+                    // are put back on the in-memory relation.
                     vm.Rel.rtB = new_state;
                     vm.Rel.rtC = new_role;
                     await Tools.Telbevex.Create_Or_UpdateAsync(vm.Rel);
                 }
                 catch (Exception ex)
                 {
+                    vm.Rel.rtB = old_state;
+                    vm.Rel.rtC = old_role;
                     // The dialog stays open after the error so the user can try again or cancel.
                     System.Windows.MessageBox.Show(ex.Message, "Error");
                     return;
