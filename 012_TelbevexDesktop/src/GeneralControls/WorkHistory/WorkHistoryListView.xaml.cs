@@ -64,15 +64,19 @@ namespace Telbevex.Desktop.GeneralControls.WorkHistory
         //****************************************************************
         private void OnBtnOverflow_LeftClick(object sender, RoutedEventArgs e)
             {
-            ((WorkHistory_VM)this.DataContext).OpenSpreadsheet(null);
+            var vm = this.DataContext as WorkHistory_VM;
+            if (vm == null) return;
+            vm.OpenSpreadsheet(null);
             }
         /// <summary>
         /// Builds a new context menu on each right click instead of reusing one.
         /// </summary>
         private void OnBtnOverflow_RightClick(object sender, RoutedEventArgs e)
             {
-            // Casts DataContext, so InitAsync must have finished before this is clicked.
-            var cm = new Desktop.GeneralControls.WorkHistory.ContextFunctions.Menu((WorkHistory_VM)this.DataContext);
+            // Does nothing until InitAsync has set the DataContext.
+            var vm = this.DataContext as WorkHistory_VM;
+            if (vm == null) return;
+            var cm = new Desktop.GeneralControls.WorkHistory.ContextFunctions.Menu(vm);
             cm.IsOpen = true;
             }
 
