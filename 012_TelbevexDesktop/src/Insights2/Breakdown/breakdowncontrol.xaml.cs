@@ -26,14 +26,24 @@ namespace Telbevex.Desktop.Insights2.Breakdown
             if (vm == null) 
                 return;
 
-            // The previous header is restored afterwards, but not if the export throws, which also
-            // leaves the busy state on.
+            // The previous header is restored afterwards and the busy state cleared, even if the
+            // export throws.
             string oldHeader = vm.ProgressHeader;
             vm.ProgressHeader = "Exporting to Excel...";
             vm.Update_Busy_Status(true, "Processing...");
-            await DashboardExporter.ExportToExcel(vm);
-            vm.Update_Busy_Status(false, "");
-            vm.ProgressHeader = oldHeader;
+            try
+            {
+                await DashboardExporter.ExportToExcel(vm);
+            }
+            catch (Exception ex)
+            {
+                Display.Notify("Export Failed", ex.Message, Display2.Category.Error);
+            }
+            finally
+            {
+                vm.Update_Busy_Status(false, "");
+                vm.ProgressHeader = oldHeader;
+            }
         }
         
         private void BtnCopy0ToClipboard_Click(object sender, RoutedEventArgs e)
