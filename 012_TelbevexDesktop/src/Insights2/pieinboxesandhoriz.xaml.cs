@@ -61,10 +61,19 @@ namespace Telbevex.Desktop.Insights2
             vm.ProgressHeader = "Exporting to Excel...";
             vm.Update_Busy_Status(true, "Processing...");
 
-            await DashboardExporter.ExportToExcel(vm);
-
-            vm.Update_Busy_Status(false, "");
-            vm.ProgressHeader = old;
+            try
+            {
+                await DashboardExporter.ExportToExcel(vm);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Excel Export", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                vm.Update_Busy_Status(false, "");
+                vm.ProgressHeader = old;
+            }
         }
 
         private void BtnCopyToClipboard_Click(object sender, RoutedEventArgs e)
