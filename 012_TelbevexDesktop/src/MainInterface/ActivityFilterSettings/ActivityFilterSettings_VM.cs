@@ -607,7 +607,8 @@ namespace Telbevex.Desktop.MainInterface.ActivityFilterSettings
 
             TotalShowDescription = filter.GetCaption();
 
-            SetFilterStates(dispatcher, filter.VisibleActivityStates);
+            if (App.CurrentScopeContainer is not null)
+                SetFilterStates(dispatcher, filter.VisibleActivityStates);
         }
 
         public void Refresh_CAP_Has_Changed(Dispatcher dispatcher)
