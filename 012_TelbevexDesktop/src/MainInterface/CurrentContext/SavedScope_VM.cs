@@ -465,18 +465,19 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
 
 
         /// <summary>
-        /// A null scope only skips IsSavedScope. The reads of SystemAtts and the other members
-        /// after it assume a non-null scope with attributes at indexes 3, 4 and 5.
+        /// A null scope skips IsSavedScope and every read of the scope, leaving the defaults. A
+        /// non-null scope is assumed to have attributes at indexes 3, 4 and 5.
         /// </summary>
         public SavedScope_VM(SavedScope? scope, CachedImages ci)
         {
             if (scope != null && scope.id > 0)
                 IsSavedScope = true;
             _filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
-            _filter.PopulateFromSavedScope(scope);
-            PivotTreeName = scope.SystemAtts[3].DataRec.vString();
+            if (scope != null)
+                _filter.PopulateFromSavedScope(scope);
+            PivotTreeName = scope?.SystemAtts[3].DataRec.vString();
 
-            var raw_nodes = scope.SystemAtts[4].DataRec.vString();
+            var raw_nodes = scope?.SystemAtts[4].DataRec.vString();
             if (raw_nodes != null)
             {
                 // Collapses "-  -" into a single "-" before the text is split into lines.
@@ -496,9 +497,9 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
                 _folderLines = lines;
             }
             PivotTreeNodesVisibility = Visibility.Visible;
-            ScopeName = scope.D;
+            ScopeName = scope?.D;
             SourceDescription = "";
-            switch ((SavedScope.ScopeSource)scope.C)
+            switch ((SavedScope.ScopeSource?)scope?.C)
             {
                 case SavedScope.ScopeSource.PivotTree:
                     SourceDescription += "Pivot Tree"; break;
@@ -518,7 +519,7 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
             var ALLAS = App.CurrentScopeContainer.GroupedActivityStates;
             // A trailing or empty entry, for example "3,,5,", splits into empty strings. These are
             // skipped below, and any non-numeric entry makes int.Parse throw.
-            var tempstr = scope.SystemAtts[5].DataRec.vString().Split(',');
+            var tempstr = scope?.SystemAtts[5].DataRec.vString().Split(',');
             if (tempstr != null && ALLAS != null)
             {
                 if (tempstr.Length > 0)
