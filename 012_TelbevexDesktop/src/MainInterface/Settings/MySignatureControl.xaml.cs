@@ -130,7 +130,8 @@ namespace Telbevex.Desktop.MainInterface.Settings
                     Display.Notify("Not allowed", "File size too large(max 250 KB).", Telbevex.WpfInterop.Display2.Category.Error);
                     return;
                 }
-                // The upload happens only after both checks pass.
+                // The old signature is removed and the upload happens only after both checks pass.
+                await DeleteImage(user_bf_subtype);
                 newbf.id = await Tools.Telbevex.WriteBlobAsync(addition);
 
                 // then relationship
@@ -164,9 +165,7 @@ namespace Telbevex.Desktop.MainInterface.Settings
 
             if (dlg.ShowDialog() == true)
             {
-                // The old signature is removed before the new file is checked, so a refused file
-                // leaves the user with no signature.
-                await DeleteImage(SUB_Sig);
+                // The old signature is removed only after the new file passes its checks.
                 await SetImage(SUB_Sig, dlg.FileName);
             }
         }
@@ -181,7 +180,6 @@ namespace Telbevex.Desktop.MainInterface.Settings
             {
                 try
                 {
-                    await DeleteImage(SUB_Sig);
                     await SetImage(SUB_Sig, drawWindow.SignatureFilePath);
                 }
                 finally
@@ -201,15 +199,25 @@ namespace Telbevex.Desktop.MainInterface.Settings
         }
 
         /// <summary>
-        /// Busy status is not cleared if the delete or refresh throws, since there is no
-        /// try/finally.
+        /// Busy status is cleared even if the delete or refresh throws; errors are shown to the
+        /// user.
         /// </summary>
         private async void OnBtnClearSig_Click(object sender, RoutedEventArgs e)
         {
             _vm.Update_Busy_Status(true, "Clearing signature...");
-            await DeleteImage(SUB_Sig);
-            await RefreshUIAsync();
-            _vm.Update_Busy_Status(false, "");
+            try
+            {
+                await DeleteImage(SUB_Sig);
+                await RefreshUIAsync();
+            }
+            catch (Exception ex)
+            {
+                Display.Notify("Error", ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
+            }
+            finally
+            {
+                _vm.Update_Busy_Status(false, "");
+            }
         }
 
         private async Task RefreshUIAsync()
