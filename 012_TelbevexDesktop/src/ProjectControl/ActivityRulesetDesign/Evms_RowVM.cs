@@ -24,6 +24,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         private double _estimatedHours;
         private double _rowCost;
         private string? _formulaError;
+        private double? _estValue;
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
@@ -158,7 +159,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
         }
 
         /// <summary>Estimate per activity unit, used while no formula is set.</summary>
-        public double? EstValue { get; set; }
+        public double? EstValue
+        {
+            get => _estValue;
+            set { _estValue = value; Raise(); Recompute(); }
+        }
 
         /// <summary>Selected role's rate; 0 when no role or rate is set.</summary>
         public double Rate => SelectedRole?.Rate ?? 0;
