@@ -244,7 +244,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign.FormulaEditor
         private void OnDragOverSurface(object sender, DragEventArgs e)
         {
             // Only FormulaTokenVM payloads are accepted. The surface and palette drags both send
-            // that type, but the move effect is reported for both.
+            // that type, and each is reported with an effect that it allows.
             if (IsReadOnly || !e.Data.GetDataPresent(typeof(FormulaTokenVM)))
             {
                 e.Effects = DragDropEffects.None;
@@ -255,8 +255,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign.FormulaEditor
 
             var (_, ind) = ComputeDrop(e);
             ShowIndicator(ind);
-            // The effect is reported as Move even for palette drags that start with Copy only.
-            e.Effects = DragDropEffects.Move;
+            // The effect is Move when the drag allows it, else Copy, as for palette drags.
+            e.Effects = (e.AllowedEffects & DragDropEffects.Move) != 0 ? DragDropEffects.Move : DragDropEffects.Copy;
             e.Handled = true;
         }
 
