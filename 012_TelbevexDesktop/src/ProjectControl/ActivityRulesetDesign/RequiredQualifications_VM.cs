@@ -49,8 +49,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             foreach (var t in types)
             {
                 if (t is null) continue;
-                // Duplicates are judged by id alone; the first instance with a given id stays.
-                if (items.Any(o => o.id == t.id)) continue;
+                // Duplicates are judged by catalog id (the C field for a loaded AE copy); the first instance with a given id stays.
+                if (items.Any(o => (IsLoadedAECopy(o) ? o.C : o.id) == t.id)) continue;
                 items.Add(t);
             }
         }
