@@ -145,8 +145,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             if (_ruleset_forEdit != null)
             {
                 List<Rel> matches = await Telbevex.TrafficRouter.DesktopAE.RelCalls.GetMatches(GeneralContext.pipeAE, relAppliesTo);
-                foreach (Rel match in matches)
-                    existing.Add(new Tuple<int, int>(match.id, match.rtB));
+                if (matches != null)
+                    foreach (Rel match in matches)
+                        existing.Add(new Tuple<int, int>(match.id, match.rtB));
             }
 
             foreach (Obj obj in this.lvwAppliesTo._currentItems)
