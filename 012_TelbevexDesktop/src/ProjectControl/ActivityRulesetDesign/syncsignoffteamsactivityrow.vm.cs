@@ -133,10 +133,10 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          int sortOrder = 2;
          foreach(Team signoff_teamAE in rs_signoff_teamAEs)
          {
-            spTeamsValidity_Row existing = this.SignoffRows.FirstOrDefault(t => t.team_ai?.idP == signoff_teamAE.id);
+            spTeamsValidity_Row existing = this.SignoffRows?.FirstOrDefault(t => t.team_ai?.idP == signoff_teamAE.id);
             // Removing the row here is what marks it as kept; Remove on a null existing does
             // nothing and returns false.
-            this.SignoffRows.Remove(existing);
+            this.SignoffRows?.Remove(existing);
 
             if(existing == null)
             {
@@ -247,9 +247,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                   }
                }
                break;
-            default:
-               // Any other status, including one that is already done, is reset to NeedsAction and
-               // takes the active slot.
+            case Rel_Team_ActivityInstance.enStatus.None:
+            case Rel_Team_ActivityInstance.enStatus.Inactive_needs_to_be_done_in_future_by_this_team:
+            case Rel_Team_ActivityInstance.enStatus.Inactive_no_longer_assigned_to_this_team:
+               // A status that is not yet done is reset to NeedsAction and takes the active slot;
+               // a sign-off already passed or bypassed by the PC is left alone.
                RequiresSignoffStateChangeToNeedsAction.Add(existing.team_ai);
                needsActiveSignoff = false;
                return 1;
