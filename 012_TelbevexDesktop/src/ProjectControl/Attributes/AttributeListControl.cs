@@ -209,10 +209,19 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             {
                 // Each attribute is awaited in turn, so rows are written one at a time and in list
                 // order; row is read by the lambda before it is incremented.
-                await Task.Run(async () =>
+                try
                 {
-                    await ExportToExcel_AttributeAsync(ws, row, avm.da);
-                });
+                    await Task.Run(async () =>
+                    {
+                        await ExportToExcel_AttributeAsync(ws, row, avm.da);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    _vm.Update_Busy_Status(false, "");
+                    System.Windows.MessageBox.Show(ex.Message);
+                    return;
+                }
 
                 _vm.ProgressIncrementalValue = row - 1;
                 row++;
