@@ -125,8 +125,8 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
         public bool CanExecute => true;
 
         /// <summary>
-        /// Async void: an error thrown after the dialog closes, such as in the save, is not caught
-        /// here.
+        /// Async void: an error thrown after the dialog closes, such as in the save, is caught and
+        /// reported here.
         /// </summary>
         public async void Clicked()
         {
@@ -155,15 +155,22 @@ namespace Telbevex.Desktop.ProjectControl.ConfigureTeams
                 var color = window.GetSelectedColorValue();
                 // Stored in the string form of a WPF colour, so with alpha, such as "#FF336699".
                 var color_string = color.ToString();
-                // The row is updated before the save is awaited, so it shows the new colour even
-                // if the save fails.
-                _SelectedTeam.TeamBrush = new System.Windows.Media.SolidColorBrush(color);
-                _SelectedTeam.HasTeamBrush = true;
-                // Looks the record up again in the scope list and writes its seventh system
-                // attribute; this throws if the record has left the list.
-                var color_attr = App.CurrentScopeContainer.allTeamAEs.FirstOrDefault(q => q.id == _SelectedTeam._teamAE.id)
-                                                .SystemAtts[6].DataRec;
-                await Tools.AE.UpdateStringByRowIdAsync(color_attr.idD, color_string);
+                var team = _SelectedTeam;
+                try
+                {
+                    // Looks the record up again in the scope list and writes its seventh system
+                    // attribute; this throws if the record has left the list.
+                    var color_attr = App.CurrentScopeContainer.allTeamAEs.FirstOrDefault(q => q.id == team._teamAE.id)
+                                                    .SystemAtts[6].DataRec;
+                    await Tools.AE.UpdateStringByRowIdAsync(color_attr.idD, color_string);
+                    // The row is updated only after the save has succeeded.
+                    team.TeamBrush = new System.Windows.Media.SolidColorBrush(color);
+                    team.HasTeamBrush = true;
+                }
+                catch (Exception ex)
+                {
+                    Display.Notify("Team colour could not be saved", ex.Message, Display2.Category.Error);
+                }
 
             }
         }
