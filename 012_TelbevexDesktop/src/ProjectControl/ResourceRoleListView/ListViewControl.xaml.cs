@@ -35,7 +35,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
 
       private void BtnMenu_Click(object sender, RoutedEventArgs e)
       {
-         ((ResourceRoles_VM)this.DataContext).ShowMenu();
+         (this.DataContext as ResourceRoles_VM)?.ShowMenu();
       }
    }
 }
