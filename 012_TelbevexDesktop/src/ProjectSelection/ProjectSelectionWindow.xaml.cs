@@ -402,7 +402,27 @@ namespace Telbevex.Desktop.ProjectSelection
 
         private void OnBtnRefresh_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            _ = Refresh();
+            RefreshOrShowRequestAccess();
+        }
+
+        // A failed reload leaves the screen cleared, so the error is shown, as on the first open,
+        // and the inline request-access form, as for an empty listing.
+        private async void RefreshOrShowRequestAccess()
+        {
+            try
+            {
+                await Refresh();
+            }
+            catch (Exception ex)
+            {
+                Display.Notify("Error", ex.Message, Display2.Category.Error);
+                tilesScroll.Opacity = 1;
+                pnlEmpty.Children.Clear();
+                var rac = new RequestAccessControl();
+                rac.Init(false, true);
+                rac.Submitted += OnRequestAccess_Submitted;
+                pnlEmpty.Children.Add(rac);
+            }
         }
 
         private void OnBtnRequestAccess_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -430,9 +450,9 @@ namespace Telbevex.Desktop.ProjectSelection
             grdOverlay.Children.Clear();
             grdOverlay.Visibility = System.Windows.Visibility.Hidden;
             // Submitting reloads the listing so newly granted access can appear.
-            _ = Refresh();
+            RefreshOrShowRequestAccess();
         }
 
-        private void OnRequestAccess_Submitted(object sender, EventArgs e) => _ = Refresh();
+        private void OnRequestAccess_Submitted(object sender, EventArgs e) => RefreshOrShowRequestAccess();
     }
 }
