@@ -36,7 +36,7 @@ namespace Telbevex.Desktop.RaiseActivityPicker {
             // both load.
             if (_loaded) return;
             await LoadAsync();
-            _loaded = true;
+            _loaded = ErrorVisibility != Visibility.Visible;
         }
 
         async Task LoadAsync () {
