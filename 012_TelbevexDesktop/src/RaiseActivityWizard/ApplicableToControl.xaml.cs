@@ -81,7 +81,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
         }
         /// <summary>
         /// Always true when dad is disabled or no radio is checked. Otherwise the asset option
-        /// needs exactly one item (zero or two fail), and the ad-hoc option needs non-whitespace
+        /// needs at least one item (an empty list fails), and the ad-hoc option needs non-whitespace
         /// text.
         /// </summary>
         public bool IsStatusOk()
@@ -91,7 +91,7 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             {
                 if (radOptionA.IsChecked == true)
                 {
-                    if ((lvwApplicableAssetItems._currentItems == null || lvwApplicableAssetItems._currentItems.Count != 1))
+                    if ((lvwApplicableAssetItems._currentItems == null || lvwApplicableAssetItems._currentItems.Count == 0))
                     {
                         status_ok = false;  // not ok
                     }
