@@ -378,9 +378,15 @@ namespace Telbevex.Desktop.RaiseActivityWizard
         {
             SelectedIndex--;
 
-            // Email is the only page skipped going back; Execution Team and Team Members are still
-            // shown when Back is pressed.
+            // Email, Team Members and Execution Team are skipped going back when collapsed, in
+            // reverse tab order.
             if (SelectedIndex == (int)Tabs.Email && vm_Email.Visibility == Visibility.Collapsed) // for users without access to the Email page, skip it.
+                SelectedIndex--;
+
+            if (SelectedIndex == (int)Tabs.TeamMembers && vm_SelectTeamMembers.Visibility == Visibility.Collapsed)
+                SelectedIndex--;
+
+            if (SelectedIndex == (int)Tabs.ExecutionTeam && vm_SelectExecTeam.Visibility == Visibility.Collapsed)
                 SelectedIndex--;
 
             EnableDisableShowHideTabs();
