@@ -40,10 +40,10 @@ namespace Telbevex.Desktop.RaiseActivityWizard
             var vm = (SelectTeamMembers_VM)this.DataContext;
 
             var ss = await AppWorkflows.SelectTeamMembers.Go(GeneralContext.teamTelbevex);
-            // Cancelling or choosing nobody clears the result, but the list view keeps its rows.
+            // Cancelling or choosing nobody keeps the result in line with the rows already listed.
             if (ss == null || ss.Count == 0)
             {
-                vm.SetResult(null);
+                vm.SetResult(this.lvw._currentItems.Any() ? this.lvw._currentItems.ToList() : null);
                 return;
             }
 
