@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Telbevex.Base.Objects;
 using Telbevex.Desktop.Interop;
@@ -68,8 +69,17 @@ namespace Telbevex.Desktop
             if (_obj != null)
             {
                 // The new name is saved remotely before the local object changes. If the call
-                // throws, _obj.D keeps its old value and the dialog stays disabled.
-                await Tools.AE.UpdateObjDAsync(_obj.id, "", txtName.Text);
+                // throws, _obj.D keeps its old value and the dialog is enabled again.
+                try
+                {
+                    await Tools.AE.UpdateObjDAsync(_obj.id, "", txtName.Text);
+                }
+                catch (Exception ex)
+                {
+                    IsEnabled = true;
+                    MessageBox.Show(this, ex.Message, Title);
+                    return;
+                }
                 _obj.D = txtName.Text;
                 Display.Notify("Renamed", $"{_obj.D} renamed successfully.", Display2.Category.Info);
             }
