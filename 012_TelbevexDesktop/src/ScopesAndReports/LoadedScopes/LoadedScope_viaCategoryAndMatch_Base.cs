@@ -58,8 +58,10 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
             // int.Parse throws on an empty entry or a non-number.
             var _idsOfScopedNodes = savedScope.SystemAtts[6].DataRec.vString().Split(',').Select(x => int.Parse(x)).ToList();
             // Replaces the filter that base.Prep populated from the saved scope; only the parent
-            // clause built below applies.
+            // clause built below and the flags that base.Prep forced for the destination apply.
             var _filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
+            _filter.includeAttValue = filter.includeAttValue;
+            _filter.includeRulesetInfo = filter.includeRulesetInfo;
             var _where = "";
             switch (MatchOn)
             {
