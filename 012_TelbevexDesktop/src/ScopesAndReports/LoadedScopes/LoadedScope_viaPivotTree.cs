@@ -33,6 +33,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
             var _pivotTree = (Telbevex.Base.Objects.PivotTree.PivotTree)(object)_tree1.o1;
 
             var _core = await App.CurrentScopeContainer.GetNewPivotTreeCore(_pivotTree, false, false, false);
+            core = _core;
             var _headNodeVM = (PivotNodeWPF_VM)(object)_core.TreeRoot_DataNode;
             // SystemAtts[9] and [10] hold the serialised level-one and level-two node selections.
             var l1att = savedScope.SystemAtts[9].DataRec.vString();
