@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -30,6 +31,9 @@ namespace Telbevex.Desktop.SimUiInterop
         private async void BtnOpenDocument_Click(object sender, RoutedEventArgs e)
         {
             ObjectSummary_VM vm = (ObjectSummary_VM)DataContext;
+
+            if (vm.sw.Obj.C == 1819 && (vm.sw.RefFiles == null || !vm.sw.RefFiles.Any()))
+                return;
 
             if (vm.sw.Obj.C == 1819)
                 await AppWorkflows.FileOperations.OpenFileButCheckIfItExistAndPromptUser(new AttachmentFileObject_FromExternal(vm.sw.RefFiles[0])); 
