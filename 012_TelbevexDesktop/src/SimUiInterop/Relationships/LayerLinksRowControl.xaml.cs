@@ -141,7 +141,7 @@ namespace Telbevex.Desktop.SimUiInterop.Relationships
 
                 // DataContext may still be null here, in which case the grid is kept but gets no
                 // columns.
-                BaseRow_VM? row = (BaseRow_VM?)this.DataContext;
+                BaseRow_VM? row = this.DataContext as BaseRow_VM;
                 if (row != null)
                 {
                     row.AddColumnsToGrid(_myGrid, true);
