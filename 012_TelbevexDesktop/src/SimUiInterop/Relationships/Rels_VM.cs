@@ -93,6 +93,8 @@ namespace Telbevex.Desktop.SimUiInterop.Relationships
         /// </summary>
         public async Task InitAsync(bool awaitThis)
         {
+            if (Core == null)
+                return;
             RelsNode_VM r_node = (RelsNode_VM)Core.TreeRoot_DataNode;
             if (awaitThis)
                 await r_node.LoadChildren(Core, Application.Current.Dispatcher);
