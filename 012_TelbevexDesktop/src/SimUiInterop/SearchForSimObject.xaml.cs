@@ -94,6 +94,7 @@ namespace Telbevex.Desktop.SimUiInterop
         private async void OnBtnSearch_Click(object sender, RoutedEventArgs e)
         {
             _menu = new ContextFunctions.Menu();
+            SelectedResults = null;
             // The server is asked for at most 100 matches, so a broad term may leave out objects.
             _results = await Telbevex.TrafficRouter.DesktopDAD.SingleObjectCalls.SimpleNameQuickSearch(GeneralContext.pipeDAD, txtSearch.Text, 100);
 
