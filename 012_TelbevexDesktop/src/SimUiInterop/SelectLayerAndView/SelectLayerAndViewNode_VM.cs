@@ -82,6 +82,7 @@ namespace Telbevex.Desktop.SimUiInterop.SelectLayerAndView
                     // Null entries are skipped. Each layer is shown as "<name> Layer" and marked
                     // as having children, so it can be expanded.
                     var node = n(core, this, $"{xo.D} Layer");
+                    node.Obj = xo;
                     node.HasChildren = true;
                     node.FontIconContent = MaterialIconKind.LayersOutline;
                     node.FontIconColor = Brushes.DodgerBlue;
@@ -101,6 +102,7 @@ namespace Telbevex.Desktop.SimUiInterop.SelectLayerAndView
                 if (xo != null)
                 {
                     var node = n(core, this, xo.D);
+                    node.Obj = xo;
                     node.HasChildren = true;
                     node.FontIconContent = MaterialIconKind.View;
                     node.FontIconColor = Brushes.DodgerBlue;
@@ -112,7 +114,7 @@ namespace Telbevex.Desktop.SimUiInterop.SelectLayerAndView
 
         /// <summary>
         /// Children are cleared on the dispatcher first, so a reload does not duplicate nodes. Only
-        /// the root and dad view nodes return before ChildrenLoaded is set.
+        /// the root and layer (non dad view) nodes return before ChildrenLoaded is set.
         /// </summary>
         public override async Task LoadChildren(GenericCore_VM core, object dispatcher)
         {
@@ -128,7 +130,7 @@ namespace Telbevex.Desktop.SimUiInterop.SelectLayerAndView
                 return;
             }
 
-            if (this.Obj.C == (int)AT.dad_view)
+            if (this.Obj != null && this.Obj.C != (int)AT.dad_view)
             {
                 await LoadChildren_Views(c, dispatcher);
                 return;
