@@ -159,13 +159,13 @@ namespace Telbevex.Desktop.SimUiInterop.SimObjectDetails
                     #endregion
 
                     // Children with a B of 9 or 10 are sorted into the two lists. Any other value
-                    // sets cvm to null, so the next Component or Connector child would throw.
+                    // is skipped.
                     if (x.B == 9) // Component
                         cvm.ComponentItems.Add(x);
                     else if (x.B == 10)
                         cvm.ConnectorItems.Add(x);
                     else
-                        cvm = null;
+                        continue;
                 }
 
                 simContainerChildren.DataContext = cvm;
