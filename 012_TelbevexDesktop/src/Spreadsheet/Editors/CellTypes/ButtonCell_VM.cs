@@ -86,6 +86,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
             }
             catch (Exception exc)
             {
+                this.Update_Busy_Status(false, "");
                 Display.Notify("Button Failed", "Error on internal button function. " + System.Environment.NewLine + exc.Message + ".", WpfInterop.Display2.Category.Error);
             }
         }
