@@ -53,7 +53,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
       {
         await FileOperations.LoadFileContents_AE_TryCache(_bf, false);
       }
-      Bitmap = _bf.GetBitmapImage();
+      Bitmap = _bf?.GetBitmapImage();
     }
 
     #endregion
