@@ -85,7 +85,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
 
     public override void CalcMyWidthUsingVM()
     {
-			if (dr.vString().Length > 0)
+			if (dr != null && dr.vString().Length > 0)
 			{
 				CellWidth = (int)Telbevex.WpfInterop.Helpers.MeasureString(dr.vString(), new System.Windows.Media.Typeface("Arial"),12).Width + 50;
 				if (CellWidth < 40) CellWidth = 40;
