@@ -159,7 +159,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.ColumnHeaderContextFunctions
                 return false;
 
             // Only editable columns can be filled (no effective-date attribute exists any more)
-            Base.DataResults.SpreadsheetQuery.QueryColumn prevColumn = tg.spreadsheet._qq.Columns[colIndex + 1];
+            Base.DataResults.SpreadsheetQuery.QueryColumn prevColumn = tg.spreadsheet._qq.Columns[colIndex - 1];
             if (prevColumn.colType == Base.DataResults.SpreadsheetQuery.QueryColumn.ColTypes.TemplateAttributeData)
                 return true;
 
