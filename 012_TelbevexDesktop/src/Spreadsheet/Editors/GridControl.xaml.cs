@@ -199,6 +199,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
             // Cleared first because this method runs on every reload and would otherwise pile up
             // columns and header controls.
             grdContent.ColumnDefinitions.Clear();
+            grdContent.Children.Clear();
             grdHeaders.ColumnDefinitions.Clear();
             grdHeaders.Children.Clear();
             foreach (var colvm in view_model.ColDefs)
