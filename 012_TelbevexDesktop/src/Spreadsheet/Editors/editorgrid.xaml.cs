@@ -174,6 +174,9 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 
         private double _dragStartWidth = double.NaN;
 
+        // Set while the deferred focus retry runs, so it is attempted only once.
+        private bool _focusRetrying;
+
         public void RefreshPageEdge()
         {
             EditorGrid_VM svm = this.DataContext as EditorGrid_VM;
@@ -455,11 +458,12 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
             {
                 // The row is not realized yet: scroll it into view and retry
                 // after the layout pass.
+                if (_focusRetrying) return;
                 if (rowItemsPanel.Items.Count > rowIndex)
                 {
                     var sv = VisualTreeHelpers.FindVisualChildren<ScrollViewer>(rowItemsPanel).FirstOrDefault(s => s.Name == "scrollCells");
-                    // Rows are not realized, so the loop retries on the dispatcher without a bound
-                    // until a container appears. The offset passed here is the row index, which
+                    // Rows are not realized, so a single retry runs on the dispatcher once a
+                    // container may have appeared. The offset passed here is the row index, which
                     // gives a row position only under item-based scrolling.
                     if (sv != null) sv.ScrollToVerticalOffset(rowIndex);
                 }
@@ -467,7 +471,9 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
                 // so the scrolled-to row has had a chance to generate its container.
                 this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                FocusCellInRow(rowIndex, col);
+                _focusRetrying = true;
+                try { FocusCellInRow(rowIndex, col); }
+                finally { _focusRetrying = false; }
                 }), System.Windows.Threading.DispatcherPriority.Background);
                 return;
             }
