@@ -362,14 +362,16 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
 			// copied.
 			this.CommitPendingEdit();
 			int ii = ColDefs.IndexOf(SelectedColumn);
+			if (ii <= 0)
+				return;
 			DataRec_VM first = null;
 
 			foreach(ColumnarRow_VM r in this.Rows)
 			{
 				if(r.IsSelected == true)
 				{
-					DataRec_VM c = r.Cells[ii-1] as DataRec_VM;
-					if(c != null)
+					DataRec_VM c = (r.Cells != null && ii - 1 < r.Cells.Count) ? r.Cells[ii-1] as DataRec_VM : null;
+					if(c != null && c.isEditable && c.dr != null)
 					{
 						// The first selected editable cell, top to bottom, becomes the source.
 						// Every later selected editable cell takes its value.
