@@ -289,9 +289,9 @@ namespace Telbevex.Desktop.Spreadsheet
                                 break;
 
                             case ColTypes.TemplateAttribute:
-                                // A null record or idD <= 0 makes the cell read-only, but dr.dt
-                                // below is still read without a null check, so a null record
-                                // throws and stops the whole population.
+                                // A null record or idD <= 0 makes the cell read-only; a null
+                                // record falls to the default branch and leaves an empty
+                                // read-only cell.
                                 dr = result.dataRecs[attXO];
                                 bool tempEditableFlag = true;
                                 if (dr == null || dr.idD <= 0)
@@ -299,7 +299,7 @@ namespace Telbevex.Desktop.Spreadsheet
                                     tempEditableFlag = false;
                                 }
                                 isCellEditable &= tempEditableFlag;
-                                switch (dr.dt)
+                                switch (dr?.dt)
                                 {
                                     case DataAtt.DataTypes.Boolean:
                                         worksheet[rowIndex, colIndex] = new CheckBoxCell();
@@ -338,7 +338,7 @@ namespace Telbevex.Desktop.Spreadsheet
 
                                         // SF_Location may be editable; every other type in this
                                         // branch is always read-only.
-                                        if (dr.dt == DataAtt.DataTypes.SF_Location)
+                                        if (dr?.dt == DataAtt.DataTypes.SF_Location)
                                         {
                                             cell.Data = wrapValue;
                                             ApplyCellReadOnly(ws: worksheet, cell: cell, isCellEditable: isCellEditable, editableColor);
@@ -463,7 +463,7 @@ namespace Telbevex.Desktop.Spreadsheet
                                             {
                                                 // A leading apostrophe stops text that begins with
                                                 // "=" from being treated as a formula.
-                                                if (ed.v.Length > 0 && ed.v.Substring(0, 1) == "=")
+                                                if (ed.v != null && ed.v.Length > 0 && ed.v.Substring(0, 1) == "=")
                                                 {
                                                     cellXObj.Data = "'" + ed.v;
                                                 }
