@@ -492,7 +492,11 @@ namespace Telbevex.Desktop.WBS.Gantt
                     }
                     else if (bar.EarliestFinish.HasValue)
                     {
-                        bar.Width = Math.Max(timeScale.DurationToWidth(bar.EarliestStart.Value, bar.EarliestFinish.Value), 2);
+                        // A bar that does not end after its start keeps the one-day floor
+                        // CreateBarFromDates gave it; summaries keep their 2 pixel floor.
+                        var finish = bar.IsSummary || bar.EarliestFinish.Value > bar.EarliestStart.Value
+                            ? bar.EarliestFinish.Value : bar.EarliestStart.Value.AddDays(1);
+                        bar.Width = Math.Max(timeScale.DurationToWidth(bar.EarliestStart.Value, finish), 2);
                     }
                 }
 
