@@ -138,15 +138,15 @@ namespace Telbevex.Desktop.WBS.Network
                 var drillSet = new MenuItem { Header = "Drill into activities" };
                 drillSet.Click += (_, _) => NodeActivated?.Invoke(n);
                 cm.Items.Add(drillSet);
-                // A double-click is detected as a second left-button release, using ClickCount.
-                el.MouseLeftButtonUp += (_, e) => { if (e.ClickCount == 2) NodeActivated?.Invoke(n); };
+                // A double-click is detected as a second left-button press, using ClickCount.
+                el.MouseLeftButtonDown += (_, e) => { if (e.ClickCount == 2) NodeActivated?.Invoke(n); };
             }
             else
             {
                 var open = new MenuItem { Header = "Open Activity Details" };
                 open.Click += (_, _) => OpenActivityDetails.Go(n.ActivityId);
                 cm.Items.Add(open);
-                el.MouseLeftButtonUp += (_, e) => { if (e.ClickCount == 2) OpenActivityDetails.Go(n.ActivityId); };
+                el.MouseLeftButtonDown += (_, e) => { if (e.ClickCount == 2) OpenActivityDetails.Go(n.ActivityId); };
             }
             el.ContextMenu = cm;
             el.Cursor = Cursors.Hand;
