@@ -203,6 +203,11 @@ namespace Telbevex.Desktop.WBS
                 await vm.RefreshRoot(Application.Current.Dispatcher);
                 await LoadFolderRollupsAndShowGanttAsync();
             }
+            catch (Exception ex)
+            {
+                WBSDiagnostics.Log(nameof(ApplyHideEmptyAsync), "FAILED: " + ex.Message);
+                Display.Notify("Schedule", ex.Message, Display2.Category.Error);
+            }
             finally { HideBusy(); }
         }
 
