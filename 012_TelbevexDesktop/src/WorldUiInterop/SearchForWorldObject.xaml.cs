@@ -72,6 +72,7 @@ public partial class SearchForWorldObject : UserControl
     {
         // A new menu per search, so the right-click menu never carries state from earlier results.
         _menu = new ContextFunctions.Menu();
+        SelectedResults = null;
 
         // The quick search needs the dad backend; without it, search the kedge things instead.
         if (GeneralContext.proj?.IsDadEnabled() != true)
@@ -85,7 +86,10 @@ public partial class SearchForWorldObject : UserControl
             new QuickSearchTool(),
             new QuickSearchInput(txtSearch.Text, 100));
         if (!quick.Success)
-            throw new Exception(quick.UserMessage ?? quick.Callinfo?.ToString() ?? "dad quick-search failed.");
+        {
+            MessageBox.Show(quick.UserMessage ?? quick.Callinfo?.ToString() ?? "dad quick-search failed.");
+            return;
+        }
 
         _results = quick.Value ?? new List<XObj>();
 
@@ -148,7 +152,10 @@ public partial class SearchForWorldObject : UserControl
                 new QueryObjsTool(),
                 new QueryObjsInput(type));
             if (!res.Success)
-                throw new Exception(res.UserMessage ?? "Kedge thing query failed.");
+            {
+                MessageBox.Show(res.UserMessage ?? "Kedge thing query failed.");
+                return;
+            }
 
             all.AddRange(res.Value ?? new List<Obj>());
         }
