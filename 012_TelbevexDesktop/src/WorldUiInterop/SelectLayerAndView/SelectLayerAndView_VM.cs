@@ -75,6 +75,7 @@ public class SelectLayerAndViewNode_VM: MaterialNode_VM
 			// The layer's description gets a " Layer" suffix, so a layer "Site" shows as "Site
 			// Layer".
 			SelectLayerAndViewNode_VM viewNode = NewChild ( core, this, layer.D + " Layer" );
+			viewNode.Obj = layer;
 			viewNode.HasChildren = true;
 			viewNode.FontIconContent = MaterialIconKind.Layers;
 			viewNode.FontIconColor = Brushes.DodgerBlue;
@@ -92,6 +93,7 @@ public class SelectLayerAndViewNode_VM: MaterialNode_VM
 			if ( view == null ) continue;
 
 			SelectLayerAndViewNode_VM viewNode = NewChild ( core, this, view.D );
+			viewNode.Obj = view;
 			viewNode.HasChildren = true;
 			viewNode.FontIconContent = MaterialIconKind.TableOfContents;
 			viewNode.FontIconColor = Brushes.DodgerBlue;
