@@ -33,7 +33,7 @@ public partial class ExportToDADAPIWindow : CustomChromeWindow
     }
 
     /// <summary>
-    /// async void: exceptions from vm.Init are not observable by the caller, and the window may be
+    /// async void: an error in vm.Init is shown here and Go is turned off; the window may be
     /// shown before the view model finishes loading.
     /// </summary>
     public async void Init(SpreadsheetControl sc)
@@ -57,7 +57,15 @@ public partial class ExportToDADAPIWindow : CustomChromeWindow
 
         ExportToDADApi_VM vm = new ExportToDADApi_VM();
         this.DataContext = vm;
-        await vm.Init(selectedai, sc._qq, _sc._qr);
+        try
+        {
+            await vm.Init(selectedai, sc._qq, _sc._qr);
+        }
+        catch (Exception ex)
+        {
+            this.btnGo.IsEnabled = false;
+            Display2.ErrorDialog("Export to DAD", ex.Message);
+        }
 
         return;
     }

@@ -753,9 +753,9 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                throw;
             }
             return null;
         }
