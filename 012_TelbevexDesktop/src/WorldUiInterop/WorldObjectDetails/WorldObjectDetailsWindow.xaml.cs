@@ -160,9 +160,8 @@ namespace Telbevex.Desktop.WorldUiInterop.WorldObjectDetails
                     }
                     else
                     {
-                        // Any child whose B is neither 9 nor 10 discards the whole container view
-                        // model. A later 9 or 10 child then throws on the null comp.
-                        comp = null;
+                        // Any child whose B is neither 9 nor 10 is skipped.
+                        continue;
                     }
                     
                 }
