@@ -210,6 +210,9 @@ namespace Telbevex.Desktop.WorldUiInterop
                 return;
             }
 
+            Selection = null;
+            btnOk.IsEnabled = false;
+
             if (vm.context == AE_selection_context.PivotTree_Attributes ||
                 vm.context == AE_selection_context.AE_to_DAD_attribute_link)
             {
