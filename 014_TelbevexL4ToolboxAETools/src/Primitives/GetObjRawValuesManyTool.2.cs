@@ -40,7 +40,7 @@ public sealed class GetObjRawValuesManyTool
             new Telbevex_L3_Operations_DataGetRawValuesManyInput
             {
                 ObjIds = objIds,
-                AttIds = (input.AttIds ?? Array.Empty<int>())
+                AttIds = input.AttIds?
                     .Where(id => id > 0)
                     .Distinct()
                     .ToList(),

@@ -295,6 +295,21 @@ public class AeToolJobsTests
         Assert.Contains("\"objTypeId\":634", sent.Body);
     }
 
+    [Fact]
+    public async Task Raw_values_without_an_attribute_list_are_asked_for_every_attribute()
+    {
+        using var h = new AeHarness();
+        h.Answer("Data/GetRawValuesBatch", "[{\"objId\":3,\"values\":[{\"attId\":11,\"rowId\":1,\"dataType\":1,\"value\":\"Pump\"}]}]");
+
+        var r = await h.Run(new GetObjRawValuesManyTool(), new GetObjRawValuesManyInput(new[] { 3, 3, 0 }));
+
+        Assert.Equal((3, "Pump"), (Assert.Single(r.Value!).ObjId, r.Value![0].Values[0].Value));
+        var body = h.Only("Data/GetRawValuesBatch").Body;
+        Assert.Contains("\"objIds\":[3]", body);
+        // a null list means all attributes; an empty one would ask for none
+        Assert.DoesNotContain("attIds", body);
+    }
+
     private sealed class KeepScope : Telbevex.L4.Toolbox.Core.ISavedScopePopulator
     {
         public void PopulateFromCurrentState(Telbevex.Base.Objects.PivotTree.SavedScope target) { }
