@@ -41,9 +41,9 @@ public static class WBSBuilder
 		else
 		{
 			// The new folder's id becomes the parent for every child, so each folder must exist
-			// before its children are created.
+			// before its children are created; a folder that failed takes no children.
 			var folderId = await CreateFolderAsync(node.Name, parentId, currentLevel);
-			if (node.Children is not null)
+			if (node.Children is not null && folderId > 0)
 			{
 				foreach (var child in node.Children)
 				{

@@ -56,15 +56,15 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
           E = 0,
           Atts = [],
         });
-    // Only the create call is checked, so if it faults nothing is linked. Steps 2 and 3 are not
-    // checked, and a failure there still returns the new id.
+    // If the create call faults nothing is linked. Steps 2 and 3 are checked as well, and a
+    // failure there throws instead of returning the new id.
     ApiShim.ThrowIfFaulted(created?.Item1, "Primitives/Obj/CreateWithAtts (Folder)");
     // If the reply has no record, createdId falls back to 0, and steps 2 and 3 would then target
     // id 0.
     var createdId = created?.Item2?.Id ?? 0;
 
     // Step 2 — set 'c' so the level persists.
-    await api.PrimitivesObj_UpdateField_POSTAsync(
+    var updated = await api.PrimitivesObj_UpdateField_POSTAsync(
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
@@ -77,9 +77,10 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
             new Telbevex_L0_Storage_MSSQL_Model_ColumnUpdate { Column = "c", Value = input.Level },
           ],
         });
+    ApiShim.ThrowIfFaulted(updated?.Item1, "Primitives/Obj/UpdateField (Folder)");
 
     // Step 3 - link folder under parent.
-    await api.PrimitivesRel_Create_POSTAsync(
+    var linked = await api.PrimitivesRel_Create_POSTAsync(
         pipe.currentUser.id,
         pipe.proj_id,
         pipe.teamTelbevex_id,
@@ -94,8 +95,8 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
           RelTypeC  = 0,
           Seq       = 0,
         });
-    // The new folder's id is returned even though the level update and link results were never
-    // inspected.
+    ApiShim.ThrowIfFaulted(linked?.Item1, "Primitives/Rel/Create (Folder)");
+    // The new folder's id is returned once the level update and link have both succeeded.
     return AEToolResult<int>.Ok(createdId, new Telbevex.Base.TrafficRouterCallInfo(ToolId));
   }
 }

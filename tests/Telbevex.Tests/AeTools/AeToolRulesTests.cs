@@ -2,6 +2,7 @@ using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.AE.Tools.Activities;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
 using Telbevex.L4.Toolbox.AE.Tools.Search;
+using Telbevex.L4.Toolbox.AE.Tools.Wbs;
 using Xunit;
 
 namespace Telbevex.Tests.AeTools;
@@ -34,6 +35,20 @@ public class AeToolRulesTests
         Assert.Equal((false, "Has signed-off data"), (run.Success, run.UserMessage));
         Assert.Equal((true, "Has signed-off data"), (preview.Success, preview.Value!.RefusalReason));
         Assert.Equal("PUT", h.Only("Obj/CascadeDelete").Method);
+    }
+
+    [Fact]
+    public async Task A_folder_whose_level_cannot_be_set_is_not_reported_as_created()
+    {
+        using var h = new AeHarness();
+        h.Answer("Obj/CreateWithAtts", "{\"id\":17}");
+        h.Answer("PrimitivesObj/UpdateField", "{}", "{\"exceptionEncountered\":true,\"msgs\":[\"Level rejected\"]}");
+        h.Answer("PrimitivesRel/Create", "1");
+
+        var r = await h.Run(new CreateWbsFolderTool(), new CreateWbsFolderInput("Civil", 2, 1));
+
+        Assert.False(r.Success);
+        Assert.Contains("Level rejected", r.UserMessage);
     }
 
     [Theory]
