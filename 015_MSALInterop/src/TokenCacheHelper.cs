@@ -52,7 +52,7 @@ static class TokenCacheHelper
                 }
                 // With no file, data stays null, so the cache is loaded empty rather than left
                 // holding whatever it had before.
-                args.TokenCache.DeserializeMsalV3(data);
+                args.TokenCache.DeserializeMsalV3(data, shouldClearExistingCache: true);
                 LastLoadProblem = null;
             }
             catch (Exception ex)
