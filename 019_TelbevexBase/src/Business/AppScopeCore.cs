@@ -189,9 +189,9 @@ public class AppScopeCore
     {
         List<int> ret = new List<int>();
 
-        // Computed fresh each time rather than from the cached list. Throws when the states for
-        // the role are null, i.e. a role with neither project nor team access.
-        foreach (ActivityStateForAppScope ass in GetGroupedActivityStates())
+        // Computed fresh each time rather than from the cached list. A role with neither project
+        // nor team access has null states, so nothing is visible.
+        foreach (ActivityStateForAppScope ass in GetGroupedActivityStates() ?? new List<ActivityStateForAppScope>())
         {
             // Status toggle "default on" concept comes from the scope's isDefaultVisible property.
             // Deleted scope is default off, so it's excluded naturally.
@@ -230,10 +230,10 @@ public class AppScopeCore
         }
         else if (HasTeamAccess(role))
         {
-            // teamAE and teamTelbevex must both be set for team-access roles, otherwise this
-            // throws.
+            // teamAE must be set for team-access roles, otherwise this throws; teamTelbevex is
+            // null on a client with no project, and then no Telbevex team limit is set.
             ptf.limitToTeamAE_id   = teamAE.id;
-            ptf.limitToTeamTelbevex_id  = teamTelbevex.id;
+            if (teamTelbevex != null) ptf.limitToTeamTelbevex_id  = teamTelbevex.id;
             ptf.Proj_or_Team_AE_id = teamAE.id;
             // With no current user this limits to user id 0 rather than leaving the filter open.
             if (BrowseMine) ptf.limitToUserAE_id = CurrentUserAE?.id ?? 0;
