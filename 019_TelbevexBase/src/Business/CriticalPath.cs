@@ -137,6 +137,8 @@ public static class CriticalPath
                 foreach (var dep in incoming[id])
                 {
                     var constraint = GetForwardConstraint(eS[dep.PredecessorId], eF[dep.PredecessorId], dep.Type, dep.LagDays);
+                    if (dep.Type is DependencyType.FinishToFinish or DependencyType.StartToFinish)
+                        constraint = SubtractWorkingDays(constraint, Math.Max(wp.PlannedDurationDays, 0));
                     if (constraint > es)
                         es = constraint;
                 }
@@ -175,6 +177,8 @@ public static class CriticalPath
                 foreach (var dep in outgoing[id])
                 {
                     var constraint = GetBackwardConstraint(lS[dep.SuccessorId], lF[dep.SuccessorId], dep.Type, dep.LagDays);
+                    if (dep.Type is DependencyType.StartToStart or DependencyType.StartToFinish)
+                        constraint = AddWorkingDays(constraint, Math.Max(wp.PlannedDurationDays, 0));
                     if (constraint < lf)
                         lf = constraint;
                 }
@@ -206,8 +210,8 @@ public static class CriticalPath
 
     private static DateTime GetForwardConstraint(DateTime predES, DateTime predEF, DependencyType type, int lagDays)
     {
-        // FinishToFinish and StartToFinish constrain the successor's start using the predecessor's
-        // dates, not its finish. The lag is counted in working days.
+        // FinishToFinish and StartToFinish give a constraint on the successor's finish, which the
+        // caller converts to a start. The lag is counted in working days.
         return type switch
         {
             DependencyType.FinishToStart => AddWorkingDays(predEF, lagDays),
