@@ -45,9 +45,9 @@ public static class LargestRemainder
             sum          += result[i];
         }
 
-        // Reachable only if every share rounded down to 0, which cannot happen while total is
-        // positive and finite.
-        if (sum == 0)
+        // Every share can round down to 0 with many small values; the loop below then hands out
+        // all 100 units. Only a total that is not finite leaves nothing sensible to hand out.
+        if (sum == 0 && !double.IsFinite(total))
             return new int[values.Count];
 
         // Hand out the shortfall (or claw back the excess) one unit at a time, to
