@@ -593,6 +593,7 @@ public static class SpreadsheetImportRules
                 return false;
 
             case DataAtt.DataTypes.Numeric:
+            case DataAtt.DataTypes.Currency:
             {
                 const NumberStyles styles = NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                     NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint |

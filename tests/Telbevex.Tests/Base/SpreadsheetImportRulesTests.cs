@@ -96,6 +96,8 @@ public class SpreadsheetImportRulesTests
         var plan = Build(cols, new[] { R(new string('x', 51), "NaN"), R("Short") }, En);
         Assert.Equal(new[] { "Description over 50 characters (51)", "Column 'Hours': 'NaN' is not a number" },
             plan.Rows[0].Problems);
+        // A currency column takes a number, as its template says.
+        Assert.False(TryConvert(FromTemplate(new[] { Att(17, "Cost", DataAtt.DataTypes.Currency) }).Single(), "n/a", En, out _, out _));
 
         // Editing a cell rechecks only its row and leaves the plan passed in as it was.
         var edited = WithCell(plan, 0, 1, " 1,234.5 ", En);
