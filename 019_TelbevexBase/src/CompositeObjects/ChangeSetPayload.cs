@@ -140,7 +140,7 @@ public class ChangeSetPayload:BasePayload
 
 
     /// <summary>
-    /// Deserialize is called without a target type, and the result is cast to ChangeSetPayload.
+    /// Deserialize is called with ChangeSetPayload as the target type.
     /// </summary>
     public static ChangeSetPayload DeserializeFromPath(string path)
     {
@@ -149,7 +149,7 @@ public class ChangeSetPayload:BasePayload
         using (var sr = new StreamReader(path))
         using (var reader = new JsonTextReader(sr))
         {
-            return (ChangeSetPayload) serializer.Deserialize(reader);
+            return serializer.Deserialize<ChangeSetPayload>(reader);
         }
     }
 
