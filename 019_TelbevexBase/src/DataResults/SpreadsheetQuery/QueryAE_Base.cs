@@ -214,9 +214,9 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
                         if (qabAsDataAttUpdating.da.C == DataAtt.DataTypes.PickList)
                         {
                             List<DataAtt> wantedSystemAtts = qabAsDataAttUpdating.da.SystemAtts;
-                            // Index 2 is read whenever the list isn't empty, so a pick list with
-                            // one or two system atts throws here.
-                            if (wantedSystemAtts == null || wantedSystemAtts.Count <= 0 || wantedSystemAtts[RecordPositionInAttList].DataRec == null)
+                            // A list too short to hold the records position counts as missing, and
+                            // the matching column's system atts are kept.
+                            if (wantedSystemAtts == null || wantedSystemAtts.Count <= RecordPositionInAttList || wantedSystemAtts[RecordPositionInAttList].DataRec == null)
                             {
                                 qabAsDataAttUpdating.da.SystemAtts = matchingAsDataAttUpdating.da.SystemAtts;
                             }
@@ -259,13 +259,13 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
                 // from the already loaded attribute, or else load them
                 if (qab is QueryAttributeDataAtt asDataAttCheck &&
                     asDataAttCheck.da.C == DataAtt.DataTypes.PickList &&
-                    (asDataAttCheck.da.SystemAtts == null || asDataAttCheck.da.SystemAtts.Count == 0 || asDataAttCheck.da.SystemAtts[RecordPositionInAttList].DataRec == null))
+                    (asDataAttCheck.da.SystemAtts == null || asDataAttCheck.da.SystemAtts.Count <= RecordPositionInAttList || asDataAttCheck.da.SystemAtts[RecordPositionInAttList].DataRec == null))
                 {
                     // Reusing the loaded attribute's records avoids a second server call for the
                     // same pick list.
                     if (alreadyLoaded is QueryAttributeDataAtt loadedAsDataAtt && 
                         loadedAsDataAtt.da.SystemAtts != null && 
-                        loadedAsDataAtt.da.SystemAtts.Count > 0 
+                        loadedAsDataAtt.da.SystemAtts.Count > RecordPositionInAttList 
                         && loadedAsDataAtt.da.SystemAtts[RecordPositionInAttList].DataRec != null)
                     {
                         asDataAttCheck.da.SystemAtts = loadedAsDataAtt.da.SystemAtts;
