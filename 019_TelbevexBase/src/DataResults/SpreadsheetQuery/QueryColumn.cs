@@ -66,8 +66,8 @@ namespace Telbevex.Base.DataResults.SpreadsheetQuery
                     var tadtma = (QueryAttributeDataAtt)qab;
 
                     // The picklist items live in SystemAtts[2], so a list with only one or two
-                    // entries throws here, even though the count check passes.
-                    if (tadtma.da.SystemAtts != null && tadtma.da.SystemAtts.Count > 0 &&
+                    // entries has no picklist.
+                    if (tadtma.da.SystemAtts != null && tadtma.da.SystemAtts.Count > 2 &&
                         tadtma.da.C == DataAtt.DataTypes.PickList && tadtma.da.SystemAtts[2].DataRec != null)
                     {
 
