@@ -53,6 +53,7 @@ namespace Telbevex.Base.NamedPipesComms
         {
             // Set only after a full read, event and reply. Any failure therefore ends the
             // listening loop.
+        listen:
             bool keepListening = false;
 
 
@@ -105,7 +106,10 @@ namespace Telbevex.Base.NamedPipesComms
 
             // once a message is recieved the listener must be restarted
             if (keepListening)
-                await Listen();
+            {
+                await Task.Yield();
+                goto listen;
+            }
         }
 
         /// <summary>
