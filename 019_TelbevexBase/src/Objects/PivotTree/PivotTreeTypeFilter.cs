@@ -153,7 +153,7 @@ namespace Telbevex.Base.Objects.PivotTree {
     /// <summary>The picker card's one-line summary of the current selection: the names (or a count when none is named), then the counts of picks and of resolved activity types.</summary>
     public string CardSummary(IReadOnlyList<Pick> picks, int resolvedTypeCount) {
       if (!IsActive) return "All activity types";
-      List<string> names = (picks ?? Array.Empty<Pick>()).Select(p => p.Name.Trim()).Where(n => n.Length > 0).ToList();
+      List<string> names = (picks ?? Array.Empty<Pick>()).Select(p => (p.Name ?? string.Empty).Trim()).Where(n => n.Length > 0).ToList();
       string first = names.Count > 0 ? string.Join(", ", names) : CountWords(picks, Ids.Count);
       // The Replace turns "2 folders and 5 activity types" into "2 folders, 5 activity types".
       // With 12 resolved types, the tail reads "· 2 folders, 5 activity types, 12 activity types".
