@@ -108,12 +108,13 @@ namespace Telbevex.Base.Objects
                 {
                     string hex = da.DataRec.vString();
 
-                    // A leading "#FF" is treated as alpha plus prefix and its three characters are
-                    // removed. For example, "#FF3366CC" becomes "3366CC", which yields r=51,
-                    // g=102, b=204.
-                    if (hex.Contains("#FF"))
+                    // A leading "#" is removed, and when eight digits remain the first two are
+                    // treated as alpha and removed. For example, "#FF3366CC" becomes "3366CC",
+                    // which yields r=51, g=102, b=204.
+                    hex = hex.TrimStart('#');
+                    if (hex.Length == 8)
                     {
-                        hex = hex.Remove(0, 3);
+                        hex = hex.Remove(0, 2);
                     }
                     
                     // These parses need at least six hex digits from the start of the string. A
