@@ -92,10 +92,10 @@ public static class DadRelationshipTree
             bucket.Add(node);
         }
 
-        // Rows without an xobj count as id 0, so a row whose idParent is 0 is not a root when such
-        // a row exists.
+        // Rows without an xobj count as id 0 and are left out, so a row whose idParent is 0 is
+        // always a root.
         var subtreeIds = new HashSet<int>(
-            all.Select(n => n.xobj?.id ?? 0));
+            all.Select(n => n.xobj?.id ?? 0).Where(id => id != 0));
 
         foreach (var node in all)
         {
