@@ -25,7 +25,14 @@ public static class LinkedObjectWrapperLoad
         if (isDadShape && hasDadReader)
         {
             // The DAD read runs only when both flags are true; otherwise Kedge is tried directly.
-            sw = await readDad().ConfigureAwait(false);
+            try
+            {
+                sw = await readDad().ConfigureAwait(false);
+            }
+            catch (Exception)
+            {
+                sw = null;
+            }
         }
 
         // A wrapper without an Obj is treated like no result and triggers the Kedge read.
