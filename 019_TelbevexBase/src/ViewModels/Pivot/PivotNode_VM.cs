@@ -164,11 +164,13 @@ namespace Telbevex.Base.ViewModels.Pivot
         // this is where pivot voes down to the database, it performs the queries, builds the nodes and then loads the childrent.
         public override async Task LoadChildren(GenericCore_VM core, object dispatcher)
         {
-            // The core is disabled while loading; an exception after this point leaves it
-            // disabled, because the restore at the end is not in a finally block.
+            // The core is disabled while loading; the restore at the end is in a finally block,
+            // so an exception after this point does not leave it disabled.
             if (!HasChildren) return; //a final node will never have children
             var wasEnabled = core.IsEnabled;
             core.IsEnabled = false;
+            try
+            {
 
             var child_rows = await FetchChildrenAsync((PivotCore_VM)core);
             // Existing children, including the expansion placeholder, are cleared before the
@@ -206,7 +208,11 @@ namespace Telbevex.Base.ViewModels.Pivot
             }
 
             ChildrenLoaded = true;
-            core.IsEnabled = wasEnabled;
+            }
+            finally
+            {
+                core.IsEnabled = wasEnabled;
+            }
         }
         public async Task<List<Obj>> FetchChildrenAsync(PivotCore_VM core)
         {
