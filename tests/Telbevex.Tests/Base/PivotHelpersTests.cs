@@ -62,6 +62,9 @@ public class PivotHelpersTests
         var team = At(3, "Field", pump);
         Assert.Equal(" ( Attrib_a = 2 and Attrib_id2 = '-3' and e1.Ruleset_id = 55) ",
             PivotTreeHelpers.BuildWhereClauseForLevel_v4(core, 1, new() { ruleset }));
+        // Two ruleset parents match either ruleset, not both at once.
+        Assert.Equal(" ( Attrib_a = 2 and Attrib_id2 = '-3' and e1.Ruleset_id in (55,56)) ",
+            PivotTreeHelpers.BuildWhereClauseForLevel_v4(core, 1, new() { ruleset, At(1, "s", obj: new ActivityRuleset { id = 56 }) }));
         Assert.Equal(
             " ( Attrib_a = 2 and Attrib_id2 = '-3' and e1.Ruleset_id = 55)  |l|  (" +
             " ( Attrib_a = 3  and Attrib_id =7 and Layer_id = 4 |s|  Attrib_a = 3  and Attrib_id in (8,9)) ) " +

@@ -69,6 +69,7 @@ namespace Telbevex.Base.ViewModels.Pivot
             //otherwise - we're looking to narrow things down based on parent nodes
 
             List<string>? what_to_cat = new List<string>();
+            var ruleset_ids = new List<string>();
 
             foreach (PivotNode_VM? pn in parent_nodes)
                 {
@@ -78,7 +79,7 @@ namespace Telbevex.Base.ViewModels.Pivot
                         // A ruleset parent narrows by its id on the joined e1 row; any other
                         // parent falls back to matching its raw value.
                         if (pn.Obj?.A == ObjTypes.ActivityRuleset)
-                            t_Attrib_id += $" and e1.Ruleset_id = {pn.Obj.id}";
+                            ruleset_ids.Add(pn.Obj.id.ToString());
                         else
                             what_to_cat.Add("'" + Helpers.ReturnSQLString(pn.RawAttribValue, true) + "'");
                         break;
@@ -110,6 +111,11 @@ namespace Telbevex.Base.ViewModels.Pivot
                         break;
                     }
                 }
+
+            if (ruleset_ids.Count == 1)
+                t_Attrib_id += $" and e1.Ruleset_id = {ruleset_ids[0]}";
+            else if (ruleset_ids.Count > 1)
+                t_Attrib_id += $" and e1.Ruleset_id in ({string.Join(",", ruleset_ids)})";
 
 
 
