@@ -376,10 +376,10 @@ namespace Telbevex.Base.ViewModels.ProjectSelection
             }
             var total = projects.Count(p => p.IsVisible);
 
-            // Default: the last-opened project's organisation, else the last
+            // Default: the last-opened project's organisation if it is visible, else the last
             // organisation if the visible projects include it, else the first.
             int defClient;
-            if (lastOpenedProject != null) defClient = lastOpenedProject.ClientId;
+            if (lastOpenedProject != null && lastOpenedProject.IsVisible) defClient = lastOpenedProject.ClientId;
             else if (last.ClientId != 0 && orgs.Any(o => o.ClientId == last.ClientId)) defClient = last.ClientId;
             else defClient = orgs.FirstOrDefault()?.ClientId ?? 0;
 
