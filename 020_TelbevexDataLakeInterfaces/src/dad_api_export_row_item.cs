@@ -298,7 +298,15 @@ public class dad_api_export_row_item
 							// the loaded length instead of the blob size.
 							await fileOps.LoadFileContents_AE_TryCache(tools, f, openFile: false);
 
-							// Empty or null contents return file id 0 without inserting anything.
+							// A file that could not be read is reported and skipped, so the rest still
+							// export and this one is tried again on the next export.
+							if (f.Contents == null)
+							{
+								Errors = (Errors == null ? "" : Errors + Environment.NewLine) + $"Attachment {f.id} of activity {activity.D} {activity.id} could not be read and was not exported.";
+								continue;
+							}
+
+							// Empty contents return file id 0 without inserting anything.
 							var win32FileId = await InsertFileViaTool(tools, f.Contents);
 							int compress = f.GetIsCompressed() == true ? 1 : 0;
 

@@ -52,6 +52,25 @@ public class DataLakeTests
     }
 
     [Fact]
+    public async Task An_attachment_that_cannot_be_read_is_reported_and_the_next_one_still_exports()
+    {
+        using var h = new AeHarness();
+        h.Answer("Write/AddRefFileBinary", "0");
+        h.Answer("Write/File", "301");
+        string dir = Directory.CreateTempSubdirectory("datalake").FullName;
+        // 12 is in the cache; 13 is not, and the store has no answer for it
+        File.WriteAllText(Path.Combine(dir, "AE7_12 report.pdf"), "PDF-BYTES");
+        var ude = new UserDrivenEvent { Files = new List<BlobFile> { Blob(13), Blob(12) } };
+        var export = new dad_api_export_row_item { activity = new ActivityInstance { id = 42, UserDrivenEvents = new List<UserDrivenEvent> { ude } }, proj_id = 7, xo_id = 88, rootDir = dir };
+
+        await export.DoApiExport_AddAttachmentsAsync(h.Dispatcher);
+
+        var stored = Assert.Single(h.Requests, r => r.Path == "/api/Write/AddRefFileBinary" && r.Query["checkOnly"] == "0");
+        Assert.Equal(("12", "301"), (stored.Query["fileId"], stored.Query["binaryId"]));
+        Assert.Contains("Attachment 13", export.Errors);
+    }
+
+    [Fact]
     public void Export_rows_carry_at_most_100_attributes_each()
     {
         var atts = Enumerable.Range(1, 250).Select(i => new Tuple2_IntString(i, "v" + i)).ToList();
