@@ -9,7 +9,7 @@ namespace Telbevex.Ext.ADO.Pivot
     {
         public static List<spPivot_Activities2_Row> Go(DbConn dbAE, string tempTableRef_noHashes, int maxResults)
         {
-            string spCall = $"exec spPivot_Stage3_GetActivities '##{tempTableRef_noHashes}', {maxResults}";
+            string spCall = $"exec spPivot_Stage3_GetActivities '##{tempTableRef_noHashes?.Replace("'", "''")}', {maxResults}";
 
             List<spPivot_Activities2_Row> ret_A = new List<spPivot_Activities2_Row>();
 

@@ -13,7 +13,7 @@ namespace Telbevex.Ext.ADO.Pivot
                                                     int isFinalLevel,
                                                     int sortOnPivotTree)
         {
-            string spCall = $"exec spPivot_Stage3_GetFolders '##{tempTableRef_noHashes}', {level}, {isFinalLevel}, {sortOnPivotTree}";
+            string spCall = $"exec spPivot_Stage3_GetFolders '##{tempTableRef_noHashes?.Replace("'", "''")}', {level}, {isFinalLevel}, {sortOnPivotTree}";
 
             List<spPivot_Folders2_Row> ret_A = new List<spPivot_Folders2_Row>();
 

@@ -8,7 +8,7 @@ namespace Telbevex.Ext.ADO.Pivot
     {
         public static void Go(DbConn dbAE, string tempTableRef_noHashes, int Project_id, int TeamAE_id, TrafficRouterCallInfo callinfo = null)
         {
-            string spCall = $"exec spPivot_Stage3_Ops_BuildSidecar_DueDates '{tempTableRef_noHashes}', {Project_id}, {TeamAE_id}";
+            string spCall = $"exec spPivot_Stage3_Ops_BuildSidecar_DueDates '{tempTableRef_noHashes?.Replace("'", "''")}', {Project_id}, {TeamAE_id}";
 
             callinfo?.AddTimestamp(spCall);
 

@@ -9,7 +9,7 @@ namespace Telbevex.Ext.ADO.SP
     {
         public static List<spPivot_Activities2_Row> Go(DbConn dbAE, string tempTable, int maxResults)
         {
-            string spCall = $"exec spPivot_Activities2 '##{tempTable}', {maxResults}";
+            string spCall = $"exec spPivot_Activities2 '##{tempTable?.Replace("'", "''")}', {maxResults}";
 
             List<spPivot_Activities2_Row> ret_A = new List<spPivot_Activities2_Row>();
 

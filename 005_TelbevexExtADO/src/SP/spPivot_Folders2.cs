@@ -13,7 +13,7 @@ namespace Telbevex.Ext.ADO.SP
                                                     int isFinalLevel,
                                                     int sortOnPivotTree)
         {
-            string spCall = $"exec spPivot_Folders2 '##{tempTable}', {level}, {isFinalLevel}, {sortOnPivotTree}";
+            string spCall = $"exec spPivot_Folders2 '##{tempTable?.Replace("'", "''")}', {level}, {isFinalLevel}, {sortOnPivotTree}";
 
             List<spPivot_Folders2_Row> ret_A = new List<spPivot_Folders2_Row>();
 

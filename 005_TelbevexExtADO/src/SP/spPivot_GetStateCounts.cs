@@ -11,7 +11,7 @@ namespace Telbevex.Ext.ADO.SP
     {
         public async static Task<List<spPivot_GetStateCounts_Row>> Go(DbConn dbAE, string tempTable, string VisibleActivityStates)
         {
-            string spCall = $"exec spPivot_GetStateCounts2 '{tempTable}', '{VisibleActivityStates}'";
+            string spCall = $"exec spPivot_GetStateCounts2 '{tempTable?.Replace("'", "''")}', '{VisibleActivityStates?.Replace("'", "''")}'";
             return await addToList(dbAE, spCall);
         }
         async static Task<List<spPivot_GetStateCounts_Row>> addToList(DbConn dbAE, string sql)
