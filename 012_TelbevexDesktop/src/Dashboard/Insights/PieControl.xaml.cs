@@ -165,18 +165,10 @@ namespace Telbevex.Desktop.Dashboard.Insights
                     using (SKImage finalImage = surface.Snapshot())
                     using (SKData data = finalImage.Encode(SKEncodedImageFormat.Png, 100))
                     {
-                        // An IOException, such as a locked file, is swallowed and nothing is
-                        // written; other exceptions still propagate.
-                        try
+                        // An IOException, such as a locked file, is passed on to the caller.
+                        using (FileStream fs = File.Create(fileName))
                         {
-                            using (FileStream fs = File.Create(fileName))
-                            {
-                                data.SaveTo(fs);
-                            }
-                        }
-                        catch (IOException)
-                        {
-                            // File might be locked by another process, skip saving
+                            data.SaveTo(fs);
                         }
                     }
                 }
@@ -228,16 +220,9 @@ namespace Telbevex.Desktop.Dashboard.Insights
                     using (SKImage finalImage = surface.Snapshot())
                     using (SKData data = finalImage.Encode(SKEncodedImageFormat.Png, 100))
                     {
-                        try
+                        using (FileStream fs = File.Create(fileName))
                         {
-                            using (FileStream fs = File.Create(fileName))
-                            {
-                                data.SaveTo(fs);
-                            }
-                        }
-                        catch (IOException)
-                        {
-                            // File might be locked by another process, skip saving
+                            data.SaveTo(fs);
                         }
                     }
                 }
