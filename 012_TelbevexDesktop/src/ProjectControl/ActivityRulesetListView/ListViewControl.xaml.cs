@@ -37,11 +37,11 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
         }
 
         /// <summary>
-        /// Fails with a cast exception if Init has not set a Rulesets_VM as the data context.
+        /// Does nothing if Init has not set a Rulesets_VM as the data context.
         /// </summary>
         private void BtnMenu_Click(object sender, RoutedEventArgs e)
         {
-            ((Rulesets_VM)DataContext).ShowMenu();
+            (DataContext as Rulesets_VM)?.ShowMenu();
         }
     }
 }

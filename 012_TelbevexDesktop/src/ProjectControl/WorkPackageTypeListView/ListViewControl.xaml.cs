@@ -23,7 +23,7 @@ public partial class ListViewControl : UserControl
 
     /// <summary>
     /// Has no await, so it runs synchronously. With a null argument the DataContext is left as it
-    /// was, and a Menu click then fails on the cast.
+    /// was, and a Menu click then does nothing.
     /// </summary>
     public async Task Init(Obj proj_or_team)
     {
@@ -40,6 +40,6 @@ public partial class ListViewControl : UserControl
 
     private void BtnMenu_Click(object sender, RoutedEventArgs e)
     {
-        ((WorkPackageTypes_VM)DataContext).ShowMenu();
+        (DataContext as WorkPackageTypes_VM)?.ShowMenu();
     }
 }
