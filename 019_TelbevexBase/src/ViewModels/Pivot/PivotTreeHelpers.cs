@@ -90,7 +90,7 @@ namespace Telbevex.Base.ViewModels.Pivot
                         if (pn.Obj != null && pn.Obj.id > 0)
                             {
                             var pivot_scope = core.GroupedActivityStates.GetScopeForState((ActivityInstance.State)pn.Obj.id);
-                            foreach (var i in pivot_scope.included_states)
+                            foreach (var i in pivot_scope?.included_states ?? new List<int>())
                                 what_to_cat.Add($" '{i}' ");
                             }
                         else //otherwise it was just the number part
@@ -100,7 +100,7 @@ namespace Telbevex.Base.ViewModels.Pivot
                             if (Int32.TryParse(pn.Description, out int nDescription))
                                 {
                                 var pivot_scope = core.GroupedActivityStates.GetScopeForState((ActivityInstance.State)nDescription);
-                                foreach (var include in pivot_scope.included_states)
+                                foreach (var include in pivot_scope?.included_states ?? new List<int>())
                                     what_to_cat.Add($" '{include}' ");
                                 }
                             }
