@@ -43,7 +43,7 @@ public class WorldModelAndProjectControlTests
     [Fact]
     public void Attribute_folder_tree_keeps_the_loaded_placement_and_moves_on_a_refile()
     {
-        // attributefoldertree.cs: loading places each rel without replacing; filing an item
+        // AttributeFolders.cs: loading places each rel without replacing; filing an item
         // (a move or a new folder) places it with replace.
         var tree = new AttributeFolderTree(1);
         tree.AddFolder(10, "Pumps");
