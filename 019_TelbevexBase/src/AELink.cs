@@ -48,9 +48,9 @@ namespace Telbevex.Base
 		{
 			switch (objType)
 			{
-				case 611: return Targets.Activity;
-				case 615: return Targets.File;
-				case 624: return Targets.SavedScope;
+				case (int)Objects.ObjTypes.ActivityInstance: return Targets.Activity;
+				case (int)Objects.ObjTypes.BlobFile: return Targets.File;
+				case (int)Objects.ObjTypes.PivotTreeSavedScope: return Targets.SavedScope;
 				default: return Targets.None;
 			}
 		}

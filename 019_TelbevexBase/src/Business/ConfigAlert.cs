@@ -36,9 +36,9 @@ public class ConfigAlert
     /// <summary>Which level carries the findings text for a kind; 0 for a kind without one (<see cref="IsCheckedKind"/>, <see cref="ConfigProblemList.Build"/>).</summary>
     public static int FindingsAttId(int objType) => objType switch
     {
-        612 => 1054,
-        617 => 1425,
-        624 => 1476,
+        (int)Objects.ObjTypes.ActivityRuleset => 1054,
+        (int)Objects.ObjTypes.PivotTree => 1425,
+        (int)Objects.ObjTypes.PivotTreeSavedScope => 1476,
         _ => 0,
     };
 
@@ -48,9 +48,9 @@ public class ConfigAlert
     /// <summary>The kind's name for the headline and its tooltip.</summary>
     public static string KindName(int objType) => objType switch
     {
-        612 => "Activity Type",
-        617 => "Pivot tree",
-        624 => "Saved scope",
+        (int)Objects.ObjTypes.ActivityRuleset => "Activity Type",
+        (int)Objects.ObjTypes.PivotTree => "Pivot tree",
+        (int)Objects.ObjTypes.PivotTreeSavedScope => "Saved scope",
         _ => "Item",
     };
 
@@ -60,9 +60,9 @@ public class ConfigAlert
     /// <summary>The headline above a findings list, one per kind.</summary>
     public static string Heading(int objType) => objType switch
     {
-        612 => "This Activity Type has a problem",
-        617 => "This pivot tree has a problem",
-        624 => "This saved scope has a problem",
+        (int)Objects.ObjTypes.ActivityRuleset => "This Activity Type has a problem",
+        (int)Objects.ObjTypes.PivotTree => "This pivot tree has a problem",
+        (int)Objects.ObjTypes.PivotTreeSavedScope => "This saved scope has a problem",
         _ => "This item has a problem",
     };
 

@@ -14,6 +14,6 @@ public static class ConfigProblemList
         items.Where(i => ConfigAlert.IsCheckedKind(i.ObjType) && ConfigAlert.HasProblem(i.E))
             .Select(i => new ConfigProblemRow(i.ObjId, i.ObjType, ConfigAlert.KindName(i.ObjType), i.ShortDescription ?? "",
                 string.Join("\n", ConfigAlert.ReasonLines(i.E, findingsById.GetValueOrDefault(i.ObjId)))))
-            .OrderBy(r => r.ObjType == 612 ? 0 : r.ObjType == 617 ? 1 : 2)
+            .OrderBy(r => r.ObjType == (int)Objects.ObjTypes.ActivityRuleset ? 0 : r.ObjType == (int)Objects.ObjTypes.PivotTree ? 1 : 2)
             .ThenBy(r => r.Name, StringComparer.CurrentCultureIgnoreCase).ThenBy(r => r.ObjId).ToList();
 }

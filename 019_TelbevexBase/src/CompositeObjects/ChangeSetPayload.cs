@@ -119,9 +119,7 @@ public class ChangeSetPayload:BasePayload
             serialiser.Serialize(jsonWriter, this);
         }
 
-        string json = sb.ToString();
-
-        return  json;
+        return sb.ToString();
     }
 
     /// <summary>

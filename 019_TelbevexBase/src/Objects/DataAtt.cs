@@ -467,8 +467,7 @@ namespace Telbevex.Base.Objects
         //----------------------------------------------------------------
         public string ToDebugString()
         {
-            string sDebug = "";
-            return sDebug;
+            return "";
         }
     }
 }

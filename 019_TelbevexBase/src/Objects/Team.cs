@@ -84,8 +84,7 @@ namespace Telbevex.Base.Objects
         /// </summary>
         public static AppIcon IconFor(TeamTypes b)
         {
-            AppIcon r = AppIcon.TeamInternal;
-            return r;
+            return AppIcon.TeamInternal;
         }
         public override AppIcon GetIcon()
         {
@@ -124,8 +123,7 @@ namespace Telbevex.Base.Objects
                     byte g = byte.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                     byte b = byte.Parse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
 
-                    byte[] RGB = { r, g, b };
-                    return RGB;
+                    return new byte[] { r, g, b };
                 }
             }
                    

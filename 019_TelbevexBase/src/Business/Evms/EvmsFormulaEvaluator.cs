@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Telbevex.Base.Business.Evms;
 
 /// <summary>
-/// Phase 2.2 \u2014 the single canonical evaluator for EVMS EAC formulas.
+/// The single canonical evaluator for EVMS EAC formulas.
 ///
 /// Formula grammar is the frontend's <c>ProgressFormulaInput.formula</c>: arithmetic over numeric
 /// literals and variable tokens of the shape <c>{a:&lt;int id&gt;}</c>, with the four binary
@@ -11,7 +11,7 @@ namespace Telbevex.Base.Business.Evms;
 ///
 /// Variables resolve from a dictionary keyed by <see cref="SummaryVariableCatalog"/> id.
 /// Division is real C# double division, so a zero denominator yields <c>Infinity</c> / <c>NaN</c>,
-/// which the caller (Phase 2.4b) persists as NULL. Unbound variables mark the result incomplete
+/// which the caller persists as NULL. Unbound variables mark the result incomplete
 /// and substitute 0 for the rest of the walk.
 /// </summary>
 public static class EvmsFormulaEvaluator

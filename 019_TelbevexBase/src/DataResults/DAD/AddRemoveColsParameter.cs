@@ -48,9 +48,7 @@ public class AddRemoveColsParameter:Telbevex.Base.CompositeObjects.BasePayload
             serialiser.Serialize(jsonWriter, this);
         }
 
-        string json = sb.ToString();
-
-        return json;
+        return sb.ToString();
     }
 
     /// <summary>

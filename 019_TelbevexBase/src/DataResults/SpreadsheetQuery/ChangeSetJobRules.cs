@@ -64,7 +64,7 @@ public static class ChangeSetJobRules
             case ChangeSetJobStatus.Failed:
             case ChangeSetJobStatus.Abandoned:
                 var names = notSavedNames
-                         ?? (info.NotSavedActivityIds ?? new List<int>()).Select(id => (string)$"Activity {id}").ToList();
+                         ?? (info.NotSavedActivityIds ?? new List<int>()).Select(id => $"Activity {id}").ToList();
                 return FailureText(info.ActivitiesSaved, total, names, FailureDetail(info));
 
             default:

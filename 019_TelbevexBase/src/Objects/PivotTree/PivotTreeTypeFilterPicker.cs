@@ -5,7 +5,7 @@ using System.Linq;
 namespace Telbevex.Base.Objects.PivotTree;
 
 /// <summary>
-/// Multi-select type picker model for PivotTree output scoping (#117).
+/// Multi-select type picker model for PivotTree output scoping.
 /// One node per picked Type/Collection — folders are picked as units,
 /// never expanded to member lists: saved reports store the picked
 /// Slash_Path strings and expand them at run time, so a type added or

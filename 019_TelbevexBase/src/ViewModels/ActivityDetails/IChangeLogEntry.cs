@@ -9,8 +9,7 @@ namespace Telbevex.Base.ViewModels.ActivityDetails;
 /// Export Changes List report all read instances through this interface so
 /// neither carries a per-type switch. The <see cref="HistoryIconSlot"/>
 /// pair is the History-Report glyph slot from the Telbevex Wiki
-/// "Colour Icons" section applied to this entry kind (ticket 22633).
-/// Part of ticket 20569.
+/// "Colour Icons" section applied to this entry kind.
 /// </summary>
 public interface IChangeLogEntry {
 
@@ -33,14 +32,14 @@ public interface IChangeLogEntry {
 	HistoryIconSlot		AfterSlot			{ get; }
 
 	/// <summary>
-	/// Set by the sub-tab loaders (ticket 20978): true for the first entry of
+	/// Set by the sub-tab loaders: true for the first entry of
 	/// each local day only. Lets the Changes panel draw a day banner without
 	/// comparing the previous entry inside the row builder. Defaults false.
 	/// </summary>
 	public bool			ShowDayHeader		{ get; set; }
 
 	/// <summary>
-	/// Set by the sub-tab loaders (ticket 20978): true for the first entry of
+	/// Set by the sub-tab loaders: true for the first entry of
 	/// the panel. Lets the per-row clipping chrome (level-1 styling, before
 	/// the tick / line / actor) be suppressed without comparing the previous
 	/// entry inside the row builder groups. Defaults false.
@@ -48,7 +47,7 @@ public interface IChangeLogEntry {
 	public bool			IsFirstInLog		{ get; set; }
 
 	/// <summary>
-	/// Set by the sub-tab loaders (ticket 20978): true for the last entry of
+	/// Set by the sub-tab loaders: true for the last entry of
 	/// the panel. Lets the per-row clipping chrome (level-1 styling, after
 	/// the tick / line) be suppressed without comparing the next entry
 	/// inside the row builder groups. Defaults false.

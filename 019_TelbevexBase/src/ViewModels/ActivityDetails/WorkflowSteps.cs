@@ -190,7 +190,7 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
                 // The first matching event in the sequence's order wins; later matches are
                 // ignored.
                 foreach (var e in events)
-                    if (e.StateAfter == 7)
+                    if (e.StateAfter == (int)ActivityInstance.State.PC_Accepted)
                         return new WorkflowApproval(e.DateLastModified, e.UserName, e.UserTelbevexId);
                 return null;
             }
@@ -200,7 +200,7 @@ namespace Telbevex.Base.ViewModels.ActivityDetails
             // any event.
             if (teamAeId <= 0) return null;
             foreach (var e in events)
-                if (e.StateAfter == 11 && e.TeamAeId == teamAeId)
+                if (e.StateAfter == (int)ActivityInstance.State.TL_ExecutionTeamApprovedNeedsCheckingTeams && e.TeamAeId == teamAeId)
                     return new WorkflowApproval(e.DateLastModified, e.UserName, e.UserTelbevexId);
             return null;
         }

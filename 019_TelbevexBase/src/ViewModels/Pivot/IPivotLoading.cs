@@ -15,8 +15,7 @@ namespace Telbevex.Base.ViewModels.Pivot;
 /// Use <see cref="PivotCore_VM.ColValue"/> with <see cref="PresetColumn"/>
 /// to read named columns from any fetch row's argument list.
 ///
-/// Part of ticket 20569
-/// (Boot/VM Extraction Release, Phase 2). Render-side counterpart of the
+/// Render-side counterpart of the
 /// <see cref="IActivityDetailsSelector"/> pattern.
 /// </summary>
 public interface IPivotLoading {

@@ -1,7 +1,7 @@
 namespace Telbevex.Base.ViewModels.ActivityDetails.Drafts;
 
 /// <summary>
-/// What the pre-open draft check (ticket 20665, extended by ticket 21248)
+/// What the pre-open draft check
 /// decided to do with a Draft before the Edit form opens. Returned by
 /// <see cref="ActivityDetails_VM.CheckDraftBeforeOpening"/>.
 /// </summary>
