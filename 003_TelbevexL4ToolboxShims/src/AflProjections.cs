@@ -336,7 +336,7 @@ public static class AflProjections
 
     private static DataAtt? ToDataAttFromGeneric(Telbevex_L1_Objects_GenericObj src)
     {
-        var att = new DataAtt
+        return new DataAtt
         {
             id = src.Id,
             B  = src.B,
@@ -344,7 +344,6 @@ public static class AflProjections
             D  = src.D ?? string.Empty,
             E  = (Telbevex.Base.Objects.DataAtt.Category)src.E
         };
-        return att;
     }
 
     /// <summary>

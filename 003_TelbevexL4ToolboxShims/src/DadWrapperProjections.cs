@@ -285,7 +285,7 @@ public static class DadWrapperProjections
             var da = new Telbevex.Base.Objects.DataAtt
             {
                 id = row.AttId,
-                B  = 502,
+                B  = (int)Telbevex.Base.Objects.ObjTypes.DADXObj,
                 C  = (Telbevex.Base.Objects.DataAtt.DataTypes)row.DataType,
                 D  = row.Description ?? string.Empty,
                 E  = (Telbevex.Base.Objects.DataAtt.Category)row.Category,
@@ -469,7 +469,7 @@ public static class DadWrapperProjections
                 var da = new Telbevex.Base.Objects.DataAtt
                 {
                     id = seqId++,
-                    B  = 502,
+                    B  = (int)Telbevex.Base.Objects.ObjTypes.DADXObj,
                     C  = Telbevex.Base.Objects.DataAtt.DataTypes.String,
                     D  = string.IsNullOrEmpty(def.DisplayName) ? (def.Name ?? string.Empty) : def.DisplayName,
                     E  = Telbevex.Base.Objects.DataAtt.Category.ExternalSummary,
@@ -500,7 +500,7 @@ public static class DadWrapperProjections
                 var da = new Telbevex.Base.Objects.DataAtt
                 {
                     id = seqId++,
-                    B  = 502,
+                    B  = (int)Telbevex.Base.Objects.ObjTypes.DADXObj,
                     C  = Telbevex.Base.Objects.DataAtt.DataTypes.String,
                     D  = string.IsNullOrEmpty(k.Label) ? (k.SchemaAttId ?? string.Empty) : k.Label,
                     E  = Telbevex.Base.Objects.DataAtt.Category.ExternalSummary,
@@ -517,12 +517,10 @@ public static class DadWrapperProjections
             }
         }
 
-        var wrapper = new Telbevex.Base.CompositeObjects.DadObjectWrapper
+        return new Telbevex.Base.CompositeObjects.DadObjectWrapper
         {
             Obj = obj,
         };
-
-        return wrapper;
     }
 
     // ─────────────────────────────────────────────────────────────────────

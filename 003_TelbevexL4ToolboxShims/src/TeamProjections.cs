@@ -26,7 +26,7 @@ public static class TeamProjections
         var legacyTeam = ToLegacyTeam(src.TeamAE);
         if (legacyTeam != null) legacyTeam.TeamTelbevexId = src.TeamTelbevexId;
 
-        var canonical = new Telbevex.Base.Business.TeamOptions
+        return new Telbevex.Base.Business.TeamOptions
         {
             teamAE      = legacyTeam,
             TeamTelbevexId   = src.TeamTelbevexId,
@@ -40,8 +40,6 @@ public static class TeamProjections
                 .Where(t => t.Item1 != null && t.Item2 != null)
                 .ToList() ?? new System.Collections.Generic.List<Telbevex.Base.CompositeObjects.Tuples.Tuple2_UserRel_Email_Parent_User>(),
         };
-
-        return canonical;
     }
 
     /// <summary>

@@ -111,10 +111,10 @@ public sealed class AdminDatabaseStatusTool : IAETool<AdminDatabaseStatusInput, 
 
     public async Task<AEToolResult<DbStatusResult>> ExecuteAsync(AdminDatabaseStatusInput input, ToolContext ctx, CancellationToken ct)
     {
-        var gesture = ctx.Services.Get<global::Telbevex.Api.ActivityExchange.Session.PipelineActivityExchange>();
-        var api     = await gesture.ApiAsync();
+        var pipe    = ctx.Services.Get<global::Telbevex.Api.ActivityExchange.Session.PipelineActivityExchange>();
+        var api     = await pipe.ApiAsync();
         // A missing current user sends id 0 rather than failing locally.
-        var resp    = await api.Admin_DatabaseStatus_GETAsync(gesture.currentUser?.id ?? 0, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, ct);
+        var resp    = await api.Admin_DatabaseStatus_GETAsync(pipe.currentUser?.id ?? 0, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.ActivityExchange, ct);
         // A faulted response throws here, so everything after only handles success or an absent
         // payload.
         ApiShim.ThrowIfFaulted(resp?.Item1, "Telbevex/Admin/DatabaseStatus");

@@ -94,7 +94,7 @@ public sealed class TeamsForClientProjectTool
         if (src is null) return null;
         // RtA is cast to the legacy enum without a range check, so an unknown wire value becomes
         // an unnamed RelTypes value.
-        var dst = new T
+        return new T
         {
             id  = src.Id,
             idP = src.ParentId,
@@ -104,6 +104,5 @@ public sealed class TeamsForClientProjectTool
             rtB = src.RtB,
             rtC = src.RtC
         };
-        return dst;
     }
 }

@@ -35,7 +35,7 @@ public sealed class GetActivitiesWithAlertsTool : IAETool<GetActivitiesWithAlert
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var reqQuery = new Telbevex_L3_Operations_ObjQueryInput
         {
-            ObjTypeId = 611,
+            ObjTypeId = (int)ObjTypes.ActivityInstance,
             Filter = new Telbevex_L0_Storage_MSSQL_Model_RowFilter
             {
                 OrderBy = "id",

@@ -37,11 +37,9 @@ public sealed class LoadEvmsDashboardTool : IAETool<LoadEvmsDashboardInput, Evms
         LoadEvmsDashboardInput input, ToolContext ctx, CancellationToken ct)
     {
         var pipe = ctx.Services.Get<Telbevex.Api.ActivityExchange.Session.AeApiPipeline>().Pipe;
-        // The user id is narrowed with checked, so an id above int.MaxValue throws
-        // OverflowException instead of wrapping to a different user. A null TempTableRef is sent
-        // as an empty string.
+        // A null TempTableRef is sent as an empty string.
         var r    = await (await pipe.ApiAsync()).Evms_Dashboard_GETAsync(
-            checked((int)pipe.currentUser.id), pipe.proj_id, pipe.teamTelbevex_id,
+            pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             input.TempTableRef ?? "", input.MaxDrillRows, input.IncludeTimeSeries,
             Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
         ApiShim.ThrowIfFaulted(r?.Item1, "AE/Evms/Dashboard");

@@ -40,10 +40,9 @@ public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxe
     {
         var pipe = ctx.Services.Get<Telbevex.Api.ActivityExchange.Session.AeApiPipeline>().Pipe;
 
-        // A narrowing overflow on the user id throws. A null temp table or a null state list is
-        // sent as empty instead of null.
+        // A null temp table or a null state list is sent as empty instead of null.
         var r    = await (await pipe.ApiAsync()).Activity_Inboxes_POSTAsync(
-                       checked((int)pipe.currentUser.id),
+                       pipe.currentUser.id,
                        pipe.proj_id,
                        pipe.teamTelbevex_id,
                        input.TeamAEId,
@@ -94,8 +93,8 @@ public sealed class LoadInboxesTool : IAETool<LoadInboxesInput, List<spGetInboxe
         Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_L3_Operations_AE_ActivityInboxActivityRow row)
     {
         // Only rows whose A equals this type id are turned into activities.
-        const int objTypeId = 611;
-        const int dueDatePlannedAttId = 1029;
+        const int objTypeId = (int)ObjTypes.ActivityInstance;
+        const int dueDatePlannedAttId = ActivityInstance.DueDateAttId;
         if (row.A != objTypeId) return null;
 
         var ai = new ActivityInstance

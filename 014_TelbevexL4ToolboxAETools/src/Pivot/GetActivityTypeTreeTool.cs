@@ -48,7 +48,7 @@ public sealed class GetActivityTypeTreeTool : IAETool<GetActivityTypeTreeInput, 
             r?.Item2?.Rows?.Select(r => new ActivityTypeTreeNode(
                 Id: r.Id,
                 ParentId: r.ParentId,
-                IsFolder: r.A == 606,
+                IsFolder: r.A == (int)Telbevex.Base.Objects.ObjTypes.Folder,
                 Name: r.Name ?? string.Empty,
                 Seq: r.Seq)).ToList()
             ?? [],

@@ -54,7 +54,7 @@ public sealed class CheckProjectAccessTool : IAETool<CheckProjectAccessInput, Ac
             target: target,
             requestBody_: new COA.Telbevex_L3_Operations_ObjQueryInput
             {
-                ObjTypeId = 503,
+                ObjTypeId = (int)Telbevex.Base.Objects.ObjTypes.User,
                 Filter = search,
             });
 

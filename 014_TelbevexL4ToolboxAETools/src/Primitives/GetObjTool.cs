@@ -32,7 +32,7 @@ public sealed class GetObjTool : IAETool<GetObjInput, Obj>
         var api = await act.ApiAsync();
 
         var result = await api.PrimitivesObj_Get_GETAsync(
-            input.Id, act.currentUser.id, act.proj_id, (int)act.teamTelbevex_id, p);
+            input.Id, act.currentUser.id, act.proj_id, act.teamTelbevex_id, p);
         // Throwing on a fault keeps a failed call from coming back as a successful null result.
         ApiShim.ThrowIfFaulted(result?.Item1, "Primitives/Obj/Get");
 

@@ -44,7 +44,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Projects
             // Top = 1 limits the query to a single row of type 601; the current project is taken
             // from the pipeline's proj_id rather than from a filter here.
             var result = await api.Obj_Query_POSTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6,
-                new Telbevex_L3_Operations_ObjQueryInput { ObjTypeId = 601, Filter = new Telbevex_L0_Storage_MSSQL_Model_RowFilter { Top = 1 } });
+                new Telbevex_L3_Operations_ObjQueryInput { ObjTypeId = (int)ObjTypes.Project, Filter = new Telbevex_L0_Storage_MSSQL_Model_RowFilter { Top = 1 } });
             ApiShim.ThrowIfFaulted(result?.Item1, "Primitives/Obj/Query (ProjectAE)");
 
             var rows = result?.Item2;
@@ -59,13 +59,13 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Projects
             if (p is null) return AEToolResult<Project>.Ok(null, new TrafficRouterCallInfo(ToolId));
 
             // Merge the project's system attributes as legacy DataAtts.
-            var atts = await api.Data_GetSystemAtts_GETAsync(p.id, 601, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
+            var atts = await api.Data_GetSystemAtts_GETAsync(p.id, (int)ObjTypes.Project, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             // A fault on the attribute read throws after the project has loaded, so no partly
             // populated project is ever returned.
             ApiShim.ThrowIfFaulted(atts?.Item1, "Primitives/Data/GetSystemAtts (ProjectAE)");
             // The same type id 601 used for the query is passed to the conversion so the
             // attributes map against the project type.
-            ApiShim.PopulateSystemAtts(p, ApiShim.ToLegacyDataAttsFromSystemAtts(atts?.Item2, 601));
+            ApiShim.PopulateSystemAtts(p, ApiShim.ToLegacyDataAttsFromSystemAtts(atts?.Item2, (int)ObjTypes.Project));
             return AEToolResult<Project>.Ok(p, new TrafficRouterCallInfo(ToolId));
         }
     }

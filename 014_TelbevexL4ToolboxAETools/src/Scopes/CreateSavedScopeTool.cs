@@ -123,7 +123,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 						UserTelbevexId = pipe.currentUser.id,
 						ParentId = scopedToTree.id,
 						ChildId = scope.id,
-						RelTypeId = 68, RelTypeB = 0, RelTypeC = 0, Seq = 0
+						RelTypeId = (int)Telbevex.Base.Rel.RelTypes.PivotTree_SavedScope, RelTypeB = 0, RelTypeC = 0, Seq = 0
 					});
 				var relFault = FailureIfFaulted(rel?.Item1, "pivot tree link");
 				if (relFault != null)
@@ -137,7 +137,7 @@ namespace Telbevex.L4.Toolbox.AE.Tools.Scopes
 						UserTelbevexId = pipe.currentUser.id,
 						ParentId = input.ParentFolderId,
 						ChildId = scope.id,
-						RelTypeId = 66, RelTypeB = 0, RelTypeC = 0, Seq = 9999
+						RelTypeId = (int)Telbevex.Base.Rel.RelTypes.ScopesViewFolders, RelTypeB = 0, RelTypeC = 0, Seq = 9999
 					});
 				var folderRelFault = FailureIfFaulted(folderRel?.Item1, "folder link");
 				if (folderRelFault != null)

@@ -32,7 +32,7 @@ public sealed class ListTeamAEsForTelbevexTool : IAETool<ListTeamAEsForTelbevexI
 
         var response = await api
             .Team_MatchingTelbevex_GETAsync(
-                (int)pipe.currentUser.id,
+                pipe.currentUser.id,
                 pipe.proj_id,
                 pipe.teamTelbevex_id,
                 input.TeamTelbevexId,

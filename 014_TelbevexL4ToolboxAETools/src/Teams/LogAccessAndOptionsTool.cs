@@ -37,7 +37,7 @@ public sealed class LogAccessAndOptionsTool
 
         var response = await api
             .Team_LogAccessAndOptions_GETAsync(
-                (int)pipe.currentUser.id,
+                pipe.currentUser.id,
                 pipe.proj_id,
                 pipe.teamTelbevex_id,
                 input.DeviceDetails ?? string.Empty,

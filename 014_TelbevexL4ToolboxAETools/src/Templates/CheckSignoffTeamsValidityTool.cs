@@ -57,7 +57,6 @@ public sealed class CheckSignoffTeamsValidityTool : IAETool<CheckSignoffTeamsVal
         {
             // The role and status are cast straight from the row's numbers to the enums with no
             // range check, so an unknown server value passes through as an undefined enum value.
-            // Seq is narrowed to int.
             var teamAi = new Rel_Team_ActivityInstance
             {
                 id = r.TeamAi_RelId,
@@ -65,7 +64,7 @@ public sealed class CheckSignoffTeamsValidityTool : IAETool<CheckSignoffTeamsVal
                 idC = r.TeamAi_ActivityId,
                 rtB = (Rel_ActivityRuleset_Teams.enRequiredActions)r.TeamAi_TeamRole,
                 rtC = (Rel_Team_ActivityInstance.enStatus)r.TeamAi_TeamStatus,
-                Seq = (int)r.TeamAi_Seq
+                Seq = r.TeamAi_Seq
             };
             result.Add(new spTeamsValidity_Row
             {

@@ -36,7 +36,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
     var api  = await pipe.ApiAsync();
 
     // Object type 606 = WBS folder.
-    const int wbsFolderType = 606;
+    const int wbsFolderType = (int)Telbevex.Base.Objects.ObjTypes.Folder;
     // The folder is created with level 0 in C, and step 2 then writes input.Level into 'c'.
     int folderKind = 15;
 
@@ -90,7 +90,7 @@ public sealed class CreateWbsFolderTool : IAETool<CreateWbsFolderInput, int>
           UserTelbevexId = pipe.currentUser.id,
           ParentId  = input.ParentId,
           ChildId   = createdId,
-          RelTypeId = 97,
+          RelTypeId = (int)Telbevex.Base.Rel.RelTypes.WBSViewFolders,
           RelTypeB  = 0,
           RelTypeC  = 0,
           Seq       = 0,

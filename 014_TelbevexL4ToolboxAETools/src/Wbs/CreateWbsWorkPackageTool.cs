@@ -28,8 +28,8 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
     var api  = await pipe.ApiAsync();
 
     // Type 616 = WorkPackage; an owner of type 607 gives B=2, otherwise B=1.
-    var eventType = (int) input.ProjectOrTeam.A == 607 ? 2 : 1; // 607 → B=2 ; default B=1
-    const int wpObjectType = 616;
+    var eventType = input.ProjectOrTeam.A == Telbevex.Base.Objects.ObjTypes.Team ? 2 : 1; // 607 → B=2 ; default B=1
+    const int wpObjectType = (int)Telbevex.Base.Objects.ObjTypes.WorkPackage;
 
     // The three calls run in order, and each result is checked before the next call. A fault stops
     // the run but leaves any record already created in place.
@@ -81,7 +81,7 @@ public sealed class CreateWbsWorkPackageTool : IAETool<CreateWbsWorkPackageInput
           UserTelbevexId = pipe.currentUser.id,
           ParentId  = input.ParentFolderId,
           ChildId   = createdId,
-          RelTypeId = 97,
+          RelTypeId = (int)Telbevex.Base.Rel.RelTypes.WBSViewFolders,
           RelTypeB  = 0,
           RelTypeC  = 0,
           Seq       = 0,

@@ -41,7 +41,7 @@ public sealed class GetProjectResourceRolesTool
                 new Telbevex_L3_Operations_RelGetChildrenByParentInput
                 {
                     ParentIds = [input.ProjectId],
-                    RelTypeId = 112,
+                    RelTypeId = (int)Telbevex.Base.Rel.RelTypes.Project_ResourceRole,
                 });
         // Faults throw here, so a faulted call never gets its rel list read.
         ApiShim.ThrowIfFaulted(rels?.Item1, "Primitives/Rel/ChildrenByParentBatch");
@@ -77,7 +77,7 @@ public sealed class GetProjectResourceRolesTool
 
             Telbevex_Api_ActivityExchange_Infrastructure_Tuples_Tuple2_TrafficRouterCallInfo_SystemAttList? sysResult
                 = await api.Data_GetSystemAtts_GETAsync(
-                    childId, 646, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
+                    childId, (int)ObjTypes.ResourceRole, pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
                     Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
             ApiShim.ThrowIfFaulted(sysResult?.Item1, "Primitives/Data/GetSystemAtts");
             // The attributes are filled in on the same object before it is added, so every
