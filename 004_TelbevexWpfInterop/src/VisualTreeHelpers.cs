@@ -48,7 +48,7 @@ namespace Telbevex.WpfInterop
     /// </summary>
     public static T FindParent<T>(DependencyObject child) where T : DependencyObject
     {
-      DependencyObject parent = (DependencyObject)VisualTreeHelper.GetParent(child);
+      DependencyObject parent = VisualTreeHelper.GetParent(child);
       if (parent == null)
         return default(T);
       return parent is T objT ? objT : VisualTreeHelpers.FindParent<T>(parent);

@@ -118,7 +118,7 @@ namespace Telbevex.WpfInterop.BaseContextFunctions
                 this.Icon = new Material.Icons.WPF.MaterialIcon
                 {
                     Kind = materialIconKind.Value,
-                    Foreground = iconBrush as System.Windows.Media.Brush,
+                    Foreground = iconBrush,
                     Width = 20,
                     Height = 20,
                     Margin = new Thickness(0),

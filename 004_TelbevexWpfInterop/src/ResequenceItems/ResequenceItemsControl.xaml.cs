@@ -56,7 +56,7 @@ public partial class ResequenceItemsControl : UserControl
 
         if (desc)
         {
-            foreach (ResequenceItemControl resequenceItemControl1 in res.OrderByDescending(x => ((ResequenceItem)((FrameworkElement)x).DataContext).desc).ToList())
+            foreach (ResequenceItemControl resequenceItemControl1 in res.OrderByDescending(x => ((ResequenceItem)x.DataContext).desc).ToList())
             {
                 ArrangePanel.SetOrder(resequenceItemControl1, num);
                 num++;
@@ -64,7 +64,7 @@ public partial class ResequenceItemsControl : UserControl
         }
         else
         {
-            foreach (ResequenceItemControl resequenceItemControl2 in res.OrderBy(x => ((ResequenceItem)((FrameworkElement)x).DataContext).desc).ToList())
+            foreach (ResequenceItemControl resequenceItemControl2 in res.OrderBy(x => ((ResequenceItem)x.DataContext).desc).ToList())
             {
                 ArrangePanel.SetOrder(resequenceItemControl2, num);
                 num++;
