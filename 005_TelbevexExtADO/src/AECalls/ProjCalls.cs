@@ -27,9 +27,7 @@ namespace Telbevex.Ext.ADO.AECalls
                 var txt = $@"select count(*) from tblObj where a = {(int)ObjTypes.Project}";
 
                 // The cast assumes count(*) returns an int, which it does in SQL Server.
-                var count = (int)dbAE.ExSc(txt);
-
-                return count;
+                return (int)dbAE.ExSc(txt);
 
             }
             catch (Exception ex)

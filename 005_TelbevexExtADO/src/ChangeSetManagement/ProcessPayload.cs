@@ -507,7 +507,7 @@ namespace Telbevex.Ext.ADO.ChangeSetManagement
                             a.Assignment.rtB == Rel_ActivityRuleset_Teams.enRequiredActions.StatusTheirAnswers &&
                             a.Assignment.rtC == Rel_Team_ActivityInstance.enStatus.StatusReviewTheirAnswers &&
                             a.Parent != null &&
-                            (int)a.Parent.A == 607);
+                            (int)a.Parent.A == (int)ObjTypes.Team);
 
                         if (checking_assignment != null)
                         {

@@ -241,8 +241,7 @@ namespace Telbevex.Ext.ADO.DADInterop
             string sql = "exec spSSResults '" + SqlLiteral(tempTableRef) + "', 0, 0";
             DataSet ds;
             ds = dbDAD.ExDs(sql, 300, true);
-            PivotEs retVal = BreakRawDataDownFromDataset(ds, this);
-            return retVal;
+            return BreakRawDataDownFromDataset(ds, this);
         }
 
         public static PivotEs BreakRawDataDownFromDataset(DataSet ds, FilterDef_ADO filterDef)

@@ -17,8 +17,7 @@ order by [Date] desc
 ";
             try
             {
-                DataTable dt = dbDAD.ExDt(sql, 30);
-                return dt;
+                return dbDAD.ExDt(sql, 30);
             }
             catch (Exception)
             {

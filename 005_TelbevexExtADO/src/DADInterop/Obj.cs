@@ -176,8 +176,7 @@ namespace Telbevex.Ext.ADO.DADInterop
         {
             string sql = "select DateChanged from vwObjects where id = " + id.ToString();
             object o = dbDAD.ExSc(sql, 30, true);
-            DateTime? retVal = (DateTime?)o;
-            return retVal;
+            return (DateTime?)o;
         }
 
         public static XObj GetNewObj(DbConn conn, int id, int project_id)

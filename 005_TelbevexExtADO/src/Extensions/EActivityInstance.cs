@@ -479,7 +479,7 @@ where user_ai.idC = {ai_id}";
 
 				// Only children that really are UserQualificationType are added;
 				// QualificationRequirements is left unchanged when there are none.
-				List<Tier1> t1s = ERel.GetChildMatches(dbAE, ret.id, new List<int> { 79 }, null, null);   // 79 represents Rel_ActivityRuleset_UserQual types
+				List<Tier1> t1s = ERel.GetChildMatches(dbAE, ret.id, new List<int> { (int)RelTypes.ActivityRuleset_UserQualificationType }, null, null);
                 if (t1s != null && t1s.Count > 0)
                 {
                     ret.QualificationRequirements = new List<UserQualificationType>();
@@ -530,11 +530,10 @@ where user_ai.idC = {ai_id}";
                 ActivityRuleset ruleset = (ActivityRuleset)t1.o1;
                 // 29 is passed as the child rel type; the template is returned only when exactly
                 // one such child exists.
-                List<Tier1> t1s = ERel.GetChildMatches(dbAE, ruleset.id, new List<int> { 29 }, null, null);
+                List<Tier1> t1s = ERel.GetChildMatches(dbAE, ruleset.id, new List<int> { (int)RelTypes.ActivityRuleset_ActivityTemplate }, null, null);
                 if (t1s != null && t1s.Count == 1)
                 {
-                    ActivityTemplate o = (ActivityTemplate)t1s[0].o1;
-                    return o;
+                    return (ActivityTemplate)t1s[0].o1;
                 }
                 return null;
             }
@@ -579,8 +578,8 @@ where user_ai.idC = {ai_id}";
 
             // Cast Enums, because MSSQL doesn't support byte
             int T_Att_id =  (int)RelActivityInstanceUserCategoryExtended.SysAttId.CategoryTag;
-            // 631 restricts the lookup to the object type that holds the category tag.
-            int T_CategoryObjType = 631;
+            // Restricts the lookup to the object type that holds the category tag.
+            int T_CategoryObjType = (int)ObjTypes.RelActivityInstanceUserCategoryExtended;
 
             string sql = $@"SELECT d.v FROM tblDat d 
                            INNER JOIN tblObj o ON o.id = d.idO AND o.a = {T_CategoryObjType}

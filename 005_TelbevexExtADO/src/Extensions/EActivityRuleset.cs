@@ -31,8 +31,7 @@ namespace Telbevex.Ext.ADO.Extensions
             // Zero or several execution-team links both return null.
             if (rels.Count == 1)
             {
-                Team o = (Team)EObj.GetNewObj(dbAE, rels[0].idC);
-                return o;
+                return (Team)EObj.GetNewObj(dbAE, rels[0].idC);
             }
             return null;
         }

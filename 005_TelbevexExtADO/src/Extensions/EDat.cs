@@ -66,7 +66,7 @@ public static class EDat
         else if (optional_category == "Uncategorised")
             optional_category = "";
 
-        string category_field = $"att_{1004}_v";
+        string category_field = $"att_{(int)DataAtt.SysAttId.CategoryTag}_v";
         string where_clause = " where c not in (15,14,16,13,11) ";
 
         string category_where_clause = $" and {category_field} = '{Module1.ReturnSQLString(optional_category ?? "")}'";
@@ -118,7 +118,7 @@ public static class EDat
     {
         List<string> list = new List<string>();
 
-        string category_field = $"att_{1004}_v";
+        string category_field = $"att_{(int)DataAtt.SysAttId.CategoryTag}_v";
         string sql = $"select distinct {category_field} from vwAttributes where {category_field} <> '' order by {category_field}";
         DataTable dt = dbAE.ExDt(sql);
         foreach (DataRow dr in dt.Rows)
@@ -144,7 +144,7 @@ public static class EDat
 
         if (att_ids.Count > 0)
         {
-            List<Rel> rels = ERel.GetChildRels(dbAE, 20, att_ids);
+            List<Rel> rels = ERel.GetChildRels(dbAE, (int)RelTypes.Attribute_BlobFile, att_ids);
             foreach (Rel rel in rels)
             {
                 foreach (DataAtt att in atts)

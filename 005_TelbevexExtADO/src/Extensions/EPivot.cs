@@ -465,7 +465,7 @@ namespace Telbevex.Ext.ADO.Extensions
                                 break;
 
                             case PivotTreeLevel.Category.CustomFilter:
-                                var matches = ERel.GetChildMatches(dbAE, new List<int>() { scope.id }, new List<int>() { 52 }, null, null, null, null);
+                                var matches = ERel.GetChildMatches(dbAE, new List<int>() { scope.id }, new List<int>() { (int)RelTypes.PivotTreeLevelScope_WorldObj }, null, null, null, null);
                                 foreach (var match in matches)
                                 {
                                     if (!scope.Params.Contains(match.o1.id))

@@ -247,8 +247,7 @@ namespace Telbevex.Ext.ADO.Extensions
             else
             {
                 // Only the first logo relation is used. Any others are ignored.
-                BlobFile ret = (BlobFile)EObj.GetNewObj(dbAE, rels[0].idC);
-                return ret;
+                return (BlobFile)EObj.GetNewObj(dbAE, rels[0].idC);
             }
         }
 

@@ -26,8 +26,7 @@ namespace Telbevex.Ext.ADO.Extensions
         {
             var sql = "exec spCreateRel " + user_id.ToString() + ", " + idP.ToString() +
             ", " + idC.ToString() + ", " + rtA.ToString() + ", " + rtB.ToString() + ", " + rtC.ToString() + ", " + Seq.ToString();
-            int id = (int)conn.ExSc(sql, 30, true);
-            return id;
+            return (int)conn.ExSc(sql, 30, true);
         }
         public static async Task<Rel> Create(DbConn conn, int user_id, int idP, int idC, RelTypes rtA, int rtB, int rtC, int Seq)
         {
@@ -91,7 +90,7 @@ namespace Telbevex.Ext.ADO.Extensions
             List<Rel> rel_list = rel.GetMatches_backendOnly(conn);
             foreach (Rel r in rel_list)
             {
-                ERel.Delete(conn, ((Obj)conn.User).id, r.id);
+                ERel.Delete(conn, conn.User.id, r.id);
             }
             return rel_list.Count;
         }
@@ -419,8 +418,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 cond = true;
             }
             sql += " order by r0.Seq";
-            DataTable tier1 = conn.ExDt(sql, 30);
-            return tier1;
+            return conn.ExDt(sql, 30);
         }
 
 
@@ -485,8 +483,7 @@ namespace Telbevex.Ext.ADO.Extensions
             // Ordering by Seq, then o1.d, then o1.id gives a fixed order even when several rows
             // share a Seq and a description.
             sql += " group by o1.id, o1.a, o1.b, o1.c, o1.d, o1.e, r0.id, r0.idP, r0.idC, r0.rtA, r0.rtB, r0.rtC, r0.Seq order by r0.Seq, o1.d, o1.id";
-            DataTable tier1 = conn.ExDt(sql, 30);
-            return tier1;
+            return conn.ExDt(sql, 30);
         }
         public static DataTable GetTier1_revised(this Rel rel, DbConn conn, List<ObjTypes> result_a, List<int> result_b,
             List<RelTypes> rtAs = null)

@@ -25,11 +25,11 @@ namespace Telbevex.Ext.ADO.Extensions
             // would fail the string cast.
             List<string> lst = new List<string>();
 
-            int et_Category = 628; // tuCategory constant
+            int et_Category = (int)ObjTypes.RelParentUserExtended; // tuCategory constant
 
             // Category objects are rows of type 628 whose b column holds the team id; the value is
             // read from the data record with attribute 1522.
-            string thisSql = "select distinct(v) from tblRelTelbevexToObj ro \r\n                inner join tblObj o on ro.Obj_id = o.id \r\n                inner join tblDat d on ro.Obj_id = d.idO \r\n                where o.a = " + et_Category + " and d.idA = " + 1522 + " and o.b = " + idP + "";
+            string thisSql = "select distinct(v) from tblRelTelbevexToObj ro \r\n                inner join tblObj o on ro.Obj_id = o.id \r\n                inner join tblDat d on ro.Obj_id = d.idO \r\n                where o.a = " + et_Category + " and d.idA = " + (int)RelParentUserExtended.SysAttId.CategoryTag + " and o.b = " + idP + "";
             DataTable dt = dbAE.ExDt(thisSql);
             foreach (DataRow dr in dt.Rows)
             {
@@ -46,10 +46,10 @@ namespace Telbevex.Ext.ADO.Extensions
             // database.
             if (string.IsNullOrEmpty(categoryTag) || teamTelbevex_id <= 0) return lst;
 
-            int et_Category = 628; // tuCategory constant
+            int et_Category = (int)ObjTypes.RelParentUserExtended; // tuCategory constant
             // The tag is passed through Module1.ReturnSQLString before being placed inside quotes,
             // and o.c holds the tagged user id.
-            string sql = "SELECT DISTINCT o.c \r\n                FROM tblRelTelbevexToObj ro \r\n                INNER JOIN tblObj o ON ro.Obj_id = o.id \r\n                INNER JOIN tblDat d ON ro.Obj_id = d.idO \r\n                WHERE o.a = " + et_Category + " \r\n                  AND o.b = " + teamTelbevex_id + " \r\n                  AND d.idA = " + 1522 + " \r\n                  AND d.v = '" + Module1.ReturnSQLString(categoryTag, true) + "'";
+            string sql = "SELECT DISTINCT o.c \r\n                FROM tblRelTelbevexToObj ro \r\n                INNER JOIN tblObj o ON ro.Obj_id = o.id \r\n                INNER JOIN tblDat d ON ro.Obj_id = d.idO \r\n                WHERE o.a = " + et_Category + " \r\n                  AND o.b = " + teamTelbevex_id + " \r\n                  AND d.idA = " + (int)RelParentUserExtended.SysAttId.CategoryTag + " \r\n                  AND d.v = '" + Module1.ReturnSQLString(categoryTag, true) + "'";
             DataTable dt = dbAE.ExDt(sql);
             if (dt != null)
             {

@@ -50,7 +50,7 @@ namespace Telbevex.Ext.ADO.Extensions
             var tier2 = EActivityAssignments.GetAssignmentsForActivity(dbAE, ai_id);
             foreach (ActivityAssignmentAndPlan match in tier2)
             {
-                var aR = match.Assignment as Rel_Team_ActivityInstance;
+                var aR = match.Assignment;
                 // The given team's assignment moves only if it is currently activated; an
                 // assignment already past that state sets nothing, so nothing after it is
                 // activated.

@@ -16,8 +16,7 @@ namespace Telbevex.Ext.ADO.Master
 
         protected override DeleteHelperBase GetNewDeleteHelper(Tier1 t1)
         {
-            var helper = new DeleteHelperAdmin() { t1 = t1 };
-            return helper;
+            return new DeleteHelperAdmin() { t1 = t1 };
         }
 
         protected override bool PermissionCheck()

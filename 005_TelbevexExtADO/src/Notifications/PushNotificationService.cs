@@ -312,7 +312,7 @@ namespace Telbevex.Ext.ADO.Notifications
                 var users = ERel.GetParentMatches(_db, deviceRegId,
                     new List<int> { (int)RelTypes.User_DeviceRegistration },
                     null,
-                    new List<int> { 503 },
+                    new List<int> { (int)ObjTypes.User },
                     null);
 
                 foreach (var tier1 in users)

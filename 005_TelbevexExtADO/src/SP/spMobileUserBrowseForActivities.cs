@@ -44,7 +44,7 @@ namespace Telbevex.Ext.ADO.SP
                 results.Add((int)dt.Rows[0][2]);
                 results.Add((int)dt.Rows[0][3]);
                 results.Add((int)dt.Rows[0][4]);
-                results.Add((int)teamAE_id);
+                results.Add(teamAE_id);
                 results.Add((int)dt.Rows[0][5]);
                 results.Add((int)dt.Rows[0][6]);
             }
