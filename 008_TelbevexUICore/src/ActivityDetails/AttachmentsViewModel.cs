@@ -1,5 +1,6 @@
 using Telbevex.Base;
 using Telbevex.Base.Objects;
+using Telbevex.Base.Rel;
 using Telbevex.UI.Core;
 using Telbevex.UI.Core.Abstractions;
 using Telbevex.UI.Core.Toolsets;
@@ -63,7 +64,7 @@ public class AttachmentsViewModel
 
         // Pull any saved seq-ordering relations (parent=aiId, child=blobId → Seq).
         // Falls back to natural order when no rels exist yet.
-        var seqRels = await _ae.GetRelChildMatchesAsync(80, new List<int> { ai.id });
+        var seqRels = await _ae.GetRelChildMatchesAsync((int)RelTypes.ActivityInstance_BlobFile, new List<int> { ai.id });
         // Maps blob id to saved sequence. ToDictionary throws if two relations share the same
         // child id.
         var savedSeqs = new Dictionary<int, int>();

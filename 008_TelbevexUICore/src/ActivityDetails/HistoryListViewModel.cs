@@ -99,7 +99,7 @@ namespace Telbevex.UI.Core.ActivityDetails
 
             if (IsAttachmentsOnly && ai is not null)
             {
-                var children = await _ae.GetRelChildMatchesAsync(80, new List<int>() { ai.id });
+                var children = await _ae.GetRelChildMatchesAsync((int)RelTypes.ActivityInstance_BlobFile, new List<int>() { ai.id });
 
                 if (children is not null && children.Count > 0)
                 {

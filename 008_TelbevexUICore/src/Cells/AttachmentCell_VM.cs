@@ -7,6 +7,7 @@ using Telbevex.Base;
 using Telbevex.Base.Business;
 using Telbevex.Base.CompositeObjects;
 using Telbevex.Base.Objects;
+using Telbevex.Base.Rel;
 
 namespace Telbevex.UI.Core.Cells
 {
@@ -108,7 +109,7 @@ namespace Telbevex.UI.Core.Cells
                 if (!(da.DataRec.v is BlobFile))
                 {
                     // Reverse-lookup: find the BlobFile child of this attribute
-                    var children = await CellServices.ToolsAE.GetRelChildMatchesAsTier1Async((int)da.id, new List<int> { 20 });
+                    var children = await CellServices.ToolsAE.GetRelChildMatchesAsTier1Async(da.id, new List<int> { (int)RelTypes.Attribute_BlobFile });
                     // The first matching child is used; when there are none, _bf stays null and no
                     // size is shown.
                     if (children != null && children.Count > 0)

@@ -136,7 +136,7 @@ namespace Telbevex.UI.Core.Cells
 
 		public Tuple2_IntString GetDataChange()
 		{
-			return new Tuple2_IntString((int)da.id, WireValue(dr));
+			return new Tuple2_IntString(da.id, WireValue(dr));
 		}
 
 		/// <summary>
@@ -240,7 +240,7 @@ namespace Telbevex.UI.Core.Cells
         public void RightClickClicked()
         {
             // Assumes da is set; the default constructor leaves it null.
-            GridEvents?.CellRightClicked(Row, Col, (int)da.id, (int)(dr.idD));
+            GridEvents?.CellRightClicked(Row, Col, da.id, dr.idD);
         }
     }
 }

@@ -11,8 +11,8 @@ using Telbevex.UI.Core.Toolsets;
 namespace Telbevex.UI.Core.Dashboard;
 
 /// <summary>
-/// In-progress EVM dashboard (spec §6.13): the EVM KPIs (BAC/EV/AC/CV/CPI/EAC) beside
-/// the schedule indicator SPI (spec §14.11 #51), the cost-variance folder bars, the sign-off markers, and the drill-down table.
+/// In-progress EVM dashboard: the EVM KPIs (BAC/EV/AC/CV/CPI/EAC) beside
+/// the schedule indicator SPI, the cost-variance folder bars, the sign-off markers, and the drill-down table.
 /// </summary>
 public sealed class EvmsDashboardViewModel : BusyViewModelBase
 {
@@ -96,7 +96,7 @@ public sealed class EvmsDashboardViewModel : BusyViewModelBase
                 ? $"{Series.ScheduledCount:N0} activities date-anchored (WP window or due date)"
                 : "";
 
-    // ---- KPI presentation (spec §6.13) ----------------------------------------------
+    // ---- KPI presentation ----------------------------------------------
     public string BacDisplay        => _data?.Kpis.BacDollars.ToString("C0") ?? "—";
     public string BacSubtitle       => _data is null ? "" : $"{_data.Kpis.BacHours:N0} h · {_data.Kpis.TotalActivities:N0} activities";
 
@@ -129,7 +129,7 @@ public sealed class EvmsDashboardViewModel : BusyViewModelBase
         ? (e <= _data.Kpis.BacDollars + 0.005 ? "Success" : "Error")
         : "TextMuted";
 
-    // ---- Schedule indicator (spec §14.11 #51) ---------------------------------------
+    // ---- Schedule indicator ---------------------------------------
 	// Shown beside the cost indicators.
 
     public string SpiDisplay        => Series is { Points: { Count: > 0 } pts }
@@ -146,7 +146,7 @@ public sealed class EvmsDashboardViewModel : BusyViewModelBase
     public string CoverageNote      => _data is null ? "" : $"{_data.Kpis.WithLinesCount:N0} of {_data.Kpis.TotalActivities:N0} activities carry resource lines · {_data.Kpis.WithActualsCount:N0} have booked actuals · {_data.Kpis.AcceptedCount:N0} accepted";
 
     /// <summary>True when the drill-down was capped server-side (<see cref="Rows"/> is the worst-by-|CV$|
-    /// slice, not the whole scope) — D4 of the Earned Value dashboard spec.</summary>
+    /// slice, not the whole scope).</summary>
     public bool IsDrillCapped
         => _data is { } d && Rows.Count < d.Kpis.TotalActivities
            && Rows.Count >= _maxDrillRows;
@@ -291,7 +291,7 @@ public sealed class EvmsFolderBar_VM(
     public string CountDisplay => $"{ActivityCount} activit{(ActivityCount == 1 ? "y" : "ies")}";
 }
 
-/// <summary>One drill-down row — an activity and bookings' cost variance (spec §6.13).</summary>
+/// <summary>One drill-down row — an activity and bookings' cost variance.</summary>
 public sealed class EvmsDrillRow_VM
 {
     private readonly EvmsDashboardActivityRow _row;
@@ -333,7 +333,7 @@ public sealed class EvmsDrillRow_VM
     public int    ActivityState     => _row.ActivityState;
 }
 
-/// <summary>One sign-off marker (spec §6.13/§15.10).</summary>
+/// <summary>One sign-off marker.</summary>
 public sealed class EvmsMarker_VM
 {
     private readonly EvmsSignoffMarker _m;

@@ -495,6 +495,6 @@ namespace Telbevex.UI.Core.Toolsets
         /// </summary>
         public System.Threading.Tasks.Task<System.Collections.Generic.List<Rel>> GetActivityRulesetAppliesToAsync(
             int ruleset_id)
-            => this.GetRelChildMatchesAsync(30, new System.Collections.Generic.List<int> { ruleset_id });
+            => this.GetRelChildMatchesAsync((int)RelTypes.ActivityRuleset_AppliesToWorldObj, new System.Collections.Generic.List<int> { ruleset_id });
     }
 }
