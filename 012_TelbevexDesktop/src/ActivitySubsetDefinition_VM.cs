@@ -291,7 +291,7 @@ namespace Telbevex.Desktop
         /// </summary>
         private async Task Init_FromSavedScope_Cat_and_Param1Async(PivotTreeLevel.Category cat, MatchOn matchOn)
         {
-            var actIds = (savedScope.SystemAtts[6].DataRec ?? (savedScope.SystemAtts = await ((DomainTools)Tools.AE).GetSystemDataRecsAsync(savedScope))[6].DataRec).vString().Split(',').Select(x => int.Parse(x)).ToList();
+            var actIds = (savedScope.SystemAtts[6].DataRec ?? (savedScope.SystemAtts = await Tools.AE.GetSystemDataRecsAsync(savedScope))[6].DataRec).vString().Split(',').Select(x => int.Parse(x)).ToList();
             filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
             string parWhere = "";
             switch (matchOn)
@@ -347,12 +347,12 @@ namespace Telbevex.Desktop
             // Records are loaded only when attribute 0 is missing, assuming the others come with
             // it.
             if (savedScope.SystemAtts[0].DataRec == null)
-                savedScope.SystemAtts = await ((DomainTools)Tools.AE).GetSystemDataRecsAsync(savedScope);
+                savedScope.SystemAtts = await Tools.AE.GetSystemDataRecsAsync(savedScope);
 
             this.filter = App.CurrentScopeContainer.GetNewPivotTreeFilter();
             this.filter.PopulateFromSavedScope(savedScope);
 
-            var dbrows = await Tools.AE.GetRelParentMatchesAsync(new List<int> { savedScope.id }, 68);
+            var dbrows = await Tools.AE.GetRelParentMatchesAsync(new List<int> { savedScope.id }, (int)Telbevex.Base.Rel.RelTypes.PivotTree_SavedScope);
             // No tree linked through relation 68 leaves core and nodes unset, though the filter is
             // already made.
             if (dbrows == null || dbrows.Count == 0) { return; }

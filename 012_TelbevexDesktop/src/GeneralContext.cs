@@ -172,7 +172,7 @@ namespace Telbevex.Desktop
             {
                 try
                 {
-                    var rels = await ((DomainTools)Telbevex.Desktop.Tools.AE).GetRelMatchesAsync(61, 0, 0, rulesetId);
+                    var rels = await Telbevex.Desktop.Tools.AE.GetRelMatchesAsync((int)Telbevex.Base.Rel.RelTypes.RulesetViewFolders, 0, 0, rulesetId);
                     var parentRel = rels?.FirstOrDefault(r => r.idP > 0);
                     if (parentRel != null)
                     {

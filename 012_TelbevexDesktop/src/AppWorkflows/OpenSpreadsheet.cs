@@ -33,9 +33,7 @@ namespace Telbevex.Desktop.AppWorkflows
             //switch to spreadsheets
             App.CurrentScopeContainer.gcw.SwitchContext_Spreadsheet(SwitchMainTab);
 
-            var x = await App.CurrentScopeContainer.gcw.spreadsheet2.AddSpreadsheet(subset);
-
-            return x;
+            return await App.CurrentScopeContainer.gcw.spreadsheet2.AddSpreadsheet(subset);
         }
 
         /// <summary>
@@ -136,7 +134,7 @@ namespace Telbevex.Desktop.AppWorkflows
         /// </summary>
         private static void KeepInboxCardBucket(PivotTreeFilter filter)
         {
-            // IDS-865 (v2): a regular user's inbox cards are
+            // A regular user's inbox cards are
             // caused-by-me buckets, but the right-click "Open in Spreadsheet"
             // action would rebuild the subset from the current app (which
             // defaults to the user's full team scope) and discard the bucket.

@@ -41,7 +41,6 @@ namespace Telbevex.Desktop.AppWorkflows
                 List<ChangeSet> changeSets = new List<ChangeSet>();
                 ChangeSetPayload.enSpecialCircumstances enSpecialCircumstances = ChangeSetPayload.enSpecialCircumstances.None;
 
-                // JIRA Issue.Value ZAM-1050
                 List<int> notifyAEIds = new List<int>();
 
                 //lets create the change set for the raise of new activities
@@ -52,14 +51,12 @@ namespace Telbevex.Desktop.AppWorkflows
                 cs.Raising_Template_id = t.id;
                 cs.Project_id = GeneralContext.proj.id;
 
-                // JIRA Issue.Value ZAM-1050
                 if (TelbevexConstants.HasProjectAccess(App.CurrentRole))
                 {
                     // Project level roles raise straight into Open. Team level roles raise into
                     // Waiting and notify the raising user.
                     cs.NewState = ActivityInstance.State.PC_Created;
                 }
-                // JIRA Issue.Value ZAM-1050
                 else if (TelbevexConstants.HasTeamAccess(App.CurrentRole))
                 {
                     // Roles with neither access still upload, but NewState is left at its default

@@ -63,11 +63,11 @@ namespace Telbevex.Desktop.BindableMVVMGrid
                         {
                             // Takes the widest measurement of column i across sampled rows, plus
                             // 20 of padding: measured 80, 140 and 95 give 160.
-                            var xxxx = col_widths.OrderByDescending(x => x[i]).ToList();
-                            if (xxxx != null && xxxx.Count > 0)
+                            var byWidth = col_widths.OrderByDescending(x => x[i]).ToList();
+                            if (byWidth != null && byWidth.Count > 0)
                             {
-                                var yyyy = xxxx[0];
-                                ColDefs[i].Size = new GridLength(yyyy[i] + 20);
+                                var widest = byWidth[0];
+                                ColDefs[i].Size = new GridLength(widest[i] + 20);
                                 ColumnResizingCompleted(i, false);
                             }
                         }
@@ -84,8 +84,8 @@ namespace Telbevex.Desktop.BindableMVVMGrid
         {
             var new_col_width = new GridLength(ColDefs[col].Size.Value + change_value);
             ColDefs[col].Size = new_col_width;
-            foreach (var xxxx in Rows)
-                xxxx.ColumnResizeTo(col, new_col_width.Value);
+            foreach (var row in Rows)
+                row.ColumnResizeTo(col, new_col_width.Value);
         }
 
         /// <summary>
@@ -100,8 +100,8 @@ namespace Telbevex.Desktop.BindableMVVMGrid
                 ColDefs[col].qab.Width = new_col_width;
                 if (byUser) ColDefs[col].qab.WidthIsChosen = true;
             }
-            foreach (var xxxx in Rows)
-                xxxx.ColumnResizeTo(col, new_col_width);
+            foreach (var row in Rows)
+                row.ColumnResizeTo(col, new_col_width);
         }
 
         #region Auto Fit

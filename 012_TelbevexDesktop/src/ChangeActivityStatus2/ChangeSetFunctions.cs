@@ -101,7 +101,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
 
             var tm_sub_rels = (await Tools.AE.GetRelChildMatchesAsTier1Async(proj_or_teamAE_id, relTypes_tenant_and_me, null, null))
                 .Where(t => t.rel0 != null && t.rel0.rtB == (int)alertType)
-                .Where(t => typeCodes == null || typeCodes.Contains((int)t.rel0!.rtC))
+                .Where(t => typeCodes == null || typeCodes.Contains(t.rel0!.rtC))
                 .ToList();
 
             // all users have email to aeb settings - create the uber list

@@ -69,7 +69,7 @@ namespace Telbevex.Desktop.ChangeActivityStatus2
             if (ids.Count > 0)
             {
                 // 34 selects the relation kind to fetch; a null result is treated as no matches.
-                foreach (Tier1 t in await Tools.AE.GetRelParentMatchesAsync(ids, 34) ?? new List<Tier1>())
+                foreach (Tier1 t in await Tools.AE.GetRelParentMatchesAsync(ids, (int)RelTypes.Team_ActivityInstance) ?? new List<Tier1>())
                 {
                     // Only ExecutionTeam relations count, keyed by the activity id (idC) and
                     // giving the team id (idP).

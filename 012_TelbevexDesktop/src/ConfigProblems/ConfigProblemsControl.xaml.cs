@@ -145,7 +145,7 @@ public partial class ConfigProblemsControl : UserControl
                         at.Remove(scope);
                         continue;
                     }
-                    if ((int)o.A! == 606)
+                    if (o.A == ObjTypes.Folder)
                     {
                         // a folder: climb on to the object above it
                         at[scope] = o.id;
@@ -153,7 +153,7 @@ public partial class ConfigProblemsControl : UserControl
                     }
                     // An object of kind 601 is always named "Project Control"; any other object
                     // uses its trimmed name, and when that is blank no owner is recorded.
-                    string name = (int)o.A! == 601 ? "Project Control" : (o.D ?? "").Trim();
+                    string name = o.A == ObjTypes.Project ? "Project Control" : (o.D ?? "").Trim();
                     if (name.Length > 0)
                     {
                         // With no current team id, mine is zero and no scope counts as being in
@@ -187,7 +187,7 @@ public partial class ConfigProblemsControl : UserControl
             }
             List<(int id, int type, string name, int flag)> items = [];
             bool failed = false;
-            foreach (int type in new[] { 612, 617, 624 })
+            foreach (int type in new[] { (int)ObjTypes.ActivityRuleset, (int)ObjTypes.PivotTree, (int)ObjTypes.PivotTreeSavedScope })
             {
                 var result = await GeneralContext.Tools.Execute<QueryObjsInput, List<Obj>>(new QueryObjsTool(),
                     new QueryObjsInput(type, null, null, false, null, ToolDbTarget.AE),
@@ -219,24 +219,24 @@ public partial class ConfigProblemsControl : UserControl
 
             // A type has to point into a tree when there is one, and a saved scope has to point at
             // the team that owns it. Each is read once per refresh, not per row.
-            PivotTreeTypeFilterPicker? typeTree = rows.Any(r => r.ObjType == 612)
+            PivotTreeTypeFilterPicker? typeTree = rows.Any(r => r.ObjType == (int)ObjTypes.ActivityRuleset)
                 ? await ReadActivityTypeTreeAsync()
                 : null;
             // Only scope rows are passed, so with no scopes the owner read returns at once.
-            var owners = await ReadScopeOwnersAsync([.. rows.Where(r => r.ObjType == 624).Select(r => r.ObjId)]);
+            var owners = await ReadScopeOwnersAsync([.. rows.Where(r => r.ObjType == (int)ObjTypes.PivotTreeSavedScope).Select(r => r.ObjId)]);
 
             // Types come first, then pivot trees, then scopes; equal names are ordered by id so a
             // refresh does not move rows around.
             var ordered = rows
                 .Select(r => new ConfigProblemRow_VM(r,
-                    r.ObjType == 612 && typeTree is not null
+                    r.ObjType == (int)ObjTypes.ActivityRuleset && typeTree is not null
                         ? ConfigProblemPaths.Place(r.ObjId, r.Name, typeTree)
                         : null,
-                    r.ObjType == 624
+                    r.ObjType == (int)ObjTypes.PivotTreeSavedScope
                         ? owners.GetValueOrDefault(r.ObjId)
                         : null))
-                .OrderBy(r => r.ObjType == 612 ? 0
-                    : r.ObjType == 617 ? 1 : 2)
+                .OrderBy(r => r.ObjType == (int)ObjTypes.ActivityRuleset ? 0
+                    : r.ObjType == (int)ObjTypes.PivotTree ? 1 : 2)
                 .ThenBy(r => r.Name, StringComparer.CurrentCultureIgnoreCase)
                 .ThenBy(r => r.ObjId)
                 .ToList();

@@ -79,9 +79,9 @@ public sealed class ConfigProblemRow_VM
         !CanShow ? NotFiledToolTip
         : ObjType switch
         {
-            612 => "Go to this Activity Type in Types of Activities",
-            617 => "Go to this pivot tree in Pivot Trees",
-            624 => "Go to this saved scope in Scopes & Reporting",
+            (int)Telbevex.Base.Objects.ObjTypes.ActivityRuleset => "Go to this Activity Type in Types of Activities",
+            (int)Telbevex.Base.Objects.ObjTypes.PivotTree => "Go to this pivot tree in Pivot Trees",
+            (int)Telbevex.Base.Objects.ObjTypes.PivotTreeSavedScope => "Go to this saved scope in Scopes & Reporting",
             _   => "Go to this item"
         };
 

@@ -20,7 +20,7 @@ namespace Telbevex.Desktop.ContextFunctions
 
             // Offered only when exactly one object is selected and AllOfA reports the kind as 611;
             // any other kind hides the item.
-            if (WpfInterop.Extensions.AllOfA(menu.Selected_Objs) == 611)
+            if (WpfInterop.Extensions.AllOfA(menu.Selected_Objs) == (int)ObjTypes.ActivityInstance)
                 return true;
 
             return false;

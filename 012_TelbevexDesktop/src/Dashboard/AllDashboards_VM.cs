@@ -315,7 +315,7 @@ namespace Telbevex.Desktop.Dashboard
             // For attribute 607 nodes, "Project Control" is always DodgerBlue. Other teams use
             // their own colour when they have one. A team with no colour falls through to the
             // table or hash colour.
-            if((pn.Obj != null) && ((int)pn.Obj.A == 607))
+            if((pn.Obj != null) && (pn.Obj.A == Telbevex.Base.Objects.ObjTypes.Team))
             {
                 if(pn.Obj.D == "Project Control")
                 {

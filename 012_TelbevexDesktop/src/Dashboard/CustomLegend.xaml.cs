@@ -106,7 +106,7 @@ namespace Telbevex.Desktop.Dashboard
 					int val = 0;
                     // A numeric second name segment wins, so " 12 " adds 12. Otherwise only an int
                     // stacked row is summed from its values, and that sum becomes its Title2.
-                    if (myCustomSeriesItem.Title2 != null && int.TryParse((string)myCustomSeriesItem.Title2.Trim(), out val))
+                    if (myCustomSeriesItem.Title2 != null && int.TryParse(myCustomSeriesItem.Title2.Trim(), out val))
                     {
                         total += val;
                     }

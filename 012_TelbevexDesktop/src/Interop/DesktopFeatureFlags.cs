@@ -82,7 +82,7 @@ internal sealed class DesktopFeatureFlags : IFeatureFlags
             return false;
 
         // The SpecialProjectFlags bits are stored in the project's C field.
-        var flags = (SpecialProjectFlags)((Telbevex.Base.Objects.Obj)project).C;
+        var flags = (SpecialProjectFlags)project.C;
 
         // One project bit may turn on more than one feature (IsEvmsEnabled turns on four).
         return flags.HasFlag(projectFlag);

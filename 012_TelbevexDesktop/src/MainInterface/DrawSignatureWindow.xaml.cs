@@ -56,7 +56,7 @@ public partial class DrawSignatureWindow : CustomChromeWindow
       using (DrawingContext drawingContext = drawingVisual.RenderOpen())
       {
         // White fill so the PNG has an opaque background instead of transparent pixels.
-        drawingContext.DrawRectangle(Brushes.White, (Pen) null, new Rect(0.0, 0.0, bounds.Width, bounds.Height));
+        drawingContext.DrawRectangle(Brushes.White, null, new Rect(0.0, 0.0, bounds.Width, bounds.Height));
         System.Windows.Media.Matrix matrix = new()
         {
           OffsetX = -bounds.X,
@@ -69,24 +69,24 @@ public partial class DrawSignatureWindow : CustomChromeWindow
         foreach (System.Windows.Ink.Stroke stroke in strokeCollection)
           stroke.Draw(drawingContext);
       }
-      target.Render((Visual) drawingVisual);
+      target.Render(drawingVisual);
       PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-      pngBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) target));
+      pngBitmapEncoder.Frames.Add(BitmapFrame.Create(target));
       using (FileStream fileStream = new FileStream(this.SignatureFilePath, FileMode.Create))
-        pngBitmapEncoder.Save((Stream) fileStream);
+        pngBitmapEncoder.Save(fileStream);
       this.DialogResult = new bool?(true);
     }
     catch (Exception ex)
     {
             Display.Notify("Error", "Failed to save signature: " + ex.Message, Display2.Category.Error);
       // Cleared on failure so a caller never gets a path to a partial or missing file.
-      this.SignatureFilePath = (string) null;
+      this.SignatureFilePath = null;
     }
   }
 
   private void BtnCancel_Click(object sender, RoutedEventArgs e)
   {
-    this.SignatureFilePath = (string) null;
+    this.SignatureFilePath = null;
     this.DialogResult = new bool?(false);
   }
 

@@ -55,7 +55,7 @@ public class MainMenuItemBase_VM : Telbevex.WpfInterop.Base_VM
         MainMenuItemBase_VM mainMenuItemBaseVm = (MainMenuItemBase_VM) item;
         // An item with no Parameter is drawn with the "sep" template as a separator; any non-null
         // Parameter gets "bmi".
-        return mainMenuItemBaseVm.Parameter == null ? (DataTemplate) parentItemsControl.FindResource((object) "sep") : (DataTemplate) parentItemsControl.FindResource((object) "bmi");
+        return mainMenuItemBaseVm.Parameter == null ? (DataTemplate) parentItemsControl.FindResource("sep") : (DataTemplate) parentItemsControl.FindResource("bmi");
       }
       // Items of any other type fall back to the base selector.
       return base.SelectTemplate(item, parentItemsControl);

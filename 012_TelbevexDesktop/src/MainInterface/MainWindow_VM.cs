@@ -133,16 +133,16 @@ using SettingsDesktop = Desktop.Properties.Settings;
       await base.RefreshAuthStatusBindingsAsync(pipeline);
       await Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher, null);
       if (this.RefreshUIRequested != null)
-        this.RefreshUIRequested((object) this, (EventArgs) null);
+        this.RefreshUIRequested(this, null);
     }
 
     public async void SignOut()
     {
       base.SignOut(GeneralContext.pipeTelbevexNew);
-      GeneralContext.pipeTelbevexNew = (PipelineActivityExchange) null;
-      GeneralContext.pipeAENew = (PipelineActivityExchange) null;
-      GeneralContext.pipeWorld = (PipelineActivityExchange) null;
-      App.CurrentScopeContainer_set = (AppScopeContainer) null;
+      GeneralContext.pipeTelbevexNew = null;
+      GeneralContext.pipeAENew = null;
+      GeneralContext.pipeWorld = null;
+      App.CurrentScopeContainer_set = null;
       await this.Toolbar.RefreshToolbar(Application.Current.MainWindow.Dispatcher, null);
     }
 
@@ -192,7 +192,7 @@ using SettingsDesktop = Desktop.Properties.Settings;
 
           if (!GeneralContext.pipeTelbevexNew.IsSignedIn)
           {
-            GeneralContext.pipeTelbevexNew = (PipelineActivityExchange) null;
+            GeneralContext.pipeTelbevexNew = null;
           }
           else
           {

@@ -111,7 +111,7 @@ namespace Telbevex.Desktop.ActivityDetails.ActivityData
         {
             // An infinite width maps to 0, as in MeasureOverride, so these lines match what the
             // panel lays out.
-            var cols = SectionLayoutRules.ColumnsToShow(((DataAttSection_VM)section).Columns,
+            var cols = SectionLayoutRules.ColumnsToShow(section.Columns,
                 double.IsInfinity(width) ? 0 : width, section.HasRowSignoffs, cap);
             return SectionLayoutRules.Lines(section.RowSpans(), cols);
         }

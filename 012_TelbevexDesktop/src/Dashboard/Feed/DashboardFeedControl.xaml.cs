@@ -177,7 +177,7 @@ namespace Telbevex.Desktop.Dashboard.Feed
                 // The context switch must come first so the Reports view is active before it
                 // receives the scope.
                 App.CurrentScopeContainer.gcw.SwitchContext_Reports();
-                await ((MainWindow_VM)((FrameworkElement)App.Current.MainWindow).DataContext).ScopesAndReports_VM.SwitchedHereFromTree(new_scope);
+                await ((MainWindow_VM)App.Current.MainWindow.DataContext).ScopesAndReports_VM.SwitchedHereFromTree(new_scope);
                 }
             catch (System.Exception ex)
                 { Display.Notify("Could not open those activities", ex.Message, Display2.Category.Error); }

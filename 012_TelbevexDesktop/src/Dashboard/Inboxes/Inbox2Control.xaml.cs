@@ -27,7 +27,7 @@ public partial class Inbox2Control : UserControl
         // The preview events catch the clicks before the button itself can handle them.
         btnOverflow.PreviewMouseLeftButtonDown += OnBtnOverflow_LeftClick;
         btnOverflow.PreviewMouseRightButtonDown += OnBtnOverflow_RightClick;
-        ((UIElement)lvw).AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(OnRows_MouseDown), handledEventsToo: true);
+        lvw.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(OnRows_MouseDown), handledEventsToo: true);
         lvw.SelectionChanged += OnRows_SelectionChanged;
     }
 
@@ -40,7 +40,7 @@ public partial class Inbox2Control : UserControl
     // ******************************************************************** OnBtnOverflow_RightClick
     private void OnBtnOverflow_RightClick(object sender, RoutedEventArgs e)
     {
-        ((Menu)new Menu(((Inbox2_VM)DataContext))).IsOpen = true;
+        new Menu(((Inbox2_VM)DataContext)).IsOpen = true;
     }
 
 	// ******************************************************************** OnRows_SelectionChanged

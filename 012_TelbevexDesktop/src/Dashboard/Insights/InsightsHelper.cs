@@ -40,7 +40,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
                     await this.DropTheTempTable();
                 TempTableRef = "";
             }
-            core = (PivotCore_VM)App.CurrentScopeContainer.CurrentPivotCore;
+            core = App.CurrentScopeContainer.CurrentPivotCore;
             if (core is null)
                 throw new System.ArgumentNullException("core");
             this.scoped_pns = App.CurrentScopeContainer.gcw.ScopedToPivotTreeNodes;

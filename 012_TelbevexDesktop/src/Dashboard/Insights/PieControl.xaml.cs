@@ -86,7 +86,7 @@ namespace Telbevex.Desktop.Dashboard.Insights
                     tooltipCanvas.Children.Add(_customTooltip);
                     
                     // Assign tooltip to chart
-                    pie.Tooltip = _customTooltip as IChartTooltip;
+                    pie.Tooltip = _customTooltip;
                 }
             }
         }

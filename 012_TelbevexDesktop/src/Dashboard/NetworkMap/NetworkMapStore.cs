@@ -41,7 +41,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (map == null || ownerId <= 0)
                 return SaveMapResult.None;
 
-            var mapObj = await Tools.AE.CreateObjAndGetSystemAttsAsync(650, 1, 0, map.Name ?? "Untitled map", 0);
+            var mapObj = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)ObjTypes.NetworkMap, 1, 0, map.Name ?? "Untitled map", 0);
             if (mapObj == null || mapObj.id <= 0)
                 return SaveMapResult.None;
             map.PersistId = mapObj.id;
@@ -112,7 +112,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var mapIds = await CreateManyObjsChunkedAsync(
                 new List<CreateManyObjItem>
                 {
-                    new CreateManyObjItem(650, 1, 0, map.Name ?? "Untitled map", 0,
+                    new CreateManyObjItem((int)ObjTypes.NetworkMap, 1, 0, map.Name ?? "Untitled map", 0,
                         new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), DataAtt.DataTypes.Boolean, map.IsActive) }),
                 },
                 chunk: 1, ct);
@@ -141,7 +141,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             {
                 var nodeIds = await CreateManyObjsChunkedAsync(
                     nodes.Select(n => new CreateManyObjItem(
-                        648, (int)PatternForNode(map, n), 0, n.Title ?? "", 0,
+                        (int)ObjTypes.LinkNode, (int)PatternForNode(map, n), 0, n.Title ?? "", 0,
                         new[]
                         {
                             new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.IsGate), DataAtt.DataTypes.Boolean, n.IsGate),
@@ -239,7 +239,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             progress?.Report(new NetworkMapBuildProgress("Reading current map…", ""));
             var nodeTier1 = await Tools.AE.GetTier1ForApiAsync(
                 (int)Telbevex.Base.Rel.RelTypes.NetworkMap_LinkNode, 0, mapId, 0,
-                new List<int> { 648 }, null, null, null, null);
+                new List<int> { (int)ObjTypes.LinkNode }, null, null, null, null);
             var existingObjs = nodeTier1.Where(t => t.o1 != null).Select(t => t.o1!).ToList();
             await LoadSystemAttsBatchAsync(existingObjs, progress, ct);
             var existingById = existingObjs.ToDictionary(o => o.id);
@@ -504,7 +504,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 $"{toSave.Count} map{(toSave.Count == 1 ? "" : "s")}"));
             var mapObjs = await CreateManyObjsChunkedAsync(
                 toSave.Select(m => new CreateManyObjItem(
-                    650, 1, 0, m.Name ?? "Untitled map", 0,
+                    (int)ObjTypes.NetworkMap, 1, 0, m.Name ?? "Untitled map", 0,
                     new[] { new CreateObjAtt(MapAtt(Telbevex.Base.Objects.NetworkMap.SysAttIdx.IsActive), DataAtt.DataTypes.Boolean, m.IsActive) })).ToList(),
                 chunk: 150, ct);
             // Map ids are matched by position, so a count mismatch stops the save before any id is
@@ -532,7 +532,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             {
                 var nodeObjs = await CreateManyObjsChunkedAsync(
                     flatNodes.Select(fn => new CreateManyObjItem(
-                        648, (int)PatternForNode(fn.Map, fn.Node), 0, fn.Node.Title ?? "", 0,
+                        (int)ObjTypes.LinkNode, (int)PatternForNode(fn.Map, fn.Node), 0, fn.Node.Title ?? "", 0,
                         new[]
                         {
                             new CreateObjAtt(NodeAtt(LinkNode.SysAttIdx.IsGate), DataAtt.DataTypes.Boolean, fn.Node.IsGate),
@@ -623,7 +623,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             var topFolderIds = await CreateManyObjsChunkedAsync(
                 new List<CreateManyObjItem>
                 {
-                    new CreateManyObjItem(606, FolderCategoryNetworkMap, 0,
+                    new CreateManyObjItem((int)ObjTypes.Folder, FolderCategoryNetworkMap, 0,
                         treeRoot.Name ?? "Activity Types", 0,
                         Array.Empty<CreateObjAtt>()),
                 },
@@ -648,7 +648,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             {
                 var ids = await CreateManyObjsChunkedAsync(
                     folderGroups.Select(g => new CreateManyObjItem(
-                        606, FolderCategoryNetworkMap, 0,
+                        (int)ObjTypes.Folder, FolderCategoryNetworkMap, 0,
                         g.Name ?? "(folder)", 0,
                         Array.Empty<CreateObjAtt>())).ToList(),
                     chunk: 150, ct);
@@ -720,7 +720,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
                 var childById = childResults.Where(o => o != null).ToDictionary(o => o.id);
                 foreach (var child in childById.Values)
                 {
-                    if ((int)child.A != 606) continue;
+                    if (child.A != ObjTypes.Folder) continue;
                     if (visited.Add(child.id))
                     {
                         folderIds.Add(child.id);
@@ -783,7 +783,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             // Remove all incident rels + objects for nodes contained in this map.
             var tier1 = await Tools.AE.GetTier1ForApiAsync(
                 (int)RelTypes.NetworkMap_LinkNode, 0, mapId, 0,
-                new List<int> { 648 }, null, null, null, null);
+                new List<int> { (int)ObjTypes.LinkNode }, null, null, null, null);
             // Node rels and edges in both directions are removed before each node obj, and the
             // map's owner and folder rels before the map obj.
             foreach (var nodeId in tier1.Where(t => t.o1 != null).Select(t => t.o1!.id))
@@ -812,7 +812,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         {
             if (parentId <= 0) return 0;
             var folder = await Tools.AE.CreateObjAndGetSystemAttsAsync(
-                606, NetworkMapStore.FolderCategoryNetworkMap, 0,
+                (int)ObjTypes.Folder, NetworkMapStore.FolderCategoryNetworkMap, 0,
                 string.IsNullOrWhiteSpace(name) ? "New folder" : name.Trim(), 0);
             if (folder == null || folder.id <= 0)
                 return 0;
@@ -873,7 +873,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         {
             int wantPattern = (int)PatternForNode(map, node);
 
-            var nodeObj = await Tools.AE.CreateObjAndGetSystemAttsAsync(648, wantPattern, 0, node.Title ?? "", 0);
+            var nodeObj = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)ObjTypes.LinkNode, wantPattern, 0, node.Title ?? "", 0);
             if (nodeObj == null || nodeObj.id <= 0)
                 return (0, false);
             // PersistId is set before the attribute and rel writes, so a node whose later writes
@@ -1053,7 +1053,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
         {
             var tier1 = await Tools.AE.GetTier1ForApiAsync(
                 (int)RelTypes.Project_NetworkMap, 0, ownerId, 0,
-                new List<int> { 650 }, null, null, null, null);
+                new List<int> { (int)ObjTypes.NetworkMap }, null, null, null, null);
             return tier1.Where(t => t.o1 != null).Select(t => t.o1!).ToList();
         }
 
@@ -1065,7 +1065,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             map.SetActiveQuiet(false);
             var nodeTier1 = await Tools.AE.GetTier1ForApiAsync(
                 (int)RelTypes.NetworkMap_LinkNode, 0, mapObj.id, 0,
-                new List<int> { 648 }, null, null, null, null);
+                new List<int> { (int)ObjTypes.LinkNode }, null, null, null, null);
             var nodeByPersistId = new Dictionary<int, SelectorRef_VM>();
             var patternByPersistId = new Dictionary<int, int>();
 

@@ -21,7 +21,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap;
 public sealed class NetworkMapTreeCore_VM : WpfCore_VM
 {
     /// <summary>Relationship group whose edges make up the folder/map tree.</summary>
-    private const int TocRelGroup = 119;
+    private const int TocRelGroup = (int)RelTypes.NetworkMapViewFolders;
 
     /// <summary>
     /// Owning VM — used to register leaves into the page-level map registry regardless of

@@ -140,7 +140,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
             if (memberIds.Count == 0) return;
             // Rel type 37 is the book-structure rel described above; its rtB (the source order id)
             // replaces the title-derived key.
-            var rels = await Tools.AE.GetRelChildMatchesAsync(37, memberIds);
+            var rels = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.ActivityInstance_WorldObj, memberIds);
             if (rels == null) return;
             foreach (var r in rels)
                 if (r.rtB > 0 && _population.TryGetValue(r.idP, out var act)) act.Key = "xo:" + r.rtB; // book structure id (shared across drill resolves)

@@ -286,7 +286,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		private static int TreeNodeObjId(MapTreeNode_VM n) => PlanIdOf(n);
 
 		/// <summary>The work package (rel-53 parent) of an activity, or 0.</summary>
-		private static Task<int> ParentWorkPackageIdAsync(int activityId) => GetMapToUtil3Id(activityId);
+		private static Task<int> ParentWorkPackageIdAsync(int activityId) => GetParentWorkPackageIdAsync(activityId);
 
 		/// <summary>Merges the activities dragged onto a node into its members and the population.</summary>
 		private async Task ResolveAddedActivitiesAsync(SelectorRef_VM node)
@@ -312,7 +312,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		{
 			if (parentId <= 0 || !visited.Add(parentId) || liveByTitle.Count >= wanted.Count) return;
 			ct.ThrowIfCancellationRequested();
-			var rels = await Tools.AE.GetRelChildMatchesAsync(61, new List<int> { parentId });
+			var rels = await Tools.AE.GetRelChildMatchesAsync((int)Telbevex.Base.Rel.RelTypes.RulesetViewFolders, new List<int> { parentId });
 			var childIds = rels.Select(r => r.idC).Where(id => id > 0).Distinct().ToList();
 			if (childIds.Count == 0) return;
 			var children = (await Tools.AE.GetObjsAsync(childIds)).Where(o => o != null).ToList();
@@ -320,7 +320,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 			{
 				ct.ThrowIfCancellationRequested();
 				progress?.Report(new NetworkMapBuildProgress("Matching activities by name…", rs.D ?? ""));
-				var tier1 = await Tools.AE.GetTier1ForApiAsync(36, 0, rs.id, 0, new List<int> { 611 }, null, null);
+				var tier1 = await Tools.AE.GetTier1ForApiAsync((int)Telbevex.Base.Rel.RelTypes.ActivityRuleset_ActivityInstance, 0, rs.id, 0, new List<int> { (int)ObjTypes.ActivityInstance }, null, null);
 				foreach (var act in (tier1 ?? new List<Telbevex.Base.CompositeObjects.Tier1>()).Select(t => t.o1).Where(o => o != null))
 				{
 					string key = NormaliseTitle(act.D);

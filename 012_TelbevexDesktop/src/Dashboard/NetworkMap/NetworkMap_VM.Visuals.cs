@@ -375,9 +375,9 @@ public sealed partial class NetworkMap_VM : Base_VM
     /// <summary>Persisted id for a picker row: the folder id for a persisted folder, otherwise the map's id.</summary>
     internal static int PlanIdOf(MapTreeNode_VM n) => n.IsPersistedFolder ? n.FolderId : n.Map?.PersistId ?? 0;
 
-    internal static async Task<int> GetMapToUtil3Id(int activityId)
+    internal static async Task<int> GetParentWorkPackageIdAsync(int activityId)
     {
-        var rels = await Tools.AE.GetRelMatchesAsync(53, 0, 0, activityId);
+        var rels = await Tools.AE.GetRelMatchesAsync((int)RelTypes.WorkPackage_ActivityInstance, 0, 0, activityId);
         // This returns 0 when there is no match or when the lookup gives back null.
         return rels?.FirstOrDefault(r => r.idP > 0)?.idP ?? 0;
     }

@@ -56,7 +56,7 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 				// Each pass of this loop is one level of the tree, read with one relation call and
 				// one object call however many folders it holds.
 				ctx.Report($"Reading activity-type tree — level {level} ({frontier.Count} folder{(frontier.Count == 1 ? "" : "s")})…");
-				List<Rel> rels = await Tools.AE.GetRelChildMatchesAsync(61, frontier);
+				List<Rel> rels = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.RulesetViewFolders, frontier);
 				// Counts folders whose children were requested, including those that turn out to
 				// have none.
 				ctx.FoldersRead += frontier.Count;
@@ -319,11 +319,11 @@ namespace Telbevex.Desktop.Dashboard.NetworkMap
 		{
 			// Clearing first makes a re-resolve replace members instead of appending duplicates.
 			node.MemberIds.Clear();
-			// Tier-1 read scoped by the node's own activity-type object (class 36),
-			// over relation list 611.
+			// Tier-1 read scoped by the node's own activity-type object (rel 36),
+			// over object type 611.
 			var tier1 = await Tools.AE.GetTier1ForApiAsync(
-				36, 0, node.SourceObjId, 0,
-				new List<int> { 611 }, null, null);
+				(int)RelTypes.ActivityRuleset_ActivityInstance, 0, node.SourceObjId, 0,
+				new List<int> { (int)ObjTypes.ActivityInstance }, null, null);
 			int cnt = 0;
 			foreach (var pair in tier1 ?? new List<Tier1>())
 			{

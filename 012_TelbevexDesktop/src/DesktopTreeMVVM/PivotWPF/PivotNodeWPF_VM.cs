@@ -263,7 +263,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
                         var scope = pivotTreeLevel.Scopes[0];
                         if (scope != null && scope.Params != null && scope.Params.Count == 1 && scope.ParamsThatAreDates != null)
                         {
-                            int id = (int)scope.Params[0];
+                            int id = scope.Params[0];
                             if (scope.ParamsThatAreDates.Contains(id))
                             {
                                 // A date value is shown as a short date only when the level has

@@ -86,7 +86,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             _limit_to_team = limit_to_team;
             _limit_to_user = limit_to_user;
             cboPivots.Items.Clear();
-            List<Tier1> treeMatches = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { 28, 55 }, new List<int>() { 617 });
+            List<Tier1> treeMatches = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int)Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int)Telbevex.Base.Rel.RelTypes.Team_PivotTree }, new List<int>() { (int)ObjTypes.PivotTree });
 
             // If no tree exists yet, a default "Activities By Type" tree is created from the
             // cached layer ids and the query is rerun. If the second query still returns null, the
@@ -95,7 +95,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF
             {
                 var ssls = App.CurrentScopeContainer.CachedLayers.ids();
                 await Tools.AE.CreateDefaultPivotTreeAsync(App.Proj_or_TeamAE().id, "Activities By Type", ssls);
-                treeMatches = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { 28, 55 }, new List<int>() { 617 });
+                treeMatches = await Tools.AE.GetRelChildMatchesAsTier1Async(App.Proj_or_TeamAE().id, new List<int>() { (int)Telbevex.Base.Rel.RelTypes.Project_PivotTree, (int)Telbevex.Base.Rel.RelTypes.Team_PivotTree }, new List<int>() { (int)ObjTypes.PivotTree });
             }
             int idx = -1;
             int i = 0;

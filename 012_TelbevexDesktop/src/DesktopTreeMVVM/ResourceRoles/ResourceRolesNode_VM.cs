@@ -27,8 +27,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.ResourceRoles
 
         public override GenericNode_VM NewChildNode(GenericCore_VM core)
         {
-            ResourceRolesNode_VM child = new ResourceRolesNode_VM() { ParentNode = this };
-            return child;
+            return new ResourceRolesNode_VM() { ParentNode = this };
         }
 
         /// <summary>

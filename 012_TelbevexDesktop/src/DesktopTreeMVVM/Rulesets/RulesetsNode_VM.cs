@@ -42,8 +42,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.Rulesets
         /// </summary>
         public override GenericNode_VM NewChildNode(GenericCore_VM core)
         {
-            RulesetsNode_VM child = new RulesetsNode_VM() { ParentNode = this };
-            return child;
+            return new RulesetsNode_VM() { ParentNode = this };
         }
 
         public async override Task LoadChildren(GenericCore_VM core, object dispatcher)

@@ -38,10 +38,10 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes
 
         public SSAttribsCore_VM()
         {
-            CachedImages = new CachedImages() as WpfInterop.CachedImages;
+            CachedImages = new CachedImages();
 
             CustomNodeTemplateSelector =
-                new SSAttribsTreeNodeTemplateSelector() as System.Windows.Controls.DataTemplateSelector;
+                new SSAttribsTreeNodeTemplateSelector();
 
             // The root starts expanded so its children show without a click; IsRootNode marks it
             // apart from attribute nodes.

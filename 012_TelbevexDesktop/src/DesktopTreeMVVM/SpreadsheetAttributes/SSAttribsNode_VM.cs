@@ -361,7 +361,7 @@ public class SSAttribsNode_VM : MaterialNode_VM
                 return;
             }
 
-            var result = await Tools.AE.GetRelChildMatchesAsync(62, ids);
+            var result = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.Attribute_WorldAttribute, ids);
             // This runs after the await, so the tree may have been refiltered meanwhile;
             // SelfAndDescendants walks the full captured list, so hidden nodes get their tips as
             // well.

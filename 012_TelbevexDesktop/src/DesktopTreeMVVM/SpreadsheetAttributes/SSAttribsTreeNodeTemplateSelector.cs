@@ -21,13 +21,11 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes
                 // attribute template.
                 if (ga.IsCheckableAttribute())
                 {
-                    DataTemplate res = (DataTemplate)el.FindResource("SSAttribute");
-                    return res;
+                    return (DataTemplate)el.FindResource("SSAttribute");
                 }
                 else if (ga.IsSection)
                 {
-                    DataTemplate res = (DataTemplate)el.FindResource("SSSection");
-                    return res;
+                    return (DataTemplate)el.FindResource("SSSection");
                 }
             }
 

@@ -48,7 +48,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.SpreadsheetAttributes
                 return;
 
             var dt = (Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE;
-            var childMatches = await dt.GetRelChildMatchesAsync(62, ids);
+            var childMatches = await dt.GetRelChildMatchesAsync((int)RelTypes.Attribute_WorldAttribute, ids);
 
             var dadLinked = DadLinkedAttributeRules.LinkedIds(childMatches);
             // The returned count drives feedback; zero means nothing was checked, and the user is

@@ -74,7 +74,7 @@ public class GanttData_VM
         var obj = node.Obj;
         // Types 601 and 607 add no row; their children are collected with no parent id and as
         // visible, so they start new top-level rows.
-        if (obj.A == (ObjTypes)601 || obj.A == (ObjTypes)607)
+        if (obj.A == ObjTypes.Project || obj.A == ObjTypes.Team)
         {
             if (node.ChildrenLoaded && node.Children != null)
             {
@@ -89,7 +89,7 @@ public class GanttData_VM
 
         // Activity container node (type 611) — a spacer row, coloured by its
         // activity state when one is known.
-        if (obj.A == (ObjTypes)611)
+        if (obj.A == ObjTypes.ActivityInstance)
         {
             // The colour inherited from above is used unless the activity state map has an entry
             // for obj.C.
@@ -110,37 +110,37 @@ public class GanttData_VM
         }
 
         // Anything but these types, and whatever sits below them, is left out of the chart.
-        if (obj.A != (ObjTypes)606 && obj.A != (ObjTypes)616)
+        if (obj.A != ObjTypes.Folder && obj.A != ObjTypes.WorkPackage)
             return;
 
         // A 606 folder uses its own C as its level when positive, else its depth; a 616 work
         // package always sits at levelCount, for example level 3 when three levels are active.
-        int level = obj.A == (ObjTypes)606
+        int level = obj.A == ObjTypes.Folder
             ? (obj.C > 0 ? obj.C : depth)
             : levelCount;
 
         string colourHex;
-        if (obj.A == (ObjTypes)616)
+        if (obj.A == ObjTypes.WorkPackage)
             colourHex = "#9E9E9E";
         else if (wbsSettings != null)
             colourHex = wbsSettings.GetLevelColour(level);
         else
             colourHex = WBSSettings.GetDefaultLevelColour(level);
 
-        var node606 = new GanttInputNode
+        var inputNode = new GanttInputNode
         {
             NodeId = obj.id,
             ParentNodeId = parentNodeId,
             ObjType = obj.A,
             Name = obj.D ?? "",
             Level = level,
-            IsExpanded = (obj.A == (ObjTypes)606 || obj.A == (ObjTypes)616) && node.IsExpanded,
+            IsExpanded = (obj.A == ObjTypes.Folder || obj.A == ObjTypes.WorkPackage) && node.IsExpanded,
             IsVisible = parentVisible,
             ColourHex = colourHex,
-            WorkPackageObj = obj.A == (ObjTypes)616 ? obj as Telbevex.Base.Objects.WorkPackage : null,
-            Rollup         = obj.A == (ObjTypes)616 ? (node as WBSNode_VM)?.Rollup : null
+            WorkPackageObj = obj.A == ObjTypes.WorkPackage ? obj as Telbevex.Base.Objects.WorkPackage : null,
+            Rollup         = obj.A == ObjTypes.WorkPackage ? (node as WBSNode_VM)?.Rollup : null
         };
-        TreeNodes.Add(node606);
+        TreeNodes.Add(inputNode);
 
         // A row shows only when every ancestor is expanded; one collapsed folder hides the whole
         // subtree under it.
@@ -150,7 +150,7 @@ public class GanttData_VM
             // Children of a folder take the folder's own level colour; children
             // of a work package take the colour passed down from the folder
             // above it.
-            string childColour = obj.A == (ObjTypes)606
+            string childColour = obj.A == ObjTypes.Folder
                 ? colourHex
                 : (parentColourHex ?? colourHex);
 

@@ -58,11 +58,10 @@ public class WBSNode_VM : ObjNode_VM
         // The settings are null when the core is not a WBSCore_VM or the project has none. The
         // default level colours are used in that case.
         WBSSettings settings = (core as WBSCore_VM)?.WBSSettings;
-        switch ((ObjTypes)o.A)
+        switch (o.A)
         {
-            // The folder and work package cases are matched by raw type value. LoadChildren
-            // matches ObjTypes.WorkPackageFolder by name, so both must refer to the same type.
-            case (ObjTypes)606: // Work Package Folder
+            // The folder and work package cases name the same types that LoadChildren matches.
+            case ObjTypes.Folder: // Work Package Folder
                 // The folder's depth is its level. o.C can be 0 when the level wasn't
                 // stamped; fall back to walking the parent chain then.
                 int folderLevel = o.C > 0 ? o.C : ComputeLevelFromParentChain();
@@ -80,7 +79,7 @@ public class WBSNode_VM : ObjNode_VM
                 RaisePropertyChanged(nameof(IconColour));
                 break;
 
-            case (ObjTypes)616: // Work Package
+            case ObjTypes.WorkPackage: // Work Package
                 IconKind = MaterialIconKind.ClipboardText;
                 IconBrushKey = null;
                 IconColour = (Color)ColorConverter.ConvertFromString(WBSSettings.WorkPackageColour);
@@ -110,7 +109,7 @@ public class WBSNode_VM : ObjNode_VM
         WBSNode_VM parent = ParentNode as WBSNode_VM;
         // Stops at the first ancestor that is not a folder, such as the project, or at the root.
         // That ancestor is not counted.
-        while (parent != null && parent.Obj?.A == (ObjTypes)606)
+        while (parent != null && parent.Obj?.A == ObjTypes.Folder)
         {
             depth++;
             parent = parent.ParentNode as WBSNode_VM;

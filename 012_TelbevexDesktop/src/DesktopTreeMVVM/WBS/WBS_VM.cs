@@ -192,7 +192,7 @@ public class WBS_VM : BaseWithTree_VM
     {
         // A null or empty result leaves wbsSettings unchanged, so settings from an earlier load
         // are kept.
-        var wbsSettingsTier1s = await Tools.AE.GetTier1ForApiAsync(96, 0, proj_or_team.id, 0, new List<int>() { 642 }, null, null);
+        var wbsSettingsTier1s = await Tools.AE.GetTier1ForApiAsync((int)Telbevex.Base.Rel.RelTypes.Parent_WBSSettings, 0, proj_or_team.id, 0, new List<int>() { (int)ObjTypes.WBSSettings }, null, null);
 
         if (wbsSettingsTier1s != null && wbsSettingsTier1s.Count > 0)
         {
@@ -275,8 +275,8 @@ public class WBS_VM : BaseWithTree_VM
     /// <summary>Returns true if the project currently has any WBS tier-1s.</summary>
     public async Task<bool> HasExistingWBSAsync()
     {
-        int storyId = proj_or_team.id;
-        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0, null, null, null);
+        int projOrTeamId = proj_or_team.id;
+        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync((int)Telbevex.Base.Rel.RelTypes.WBSViewFolders, 0, projOrTeamId, 0, null, null, null);
         return existing != null && existing.Count > 0;
     }
 
@@ -284,8 +284,8 @@ public class WBS_VM : BaseWithTree_VM
     /// tier-1 objects for deletion.</summary>
     public async Task ClearWBSAsync()
     {
-        int storyId = proj_or_team.id;
-        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync(97, 0, storyId, 0, null, null, null);
+        int projOrTeamId = proj_or_team.id;
+        List<Tier1> existing = await Tools.AE.GetTier1ForApiAsync((int)Telbevex.Base.Rel.RelTypes.WBSViewFolders, 0, projOrTeamId, 0, null, null, null);
         if (existing != null)
         {
             // Each tier-1 is prepared for deletion one at a time, in order. An exception stops the

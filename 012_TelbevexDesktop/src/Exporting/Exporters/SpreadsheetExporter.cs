@@ -584,9 +584,9 @@ namespace Telbevex.Desktop.Exporting.Exporters
                 foreach (var (id, da) in toRead)
                     result[id] = DataRowRules.LongDescription(da);
             }
-            catch (Exception existlik)
+            catch (Exception ex)
             {
-                Trace.TraceWarning($"Attribute legend: long descriptions not read: {existlik}");
+                Trace.TraceWarning($"Attribute legend: long descriptions not read: {ex}");
             }
 
             return result;
@@ -715,7 +715,7 @@ namespace Telbevex.Desktop.Exporting.Exporters
             {
                 barChartInfo = (HorizBar_VM)(charts.bar.DataContext);
                 rawImageBarChartHeight = image_start_height
-                        + ((GenericNode_VM)result_vm.pn).Children.Count * image_stride_height;
+                        + result_vm.pn.Children.Count * image_stride_height;
                 barChartHeight = rawImageBarChartHeight > barChartHeight
                     ? rawImageBarChartHeight
                     : barChartHeight;
@@ -835,14 +835,14 @@ namespace Telbevex.Desktop.Exporting.Exporters
                         chartPages.Add(new PaginatedPage { GetPaginatedHeader(), c });
                     }
                 }
-                catch (Exception existlik)
+                catch (Exception ex)
                 {
                     // leave the chart pages out and say so, rather than
                     // giving up the whole export.
-                    Trace.TraceWarning($"Bottom-level chart page not drawn: {existlik}");
+                    Trace.TraceWarning($"Bottom-level chart page not drawn: {ex}");
                     Display.Notify(
                         "Chart left out",
-                        $"The pie chart page could not be drawn, so the PDF has the rows only. {existlik.Message}",
+                        $"The pie chart page could not be drawn, so the PDF has the rows only. {ex.Message}",
                         Telbevex.WpfInterop.Display2.Category.Error);
                 }
             }
@@ -1208,9 +1208,9 @@ namespace Telbevex.Desktop.Exporting.Exporters
 
                 return finalFileName + ".pdf";
             }
-            catch (Exception existlik)
+            catch (Exception ex)
             {
-                Display.Notify("Error", "Error exporting spreadsheet to PDF. " + existlik.Message, Telbevex.WpfInterop.Display2.Category.Error);
+                Display.Notify("Error", "Error exporting spreadsheet to PDF. " + ex.Message, Telbevex.WpfInterop.Display2.Category.Error);
                 return null;
             }
             finally

@@ -149,7 +149,7 @@ public sealed class ProjectLogoSet
     /// </summary>
     public static async Task<ProjectLogoSet> LoadAsync(int projectAeId)
     {
-        var rels = await Tools.AE.GetRelChildMatchesAsync(54, new[] { projectAeId });
+        var rels = await Tools.AE.GetRelChildMatchesAsync((int)Telbevex.Base.Rel.RelTypes.Project_LogoBlobFile, new[] { projectAeId });
 
         var logos  = new List<ProjectLogo>();
         var blobs  = new Dictionary<int, BlobFile>();
@@ -203,7 +203,7 @@ public sealed class ProjectLogoSet
                         {
                             // Only objects of kind 606 are followed as folders; other children are
                             // recorded in parentOf but are not expanded further.
-                            if (obj is null || (int)obj.A != 606) continue;
+                            if (obj is null || obj.A != ObjTypes.Folder) continue;
                             folderNames[obj.id] = obj.D;
                             if (visited.Add(obj.id)) next.Add(obj.id);
                         }

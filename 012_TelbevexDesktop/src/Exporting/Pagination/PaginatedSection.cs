@@ -154,7 +154,7 @@ public class PaginatedSection
             // ...However, this method makes it so the paginated header startup no longer needs to run synchronously.
             
             page.Add(
-                item:       (FrameworkElement)exporter.GetPaginatedHeader()
+                item:       exporter.GetPaginatedHeader()
             );
 
             // Each index selects a child in its original order, so content keeps its sequence

@@ -298,9 +298,9 @@ public class ActivityTemplateEdit_VM : Base_VM
 
     private async Task UpdateExistingTemplateAsync()
     {
-        Rel_ActivityTemplate_Attribute templatetemplatetrib = new() { idP = template.id };
+        Rel_ActivityTemplate_Attribute templateAttribRel = new() { idP = template.id };
 
-        List<Rel> existingMatches = await Tools.AE.GetRelMatchesAsync(templatetemplatetrib);
+        List<Rel> existingMatches = await Tools.AE.GetRelMatchesAsync(templateAttribRel);
 
         // processed_da tracks the attribute rows this save kept (created or updated).
         List<int> processed_da = [];
@@ -313,7 +313,7 @@ public class ActivityTemplateEdit_VM : Base_VM
                 Obj d = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)da.A, da.B, (int)da.C, da.D, (int)da.E);
                 DataAtt loaded_da = (DataAtt)d;
                 // The new link's sequence is the row's 1-based position in the layout.
-                await Tools.AE.CreateRelAsync(templatetemplatetrib.idP, loaded_da.id, templatetemplatetrib.rtA, 0, 0, row);
+                await Tools.AE.CreateRelAsync(templateAttribRel.idP, loaded_da.id, templateAttribRel.rtA, 0, 0, row);
                 da.id = loaded_da.id;
                 if (da.C == DataTypes.SectionHeader)
                 {

@@ -256,7 +256,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             if ((int)vm.parent.A == 601)
             {
                 Rel_Project_ActivityAttribute att_of_act = new Rel_Project_ActivityAttribute { idC = att_result.id, idP = vm.parent.id, Seq = seq };
-                await Tools.AE.CreateRelAsync((Rel)att_of_act);
+                await Tools.AE.CreateRelAsync(att_of_act);
             }
 
             this._result = att_result;
@@ -368,7 +368,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
                 if (newSvID != 0)
                 {
                     simTarget_rel.idE = newSvID;
-                    await Tools.AE.CreateRelAsync((Rel)simTarget_rel);
+                    await Tools.AE.CreateRelAsync(simTarget_rel);
                 }
             }
 

@@ -326,10 +326,10 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             {
                 // New attributes have no database id, so UniqueRandomId is the only key that
                 // identifies them.
-                if (((Obj)da).id == 0 && item.UniqueRandomId == uniqueRandomId) { Children.Remove(item); break; }
+                if (da.id == 0 && item.UniqueRandomId == uniqueRandomId) { Children.Remove(item); break; }
                 // Existing rows must match on both id and D; only the first match is removed, and
                 // the loop stops before the modified collection is enumerated again.
-                if (((Obj)da).id > 0 && ((Obj)da).id == ((Obj)item.da).id && ((Obj)da).D == ((Obj)item.da).D) { Children.Remove(item); break; }
+                if (da.id > 0 && da.id == item.da.id && da.D == item.da.D) { Children.Remove(item); break; }
             }
             UpdateIfEmpty();
         }

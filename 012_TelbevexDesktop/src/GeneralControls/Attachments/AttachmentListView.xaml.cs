@@ -153,7 +153,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
 
         private async void OnBtnOpen_Click(object sender, RoutedEventArgs e)
         {
-            var _vm = (AttachmentList_VM)((FrameworkElement)this).DataContext;
+            var _vm = (AttachmentList_VM)this.DataContext;
 
             // Runs even with nothing selected; the Open button is bound to IsFileSelected to
             // prevent that.

@@ -106,7 +106,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             private set
             {
                 _previewImage = value;
-                RaisePropertyChanged((string?)nameof(PreviewPhotoWritableBitmap));
+                RaisePropertyChanged(nameof(PreviewPhotoWritableBitmap));
             }
         }
 
@@ -118,13 +118,13 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
         public bool IsPreviewPhotoVisible
         {
             get => _IsPreviewPhotoVisible;
-            set { _IsPreviewPhotoVisible = value; RaisePropertyChanged((string?)nameof(IsPreviewPhotoVisible)); }
+            set { _IsPreviewPhotoVisible = value; RaisePropertyChanged(nameof(IsPreviewPhotoVisible)); }
         }
 
         public bool IsMultipleCameraAvailablePhotoVisible
         {
             get => _IsMultipleCameraAvailablePhotoVisible;
-            set { _IsMultipleCameraAvailablePhotoVisible = value; RaisePropertyChanged((string?)nameof(IsMultipleCameraAvailablePhotoVisible)); }
+            set { _IsMultipleCameraAvailablePhotoVisible = value; RaisePropertyChanged(nameof(IsMultipleCameraAvailablePhotoVisible)); }
         }
 
         public bool IsConfirmationMode
@@ -133,10 +133,10 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             set
             {
                 _IsConfirmationMode = value;
-                RaisePropertyChanged((string?)nameof(IsConfirmationMode));
+                RaisePropertyChanged(nameof(IsConfirmationMode));
                 // IsPreviewMode is derived from this flag, so both names must be raised for
                 // bindings on either to refresh.
-                RaisePropertyChanged((string?)nameof(IsPreviewMode));
+                RaisePropertyChanged(nameof(IsPreviewMode));
             }
         }
 
@@ -145,19 +145,19 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
         public string StatusMessage
         {
             get => _StatusMessage;
-            set { _StatusMessage = value; RaisePropertyChanged((string?)nameof(StatusMessage)); }
+            set { _StatusMessage = value; RaisePropertyChanged(nameof(StatusMessage)); }
         }
 
         public string CameraName
         {
             get => _CameraName;
-            set { _CameraName = value; RaisePropertyChanged((string?)nameof(CameraName)); }
+            set { _CameraName = value; RaisePropertyChanged(nameof(CameraName)); }
         }
 
         public string DiagnosticInfo
         {
             get => _DiagnosticInfo;
-            set { _DiagnosticInfo = value; RaisePropertyChanged((string?)nameof(DiagnosticInfo)); }
+            set { _DiagnosticInfo = value; RaisePropertyChanged(nameof(DiagnosticInfo)); }
         }
 
         private void LogDiagnostic(string message)

@@ -822,7 +822,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
             else
             {
                 //let's just always update these regardless if seq has changed or not - we're adding scopes and stuff on the same dialog operation anyway
-                await Tools.AE.UpdateRelSeqAsync(32, parent_pt_id, Level.id, this.Seq);
+                await Tools.AE.UpdateRelSeqAsync((int)RelTypes.PivotTree_PivotTreeLevel, parent_pt_id, Level.id, this.Seq);
                 // The category is written only when it differs from the one the level was loaded
                 // with.
                 if (this._originalCategory != cat)
@@ -864,7 +864,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     await Tools.AE.CreateOrUpdateRelAsync(rel);
                 }
                 else // existing scope - just update seq
-                    await Tools.AE.UpdateRelSeqAsync(51, this.Level.id, scope.id, scopeIndex);
+                    await Tools.AE.UpdateRelSeqAsync((int)RelTypes.PivotTreeLevel_PivotTreeLevelScope, this.Level.id, scope.id, scopeIndex);
 
                 //save scope parameters (activity types, pivot tag files, layer+views etc)
                 await SaveScopeParameters(scope);

@@ -94,13 +94,13 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
           {
             var qr = await GeneralContext.Tools.Execute(new GetXObjsTool(), new GetXObjsInput(ids));
             // A failed query gives null names rather than an empty list.
-            return qr.Success ? qr.Value?.Select(x => (string?)((Obj)x).D).ToList() : null;
+            return qr.Success ? qr.Value?.Select(x => x.D).ToList() : null;
           }
 
         case PivotTreeLevel.Category.AE_AttributeValue:
         {
           var objs = await Tools.AE.GetObjsIncludingSystemDataSlowAsync(ids);
-          return objs?.Select(o => (string?)o.D).ToList();
+          return objs?.Select(o => o.D).ToList();
         }
 
         default:

@@ -52,7 +52,7 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
       {
         case PivotTreeLevel.Category.AE_AttributeValue:
           var objs = _scope.Params != null && _scope.Params.Count > 0
-            ? await ((DomainTools)Tools.AE).GetObjsAsync(_scope.Params)
+            ? await Tools.AE.GetObjsAsync(_scope.Params)
             : new List<Obj>();
           if (objs.Count == 0) ParamItems.Add(new ScopeParam_VM("", "(none)"));
           else foreach (var obj in objs) ParamItems.Add(new ScopeParam_VM("", obj.D));
@@ -115,11 +115,11 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
               ParamItems.Add(new ScopeParam_VM("", "(none)"));
             else
               foreach (var xo in xos)
-                ParamItems.Add(new ScopeParam_VM(_layer != null ? ((Obj)_layer).D + ": " : "", ((Obj)xo).D));
+                ParamItems.Add(new ScopeParam_VM(_layer != null ? _layer.D + ": " : "", xo.D));
           }
 
           if (_level.B == PivotTreeLevel.Category.World_ViewHierarchy)
-            ParamItems.Add(new ScopeParam_VM(_layer != null ? ((Obj)_layer).D + ": " : "", (_view as Obj)?.D));
+            ParamItems.Add(new ScopeParam_VM(_layer != null ? _layer.D + ": " : "", _view?.D));
           break;
       }
     }

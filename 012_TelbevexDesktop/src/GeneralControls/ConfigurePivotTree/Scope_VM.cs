@@ -194,9 +194,9 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
 								ParamItems.Add(p);
 							}
 						}
-						else (ParamItems as System.Collections.ObjectModel.ObservableCollection<ScopeParam_VM>).Add(new ScopeParam_VM("", "(none)"));
+						else ParamItems.Add(new ScopeParam_VM("", "(none)"));
 					}
-					else (ParamItems as System.Collections.ObjectModel.ObservableCollection<ScopeParam_VM>).Add(new ScopeParam_VM("", "(none)"));
+					else ParamItems.Add(new ScopeParam_VM("", "(none)"));
 					break;
 			}
 		}

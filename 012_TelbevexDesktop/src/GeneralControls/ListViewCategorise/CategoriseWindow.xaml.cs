@@ -161,7 +161,7 @@ namespace Telbevex.Desktop.GeneralControls.ListViewCategorise
                 {
                     // First throws if a selected user has no matching row in the list, which fails
                     // the whole save before any extended object is looked up or written.
-                    var item = (UserListItem_VM)lv.Children.First(x => ((x as UserListItem_VM).User as Obj).id == userTelbevex.id);
+                    var item = (UserListItem_VM)lv.Children.First(x => (x as UserListItem_VM).User.id == userTelbevex.id);
                     extendeds_to_load.Add(new Tuple3_IntIntInt(
                         lv._parent.id,          // parentID (UserList_VM._parent.id)
                         userTelbevex.id,             // userID

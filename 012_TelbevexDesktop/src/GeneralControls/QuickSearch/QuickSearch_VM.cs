@@ -236,7 +236,7 @@ public class QuickSearch_VM : Base_VM
             List<int> procesed_ids = new();
             int scope_id = 0;
             // Team scope passes its own id, and every other scope passes 0.
-            if ((int)App.Proj_or_TeamAE().A == 607) // team scope
+            if (App.Proj_or_TeamAE().A == ObjTypes.Team) // team scope
             {
                 scope_id = App.Proj_or_TeamAE().id;
             }
@@ -398,7 +398,7 @@ public class QuickSearch_VM : Base_VM
             // ------------- Show Saved Layout results ----------------
             var layoutTake = 0;
             foreach (XObj q in QuickSearchCapRules.TakeGroup(
-                output.Value.Where(q => q.C == 1819).OrderBy(x => x.D), out layoutTake))
+                output.Value.Where(q => q.C == (int)Telbevex.D.RegC.file_regfile_gui).OrderBy(x => x.D), out layoutTake))
             {
                 SavedLayoutItems.Add(q);
             }

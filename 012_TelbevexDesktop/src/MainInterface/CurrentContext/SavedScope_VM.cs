@@ -499,7 +499,7 @@ namespace Telbevex.Desktop.MainInterface.CurrentContext
             PivotTreeNodesVisibility = Visibility.Visible;
             ScopeName = scope?.D;
             SourceDescription = "";
-            switch ((SavedScope.ScopeSource?)scope?.C)
+            switch (scope?.C)
             {
                 case SavedScope.ScopeSource.PivotTree:
                     SourceDescription += "Pivot Tree"; break;

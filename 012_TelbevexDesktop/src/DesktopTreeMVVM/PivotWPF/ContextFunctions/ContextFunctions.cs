@@ -178,7 +178,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         public override async Task<bool> IsValidAsync()
         {
             var selected = menu.ptsd;
-            if (selected.SelectedNodes == null || selected.SelectedNodes.Count <= 0 || menu.Selected_Objs.AllOfA() != 611)
+            if (selected.SelectedNodes == null || selected.SelectedNodes.Count <= 0 || menu.Selected_Objs.AllOfA() != (int)ObjTypes.ActivityInstance)
             {
                 return true;
             }
@@ -217,7 +217,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             }
             int c1 = menu.Selected_Objs.AllOfA();
             int c2 = menu.Selected_Objs.AllOfB();
-            if (c1 == 612 && c2 == 4)
+            if (c1 == (int)ObjTypes.ActivityRuleset && c2 == 4)
             {
                 return true;
             }
@@ -272,7 +272,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
                 return false;
             }
             int c1 = menu.Selected_Objs.AllOfA();
-            if (c1 == 612)
+            if (c1 == (int)ObjTypes.ActivityRuleset)
             {
                 return true;
             }
@@ -289,7 +289,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             // The ruleset is reloaded by id before editing, so the editor receives the server's
             // current copy rather than the tree node's object. The tree refreshes only when the
             // edit reports success.
-            ruleset = (ActivityRuleset)await Tools.AE.GetObjAsync(((Obj)ruleset).id);
+            ruleset = (ActivityRuleset)await Tools.AE.GetObjAsync(ruleset.id);
             bool success = await AddOrEditRuleset.GoAsync(ruleset, false);
             if (success)
             {
@@ -320,7 +320,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
                 return false;
             }
             int c1 = menu.Selected_Objs.AllOfA();
-            if (c1 != 612)
+            if (c1 != (int)ObjTypes.ActivityRuleset)
             {
                 return false;
             }
@@ -333,23 +333,23 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             {
                 ActivityRuleset ruleset = (ActivityRuleset)menu.Selected_Objs[0];
                 // Ids of zero or below are skipped without running anything.
-                if (((Obj)ruleset).id <= 0)
+                if (ruleset.id <= 0)
                 {
                     return;
                 }
-                var (callInfo, summary) = await RunRuleset.GoWithSummary(((Obj)ruleset).id, ((Obj)ruleset).D);
+                var (callInfo, summary) = await RunRuleset.GoWithSummary(ruleset.id, ruleset.D);
                 // A failed run is reported with the server messages and stops here. callInfo may
                 // be null, and in that case the run is treated as a success with an empty elapsed
                 // time.
                 if (callInfo != null && callInfo.exceptionEncountered)
                 {
-                    Display.Notify("Run Failed", $"Activity Type '{((Obj)ruleset).D}' failed.{Environment.NewLine}" + string.Join(Environment.NewLine, callInfo.msgs), Display2.Category.Error);
+                    Display.Notify("Run Failed", $"Activity Type '{ruleset.D}' failed.{Environment.NewLine}" + string.Join(Environment.NewLine, callInfo.msgs), Display2.Category.Error);
                     return;
                 }
 
                 string summaryBlock = string.IsNullOrWhiteSpace(summary) ? "" : Environment.NewLine + summary;
                 string title = "Success";
-                string message = $"Activity Type '{((Obj)ruleset).D}' has been run successfully ({callInfo?.elapsed} ms).{summaryBlock}";
+                string message = $"Activity Type '{ruleset.D}' has been run successfully ({callInfo?.elapsed} ms).{summaryBlock}";
                 Display2.MessageDialog(title, message);
             }
             catch (Exception ex)
@@ -401,7 +401,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
                 return false;
             }
             int c1 = menu.Selected_Objs.AllOfA();
-            if (c1 == 611)
+            if (c1 == (int)ObjTypes.ActivityInstance)
             {
                 return false;
             }
@@ -500,13 +500,13 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
             List<PivotNode_VM> selected = menu.ptsd.SelectedNodes.OfType<PivotNode_VM>().ToList();
             if (selected.Count == 0 || selected.Count != menu.ptsd.SelectedNodes.Count)
                 return new List<PivotNode_VM>();
-            if (selected.Any(n => n.Obj == null || (int)n.Obj.A == 611))
+            if (selected.Any(n => n.Obj == null || n.Obj.A == ObjTypes.ActivityInstance))
                 return new List<PivotNode_VM>();
             PivotNode_VM parent = selected[0].ParentNode as PivotNode_VM;
             if (parent?.Children == null || selected.Any(n => !ReferenceEquals(n.ParentNode, parent)))
                 return new List<PivotNode_VM>();
             return parent.Children.OfType<PivotNode_VM>()
-                .Where(c => c.Obj != null && (int)c.Obj.A != 611 && !selected.Contains(c))
+                .Where(c => c.Obj != null && c.Obj.A != ObjTypes.ActivityInstance && !selected.Contains(c))
                 .ToList();
         }
 

@@ -280,7 +280,7 @@ namespace Telbevex.Desktop.DesktopTreeMVVM.PivotWPF.ContextFunctions
         case TelbevexRoles.TLA:
         case TelbevexRoles.TL:
 
-          foreach (Tier1 rp in await Tools.AE.GetRelParentMatchesAsync(ids, 34) ?? new List<Tier1>())
+          foreach (Tier1 rp in await Tools.AE.GetRelParentMatchesAsync(ids, (int)RelTypes.Team_ActivityInstance) ?? new List<Tier1>())
           {
             // Entries whose rel0 is not a team relation are skipped.
             if (rp?.rel0 is not Rel_Team_ActivityInstance rel)
