@@ -95,8 +95,8 @@ namespace Telbevex.Desktop.ProjectSelection
                     c.project?.id ?? 0, c.project?.D ?? "", c.project?.B ?? 0,
                     c.o4?.id is int x and not -1 ? x : 0,
                     c.o4?.D ?? "",
-                    (c as ClientAssetProjectTeamUser)?.rel4?.rtC ?? 0,
-                    (c as ClientAssetProjectTeamUser)?.rel4?.Seq ?? 0);
+                    c.rel4?.rtC ?? 0,
+                    c.rel4?.Seq ?? 0);
         }
 
         private void OnLoaded_StartSpinner(object sender, System.Windows.RoutedEventArgs e)

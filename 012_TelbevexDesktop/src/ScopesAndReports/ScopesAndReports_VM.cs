@@ -387,7 +387,7 @@ namespace Telbevex.Desktop.ScopesAndReports
                 {
                     var activeSavedScope = savedScope;
 
-                    var savedScopeNode = activeSavedScope as PivotTree.SavedScope;
+                    var savedScopeNode = activeSavedScope;
                     foreach (var outputNode in selectedFormats)
                     {
                         if (outputNode is PivotTree.SavedReport)

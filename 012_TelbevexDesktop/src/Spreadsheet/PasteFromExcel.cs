@@ -52,7 +52,7 @@ namespace Telbevex.Desktop.Spreadsheet
             int failures = 0;
             if (cols == null || cols.Length == 0) return 0;
             // The one-based row index is turned back into a zero-based list index here.
-            var vRowData = (ColumnarRow_VM)vm.Rows[(int)(row_index_one_based - 1)];
+            var vRowData = (ColumnarRow_VM)vm.Rows[row_index_one_based - 1];
             // Every row that receives pasted data is marked selected.
             if (!vRowData.IsSelected.GetValueOrDefault())
             {

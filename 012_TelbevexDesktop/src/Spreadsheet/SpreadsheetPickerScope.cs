@@ -37,9 +37,9 @@ namespace Telbevex.Desktop.Spreadsheet
             lock (_signoffByTeam) if (_signoffByTeam.TryGetValue(teamAE_id, out var v)) return v;
             try
             {
-                // Relationship type 31 from Listing 2, looking for a match that points back at this Team.
-                bool v = (await ((Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE).GetRelMatchesAsync(31, 2, 0, teamAE_id))
-                         .Any(r => r.rtB == 2 && r.idC == teamAE_id);
+                // A ruleset-team sign-off relationship that points back at this Team.
+                bool v = (await ((Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE).GetRelMatchesAsync((int)RelTypes.ActivityRuleset_Teams, (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking, 0, teamAE_id))
+                         .Any(r => r.rtB == (int)Rel_ActivityRuleset_Teams.enRequiredActions.ForChecking && r.idC == teamAE_id);
                 // Only a successful answer is cached, so a failed lookup is retried on the next
                 // call.
                 lock (_signoffByTeam) _signoffByTeam[teamAE_id] = v;

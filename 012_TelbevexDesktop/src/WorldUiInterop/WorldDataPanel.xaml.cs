@@ -47,11 +47,11 @@ namespace Telbevex.Desktop.WorldUiInterop
             spData.Children.Clear();
 
             // Reference files get their own group at the top, but only when there are any and the
-            // object's C value is not 1819.
+            // object is not a saved-layout folder.
             if(  (_sow != null)
               && (_sow.RefFiles != null)
               && (_sow.RefFiles.Count > 0)
-              && (_sow.Obj.C    != 1819) )
+              && (_sow.Obj.C    != (int)Base.DADids.SubTypes.Folder_SavedLayout) )
             {
                 groupBox = new GroupBox() {  Header = ("Reference Files"), Style = groupStyle };
 

@@ -226,7 +226,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             var template = new ActivityTemplate();
             tmp = await Tools.AE.CreateObjAndGetSystemAttsAsync(
                 (int)template.A,
-                (int)template.B,
+                template.B,
                 template.C,
                 template.D,
                 template.E );

@@ -129,7 +129,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
             var domainTools = (Telbevex.UI.Core.Toolsets.DomainTools)Tools.AE;
 
             // The technique is stored as its integer enum value.
-            await domainTools.SetSystemAttNumericAsync(rs.id, 1047,
+            await domainTools.SetSystemAttNumericAsync(rs.id, ActivityRuleset.EvmsTechniqueAttId,
                 (int)_vm.SelectedTechnique);
 
             // All rels of the previously loaded assignments go first, then the assignments

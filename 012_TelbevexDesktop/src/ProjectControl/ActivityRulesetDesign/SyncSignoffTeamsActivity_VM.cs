@@ -412,7 +412,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          foreach(Rel rel in RequiresSignoffDeletion)
          {
             someAction = true;
-            await Tools.AE.DeleteRelAsync((int)GeneralContext.userTelbevex.id, rel.id);
+            await Tools.AE.DeleteRelAsync(GeneralContext.userTelbevex.id, rel.id);
          }
 
          foreach(Rel rel in RequiresSignoffSeqUpdate)

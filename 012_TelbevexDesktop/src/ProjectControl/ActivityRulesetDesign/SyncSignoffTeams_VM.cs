@@ -69,7 +69,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
          // because their lists are empty.
          foreach(SyncSignoffTeamsActivity_VM vm in this.ActivityRows)
          {
-            Update_Busy_Status(true, $"Processing {row_num + 1} of {this.ActivityRows.Count}...", (int)row_num, this.ActivityRows.Count);
+            Update_Busy_Status(true, $"Processing {row_num + 1} of {this.ActivityRows.Count}...", row_num, this.ActivityRows.Count);
             ude_id = await vm.UpdateDb_Signoffs(ude_id);
             row_num++;
          }

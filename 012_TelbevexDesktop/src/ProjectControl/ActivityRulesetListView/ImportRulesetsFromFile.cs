@@ -405,7 +405,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                         }
                         
                         // These types always get a fresh object and are never reused.
-                        var da_new = (DataAtt)await ((DomainTools)Tools.AE).CreateObjAndGetSystemAttsAsync(501,(int)DataAtt.Category.ActivityTemplate,(int)a_dataType, a_desc, (int)DataAtt.Category.ActivityTemplate);
+                        var da_new = (DataAtt)await ((DomainTools)Tools.AE).CreateObjAndGetSystemAttsAsync((int)ObjTypes.DataAtt,(int)DataAtt.Category.ActivityTemplate,(int)a_dataType, a_desc, (int)DataAtt.Category.ActivityTemplate);
 
                         // Rel to Template
                         await ((DomainTools)Tools.AE).CreateRelAsync(template!.id, da_new.id, RelTypes.ActivityTemplate_Attribute, 0, 0, ++row - 1);
@@ -433,7 +433,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 if (attrib.Comments == true)
                                 {
                                     // 1008: comments attribute flag
-                                    await ((DomainTools)Tools.AE).SetSystemAttBoolAsync(da_new.id, 1008, true);
+                                    await ((DomainTools)Tools.AE).SetSystemAttBoolAsync(da_new.id, DataAtt.ATT_CommentsEnabled, true);
                                 }
 
                                 // Remember this instance's shadow so the run of attributes
@@ -451,14 +451,14 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView
                                 if (attrib.ExcludeFromPdf == true)
                                 {
                                     // 1006: exclude from activity PDF
-                                    await ((DomainTools)Tools.AE).SetSystemAttBoolAsync(da_new.id, 1006, true);
+                                    await ((DomainTools)Tools.AE).SetSystemAttBoolAsync(da_new.id, DataAtt.ATT_ExcludeFromPdf, true);
                                 }
                                 
                                 // Also columns...
                                 if (attrib.Columns is not null && attrib.Columns >= 1 && attrib.Columns <= 3)
                                 {
                                     // 1007: columns
-                                    await ((DomainTools)Tools.AE).SetSystemAttNumericAsync(da_new.id, 1007, (int)attrib.Columns);
+                                    await ((DomainTools)Tools.AE).SetSystemAttNumericAsync(da_new.id, DataAtt.ATT_SectionColumns, (int)attrib.Columns);
                                 }
                                 break;
 

@@ -91,7 +91,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
                 {
                     // Only folders join the next level; the other objects are placed but not
                     // descended into.
-                    if (obj == null || (ObjTypes)obj.A != ObjTypes.Folder) continue;
+                    if (obj == null || obj.A != ObjTypes.Folder) continue;
                     tree.AddFolder(obj.id, obj.D ?? "");
                     frontier.Add(obj.id);
                 }

@@ -142,7 +142,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// </summary>
         public static async Task<string> GetDescriptionAsync(int setId)
         {
-            var sys = await Tools.AE.GetSystemDataRecsAsync(setId, 652);
+            var sys = await Tools.AE.GetSystemDataRecsAsync(setId, (int)ObjTypes.AttributeSet);
             // The lookup falls back to the folder's first system record when the Description
             // attribute is not found.
             var d = sys?.FirstOrDefault(a => a.id == DescriptionAttId) ?? sys?.FirstOrDefault();
@@ -540,7 +540,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         {
             // The shadow copies the master's B, data type and name but always has the ActivityTemplate
             // category, whatever the master's category is.
-            var shadow = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, master.B, (int)master.C, master.D,
+            var shadow = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)ObjTypes.DataAtt, master.B, (int)master.C, master.D,
                                                                        (int)DataAtt.Category.ActivityTemplate) as DataAtt;
 
             if (shadow is null) return null;
@@ -704,7 +704,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
         /// </summary>
         public static async Task<int> CreateAsync(int projectId, string name)
         {
-            var folder = await Tools.AE.CreateObjAndGetSystemAttsAsync(652, 0, 0, name, 0);
+            var folder = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)ObjTypes.AttributeSet, 0, 0, name, 0);
 
             // When the folder could not be made, no project link is created and 0 is returned.
             if (folder is null) return 0;
@@ -737,7 +737,7 @@ namespace Telbevex.Desktop.ProjectControl.Attributes
             // be made.
             if (setId <= 0) throw new InvalidOperationException("The set '" + name + "' could not be made.");
 
-            var created = await Tools.AE.CreateObjAndGetSystemAttsAsync(501, projectId, (int)kind, "Result",
+            var created = await Tools.AE.CreateObjAndGetSystemAttsAsync((int)ObjTypes.DataAtt, projectId, (int)kind, "Result",
                                                                         (int)DataAtt.Category.ActivityTemplate);
             var attribute = created as DataAtt;
 

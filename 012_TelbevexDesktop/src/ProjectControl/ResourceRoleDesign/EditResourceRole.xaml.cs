@@ -108,8 +108,8 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleDesign
                     }
 
                     // A cleared rate is stored as 0, so on edit an empty rate field becomes zero.
-                    await Tools.AE.SetSystemAttNumericAsync(_role.id, 1821, rate ?? 0);
-                    await Tools.AE.SetSystemAttStringAsync(_role.id, 1822, unit);
+                    await Tools.AE.SetSystemAttNumericAsync(_role.id, ResourceRole.RateAttId, rate ?? 0);
+                    await Tools.AE.SetSystemAttStringAsync(_role.id, ResourceRole.UnitOfMeasureAttId, unit);
                     Display.Notify("Saved", "Resource role '" + name + "' updated.", Display2.Category.Success);
                 }
 

@@ -24,7 +24,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
         public override async Task Prep(Dispatcher dispatcher)
         {
             await base.Prep(dispatcher);
-            var _items = await Tools.AE.GetRelParentMatchesAsync(new List<int> { savedScope.id }, 68);
+            var _items = await Tools.AE.GetRelParentMatchesAsync(new List<int> { savedScope.id }, (int)Telbevex.Base.Rel.RelTypes.PivotTree_SavedScope);
             // A pivot-tree scope that cannot find its source tree cannot be loaded, so this fails
             // loudly.
             if (_items == null || _items.Count == 0) throw new Exception("Error loading bucket of activities, unable to determine source pivot tree.");

@@ -18,8 +18,7 @@ namespace Telbevex.Desktop.ScopesAndReports.LoadedScopes
         /// </summary>
         public async Task<LoadedScopeBase_VM> GetLoadedScope(Dispatcher dispatcher, LoadedScopeBase_VM.Contexts destinationContext, SavedScope ss)
         {
-            var _newLoadedScope = await CreateLoadedScope(dispatcher, destinationContext, ss);
-            return _newLoadedScope;
+            return await CreateLoadedScope(dispatcher, destinationContext, ss);
         }
 
         /// <summary>

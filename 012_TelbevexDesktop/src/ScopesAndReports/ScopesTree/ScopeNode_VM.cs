@@ -247,7 +247,7 @@ namespace Telbevex.Desktop.ScopesAndReports.ScopesTree
 
             // The context number is passed to the server so it returns scope children or report
             // children.
-            var id = (int)Obj.id;
+            var id = Obj.id;
             List<Tier1>? results = await Tools.AE.GetScopesTreeAsync(id, (int)Context);
 
             ((Dispatcher)dispatcher).Invoke(() =>

@@ -36,7 +36,7 @@ namespace Telbevex.Desktop.WorldUiInterop.Connections
                 {
                     Menu menu = new Menu(bvm);
                     var ll = (XHighLevelConn)bvm.xo;
-                    XObj conn = new() { id = ll.Connector_id, B = 10, C = ll.Connector_idSubType, D = ll.Connector_Description };
+                    XObj conn = new() { id = ll.Connector_id, B = (int)Base.DADids.Types.Connector, C = ll.Connector_idSubType, D = ll.Connector_Description };
                     await menu.PrepForPopupAsync(new List<XObj> { conn });
                     menu.IsOpen = true;
                 }

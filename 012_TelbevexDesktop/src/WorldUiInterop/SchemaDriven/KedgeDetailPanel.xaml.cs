@@ -14,7 +14,7 @@ namespace Telbevex.Desktop.WorldUiInterop.SchemaDriven;
 /// <summary>
 /// The object-detail panel of the World object viewer: one kedge NODE's flattened
 /// attributes as a two-column grid — name on the left, value on the right. This is the
-/// object CONTENT, schema-given (Telbevex#1158): names and order come from the channel via
+/// object CONTENT, schema-given: names and order come from the channel via
 /// <see cref="KedgeObjectReader" />; nothing is hardcoded in the XAML and nothing is a
 /// platform object. It visualizes WHAT ONE NODE IS and STORES, together with the
 /// hierarchy paths it is "Included In" and its files; with <see cref="FilesOnly" /> the

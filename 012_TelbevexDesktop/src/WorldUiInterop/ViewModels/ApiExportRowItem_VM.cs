@@ -351,7 +351,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
                 dt = dt.ToUniversalTime();
                 // Captured before the PDF is generated, so the Date/Time Modified value written at
                 // the end reflects when this step began.
-                long timeStamp = (long)dt.Ticks;
+                long timeStamp = dt.Ticks;
 
                 AEToolResult<int> atr = await GeneralContext.Tools.Execute(new AddActivityTool(), new AddActivityInput(dataLakeRow.xo_id, modifiedTicks, desc, username, ae_activity_id, ae_master_id, ae_project_id));
                 int dad_activity_id = atr.Value;

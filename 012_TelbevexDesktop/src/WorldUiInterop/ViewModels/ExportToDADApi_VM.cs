@@ -437,7 +437,7 @@ namespace Telbevex.Desktop.WorldUiInterop.ViewModels
 
             // Reset first so a second Init cannot reuse links from an earlier query.
             linkedAttributes = null;
-            var RelChildMatches = await Tools.AE.GetRelChildMatchesAsync(62, uids);
+            var RelChildMatches = await Tools.AE.GetRelChildMatchesAsync((int)RelTypes.Attribute_WorldAttribute, uids);
             if (RelChildMatches != null && RelChildMatches.Count > 0)
             {
                 linkedAttributes = new List<Rel_Attribute_WorldAttribute>();

@@ -150,11 +150,11 @@ namespace Telbevex.Desktop.WorldUiInterop.WorldObjectDetails
                     }
 
 
-                    if( x.B == 9 )
+                    if( x.B == (int)Base.DADids.Types.Component )
                     {
                         comp.ComponentItems.Add( x );
                     }
-                    else if( x.B == 10 )
+                    else if( x.B == (int)Base.DADids.Types.Connector )
                     {
                         comp.ConnectorItems.Add( x );
                     }

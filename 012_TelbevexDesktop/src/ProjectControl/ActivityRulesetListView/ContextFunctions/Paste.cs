@@ -79,7 +79,7 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetListView.ContextFunctio
                 List<int> cutIds = GeneralContext.Clipboard.Objects.ids();
                 Obj parentNode = ((Cut)GeneralContext.Clipboard.Source).parentNode;
 
-                await Tools.AE.ReparentObjAsync(destId, cutIds, 61, 61);
+                await Tools.AE.ReparentObjAsync(destId, cutIds, (int)Telbevex.Base.Rel.RelTypes.RulesetViewFolders, (int)Telbevex.Base.Rel.RelTypes.RulesetViewFolders);
             }
             catch (Exception e1)
             {

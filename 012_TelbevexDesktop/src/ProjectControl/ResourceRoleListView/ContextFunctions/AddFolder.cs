@@ -25,7 +25,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          if (menu.selected == null)
             return false;
 
-         var ot = (ObjTypes)menu.selected.A;
+         var ot = menu.selected.A;
          return ot == ObjTypes.Project || ot == ObjTypes.Folder || ot == ObjTypes.Team;
       }
 

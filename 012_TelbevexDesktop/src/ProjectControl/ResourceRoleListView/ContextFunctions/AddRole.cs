@@ -24,7 +24,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          if (menu.selected == null)
             return false;
 
-         var ot = (ObjTypes)menu.selected.A;
+         var ot = menu.selected.A;
          // Roles can only be added under a project, folder or team node, not under another role.
          if (ot == ObjTypes.Project || ot == ObjTypes.Folder || ot == ObjTypes.Team)
             return true;

@@ -57,8 +57,8 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
 
             // Relations of both kinds that point at the object are removed before the object, so
             // no relation is left pointing at a missing object.
-            await Tools.AE.DeleteRelMatchesAsync(111, 0, 0, 0, o.id);
-            await Tools.AE.DeleteRelMatchesAsync(112, 0, 0, 0, o.id);
+            await Tools.AE.DeleteRelMatchesAsync((int)Telbevex.Base.Rel.RelTypes.ResourceRoleViewFolders, 0, 0, 0, o.id);
+            await Tools.AE.DeleteRelMatchesAsync((int)Telbevex.Base.Rel.RelTypes.Project_ResourceRole, 0, 0, 0, o.id);
             await Tools.AE.DeleteObjAsync(o.id);
         }
     }

@@ -22,7 +22,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          if (menu.vm._selected == null)
             return false;
 
-         var ot = (ObjTypes)menu.vm._selected.A;
+         var ot = menu.vm._selected.A;
          // Project and team nodes cannot be renamed from this menu.
          if (ot == ObjTypes.Folder || ot == ObjTypes.ResourceRole)
             return true;

@@ -23,7 +23,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          if (menu.selected == null)
             return false;
 
-         var ot = (ObjTypes)menu.selected.A;
+         var ot = menu.selected.A;
          // Only container nodes have children to reorder.
          if (ot == ObjTypes.Project || ot == ObjTypes.Folder || ot == ObjTypes.Team)
             return true;

@@ -30,9 +30,9 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
             this.Col = col;
             this._obj = obj;
 
-            // Only an XObj whose B is 38 gets an enabled, valid button. Every other object keeps
+            // Only an XObj of the File type gets an enabled, valid button. Every other object keeps
             // the defaults, and LinkClicked does nothing for it.
-            if (_obj is XObj && _obj.B == 38)
+            if (_obj is XObj && _obj.B == (int)Base.DADids.Types.File)
             {
                 IsEnabled = true;
                 IsValid = true;
@@ -77,7 +77,7 @@ namespace Telbevex.Desktop.Spreadsheet.Editors.CellTypes
         {
             try
             {
-                if (_obj is XObj && _obj.B == 38)
+                if (_obj is XObj && _obj.B == (int)Base.DADids.Types.File)
                 {
                     this.Update_Busy_Status(true, "Opening...");
                     await AppWorkflows.FileOperations.OpenFileButCheckIfItExistAndPromptUser(new AttachmentFileObject_FromWorld(_obj as XObj));
