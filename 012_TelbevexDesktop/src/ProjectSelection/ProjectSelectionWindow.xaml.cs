@@ -208,10 +208,7 @@ namespace Telbevex.Desktop.ProjectSelection
             // safe; an empty listing shows the inline request-access form instead of the rail.
             if (loaded == null || allCAP.Count == 0)
             {
-                var rac = new RequestAccessControl();
-                rac.Init(false, true);
-                rac.Submitted += OnRequestAccess_Submitted;
-                pnlEmpty.Children.Add(rac);
+                ShowInlineRequestAccess();
             }
             else
             {
@@ -418,11 +415,16 @@ namespace Telbevex.Desktop.ProjectSelection
                 Display.Notify("Error", ex.Message, Display2.Category.Error);
                 tilesScroll.Opacity = 1;
                 pnlEmpty.Children.Clear();
-                var rac = new RequestAccessControl();
-                rac.Init(false, true);
-                rac.Submitted += OnRequestAccess_Submitted;
-                pnlEmpty.Children.Add(rac);
+                ShowInlineRequestAccess();
             }
+        }
+
+        private void ShowInlineRequestAccess()
+        {
+            var rac = new RequestAccessControl();
+            rac.Init(false, true);
+            rac.Submitted += OnRequestAccess_Submitted;
+            pnlEmpty.Children.Add(rac);
         }
 
         private void OnBtnRequestAccess_Click(object sender, System.Windows.RoutedEventArgs e)
