@@ -124,7 +124,7 @@ namespace Telbevex.Ext.ADO.Extensions
                 {
                     // SystemAtts[0] holds the short message and SystemAtts[1] the request date; an
                     // empty or null message leaves the first unset.
-                    EDat.Update_backendOnly(AccessEvent.SystemAtts[0].DataRec, dbTelbevex, Module1.ReturnSQLString(shortMessage, true), user_id);
+                    EDat.Update_backendOnly(AccessEvent.SystemAtts[0].DataRec, dbTelbevex, shortMessage, user_id);
                 }
                 // update the request date in the database to the Azure server time.
                 DateTime thisDate = (DateTime)dbTelbevex.ExSc("select getutcdate();", 30);
@@ -369,6 +369,9 @@ namespace Telbevex.Ext.ADO.Extensions
             var rel = ERel.GetNewRel(dbTelbevex, relId);
             if (rel == null)
                 throw new ArgumentException($"Relationship {relId} not found.");
+            // Only a pending request can be answered; approved, refused or blocked memberships are not changed here.
+            if (rel.rtB != (int)Rel_Parent_User.enStatus.RequestPending)
+                throw new ArgumentException($"Relationship {relId} is not a pending access request.");
 
             // 2. Find the parent object
             var parent = EObj.GetNewObj(dbTelbevex, rel.idP);
