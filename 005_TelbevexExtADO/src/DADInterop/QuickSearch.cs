@@ -56,9 +56,6 @@ namespace Telbevex.Ext.ADO.DADInterop
             List<XObj> filteredResults = new List<XObj>();
             foreach (DataRow dr in dt.Rows)
             {
-                // The count includes rows that the type filter rejects, so the cap limits rows
-                // read rather than rows kept.
-                resultCount++;
                 var tempItem = GetResult(dt, dr);
                 if (tempItem.B == (int)ObjectTypes.Component || tempItem.B == (int)ObjectTypes.ProcessPlant_ProductionObject
                     || tempItem.C == (int)objectSubTypes_Portal.ProcessPlant)
@@ -69,6 +66,8 @@ namespace Telbevex.Ext.ADO.DADInterop
                     if (t_descrptiononly == null)
                     {
                         filteredResults.Add(tempItem);
+                        // Only kept rows are counted, so the cap limits rows kept rather than rows read.
+                        resultCount++;
                         // The cap is only checked after an add, so a run of rejected or duplicate
                         // rows never stops the loop early.
                         if (resultCount >= maxResultCount) { break; }
