@@ -115,8 +115,8 @@ namespace Telbevex.Ext.ADO.Extensions
                 callinfo?.AddTimestamp("Load Instance Atts");
                 if (afl.Activity.InstanceAtts != null)
                 {
-                     // This replaces DataRec on file and image instance attributes, so it must
-                     // follow Step 2 and come before signoff ids are collected.
+                     // This sets the stored file id on file and image instance attributes, so it must
+                     // follow Step 2.
                      await AppendBlobIds(dbAE, afl.Activity.InstanceAtts);
                     callinfo?.AddTimestamp("Append Instance Blob ids");
                 }
@@ -233,9 +233,11 @@ namespace Telbevex.Ext.ADO.Extensions
                         // rels share a parent, the last one in returned order wins.
                         if (att.id == rel.idP)
                         {
-                            // The file id is stored as an Integer value; the attribute's own type
-                            // C stays as it was.
-                            att.DataRec = new DataRec() { dt = DataAtt.DataTypes.Numeric, v = rel.idC };
+                            // The file id is stored as a Numeric value on the loaded record, which keeps
+                            // its record id; the attribute's own type C stays as it was.
+                            att.DataRec ??= new DataRec();
+                            att.DataRec.dt = DataAtt.DataTypes.Numeric;
+                            att.DataRec.v = rel.idC;
                         }
                     }
                 }
