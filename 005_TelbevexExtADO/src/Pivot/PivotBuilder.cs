@@ -123,14 +123,14 @@ where opsdd.Activity_id is null or opsdd.DueDateTicks < {dueFromTicks}  or opsdd
                         string spCall2 = $@"
 DELETE t1
 FROM ##{tempTableRef} AS t1
-WHERE EXISTS (
+WHERE NOT EXISTS (
     SELECT 1
     FROM tblRel AS ai_ude
     INNER JOIN vwUserDrivenEvents AS ude ON ude.id = ai_ude.idC
     WHERE ai_ude.idP = t1.Activity_id
       AND ai_ude.rtA = {(int)Base.Rel.RelTypes.ActivityInstance_UserDrivenEvent} 
     GROUP BY ai_ude.idP
-    HAVING MAX(ude.ChangeTicks) < {eventsFromTicks} OR MAX(ude.ChangeTicks) > {eventsToTicks} );
+    HAVING MAX(ude.ChangeTicks) >= {eventsFromTicks} AND MAX(ude.ChangeTicks) <= {eventsToTicks} );
 ";
 
                         dbAE.ExNq(spCall2, 30, true);
