@@ -448,17 +448,16 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
         if (entered == null)
             return;
 
-        // The new name is sent and stored in D before the empty or unchanged check below, so a
-        // blank or identical entry still reaches the server and shows the success notice.
-        await _ae.UpdateObjDAsync(bf.id, "", entered);
-        bf.D = entered;
-        _notifications.Notify("Renamed", bf.D + " renamed successfully.", NotificationCategory.Success);
-
         // Only this trimmed value is compared and written to the original-filename att, so D can
         // keep surrounding spaces while the displayed name does not.
         string newName = entered?.Trim();
         if (string.IsNullOrEmpty(newName) || newName == currentName)
             return;
+
+        // The new name is sent and stored in D only after the empty or unchanged check above.
+        await _ae.UpdateObjDAsync(bf.id, "", entered);
+        bf.D = entered;
+        _notifications.Notify("Renamed", bf.D + " renamed successfully.", NotificationCategory.Success);
 
         try
         {

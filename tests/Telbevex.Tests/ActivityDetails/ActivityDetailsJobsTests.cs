@@ -155,6 +155,47 @@ public class ActivityDetailsJobsTests
         Assert.StartsWith("Bo · ", vm.LastComment_Byline);
     }
 
+    [Fact]
+    public async Task A_blank_attachment_rename_sends_and_announces_nothing()
+    {
+        using var h = new AeHarness();
+        h.Answer("PrimitivesObj/UpdateField", "true");
+        h.Answer("Data/SetByRowId", "true");
+        var bf = new BlobFile { id = 60, D = "pump.pdf" };
+        bf.SystemAtts[2].DataRec = new DataRec(1103, 77, 60, DataAtt.DataTypes.String, "pump.pdf");
+        var ui = new RenameUi(new Queue<string>(new[] { " ", "valve.pdf" }));
+        var vm = new HistoryItemViewModel(new UserDrivenEvent { Files = new() { bf } }, false, false, new AeToolset(() => h.Dispatcher, () => 7),
+            null!, DispatchProxy.Create<ISessionContext, NoSession>(), ui, ui, null!, ui);
+        var afo = Assert.Single(vm.Attachments);
+
+        vm.FileRenameClickedCommand.Execute(afo);
+        vm.FileRenameClickedCommand.Execute(afo);
+        for (int i = 0; i < 200 && afo.DisplayName != "valve.pdf"; i++) await Task.Delay(25);
+
+        Assert.Equal(("valve.pdf", "valve.pdf"), (afo.DisplayName, bf.D));
+        Assert.Equal("valve.pdf renamed successfully.", Assert.Single(ui.Notes));
+        Assert.Single(h.Requests, r => r.Path == "/api/PrimitivesObj/UpdateField");
+    }
+
+    /// <summary>The prompt answers the queued names in turn; notices are kept; attachments are plain.</summary>
+    sealed class RenameUi(Queue<string> names) : IDialogService, INotificationService, IAttachmentFactory
+    {
+        public readonly List<string> Notes = new();
+        public Task<bool> ConfirmAsync(string title, string message) => Task.FromResult(true);
+        public Task MessageAsync(string title, string message) => Task.CompletedTask;
+        public Task<string> PromptTextAsync(string title, string currentValue) => Task.FromResult(names.Dequeue());
+        public void Notify(string caption, string content, NotificationCategory category) => Notes.Add(content);
+        public void NotifyError(string content, Exception exception) => Notes.Add(content);
+        public void NotifyFunctionalityMissing() { }
+        public AttachmentFileObject FromBlobFile(BlobFile blobFile) => new Afo { Blob = blobFile };
+        public AttachmentFileObject FromExternalFile(Telbevex.Base.External.XObj refFile) => null!;
+        sealed class Afo : AttachmentFileObject
+        {
+            public override Task<string> GetFilename() => Task.FromResult(Blob.D);
+            public override Task<bool> Open() => Task.FromResult(true);
+        }
+    }
+
     /// <summary>A session with nothing in it: every member answers its type's default.</summary>
     public class NoSession : DispatchProxy
     {
