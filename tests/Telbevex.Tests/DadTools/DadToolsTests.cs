@@ -89,7 +89,7 @@ public class DadToolsTests : IDisposable
         Assert.Equal(("Flow", 50), (Assert.Single(early.Item1).header, early.Item1[0].attribs![0].id));
         Assert.Equal((40, 30, "Pump P-101"), (Assert.Single(final).EObj_id, final[0].Layer_id, final[0].d));
         Assert.True(dropped.Value);
-        Assert.All(api.Requests, r => Assert.Equal("#tt1", r.Query["tempTableRef"]));
+        Assert.All(api.Requests, r => Assert.Equal(("#tt1", "V3Dad"), (r.Query["tempTableRef"], r.DbTarget)));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using Telbevex.Base.Business;
 using Telbevex.Base.Objects;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Access;
+using Telbevex.L4.Toolbox.Telbevex.Tools.Admin;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Auth;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Blob;
 using Telbevex.L4.Toolbox.Telbevex.Tools.Names;
@@ -147,6 +148,18 @@ public class TelbevexToolsTests : IDisposable
 
         Assert.Empty(res.Value!);
         Assert.Single(api.Requests, r => r.Path == "/api/Projects/TeamsForClientProject/Approved");
+    }
+
+    [Fact]
+    public async Task Resequencing_a_link_writes_to_the_live_database()
+    {
+        api.Answer("api/Admin/RelUpdateSeq", new { });
+        var tools = await api.Dispatcher(Telbevex.Api.ActivityExchange.Client.Generated.Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
+
+        Assert.True((await tools.Execute(new AdminUpdateSeqTool(), new AdminUpdateSeqInput(5, 20, 21, 3))).Success);
+
+        var sent = api.Only("api/Admin/RelUpdateSeq");
+        Assert.Equal(("ActivityExchange", "5", "21", "3"), (sent.DbTarget, sent.Query["rtA"], sent.Query["idC"], sent.Query["seq"]));
     }
 
     [Fact]
