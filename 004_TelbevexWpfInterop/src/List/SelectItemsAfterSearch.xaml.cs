@@ -1,5 +1,6 @@
 using Telbevex.Base.Objects;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace Telbevex.WpfInterop.List
@@ -10,7 +11,7 @@ namespace Telbevex.WpfInterop.List
     public partial class SelectItemsAfterSearch : Window
     {
         /// <summary>
-        /// Read after the dialog closes; None resets this to null while OK leaves it as it was.
+        /// Read after the dialog closes; None resets this to null while OK takes the list's selection.
         /// </summary>
         public Obj _selected = null;
         public List<Obj> _selecteds = null;
@@ -80,6 +81,9 @@ namespace Telbevex.WpfInterop.List
         }
         private void OnOk_Click(object sender, RoutedEventArgs e)
         {
+            var vm = (GenericList_VM)this.DataContext;
+            _selected = ((UserListItem_VM)vm._selected)?.User;
+            _selecteds = vm._selecteds?.Cast<UserListItem_VM>().Select(i => i.User).ToList<Obj>();
             this.DialogResult = true;
             Close();
         }

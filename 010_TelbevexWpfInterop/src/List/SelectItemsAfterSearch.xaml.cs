@@ -3,6 +3,7 @@ using Telbevex.Base.Files.Convert;
 using Telbevex.Base.Objects;
 using Telbevex.WpfInterop.List.UserList;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace Telbevex.WpfInterop.List
@@ -38,7 +39,7 @@ namespace Telbevex.WpfInterop.List
         }
 
         /// <summary>
-        /// Returns whatever was placed in _selecteds, which this class sets only to null.
+        /// The users selected when OK was pressed; null after None or with nothing selected.
         /// </summary>
         public List<Obj> Results { get { return _selecteds; } }
 
@@ -68,6 +69,9 @@ namespace Telbevex.WpfInterop.List
 
         private void OnOk_Click(object sender, RoutedEventArgs e)
         {
+            var vm = (GenericList_VM)DataContext;
+            _selected = ((UserListItem_VM)vm._selected)?.User;
+            _selecteds = vm._selecteds?.Cast<UserListItem_VM>().Select(i => i.User).ToList<Obj>();
             this.DialogResult = true;
             this.Close();
         }
