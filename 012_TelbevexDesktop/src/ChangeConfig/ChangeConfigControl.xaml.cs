@@ -39,20 +39,31 @@ namespace Telbevex.Desktop.ChangeConfig
             if (commentsResults == null)
                 return;
 
-            // Disabled before the await so a second click cannot submit twice; it is not
-            // re-enabled here.
+            // Disabled before the await so a second click cannot submit twice; it is re-enabled
+            // only when the submit throws.
             btnOk.IsEnabled = false;
 
-            if (DataContext is ConfigConfirm_VM vm)
+            try
             {
-                await vm.Submit(commentsResults.Comments, commentsResults.FileAdditions);
+                if (DataContext is ConfigConfirm_VM vm)
+                {
+                    await vm.Submit(commentsResults.Comments, commentsResults.FileAdditions);
+                }
+                else if (DataContext is ConfirmBase_VM cfVm)
+                {
+                    await cfVm.Submit(commentsResults.Comments, commentsResults.FileAdditions, null);
+                }
             }
-            else if (DataContext is ConfirmBase_VM cfVm)
+            catch (Exception)
             {
-                await cfVm.Submit(commentsResults.Comments, commentsResults.FileAdditions, null);
+                // Submit has already shown the error; the dialog stays open so the user can retry
+                // or cancel.
+                btnOk.IsEnabled = true;
+                return;
             }
 
-            // OkEvent fires after the submit completes, whichever view model type is bound.
+            // OkEvent fires after the submit completes without throwing, whichever view model type
+            // is bound.
             OkEvent?.Invoke(sender, e);
         }
     }
