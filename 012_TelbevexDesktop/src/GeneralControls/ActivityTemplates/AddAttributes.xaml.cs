@@ -64,7 +64,7 @@ namespace Telbevex.Desktop.GeneralControls.ActivityTemplates
             btnCreate.Content = "Create";
 
             spRows.Children.Clear();
-            await AddRowAsync(new AddAttributesRow_VM(DataAtt.Category.ActivityTemplate, 1, parent));
+            await AddRowAsync(new AddAttributesRow_VM(_category, 1, parent));
         }
 
         public async Task Init_EditAsync(Obj parent, DataAtt.Category category, List<DataAtt> atts)
