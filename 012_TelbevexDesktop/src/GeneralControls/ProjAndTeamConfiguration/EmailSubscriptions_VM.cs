@@ -37,7 +37,7 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
 
         }   
         /// <summary>
-        /// Appends rows without clearing Items first, so a second call adds every subscriber again.
+        /// Clears Items and loads the rows again, so a second call shows each subscriber once.
         /// </summary>
         public async Task Refresh()
         {
@@ -50,11 +50,13 @@ namespace Telbevex.Desktop.GeneralControls.ProjAndTeamConfiguration
             // Get valid subs from the DB
             var subs = await ChangeSetFunctions.GetValidSubRows(alertType, proj_or_teamTelbevex_id, proj_or_teamAE_id, isProject, false);
 
+            Items.Clear();
+
             // Sort the list
             if (subs != null && subs.Count > 0)
             {
                 // Rows are shown ordered by the user's D value; an empty or null result leaves
-                // Items untouched.
+                // Items empty.
                 subs = subs.OrderBy(e => e.telbevexUser.D).ToList();
 
                 Obj parentAE = isProject ? App.CurrentScopeContainer.projAE : App.CurrentScopeContainer.teamAE;
