@@ -166,9 +166,9 @@ public partial class CombinedProperties : UserControl
             {
                 new DataValueWrite(rs.id, slot.id, DataAtt.DataTypes.String, newValue)
             });
-            // The new DataRec carries only the value and no row id, so a second save in the same
-            // session would update with a default id.
-            slot.DataRec = new DataRec { v = newValue };
+            // The new row is read back with its row id, so a second save in the same session
+            // updates that row.
+            slot.DataRec = (await Tools.AE.GetSystemDataRecsAsync(rs.id, (int)rs.A)).FirstOrDefault(d => d.id == slot.id && d.DataRec != null)?.DataRec;
         }
         else return false;
 
@@ -194,7 +194,7 @@ public partial class CombinedProperties : UserControl
             {
                 new DataValueWrite(rs.id, slot.id, DataAtt.DataTypes.Boolean, newValue)
             });
-            slot.DataRec = new DataRec { v = newValue };
+            slot.DataRec = (await Tools.AE.GetSystemDataRecsAsync(rs.id, (int)rs.A)).FirstOrDefault(d => d.id == slot.id && d.DataRec != null)?.DataRec;
         }
 
         return true;

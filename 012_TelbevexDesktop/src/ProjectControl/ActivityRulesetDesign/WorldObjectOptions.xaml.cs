@@ -104,10 +104,13 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                             {
                                 foreach (int rowId in rowIds)
                                 {
-                                    Obj row = (await GeneralContext.Tools.Execute(
+                                    var rowResult = await GeneralContext.Tools.Execute(
                                         new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjTool(),
                                         new Telbevex.L4.Toolbox.AE.Tools.Primitives.GetObjInput(
-                                            rowId, L4.Toolbox.Core.ToolDbTarget.Kedge))).Value;
+                                            rowId, L4.Toolbox.Core.ToolDbTarget.Kedge));
+                                    // A row that cannot be fetched stays in the list under its id,
+                                    // so saving keeps its link.
+                                    Obj row = rowResult.Success ? rowResult.Value : new Obj { id = rowId, D = rowId.ToString() };
                                     if (row != null)
                                     {
                                         items.Add(new XObj()
@@ -133,9 +136,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                             var folderResult = await GeneralContext.Tools.Execute(
                                 new GetXObjTool(),
                                 new GetXObjInput(match.rtB));
-                            // A folder that cannot be fetched is skipped, so it is missing from
-                            // the list. Saving then treats its link as deselected and deletes it.
-                            var folder = folderResult.Success ? folderResult.Value : null;
+                            // A folder that cannot be fetched stays in the list under its id, so
+                            // saving keeps its link.
+                            var folder = folderResult.Success ? folderResult.Value : new XObj { id = match.rtB, D = match.rtB.ToString() };
 
                             if (folder != null)
                             {
@@ -307,9 +310,9 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
                     new L4.Toolbox.AE.Tools.Primitives.DataValueWrite(
                         rs.id, attAttributeData.id, DataAtt.DataTypes.Boolean, true)
                 });
-                // Mirrors the stored value in memory, so a later save within the same session
-                // updates this record rather than creating another.
-                attAttributeData.DataRec = new DataRec() { v = true };
+                // Reads the stored row back with its row id, so a later save within the same
+                // session updates this record rather than creating another.
+                attAttributeData.DataRec = (await Tools.AE.GetSystemDataRecsAsync(rs.id, (int)rs.A)).FirstOrDefault(d => d.id == attAttributeData.id && d.DataRec != null)?.DataRec;
             }
         }
 
