@@ -124,7 +124,7 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView
             {
                var createdFolder = await Tools.AE.CreateObjAndGetSystemAttsAsync(
                   (int)ObjTypes.Folder,
-                  (int)RelTypes.WorkPackageTypeViewFolders,
+                  (int)Folder.Category.ProjectControl_ResourceRole,
                   0,
                   seg,
                   0);

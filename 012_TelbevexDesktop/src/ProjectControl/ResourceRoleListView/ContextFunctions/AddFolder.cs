@@ -34,11 +34,11 @@ namespace Telbevex.Desktop.ProjectControl.ResourceRoleListView.ContextFunctions
          // Rechecked because the selection may change between validation and the command running.
          if (menu.selected == null) return;
 
-         // The new folder is created with the work package type folder relation, then linked to
-         // the selected node with a resource role folder relation below.
+         // The new folder is created as a resource role folder, then linked to the selected node
+         // with a resource role folder relation below.
          var coa = new List<System.Tuple<ObjTypes, int>>
          {
-            new System.Tuple<ObjTypes, int>(ObjTypes.Folder, (int)RelTypes.WorkPackageTypeViewFolders)
+            new System.Tuple<ObjTypes, int>(ObjTypes.Folder, (int)Folder.Category.ProjectControl_ResourceRole)
          };
 
          var dlg = new CreateNewObj();
