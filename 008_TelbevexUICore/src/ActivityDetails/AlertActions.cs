@@ -13,7 +13,7 @@ namespace Telbevex.UI.Core.ActivityDetails;
 /// </summary>
 public static class AlertActions
 {
-    public static async Task ClearForActivitiesAsync(IProgressHost vm, List<ActivityInstance> ais, string userMessage,
+    public static async Task<bool> ClearForActivitiesAsync(IProgressHost vm, List<ActivityInstance> ais, string userMessage,
         AeToolset ae, ToolDispatcher tools, ISessionContext session, INotificationService notifications)
     {
         var caption = "Clearing activity alerts";
@@ -60,12 +60,14 @@ public static class AlertActions
             }
 
             notifications.Notify("Success", $"{count} activities updated successfully.", Abstractions.NotificationCategory.Success);
+            return true;
         }
         catch (Exception ex)
         {
             // A failure stops the batch part-way; activities already processed stay cleared, and
             // the success notice is skipped.
             notifications.NotifyError("Error clearing activity alerts from selected activities. " + ex.Message, ex);
+            return false;
         }
         finally
         {

@@ -62,9 +62,10 @@ namespace Telbevex.Desktop.ContextFunctions
         }
 
         /// <summary>
-        /// Clears any activity alert for the given AIs, passing <paramref name="userMessage"/> along.
+        /// Clears any activity alert for the given AIs, passing <paramref name="userMessage"/> along;
+        /// false when the clearing failed and its error was shown.
         /// </summary>
-        public static Task ClearForActivities(Telbevex.L4.Toolbox.Core.IProgressHost vm,
+        public static Task<bool> ClearForActivities(Telbevex.L4.Toolbox.Core.IProgressHost vm,
             List<ActivityInstance> ais, string userMessage)
         {
             return Telbevex.UI.Core.ActivityDetails.AlertActions.ClearForActivitiesAsync(

@@ -390,10 +390,10 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 this.ProgressIsIndeterminate = true;
                 Update_Busy_Status(true, $"Finding activities with alerts...");
                 List<ActivityInstance> aisWithAlerts = await Tools.AE.GetActivitiesWithAlertsAsync();
-                // Any failure, whether while finding the activities or while clearing them, is
-                // reported with the exception message instead of being thrown.
-                await ClearActivityAlert.ClearForActivities(this, aisWithAlerts, "");
-                Display.Notify("Success", "Successfully cleared all activity alerts.", Display2.Category.Success);
+                // A failure while clearing is reported there with the exception message, and the
+                // success notice is then not shown.
+                if (await ClearActivityAlert.ClearForActivities(this, aisWithAlerts, ""))
+                    Display.Notify("Success", "Successfully cleared all activity alerts.", Display2.Category.Success);
             }
             catch(Exception ex)
             {
