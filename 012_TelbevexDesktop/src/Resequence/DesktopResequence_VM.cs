@@ -49,11 +49,11 @@ namespace Telbevex.Desktop.Resequence
 
                 // An explicit relation type takes priority; otherwise the relation is derived from
                 // the parent and child object types.
-                if (_relType > 0) rel = Rel.RelFromType(_relType);
+                rel = _relType > 0 ? Rel.RelFromType(_relType) : null;
                 if (rel == null) rel = Rel.RelFromParentChildTypes(_parentObj.A, ((Obj)_resequenceItem.tag).A);
                 if (rel == null) { errors.Add(_childObj); continue; }
 
-                await Tools.AE.UpdateRelSeqAsync((int)_relType, _parentObj.id, _childObj.id, _order);
+                await Tools.AE.UpdateRelSeqAsync((int)rel.rtA, _parentObj.id, _childObj.id, _order);
             }
 
             if (errors.Count > 0)
