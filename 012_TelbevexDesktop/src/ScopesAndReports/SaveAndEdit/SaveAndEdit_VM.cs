@@ -350,7 +350,7 @@ public SaveAndEdit_VM(Obj existing)
             {
                 var created = await GeneralContext.Tools.Execute<CreateSavedScopeInput, SavedScope>(
                     new CreateSavedScopeTool(),
-                    new CreateSavedScopeInput(ReportFolder.id, WriteToDatabase: true),
+                    new CreateSavedScopeInput(ReportFolder?.id ?? App.CurrentScopeContainer.GetProj_or_teamAE().id, WriteToDatabase: true),
                     busy: null, silent: true
                 );
 
