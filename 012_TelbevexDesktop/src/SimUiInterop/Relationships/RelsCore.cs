@@ -125,10 +125,10 @@ namespace Telbevex.Desktop.SimUiInterop.Relationships
 
                         if (rel_item.ChildNodes != null && rel_item.ChildNodes.Count > 0)
                         {
+                            child.rels = rel_item.ChildNodes.ToList();
+
                             // Load the children
                             await child.LoadChildren(core, dispatcher);
-
-                            child.rels = rel_item.ChildNodes.ToList();
 
                             child.HasChildren = true;
                             child.IsExpanded = true;

@@ -109,11 +109,8 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
 
                         if (item.ChildNodes != null && item.ChildNodes.Count > 0)
                         {
-                            // This recursion runs before child.rels is assigned, so it sees the
-                            // child's previous list. On a new node that list is null, and the
-                            // nested level stays empty at this point.
-                            await child.LoadChildren(core, dispatcher);
                             child.rels = item.ChildNodes.ToList();
+                            await child.LoadChildren(core, dispatcher);
                             child.HasChildren = true;
                             child.IsExpanded = true;
                         }
