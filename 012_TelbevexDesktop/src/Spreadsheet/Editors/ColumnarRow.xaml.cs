@@ -115,12 +115,12 @@ namespace Telbevex.Desktop.Spreadsheet.Editors
         {
             ColumnarRow_VM vm = (ColumnarRow_VM)DataContext;
             RowContextFunctions.Menu mnu = new RowContextFunctions.Menu(vm);
+            // Marks the right-click handled so no other context menu opens.
+            e.Handled = true;
             // The menu is prepared for every selected activity, not only this row, and opens only
             // once that work finishes.
             await mnu.PrepForPopupAsync(vm.ss_vm.GetSelectedActivities());
             mnu.IsOpen = true;
-            // Marks the right-click handled so no other context menu opens.
-            e.Handled = true;
         }
 
         protected override void OnDragOver(DragEventArgs e)
