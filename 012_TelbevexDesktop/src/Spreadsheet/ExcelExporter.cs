@@ -319,7 +319,7 @@ namespace Telbevex.Desktop.Spreadsheet
             // column and row are both editable.
             isCellEditable = isCellEditable && recordExists;
 
-            switch (dataRec.dt)
+            switch (dataRec?.dt)
             {
                 case DataAtt.DataTypes.Date:
                 case DataAtt.DataTypes.Numeric:
@@ -344,7 +344,7 @@ namespace Telbevex.Desktop.Spreadsheet
                     if (value is not null) value = Regex.Replace(value, @"[\p{C}-[\t\r\n]]+", " ");
                     cell.Value = value ?? "";
                     cell.Style.Alignment.WrapText = true;
-                    if (dataRec.dt == DataAtt.DataTypes.String)
+                    if (dataRec?.dt == DataAtt.DataTypes.String)
                         ApplyEditableTint(cell, isCellEditable);
                     break;
             }
