@@ -374,7 +374,8 @@ public sealed class AeToolset : DomainTools
 		var result =
 			await D.Execute<GetActivitiesWithAlertsInput, List<ActivityInstance>>(new GetActivitiesWithAlertsTool(),
 			                                                                      new GetActivitiesWithAlertsInput());
-		return result.Value ?? new List<ActivityInstance>();
+		// Null when the search failed (its error is already shown), so the caller clears nothing.
+		return result.Success ? result.Value ?? new List<ActivityInstance>() : null;
 	}
 
 

@@ -390,6 +390,7 @@ namespace Telbevex.Desktop.ProjectControl.Configure
                 this.ProgressIsIndeterminate = true;
                 Update_Busy_Status(true, $"Finding activities with alerts...");
                 List<ActivityInstance> aisWithAlerts = await Tools.AE.GetActivitiesWithAlertsAsync();
+                if (aisWithAlerts == null) { Update_Busy_Status(false, ""); return; }
                 // A failure while clearing is reported there with the exception message, and the
                 // success notice is then not shown.
                 if (await ClearActivityAlert.ClearForActivities(this, aisWithAlerts, ""))
