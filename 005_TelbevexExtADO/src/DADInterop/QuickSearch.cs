@@ -66,7 +66,6 @@ namespace Telbevex.Ext.ADO.DADInterop
                     if (t_descrptiononly == null)
                     {
                         filteredResults.Add(tempItem);
-                        // Only kept rows are counted, so the cap limits rows kept rather than rows read.
                         resultCount++;
                         // The cap is only checked after an add, so a run of rejected or duplicate
                         // rows never stops the loop early.
