@@ -69,10 +69,15 @@ namespace Telbevex.Desktop
             if (_obj != null)
             {
                 // The new name is saved remotely before the local object changes. If the call
-                // throws, _obj.D keeps its old value and the dialog is enabled again.
+                // fails (the dispatcher has shown its error) or throws, _obj.D keeps its old value
+                // and the dialog is enabled again.
                 try
                 {
-                    await Tools.AE.UpdateObjDAsync(_obj.id, "", txtName.Text);
+                    if (!await Tools.AE.UpdateObjDAsync(_obj.id, "", txtName.Text))
+                    {
+                        IsEnabled = true;
+                        return;
+                    }
                 }
                 catch (Exception ex)
                 {

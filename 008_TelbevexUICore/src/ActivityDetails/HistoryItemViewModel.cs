@@ -454,8 +454,10 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
         if (string.IsNullOrEmpty(newName) || newName == currentName)
             return;
 
-        // The new name is sent and stored in D only after the empty or unchanged check above.
-        await _ae.UpdateObjDAsync(bf.id, "", entered);
+        // The new name is sent and stored in D only after the empty or unchanged check above. A
+        // refused write (the dispatcher has shown its error) changes and announces nothing.
+        if (!await _ae.UpdateObjDAsync(bf.id, "", entered))
+            return;
         bf.D = entered;
         _notifications.Notify("Renamed", bf.D + " renamed successfully.", NotificationCategory.Success);
 
@@ -475,7 +477,8 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
 
             // The server row is updated before the local record, so a failed call leaves the
             // cached value and the shown name unchanged.
-            await _ae.UpdateStringByRowIdAsync(nameRec.idD, newName);
+            if (!await _ae.UpdateStringByRowIdAsync(nameRec.idD, newName))
+                return;
             nameRec.v = newName;
 
             afo.DisplayName = newName;

@@ -166,23 +166,22 @@ namespace Telbevex.UI.Core.Toolsets
             return o;
         }
 
-        public async System.Threading.Tasks.Task UpdateObjXAsync(string letter, int id, object new_value)
+        public async System.Threading.Tasks.Task<bool> UpdateObjXAsync(string letter, int id, object new_value)
         {
-            // The dispatcher result is discarded, so a failed update is not reported to the
-            // caller. The same holds for every method here that awaits Execute without reading its
-            // result.
-            await this.D.Execute<UpdateObjFieldInput, bool>(
+            // Returns whether the update succeeded. Every method here that awaits Execute without
+            // reading its result does not report a failed update to the caller.
+            return (await this.D.Execute<UpdateObjFieldInput, bool>(
                 new UpdateObjFieldTool(),
-                new UpdateObjFieldInput(id, new[] { new FieldUpdate(letter, new_value) }, this._t));
+                new UpdateObjFieldInput(id, new[] { new FieldUpdate(letter, new_value) }, this._t))).Success;
         }
 
-        public async System.Threading.Tasks.Task UpdateObjDAsync(int obj_id, string oldValue, string newValue)
+        public async System.Threading.Tasks.Task<bool> UpdateObjDAsync(int obj_id, string oldValue, string newValue)
         {
-            // Non-positive ids are ignored. oldValue is never used, so the write is unconditional,
-            // unlike UpdateObjXFromValueToValueAsync.
+            // Non-positive ids are ignored and count as done, as in the tool. oldValue is never
+            // used, so the write is unconditional, unlike UpdateObjXFromValueToValueAsync.
             if (obj_id <= 0)
-                return;
-            await this.UpdateObjXAsync("d", obj_id, newValue);
+                return true;
+            return await this.UpdateObjXAsync("d", obj_id, newValue);
         }
 
         public async System.Threading.Tasks.Task<bool> UpdateObjXFromValueToValueAsync(string letter, int obj_id, int origValue, int newValue)
@@ -218,11 +217,11 @@ namespace Telbevex.UI.Core.Toolsets
         }
 
         /// <summary>Updates a string data record by row id.</summary>
-        public async System.Threading.Tasks.Task UpdateStringByRowIdAsync(int rec_id, string newValue)
+        public async System.Threading.Tasks.Task<bool> UpdateStringByRowIdAsync(int rec_id, string newValue)
         {
-            await this.D.Execute<SetDataByRowIdInput, bool>(
+            return (await this.D.Execute<SetDataByRowIdInput, bool>(
                 new SetDataByRowIdTool(),
-                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.String, newValue ?? string.Empty, this._t));
+                new SetDataByRowIdInput(rec_id, DataAtt.DataTypes.String, newValue ?? string.Empty, this._t))).Success;
         }
 
         /// <summary>Updates a boolean data record by row id.</summary>

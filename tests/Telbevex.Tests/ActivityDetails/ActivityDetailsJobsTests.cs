@@ -159,8 +159,8 @@ public class ActivityDetailsJobsTests
     public async Task A_blank_attachment_rename_sends_and_announces_nothing()
     {
         using var h = new AeHarness();
-        h.Answer("PrimitivesObj/UpdateField", "true");
-        h.Answer("Data/SetByRowId", "true");
+        h.Answer("PrimitivesObj/UpdateField", "{}");
+        h.Answer("Data/SetByRowId", "{}");
         var bf = new BlobFile { id = 60, D = "pump.pdf" };
         bf.SystemAtts[2].DataRec = new DataRec(1103, 77, 60, DataAtt.DataTypes.String, "pump.pdf");
         var ui = new RenameUi(new Queue<string>(new[] { " ", "valve.pdf" }));
@@ -175,6 +175,29 @@ public class ActivityDetailsJobsTests
         Assert.Equal(("valve.pdf", "valve.pdf"), (afo.DisplayName, bf.D));
         Assert.Equal("valve.pdf renamed successfully.", Assert.Single(ui.Notes));
         Assert.Single(h.Requests, r => r.Path == "/api/PrimitivesObj/UpdateField");
+    }
+
+    [Fact]
+    public async Task An_attachment_rename_the_server_refuses_is_neither_announced_nor_shown()
+    {
+        using var h = new AeHarness();
+        var bf = new BlobFile { id = 60, D = "pump.pdf" };
+        bf.SystemAtts[2].DataRec = new DataRec(1103, 77, 60, DataAtt.DataTypes.String, "pump.pdf");
+        var ui = new RenameUi(new Queue<string>(new[] { "valve.pdf", "gate.pdf" }));
+        var vm = new HistoryItemViewModel(new UserDrivenEvent { Files = new() { bf } }, false, false, new AeToolset(() => h.Dispatcher, () => 7),
+            null!, DispatchProxy.Create<ISessionContext, NoSession>(), ui, ui, null!, ui);
+        var afo = Assert.Single(vm.Attachments);
+
+        // The name write is refused; then it is stored but the original-name row is refused.
+        vm.FileRenameClickedCommand.Execute(afo);
+        for (int i = 0; i < 200 && !h.Log.Any(l => l.StartsWith("toast")); i++) await Task.Delay(25);
+        h.Answer("PrimitivesObj/UpdateField", "{}");
+        vm.FileRenameClickedCommand.Execute(afo);
+        for (int i = 0; i < 200 && vm.ProgressCaption != "Renaming file complete"; i++) await Task.Delay(25);
+
+        Assert.Equal(("pump.pdf", "gate.pdf"), (afo.DisplayName, bf.D));
+        Assert.Equal("gate.pdf renamed successfully.", Assert.Single(ui.Notes));
+        Assert.Equal(2, h.Log.Count(l => l.StartsWith("toast Error")));
     }
 
     /// <summary>The prompt answers the queued names in turn; notices are kept; attachments are plain.</summary>
