@@ -104,11 +104,11 @@ public sealed class BuildProjectPivotTableTool : IAETool<BuildProjectPivotTableI
         var pipe = ctx.Services.Get<Telbevex.Api.ActivityExchange.Session.AeApiPipeline>().Pipe;
         var api  = await pipe.ApiAsync();
 
-        // The response is not inspected, so Ok(true) is returned whenever this call completes
-        // without throwing.
-        await api.Pivot_RebuildProjectCache_PUTAsync(
+        // A fault reported in the response's callinfo is thrown, so it becomes a Failure.
+        var apiResult = await api.Pivot_RebuildProjectCache_PUTAsync(
             pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
+        ApiShim.ThrowIfFaulted(apiResult?.Item1, "AE/Pivot/RebuildProjectCache");
 
         return AEToolResult<bool>.Ok(true, new Telbevex.Base.TrafficRouterCallInfo(ToolId));
     }

@@ -2,6 +2,7 @@ using Telbevex.Api.ActivityExchange.Client.Generated;
 using Telbevex.Api.ActivityExchange.Session; 
 using Telbevex.Base;
 using Telbevex.L4.Toolbox.Core;
+using Telbevex.L4.Toolbox.Shims;
 
 namespace Telbevex.L4.Toolbox.AE.Tools.Pivot;
 
@@ -23,10 +24,10 @@ public sealed class RefreshPivotTableTool : IAETool<RefreshPivotTableInput, bool
     {
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
         var api = await pipe.ApiAsync();
-        // The response is not inspected, so this tool always reports true once the call returns
-        // without throwing.
-        await api.Ruleset_ResyncPivotTable_PUTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
+        // A fault reported in the response's callinfo is thrown, so it becomes a Failure.
+        var response = await api.Ruleset_ResyncPivotTable_PUTAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id,
             Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6);
+        ApiShim.ThrowIfFaulted(response?.Item1, "AE/Ruleset/ResyncPivotTable");
         return AEToolResult<bool>.Ok(true, new TrafficRouterCallInfo(ToolId));
     }
 }

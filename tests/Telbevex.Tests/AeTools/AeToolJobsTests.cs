@@ -208,6 +208,22 @@ public class AeToolJobsTests
     }
 
     [Fact]
+    public async Task Pivot_resync_and_cache_rebuild_that_the_server_reports_failed_are_failures()
+    {
+        using var h = new AeHarness();
+        h.Answer("Ruleset/ResyncPivotTable", "{}", "{\"exceptionEncountered\":true,\"msgs\":[\"Resync timed out\"]}");
+        h.Answer("Pivot/RebuildProjectCache", "{}", "{\"exceptionEncountered\":true,\"msgs\":[\"Rebuild timed out\"]}");
+
+        var resync = await h.Run(new RefreshPivotTableTool(), new RefreshPivotTableInput());
+        var rebuild = await h.Run(new BuildProjectPivotTableTool(), new BuildProjectPivotTableInput());
+
+        Assert.False(resync.Success);
+        Assert.Contains("Resync timed out", resync.UserMessage);
+        Assert.False(rebuild.Success);
+        Assert.Contains("Rebuild timed out", rebuild.UserMessage);
+    }
+
+    [Fact]
     public async Task Cascade_delete_preview_runs_unasked_and_returns_the_plan()
     {
         using var h = new AeHarness();
