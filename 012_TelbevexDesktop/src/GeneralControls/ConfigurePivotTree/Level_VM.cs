@@ -829,14 +829,15 @@ namespace Telbevex.Desktop.GeneralControls.ConfigurePivotTree
                     await Tools.AE.UpdateObjXAsync(nameof(Level.B), Level.id, (int)cat);
             }
             var attTimeline = Level.SystemAtts[0]; //timeline is the only "extra" attribute level has at the moment
-            // When a data record exists, its row is updated; otherwise a record is made only when
-            // there are depths to save, so an empty depths string on a new level writes nothing.
-            if (attTimeline.DataRec != null) //update old
+            // When a stored data record exists, its row is updated; otherwise (no record, or one
+            // made locally with no row id) the value is set through the level and attribute ids
+            // only when there are depths to save, so an empty depths string writes nothing.
+            if (attTimeline.DataRec != null && attTimeline.DataRec.idD > 0) //update old
                 await Tools.AE.UpdateStringByRowIdAsync(attTimeline.DataRec.idD, depths);
             else if (!string.IsNullOrEmpty(depths))
             {//create new
                 attTimeline.DataRec = new DataRec() { dt = DataAtt.DataTypes.String, v = depths };
-                await Tools.AE.UpdateStringByRowIdAsync(attTimeline.id, depths);
+                await Tools.AE.SetSystemAttStringAsync(Level.id, attTimeline.id, depths);
             }
 
             // Scope saving can only delete removed scopes when the level still has scopes
