@@ -212,6 +212,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		// The layout exactly as loaded, before the placement rules move any columns.
 		List<QueryAttributeBase> layoutAsLoaded = selectedAttribs;
 		int missingSavedColumns = 0;
+		bool failed = false;
 		try
 		{
 			vm.Update_Busy_Status(true, "Refreshing query...");
@@ -418,6 +419,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		}
 		catch(Exception ex)
 		{
+			failed = true;
 			Display.Notify("Error", ex.Message, Display2.Category.Error);
 		}
 		finally
@@ -426,7 +428,7 @@ public partial class SpreadsheetControl : UserControl, IDisposable
 		}
 		// After a failed refresh the grid keeps its old contents. The error was already reported
 		// in the catch.
-		if (_qq == null || _qr == null) return;
+		if (failed || _qq == null || _qr == null) return;
 
 		Refresh_PopulateGridControl();
 		// Adopt a running background job for this sheet only once, on the first successful
