@@ -389,7 +389,7 @@ namespace Telbevex.Ext.ADO.Extensions
             return GetNewRel(conn, (int)rels.Rows[0].GetValue("id"));
         }
         /// <summary>
-        /// The a and b filters apply whenever the lists are non-null. The r1 join does not filter
+        /// The a and b filters apply whenever the lists are non-empty. The r1 join does not filter
         /// rows, and distinct removes the repeats it would add.
         /// </summary>
         public static DataTable GetTier1(this Rel rel, DbConn conn, int idP, int rtA, List<int> a, List<int> b)
@@ -405,13 +405,13 @@ namespace Telbevex.Ext.ADO.Extensions
                 sql += "r0.rtA="+rtA.ToString();
                 cond = true;
             }
-            if (a != null)
+            if (a != null && a.Count > 0)
             {
                 if (cond == true) sql += " and "; 
                 sql += "o1.a in ("+ String.Join(",", a) + ")";
                 cond = true;
             }
-            if (b != null)
+            if (b != null && b.Count > 0)
             {
                 if (cond == true) sql += " and "; 
                 sql += "o1.b in ("+ String.Join(",", b) + ")";
