@@ -137,7 +137,7 @@ namespace Telbevex.TrafficRouter.DesktopAE
 											pipeline.proj_id,
 											pipeline.teamTelbevex_id,
 											rec_id,
-											ticks.Value));
+											ticks ?? 0));
 
 					return (long)result;
 				}
