@@ -8,7 +8,7 @@ public class RecentAccessRecord
     ///<summary>
     ///the number of columns here.
     ///</summary>
-    public const int colCount = 13;
+    public const int colCount = 14;
 
     /// <summary>
     /// as passed by client app.
