@@ -98,8 +98,8 @@ namespace Telbevex.Desktop.ProjectControl.ActivityRulesetDesign
 
                         if (rowIds.Count > 0 && GeneralContext.pipeWorld != null)
                         {
-                            // One failing row aborts the rest of the loop. Rows already added stay
-                            // in the list.
+                            // A row whose fetch fails is kept under its id below, so the loop goes
+                            // on to the remaining rows.
                             try
                             {
                                 foreach (int rowId in rowIds)
