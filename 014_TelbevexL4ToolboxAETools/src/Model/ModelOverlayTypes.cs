@@ -26,7 +26,7 @@ public sealed class ListModelsTool : IAETool<ListModelsInput, ModelListResult>
     public async Task<AEToolResult<ModelListResult>> ExecuteAsync(ListModelsInput input, ToolContext ctx, CancellationToken ct)
     {
         var pipe = ctx.Services.Get<AeApiPipeline>().Pipe;
-        // Lists the models for the current user, project and team, always against the team
+        // Lists the models for the current user, project and team, always against the project's
         // database rather than a per-user one.
         var resp = await (await pipe.ApiAsync()).Model_List_GETAsync(pipe.currentUser.id, pipe.proj_id, pipe.teamTelbevex_id, Telbevex_Api_ActivityExchange_Infrastructure_DbTarget.V6, ct);
         // Checks the call status before reading the payload, so a faulted call surfaces as that

@@ -7,6 +7,7 @@ using Telbevex.L4.Toolbox.AE.Tools.Attributes;
 using Telbevex.L4.Toolbox.AE.Tools.Changesets;
 using Telbevex.L4.Toolbox.AE.Tools.Dashboards;
 using Telbevex.L4.Toolbox.AE.Tools.Deletions;
+using Telbevex.L4.Toolbox.AE.Tools.Model;
 using Telbevex.L4.Toolbox.AE.Tools.Pivot;
 using Telbevex.L4.Toolbox.AE.Tools.Primitives;
 using Telbevex.L4.Toolbox.AE.Tools.Scopes;
@@ -324,6 +325,40 @@ public class AeToolJobsTests
         Assert.Contains("\"objIds\":[3]", body);
         // a null list means all attributes; an empty one would ask for none
         Assert.DoesNotContain("attIds", body);
+    }
+
+    [Fact]
+    public async Task Object_query_with_the_default_target_reads_the_project_db()
+    {
+        using var h = new AeHarness();
+        h.Answer("Obj/Query", "[{\"id\":3,\"a\":606,\"d\":\"Civil\"}]");
+
+        var r = await h.Run(new QueryObjsTool(), new QueryObjsInput((int)ObjTypes.Folder));
+
+        Assert.True(r.Success, r.UserMessage);
+        Assert.Equal(3, Assert.Single(r.Value!).id);
+        Assert.Equal("V6", h.Only("Obj/Query").DbTarget);
+    }
+
+    [Fact]
+    public async Task A_listed_model_is_overlaid_and_removed_on_the_db_it_was_listed_from()
+    {
+        using var h = new AeHarness();
+        h.Answer("Model/List", "{\"modelsFolderId\":2,\"models\":[{\"blobFileObjId\":12,\"fileName\":\"a.ifc\"}]}");
+        h.Answer("Model/Overlay", "{\"blobFileObjId\":12,\"elements\":[{\"globalId\":\"g1\",\"stateClass\":\"done\"}]}");
+        h.Answer("Model/Remove", "{\"blobFileObjId\":12,\"blobFileRemoved\":true}");
+
+        var id = (await h.Run(new ListModelsTool(), new ListModelsInput())).Value!.Models[0].BlobFileObjId;
+        var overlay = await h.Run(new ModelOverlayTool(), new ModelOverlayInput(id));
+        var removed = await h.Run(new RemoveModelTool(), new RemoveModelInput(id));
+
+        Assert.Equal("done", Assert.Single(overlay.Value!.Elements).StateClass);
+        Assert.True(removed.Value!.BlobFileRemoved);
+        var listedOn = h.Only("Model/List").DbTarget;
+        Assert.Equal("V6", listedOn);
+        Assert.Equal(listedOn, h.Only("Model/Overlay").DbTarget);
+        Assert.Equal(listedOn, h.Only("Model/Remove").DbTarget);
+        Assert.Contains("blobFileObjId=12", h.Only("Model/Remove").RawQuery);
     }
 
     private sealed class KeepScope : Telbevex.L4.Toolbox.Core.ISavedScopePopulator
