@@ -1,4 +1,5 @@
 using Telbevex.Base.CompositeObjects;
+using Telbevex.Base.Exporting;
 using Telbevex.Base.External;
 using Telbevex.Base.Objects;
 using Telbevex.Base.Objects.Dad;
@@ -89,5 +90,13 @@ public class SavedScopeAndSummaryTests
         wrapper.UpdateLocationTypeStrings(DbConnInfo.Category.DAD_v13);
 
         Assert.Equal("Site \\ Building B", obj.LocationString);
+    }
+
+    [Fact]
+    public void Each_scope_pdfs_of_several_scopes_make_one_pdf_per_scope()
+    {
+        var plan = ScopesRunRules.Plan(new(ScopesPick.Scopes, 3, ScopesFormatKind.Spreadsheet, 1, ScopesMake.Pdf, ScopesFiles.EachScope));
+
+        Assert.Equal((ScopesPostProcess.PdfPerScope, 3), (plan.PostProcess, plan.Files));
     }
 }
