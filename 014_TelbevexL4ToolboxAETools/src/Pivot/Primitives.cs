@@ -37,7 +37,7 @@ public sealed class BuildPivotTreeTempTableTool
         var api  = await pipe.ApiAsync();
         var f    = input.Filter;
 
-        // The target is always Live here; this tool has no input for choosing a DB. Null lists and
+        // The target is always V6 here; this tool has no input for choosing a DB. Null lists and
         // strings from the filter are sent as empty values. The int flags become bools where any
         // nonzero value is true, so 2 maps to true.
         var apiResult = await api.Pivot_BuildTable_POSTAsync(

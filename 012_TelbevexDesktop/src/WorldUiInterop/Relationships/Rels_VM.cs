@@ -81,8 +81,8 @@ namespace Telbevex.Desktop.WorldUiInterop.Relationships
                         child.IconBrushKey = icon.BrushKey;
                         child.IconColour = icon.Colour;
 
-                        // On this branch rels is set before recursing, but the child is a category
-                        // node anyway, so it reads core.rels and not its own list.
+                        // rels must be set before loading, since the recursive call reads this
+                        // node's own list.
                         if (item.ChildNodes != null && item.ChildNodes.Count > 0)
                         {
                             child.rels = item.ChildNodes.ToList();
