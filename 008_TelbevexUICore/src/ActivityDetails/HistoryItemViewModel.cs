@@ -390,9 +390,10 @@ public class HistoryItemViewModel : BusyViewModelBase, IChangeLogEntry
             try
             {
                 Update_Busy_Status(true, "Deleting file...");
-                await _ae.DeleteBlobFromUdeAsync(_session.TeamAEId, (ude.id), (afo.Blob.id));
-                // Removed locally only after the server delete returns, so a failure keeps the
-                // attachment in the list.
+                // Removed locally only after the server delete succeeds, so a failure (the
+                // dispatcher has shown its error) keeps the attachment in the list.
+                if (!await _ae.DeleteBlobFromUdeAsync(_session.TeamAEId, (ude.id), (afo.Blob.id)))
+                    return;
                 Attachments.Remove(afo);
             
             }

@@ -262,10 +262,10 @@ public sealed class AeToolset : DomainTools
 	}
 
 
-	public async Task DeleteBlobFromUdeAsync(int teamAE_id, int ude_id, int bf_id)
+	public async Task<bool> DeleteBlobFromUdeAsync(int teamAE_id, int ude_id, int bf_id)
 	{
-		await D.Execute<DeleteBlobFromUdeInput, bool>(new DeleteBlobFromUdeTool(),
-		                                              new DeleteBlobFromUdeInput(teamAE_id, ude_id, bf_id));
+		return (await D.Execute<DeleteBlobFromUdeInput, bool>(new DeleteBlobFromUdeTool(),
+		                                              new DeleteBlobFromUdeInput(teamAE_id, ude_id, bf_id))).Success;
 	}
 
 

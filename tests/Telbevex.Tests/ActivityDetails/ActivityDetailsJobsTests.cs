@@ -200,6 +200,23 @@ public class ActivityDetailsJobsTests
         Assert.Equal(2, h.Log.Count(l => l.StartsWith("toast Error")));
     }
 
+    [Fact]
+    public async Task An_attachment_delete_the_server_refuses_stays_listed()
+    {
+        using var h = new AeHarness();
+        var bf = new BlobFile { id = 60, D = "pump.pdf" };
+        var ui = new RenameUi(new Queue<string>());
+        var vm = new HistoryItemViewModel(new UserDrivenEvent { id = 12, Files = new() { bf } }, false, false, new AeToolset(() => h.Dispatcher, () => 7),
+            null!, DispatchProxy.Create<ISessionContext, NoSession>(), ui, ui, null!, ui);
+        var afo = Assert.Single(vm.Attachments);
+
+        vm.FileDeleteClickedCommand.Execute(afo);
+        for (int i = 0; i < 200 && vm.ProgressCaption != "Deleting file complete"; i++) await Task.Delay(25);
+
+        Assert.Same(afo, Assert.Single(vm.Attachments));
+        Assert.Single(h.Log, l => l.StartsWith("toast Error"));
+    }
+
     /// <summary>The prompt answers the queued names in turn; notices are kept; attachments are plain.</summary>
     sealed class RenameUi(Queue<string> names) : IDialogService, INotificationService, IAttachmentFactory
     {
