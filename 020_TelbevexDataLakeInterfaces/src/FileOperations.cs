@@ -66,20 +66,20 @@ namespace Telbevex.DataLakeInterfaces
         {
             string fileExtension = bf.GetFileExtension();
 
-            // The store is only asked for system attributes when no extension is known locally;
-            // the fetched list replaces bf.SystemAtts entirely.
-            if (fileExtension == null || fileExtension.Length == 0)
+            // The store is only asked for system attributes when no extension is known locally and
+            // the file has an id; the fetched list replaces bf.SystemAtts entirely.
+            if ((fileExtension == null || fileExtension.Length == 0) && bf.id > 0)
             {
                 //just grab all system atts from AE
                 bf.SystemAtts = await LoadAeSystemAttsAsync(tools, bf);
 
-                // ToLower throws if the fetched attributes still carry no extension.
-                fileExtension = bf.GetFileExtension().ToLower();
+                // The fetched attributes may still carry no extension.
+                fileExtension = bf.GetFileExtension()?.ToLower();
             }
 
-            // ToFileNamePart returns null or empty unchanged, so a null extension makes the
-            // Contains call below throw.
-            fileExtension = ToFileNamePart(fileExtension);
+            // A missing extension is empty here, which every name ends with, so nothing is
+            // appended below.
+            fileExtension = ToFileNamePart(fileExtension ?? "");
 
             string filename = Path.Combine(rootDir, $"AE{proj_id}_{bf.id} {ToFileNamePart(bf.GetOriginalName())}");
 
@@ -106,7 +106,7 @@ namespace Telbevex.DataLakeInterfaces
 
         public async Task<String> GetFilename_Telbevex(BlobFile bf)
         {
-            string fileExtension = ToFileNamePart(bf.GetFileExtension());
+            string fileExtension = ToFileNamePart(bf.GetFileExtension() ?? "");
 
             // The dotted and bare forms give different names ("bm_9.pdf" versus "bm9.pdf"), so one
             // document can be cached under two names depending on how its extension was stored.

@@ -33,6 +33,28 @@ public class DataLakeTests
     }
 
     [Fact]
+    public async Task A_file_with_no_extension_is_cached_under_its_name_alone_and_opened_again_from_the_cache()
+    {
+        using var h = new AeHarness();
+        // the store's system attributes name the file but carry no extension either
+        h.Answer("Data/GetSystemAtts", "[{},{},{\"dataRec\":{\"value\":{\"raw\":\"report\"}}},{},{}]");
+        h.Api.Reply("api/AEFile/Get", 200, "AE-BYTES");
+        h.Api.Reply("api/TelbevexFile/Get", 200, "BM-BYTES");
+        var ops = new FileOperations(7, Directory.CreateTempSubdirectory("datalake").FullName);
+
+        string written = await ops.LoadFileContents_AE_TryCache(h.Dispatcher, new BlobFile { id = 12 }, openFile: false);
+        var reopened = await ops.GetBlobFile_AE_JustFromFilename(await ops.GetFilename_AE_UsingJustTheId(12));
+        await ops.LoadFileContents_AE_TryCache(h.Dispatcher, reopened, openFile: false);
+        await ops.LoadFileContents_Telbevex_TryCache(h.Dispatcher, new BlobFile { id = 12 }, openFile: false);
+        var again = new BlobFile { id = 12 };
+        await ops.LoadFileContents_Telbevex_TryCache(h.Dispatcher, again, openFile: false);
+
+        Assert.Equal((Path.Combine(ops.rootDir, "AE7_12 report"), "AE-BYTES"), (written, Encoding.UTF8.GetString(reopened.Contents)));
+        Assert.Equal("BM-BYTES", Encoding.UTF8.GetString(again.Contents));
+        Assert.Single(h.Requests, r => r.Path == "/api/TelbevexFile/Get");
+    }
+
+    [Fact]
     public async Task Export_creates_the_world_object_and_links_the_activity_to_it()
     {
         using var h = new AeHarness();

@@ -28,7 +28,7 @@ namespace Telbevex.Desktop.GeneralControls.Attachments
             this.FileSizeDescription = Telbevex.Base.Helpers.GetBytesReadable(bf.GetBlobSize());
 
             // Upper-cased extension shown as the caption.
-            DisplayCaption = bf.GetFileExtension().ToUpper()??"";
+            DisplayCaption = bf.GetFileExtension()?.ToUpper()??"";
         }
 
         public async override Task<string> GetFilename()
