@@ -79,7 +79,7 @@ namespace Telbevex.DataLakeInterfaces
 
             // A missing extension is empty here, which every name ends with, so nothing is
             // appended below.
-            fileExtension = ToFileNamePart(fileExtension ?? "");
+            fileExtension = ToFileNamePart(fileExtension);
 
             string filename = Path.Combine(rootDir, $"AE{proj_id}_{bf.id} {ToFileNamePart(bf.GetOriginalName())}");
 
@@ -106,7 +106,7 @@ namespace Telbevex.DataLakeInterfaces
 
         public async Task<String> GetFilename_Telbevex(BlobFile bf)
         {
-            string fileExtension = ToFileNamePart(bf.GetFileExtension() ?? "");
+            string fileExtension = ToFileNamePart(bf.GetFileExtension());
 
             // The dotted and bare forms give different names ("bm_9.pdf" versus "bm9.pdf"), so one
             // document can be cached under two names depending on how its extension was stored.
@@ -302,7 +302,7 @@ namespace Telbevex.DataLakeInterfaces
 
         private static string ToFileNamePart(string value)
         {
-            if (string.IsNullOrEmpty(value)) { return value; }
+            if (string.IsNullOrEmpty(value)) { return ""; }
 
             char[] invalid = Path.GetInvalidFileNameChars();
             // Separators and colon are replaced as well so a name can never reach a subfolder or
